@@ -1,0 +1,13 @@
+namespace ViSuSerializing
+{
+    /// <summary>
+    /// Stored as one byte; members take implicit values from zero, so reordering changes serialized
+    /// data.
+    /// </summary>
+    public enum CameraActivationStatus : byte
+    {
+        On,
+        Off,
+        Flickering,
+    };
+}

@@ -1,0 +1,13 @@
+namespace ViSuSerializing
+{
+    /// <summary>
+    /// One byte; values follow declaration order from zero, so new modes belong at the end.
+    /// </summary>
+    public enum SoundActivationStatus : byte
+    {
+        OneShot, // Einmaliges abspielen eines Geräusches
+        Loop, // Endlosschleifen des Geräusches
+        Play, // Anfangen des Abspielen des Geräusches, falls nicht schon am Abspielen
+        Stop, // Stoppen des Abspielens wenn das Geräusch am Loopen ist.
+    };
+}

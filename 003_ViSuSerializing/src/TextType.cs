@@ -1,0 +1,12 @@
+namespace ViSuSerializing
+{
+    /// <summary>
+    /// One byte; small is zero, large is two, so reordering breaks existing data.
+    /// </summary>
+    public enum TextType : byte
+    {
+        small,
+        medium,
+        large,
+    };
+}

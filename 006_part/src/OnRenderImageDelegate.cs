@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class OnRenderImageDelegate : MonoBehaviour
+{
+	public static OnRenderImageDelegate instance;
+
+	void Awake()
+	{
+	}
+
+	public delegate void RenderImageDelegate(RenderTexture src, RenderTexture dest, Camera c);
+	public event RenderImageDelegate RenderImageEvent;
+
+	/// <summary>
+	/// When nothing is subscribed, dest is never written by this method.
+	/// </summary>
+	public void OnRenderImage(RenderTexture src, RenderTexture dest)
+	{
+		if (RenderImageEvent != null)
+		{
+			// Listeners receive the camera so one handler can serve several cameras.
+			RenderImageEvent( src, dest, GetComponent<Camera>());
+		}
+	}
+}

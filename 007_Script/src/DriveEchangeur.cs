@@ -1,0 +1,45 @@
+using UnityEngine;
+
+/// <summary>
+/// Moves the exchanger along local X at 0.2 units per second for 10 seconds, then back again.
+/// </summary>
+public class DriveEchangeur : MonoBehaviour
+{
+    float timer;
+
+    public bool toggleMovement;
+    
+    public static bool controlTruckStop;
+
+    // Use this for initialization
+    void Start ()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update ()
+    {
+        this.timer += Time.deltaTime;
+
+        if (toggleMovement)
+        {
+            if (this.timer < 10)
+            {
+                this.gameObject.transform.Translate(new Vector3(-0.2f, 0, 0) * Time.deltaTime);
+            }
+            else
+                if (this.timer > 10)
+            {
+                this.gameObject.transform.Translate(new Vector3(0.2f, 0, 0) * Time.deltaTime);
+            }
+
+        }
+        else
+        {
+            // The timer wraps at 20 only while movement is off, so while it is on the timer grows
+            // past 20 and only the return leg runs.
+            this.timer = this.timer % 20;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class HitPointerDistanceBehavior : MonoBehaviour
+{
+    // Update is called once per frame
+    void Update()
+    {
+        float distance = (Camera.main.transform.position - transform.position).magnitude;
+
+        // 1 = distance minimale
+        if (distance < 1f)
+            distance = 1;
+
+        Vector3 scale = new Vector3(distance, distance, distance);
+        transform.localScale = scale;
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using Script._3DModelDisplay;
+using Script.Util;
+using UnityEngine;
+
+/// <summary>
+/// Point cloud line in top view: thickness, altitude range and a counted point list.
+/// </summary>
+public class RvPointCloudLineTopViewItem : RvPointCloudBaseItem
+{
+    public static readonly int classId = 3407;
+    private float m_thickness;
+    private float m_altitudeMinRange;
+    private float m_altitudeMaxRange;
+    List<Vector3> m_vertices = new List<Vector3>( );
+
+    public override string type()
+    {
+        return "PointCloudLineTopViewItem ";
+    }
+    public RvPointCloudLineTopViewItem()
+    {
+        m_isDisplayable = false;
+    }
+
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId , string format , bool bSkip , Script.AnalyzingTools.Model3dLoaderAnalyzer loaderAnalyzer = null)
+    {
+        // The shared header precedes these fields in the stream.
+        base.readBinarySpecificData( dis, versionId , format , bSkip );
+
+        try
+        {
+            if (!bSkip)
+            {
+                m_thickness = dis.ReadSingle();
+                m_altitudeMinRange = dis.ReadSingle();
+                m_altitudeMaxRange = dis.ReadSingle();
+                // Cleared so that reading again does not keep the points of an earlier read.
+                m_vertices.Clear();
+                int nbPCloud = dis.ReadInt32();
+                for (int i = 0; i < nbPCloud; i++)
+                {
+                    Vector3 coord = RvIoBinaryRV3D.readCoordinatesBinary(dis, versionId).ToUnity();
+                    m_vertices.Add(coord);
+                }
+                setFullyCreated(true);
+            }
+            else
+            {
+                dis.ReadSingle();
+                dis.ReadSingle();
+                dis.ReadSingle();
+                // Skipping walks every coordinate, since only the count gives the record length.
+                int nbPCloud = dis.ReadInt32();
+                for (int i = 0; i < nbPCloud; i++)
+                {
+                    RvIoBinaryRV3D.skipCoordinatesBinary(dis, versionId);
+                }
+            }
+
+
+        }
+        catch (Exception ex)
+        {
+            Debug.LogError(ex);
+            Debug.LogError("Error readBinarySpecificData for the primitive, name: " + Name + " , Type: " + type());
+        }
+    }
+
+    public void compileWithThisPrimitive()
+    {
+    }
+}

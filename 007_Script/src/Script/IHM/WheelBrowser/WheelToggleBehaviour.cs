@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace Script.IHM.WheelBrowser
+{
+    public class WheelToggleBehaviour : ToggleGroup
+    {
+    }
+}
