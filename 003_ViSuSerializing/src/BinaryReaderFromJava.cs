@@ -358,7 +358,7 @@ namespace ViSuSerializing
         }
 
         /// <summary>
-        /// Reads four channels one byte each, in r, g, b, a order.
+        /// Reads four channels as floats, 4 bytes each, in r, g, b, a order, as the writer writes them.
         /// </summary>
         public int ReadOrWrite(ref Color data, bool bskip)
         {

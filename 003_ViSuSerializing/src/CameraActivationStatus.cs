@@ -9,5 +9,8 @@ namespace ViSuSerializing
         On,
         Off,
         Flickering,
+        // Names used by the API side, same values.
+        Active = On,
+        Inactive = Off,
     };
 }

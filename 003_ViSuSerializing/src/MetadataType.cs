@@ -11,5 +11,10 @@ namespace ViSuSerializing
         Float ,
         String , 
         Vector3 ,
+        // Names used by the API side, same values.
+        BoolMetadata = Bool,
+        FloatMetadata = Float,
+        StringMetadata = String,
+        Vector3Metadata = Vector3,
     }
 }

@@ -9,5 +9,9 @@ namespace ViSuSerializing
         Loop, // Endlosschleifen des Geräusches
         Play, // Anfangen des Abspielen des Geräusches, falls nicht schon am Abspielen
         Stop, // Stoppen des Abspielens wenn das Geräusch am Loopen ist.
+        // Names used by the API side, same values.
+        PlayOnce = OneShot,
+        PlayContinue = Loop,
+        PlayDefault = Play,
     };
 }

@@ -8,5 +8,9 @@ namespace ViSuSerializing
         small,
         medium,
         large,
+        // Names used by the API side, same values.
+        SMALL = small,
+        MEDIUM = medium,
+        BIG = large,
     };
 }
