@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.AddComponentMenuAttribute (the Unity engine is not here): an editor annotation, kept only.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class AddComponentMenuAttribute : Attribute
+    {
+        public readonly string menuName;
+        public AddComponentMenuAttribute(string menuName) { this.menuName = menuName; }
+    }
+}

@@ -1,0 +1,351 @@
+// The engine's player loop, standing in for what Unity itself does (the Unity engine is not here):
+// it keeps the live objects, sends the script messages, steps coroutines, Invokes and `await`
+// continuations, and carries out Destroy at the end of the frame. The host (host/) and the tests
+// drive it frame by frame with RunFrame.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        private static readonly List<GameObject> s_gameObjects = new List<GameObject>();
+        private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+        private static readonly List<(Object target, float time)> s_destroyQueue = new List<(Object, float)>();
+        private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
+        private static readonly List<InvokeCall> s_invokes = new List<InvokeCall>();
+        private static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
+        private static UnitySynchronizationContext s_context;
+        private static float s_fixedAccumulator;
+
+        internal static readonly List<Object> OtherObjects = new List<Object>();
+        internal static IReadOnlyList<GameObject> GameObjects => s_gameObjects;
+
+        public static bool QuitRequested { get; private set; }
+
+        private sealed class InvokeCall { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
+
+        /// <summary>Installs the frame loop's SynchronizationContext on the calling (main) thread.</summary>
+        public static void Init()
+        {
+            if (s_context == null || System.Threading.SynchronizationContext.Current != s_context)
+            {
+                s_context = new UnitySynchronizationContext();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
+            }
+        }
+
+        /// <summary>Forgets every object, coroutine and timer and sets the clock back to zero.</summary>
+        public static void Reset()
+        {
+            s_gameObjects.Clear(); s_behaviours.Clear(); s_destroyQueue.Clear(); s_coroutines.Clear(); s_invokes.Clear();
+            OtherObjects.Clear();
+            QuitRequested = false;
+            s_fixedAccumulator = 0;
+            Time.Reset();
+            s_context = null;
+            Init();
+        }
+
+        /// <summary>One frame: Start, FixedUpdate, Update, coroutines and continuations, LateUpdate,
+        /// end of frame, destroys.</summary>
+        public static void RunFrame(float deltaTime = 1f / 60f)
+        {
+            Init();
+            Time.Advance(deltaTime);
+            StartPending();
+            s_fixedAccumulator += Time.deltaTime;
+            while (s_fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
+            {
+                s_fixedAccumulator -= Time.fixedDeltaTime;
+                SendToAll("FixedUpdate");
+                StepCoroutines(Coroutine.Wait.FixedUpdate);
+            }
+            SendToAll("Update");
+            s_context.ExecuteTasks();
+            RunInvokes();
+            StepCoroutines(Coroutine.Wait.NextFrame);
+            SendToAll("LateUpdate");
+            StepCoroutines(Coroutine.Wait.EndOfFrame);
+            RunDestroys();
+        }
+
+        public static void RunFrames(int count, float deltaTime = 1f / 60f)
+        {
+            for (int i = 0; i < count && !QuitRequested; i++) RunFrame(deltaTime);
+        }
+
+        /// <summary>Calls the static [RuntimeInitializeOnLoadMethod] methods of the assembly: those
+        /// marked to run before the scene loads, or the others.</summary>
+        public static void RunInitializeOnLoadMethods(Assembly assembly, bool beforeSceneLoad)
+        {
+            var methods = assembly.GetTypes()
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Select(m => (method: m, attribute: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+                .Where(m => m.attribute != null && (m.attribute.loadType != RuntimeInitializeLoadType.AfterSceneLoad) == beforeSceneLoad);
+            foreach (var (method, _) in methods.ToList())
+            {
+                try { method.Invoke(null, null); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
+
+        internal static void RequestQuit()
+        {
+            if (QuitRequested) return;
+            QuitRequested = true;
+            SendToAll("OnApplicationQuit", onlyActive: false);
+            Application.RaiseQuitting();
+        }
+
+        // ---- registry -------------------------------------------------------------------------
+
+        internal static void Register(GameObject go) => s_gameObjects.Add(go);
+        internal static int RootIndex(Transform t) => s_gameObjects.Where(g => g.transform.parent == null).ToList().IndexOf(t.gameObject);
+
+        internal static void Added(Component component)
+        {
+            if (!(component is MonoBehaviour behaviour)) return;
+            s_behaviours.Add(behaviour);
+            if (behaviour.gameObject.activeInHierarchy) Activate(behaviour);
+        }
+
+        private static void Activate(MonoBehaviour behaviour)
+        {
+            if (!behaviour.m_awoken)
+            {
+                behaviour.m_awoken = true;
+                Send(behaviour, "Awake");
+            }
+            if (behaviour.m_enabled && !behaviour.m_onEnableSent && !behaviour.m_destroyed && behaviour.gameObject.activeInHierarchy)
+            {
+                behaviour.m_onEnableSent = true;
+                Send(behaviour, "OnEnable");
+            }
+        }
+
+        private static void Deactivate(MonoBehaviour behaviour, bool stopCoroutines)
+        {
+            if (stopCoroutines) StopCoroutine(behaviour, null, null);
+            if (!behaviour.m_onEnableSent) return;
+            behaviour.m_onEnableSent = false;
+            Send(behaviour, "OnDisable");
+        }
+
+        internal static void ActiveChanged(GameObject go, bool wasActive)
+        {
+            bool isActive = go.activeInHierarchy;
+            if (isActive == wasActive) return;
+            foreach (var behaviour in Hierarchy(go).SelectMany(g => g.m_components).OfType<MonoBehaviour>().ToList())
+            {
+                if (isActive && behaviour.gameObject.activeInHierarchy) Activate(behaviour);
+                else if (!isActive) Deactivate(behaviour, true);
+            }
+        }
+
+        internal static void EnabledChanged(Behaviour b)
+        {
+            if (!(b is MonoBehaviour behaviour) || !b.gameObject.activeInHierarchy || !behaviour.m_awoken) return;
+            if (b.m_enabled) Activate(behaviour);
+            else Deactivate(behaviour, false);
+        }
+
+        private static IEnumerable<GameObject> Hierarchy(GameObject go)
+        {
+            yield return go;
+            foreach (var child in go.transform.m_children.ToList())
+                foreach (var g in Hierarchy(child.gameObject)) yield return g;
+        }
+
+        // ---- destroy --------------------------------------------------------------------------
+
+        internal static void ScheduleDestroy(Object obj, float delay) => s_destroyQueue.Add((obj, delay > 0 ? Time.time + delay : -1f));
+
+        private static void RunDestroys()
+        {
+            var due = s_destroyQueue.Where(d => d.time <= Time.time).ToList();
+            s_destroyQueue.RemoveAll(d => d.time <= Time.time);
+            foreach (var (target, _) in due)
+                if (target) target.DestroyNow();
+        }
+
+        internal static void DestroyGameObject(GameObject go)
+        {
+            if (go.m_destroyed) return;
+            var all = Hierarchy(go).ToList();
+            foreach (var behaviour in all.SelectMany(g => g.m_components).OfType<MonoBehaviour>()) Deactivate(behaviour, true);
+            foreach (var g in all)
+            {
+                foreach (var c in g.m_components)
+                {
+                    if (c is MonoBehaviour b && b.m_awoken) Send(b, "OnDestroy");
+                    Forget(c);
+                }
+                g.m_destroyed = true;
+                s_gameObjects.Remove(g);
+            }
+            go.transform.SetParentRaw(null);
+        }
+
+        internal static void DestroyComponent(Component c)
+        {
+            if (c is Transform)
+            {
+                Debug.LogError("Can't destroy Transform component of '" + c.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+                return;
+            }
+            if (c.m_destroyed) return;
+            if (c is MonoBehaviour b)
+            {
+                Deactivate(b, true);
+                if (b.m_awoken) Send(b, "OnDestroy");
+            }
+            Forget(c);
+            c.gameObject.m_components.Remove(c);
+        }
+
+        private static void Forget(Component c)
+        {
+            c.m_destroyed = true;
+            if (c is MonoBehaviour b)
+            {
+                s_behaviours.Remove(b);
+                s_invokes.RemoveAll(i => i.Owner == b);
+                s_coroutines.RemoveAll(co => co.Owner == b);
+            }
+        }
+
+        // ---- messages -------------------------------------------------------------------------
+
+        internal static MethodInfo FindMethod(Type type, string name)
+        {
+            if (s_methods.TryGetValue((type, name), out var found)) return found;
+            MethodInfo method = null;
+            for (var t = type; t != null && method == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                          .Where(m => m.Name == name).OrderBy(m => m.GetParameters().Length).FirstOrDefault();
+            return s_methods[(type, name)] = method;
+        }
+
+        /// <summary>Calls the script's message method if it has one; an exception is logged, as the engine does.</summary>
+        private static void Send(MonoBehaviour behaviour, string message)
+        {
+            var method = FindMethod(behaviour.GetType(), message);
+            if (method == null || method.GetParameters().Length > 0) return;
+            try
+            {
+                var result = method.Invoke(behaviour, null);
+                if (result is IEnumerator routine && message == "Start") StartCoroutine(behaviour, routine);
+            }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+        }
+
+        private static void StartPending()
+        {
+            List<MonoBehaviour> pending;
+            while ((pending = s_behaviours.Where(b => !b.m_started && b.isActiveAndEnabled).ToList()).Count > 0)
+                foreach (var behaviour in pending)
+                {
+                    behaviour.m_started = true;
+                    if (behaviour.isActiveAndEnabled) Send(behaviour, "Start");
+                }
+        }
+
+        private static void SendToAll(string message, bool onlyActive = true)
+        {
+            foreach (var behaviour in s_behaviours.ToList())
+                if (!behaviour.m_destroyed && (!onlyActive || (behaviour.m_started && behaviour.isActiveAndEnabled)))
+                    Send(behaviour, message);
+        }
+
+        // ---- Invoke ---------------------------------------------------------------------------
+
+        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
+            => s_invokes.Add(new InvokeCall { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
+        internal static void CancelInvoke(MonoBehaviour owner, string method) => s_invokes.RemoveAll(i => i.Owner == owner && (method == null || i.Method == method));
+        internal static bool IsInvoking(MonoBehaviour owner, string method) => s_invokes.Any(i => i.Owner == owner && i.Method == method);
+
+        private static void RunInvokes()
+        {
+            foreach (var call in s_invokes.Where(i => i.Time <= Time.time).ToList())
+            {
+                if (call.Repeat > 0) call.Time += call.Repeat;
+                else s_invokes.Remove(call);
+                if (call.Owner) Send(call.Owner, call.Method);
+            }
+        }
+
+        // ---- coroutines -----------------------------------------------------------------------
+
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                return null;
+            }
+            var coroutine = new Coroutine(owner, routine);
+            s_coroutines.Add(coroutine);
+            Step(coroutine);
+            return coroutine;
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine)
+        {
+            foreach (var co in s_coroutines.Where(c => c.Owner == owner && (coroutine == null || c == coroutine) && (routine == null || c.Routine == routine)).ToList())
+            {
+                co.Done = true;
+                s_coroutines.Remove(co);
+            }
+        }
+
+        private static void StepCoroutines(Coroutine.Wait phase)
+        {
+            foreach (var co in s_coroutines.ToList())
+            {
+                if (co.Done || co.LastStepFrame == Time.frameCount && phase == Coroutine.Wait.NextFrame) continue;
+                bool ready = co.WaitKind switch
+                {
+                    Coroutine.Wait.Seconds => phase == Coroutine.Wait.NextFrame && Time.time >= co.ResumeAt,
+                    Coroutine.Wait.Realtime => phase == Coroutine.Wait.NextFrame && Time.realtimeSinceStartup >= co.ResumeAt,
+                    Coroutine.Wait.Coroutine => phase == Coroutine.Wait.NextFrame && co.WaitFor.Done,
+                    _ => co.WaitKind == phase,
+                };
+                if (ready) Step(co);
+            }
+        }
+
+        /// <summary>Runs the coroutine to its next yield and reads what it waits for.</summary>
+        private static void Step(Coroutine co)
+        {
+            co.LastStepFrame = Time.frameCount;
+            while (!co.Done)
+            {
+                var top = co.Stack.Peek();
+                bool moved;
+                try { moved = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); moved = false; co.Stack.Clear(); }
+                if (!moved)
+                {
+                    if (co.Stack.Count > 0) co.Stack.Pop();
+                    if (co.Stack.Count == 0) { co.Done = true; s_coroutines.Remove(co); }
+                    continue;
+                }
+                switch (top.Current)
+                {
+                    case IEnumerator nested: co.Stack.Push(nested); continue;
+                    case Coroutine other: co.WaitKind = Coroutine.Wait.Coroutine; co.WaitFor = other; return;
+                    case WaitForSeconds seconds: co.WaitKind = Coroutine.Wait.Seconds; co.ResumeAt = Time.time + seconds.m_Seconds; return;
+                    case WaitForSecondsRealtime real: co.WaitKind = Coroutine.Wait.Realtime; co.ResumeAt = Time.realtimeSinceStartup + real.waitTime; return;
+                    case WaitForEndOfFrame _: co.WaitKind = Coroutine.Wait.EndOfFrame; return;
+                    case WaitForFixedUpdate _: co.WaitKind = Coroutine.Wait.FixedUpdate; return;
+                    default: co.WaitKind = Coroutine.Wait.NextFrame; return;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.Events.UnityEventBase (the Unity engine is not here): a list of
+// listeners called in the order they were added; a listener added or removed while the event is
+// raised takes effect from the next call.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        private readonly List<Delegate> m_listeners = new List<Delegate>();
+
+        protected void Add(Delegate listener) { if (listener != null) m_listeners.Add(listener); }
+        protected void Remove(Delegate listener) { int i = m_listeners.LastIndexOf(listener); if (i >= 0) m_listeners.RemoveAt(i); }
+        protected Delegate[] Listeners => m_listeners.ToArray();
+
+        public void RemoveAllListeners() => m_listeners.Clear();
+        public int GetPersistentEventCount() => 0;
+    }
+}

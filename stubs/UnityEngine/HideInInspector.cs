@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.HideInInspector (the Unity engine is not here): an annotation, kept only.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute { }
+}
