@@ -1,18 +1,15 @@
 // Stand-in for UnityEngine.Debug (the Unity engine is not here): log lines go to the console
-// (warnings and errors marked) and to Application.logMessageReceived; drawing is a no-op.
+// (warnings and errors marked); drawing is a no-op.
 using System;
 
 namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-
-        private static void Write(LogType type, object message, Exception exception = null)
+        private static void Write(LogType type, object message)
         {
             string text = message?.ToString() ?? "Null";
             Console.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
-            Application.RaiseLog(text, exception?.StackTrace ?? "", type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
@@ -24,8 +21,7 @@ namespace UnityEngine
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception);
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message);
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }

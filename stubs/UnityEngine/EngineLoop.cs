@@ -98,7 +98,6 @@ namespace UnityEngine
             if (QuitRequested) return;
             QuitRequested = true;
             SendToAll("OnApplicationQuit", onlyActive: false);
-            Application.RaiseQuitting();
         }
 
         // ---- registry -------------------------------------------------------------------------
@@ -266,7 +265,6 @@ namespace UnityEngine
         internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
             => s_invokes.Add(new InvokeCall { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour owner, string method) => s_invokes.RemoveAll(i => i.Owner == owner && (method == null || i.Method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => s_invokes.Any(i => i.Owner == owner && i.Method == method);
 
         private static void RunInvokes()
         {

@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         private LOD[] m_lods = new LOD[0];
         public bool enabled { get; set; } = true;
-        public int lodCount => m_lods.Length;
-        public LOD[] GetLODs() => (LOD[])m_lods.Clone();
         public void SetLODs(LOD[] lods) => m_lods = lods == null ? new LOD[0] : (LOD[])lods.Clone();
         public void RecalculateBounds() { }
     }

@@ -17,10 +17,6 @@ namespace UnityEngine
         internal bool m_destroyed;
 
         public virtual string name { get => m_name; set => m_name = value; }
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => m_instanceId;
-
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_destroyed;
 
         public static implicit operator bool(Object o) => !IsNull(o);
@@ -52,14 +48,11 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type, bool includeInactive = false) => FindObjectsOfType(type, includeInactive).FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
 
         /// <summary>Components on (active, unless asked) objects and live non-component objects of the type.</summary>
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
+        private static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var result = new List<Object>();
             if (type == typeof(GameObject))

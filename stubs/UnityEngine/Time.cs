@@ -10,10 +10,7 @@ namespace UnityEngine
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float timeSinceLevelLoad => time;
         public static float fixedTime => time;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
@@ -25,14 +22,13 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = frameTime;
-            unscaledTime += frameTime;
             deltaTime = frameTime * timeScale;
             time += deltaTime;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            time = deltaTime = unscaledDeltaTime = 0f;
             frameCount = 0;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;

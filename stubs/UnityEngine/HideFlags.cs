@@ -1,6 +1,0 @@
-// Stand-in for UnityEngine.HideFlags (the Unity engine is not here): editor visibility flags, kept only.
-namespace UnityEngine
-{
-    [System.Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-}
