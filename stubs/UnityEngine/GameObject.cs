@@ -14,19 +14,18 @@ namespace UnityEngine
         private Transform m_transform;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var type in components) AddComponent(type);
-        }
-
-        internal GameObject(string name, bool register)
+        public GameObject(string name)
         {
             this.name = name;
             m_transform = new Transform();
             m_transform.m_gameObject = this;
             m_components.Add(m_transform);
             EngineLoop.Register(this);
+        }
+
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (var type in components) AddComponent(type);
         }
 
         public Transform transform => m_transform;
@@ -46,7 +45,7 @@ namespace UnityEngine
             EngineLoop.ActiveChanged(this, before);
         }
 
-        /// <summary>Clones are built inactive-free of messages; their messages run once the hierarchy is whole.</summary>
+        /// <summary>Clones are built without messages; they run once the whole hierarchy is there.</summary>
         internal void ActivateAfterClone() => EngineLoop.ActiveChanged(this, false);
 
         internal Component CreateComponent(Type type)

@@ -109,7 +109,7 @@ namespace UnityEngine
 
         private static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name, false);
+            var go = new GameObject(source.name);
             go.m_activeSelf = source.m_activeSelf;
             go.tag = source.tag;
             go.layer = source.layer;
