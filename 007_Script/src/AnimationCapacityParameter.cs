@@ -1,7 +1,7 @@
 #region
 
 using System;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 #endregion
 

@@ -1,6 +1,6 @@
 using Script.My4D;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 public class Initialiser : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using System;
 using Script.My4D;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 /// <summary>
 /// Timed object linked, by the id read from the file, to a parent hook element elsewhere in the

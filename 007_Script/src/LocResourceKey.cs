@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using JetBrains.Annotations;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 public struct LocResourceKey
 {

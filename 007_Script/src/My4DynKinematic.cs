@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 /// <summary>
 /// One kinematic chain: a list of elements played one after another, whose composed transform is

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 /// <summary>
 /// One timed motion step of a kinematic: a translation along a path and a rotation about one axis,

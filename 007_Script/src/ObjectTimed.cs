@@ -85,7 +85,7 @@ public class ObjectTimed
 		return currentGameTime >= relativeStartDate && currentGameTime <= relativeStartDate + duration;
 	}
 
-	public void readBinaryVR(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId)
+	public void readBinaryVR(ViSuSerializing.BinaryReaderFromJava dis, string versionId)
 	{
 		if (dis == null)
 		{

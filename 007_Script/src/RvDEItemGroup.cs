@@ -10,7 +10,7 @@ using Script.Interfaces;
 using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Logger = UnityEngine.Logger;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,7 @@ using Script._3DModelDisplay;
 using UnityEngine;
 using Script.AnalyzingTools;
 using Script.Util;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 
 public class RvDEItemHelper

@@ -8,7 +8,7 @@ using Script.Common;
 using Script.Creation;
 using Script.Segmentation;
 using Script.Util;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using UnityEngine;
 using Script.Formation.Data;
 using Script.Formation.Data.Aleas;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Script.AnalyzingTools;
 
 /*
@@ -49,7 +49,7 @@ public class RvPrimIndexedMesh : RvPrimitive
     /// and the face groups. Returns null if any read fails, so a caller gets either the whole mesh
     /// or nothing.
     /// </summary>
-    public static RvPrimIndexedMesh createPrimitiveFromFileBinary(GalmeNoSerializing.BinaryReaderFromJava dis, String keyForError, Model3dLoaderAnalyzer loaderAnalyzer = null)
+    public static RvPrimIndexedMesh createPrimitiveFromFileBinary(ViSuSerializing.BinaryReaderFromJava dis, String keyForError, Model3dLoaderAnalyzer loaderAnalyzer = null)
     {
         RvPrimIndexedMesh ret = new RvPrimIndexedMesh();
         ret.tabVerticesLocalInitial = null; //tools to optimize memory
@@ -421,7 +421,7 @@ public class RvPrimIndexedMesh : RvPrimitive
     /// so the next record starts at the right place. Any change to the read layout must be mirrored
     /// here.
     /// </summary>
-    public static void skipPrimitiveFromFileBinary(GalmeNoSerializing.BinaryReaderFromJava dis, String keyForError)
+    public static void skipPrimitiveFromFileBinary(ViSuSerializing.BinaryReaderFromJava dis, String keyForError)
     {
         try
         {

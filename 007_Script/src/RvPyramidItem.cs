@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Script._3DModelDisplay;
 using Script.AnalyzingTools;
 
@@ -33,7 +33,7 @@ public class RvPyramidItem : RvDENotImplementedItem
     /// The byte layout is a transform matrix, seven floats, and then the "with sections" flag. The
     /// skip branch must read the same widths in the same order.
     /// </summary>
-    public override void readBinarySpecificData(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
     {
         String v = (versionId != null) ? versionId : "V1.0";
         v = v.Trim().ToLower();

@@ -1,6 +1,6 @@
 using Script.Interface;
 using Script.Manager;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using System;
 using System.Collections.Generic;
 using System.IO;

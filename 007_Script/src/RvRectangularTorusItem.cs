@@ -27,7 +27,7 @@ public class RvRectangularTorusItem : RvDENotImplementedItem
     /// The byte layout is a transform matrix, four floats (inner radius, outer radius, angle,
     /// height), and then the sections flag. The skip branch reads the same widths.
     /// </summary>
-    public override void readBinarySpecificData(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
     {
         try
         {

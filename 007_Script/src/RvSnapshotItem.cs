@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Script._3DModelDisplay;
 using Script.AnalyzingTools;
 using Script.POI;
@@ -93,7 +93,7 @@ public class RvSnapshotItem : RvDEItem
     }
 
 
-    public override void readBinarySpecificData(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer model3dLoaderAnalyzer = null) {
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer model3dLoaderAnalyzer = null) {
         if (model3dLoaderAnalyzer != null)
         {
             model3dLoaderAnalyzer.StartCounting(Analyzable.RvSnapshotItemTime);

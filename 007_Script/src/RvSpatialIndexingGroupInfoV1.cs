@@ -1,5 +1,5 @@
 using Script.Manager;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Script.Interface;
 using Script.MenuUI.Toggle;
 using Script.UI.GlobalInformation;

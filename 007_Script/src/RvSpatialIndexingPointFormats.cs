@@ -132,7 +132,7 @@ public class RvSpatialIndexingPointFormats  {
             // empty;
         }
 
-        public override bool readRecord(GalmeNoSerializing.BinaryReaderFromJava inputStream, IRvMutableSpatialIndexingRecord rec) {
+        public override bool readRecord(ViSuSerializing.BinaryReaderFromJava inputStream, IRvMutableSpatialIndexingRecord rec) {
             Byte[] recordInBytes  = new Byte[LEGACY_RECORD_SIZE];
             // The return value of Read is ignored, so a short read near the end of the stream
             // leaves trailing zero bytes in the buffer.
@@ -201,7 +201,7 @@ public class RvSpatialIndexingPointFormats  {
         /// <param name="buff">the input stream to read from (record-aligned)</param>
         /// <param name="rec">the record to set</param>
         /// <returns>always true</returns>
-        public override bool readRecord(GalmeNoSerializing.BinaryReaderFromJava buff, IRvMutableSpatialIndexingRecord rec)
+        public override bool readRecord(ViSuSerializing.BinaryReaderFromJava buff, IRvMutableSpatialIndexingRecord rec)
         {
             RvSpatialIndexingRecordV1.readRecord(buff, rec, this);
             return true;
@@ -215,7 +215,7 @@ public class RvSpatialIndexingPointFormats  {
             return m_node;
         }
 
-        public Func<IRvMutableSpatialIndexingRecord, bool> CompileReader(GalmeNoSerializing.BinaryReaderFromJava buff, VSOctreeNode node) {
+        public Func<IRvMutableSpatialIndexingRecord, bool> CompileReader(ViSuSerializing.BinaryReaderFromJava buff, VSOctreeNode node) {
             // Each attribute's reader is built once up front, so the returned delegate only
             // invokes them in meta order for every record.
             Func<IRvMutableSpatialIndexingRecord, bool>[] attributes = getMeta().getAttributes().Select(attr => attr.Compiled(buff, node)).ToArray();

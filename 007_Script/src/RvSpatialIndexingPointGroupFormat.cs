@@ -22,9 +22,9 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
     /// Reads the header block list from the start of the file; the boolean reports whether the
     /// header was accepted.
     /// </summary>
-    public abstract bool ReadFileHeader(GalmeNoSerializing.BinaryReaderFromJava buff, RvOctreeVisitor loadInfo);
+    public abstract bool ReadFileHeader(ViSuSerializing.BinaryReaderFromJava buff, RvOctreeVisitor loadInfo);
 
-    public abstract void ReadData(GalmeNoSerializing.BinaryReaderFromJava inStream, 
+    public abstract void ReadData(ViSuSerializing.BinaryReaderFromJava inStream, 
         RvOctreeVisitor rvOctreeLoadInfo);
 
     public abstract long GetMaxFileSize();
@@ -221,7 +221,7 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 		/// </summary>
 		/// <param name="din"> the input stream</param>
 		/// <returns> (int) size read, -1 if exception</returns>
-		public static int readSize(GalmeNoSerializing.BinaryReaderFromJava din) {
+		public static int readSize(ViSuSerializing.BinaryReaderFromJava din) {
 			try {
 				// The reader wraps a Java-style stream, so this reads a big-endian 4-byte value.
 				return din.ReadInt32();
@@ -235,7 +235,7 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 		/// </summary>
 		/// <param name="din"></param>
 		/// <returns></returns>
-		public static String readStringType(GalmeNoSerializing.BinaryReaderFromJava din) {
+		public static String readStringType(ViSuSerializing.BinaryReaderFromJava din) {
 			try {
 				return RvRangedPointRecordAttribute.readString(din);
 			} catch (IOException) {
@@ -249,7 +249,7 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 		/// <param name="din"></param>
 		/// <param name="byteSize"></param>
 		/// <returns>the value read, -1 if exception</returns>
-		public static long readIntType(GalmeNoSerializing.BinaryReaderFromJava din, int byteSize) {
+		public static long readIntType(ViSuSerializing.BinaryReaderFromJava din, int byteSize) {
 			try {
 				return RvRangedPointRecordAttribute.readIntType(din, byteSize);
 			} catch (IOException) {
@@ -257,7 +257,7 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 			}
 		}
 
-		public static double readFloatType(GalmeNoSerializing.BinaryReaderFromJava din, int byteSize) {
+		public static double readFloatType(ViSuSerializing.BinaryReaderFromJava din, int byteSize) {
 			try {
 				// On an I/O error this returns -1, which cannot be told apart from a real stored
 				// value of -1.
@@ -280,7 +280,7 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 		/// Reads a block type from stream (reads short, converts to BlockType via find).
 		/// </summary>
 		/// <exception cref="System.IO.IOException">System.IO.IOException</exception>
-		public static BlockType ReadType(GalmeNoSerializing.BinaryReaderFromJava dis) {
+		public static BlockType ReadType(ViSuSerializing.BinaryReaderFromJava dis) {
 			// An unknown id read from the file becomes UNDEFINED and is logged instead of
 			// throwing.
 			return find(dis.ReadInt16());

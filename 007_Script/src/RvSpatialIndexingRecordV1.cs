@@ -1,5 +1,5 @@
 using System;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRecord
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using GalmeNoSerializing;
+using ViSuSerializing;
 /*
  * CYCLE : Common -> RVFile -> Item-> 3DModelDisplay -> IndexedGeometry -> RvObject3D -> RvGeometricModel -> RvTagElement -> *
  */
@@ -46,7 +46,7 @@ public class RvTagElement
     /// The record layout is two strings (only the second is kept), a count, that many float pairs,
     /// and then an int that is read and discarded. The skip branch consumes the same bytes.
     /// </summary>
-    public void readBinary(GalmeNoSerializing.BinaryReaderFromJava dis, String versionId, String format, bool bSkip)
+    public void readBinary(ViSuSerializing.BinaryReaderFromJava dis, String versionId, String format, bool bSkip)
     {
         try
         {

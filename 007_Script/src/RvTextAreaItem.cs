@@ -20,7 +20,7 @@ public class RvTextAreaItem : RvDENotImplementedItem
         m_isDisplayable = false;
     }
 
-    public override void readBinarySpecificData(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
     {
         try
         {

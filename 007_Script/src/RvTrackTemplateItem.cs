@@ -18,7 +18,7 @@ public class RvTrackTemplateItem : RvDENotImplementedItem
     /// Reads nothing, so this record must carry no specific data, or the stream will be left
     /// misaligned for the next record.
     /// </summary>
-    public override void readBinarySpecificData(GalmeNoSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
+    public override void readBinarySpecificData(ViSuSerializing.BinaryReaderFromJava dis, string versionId, string format, bool bSkip, Model3dLoaderAnalyzer loaderAnalyzer = null)
     {
      
     }

@@ -7,7 +7,7 @@ using Script.Pov.IO;
 using System.Threading;
 using VS.Util;
 using JetBrains.Annotations;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Assets.Script.Util;
 using Script.Util;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using System.Linq;
 using System.IO;
 using Unity.Mathematics;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Debug = UnityEngine.Debug;
 
 public class VSOctreeNode : VSGenericOctreeNode

@@ -12,7 +12,7 @@ namespace Script.General
         public static readonly string[] LaunchFileVersions = new string[] { "1.0.0" };
 
         ///<see cref="LaunchFile.Serializable"/> <seealso cref="LaunchFileVersions"/>
-        public static GalmeNoVersion LatestLaunchFile => GalmeNoVersion.ReadVersion(LaunchFileVersions[LaunchFileVersions.Length - 1]);
+        public static ViSuVersion LatestLaunchFile => ViSuVersion.ReadVersion(LaunchFileVersions[LaunchFileVersions.Length - 1]);
 
         //
         // Project settings
@@ -20,7 +20,7 @@ namespace Script.General
         public static readonly string[] ProjectSettingsVersions = new string[] { "1.0.0" };
 
         ///<see cref="VsProjectSettings.Serializable"/> <seealso cref="ProjectSettingsVersions"/>
-        public static GalmeNoVersion LatestProjectSettings => GalmeNoVersion.ReadVersion(ProjectSettingsVersions[ProjectSettingsVersions.Length - 1]);
+        public static ViSuVersion LatestProjectSettings => ViSuVersion.ReadVersion(ProjectSettingsVersions[ProjectSettingsVersions.Length - 1]);
 
         //
         // VrLearning
@@ -41,12 +41,12 @@ namespace Script.General
         /// <summary>
         /// The list of all the possible file versions.
         /// </summary>
-        public static readonly GalmeNoVersion[] VrLearningVersions = new GalmeNoVersion[] { new GalmeNoVersion(VR_LEARNING_VERSION_V1_0_0), new GalmeNoVersion(VR_LEARNING_VERSION_V1_1_0), new GalmeNoVersion(VR_LEARNING_VERSION_V2_0_0), new GalmeNoVersion(VR_LEARNING_VERSION_V2_0_1), new GalmeNoVersion(VR_LEARNING_VERSION_V2_1_0) };
+        public static readonly ViSuVersion[] VrLearningVersions = new ViSuVersion[] { new ViSuVersion(VR_LEARNING_VERSION_V1_0_0), new ViSuVersion(VR_LEARNING_VERSION_V1_1_0), new ViSuVersion(VR_LEARNING_VERSION_V2_0_0), new ViSuVersion(VR_LEARNING_VERSION_V2_0_1), new ViSuVersion(VR_LEARNING_VERSION_V2_1_0) };
 
         /// <summary>
         /// Gets the latest supported version of the .vrl format.
         /// </summary>
-        public static GalmeNoVersion LatestVrLearning => VrLearningVersions[VrLearningVersions.Length - 1];
+        public static ViSuVersion LatestVrLearning => VrLearningVersions[VrLearningVersions.Length - 1];
 
         /// <summary>
         /// Gets the latest supported version of the .vrl format in the from of a string.

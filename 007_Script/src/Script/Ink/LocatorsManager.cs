@@ -4,7 +4,7 @@ using System.IO;
 using Script.Util;
 using Unity.SharpZipLib.Zip.Compression.Streams;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 namespace Script.Ink
 {

@@ -5,7 +5,7 @@ using Script.General.Managers;
 using Script.Interaction.UI;
 using Script.Util;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Valve.VR.InteractionSystem;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

@@ -30,7 +30,7 @@ namespace Script.Learning.Data
 
         public PossibleStates m_initialState;
 
-        private GalmeNoVersion m_vrLearningVersion;
+        private ViSuVersion m_vrLearningVersion;
 
         private LearningInitializationMessage m_initializationMessage;
 
@@ -59,7 +59,7 @@ namespace Script.Learning.Data
 
         public LearningPack ParentLearningPack { get; private set; }
 
-        public GalmeNoVersion Version => m_vrLearningVersion;
+        public ViSuVersion Version => m_vrLearningVersion;
 
         #region DownloadOnDesktop
 
@@ -388,7 +388,7 @@ namespace Script.Learning.Data
                 try
                 {
                     // The first object to deserialize is the VrLearning version.
-                    m_vrLearningVersion = (GalmeNoVersion)formatterD.Deserialize(fileStream);
+                    m_vrLearningVersion = (ViSuVersion)formatterD.Deserialize(fileStream);
                     Debug.LogFormat("[VrLearning] VrLearning Version of the Step {0} is : {1}", Name,
                         m_vrLearningVersion);
                 }

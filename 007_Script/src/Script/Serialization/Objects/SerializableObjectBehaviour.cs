@@ -961,7 +961,7 @@ namespace Script.Serialization.Objects
         // ReSharper disable InconsistentNaming
         private void TryConversion(SerializableCustomField receivedField, List<SerializableCustomField> listToSearch, object value)
         {
-            GalmeNoVersion currentVersion = LearningStep != null ? LearningStep.Version : FileVersionning.LatestVrLearning;
+            ViSuVersion currentVersion = LearningStep != null ? LearningStep.Version : FileVersionning.LatestVrLearning;
             if (currentVersion == null) return;
 
             List<(SerializableCustomField, List<SerializablePropertyVersioningAttribute>)> fieldToFix = 
@@ -1020,7 +1020,7 @@ namespace Script.Serialization.Objects
         }
 
         private List<SerializablePropertyVersioningAttribute> CheckForNameAndVersion(SerializableCustomField receivedField,
-            List<Attribute> attributes, GalmeNoVersion version)
+            List<Attribute> attributes, ViSuVersion version)
         {
             List<SerializablePropertyVersioningAttribute> attributeList =
                 new List<SerializablePropertyVersioningAttribute>();
@@ -1029,8 +1029,8 @@ namespace Script.Serialization.Objects
                 if (attribute is not SerializablePropertyVersioningAttribute propertation) continue;
                 if (receivedField.Field.Name.Equals(propertation.OldName))
                 {
-                    GalmeNoVersion since = GalmeNoVersion.ReadVersion(propertation.Since);
-                    GalmeNoVersion to = GalmeNoVersion.ReadVersion(propertation.Until);
+                    ViSuVersion since = ViSuVersion.ReadVersion(propertation.Since);
+                    ViSuVersion to = ViSuVersion.ReadVersion(propertation.Until);
                     if (version.CompareTo(since) >= 0 && version.CompareTo(to) <= 0)
                     {
                         attributeList.Add(propertation);

@@ -14,7 +14,7 @@ namespace Script.Tools.Annotation
 	/// <summary>
 	/// Hides every handle except the one being dragged and restores them all on release.
 	/// </summary>
-	public class AnnotationGizmoController : ViSuGizmoController
+	public class AnnotationGizmoController : GalmeNoGizmoController
 	{
 		#region Fields
 		[SerializeField] private ObjectController m_objectController = null;

@@ -30,7 +30,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using VS;
 using VS.Util;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using WebSocketSharp;
 using Debug = UnityEngine.Debug;
 

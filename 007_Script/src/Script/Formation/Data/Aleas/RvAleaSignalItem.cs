@@ -2,7 +2,7 @@ using System;
 using Script._3DModelDisplay;
 using Script.AnalyzingTools;
 using Script.Interfaces;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using WebSocketSharp;
 
 namespace Script.Formation.Data.Aleas

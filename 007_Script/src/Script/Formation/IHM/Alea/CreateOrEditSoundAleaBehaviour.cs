@@ -7,7 +7,7 @@ using Script.GalmeNoAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 namespace Script.Formation.IHM.Alea
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using static RvSpatialIndexingPointGroupFormat.RvBlockType;
 using Object = UnityEngine.Object;
 

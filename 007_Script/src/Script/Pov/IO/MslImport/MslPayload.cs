@@ -1,6 +1,6 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
  
 using static RvSpatialIndexingPointGroupFormat.RvBlockType;
 

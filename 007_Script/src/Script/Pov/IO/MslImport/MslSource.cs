@@ -5,7 +5,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Sirenix.Utilities;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 namespace Script.Pov.IO.MslImport
 {

@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using Object = UnityEngine.Object;
 
 using static RvSpatialIndexingPointGroupFormat.RvBlockType;

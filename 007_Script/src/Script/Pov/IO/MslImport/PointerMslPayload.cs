@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using static RvSpatialIndexingPointGroupFormat.RvBlockType;
 
 namespace Script.Pov.IO.MslImport

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using JetBrains.Annotations;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 
 namespace Script.Pov.IO.MslImport
 {

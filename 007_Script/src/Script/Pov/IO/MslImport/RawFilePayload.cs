@@ -1,7 +1,7 @@
 using System.IO;
 using JetBrains.Annotations;
 using UnityEngine;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using WebSocketSharp;
 using Debug = UnityEngine.Debug;
 

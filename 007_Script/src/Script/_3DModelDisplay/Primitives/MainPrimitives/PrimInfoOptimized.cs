@@ -8,7 +8,7 @@ using Script.AnalyzingTools;
 using Script.Interaction.UI;
 using Script.MeshProcessing;
 using Script.Util;
-using GalmeNoSerializing;
+using ViSuSerializing;
 using UnityEngine;
 using UnityEngine.Rendering;
 
