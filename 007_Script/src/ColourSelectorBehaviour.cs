@@ -1,5 +1,5 @@
 using Script.IHM.IHMAvatars;
-using Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI;
+using static Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

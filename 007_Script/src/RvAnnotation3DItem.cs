@@ -6,7 +6,7 @@ using Script.General;
 using Script.General.Managers;
 using Script.IHM;
 using Script.Interaction.UI;
-using Script.Serialization.StandardSerialization;
+using static Script.Serialization.StandardSerialization;
 using Script.Tools.Annotation;
 using Script.Tools.Import;
 using Script.UISystem;

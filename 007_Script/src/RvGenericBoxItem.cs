@@ -3,7 +3,7 @@ using Script._3DModelDisplay;
 using Script._3DModelDisplay.Primitives.MainPrimitives;
 using Script.AnalyzingTools;
 using Script.Interaction.UI;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using ViSuSerializing;
 using UnityEngine;
 

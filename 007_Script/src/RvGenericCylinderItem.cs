@@ -7,7 +7,7 @@ using Script._3DModelDisplay;
 using Script._3DModelDisplay.Primitives.MainPrimitives;
 using Script.AnalyzingTools;
 using Script.Interaction.UI;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 
 /// <summary>
 /// Cylinder item with diameter and height along its local y axis, optionally carrying fit analysis

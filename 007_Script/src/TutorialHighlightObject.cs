@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
-using VS.Interaction.VSHand;
+using static VS.Interaction.VSHand;
 using WebSocketSharp;
 using Random = Unity.Mathematics.Random;
 using Vuplex.WebView;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Nova.TMP;
 using Script;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.Interaction.UI;

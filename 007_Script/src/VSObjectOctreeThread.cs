@@ -7,7 +7,7 @@ using UnityEngine.Profiling;
 using Script._3DModelDisplay.VsImportItem.VsVolume;
 using Script.General.Duplicator;
 using Script.General.Managers;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using ViMmfWrapper;
 using Script.Util.File;
 using Script.DataBase;

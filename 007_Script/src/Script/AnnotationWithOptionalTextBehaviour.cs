@@ -14,7 +14,7 @@ using Script.Licensing.Cryptlex;
 using Script.Network.Photon;
 using Script.Serialization;
 using Script.Serialization.Objects;
-using Script.Serialization.StandardSerialization;
+using static Script.Serialization.StandardSerialization;
 using Script.Util;
 using TMPro;
 using UnityEngine;

@@ -5,7 +5,7 @@ using System.Linq;
 using ReadyPlayerMe;
 using RootMotion.FinalIK;
 using Script.Avatars;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.IHM.Desktop.Toolbar;
 using Script.IHM.Plan;

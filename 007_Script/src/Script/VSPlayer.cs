@@ -13,7 +13,7 @@ using Script.Licensing.Cryptlex;
 using Script.Licensing.Cryptlex.LicenseMetrics;
 using Script.Network.Photon;
 using Script.Network.RefactoNetwork;
-using Script.Serialization.StandardSerialization;
+using static Script.Serialization.StandardSerialization;
 using Script.UserMovement;
 using Script.Util;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.Creation.Drawing;
 
 namespace Script.Creation

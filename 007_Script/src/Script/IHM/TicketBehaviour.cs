@@ -17,7 +17,7 @@ using NORRINO.Scripts;
 using Script.General;
 using Script.Learning;
 using Script.Serialization.Objects;
-using Script.Serialization.StandardSerialization;
+using static Script.Serialization.StandardSerialization;
 using Script.VSTKInterface;
 using TMPro;
 using UnityEngine;

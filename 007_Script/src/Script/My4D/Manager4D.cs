@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Script.General.Managers;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using Script.My4D.Refacto;
 using Script.Tools.Manager;
 using Script.Util;

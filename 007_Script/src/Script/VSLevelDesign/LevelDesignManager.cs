@@ -9,7 +9,7 @@ using Script._3DModelDisplay.RepresentationFactory.persistency;
 using Script.AnalyzingTools;
 using Script.General.Managers;
 using Script.General.Objects;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using Script.General.Project.SaveLoad;
 using Script.General.Stories;
 using Script.Interaction.UI;

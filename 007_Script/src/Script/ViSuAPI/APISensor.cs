@@ -1,4 +1,4 @@
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Serialization.Objects;

@@ -1,5 +1,5 @@
 using System;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Interfaces;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Script.General.AppState;
+using Script.General;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Interfaces;

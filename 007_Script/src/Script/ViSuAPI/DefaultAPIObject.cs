@@ -2,7 +2,7 @@ using System;
 using Script.General.Managers;
 using UnityEngine;
 using Script.ViSuAPI;
-using Script.General.AppState;
+using Script.General;
 using Script.Interfaces;
 
 namespace Script.ViSuAPI

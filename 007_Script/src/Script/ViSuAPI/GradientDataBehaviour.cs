@@ -1,4 +1,4 @@
-using Script.General.AppState;
+using Script.General;
 using Script.General.Managers;
 using Script.Interfaces;
 using TMPro;

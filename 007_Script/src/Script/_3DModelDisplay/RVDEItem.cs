@@ -6,7 +6,7 @@ using System.Threading;
 using Script._3DModelDisplay.Common;
 using Script.AnalyzingTools;
 using Script.General.Managers;
-using Script.General.Project.ProjectReader;
+using Script.General.Project;
 using Script.Interaction.UI;
 using Script.IHM.Premises;
 using Script.Util;

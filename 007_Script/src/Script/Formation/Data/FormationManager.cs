@@ -10,7 +10,7 @@ using Script.AnalyzingTools;
 using Script.Formation.IHM;
 using Script.General;
 using Script.General.Managers;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using Script.Interfaces.Adapters;
 using Script.Network.Photon;
 using UnityEngine;

@@ -9,7 +9,7 @@ using Script._netWorkSync.messageSO;
 using Script.Formation.Data.Aleas;
 using Script.Formation.IHM;
 using Script.Game_Sequences.Data.AssetData;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.Controller;
 using Script.Interaction.Controller.Messages;

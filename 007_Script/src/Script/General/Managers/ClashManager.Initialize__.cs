@@ -1,7 +1,7 @@
 using System.IO;
 using UnityEngine;
 using Sirenix.Utilities;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 namespace Script.General.Managers
 {
     public class ClashManager : VSGenericManager

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Script.CONFIGURATION.ConfigurationMenu;
+using static Script.CONFIGURATION.ConfigurationMenu;
 using Script.General.Config;
 using Script.UserMovement;
 using Sirenix.Utilities;

@@ -10,7 +10,7 @@ using Script._3DModelDisplay.VsImportItem;
 using Script.AnalyzingTools;
 using Script.Creation;
 using Script.Formation.Data;
-using Script.General.Project.ProjectReader;
+using static Script.General.Project.ProjectReader;
 using Script.Network.Photon;
 using Script.Pov;
 using Script.Pov.IO;

@@ -10,7 +10,7 @@ namespace Script.IHM.SharedFolders
     using Script.Formation.IHM;
     using Script.General.Managers;
     using Script.General.Project;
-    using Script.General.Project.ProjectReader;
+    using static Script.General.Project.ProjectReader;
     using Script.Interfaces.Adapters;
     using Script.Library3d;
     using Script.Segmentation;

@@ -6,7 +6,7 @@ using Nova;
 using Script._3DModelDisplay;
 using Script.AbstractClasses;
 using Script.ConstVariablesAndDefines;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Helper;
 using Script.Helper.MaterialsManagement;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Malette;
 using Script.Serialization.Objects;

@@ -11,7 +11,7 @@ using Photon.Pun;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.General;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.IHM;
 using Script.IHM.CustomSliders;

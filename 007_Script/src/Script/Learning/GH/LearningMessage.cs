@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Diagnostics;
 using Sirenix.Utilities;
 using Script.Serialization.Objects;
-using Script.Serialization.StandardSerialization;
+using static Script.Serialization.StandardSerialization;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Photon.Pun;
-using Script.Interaction.UI.Tooltip3D;
+using static Script.Interaction.UI.Tooltip3D;
 using Script._3DModelDisplay.VsImportItem;
 using UnityEngine;
 

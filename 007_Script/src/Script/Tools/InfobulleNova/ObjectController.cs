@@ -10,7 +10,7 @@ using Script.Interaction;
 using Script.Interaction.SelectionSystem;
 using Script.Interaction.Tools;
 using Script.Interaction.UI;
-using Script.Interaction.UI.Tooltip3D;
+using static Script.Interaction.UI.Tooltip3D;
 using Script.Tools.Measurement;
 using System;
 using Valve.VR;

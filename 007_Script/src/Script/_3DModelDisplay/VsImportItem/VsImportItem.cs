@@ -13,7 +13,7 @@ using Script.AnalyzingTools;
 using Script.ApplyOffset;
 using Script.Formation.Data;
 using Script.General;
-using Script.General.AppState;
+using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.PhysicsScripts;
 using Script.Interaction.UI;
