@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace VS.Util
+{
+    /// <summary>
+    /// Helpers on the scene hierarchy: destroying objects, clearing children, finding a child at
+    /// any depth, and changing layers over a hierarchy.
+    /// </summary>
+    public static class GameObjectUtil
+    {
+        /// <summary> Destroys each object given that still exists (at the end of the frame). </summary>
+        public static void Destroy(params Object[] objects)
+        {
+            foreach (Object obj in objects)
+            {
+                if (obj)
+                    Object.Destroy(obj);
+            }
+        }
+
+        /// <summary> Destroys every child of the parent, at once when immediate is set, else at the
+        /// end of the frame. </summary>
+        public static void ClearChildren(Transform parent, bool immediate = false)
+        {
+            if (!parent)
+                return;
+            foreach (Transform child in parent.Cast<Transform>().ToList())
+            {
+                if (immediate)
+                    Object.DestroyImmediate(child.gameObject);
+                else
+                    Object.Destroy(child.gameObject);
+            }
+        }
+
+        public static void ClearChildren(GameObject parent, bool immediate = false)
+        {
+            if (parent)
+                ClearChildren(parent.transform, immediate);
+        }
+
+        /// <summary> Finds a descendant by name, breadth first, so the shallowest match wins; null when none. </summary>
+        public static Transform FindDeepChild(Transform parent, string name)
+        {
+            var queue = new Queue<Transform>();
+            queue.Enqueue(parent);
+            while (queue.Count > 0)
+            {
+                Transform current = queue.Dequeue();
+                foreach (Transform child in current)
+                {
+                    if (child.name == name)
+                        return child;
+                    queue.Enqueue(child);
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary> The descendants of root down to the given depth (1 = direct children), ordered
+        /// by level, root first when includeRoot is set. </summary>
+        public static List<Transform> GetChildrenOrderedByLevel(Transform root, int depth, bool includeRoot)
+        {
+            var result = new List<Transform>();
+            if (!root)
+                return result;
+            if (includeRoot)
+                result.Add(root);
+            var level = new List<Transform> { root };
+            for (int i = 0; i < depth && level.Count > 0; i++)
+            {
+                level = level.SelectMany(t => t.Cast<Transform>()).ToList();
+                result.AddRange(level);
+            }
+
+            return result;
+        }
+
+        /// <summary> Puts the object, and its whole hierarchy when recursive, on the layer. </summary>
+        public static void ChangeLayerTo(GameObject gameObject, int layer, bool recursive = true)
+        {
+            ChangeLayerToWithException(gameObject, layer, recursive ? null : new Transform[0], recursive);
+        }
+
+        /// <summary> Puts the object and its hierarchy on the layer, leaving the exceptions and their
+        /// own hierarchies as they are. </summary>
+        public static void ChangeLayerToWithException(GameObject gameObject, int layer, IEnumerable<Transform> exceptions, bool recursive = true)
+        {
+            if (!gameObject || (exceptions != null && exceptions.Contains(gameObject.transform)))
+                return;
+            gameObject.layer = layer;
+            if (!recursive)
+                return;
+            foreach (Transform child in gameObject.transform)
+                ChangeLayerToWithException(child.gameObject, layer, exceptions, true);
+        }
+    }
+}
