@@ -44,12 +44,12 @@ namespace Script.Interaction.UI
 {
     public class SegmentationTooltip3D : ToolTipModel3D, IItemVignettable
     {
-        [SerializeField] private Nova.UIBlock2D m_body;
+        [SerializeField] private global::Nova.UIBlock2D m_body;
         [SerializeField] private InterfaceController m_interfaceController;
         [SerializeField] private GameObject m_objectControllerPrefab;
-        [SerializeField] private Nova.UIBlock2D m_advancedOptions;
-        [SerializeField] private Nova.UIBlock2D m_advancedTransform;
-        [SerializeField] private Nova.UIBlock2D m_moreInformations;
+        [SerializeField] private global::Nova.UIBlock2D m_advancedOptions;
+        [SerializeField] private global::Nova.UIBlock2D m_advancedTransform;
+        [SerializeField] private global::Nova.UIBlock2D m_moreInformations;
         [SerializeField] private GameObject m_keyboardGo;
         [SerializeField] private AdvancedOptionsController m_advancedOptionsController;
         [SerializeField] private AdvancedTransformController m_advancedTransformController;

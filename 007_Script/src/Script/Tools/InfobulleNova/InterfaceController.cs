@@ -125,7 +125,7 @@ namespace Script.Tools.InfobulleNova
         public Button TransparencyButton => m_transparencyButton;
 
         ChangeImageButton m_changeImageDisplayOrHiddenButton;
-        private Nova.UIBlock2D m_freeManipulationButton;
+        private global::Nova.UIBlock2D m_freeManipulationButton;
         private ColorToApply m_colorToApply;
         private Renderer m_rendererObjectToColor;
         

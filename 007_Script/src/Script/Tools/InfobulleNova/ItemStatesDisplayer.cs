@@ -40,7 +40,7 @@ namespace Script.Tools.InfobulleNova
         [SerializeField]
         private GameObject m_fillStateGo;
         [SerializeField]
-        private Nova.UIBlock2D m_newStateMsgBackground;
+        private global::Nova.UIBlock2D m_newStateMsgBackground;
         [SerializeField]
         private GameObject m_warningSameNameGo;
         [SerializeField]
