@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Axis-aligned bounding box grown point by point (add) or box by box (Merge). A new box is
+/// empty, hence not valid, until a first point is added.
+/// </summary>
+public class RvBox
+{
+    private const float MinThickness = 0.001f;
+    private Vector3 m_min = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+    private Vector3 m_max = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+
+    public RvBox() { }
+
+    public RvBox(Vector3 min, Vector3 max)
+    {
+        add(min);
+        add(max);
+    }
+
+    public void add(Vector3 point)
+    {
+        m_min = Vector3.Min(m_min, point);
+        m_max = Vector3.Max(m_max, point);
+    }
+
+    public void add(double x, double y, double z)
+    {
+        add(new Vector3((float)x, (float)y, (float)z));
+    }
+
+    public void add(IEnumerable<Vector3> points)
+    {
+        foreach (Vector3 point in points) add(point);
+    }
+
+    public void Merge(RvBox other)
+    {
+        if (other == null || !other.isValid()) return;
+        add(other.m_min);
+        add(other.m_max);
+    }
+
+    public bool isValid()
+    {
+        return m_min.x <= m_max.x && m_min.y <= m_max.y && m_min.z <= m_max.z;
+    }
+
+    public Vector3 min() => m_min;
+    public Vector3 max() => m_max;
+    public void setMin(Vector3 min) => m_min = min;
+    public void setMax(Vector3 max) => m_max = max;
+
+    public Vector3 center() => (m_min + m_max) * 0.5f;
+
+    /// <summary>Half the box's size along each axis.</summary>
+    public Vector3 getExtant() => (m_max - m_min) * 0.5f;
+
+    public double LengthX() => (double)m_max.x - m_min.x;
+
+    /// <summary>The largest side of the box (an octree node's side).</summary>
+    public double size()
+    {
+        Vector3 lengths = m_max - m_min;
+        return Math.Max(lengths.x, Math.Max(lengths.y, lengths.z));
+    }
+
+    /// <summary>Corner i (0 to 7): bit 0 picks max x, bit 1 max y, bit 2 max z.</summary>
+    public Vector3 corner(int i)
+    {
+        return new Vector3((i & 1) == 0 ? m_min.x : m_max.x,
+                           (i & 2) == 0 ? m_min.y : m_max.y,
+                           (i & 4) == 0 ? m_min.z : m_max.z);
+    }
+
+    public Vector3[] getCorners()
+    {
+        Vector3[] corners = new Vector3[8];
+        for (int i = 0; i < 8; i++) corners[i] = corner(i);
+        return corners;
+    }
+
+    public bool Contains(Vector3 point)
+    {
+        return point.x >= m_min.x && point.y >= m_min.y && point.z >= m_min.z
+               && point.x <= m_max.x && point.y <= m_max.y && point.z <= m_max.z;
+    }
+
+    /// <summary>True when the other box lies wholly inside this one.</summary>
+    public bool Contains(RvBox other)
+    {
+        return other != null && other.isValid() && Contains(other.m_min) && Contains(other.m_max);
+    }
+
+    /// <summary>
+    /// The box as engine Bounds. With fixBounds, a flat side gets a small thickness so that
+    /// intersection and culling tests still see the box.
+    /// </summary>
+    public Bounds ToBounds(bool fixBounds = true)
+    {
+        Vector3 size = m_max - m_min;
+        if (fixBounds)
+            size = Vector3.Max(size, new Vector3(MinThickness, MinThickness, MinThickness));
+        return new Bounds(center(), size);
+    }
+}
