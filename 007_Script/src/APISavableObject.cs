@@ -1,6 +1,7 @@
 using static Script.General.AppState;
 using UnityEngine;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using Script.Interfaces;
 
 /// <summary>

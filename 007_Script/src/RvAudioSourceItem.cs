@@ -4,6 +4,7 @@ using Script.General;
 using Script.General.Managers;
 using Script.Util;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using Script.Vignettes;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using Script.General.Managers;
 using Script.Interfaces;
 using Script.Util;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using Script.Vignettes;
 using UnityEngine;
 using ViSuSerializing;

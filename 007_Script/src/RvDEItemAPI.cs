@@ -4,6 +4,7 @@ using Script._3DModelDisplay.VsImportItem;
 using Script.Formation.Data;
 using Script.Interfaces;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -13,6 +13,7 @@ using UnityEngine;
 using Script.Formation.Data;
 using Script.Formation.Data.Aleas;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 
 /// <summary>
 /// Maps the class id at the head of a legacy binary item record to a factory for the matching item

@@ -9,6 +9,7 @@ using UnityEngine;
 using ViSuSerializing;
 using Vector3 = UnityEngine.Vector3;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 
 /// <summary>
 /// Scene item for a trigger zone. The shape is saved first because it selects which prefab is

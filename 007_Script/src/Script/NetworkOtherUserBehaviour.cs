@@ -6,6 +6,7 @@ using Script.Interfaces;
 using Script.Network.Photon;
 using Script.Util;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using UnityEngine;
 using VS.Util;
 

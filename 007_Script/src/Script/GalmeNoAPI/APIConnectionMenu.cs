@@ -13,6 +13,7 @@ using Sirenix.Utilities;
 using TMPro;
 using UnityEngine.Networking;
 using VSCommon.Scripts;
+using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI
 {

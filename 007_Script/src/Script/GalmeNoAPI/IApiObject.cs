@@ -1,6 +1,7 @@
 using static Script.General.AppState;
 using Script.Interfaces;
 using UnityEngine;
+using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI
 {

@@ -12,6 +12,7 @@ using System.IO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI
 {

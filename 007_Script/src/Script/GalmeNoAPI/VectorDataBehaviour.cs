@@ -3,6 +3,7 @@ using Script.General.Managers;
 using Script.Interfaces;
 using TMPro;
 using UnityEngine;
+using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI
 {

@@ -15,6 +15,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using Valve.VR.InteractionSystem;
 using ViSuSerializing;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

@@ -6,6 +6,7 @@ using Script.General.Managers;
 using Script.General.Managers.SnackBar;
 using Script.IHM;
 using ViSuSerializing;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

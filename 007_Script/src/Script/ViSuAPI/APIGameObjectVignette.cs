@@ -7,6 +7,7 @@ using Script.AbstractClasses;
 using ViSuSerializing;
 using Script.Formation.Data;
 using Script.Interfaces;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

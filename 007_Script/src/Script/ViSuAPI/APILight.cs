@@ -9,6 +9,7 @@ using Script.PointCloudDisplay;
 using Script.Tools.InfobulleNova;
 using Script.UI.DataDisplay;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using UnityEngine;
 using Valve.VR.InteractionSystem;
 using ViSuSerializing;

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

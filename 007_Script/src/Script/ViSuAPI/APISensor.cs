@@ -3,6 +3,7 @@ using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Serialization.Objects;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -5,6 +5,7 @@ using Script.Interaction.SelectionSystem;
 using Script.Interfaces;
 using Script.Serialization.Objects;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using ViSuSerializing;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Script.General.Managers;
 using Sirenix.Utilities;
 using UnityEngine;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

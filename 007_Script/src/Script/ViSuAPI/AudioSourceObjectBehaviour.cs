@@ -13,6 +13,7 @@ using Unity.Mathematics;
 using UnityEngine.Networking;
 using ViSuSerializing;
 using Debug = UnityEngine.Debug;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

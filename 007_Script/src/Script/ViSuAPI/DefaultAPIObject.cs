@@ -2,6 +2,7 @@ using System;
 using Script.General.Managers;
 using UnityEngine;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using Script.General;
 using Script.Interfaces;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Script.General.Managers;
 using UnityEngine;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

@@ -5,6 +5,7 @@ using Script.Util;
 using Valve.VR.InteractionSystem;
 using UnityEngine;
 using ViSuSerializing;
+using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI
 {

@@ -17,6 +17,7 @@ using Script.General.Project;
 using Script.General.Userdata.ActiveScene;
 using Script.Menu;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -16,6 +16,7 @@ using Script.Formation.Data.Aleas;
 using Script.General.Managers;
 using Script.Serialization.Objects;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

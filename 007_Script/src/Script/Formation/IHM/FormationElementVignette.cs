@@ -14,6 +14,7 @@ using Script.UI;
 using Script.Utility;
 using Script.Vignettes;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

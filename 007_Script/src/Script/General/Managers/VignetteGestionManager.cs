@@ -19,6 +19,7 @@ using Script.Library3d;
 using Script.Network.Photon;
 using Script.Segmentation;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using Script.Tools.Annotation;
 using Script.Tools.Import;
 using Script.Util;

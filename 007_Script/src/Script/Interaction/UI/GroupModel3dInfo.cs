@@ -4,6 +4,7 @@ using Script._3DModelDisplay.VsImportItem;
 using Script.General;
 using Script.Interfaces;
 using Script.ViSuAPI;
+using Script.GalmeNoAPI;
 using Sirenix.Utilities;
 using UnityEngine;
 using static Script._3DModelDisplay.Model3DInfo;

@@ -16,7 +16,7 @@ namespace Script.Serialization.Objects {
     /// </summary>
     public static readonly double             MAW_TIME_FOR_NETWORK_INIT = 120d;
     private                IEnumerator        m_networkInitializationCoroutine;
-    private                ViSuAPI.IApiObject m_apiObject;
+    private                GalmeNoAPI.IApiObject m_apiObject;
 
     public bool IsPhotonViewMine() {
       return PhotonView && PhotonView.IsMine;
@@ -26,7 +26,7 @@ namespace Script.Serialization.Objects {
       base.Awake();
 
       if (m_apiObject == null)
-        m_apiObject = GetComponent<ViSuAPI.IApiObject>();
+        m_apiObject = GetComponent<GalmeNoAPI.IApiObject>();
 
       // Registered in Awake so the helper knows the object before Start begins asking for an id.
       GlobalManager.Instance.PhotonNetworkManager.PhotonNetworkHelper.AddToFormationObjectsSerializableList(this);

@@ -3,6 +3,7 @@ using Photon.Realtime;
 using Script.General.Managers;
 using Script.Network.Photon;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,6 +3,7 @@ using Script._3DModelDisplay;
 using Script.AnalyzingTools;
 using Script.Interfaces;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using ViSuSerializing;
 
 namespace Script.Formation.Data.Aleas

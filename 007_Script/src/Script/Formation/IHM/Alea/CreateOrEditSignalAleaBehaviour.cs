@@ -4,6 +4,7 @@ using Script.Formation.Data;
 using Script.Formation.Data.Aleas;
 using Script.General.Managers;
 using Script.GalmeNoAPI;
+using Script.ViSuAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
