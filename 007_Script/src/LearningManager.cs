@@ -3,6 +3,14 @@ using System;
 [Serializable]
 public class LearningManager : VSGenericManager
 {
+    /// <summary> What the user may do with a learning. </summary>
+    public enum LearningAccessMode
+    {
+        None,
+        ReadOnly,
+        ReadAndWrite
+    }
+
     public override void Initialize()
     {
         Initialized = true;
