@@ -60,6 +60,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type)) return type.IsInstanceOfType(m_transform) ? m_transform : ReplaceTransform(type);
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
@@ -71,6 +72,21 @@ namespace UnityEngine
             var component = CreateComponent(type);
             EngineLoop.Added(component);
             return component;
+        }
+
+        /// <summary>A RectTransform takes the plain Transform's place, keeping its parent, children and local values.</summary>
+        private Transform ReplaceTransform(Type type)
+        {
+            var old = m_transform;
+            var t = (Transform)Activator.CreateInstance(type, true);
+            t.m_gameObject = this;
+            t.localPosition = old.localPosition; t.localRotation = old.localRotation; t.localScale = old.localScale;
+            t.m_parent = old.m_parent;
+            if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = t;
+            foreach (var child in old.m_children) { child.m_parent = t; t.m_children.Add(child); }
+            m_components[m_components.IndexOf(old)] = t;
+            m_transform = t;
+            return t;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));

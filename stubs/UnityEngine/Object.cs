@@ -110,6 +110,7 @@ namespace UnityEngine
         private static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
             var go = new GameObject(source.name);
+            if (source.transform is RectTransform rect) ((RectTransform)go.AddComponent(typeof(RectTransform))).CopyLayoutFrom(rect);
             go.m_activeSelf = source.m_activeSelf;
             go.tag = source.tag;
             go.layer = source.layer;

@@ -5,7 +5,6 @@ using Script.IHM;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Script.GalmeNoAPI;
 
 namespace Script.ViSuAPI

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.UI.RawImage (the Unity UI package is not here): a texture on a canvas;
+// it keeps its texture and draws nothing.
+namespace UnityEngine.UI
+{
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.FontStyle (the Unity engine is not here).
+namespace UnityEngine
+{
+    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+}
