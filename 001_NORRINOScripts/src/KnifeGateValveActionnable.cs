@@ -1,6 +1,5 @@
 using System;
 using NORRINO.Scripts;
-using Script.VRInteraction.InteractiveSystem;
 using UnityEngine;
 
 namespace NORRINO.Scripts

@@ -1,4 +1,3 @@
-using Script.InputManager_1_Simplified_1;
 using UnityEngine;
 using UnityEngine.UI;
 using VS.Interaction;

@@ -1,4 +1,3 @@
-using GalmeNo.Util;
 using UnityEngine;
 
 public class AxisBehaviour : MonoBehaviour

@@ -1,9 +1,7 @@
-using Script.InputManager_1_Simplified_1;
 using Valve.VR.InteractionSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using VS.Interaction;
-using VS.Lib;
 /// <summary>
 /// The belt gameobject that allows us to select and move around all the 3D models in the scene 
 /// </summary>

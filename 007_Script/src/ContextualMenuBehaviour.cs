@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Script;
 using Script.Interaction.SelectionSystem.Raycast;
-using Script.UI.Annotations_Measures.Measures;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,6 +1,3 @@
-using Script.Interface.Builder;
-using UI.Desktop;
-using UI.Desktop.Chat;
 using UnityEngine;
 using UnityEngine.UI;
 

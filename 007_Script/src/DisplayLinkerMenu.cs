@@ -1,6 +1,4 @@
 using Script.IHM;
-using Script.IHM.NeoDisplayLInker;
-using Script.Manipulation;
 using Script.General.Managers;
 using TMPro;
 using Unity.Mathematics;

@@ -1,5 +1,4 @@
 using Script.Interaction.SelectionSystem.Raycast;
-using Script.Interaction.Utils;
 using UnityEngine;
 
 /// <summary>

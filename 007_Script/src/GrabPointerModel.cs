@@ -1,4 +1,3 @@
-using Script.VSPointMeasures;
 using UnityEngine;
 using VS.Interaction;
 

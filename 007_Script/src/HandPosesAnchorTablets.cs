@@ -1,4 +1,3 @@
-using PriorityQueue;
 using System;
 using Sirenix.Utilities;
 using UnityEngine;

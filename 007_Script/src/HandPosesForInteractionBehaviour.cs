@@ -1,4 +1,3 @@
-using PriorityQueue;
 using System.Collections;
 using UnityEngine;
 using Valve.VR.InteractionSystem;

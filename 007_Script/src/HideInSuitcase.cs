@@ -1,7 +1,6 @@
 using Photon.Pun;
 using Script;
 using Script.General.Managers;
-using Script.InputManager_1_Simplified_1;
 using Script.Network.Photon;
 using UnityEngine;
 using UnityEngine.Serialization;

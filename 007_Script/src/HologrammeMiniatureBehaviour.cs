@@ -1,7 +1,5 @@
 using ReadyPlayerMe.Core;
-using Script.Evaluation;
 using Script.General.Managers;
-using Script.QCM_QCU.Ui.SignUpUi;
 using UnityEngine;
 
 public class HologrammeMiniatureBehaviour : MonoBehaviour

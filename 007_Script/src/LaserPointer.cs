@@ -7,7 +7,6 @@ using Script.Interaction.SelectionSystem.Raycast;
 using Script.Interaction.UI;
 using Script.IHM.Desktop.Toolbar;
 using Script.Network.Photon;
-using Script.RemoteCoworking;
 using Script.Tools.InfobulleNova;
 using Script.Util;
 using UnityEngine;

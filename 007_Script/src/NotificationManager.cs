@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
 using Script;
 using Script.General.Managers;
-using Script.Menu;
 using Script.Network.Photon;
 using Script.Network.Voice;
 using TMPro;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using VS.Interaction;
-using Script.UI;
 using System;
 using Script.Serialization.Objects;
 using static Script.Serialization.Objects.SerializableObjectBehaviour;

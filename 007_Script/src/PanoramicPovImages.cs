@@ -4,7 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using JetBrains.Annotations;
-using RvUtil;
+using static RvUtil;
 using Script.General.Managers;
 using Script.POI;
 using Script.Pov.IO;

@@ -9,7 +9,6 @@ using Script.Interaction.UI;
 using static Script.Serialization.StandardSerialization;
 using Script.Tools.Annotation;
 using Script.Tools.Import;
-using Script.UISystem;
 using Script.Util;
 using Script.Util.File;
 using System;

@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
-using RoadDataset;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AnalyzingTools;
-using Script.Common;
 using Script.Creation;
 using Script.Segmentation;
 using Script.Util;

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Paroxe.PdfRenderer;
 using UnityEngine.Experimental.Rendering;
 using System;
-using Script.Renderer;
 using Script.Util;
 using Script.Serialization;
 

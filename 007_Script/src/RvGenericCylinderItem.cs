@@ -2,7 +2,6 @@ using System;
 using VS.Util.Geom;
 using ViSuSerializing;
 using UnityEngine;
-using QuickOutline.Scripts;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.Primitives.MainPrimitives;
 using Script.AnalyzingTools;

@@ -3,11 +3,9 @@ using Script._3DModelDisplay;
 using VS.Util.Geom;
 using System.Collections.Generic;
 using System.IO;
-using Script.Rendering.RenderingUtils;
 using Script._3DModelDisplay.Primitives.MainPrimitives;
 using Script.AnalyzingTools;
 using Script.Interaction.UI;
-using Script.Annotation;
 using static Script.General.Project.ProjectReader;
 using ViSuSerializing;
 using UnityEngine;
@@ -16,7 +14,6 @@ using Color = UnityEngine.Color;
 using Debug = UnityEngine.Debug;
 using Mesh = UnityEngine.Mesh;
 using Random = UnityEngine.Random;
-using Script.Scene;
 using Script.General;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using Script.Interface;
-using Script.Manager;
 using ViSuSerializing;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,4 @@
-using Script.Manager;
 using ViSuSerializing;
-using Script.Interface;
-using Script.MenuUI.Toggle;
-using Script.UI.GlobalInformation;
-using Script.UI.Menu;
-using Script.UserControl;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +6,6 @@ using UnityEngine;
 using static Script.MenuUI.Toggle.OcxToggle;
 using static Script.UserControl.ArrowController;
 using Script.General.Managers;
-using Script.Attribute;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.HCCCamera;
 using Script.PointCloudDisplay;
 using UnityEngine;
 

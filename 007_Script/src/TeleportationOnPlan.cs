@@ -1,5 +1,4 @@
 using System;
-using NovaAssembly;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -13,7 +13,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using NORRINO.Scripts;
-using NORRINO.Scripts.Core;
 using Vuplex.WebView.Internal;
 using Unity.Burst.Intrinsics;
 using UnityEngine.Localization.Settings;

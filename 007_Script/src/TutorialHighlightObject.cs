@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Script.Interaction.Utils;
 using VS;
-using VS.General;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Valve.VR;

@@ -1,7 +1,5 @@
-using MaterialUI;
 using Script.CONFIGURATION;
 using TMPro;
-using UI.Scripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

@@ -6,7 +6,6 @@ using NORRINO;
 using Script;
 using Script.Interaction.SelectionSystem;
 using Script.Interaction.UI;
-using Script.InternalData;
 using Script.Licensing.Cryptlex;
 using Script.Segmentation;
 using Script.General;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalmeNo.BrowsingTree;
 using Valve.VR.InteractionSystem;
 using Math = System.Math;
 using TMPro;

@@ -1,7 +1,5 @@
-using BrowsingWheel;
 using Script._3DModelDisplay;
 using Script.BrowsingWheel;
-using Script.InputManager_1_Simplified_1;
 using Script.Premises;
 using Sirenix.Utilities;
 using System;

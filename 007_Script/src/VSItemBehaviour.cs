@@ -1,8 +1,5 @@
 using System;
 using UnityEngine;
-using BigDataViz.Util;
-using Script.General.Operations;
-using ViSu.Mixed.Mesh;
 
 /// <summary>
 /// Obsolete component that only holds references, with no behaviour of its own.

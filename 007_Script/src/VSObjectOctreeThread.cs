@@ -1,31 +1,16 @@
 using UnityEngine;
 using System.Threading;
-using VS.Data.Unity.visobject;
-using ViSkyWrapper.common;
-using Script.Leaf;
 using UnityEngine.Profiling;
-using Script._3DModelDisplay.VsImportItem.VsVolume;
-using Script.General.Duplicator;
 using Script.General.Managers;
 using static Script.General.Project.ProjectReader;
-using ViMmfWrapper;
 using Script.Util.File;
-using Script.DataBase;
 using ViSuSerializing;
-using ViSuComponents.Assets;
 using System.Diagnostics;
 using VS.Util.Zip;
 using Debug = UnityEngine.Debug;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
-using Script._3DModelDisplay.VsImportItem.VsSphere;
-using Script.Logging;
 using Script.Segmentation;
-using Script.SideBarrel.ArtificialIntelligenceManager;
-using Script.Slicing;
-using ViSkyWrapper.orm;
-using ViSkyWrapper.rv3dwrapper;
-using ViSkyWrapper.VolumeObject;
 
 /// <summary>
 /// Starts the given delegate on a background thread. The name is set after Start, which .NET still

@@ -11,7 +11,6 @@ using System.Diagnostics;
 
 using Debug = UnityEngine.Debug;
 using UnityEngine.Profiling;
-using GalmeNo.PointCloud;
 using Script.General.Managers;
 
 public class VSOctree

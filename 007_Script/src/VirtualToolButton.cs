@@ -4,7 +4,6 @@ using Script.General.Managers;
 using Script.IHM;
 using UnityEngine;
 using UnityEngine.UI;
-using JalleTro.Scripts.XML;
 using VS.Interaction;
 using VS.Util;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using Unity.Profiling;
 using System.IO.Compression;
 using UnityEngine.UI;
-using GalmeNo.Core;
 using Photon.Pun;
 using Photon.Voice.Unity;
 using Photon.Voice.Unity.UtilityScripts;

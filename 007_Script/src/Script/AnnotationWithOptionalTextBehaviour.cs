@@ -22,7 +22,6 @@ using UnityEngine.UI;
 using Valve.VR.InteractionSystem;
 using VRKeys;
 using VS;
-using VS.Annotation;
 using VS.Util;
 using WebSocketSharp;
 

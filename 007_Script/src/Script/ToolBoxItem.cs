@@ -1,4 +1,3 @@
-using Script.Audit.Dosimeter;
 using Script.General;
 using Script.General.Managers;
 using Script.IHM.Desktop;

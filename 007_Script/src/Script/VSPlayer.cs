@@ -10,7 +10,7 @@ using Script.IHM.Plan;
 using Script.IHM.Premises;
 using Script.Learning.GH;
 using Script.Licensing.Cryptlex;
-using Script.Licensing.Cryptlex.LicenseMetrics;
+using static Script.Licensing.Cryptlex.LicenseMetrics;
 using Script.Network.Photon;
 using Script.Network.RefactoNetwork;
 using static Script.Serialization.StandardSerialization;

@@ -10,8 +10,6 @@ using UnityEngine.Events;
 using VS;
 
 using TMPro;
-using VSFramework.MultiUserMining.ConfigurationVs;
-using VSFramework.MultiUserMining.Local;
 using Script.General.Managers;
 using ReadyPlayerMe;
 using System.IO;

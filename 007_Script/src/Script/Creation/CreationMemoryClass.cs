@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using static Script.General.AppState;
-using Script.Creation.Drawing;
 
 namespace Script.Creation
 {

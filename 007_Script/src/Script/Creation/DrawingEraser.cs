@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Script.Traduction;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Hand = Valve.VR.InteractionSystem.Hand;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Script.AbstractClasses;
 using Script.General.Managers;
-using Script.Util.ObjectManipulation;
 using UnityEngine;
 using UnityEngine.UI;
 using Valve.VR.InteractionSystem;

@@ -6,7 +6,6 @@ using Script.General;
 using Script.Interfaces;
 using Script.Util;
 using UnityEngine;
-using VIEW.RvDE;
 using ViSuSerializing;
 using Color32 = BinarySerializer.Color;
 using Vector3 = System.Numerics.Vector3;

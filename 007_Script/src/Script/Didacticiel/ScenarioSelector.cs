@@ -1,5 +1,4 @@
 using Script.Interaction.InteractiveSystem.Scenario;
-using Script.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -5,7 +5,6 @@ using System.IO;
 using JetBrains.Annotations;
 using Script.Dosimetry.Devices;
 using Script.General.Managers;
-using Script.Interaction.InteractiveSystem.Manager;
 using Script.Learning.Data;
 using UnityEngine;
 using UnityEngine.UI;

@@ -12,7 +12,6 @@ using Script.Vignettes;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine.Networking;
-using VSCommon.Scripts;
 using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI

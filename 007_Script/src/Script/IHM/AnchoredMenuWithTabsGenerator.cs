@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Script.Interaction.Menu;
-using Script.IO.Project;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Paroxe.PdfRenderer;
 using Script.General.Managers;
-using Script.GUIScripts;
 using Script.Interaction.UI;
 using Script.Learning;
 using Script.Learning.Data;
@@ -8,7 +7,6 @@ using Script.Learning.GH;
 using Script.Licensing.Cryptlex;
 using Script.Serialization.Objects;
 using Script.Tools;
-using Script.Util.Events;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using Sirenix.Utilities;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using NepNep.Core;
 using NovaSamples.HandMenu;
 using Script.General.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Nova;
-using VS.UI;
 
 namespace Script.Nova
 {

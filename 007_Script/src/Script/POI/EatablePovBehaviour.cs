@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
-using Script.Interaction.SelectionSystem.PixelPerfectSelection;
 using Script.Pov;
 using Script.Pov.IO;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using System;
 using Script.IHM;
-using Script.POV_Management;
 using UnityEngine;
-using Script.General.OtherRes;
-using Script.IHM.BrowserSystem;
 using Script.IHM.WheelBrowser;
 using Script.IHM.WheelBrowser.NewWheel;
 using Sirenix.Serialization;

@@ -3,7 +3,6 @@ using Script.General.Managers;
 using Script.IHM.Premises;
 using Script.Pov;
 using Script.Pov.IO;
-using Script.UI.Toolbox;
 using UnityEngine;
 
 namespace Script.POI

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using Script.General.Managers;
 using Script.PointCloudDisplay.Context;
-using GalmeNoComponents.UtilMono;
 using Assets.Script.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;

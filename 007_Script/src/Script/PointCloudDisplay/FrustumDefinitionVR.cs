@@ -1,6 +1,5 @@
 using System;
 using Assets.Script.Util;
-using GalmeNoComponents.UtilMono;
 using UnityEngine;
 namespace Script.PointCloudDisplay
 {

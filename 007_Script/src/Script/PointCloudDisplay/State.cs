@@ -1,9 +1,7 @@
 using System.Collections.Concurrent;
-using GalmeNo.Shared;
 using Script.Pov;
 using Script.Pov.IO;
 using Script.Util;
-using Script.Util.Extensions;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;

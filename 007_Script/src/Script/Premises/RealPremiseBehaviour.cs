@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Script.Ensembles;
-using Script.Interaction.TemplateSystem;
-using Script.Interaction.TemplateSystem.Action;
-using Script.IO;
-using Script.IO.Project;
 using Script.POI;
 using Script.Pov.IO;
 using Sirenix.Utilities;

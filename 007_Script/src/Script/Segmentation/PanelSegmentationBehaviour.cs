@@ -1,4 +1,3 @@
-using Script.Account;
 using Script.IHM;
 using Script.Licensing.Cryptlex;
 using Script.Util;

@@ -3,7 +3,6 @@ using UnityEngine;
 using TMPro;
 using Script.General.Managers;
 using Script.AbstractClasses;
-using Script.CollaborativeSession.DataRepresentation;
 using Script.IHM;
 using UnityEngine.Events;
 using UnityEngine.Rendering.PostProcessing;

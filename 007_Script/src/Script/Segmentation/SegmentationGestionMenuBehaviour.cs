@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Components.MultiChoices;
-using Localization;
 using Script.AbstractClasses;
 using Script.General.Managers;
 using Script.IHM;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Script._3DModelDisplay.VsExportItem;
 using Script._3DModelDisplay.VsImportItem;
 using Script.General.Managers;
 using Script.Interfaces;
-using GalmeNo.Outliner;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Script._3DModelDisplay.VsImportItem;
-using Script.Dataset;
 using Script.General;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
@@ -9,7 +8,6 @@ using Script.Interaction.Tools;
 using Script.Interaction.UI;
 using Script.Interfaces;
 using Script.PointCloudDisplay.Context;
-using Script.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using Valve.VR.InteractionSystem;

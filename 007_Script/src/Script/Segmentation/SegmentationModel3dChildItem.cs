@@ -1,6 +1,5 @@
 using System;
 using Script.General.Managers;
-using Script.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
 using static Script.General.Managers.UserManager;

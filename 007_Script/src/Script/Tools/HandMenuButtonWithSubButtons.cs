@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EasingCore;
 using Nova;
 using UnityEngine;
 using Valve.VR;

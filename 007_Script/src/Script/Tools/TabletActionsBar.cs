@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Interactions; // For InputManager
 using Script.General.Managers;
 using Script.IHM.Desktop;
 using Script.MultiScreen;

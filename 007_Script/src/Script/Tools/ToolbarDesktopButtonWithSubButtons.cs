@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Script.Audio;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Script.Audio;
 using Script.General.Managers;
 using Script.Tools.NovaHand;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Script.Interaction.SelectionSystem;
 using Script.Interfaces;
 using Script.PointCloudDisplay;
 using Script.Tools.InfobulleNova;
-using Script.UI.DataDisplay;
 using Script.ViSuAPI;
 using Script.GalmeNoAPI;
 using UnityEngine;

@@ -3,7 +3,6 @@ using static Script.General.AppState;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Interfaces;
-using Script.Sensors.Point_Cloud;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Script._3DModelDisplay.Common;
 using Script.AnalyzingTools;
 using Script.General.Managers;
 using Script.General.Project;

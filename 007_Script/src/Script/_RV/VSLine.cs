@@ -2,16 +2,13 @@ using System.Collections.Generic;
 using Script._3DModelDisplay;
 using Script.General.Managers;
 using Script.IHM.Premises;
-using Script.IHM.Properties;
 using Script.Pov.IO;
 using Script.Tools.Measures;
-using Script.UI.Panels;
 using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
 using Valve.VR;
-using VS.Manipulation.Rotation;
 namespace Script._RV
 {
     public class VSLine : IExportToDEItem

@@ -7,11 +7,8 @@ using Script.AbstractClasses;
 using Script.Formation.Data;
 using Script.General;
 using Script.General.Managers;
-using Script.General.XrSystem;
 using Script.Interfaces;
 using Script.IHM.Scroll;
-using Script.UI;
-using Script.Utility;
 using Script.Vignettes;
 using Script.GalmeNoAPI;
 using Script.ViSuAPI;
@@ -19,7 +16,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.XR;
-using VSFramework.Tools;
 
 namespace Script.Formation.IHM
 {

@@ -6,12 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Script.General.AppSplashscreen;
-using Script.LectureVS;
-using Script.SceneControllers.Asset;
-using Script.General.Optimization;
-using Script.Skin;
-using Script.SIS;
 using WebSocketSharp;
 
 

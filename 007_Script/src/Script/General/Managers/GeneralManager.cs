@@ -3,7 +3,6 @@ using Photon.Pun;
 using Photon.Realtime;
 using Script.Avatars;
 using Script.General.Project;
-using Script.IHM.BrowserSystem;
 using Script.IHM.WheelBrowser;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Script.POV_Management;
 using UnityEngine;
 
 

@@ -15,7 +15,6 @@ using VS.Util;
 using Script.General.Project;
 using Script.PointCloudDisplay;
 using Script.PointCloudDisplay.Context;
-using Script.Util.Extensions;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using Sirenix.Utilities;

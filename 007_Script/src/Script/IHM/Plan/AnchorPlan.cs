@@ -5,7 +5,6 @@ using Script.General;
 using Script.General.Managers;
 using Script.Pov;
 using Script.Pov.IO;
-using Script.Pov.Plan;
 using Script.Util;
 using Sirenix.Utilities;
 using Unity.Mathematics;

@@ -4,7 +4,6 @@ using Script._3DModelDisplay;
 using Script.BrowsingWheel;
 using Script.General.Managers;
 using Script.Interaction.UI;
-using Script.IO;
 using Script.POI;
 using Script.Pov;
 using Script.Pov.IO;

@@ -1,13 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using AdvancedGizmo;
-using Script.Interaction.ActionAndFeedback;
 using Script.Interaction.SelectionSystem;
-using Script.Tool;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Valve.VR.InteractionSystem;
 using VS.Interaction;
-using VSbackup;
 
 namespace Script.Interaction.Gizmo
 {

@@ -1,5 +1,4 @@
 using System;
-using Script.Serializing.Debug;
 
 namespace Script.Interaction.InteractiveSystem
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Script.General.Managers;
 using Script.Interaction.InteractiveSystem.Scenario;
 using Script.Interaction.InteractiveSystem.Unitary_Group_editor;
-using Script.Serializing.Debug;
 using Script.Util;
 using UnityEngine;
 using UnityEngine.SceneManagement;

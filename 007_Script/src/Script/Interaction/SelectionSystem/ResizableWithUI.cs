@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Nova;
-using Script.Tools.Extensions;
-using Script.Tools.Maths;
 using TMPro;
 using Valve.VR.InteractionSystem;
 using UnityEngine;

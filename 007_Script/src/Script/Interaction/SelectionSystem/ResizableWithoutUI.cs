@@ -1,4 +1,3 @@
-using Script.Tools.Extensions;
 using Valve.VR.InteractionSystem;
 using TMPro;
 using Nova;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Script._3DModelDisplay;
-using Script._3DModelDisplay.RvDE.Data;
 using Script._3DModelDisplay.VsImportItem;
 using Script.General.Project;
 using Script.General.Managers;

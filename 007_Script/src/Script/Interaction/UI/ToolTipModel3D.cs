@@ -5,17 +5,12 @@ using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using static Script.General.AppState;
 using Script.General.Managers;
-using Script.Malette;
 using Script.Serialization.Objects;
-using Script.Tools.ObjPartitioner;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using VS.Api;
-using VS.Browsing;
 using VS.Util;
-using VS.VSAware;
 using Object = UnityEngine.Object;
 
 namespace Script.Interaction.UI

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Photon.Pun;
 using PhotonCustomScripts;
-using POLYGONArts;
 using Script.CONFIGURATION;
 using Script.Interaction.SelectionSystem;
 using Script.Serialization.Objects;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Script._3DModelDisplay.VsImportItem;
-using Script.General.Session_Gestion;
 using UnityEngine;
 using static Script.General.Session_Gestion.VsSharedFoldersRes;
 

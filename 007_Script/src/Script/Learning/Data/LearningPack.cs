@@ -9,7 +9,6 @@ using Script.Interfaces;
 using Script.Network;
 using Script.Util;
 using Script.General.Managers;
-using Script.Util.Attributes;
 
 using Sirenix.Utilities;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Photon.Pun;
-using Script.IHM.Whiteboard;
 using UnityEngine;
 
 namespace Script.Network.Photon

@@ -1,8 +1,6 @@
 using Photon.Pun;
 using Photon.Realtime;
 using Script._3DModelDisplay;
-using Script.Alerts;
-using Script.Network.Objects;
 using Script.Serialization.Objects;
 using Sirenix.Utilities;
 using System;

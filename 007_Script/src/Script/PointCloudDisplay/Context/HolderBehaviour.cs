@@ -1,5 +1,3 @@
-using Script.General.Managers.KeyboardAndMouseControls.Controller;
-using Script.Util.Extension;
 using UnityEngine;
 
 namespace Script.PointCloudDisplay.Context {

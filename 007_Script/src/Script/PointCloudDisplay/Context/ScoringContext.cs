@@ -1,8 +1,6 @@
 using System;
-using ErrorHandling;
 using JetBrains.Annotations;
 using Script.General.Managers;
-using Script.UI.Augmenting.VisibilityStrategy;
 using UnityEngine;
 using Vuplex.WebView;
 

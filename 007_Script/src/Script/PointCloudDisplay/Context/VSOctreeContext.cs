@@ -1,8 +1,6 @@
 using System;
 using Script.General.Managers;
-using Script.Interaction.MeasurementsSystem;
 using Nova;
-using StructsAndEnum.Intersections;
 using Object = System.Object;
 
 namespace Script.PointCloudDisplay.Context

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using Nova;
-using StructsAndEnum.Intersections;
 using UnityEngine;
 
 namespace Script.PointCloudDisplay.Context

@@ -1,4 +1,3 @@
-using Script.Manager;
 using Script.UserMovement;
 using UnityEngine;
 using VS.Interaction;

@@ -1,5 +1,4 @@
 using Script.General.Managers;
-using Script.PowerWall.Structs;
 using Script.UserMovement;
 using UnityEngine;
 using VS.Interaction;

@@ -4,7 +4,6 @@ using Script.UserMovement;
 using UnityEngine;
 using Valve.VR;
 using VS.Interaction;
-using VS.Messages;
 using Debug = UnityEngine.Debug;
 
 namespace Script.PowerWall.NonMonoClasses

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Script.Formation.Behaviours.Serializables;
 using Script.Formation.Data;
 using Script.Formation.Data.Aleas;
 using Script.Network.Photon;
-using Script.Serialization.Attributes;
 using UnityEngine;
 using WebSocketSharp;
 

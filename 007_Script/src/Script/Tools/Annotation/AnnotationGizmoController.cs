@@ -3,11 +3,9 @@ using Script.IHM.SharedFolders;
 using Script.General.Managers;
 using Script.Interaction.UI;
 using Script.Tools.InfobulleNova;
-using Script.Tools.Library3D;
 using Script.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using Interactions;
 
 namespace Script.Tools.Annotation
 {

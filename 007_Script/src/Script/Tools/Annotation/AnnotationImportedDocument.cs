@@ -13,7 +13,6 @@ using Script.AbstractClasses;
 using Script.Util;
 using VS.Util;
 using Sirenix.Utilities;
-using Script.AbstractClasses.Annotation;
 
 namespace Script.Tools.Annotation
 {

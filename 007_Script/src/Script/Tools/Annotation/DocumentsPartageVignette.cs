@@ -3,14 +3,11 @@ using System.IO;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AbstractClasses;
 using Script.Interfaces.Adapters;
-using Script.SaveAndLoad;
-using Script.UI;
 using UnityEngine;
 using Script.IHM.SharedFolders;
 using Script.General.Managers;
 using Script.Library3d;
 using Script.Tools.Import;
-using Script.Tools.Library3D;
 using UnityEngine.UI;
 using Photon.Pun;
 

@@ -3,7 +3,6 @@ using Script.Interaction.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using VS.Util;
-using VS.Manager;
 using Script.General.Managers;
 using Script.General;
 

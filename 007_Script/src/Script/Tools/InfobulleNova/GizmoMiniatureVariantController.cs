@@ -1,14 +1,11 @@
 using System.Globalization;
 using Nova.TMP;
 using Script.AbstractClasses;
-using Script.General.Enums;
 using Script.General.Managers;
 using Script.Interaction.UI;
 using UnityEngine;
 using Valve.VR.InteractionSystem;
 using TMPro;
-using Script.SO_Variables;
-using GalmeNo.GizmoScripts;
 
 namespace Script.Tools.InfobulleNova
 {

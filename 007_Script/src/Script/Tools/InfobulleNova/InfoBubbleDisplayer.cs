@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using General.Managers;
 using Script.Licensing.Cryptlex;
-using Script.Licensing.Cryptlex.LicenseMetrics;
+using static Script.Licensing.Cryptlex.LicenseMetrics;
 using Script._3DModelDisplay.VsImportItem;
 using Script.General.Managers;
 using Script.Interaction.UI;
@@ -15,7 +14,6 @@ using UnityEngine.Serialization;
 using VS;
 using Valve.VR.InteractionSystem;
 using VS.Interaction;
-using VSBrowsing;
 
 namespace Script.Tools.InfobulleNova
 {

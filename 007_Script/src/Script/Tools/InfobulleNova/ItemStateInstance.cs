@@ -5,8 +5,6 @@ using Script._3DModelDisplay.VsImportItem;
 using TMPro;
 using UnityEngine.Events;
 using VS;
-using VSBrowsing;
-using VSBrowsing.Bookmarks;
 
 using Valve.VR.InteractionSystem;
 

@@ -11,7 +11,6 @@ using Script.Interaction.SelectionSystem;
 using Script.Interaction.Tools;
 using Script.Interaction.UI;
 using static Script.Interaction.UI.Tooltip3D;
-using Script.Tools.Measurement;
 using System;
 using Valve.VR;
 

@@ -1,6 +1,5 @@
 using Script.Dosimetry.UI.QuickOutline.Scripts;
 using Script.IHM.Desktop.Toolbar;
-using Script.UI.ActionMenus;
 using Script.Util;
 using UnityEngine;
 using VS;

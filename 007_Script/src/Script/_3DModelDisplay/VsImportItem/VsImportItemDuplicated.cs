@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Script.Interaction.UI;
-using Script.JVR;
 using UnityEngine;
 
 namespace Script._3DModelDisplay.VsImportItem

@@ -1,7 +1,5 @@
 using Script.Dosimetry.Devices;
 using UnityEngine;
-using Script.Dosimetry.Sources;
-using Script.Tool.Cutaway;
 
 namespace Script.Dosimetry.UI.AdvancedDosimeter
 {

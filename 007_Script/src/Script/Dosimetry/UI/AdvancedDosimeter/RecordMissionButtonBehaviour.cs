@@ -1,7 +1,6 @@
 using Script.General.Managers;
 using TMPro;
 using UnityEngine;
-using BridgeUtils;
 using UnityEngine.Events;
 
 namespace Script.Dosimetry.UI.AdvancedDosimeter

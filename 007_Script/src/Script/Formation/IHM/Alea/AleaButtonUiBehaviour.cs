@@ -7,7 +7,6 @@ using Script.IHM.Scroll;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VS.GalmeNoFormation;
 
 namespace Script.Formation.IHM.Alea
 {

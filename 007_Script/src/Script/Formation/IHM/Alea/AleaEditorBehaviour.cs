@@ -6,9 +6,7 @@ using Script.Formation.IHM.Carrousel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VS.AssetVariables;
 using VS.Util;
-using VS.GalmeNoFormation;
 
 namespace Script.Formation.IHM.Alea
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Cryptlex;
-using RVSerialization;
 using Script._3DModelDisplay;
 using Script.BrowsingWheel;
-using Script.BrowsingWheel.Sections;
 using Script.Pov.IO;
 using Script.WheelBrowser;
 using Sirenix.Utilities;

@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using Script.Interaction.ActionAndFeedback;
-using Script.Interaction.Menu;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

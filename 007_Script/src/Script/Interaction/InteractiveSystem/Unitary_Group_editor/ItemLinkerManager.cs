@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Script.Interaction.InteractiveSystem.Scenario;
-using Script.Serializing.Debug;
 using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;

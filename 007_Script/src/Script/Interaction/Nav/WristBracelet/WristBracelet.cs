@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Script.General.Managers;
-using Script.Interaction.InteractiveSystem.RotationDetector;
 using Script.Interaction.Physics;
 using Script.UserMovement;
 using Sirenix.OdinInspector;

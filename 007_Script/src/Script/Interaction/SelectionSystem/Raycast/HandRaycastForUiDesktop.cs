@@ -1,7 +1,6 @@
 using Script.General.Managers;
 using UnityEngine;
 using Valve.VR;
-using VS.ImportFile;
 using VS.Interaction;
 
 namespace Script.Interaction.SelectionSystem.Raycast

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Script.AnalyzingTools;
 using Script.Interaction.UI;
-using Script.MeshProcessing;
 using Script.Util;
 using ViSuSerializing;
 using UnityEngine;

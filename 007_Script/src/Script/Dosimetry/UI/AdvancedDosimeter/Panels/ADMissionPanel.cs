@@ -4,7 +4,6 @@ using Script.General.Managers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BridgeUtils;
 
 namespace Script.Dosimetry.UI.AdvancedDosimeter.Panels
 {

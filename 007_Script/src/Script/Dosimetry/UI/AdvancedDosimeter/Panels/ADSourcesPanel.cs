@@ -1,4 +1,3 @@
-using BridgeUtils;
 using Script.Dosimetry;
 using Script.Dosimetry.Radiations;
 using Script.General.Managers;
