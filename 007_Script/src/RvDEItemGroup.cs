@@ -150,7 +150,7 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
 
     public int getFatherId()
     {
-        return m_fatherId;
+        return Parent is RvDEItemGroup father ? father.getId() : m_fatherId;
     }
 
     internal List<RvDEItem> computeItemFlatList()
