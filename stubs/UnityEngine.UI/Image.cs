@@ -5,6 +5,7 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         private float m_FillAmount = 1f;
+        public Sprite sprite { get; set; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public bool fillClockwise { get; set; } = true;
     }

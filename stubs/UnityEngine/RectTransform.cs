@@ -31,10 +31,20 @@ namespace UnityEngine
             anchoredPosition = anchored;
         }
 
-        public Vector2 anchorMin { get => m_anchorMin; set => KeepAnchoredPosition(() => m_anchorMin = value); }
-        public Vector2 anchorMax { get => m_anchorMax; set => KeepAnchoredPosition(() => m_anchorMax = value); }
+        /// <summary>Tells the UI components of the object when its size has changed.</summary>
+        private void ChangeSize(System.Action change)
+        {
+            Vector2 size = rect.size;
+            change();
+            if (rect.size == size || !gameObject.activeInHierarchy) return;
+            foreach (var ui in GetComponents<UnityEngine.EventSystems.UIBehaviour>())
+                if (ui.isActiveAndEnabled) ui.RectTransformDimensionsChanged();
+        }
+
+        public Vector2 anchorMin { get => m_anchorMin; set => ChangeSize(() => KeepAnchoredPosition(() => m_anchorMin = value)); }
+        public Vector2 anchorMax { get => m_anchorMax; set => ChangeSize(() => KeepAnchoredPosition(() => m_anchorMax = value)); }
         public Vector2 pivot { get => m_pivot; set => KeepAnchoredPosition(() => m_pivot = value); }
-        public Vector2 sizeDelta { get => m_sizeDelta; set => m_sizeDelta = value; }
+        public Vector2 sizeDelta { get => m_sizeDelta; set => ChangeSize(() => m_sizeDelta = value); }
 
         public Vector2 anchoredPosition
         {
@@ -64,7 +74,7 @@ namespace UnityEngine
             set
             {
                 Vector2 offset = value - offsetMin;
-                m_sizeDelta -= offset;
+                sizeDelta -= offset;
                 anchoredPosition += Vector2.Scale(offset, Vector2.one - m_pivot);
             }
         }
@@ -75,7 +85,7 @@ namespace UnityEngine
             set
             {
                 Vector2 offset = value - offsetMax;
-                m_sizeDelta += offset;
+                sizeDelta += offset;
                 anchoredPosition += Vector2.Scale(offset, m_pivot);
             }
         }

@@ -16,12 +16,12 @@ using System.IO;
 using Script.IHM.SimpleFileBrowser;
 using System.Globalization;
 using SimpleFileBrowser;
-using SimpleFileBrowser.Files;
 using Script.Network.Photon;
 using Sirenix.Utilities;
 
 namespace Script.Avatars
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
     public class AvatarReadyPlayerMeMainMenuBehaviour : MonoBehaviour
     {
         [SerializeField]

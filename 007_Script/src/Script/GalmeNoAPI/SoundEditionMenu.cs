@@ -16,6 +16,7 @@ using Script.ViSuAPI;
 
 namespace Script.GalmeNoAPI
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
 
     /// <summary>
     /// Panel that creates a new sound source when CurrentItem is null and edits CurrentItem

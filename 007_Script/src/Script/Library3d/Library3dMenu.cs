@@ -23,6 +23,7 @@ using Script.IHM.Scroll;
 
 namespace Script.Library3d
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
     /// <summary>
     /// Tablet menu with four tabs (Import, 3D Library, Gestion, Parameters). Gestion lists project
     /// models and imported models as vignettes, with single and multi-selection actions. A

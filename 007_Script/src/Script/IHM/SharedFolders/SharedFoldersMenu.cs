@@ -15,6 +15,7 @@ using WebSocketSharp;
 
 namespace Script.IHM.SharedFolders
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
     /// <summary>
     /// This menu lists official and personal shared folders as vignettes. It handles adding a
     /// folder through the file browser, and unsubscribing or refreshing a folder after

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 
 namespace Script.IHM.SimpleFileBrowser
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
     /// <summary>
     /// Surcharge pour instancier notre propre prefab custom.
     /// </summary>

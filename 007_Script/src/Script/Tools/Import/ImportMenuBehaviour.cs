@@ -23,6 +23,7 @@ using System.Text;
 
 namespace Script.Tools.Import
 {
+    using FileBrowser = global::SimpleFileBrowser.FileBrowser;
     public class ImportMenuBehaviour : MenuVignettable
     {
         // Class variables
