@@ -58,5 +58,18 @@ namespace Cryptlex
 
         public static ProductVersionFeatureFlag GetProductVersionFeatureFlag(string name) =>
             throw new LexActivatorException(LexStatusCodes.LA_FAIL);
+
+        // Meter attributes are counts the licence server keeps for an activated licence: there is none.
+        public static void IncrementActivationMeterAttributeUses(string name, uint increment) =>
+            throw new LexActivatorException(LexStatusCodes.LA_FAIL);
+
+        public static void DecrementActivationMeterAttributeUses(string name, uint decrement) =>
+            throw new LexActivatorException(LexStatusCodes.LA_FAIL);
+
+        public static void ResetActivationMeterAttributeUses(string name) =>
+            throw new LexActivatorException(LexStatusCodes.LA_FAIL);
+
+        public static uint GetActivationMeterAttributeUses(string name) =>
+            throw new LexActivatorException(LexStatusCodes.LA_FAIL);
     }
 }
