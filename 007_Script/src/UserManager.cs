@@ -20,7 +20,6 @@ using Object = UnityEngine.Object;
 
 using Player = Valve.VR.InteractionSystem.Player;
 using VS.Interaction.SelectionSystem;
-using Script.Interaction.Controller;
 
 [Serializable()]
 public class UserManager : VSGenericManager

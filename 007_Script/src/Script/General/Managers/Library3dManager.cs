@@ -11,7 +11,6 @@ using Script.IHM.WheelBrowser.NewWheel;
 using Script.Interfaces;
 using Script.Library3d;
 using Script.Licensing.Cryptlex;
-using Script.Licensing.Cryptlex.SpecificityContentAPI;
 using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;

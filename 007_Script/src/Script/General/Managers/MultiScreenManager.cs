@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Cryptlex;
 using HTC.UnityPlugin.Vive;
-using Script.Filiere.Utilities;
 using Script.IHM.Desktop;
 using Script.MultiScreen;
-using Script.OutilsTablets.Mains.Communication;
-using Script.OutilsTablets.Mains.Selections;
-using Script.Trainers.SurgicalGesture.Canvas;
-using Script.UI;
-using Script.UI.Outils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

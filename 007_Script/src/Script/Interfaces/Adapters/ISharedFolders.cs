@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using Script._3DModelDisplay.VsImportItem;
 using UnityEngine;
-using static Script.General.Session_Gestion.VsSharedFoldersRes;
 
 namespace Script.Interfaces.Adapters
 {
