@@ -26,7 +26,7 @@ namespace TMPro
         [SerializeField] private int m_Value;
         private List<OptionData> m_Options = new List<OptionData>();
 
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        public DropdownEvent onValueChanged { get; } = new DropdownEvent();
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public int value { get => m_Value; set => Set(value, true); }

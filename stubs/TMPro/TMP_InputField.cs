@@ -22,9 +22,9 @@ namespace TMPro
         [SerializeField] protected TMP_Text m_TextComponent;
         private int m_anchor, m_caret;
 
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
+        public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; } = new SubmitEvent();
+        public SelectionEvent onSelect { get; } = new SelectionEvent();
 
         public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public string text { get => m_Text; set => Set(value, true); }

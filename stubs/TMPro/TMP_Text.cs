@@ -13,8 +13,10 @@ namespace TMPro
 
         [SerializeField] protected string m_text = string.Empty;
         public virtual string text { get => m_text; set => m_text = value ?? string.Empty; }
-        public TMP_FontAsset font { get; set; }
-        public float fontSize { get; set; } = 36f;
+        [SerializeField] protected TMP_FontAsset m_fontAsset;
+        [SerializeField] protected float m_fontSize = 36f;
+        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }

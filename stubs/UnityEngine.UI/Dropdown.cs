@@ -21,7 +21,7 @@ namespace UnityEngine.UI
 
         private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
-        public DropdownEvent onValueChanged = new DropdownEvent();
+        public DropdownEvent onValueChanged { get; } = new DropdownEvent();
 
         public Text captionText;
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }

@@ -4,9 +4,11 @@ namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
-        private float m_FillAmount = 1f;
-        public Sprite sprite { get; set; }
+        [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private bool m_FillClockwise = true;
+        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public bool fillClockwise { get; set; } = true;
+        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
     }
 }

@@ -14,8 +14,8 @@ namespace UnityEngine.UI
         public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = string.Empty;
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
+        public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; } = new SubmitEvent();
 
         public string text
         {

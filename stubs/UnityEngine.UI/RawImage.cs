@@ -4,6 +4,7 @@ namespace UnityEngine.UI
 {
     public class RawImage : MaskableGraphic
     {
-        public Texture texture { get; set; }
+        [SerializeField] private Texture m_Texture;
+        public Texture texture { get => m_Texture; set => m_Texture = value; }
     }
 }

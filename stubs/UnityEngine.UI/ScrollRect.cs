@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
         [Serializable]
@@ -13,12 +14,12 @@ namespace UnityEngine.UI
 
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        private readonly ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 m_normalizedPosition = new Vector2(0f, 1f);
 
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public ScrollRectEvent onValueChanged => m_OnValueChanged;
 
         public Vector2 normalizedPosition
         {

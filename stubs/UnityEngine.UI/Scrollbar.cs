@@ -12,9 +12,9 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_Value;
         [SerializeField] private float m_Size = 0.2f;
-        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
+        private readonly ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public ScrollEvent onValueChanged => m_OnValueChanged;
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
 
         public float value

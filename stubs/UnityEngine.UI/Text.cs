@@ -6,7 +6,8 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected string m_Text = string.Empty;
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
-        public int fontSize { get; set; } = 14;
+        [SerializeField] private int m_FontSize = 14;
+        public int fontSize { get => m_FontSize; set => m_FontSize = value; }
 
         /// <summary>Plain fixed-width layout: lines broken at '\n', each 1.2 times the font size high.</summary>
         public float preferredHeight => m_Text.Split('\n').Length * fontSize * 1.2f;

@@ -15,7 +15,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_IsOn;
         [SerializeField] private ToggleGroup m_Group;
         public Graphic graphic;
-        public ToggleEvent onValueChanged = new ToggleEvent();
+        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);

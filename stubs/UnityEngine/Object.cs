@@ -134,11 +134,12 @@ namespace UnityEngine
             return go;
         }
 
-        /// <summary>Copies what the engine serializes: public fields and [SerializeField] ones, with
+        /// <summary>Copies what the engine serializes: public fields and [SerializeField] ones (of the
+        /// scripts and of the UI stand-ins), with
         /// references into the cloned hierarchy pointed at their copies.</summary>
         private static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
         {
-            for (Type type = from.GetType(); type != null && type != typeof(Object) && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+            for (Type type = from.GetType(); type != null && type != typeof(Object) && (type.Assembly != typeof(Object).Assembly || type.IsSubclassOf(typeof(EventSystems.UIBehaviour))); type = type.BaseType)
             {
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
