@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ViSuSerializing;
+using VS.Util;
 
 /// <summary>
 /// One kinematic chain: a list of elements played one after another, whose composed transform is

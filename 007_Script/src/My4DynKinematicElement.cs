@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ViSuSerializing;
+using VS.Util;
 
 /// <summary>
 /// One timed motion step of a kinematic: a translation along a path and a rotation about one axis,

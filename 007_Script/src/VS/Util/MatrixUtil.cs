@@ -11,6 +11,9 @@ namespace VS.Util
     {
         public static Matrix4x4 SpawnIdentity() => Matrix4x4.identity;
 
+        /// <summary> The rotation part of a transformation matrix. </summary>
+        public static Quaternion GetRotation(this Matrix4x4 matrix) => matrix.rotation;
+
         /// <summary> The rotation of angle degrees about the axis. </summary>
         public static Matrix4x4 Rotate(Vector3 axis, float angle) => Matrix4x4.Rotate(Quaternion.AngleAxis(angle, axis));
 

@@ -1,4 +1,3 @@
-using Nova.StreamingVideo.Splicer;
 using ViSuSerializing;
 using RvBlockType = RvSpatialIndexingPointGroupFormat.RvBlockType;
 

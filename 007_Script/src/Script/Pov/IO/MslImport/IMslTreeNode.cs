@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Nova.StreamingVideo.Splicer;
 using ViSuSerializing;
 using UnityEngine;
 using RvBlockType = RvSpatialIndexingPointGroupFormat.RvBlockType;

@@ -1,5 +1,4 @@
 using System;
-using Nova.StreamingVideo.Splicer;
 using ViSuSerializing;
 using RvBlockType = RvSpatialIndexingPointGroupFormat.RvBlockType;
 

@@ -1,4 +1,3 @@
-using Nova.StreamingVideo.Splicer;
 using RvBlockType = RvSpatialIndexingPointGroupFormat.RvBlockType;
 
 namespace Script.Pov.IO.MslImport

@@ -9,7 +9,7 @@ namespace Script.Pov.IO.MslImport
     /// Holds the parent link and an ordered child list; SetParent and AddChild call each other to
     /// keep both sides in step.
     /// </summary>
-    public class MslTreeNode<T> : IMslTreeNode<T> {
+    public abstract class MslTreeNode<T> : IMslTreeNode<T> {
         private IMslTreeNode<T> m_parent;
         private List<IMslTreeNode<T>> m_vChildren = new List<IMslTreeNode<T>>();
 
@@ -96,6 +96,21 @@ namespace Script.Pov.IO.MslImport
             }
 
             return RvUtil.Result.SUCCESS;
+        }
+
+        /// <summary>The removed child is left without parent.</summary>
+        public override bool RemoveChild(IMslTreeNode<T> nodeChild) {
+            if (!m_vChildren.Remove(nodeChild)) {
+                return false;
+            }
+            nodeChild.SetParent(null);
+            return true;
+        }
+
+        public override void RemoveChildren() {
+            foreach (var child in m_vChildren.ToArray()) {
+                RemoveChild(child);
+            }
         }
 
         public override IMslTreeNode<T> GetChild(int iIndex) {
