@@ -10,11 +10,11 @@ namespace VS.Util
     /// </summary>
     public static class FileUtil
     {
-        public static bool IsDirectory(string path) => !string.IsNullOrEmpty(path) && Directory.Exists(path);
+        public static bool IsDirectory(this string path) => !string.IsNullOrEmpty(path) && Directory.Exists(path);
 
-        public static bool IsDirectory(FileSystemInfo info) => info != null && IsDirectory(info.FullName);
+        public static bool IsDirectory(this FileSystemInfo info) => info != null && IsDirectory(info.FullName);
 
-        public static bool IsFile(string path) => !string.IsNullOrEmpty(path) && File.Exists(path);
+        public static bool IsFile(this string path) => !string.IsNullOrEmpty(path) && File.Exists(path);
 
         /// <summary> The path as seen from the base folder; a path that is already relative, or on
         /// another drive, is given back as it is. </summary>
