@@ -1,4 +1,3 @@
-using ReadyPlayerMe.Core;
 using Script.General.Managers;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using ReadyPlayerMe.Samples;
 using UnityEngine;
 using System.Collections;
 using System;

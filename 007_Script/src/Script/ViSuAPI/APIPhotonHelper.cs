@@ -1,6 +1,5 @@
 using Photon.Pun;
 using Photon.Realtime;
-using ReadyPlayerMe.AvatarLoader;
 using Script.General.Managers;
 using Script.Network.Photon;
 using Script.Serialization.Objects;

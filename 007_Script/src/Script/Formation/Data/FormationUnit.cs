@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using _3DModelDisplay.VsImportItem;
 using _3DModelDisplay.VsImportItem.ImportedModelParsing;
-using Firesplash.UnityAssets.SignalIO;
 using Formation.Data.Aleas;
 using General.Managers;
 using Newtonsoft.Json;

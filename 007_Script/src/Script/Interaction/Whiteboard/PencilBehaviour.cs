@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Photon.Pun;
-using PhotonCustomScripts;
 using Script.CONFIGURATION;
 using Script.Interaction.SelectionSystem;
 using Script.Serialization.Objects;

@@ -4,7 +4,6 @@ using Photon.Pun;
 using Photon.Voice;
 using Photon.Voice.PUN;
 using Photon.Voice.Unity;
-using Photon.Voice.UnityVoice;
 using UnityEngine;
 using UnityEngine.Serialization;
 
