@@ -59,7 +59,17 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        /// <summary>Opens the list; the stand-in draws no list, the choice is made by setting value.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData) { }
+        /// <summary>Whether the list is open; no list is drawn, a choice is made by setting value.</summary>
+        public bool IsExpanded { get; private set; }
+        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
+        public void Hide() => IsExpanded = false;
+
+        /// <summary>A left click opens the list, or closes it when open.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            if (IsExpanded) Hide();
+            else Show();
+        }
     }
 }
