@@ -17,12 +17,16 @@ namespace VS.Util
         /// <summary> The rotation of angle degrees about the axis. </summary>
         public static Matrix4x4 Rotate(Vector3 axis, float angle) => Matrix4x4.Rotate(Quaternion.AngleAxis(angle, axis));
 
-        /// <summary> a * A + b * B, term by term. </summary>
+        /// <summary>
+        /// a * A + b * B, term by term on the three upper rows; the bottom row stays (0, 0, 0, 1)
+        /// so the result is still a transformation (I - R is applied with MultiplyPoint).
+        /// </summary>
         public static Matrix4x4 Add(float a, Matrix4x4 A, float b, Matrix4x4 B)
         {
-            var result = new Matrix4x4();
-            for (int i = 0; i < 16; i++)
-                result[i] = a * A[i] + b * B[i];
+            var result = Matrix4x4.identity;
+            for (int row = 0; row < 3; row++)
+                for (int column = 0; column < 4; column++)
+                    result[row, column] = a * A[row, column] + b * B[row, column];
             return result;
         }
 
