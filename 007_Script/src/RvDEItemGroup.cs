@@ -11,7 +11,6 @@ using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;
 using ViSuSerializing;
-using Logger = UnityEngine.Logger;
 using Object = UnityEngine.Object;
 
 public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsingElement, Script.Tools.InfobulleNova.IDisplayable

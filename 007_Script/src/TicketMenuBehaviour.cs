@@ -14,7 +14,6 @@ using UnityEngine.Events;
 
 using NORRINO.Scripts;
 using Vuplex.WebView.Internal;
-using Unity.Burst.Intrinsics;
 using UnityEngine.Localization.Settings;
 
 /// <summary>

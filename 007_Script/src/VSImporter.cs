@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Script.Util;
 using VS.Util;
-using UnityEngine.Assertions;
 using System.IO;
 using Script.General.Project;
 using Assets.Script.Util;

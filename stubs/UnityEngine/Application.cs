@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application (the Unity engine is not here): the paths the host sets
-// (by default folders beside the running program) and quitting.
+// (by default folders beside the running program), the product name, quitting, and whether the
+// machine has a network (asked of .NET).
 using System;
 using System.IO;
 
@@ -13,6 +14,12 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static string version { get; set; } = "1.0";
+        public static string productName { get; set; } = AppDomain.CurrentDomain.FriendlyName;
         public static void Quit() => EngineLoop.RequestQuit();
+
+        public static NetworkReachability internetReachability
+            => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable()
+                ? NetworkReachability.ReachableViaLocalAreaNetwork
+                : NetworkReachability.NotReachable;
     }
 }

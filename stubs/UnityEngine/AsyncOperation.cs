@@ -1,20 +1,39 @@
-// Stand-in for UnityEngine.AsyncOperation (the Unity engine is not here): an operation the stand-in
-// finishes at once; a coroutine that yields it resumes on the next frame.
+// Stand-in for UnityEngine.AsyncOperation (the Unity engine is not here): an engine operation. A
+// coroutine yielding one waits until it is done, and awaiting one continues when it is done.
 using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation : YieldInstruction, IEnumerator
     {
-        public bool isDone { get; internal set; } = true;
+        private readonly TaskCompletionSource<bool> m_done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        /// <summary>Operations of this stand-in are done when handed out unless they say otherwise.</summary>
+        public AsyncOperation() : this(true) { }
+
+        internal AsyncOperation(bool done)
+        {
+            if (done) Complete();
+        }
+
+        public bool isDone => m_done.Task.IsCompleted;
         public float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
-            isDone = true;
+            if (!m_done.TrySetResult(true)) return;
             completed?.Invoke(this);
         }
+
+        public TaskAwaiter GetAwaiter() => ((Task)m_done.Task).GetAwaiter();
+
+        object IEnumerator.Current => null;
+        bool IEnumerator.MoveNext() => !isDone;
+        void IEnumerator.Reset() { }
     }
 }

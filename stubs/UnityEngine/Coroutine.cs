@@ -17,6 +17,7 @@ namespace UnityEngine
         internal Coroutine WaitFor;
         internal int LastStepFrame = -1;
         internal bool Done;
+        internal string MethodName;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {

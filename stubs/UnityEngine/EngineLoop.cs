@@ -292,9 +292,9 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine, string methodName = null)
         {
-            foreach (var co in s_coroutines.Where(c => c.Owner == owner && (coroutine == null || c == coroutine) && (routine == null || c.Routine == routine)).ToList())
+            foreach (var co in s_coroutines.Where(c => c.Owner == owner && (coroutine == null || c == coroutine) && (routine == null || c.Routine == routine) && (methodName == null || c.MethodName == methodName)).ToList())
             {
                 co.Done = true;
                 s_coroutines.Remove(co);

@@ -160,6 +160,41 @@ namespace UnityEngine
             return go;
         }
 
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+
+        /// <summary>Calls the method of that name on every script of this object (even a disabled one),
+        /// with the value when it takes one; a missing receiver is an error unless told otherwise.</summary>
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        /// <summary>SendMessage to this object and every active object below it.</summary>
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            foreach (var go in GetComponentsInChildren<Transform>().Select(t => t.gameObject).ToList()) received |= go.Deliver(methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+
+        private bool Deliver(string methodName, object value)
+        {
+            if (!activeInHierarchy) return false;
+            bool received = false;
+            foreach (var behaviour in m_components.OfType<MonoBehaviour>().Where(b => !b.m_destroyed).ToList())
+            {
+                var method = EngineLoop.FindMethod(behaviour.GetType(), methodName);
+                if (method == null) continue;
+                received = true;
+                try { method.Invoke(behaviour, method.GetParameters().Length == 0 ? null : new[] { value }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+            return received;
+        }
+
         internal override void DestroyNow() => EngineLoop.DestroyGameObject(this);
     }
 }

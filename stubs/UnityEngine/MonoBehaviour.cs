@@ -13,8 +13,11 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             var method = EngineLoop.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }));
+            var coroutine = StartCoroutine((IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }));
+            if (coroutine != null) coroutine.MethodName = methodName;
+            return coroutine;
         }
+        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutine(this, null, null, methodName);
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(this, routine, null);
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, null, routine);
         public void StopAllCoroutines() => EngineLoop.StopCoroutine(this, null, null);

@@ -1,9 +1,22 @@
-// Stand-in for UnityEngine.Screen (the Unity engine is not here): a fixed window size the host may set.
+// Stand-in for UnityEngine.Screen (the Unity engine is not here): a window size and mode the host may set.
 namespace UnityEngine
 {
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+        public static bool fullScreen
+        {
+            get => fullScreenMode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
     }
 }

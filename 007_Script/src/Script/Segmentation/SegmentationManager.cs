@@ -5,7 +5,6 @@ using Script._3DModelDisplay.VsImportItem;
 using Script.General.Managers;
 using Sirenix.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 

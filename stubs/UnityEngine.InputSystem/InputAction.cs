@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.InputSystem.InputAction (the Unity engine is not here): an action; no device
+// drives it. Its callbacks get a CallbackContext with the phase and value.
+namespace UnityEngine.InputSystem
+{
+    public class InputAction
+    {
+        public struct CallbackContext
+        {
+            private readonly object m_value;
+
+            public CallbackContext(InputActionPhase phase, object value)
+            {
+                this.phase = phase;
+                m_value = value;
+            }
+
+            public InputActionPhase phase { get; }
+            public TValue ReadValue<TValue>() where TValue : struct => m_value is TValue v ? v : default;
+        }
+    }
+}
