@@ -14,7 +14,6 @@ using VS.Interaction;
 using static Script.General.AppState;
 using static Script.General.Managers.GlobalManager;
 using static Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI;
-using static Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI.CastType;
 using static Script.UserMovement.MoveManager.MovementMode;
 using static Script.UserMovement.MoveManager.PhysicalType;
 using static UnityEngine.Vector3;
