@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Script._3DModelDisplay.VsImportItem;
-using RapiViSu;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Script.Util;
@@ -16,7 +15,6 @@ using UnityEngine;
 using Script.General.Managers;
 using System.Linq;
 using System.Text;
-using Script.Data.ViSu;
 using System.Threading;
 using System.Collections.Concurrent;
 

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Script._3DModelDisplay.ModelController;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AbstractClasses;
 using Script.Formation.Data;
 using Script.Formation.IHM;
-using Script.Formation.Utils;
 using Script.General.Managers;
 using Script.Interfaces.Adapters;
 using Script.Segmentation;

@@ -6,10 +6,8 @@ using Script.AbstractClasses;
 using Script.General.Managers;
 using Script.Interaction.UI;
 using Script.Interfaces;
-using Script.Utils.Language;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
-using Script.Vignette;
 using UnityEngine;
 
 using static Script.General.Managers.VignetteGestionManager;

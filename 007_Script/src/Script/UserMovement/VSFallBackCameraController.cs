@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using Script.Avatars;
-using Script.Drawer;
 using Script.General.Managers;
-using Script.ReadyPlayerMe;
-using Script.Utils;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UIElements;

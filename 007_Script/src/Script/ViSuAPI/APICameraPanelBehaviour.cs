@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Script.General.Managers;
-using Script.General.Managers.SnackBar;
 using Script.IHM;
 using ViSuSerializing;
 using Script.GalmeNoAPI;

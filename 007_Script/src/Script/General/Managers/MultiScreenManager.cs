@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Cryptlex;
-using HTC.UnityPlugin.Vive;
 using Script.IHM.Desktop;
 using Script.MultiScreen;
 using UnityEngine;

@@ -1,26 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Script.Baking;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
 using Script.Avatars;
 using Script.General.Managers;
 using Script.Library3d;
-using Script.Network.Messages.SceneObject;
 using Script.Serialization.Objects;
-using Script.SpecificTool;
 using Script._3DModelDisplay;
 using UnityEngine;
 using VS.Interaction;
-using VSPlayer;
-using VS.IoT;
-using VS.Serialization;
-using VS.Simulation.Objects;
-using VS.Simulation.Objects.ReadObjectFile;
-using VS.Utils;
-using Script.Communication;
 using UnityEngine.Events;
 
 namespace Script.Network.Photon

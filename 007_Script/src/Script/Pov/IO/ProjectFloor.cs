@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using JetBrains.Annotations;
-using Script.Builder;
 using Script.General.Managers;
 using Script.IHM.Premises;
 using Script.Util;

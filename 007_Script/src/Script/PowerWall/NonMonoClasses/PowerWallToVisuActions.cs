@@ -1,11 +1,9 @@
 using Script.General;
 using Script.General.Managers;
 using Script.UserMovement;
-using Script.UserMovement.SpecificBehaviours;
 using UnityEngine.EventSystems;
 using UnityEngine.XR;
 using VS.Interaction;
-using VS.Messages;
 using Debug = UnityEngine.Debug;
 
 namespace Script.PowerWall.NonMonoClasses

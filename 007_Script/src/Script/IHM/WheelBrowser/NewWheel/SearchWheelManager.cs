@@ -1,4 +1,3 @@
-using Script._3DModelDisplay.CommunicationProjectModels;
 using Script._3DModelDisplay.VsImportItem;
 using Script.BrowsingWheel;
 using Script.General;
