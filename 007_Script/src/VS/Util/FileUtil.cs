@@ -16,6 +16,12 @@ namespace VS.Util
 
         public static bool IsFile(this string path) => !string.IsNullOrEmpty(path) && File.Exists(path);
 
+        /// <summary> Whether the text reads as a file system path (rooted, or with a folder
+        /// separator, and no invalid character), whether or not anything stands there. </summary>
+        public static bool IsPath(this string text) =>
+            !string.IsNullOrWhiteSpace(text) && text.IndexOfAny(Path.GetInvalidPathChars()) < 0
+            && (Path.IsPathRooted(text) || text.Contains('/') || text.Contains('\\'));
+
         /// <summary> The path as seen from the base folder; a path that is already relative, or on
         /// another drive, is given back as it is. </summary>
         public static string GetRelativePath(string basePath, string path)
@@ -54,7 +60,7 @@ namespace VS.Util
 
         /// <summary> A command-line path, unquoted; a path given with a single leading slash is taken
         /// as a network path ("\server\share" becomes "\\server\share"). </summary>
-        public static string ExtractNetworkPath(string path)
+        public static string ExtractNetworkPath(this string path)
         {
             if (string.IsNullOrEmpty(path))
                 return path;

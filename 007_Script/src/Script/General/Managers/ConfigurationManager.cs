@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,7 @@ namespace Script.General.Managers
 		private const string GRAPHICSCONFIG_NAME = "graphics.conf";
 		private const string USERCONFIG_NAME = "user.conf";
 		private const string ASSETS_NAME = "assets.conf";
+		private static readonly CultureInfo DecimalCommaCulture = CultureInfo.GetCultureInfo("fr-FR");
 
 		public bool IsGuiDisplayed
 		{
@@ -569,10 +571,10 @@ namespace Script.General.Managers
 					Debug.LogError($"[Configuration] Sprint multiplier Value should only contains one value but it has {sprintMultiplierValues.Count.ToString()}");
 				}
 
-				// The dot is swapped for a comma before parsing with the current culture, so "1.5"
-				// and "1,5" in the file give the same text. Int, long and double values below are
-				// parsed without this swap.
-				if (!float.TryParse(sprintMultiplierValues[0].Replace(".",","), out this.m_sprintMultiplier))
+				// The dot is swapped for a comma before parsing with a decimal-comma culture, so
+				// "1.5" and "1,5" in the file give the same value. Int, long and double values below
+				// are parsed without this swap.
+				if (!float.TryParse(sprintMultiplierValues[0].Replace(".", ","), NumberStyles.Float, DecimalCommaCulture, out this.m_sprintMultiplier))
 				{
 					Debug.LogError($"[Configuration] Couldn't parse as float the string {sprintMultiplierValues[0]}");
 				}
@@ -588,7 +590,7 @@ namespace Script.General.Managers
 					Debug.LogError($"[Configuration] Exported Speed Value should only contains one value but it has {exportedSpeedValues.Count.ToString()}");
 				}
 
-				if (!float.TryParse(exportedSpeedValues[0].Replace(".", ","), out this.m_exportedSpeed))
+				if (!float.TryParse(exportedSpeedValues[0].Replace(".", ","), NumberStyles.Float, DecimalCommaCulture, out this.m_exportedSpeed))
 				{
 					Debug.LogError($"[Configuration] Couldn't parse as float the string {exportedSpeedValues[0]}");
 				}
@@ -604,7 +606,7 @@ namespace Script.General.Managers
 					Debug.LogError($"[Configuration] Exported Speed Vertical Value should only contains one value but it has {exportedVerticalSpeedValues.Count.ToString()}");
 				}
 
-				if (!float.TryParse(exportedVerticalSpeedValues[0].Replace(".", ","), out this.m_exportedSpeedVertical))
+				if (!float.TryParse(exportedVerticalSpeedValues[0].Replace(".", ","), NumberStyles.Float, DecimalCommaCulture, out this.m_exportedSpeedVertical))
 				{
 					Debug.LogError($"[Configuration] Couldn't parse as float the string {exportedVerticalSpeedValues[0]}");
 				}
@@ -623,7 +625,7 @@ namespace Script.General.Managers
 				// This parses into a local and returns on failure, so a bad value leaves the
 				// player's height unchanged. The property setter then pushes the value to
 				// VSPlayer.
-				if (!float.TryParse(userHeightValues[0].Replace(".", ","), out float userHeight))
+				if (!float.TryParse(userHeightValues[0].Replace(".", ","), NumberStyles.Float, DecimalCommaCulture, out float userHeight))
 				{
 					Debug.LogError($"[Configuration] Couldn't parse as float the string {userHeightValues[0]}");
 					return;
@@ -753,7 +755,7 @@ namespace Script.General.Managers
 					Debug.LogError($"[Configuration] Depth Limit Value should only contains one value but it has {depthLimitValues.Count.ToString()}");
 				}
 
-				if (!float.TryParse(depthLimitValues[0].Replace(".", ","), out this.m_depthLimit))
+				if (!float.TryParse(depthLimitValues[0].Replace(".", ","), NumberStyles.Float, DecimalCommaCulture, out this.m_depthLimit))
 				{
 					Debug.LogError($"[Configuration] Couldn't parse as float the string {depthLimitValues[0]}");
 				}
