@@ -1,4 +1,5 @@
 using Script._3DModelDisplay;
+using Sirenix.OdinInspector;
 using UnityEngine;
 
 namespace Script.Util

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NORRINO.Scripts;
 using Photon.Pun;
+using Script._RV;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AnalyzingTools;
