@@ -1,4 +1,3 @@
-using Paroxe.PdfRenderer.WebGL.Samples;
 using Script.IHM.Premises;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using Script.General.Managers;
 using Script.IHM;
 using Valve.VR.InteractionSystem;
-using Vuplex.WebView.Demos;
 
 /// <summary>
 /// Marked Obsolete and empty; it is kept only so existing references to the type still resolve.

@@ -13,7 +13,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using NORRINO.Scripts;
-using Vuplex.WebView.Internal;
 using UnityEngine.Localization.Settings;
 
 /// <summary>

@@ -16,7 +16,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Vuplex.Commands;
 using Valve.VR.InteractionSystem;
 using Script.Interfaces;
 

@@ -11,7 +11,6 @@ using Script.Premises;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Events;
-using VuplexModule;
 using Object = UnityEngine.Object;
 
 namespace Script.IHM.Premises
