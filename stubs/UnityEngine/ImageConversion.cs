@@ -3,6 +3,6 @@ namespace UnityEngine
 {
     public static class ImageConversion
     {
-        public static bool LoadImage(Texture2D tex, byte[] data) => tex.LoadEncoded(data);
+        public static bool LoadImage(Texture2D tex, byte[] data) => tex.LoadImage(data);
     }
 }

@@ -195,6 +195,14 @@ namespace UnityEngine
         public static float Determinant(Matrix4x4 m) => m.determinant;
         public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
 
+        /// <summary>The plane moved by this matrix: its point moved, its normal by the inverse transpose.</summary>
+        public Plane TransformPlane(Plane plane)
+        {
+            Vector3 point = MultiplyPoint3x4(-plane.normal * plane.distance);
+            Vector3 normal = inverse.transpose.MultiplyVector(plane.normal).normalized;
+            return new Plane(normal, point);
+        }
+
         // Adjugate (column-major, as the indexer) and determinant by cofactor expansion.
         void Cofactors(out double[] inv, out double det)
         {
