@@ -2,7 +2,7 @@ using System;
 using Script.General.Managers;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Script.General.Managers.UserManager;
+using static UserManager;
 
 
 namespace Script.Segmentation

@@ -7,7 +7,7 @@ using Script.ViSuAPI;
 using Script.GalmeNoAPI;
 using Sirenix.Utilities;
 using UnityEngine;
-using static Script._3DModelDisplay.Model3DInfo;
+using static Script.Interaction.UI.Model3DInfo;
 using static Script._3DModelDisplay.VsImportItem.VsImportItem;
 using Debug = UnityEngine.Debug;
 

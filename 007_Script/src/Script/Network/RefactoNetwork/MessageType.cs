@@ -1,7 +1,6 @@
 using System;
 using System.Text;   
 using UnityEngine;
-using VSGenericManager = ViSuUtility.VSGenericManager;
 
 namespace Script.Network.RefactoNetwork
 {

@@ -22,7 +22,7 @@ using System.Security.Cryptography;
 using VS;
 using VS.Util;
 using Sirenix.Utilities;
-using static Script.Pov.PovMenus.Model3DManager;
+using static Model3DManager;
 using Script.Pov;
 using System.Linq;
 using Sirenix.OdinInspector;
