@@ -1,6 +1,6 @@
-// Stand-in for Stereo3D, the stereoscopic rendering component of an outside plug-in (with the
-// power wall additions the code calls). Rendering and the display plug-in are not here: it keeps
-// its settings and whether the second screen and the per-frame plug-in calls are on.
+// Stand-in for Stereo3D, the stereoscopic rendering plug-in of the PowerWall (the plug-in, its DLL and the
+// wall's second screen are not here): a plain camera script that keeps its settings; nothing is rendered
+// and its plug-in calls at the end of frames only switch on and off.
 using UnityEngine;
 
 public class Stereo3D : MonoBehaviour
@@ -12,8 +12,8 @@ public class Stereo3D : MonoBehaviour
 
     public bool S3DEnabled;
     public Method method;
-    public float PPI;
-    public bool matchUserIPD;
+    public float PPI = 96f;
+    public bool matchUserIPD = true;
     public bool swapLR;
     public float userIPD;
     public float virtualIPD;
