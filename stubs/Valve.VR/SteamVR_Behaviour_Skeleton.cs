@@ -14,6 +14,7 @@ namespace Valve.VR
         public SteamVR_Skeleton_Poser fallbackPoser;
         public bool onlySetRotations;
         public bool updatePose = true;
+        public Transform origin;
 
         protected Transform[] bones;
 
@@ -25,6 +26,17 @@ namespace Valve.VR
         protected virtual void AssignBonesArray() => bones = GetComponentsInChildren<Transform>(true).Where(t => t != transform).ToArray();
 
         public virtual Transform GetBone(int joint) => bones != null && joint >= 0 && joint < bones.Length ? bones[joint] : null;
+
+        public Vector3 GetBonePosition(int joint, bool local = false)
+        {
+            Transform bone = GetBone(joint);
+            if (bone == null) return Vector3.zero;
+            return local ? bone.localPosition : bone.position;
+        }
+
+        /// <summary>Blends the hand to a poser's pose, or back to the tracked skeleton: no skeleton data arrives, so the joints keep their pose.</summary>
+        public void BlendToPoser(SteamVR_Skeleton_Poser poser, float overTime = 0.1f) { }
+        public void BlendToSkeleton(float overTime = 0.1f) { }
 
         public virtual void SetBonePosition(int boneIndex, Vector3 localPosition)
         {

@@ -24,6 +24,11 @@ namespace Valve.VR
 
         public class Event<T0, T1> : UnityEvent<T0, T1> { }
 
+        public class Event<T> : UnityEvent<T>
+        {
+            public void Send(T arg0) => Invoke(arg0);
+        }
+
         public static readonly Event<SteamVR_RenderModel, bool> RenderModelLoaded = new Event<SteamVR_RenderModel, bool>();
 
         public static Action<SteamVR_RenderModel, bool> RenderModelLoadedAction(UnityAction<SteamVR_RenderModel, bool> action)
