@@ -67,7 +67,7 @@ namespace Script.Util
         /// Same folder and base name, with jpg or jpeg becoming .myj and png becoming .myg, checked
         /// case-insensitively: "photo.JPG" becomes "photo.myj". Other files come back unchanged.
         /// </summary>
-        public static FileInfo Crypted(FileInfo imageFile)
+        public static FileInfo Crypted(this FileInfo imageFile)
         {
             string normalPath = imageFile.FullName;
             string normalPathSansExt = normalPath.Substring(0, normalPath.Length - imageFile.Extension.Length);
