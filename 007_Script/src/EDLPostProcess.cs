@@ -1,5 +1,4 @@
 using System;
-using Sirenix.Serialization.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;

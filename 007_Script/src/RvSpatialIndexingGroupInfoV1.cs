@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using static Script.MenuUI.Toggle.OcxToggle;
-using static Script.UserControl.ArrowController;
 using Script.General.Managers;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Threading;
-using Michsky.UI.ModernUIPack;
 using Script.AnalyzingTools;
 using Script.General.Managers;
 

@@ -75,7 +75,7 @@ namespace Script.PointCloudDisplay
         }
 
 
-        public (bool splits, bool inside) TestSphere(ScorableNodeData data)
+        public (bool inSphere, bool inFrustum) TestSphere(ScorableNodeData data)
         {
             var (leftOverlaps, leftInside) = left.TestSphere(data);
             var (rightOverlaps, rightInside) = right.TestSphere(data);

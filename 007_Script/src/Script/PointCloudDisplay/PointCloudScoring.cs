@@ -8,7 +8,6 @@ using Script.General;
 using Script.General.Managers;
 using Script.PointCloudDisplay.Context;
 using Script.Util;
-using Script.Util.Annotations;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Vector3 = UnityEngine.Vector3;

@@ -5,7 +5,6 @@ using Script.Util;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;
-using CoroutineHandler = Michsky.MUIP.CoroutineHandler;
 
 namespace Script.PointCloudDisplay
 {
