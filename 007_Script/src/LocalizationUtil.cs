@@ -1,4 +1,6 @@
 using System;
+using TMPro;
+using UnityEngine.UI;
 
 /// <summary>
 /// Looks up the user-facing strings by table and key. The localisation string tables are not in
@@ -15,4 +17,18 @@ public static class LocalizationUtil
     }
 
     public static string GetLocalizedString(string table, string key) => key ?? string.Empty;
+
+    /// <summary> Labels the button that switches between desktop and VR with the mode it leads to. </summary>
+    public static void SwitchDesktopVrTextsON(bool isVrMode, TextMeshProUGUI label)
+    {
+        if (label)
+            label.text = GetLocalizedString("ConfigurationIHM", isVrMode ? "SwitchToDesktop" : "SwitchToVR");
+    }
+
+    /// <summary> Shows a browsing wheel entry's name, localised when it is one of the wheel's own names. </summary>
+    public static void DoLocalizationOfWheelDefaultTexts(string name, Text label)
+    {
+        if (label)
+            label.text = GetLocalizedString("Wheel", name);
+    }
 }

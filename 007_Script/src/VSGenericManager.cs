@@ -21,18 +21,36 @@ public abstract class VSGenericManager
 
     public abstract void Destroy();
 
+    /// <summary> True from Run until Quit: the manager's own threads loop while it holds. </summary>
+    protected bool AppRunning { get => m_appRunning; private set => m_appRunning = value; }
+
+    /// <summary> Set while the application is paused. </summary>
+    protected bool Paused { get => m_paused; private set => m_paused = value; }
+
+    private volatile bool m_appRunning;
+    private volatile bool m_paused;
+
     public virtual bool IsReadyForInitialization() => true;
 
     /// <summary> Called on every manager when the licence gate opens, before the heavy initialisation. </summary>
-    public virtual void Run() { }
+    public virtual void Run()
+    {
+        AppRunning = true;
+    }
 
     public virtual void Update() { }
 
     public virtual void FixedUpdate() { }
 
-    public virtual void Quit() { }
+    public virtual void Quit()
+    {
+        AppRunning = false;
+    }
 
-    public virtual void Pause(bool pauseStatus) { }
+    public virtual void Pause(bool pauseStatus)
+    {
+        Paused = pauseStatus;
+    }
 
     public virtual void Disable() { }
 

@@ -10,6 +10,13 @@ namespace VS.Util
     /// </summary>
     public static class GameObjectUtil
     {
+        /// <summary> Destroys the object if it still exists (at the end of the frame). </summary>
+        public static void Destroy(this Object obj)
+        {
+            if (obj)
+                Object.Destroy(obj);
+        }
+
         /// <summary> Destroys each object given that still exists (at the end of the frame). </summary>
         public static void Destroy(params Object[] objects)
         {
@@ -42,7 +49,7 @@ namespace VS.Util
         }
 
         /// <summary> Finds a descendant by name, breadth first, so the shallowest match wins; null when none. </summary>
-        public static Transform FindDeepChild(Transform parent, string name)
+        public static Transform FindDeepChild(this Transform parent, string name)
         {
             var queue = new Queue<Transform>();
             queue.Enqueue(parent);
@@ -78,6 +85,9 @@ namespace VS.Util
 
             return result;
         }
+
+        /// <summary> Parents the object's transform, keeping its world pose. </summary>
+        public static void SetParent(this GameObject gameObject, Transform parent) => gameObject.transform.SetParent(parent);
 
         /// <summary> Puts the object, and its whole hierarchy when recursive, on the layer. </summary>
         public static void ChangeLayerTo(GameObject gameObject, int layer, bool recursive = true)

@@ -144,12 +144,14 @@ namespace Script.General.Managers // Script.General.Managers
         public FormationManager FormationManager;
         public DosimetryModuleManager DosimetryModuleManager;
         public VignetteGestionManager VignetteGestionManager;
+        public MultiScreenManager MultiScreenManager;
 
         public enum CameraType
         {
             Player,
             VirtualCamera,
-            SceneCamera
+            SceneCamera,
+            Editor
         }
 
         /// <summary>
@@ -420,6 +422,7 @@ namespace Script.General.Managers // Script.General.Managers
             APIManager = new APIManager(this);
             PowerWallManager = new PowerWallManager(this);
             FormationManager = new FormationManager(this);
+            MultiScreenManager = new MultiScreenManager(this);
         }
 
         public Material DefaultHomeSkybox;
