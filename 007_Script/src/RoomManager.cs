@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Script;
 using Script._3DModelDisplay;
+using Script._RV;
 using Script._3DModelDisplay.VsImportItem;
 using Script.BrowsingWheel;
 using Script.General;

@@ -10,7 +10,6 @@ using static Script.Serialization.StandardSerialization;
 using Script.Tools.Annotation;
 using Script.Tools.Import;
 using Script.Util;
-using Script.Util.File;
 using System;
 using System.Globalization;
 using System.IO;

@@ -31,6 +31,11 @@ public class RvBox
         add(new Vector3((float)x, (float)y, (float)z));
     }
 
+    public void add(double[] point)
+    {
+        add(point[0], point[1], point[2]);
+    }
+
     public void add(IEnumerable<Vector3> points)
     {
         foreach (Vector3 point in points) add(point);

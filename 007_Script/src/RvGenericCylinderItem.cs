@@ -1,5 +1,4 @@
 using System;
-using VS.Util.Geom;
 using ViSuSerializing;
 using UnityEngine;
 using Script._3DModelDisplay;

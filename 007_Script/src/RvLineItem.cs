@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Script._3DModelDisplay;
+using Script;
+using Script._RV;
 using Script.Util;
 
 

@@ -1,6 +1,5 @@
 using System;
 using Script._3DModelDisplay;
-using VS.Util.Geom;
 using System.Collections.Generic;
 using System.IO;
 using Script._3DModelDisplay.Primitives.MainPrimitives;

@@ -88,6 +88,15 @@ public class RvUtilGeom
         vecteur.Normalize();
         return vecteur;
     }
+    /// <summary> The unit vector from P1 to P2 (x, y, z arrays), or null when the points coincide. </summary>
+    public static Vector3? VecteurUnitaire(double[] P1, double[] P2)
+    {
+        double dx = P2[0] - P1[0], dy = P2[1] - P1[1], dz = P2[2] - P1[2];
+        double length = Math.Sqrt(dx * dx + dy * dy + dz * dz);
+        if (length < EPSILON) return null;
+        return new Vector3((float)(dx / length), (float)(dy / length), (float)(dz / length));
+    }
+
     #region Outils DATA ASAC
 
     /// <summary>
@@ -129,6 +138,17 @@ public class RvUtilGeom
     internal static readonly double SQRT3 = Math.Sqrt(3d);
 
     public static readonly float geometryEpsilon = 0.001f;
+
+    /// <summary> Tolerance of the polygon tests, the same as geometryEpsilon. </summary>
+    public static readonly double EPSILON = geometryEpsilon;
+
+    /// <summary> True when the two points are within EPSILON of each other on every axis. </summary>
+    public static bool EpsilonEquals(double[] P, double[] Q)
+    {
+        for (int i = 0; i < P.Length; i++)
+            if (Math.Abs(P[i] - Q[i]) >= EPSILON) return false;
+        return true;
+    }
 
     /// <summary>
     /// Methode pour decaler tous les vertices
@@ -191,6 +211,14 @@ public class RvUtilGeom
                             (float)(u3 * v1 - u1 * v3),
                             (float)(u1 * v2 - u2 * v1)
                            );
+    }
+
+    /// <summary> U x V, or null when a vector is missing or they are parallel (no plane). </summary>
+    public static Vector3? ProduitVectoriel(Vector3? U, Vector3? V)
+    {
+        if (U == null || V == null) return null;
+        Vector3 W = ProduitVectoriel(U.Value.x, U.Value.y, U.Value.z, V.Value.x, V.Value.y, V.Value.z);
+        return W.magnitude < EPSILON ? null : W;
     }
 
     public static Vector3 Centre(Vector3 P1, Vector3 P2)

@@ -10,7 +10,6 @@ using ViSuSerializing;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Script._3DModelDisplay.VsImportItem;
-using VS.Util.Zip;
 using Debug = UnityEngine.Debug;
 using Script._3DModelDisplay;
 using Script.AnalyzingTools;

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using JetBrains.Annotations;
 using Sirenix.Utilities;
-using VS.Util.Geom;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 

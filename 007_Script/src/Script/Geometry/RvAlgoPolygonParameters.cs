@@ -4,7 +4,6 @@ using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
 using System.Numerics;
 using Sirenix.Utilities;
-using VS.Util.Geom;
 
 namespace Script.Geometry
 {

@@ -3,7 +3,6 @@ using System.IO;
 using Script.General.Managers;
 using static Script.General.Project.ProjectReader;
 using Script.My4D.Refacto;
-using Script.Tools.Manager;
 using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Script.Pov.IO;
-using Michsky.UI.ModernUIPack;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Crypto;
 using Cryptlex;
 using JetBrains.Annotations;
-using Nova.StreamingVideo.Splicer;
 using Script.General.Managers;
 using Script.IHM.Premises;
 using Script.Licensing.Cryptlex;

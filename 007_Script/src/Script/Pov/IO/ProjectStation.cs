@@ -5,7 +5,6 @@ using System.IO;
 using Script.Pov.IO.MslImport;
 using UnityEngine;
 using JetBrains.Annotations;
-using Nova.StreamingVideo.Splicer;
 using Script.Util;
 using WebSocketSharp;
 

@@ -184,7 +184,7 @@ namespace Script._3DModelDisplay.VsImportItem
              * THE READER VALUE IS BOXED BECAUSE OF THE DYNAMIC REQUEST ORDER USE
              * THE BINARY SERIALIZER VALUE INSTEAD
              */
-            public int ReadOrWrite(BinarySerializer serializer, string versionId, string format, bool bSkip, string version)
+            public int ReadOrWrite(BinarySerializer.BinarySerializer serializer, string versionId, string format, bool bSkip, string version)
             {
                 int length = 0;
                 // Each field is read or written in the same order for both directions; changing
@@ -477,7 +477,7 @@ namespace Script._3DModelDisplay.VsImportItem
                 States = states;
             }
 
-            public int ReadOrWrite(BinarySerializer serializer, string versionId, string format, bool bSkip = false,
+            public int ReadOrWrite(BinarySerializer.BinarySerializer serializer, string versionId, string format, bool bSkip = false,
                 string version = "")
             {
                 int length = 0;
@@ -503,7 +503,7 @@ namespace Script._3DModelDisplay.VsImportItem
             }
 
 
-            private int Read(BinarySerializer serializer, string versionId, string format, bool bSkip = false,
+            private int Read(BinarySerializer.BinarySerializer serializer, string versionId, string format, bool bSkip = false,
                 string version = "")
             {
                 int length = 0;
@@ -537,7 +537,7 @@ namespace Script._3DModelDisplay.VsImportItem
                 return length;
             }
 
-            private int Write(BinarySerializer serializer, string versionId, string format, bool bSkip = false,
+            private int Write(BinarySerializer.BinarySerializer serializer, string versionId, string format, bool bSkip = false,
                 string version = "")
             {
                 int length = 0;

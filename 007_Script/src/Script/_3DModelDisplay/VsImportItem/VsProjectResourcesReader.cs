@@ -7,7 +7,6 @@ using Nova;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.IHM;
-using Script.Util.Extensions;
 using UnityEngine;
 using VS.Util;
 using static Script.General.Managers.GlobalManager;
