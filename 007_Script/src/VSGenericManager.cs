@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Base of the managers that GlobalManager creates in its constructor. Each manager registers
@@ -55,6 +56,13 @@ public abstract class VSGenericManager
     public virtual void Disable() { }
 
     public virtual string GetName() => GetType().Name;
+
+    /// <summary> The engine's object lookups, reached by the managers by their plain names. </summary>
+    protected static T FindObjectOfType<T>(bool includeInactive = false) where T : Object =>
+        Object.FindObjectOfType<T>(includeInactive);
+
+    protected static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
+        Object.FindObjectsOfType<T>(includeInactive);
 
     /// <summary> A manager tests true when it exists, like the engine's objects. </summary>
     public static implicit operator bool(VSGenericManager manager) => manager != null;

@@ -26,9 +26,9 @@ namespace VS.Interaction.SelectionSystem
         public ISelectionnable selectionnable;
         public SteamVR_Input_Sources source;
         public State state = State.Idling;
-        public SeltanoGameCommon.UserInfo userInfo;
+        public UserInfo userInfo;
 
-        public SelectionInfo(ISelectionnable selectionnable, SteamVR_Input_Sources source, State state, SeltanoGameCommon.UserInfo userInfo)
+        public SelectionInfo(ISelectionnable selectionnable, SteamVR_Input_Sources source, State state, UserInfo userInfo)
         {
             this.selectionnable = selectionnable;
             this.source = source;
