@@ -56,6 +56,8 @@ namespace Photon.Pun
 
         public Player Owner => PhotonNetwork.CurrentRoom?.GetPlayer(ControllerActorNr);
 
+        public Player Controller => Owner;
+
         /// <summary>Outside a room, the only client has every object; in a room, the one that controls it.</summary>
         public bool IsMine => !PhotonNetwork.InRoom || ControllerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
 
