@@ -1293,7 +1293,7 @@ namespace Script.CONFIGURATION
 
             // Only Valve Index controllers use the pressure sensor. For other controllers the
             // toggle is forced off. A missing toggle counts as enabled.
-            if (InputManager.Instance.m_controllerType == InputManager.VrControllerType.ValveIndex)
+            if (InputManager.Instance.ControllerType == InputManager.VrControllerType.ValveIndex)
             {
                 InputManager.Instance.UpdatePressureSensorUse(!m_usePressureSensorToggle || m_usePressureSensorToggle.isOn, m_toleranceSlider.value);
                 

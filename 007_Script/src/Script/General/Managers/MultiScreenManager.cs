@@ -210,7 +210,7 @@ namespace Script.General.Managers
                 m_dictOriginalParents[uiElementTr] = uiElementTr.parent;
             }
 
-            bool tmp1IsPowerwall = InputManager.Instance.IsPowerWallModeStartedOnce();
+            bool tmp1IsPowerwall = InputManager.IsPowerWallModeStartedOnce();
             // In powerwall mode, the id given by the caller is shifted down by one. Display id 1
             // therefore maps to the main display. The container lookup still uses the unshifted
             // displayId.
@@ -373,7 +373,7 @@ namespace Script.General.Managers
 
             // In powerwall mode one display is taken by the powerwall. The last entry is dropped,
             // but "Display 1" is always kept.
-            if (InputManager.Instance.IsPowerWallModeStartedOnce() && result.Count > 1)
+            if (InputManager.IsPowerWallModeStartedOnce() && result.Count > 1)
             {
                 result.RemoveAt(result.Count - 1);
             }
