@@ -3,7 +3,6 @@ using UnityEngine;
 using Valve.VR.InteractionSystem;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
-using Valve.VR.InputSystem;
 using SteamVR_Input_Sources = Valve.VR.SteamVR_Input_Sources;
 using Script;
 using Script.General.Managers;

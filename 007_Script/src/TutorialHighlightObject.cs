@@ -8,7 +8,6 @@ using Valve.VR;
 using Valve.VR.InteractionSystem;
 using static VS.Interaction.VSHand;
 using WebSocketSharp;
-using Random = Unity.Mathematics.Random;
 using Vuplex.WebView;
 
 /// <summary>

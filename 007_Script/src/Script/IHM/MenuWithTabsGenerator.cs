@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NORRINO.Scripts;
-using RootMotion.Demos;
 using Script.General.Managers;
 using TMPro;
 using UnityEngine;

@@ -17,7 +17,6 @@ using TMPro;
 using UnityEngine;
 
 using Valve.VR.InteractionSystem;
-using Valve.VR.InteractionSystem.Ring;
 using Script._3DModelDisplay;
 using Script.Interaction.SelectionSystem;
 using UnityEngine.Localization;
