@@ -147,11 +147,8 @@ namespace Photon.Pun
             return true;
         }
 
-        /// <summary>Scenes are the engine's: the level is only named in the log.</summary>
-        public static void LoadLevel(string levelName)
-        {
-            Debug.Log($"PhotonNetwork.LoadLevel('{levelName}')");
-        }
+        /// <summary>Loads the level through the engine's scene manager.</summary>
+        public static void LoadLevel(string levelName) => UnityEngine.SceneManagement.SceneManager.LoadScene(levelName);
 
         private static void EnterRoom(Room room, bool created)
         {
