@@ -15,7 +15,7 @@ public class LodGroupUpdater : MonoBehaviour
     /// <summary>
     /// The current setting of the object is the LOD it belongs to.
     /// </summary>
-    public ModelLODConfig.Data Category { get; set; } = null;
+    public ModelLODConfig.Data Category { get; set; }
 
     /// <summary>
     /// The total volume of the object

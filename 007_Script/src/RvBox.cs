@@ -66,7 +66,7 @@ public class RvBox
     public double LengthX() => (double)m_max.x - m_min.x;
 
     /// <summary>The largest side of the box (an octree node's side).</summary>
-    public double size()
+    public float size()
     {
         Vector3 lengths = m_max - m_min;
         return Math.Max(lengths.x, Math.Max(lengths.y, lengths.z));
@@ -78,6 +78,44 @@ public class RvBox
         return new Vector3((i & 1) == 0 ? m_min.x : m_max.x,
                            (i & 2) == 0 ? m_min.y : m_max.y,
                            (i & 4) == 0 ? m_min.z : m_max.z);
+    }
+
+    /// <summary>Sets both corners as given, without ordering them.</summary>
+    public void SetNoCheck(Vector3 min, Vector3 max)
+    {
+        m_min = min;
+        m_max = max;
+    }
+
+    /// <summary>Writes the 8 corners into the buffer, whether or not the box is valid.</summary>
+    public void cornersNoCheck(Vector3[] buffer)
+    {
+        for (int i = 0; i < 8; i++) buffer[i] = corner(i);
+    }
+
+    /// <summary>The 12 edges, as pairs of corner indices.</summary>
+    private static readonly int[] Edges = { 0, 1, 1, 3, 3, 2, 2, 0, 4, 5, 5, 7, 7, 6, 6, 4, 0, 4, 1, 5, 2, 6, 3, 7 };
+
+    /// <summary>Draws the edges as debug lines (editor view).</summary>
+    public void DrawBox(Color color)
+    {
+        for (int i = 0; i < Edges.Length; i += 2) Debug.DrawLine(corner(Edges[i]), corner(Edges[i + 1]), color);
+    }
+
+    /// <summary>Draws the 4 diagonals as debug lines (editor view).</summary>
+    public void DrawCross(Color color)
+    {
+        for (int i = 0; i < 4; i++) Debug.DrawLine(corner(i), corner(7 - i), color);
+    }
+
+    /// <summary>Draws the edges as lines in the game view with the given material.</summary>
+    public void DrawBoxInGame(Color color, Material material)
+    {
+        material.SetPass(0);
+        GL.Begin(GL.LINES);
+        GL.Color(color);
+        foreach (int i in Edges) GL.Vertex(corner(i));
+        GL.End();
     }
 
     public Vector3[] getCorners()

@@ -112,6 +112,9 @@ public abstract class RvSpatialIndexingPointGroupFormat : IRvSpatialIndexingGrou
 			ALLNODE_INDEX = 50,
 			SMALLNODE_INDEX = 51,
 			ALLNODE_INDEX_CHECKSUM = 52,
+			ALLNODE_INDEX_FLAT = 53,
+			ROOT_INDEX = 54,
+			ROOT_INDEX_CHECKSUM = 55,
 
 			LOCATOR = 70,
 			NAME_PREFIX = 71,

@@ -331,6 +331,13 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
         rec.setQuality(DepthBufferPointQualityClass.DepthBufferPointQuality.STANDARD);
         return true;
     }
+    /// <summary>
+    /// Reads one point's coordinates, decoded as the compiled reader does within the format's node.
+    /// </summary>
+    private static bool readAttributeCoords(RvRangedPointRecordAttribute att, BinaryReaderFromJava buffIn, IRvMutableSpatialIndexingRecord rec, IRvSpatialIndexingFormat format)
+    {
+        return CompileCoordReader(att, buffIn, format.getNode())(rec);
+    }
     private static bool readAttributeNormal(RvRangedPointRecordAttribute att, BinaryReaderFromJava buffIn, IRvMutableSpatialIndexingRecord rec, IRvSpatialIndexingFormat format)
     {
         // Only the GENERIC style is read here, as a 4-byte value that is then discarded; other

@@ -25,6 +25,11 @@ public static class RvUtil
 
         public int min() => m_min;
         public int max() => m_max;
+        public void max(int value) => m_max = value;
+
+        public bool contains(int value) => value >= m_min && value <= m_max;
+
+        public bool overlaps(IntRange other) => m_min <= other.m_max && other.m_min <= m_max;
 
         public void set(int min, int max)
         {
@@ -88,7 +93,7 @@ public static class RvUtil
     public static bool getBit(byte value, int i) => ((value >> i) & 1) != 0;
 
     /// <summary>The first length bytes, most significant first, as a long.</summary>
-    public static long fromByteArrayToLong(byte[] bytes, long length)
+    public static long fromByteArrayToLong(ReadOnlySpan<byte> bytes, long length)
     {
         long result = 0;
         for (int i = 0; i < length; i++) result = (result << 8) | bytes[i];

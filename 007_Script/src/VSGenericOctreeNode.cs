@@ -37,7 +37,8 @@ public abstract class VSGenericOctreeNode : IComparable
         [Obsolete]
         HORIZONTALLY = 2,
         SIZE_LIMIT = 3,
-        FLAT = 4
+        FLAT = 4,
+        NO = 5
     }
 	/// <summary>
 	/// Matching is exact and case-sensitive; any other name gives UNDEFINED.

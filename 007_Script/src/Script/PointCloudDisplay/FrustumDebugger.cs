@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using Script.General.Managers;
 using Script.PointCloudDisplay.Context;
 using Assets.Script.Util;
+using VS.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -154,7 +154,7 @@ namespace Script.PointCloudDisplay
       
       switch (op.type)
       {
-        case OpType.Load:
+        case LoadOp.OP.Load:
           if (!TryToDisplay(index))
           {
             // The sort keeps this op pending, so it is retried on the next call.
@@ -163,7 +163,7 @@ namespace Script.PointCloudDisplay
           }
 
           break;
-        case OpType.UnLoad:
+        case LoadOp.OP.Unload:
           UnDisplay(index);
           break;
       }

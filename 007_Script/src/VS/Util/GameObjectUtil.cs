@@ -29,7 +29,7 @@ namespace VS.Util
 
         /// <summary> Destroys every child of the parent, at once when immediate is set, else at the
         /// end of the frame. </summary>
-        public static void ClearChildren(Transform parent, bool immediate = false)
+        public static void ClearChildren(this Transform parent, bool immediate = false)
         {
             if (!parent)
                 return;
@@ -42,7 +42,7 @@ namespace VS.Util
             }
         }
 
-        public static void ClearChildren(GameObject parent, bool immediate = false)
+        public static void ClearChildren(this GameObject parent, bool immediate = false)
         {
             if (parent)
                 ClearChildren(parent.transform, immediate);
@@ -88,6 +88,8 @@ namespace VS.Util
 
         /// <summary> Parents the object's transform, keeping its world pose. </summary>
         public static void SetParent(this GameObject gameObject, Transform parent) => gameObject.transform.SetParent(parent);
+
+        public static void SetParent(this GameObject gameObject, GameObject parent) => gameObject.transform.SetParent(parent.transform);
 
         /// <summary> Puts the object, and its whole hierarchy when recursive, on the layer. </summary>
         public static void ChangeLayerTo(GameObject gameObject, int layer, bool recursive = true)

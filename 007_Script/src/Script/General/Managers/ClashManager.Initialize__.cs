@@ -2,6 +2,7 @@ using System.IO;
 using UnityEngine;
 using Sirenix.Utilities;
 using static Script.General.Project.ProjectReader;
+using Script.PointCloudDisplay.Context;
 namespace Script.General.Managers
 {
     public class ClashManager : VSGenericManager
@@ -62,8 +63,8 @@ namespace Script.General.Managers
             {
                 return;
             }
-            OctreeContext octreeContext = pointCloudManager.MainOctreeContext;
-            OctreeRenderer octreeRenderer = octreeContext.GetOctree();
+            VSOctreeContext octreeContext = pointCloudManager.MainOctreeContext;
+            VSOctree octreeRenderer = octreeContext.GetOctree();
             octreeRenderer.CopyClashFlags(m_octree);
         }
         
