@@ -1399,7 +1399,7 @@ namespace Script.General.Managers
         {
             // The pooled instance behind RefInPool is what is removed and destroyed, so the caller
             // may pass any vignette whose RefInPool points to it.
-            m_listImportedDocumentVignettes.Remove(vignette.RefInPool);
+            m_listImportedDocumentVignettes.Remove((ImportedDocumentVignette)vignette.RefInPool);
 
             VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
 
@@ -1460,7 +1460,7 @@ namespace Script.General.Managers
             // The path is read before the vignette leaves the list, because the vignette and its
             // annotation are torn down next.
             string fullPathDocument = annotation.Item.GetPathInInternalDocuments();
-            m_listIAnnotationImportedDocumentVignettes.Remove(vignette.RefInPool);
+            m_listIAnnotationImportedDocumentVignettes.Remove((AnnotationImportedDocumentVignette)vignette.RefInPool);
 
             VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
             OnChangeToListAnnotationImportedDocument?.Invoke();
@@ -1591,7 +1591,7 @@ namespace Script.General.Managers
             // session.
             m_globalManager.SessionManager.OnEditableUpdateSegmentation(segmentationItem.VsDeSegmentationItem, SessionManager.ActionType.REMOVE, true);
 
-            m_listSegmentationItemsVignette.Remove(vignette.RefInPool);
+            m_listSegmentationItemsVignette.Remove((SegmentationItemVignette)vignette.RefInPool);
             SegmentationManager.Instance.RemoveSegmentationItem(segmentationItem);
 
             // The item GameObject goes only after the segmentation manager has dropped it.
@@ -1644,7 +1644,7 @@ namespace Script.General.Managers
         /// <param name="vignette">The targeted segmentation model vignette.</param>
         public void DeleteSegmentationModelVignette(SegmentationModelVignette vignette)
         {
-            m_listSegmentationModelsVignette.Remove(vignette.RefInPool);
+            m_listSegmentationModelsVignette.Remove((SegmentationModelVignette)vignette.RefInPool);
             
             SegmentationGroupItemBehaviour segmentationModel = (SegmentationGroupItemBehaviour) vignette.TargetObject;
             SegmentationManager.Instance.RemoveSegmentationModel(segmentationModel);
@@ -1661,7 +1661,7 @@ namespace Script.General.Managers
                 m_globalManager.SessionManager.OnEditableUpdateSegmentation(parent.VsDeSegmentationItem, SessionManager.ActionType.CHANGE, true);
             }
             
-            parent.ModelVignettes.Remove(vignette.RefInPool);
+            parent.ModelVignettes.Remove((SegmentationModelVignette)vignette.RefInPool);
             // The envelope is recomputed after the model is unlinked from its parent and removed
             // from the segmentation manager, so the data type reflects what segmentation remains.
             DisplayBackSegmentationEnvelope(parent);
@@ -1709,7 +1709,7 @@ namespace Script.General.Managers
         /// <param name="vignette">The targeted segmentation cloud vignette.</param>
         public void DeleteSegmentationCloudVignette(SegmentationCloudVignette vignette)
         {
-            m_listSegmentationCloudVignette.Remove(vignette.RefInPool);
+            m_listSegmentationCloudVignette.Remove((SegmentationCloudVignette)vignette.RefInPool);
 
             SegmentationCloudItem segmentationCloud = (SegmentationCloudItem) vignette.TargetObject;
 
@@ -1969,7 +1969,7 @@ namespace Script.General.Managers
             DeleteAllVignettesEpisodeByFormation((FormationUnit)vignette.TargetObject);
             DeleteAllVignettesFormationElementByFormation((FormationUnit)vignette.TargetObject);
 
-            m_listFormationVignettes.Remove(vignette.RefInPool);
+            m_listFormationVignettes.Remove((FormationVignette)vignette.RefInPool);
             VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
             
             OnChangeToListFormation?.Invoke();
@@ -2042,7 +2042,7 @@ namespace Script.General.Managers
         /// </summary>
         public void DeleteVignetteEpisode(EpisodeVignette vignette)
         {
-            m_listEpisodeVignettes.Remove(vignette.RefInPool);
+            m_listEpisodeVignettes.Remove((EpisodeVignette)vignette.RefInPool);
             VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
             
             OnChangeToListEpisode?.Invoke();
@@ -2059,7 +2059,7 @@ namespace Script.General.Managers
                 EpisodeVignette foundVignette = m_listEpisodeVignettes.Find(episodeVignette => episodeVignette.TargetObject == episode);
                 if (foundVignette != null)
                 {
-                    m_listEpisodeVignettes.Remove(foundVignette.RefInPool);
+                    m_listEpisodeVignettes.Remove((EpisodeVignette)foundVignette.RefInPool);
                     VS.Util.GameObjectUtil.Destroy(foundVignette.RefInPool.gameObject);
                 }
             }
@@ -2209,7 +2209,7 @@ namespace Script.General.Managers
         /// <param name="vignette">The targeted formation element vignette.</param>
         public void DeleteVignetteFormationElement(FormationElementVignette vignette)
         {
-            m_listFormationElementVignettes.Remove(vignette.RefInPool);
+            m_listFormationElementVignettes.Remove((FormationElementVignette)vignette.RefInPool);
             VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
             
             OnChangeToListFormationElements?.Invoke();
@@ -2240,7 +2240,7 @@ namespace Script.General.Managers
                 FormationElementVignette foundVignette = m_listFormationElementVignettes.Find(episodeVignette => episodeVignette.TargetObject == target);
                 if (foundVignette != null)
                 {
-                    m_listFormationElementVignettes.Remove(foundVignette.RefInPool);
+                    m_listFormationElementVignettes.Remove((FormationElementVignette)foundVignette.RefInPool);
                     VS.Util.GameObjectUtil.Destroy(foundVignette.RefInPool.gameObject);
                 }
             }
