@@ -22,7 +22,6 @@ using Sirenix.Serialization;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Localization.Tables;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
