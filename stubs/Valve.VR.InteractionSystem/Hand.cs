@@ -4,7 +4,7 @@
 // and DetachObject really parent/unparent the object and send it OnAttachedToHand/OnDetachedFromHand;
 // each frame (Update) the held object gets HandAttachedUpdate and the hovered one HandHoverUpdate;
 // hovering changes send OnHandHoverEnd/OnHandHoverBegin. Hover is found by sphere queries against the
-// colliders (UpdateHovering), run when the code or a test calls it. No controller or skeleton is tracked.
+// colliders (UpdateHovering, every hoverUpdateInterval while enabled). No controller or skeleton is tracked.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -175,9 +175,15 @@ namespace Valve.VR.InteractionSystem
             if (currentAttachedObject != null) HandFollowUpdate();
         }
 
+        /// <summary>While enabled, the hover is looked for every hoverUpdateInterval seconds.</summary>
+        protected virtual void OnEnable()
+        {
+            InvokeRepeating("UpdateHovering", 0.0f, hoverUpdateInterval);
+        }
+
         protected virtual void OnDisable()
         {
-            CancelInvoke();
+            CancelInvoke("UpdateHovering");
         }
 
         protected virtual void OnDestroy() { }

@@ -1,5 +1,5 @@
 // Stand-in for Valve.VR.SteamVR_Action_Single (SteamVR, a VR device runtime that is not here): an analog
-// action (e.g. grip pressure) whose value per device is kept here; no device updates it.
+// action (e.g. grip pressure) whose value per device (and the previous one) is kept here; no device updates it.
 using UnityEngine;
 
 namespace Valve.VR
@@ -10,12 +10,15 @@ namespace Valve.VR
 
         public class SourceState
         {
-            public float Axis;
+            public float axis;
+            public float lastAxis;
             public AxisHandler OnUpdate;
         }
 
+        public SourceState this[SteamVR_Input_Sources inputSource] => StateOf(inputSource);
+
         public float axis => GetAxis(SteamVR_Input_Sources.Any);
-        public float GetAxis(SteamVR_Input_Sources inputSource) => StateOf(inputSource).Axis;
+        public float GetAxis(SteamVR_Input_Sources inputSource) => StateOf(inputSource).axis;
 
         public void AddOnUpdateListener(AxisHandler functionToCall, SteamVR_Input_Sources inputSource) => StateOf(inputSource).OnUpdate += functionToCall;
     }
