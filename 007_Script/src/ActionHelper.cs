@@ -7,7 +7,6 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using Valve.VR;
-using Image = Script.Image;
 
 public class ActionHelper : MonoBehaviour
 {
