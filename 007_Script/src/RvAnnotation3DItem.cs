@@ -1,4 +1,5 @@
 using NORRINO.Scripts;
+using Script;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AnalyzingTools;

@@ -12,7 +12,7 @@ using UnityEngine.Events;
 /// Base class for scene items exposed to the scripting interface. It holds the API id, the uuid,
 /// the application state and the formation links shared by the item types.
 /// </summary>
-public class RvDEItemAPI : RvDEItem, IModelDataBaseSaveable, IItemVignettable
+public abstract class RvDEItemAPI : RvDEItem, IModelDataBaseSaveable, IItemVignettable
 {
 	public const int CLASS_ID = 2005;
 	

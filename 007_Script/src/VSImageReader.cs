@@ -4,6 +4,7 @@ using Vuplex.WebView;
 using System.Threading.Tasks;
 using Script.Pov;
 using Script.Pov.IO;
+using MslImport = Script.Pov.IO.MslImport;
 using System.Threading;
 using VS.Util;
 using JetBrains.Annotations;

@@ -20,7 +20,6 @@ using VS.Util;
 using Rectangle = System.Drawing.Rectangle;
 using Graphics = UnityEngine.Graphics;
 
-using static VS.Operators.TernaryOps;
 using static UnityEngine.Debug;
 
 namespace Script.Pov

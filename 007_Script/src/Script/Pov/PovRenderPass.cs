@@ -5,7 +5,6 @@ using UnityEngine.Rendering.PostProcessing;
 using static UnityEngine.Rendering.PostProcessing.PostProcessEvent;
 using static UnityEngine.Graphics;
 
-using static VS.Operators.TernaryOps;
 
 using static UnityEngine.Debug;
 

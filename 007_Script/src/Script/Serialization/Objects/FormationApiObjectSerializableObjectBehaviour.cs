@@ -109,7 +109,7 @@ namespace Script.Serialization.Objects {
       return m_apiObject.GetId();
     }
 
-    public VsImportItem.VsResourcesFile GetResFile() {
+    public _3DModelDisplay.VsImportItem.VsResourcesFile GetResFile() {
       return m_apiObject switch {
         ViSuAPI.APICamera apiCamera                       => apiCamera.Item.GetResFile(),
         ViSuAPI.APILight apiLight                         => apiLight.Item.GetResFile(),
