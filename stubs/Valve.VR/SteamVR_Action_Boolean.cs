@@ -1,7 +1,8 @@
 // Stand-in for Valve.VR.SteamVR_Action_Boolean (SteamVR, a VR device runtime that is not here), with the
 // PowerWall members of the patched copy the code calls: a button action whose pressed state per device is
 // set through SetStatePowerwall (by the PowerWall inputs, or a test). A change raises the listeners of that
-// device and of Any; "down" and "up" hold for the frame of the change.
+// device and of Any at once; as a device's input is read at the start of a frame, the readers see the new
+// state from the next frame on, and "down" or "up" during that frame only.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -17,7 +18,9 @@ namespace Valve.VR
         public class SourceState
         {
             public bool State;
+            public bool PreviousState;
             public int ChangedFrame = -1;
+            public bool Current => Time.frameCount > ChangedFrame ? State : PreviousState;
             public bool PowerWallMode;
             public StateDownHandler OnDown;
             public StateUpHandler OnUp;
@@ -44,8 +47,8 @@ namespace Valve.VR
         public bool stateUp => GetStateUp(SteamVR_Input_Sources.Any);
 
         public bool GetState(SteamVR_Input_Sources inputSource) => inputSource == SteamVR_Input_Sources.Any
-            ? AllStates.Any(s => s.State)
-            : StateOf(inputSource).State;
+            ? AllStates.Any(s => s.Current)
+            : StateOf(inputSource).Current;
 
         public bool GetStateDown(SteamVR_Input_Sources inputSource) => Changed(inputSource, true);
         public bool GetStateUp(SteamVR_Input_Sources inputSource) => Changed(inputSource, false);
@@ -53,7 +56,7 @@ namespace Valve.VR
         private bool Changed(SteamVR_Input_Sources inputSource, bool to)
         {
             IEnumerable<SourceState> states = inputSource == SteamVR_Input_Sources.Any ? AllStates : new[] { StateOf(inputSource) };
-            return states.Any(s => s.State == to && s.ChangedFrame == Time.frameCount);
+            return states.Any(s => s.State == to && s.PreviousState != to && s.ChangedFrame + 1 == Time.frameCount);
         }
 
         public void AddOnStateDownListener(StateDownHandler functionToCall, SteamVR_Input_Sources inputSource) => StateOf(inputSource).OnDown += functionToCall;
@@ -68,12 +71,13 @@ namespace Valve.VR
         {
             SourceState source = StateOf(inputSource);
             if (source.State == newState) return;
-            bool anyBefore = GetState(SteamVR_Input_Sources.Any);
+            bool anyBefore = AllStates.Any(s => s.State);
+            source.PreviousState = source.Current;
             source.State = newState;
             source.ChangedFrame = Time.frameCount;
             activeDevice = inputSource;
             Raise(source, inputSource, newState);
-            if (inputSource != SteamVR_Input_Sources.Any && anyBefore != GetState(SteamVR_Input_Sources.Any))
+            if (inputSource != SteamVR_Input_Sources.Any && anyBefore != AllStates.Any(s => s.State))
                 Raise(StateOf(SteamVR_Input_Sources.Any), inputSource, newState);
         }
 
