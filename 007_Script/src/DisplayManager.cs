@@ -1,11 +1,14 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
 /// Keeps what the user sees of the project: whether the point cloud, the 3D models and the
 /// panoramas are visible, the culling layer masks the cameras use for each, and raises an event
-/// each time one of them changes so the menus and cameras follow.
+/// each time one of them changes so the menus and cameras follow. It also loads and shows the
+/// elements' representations (VSDisplayContext): loading on a worker, the objects on the main thread.
 /// </summary>
 [Serializable]
 public class DisplayManager : VSGenericManager
@@ -36,6 +39,9 @@ public class DisplayManager : VSGenericManager
     public UnityEvent OnModelsVisibilityChanged = new UnityEvent();
     public UnityEvent OnPanoVisibilityChanged = new UnityEvent();
 
+    // The thread that builds the manager is the engine's main thread, the only one that may touch objects.
+    private readonly SynchronizationContext m_mainThread = SynchronizationContext.Current;
+
     public override void Initialize()
     {
         Initialized = true;
@@ -62,5 +68,68 @@ public class DisplayManager : VSGenericManager
     {
         PanoramicVisibility = visible;
         OnPanoVisibilityChanged.Invoke();
+    }
+
+    /// <summary> Loads the element of the context on a worker thread, then builds its object on the
+    /// main thread. A priority context is loaded at once, on the caller's thread. </summary>
+    public async void DisplayAsync(VSDisplayContext context, bool priority = false)
+    {
+        if (!context || context.canceled)
+            return;
+        try
+        {
+            bool loaded = priority ? context.LoadElement() : await Task.Run(context.LoadElement);
+            if (loaded)
+                OnMainThread(() => context.DisplayElement());
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
+    }
+
+    /// <summary> Loads the element of the context ahead of its display, on a worker thread. </summary>
+    public async void LoadAsync(VSDisplayContext context)
+    {
+        if (!context || context.canceled)
+            return;
+        try
+        {
+            await Task.Run(context.LoadElement);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
+    }
+
+    /// <summary> Stops a context still waiting for its display and releases its object on the main thread. </summary>
+    public void DestroyAsync(VSDisplayContext context)
+    {
+        if (!context)
+            return;
+        context.Cancel();
+        OnMainThread(context.Destroy);
+    }
+
+    private void OnMainThread(Action action)
+    {
+        if (m_mainThread == null || SynchronizationContext.Current == m_mainThread)
+        {
+            action();
+            return;
+        }
+
+        m_mainThread.Post(_ =>
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }, null);
     }
 }

@@ -92,14 +92,14 @@ namespace VS.Util
         public static void SetParent(this GameObject gameObject, GameObject parent) => gameObject.transform.SetParent(parent.transform);
 
         /// <summary> Puts the object, and its whole hierarchy when recursive, on the layer. </summary>
-        public static void ChangeLayerTo(GameObject gameObject, int layer, bool recursive = true)
+        public static void ChangeLayerTo(this GameObject gameObject, int layer, bool recursive = true)
         {
             ChangeLayerToWithException(gameObject, layer, recursive ? null : new Transform[0], recursive);
         }
 
         /// <summary> Puts the object and its hierarchy on the layer, leaving the exceptions and their
         /// own hierarchies as they are. </summary>
-        public static void ChangeLayerToWithException(GameObject gameObject, int layer, IEnumerable<Transform> exceptions, bool recursive = true)
+        public static void ChangeLayerToWithException(this GameObject gameObject, int layer, IEnumerable<Transform> exceptions, bool recursive = true)
         {
             if (!gameObject || (exceptions != null && exceptions.Contains(gameObject.transform)))
                 return;
@@ -108,6 +108,20 @@ namespace VS.Util
                 return;
             foreach (Transform child in gameObject.transform)
                 ChangeLayerToWithException(child.gameObject, layer, exceptions, true);
+        }
+
+        /// <summary> Puts a Nova UI hierarchy on the layer: the objects, and the layer each block
+        /// renders on (its own, and its children's when recursive). </summary>
+        public static void ChangeNovaLayerTo(this GameObject gameObject, int layer, bool recursive = true)
+        {
+            if (!gameObject)
+                return;
+            gameObject.ChangeLayerTo(layer, recursive);
+            var blocks = recursive
+                ? gameObject.GetComponentsInChildren<global::Nova.UIBlock>(true)
+                : gameObject.GetComponents<global::Nova.UIBlock>();
+            foreach (var block in blocks)
+                block.GameObjectLayer = layer;
         }
     }
 }
