@@ -35,8 +35,7 @@ namespace Valve.VR.InteractionSystem
         {
             if (linearMapping == null) linearMapping = GetComponent<LinearMapping>();
             if (linearMapping == null) linearMapping = gameObject.AddComponent<LinearMapping>();
-            initialMappingOffset = linearMapping.value;
-            if (repositionGameObject) UpdateLinearMapping(transform.position);
+            RepositionGameObject();
         }
 
         protected virtual void HandHoverUpdate(Hand hand)
