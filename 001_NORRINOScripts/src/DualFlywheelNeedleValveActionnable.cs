@@ -5,7 +5,7 @@ using UnityEngine;
 namespace NORRINO.Scripts
 {
     //Helper class
-    public class DualFlywheelNeedleValveActionnable : Actionnable<(float, float)>
+    public class DualFlywheelNeedleValveActionnable : Actionnable<(float Primary, float Secondary)>
     {
         [SerializeField] private VSCircularDrive m_leftCircularDrive;
         [SerializeField] private VSCircularDrive m_rightCircularDrive;
@@ -29,7 +29,7 @@ namespace NORRINO.Scripts
         /// Read the values of the actionnable
         /// </summary>
         /// <returns>the current state of the actionnable (left & right values [0,1])</returns>
-        public override (float, float) ReadState()
+        public override (float Primary, float Secondary) ReadState()
         {
             float left = m_leftCircularDrive.GetAngle();
             float right = m_rightCircularDrive.GetAngle();

@@ -1,4 +1,3 @@
-using Michsky.UI.ModernUIPack;
 using Script.General.Managers;
 using Script.My4D;
 using Script.My4D.Refacto;

@@ -201,7 +201,7 @@ public class HandPosesForInteractionBehaviour : MonoBehaviour
     /// Restores the skeleton right away and runs the action at the end of the frame, after the hand
     /// has finished with this frame.
     /// </summary>
-    public IEnumerator ReleaseOnDestroyCoroutine(Hand hand, [CanBeNull] Action action)
+    public IEnumerator ReleaseOnDestroyCoroutine(Hand hand, [CanBeNull] Action action = null)
     {
         HandSkeletonBackToNormal(hand);
 

@@ -91,13 +91,13 @@ public class ScenarioDisplayer : MonoBehaviour
         switch (scenario.Scene)
         {
             // Scenarios with no zone, no NORRINO manager, or an unknown zone get no button.
-            case Scenario.Zone.NotInitialized:
+            case Scenario.Zone.None:
                 Debug.LogError($"ScenarioDisplayer: InitializeScenarioButton: No Area chosen for this scenario : {scenario.Name}");
                 Destroy(scenarioUi.gameObject);
                 return;
             
             case Scenario.Zone.Chaudière: 
-            case Scenario.Zone.Procédé:
+            case Scenario.Zone.Procédée:
                 var norrinoManager = GlobalManager.Instance as NORRINOManager;
                 if (!norrinoManager)
                 {

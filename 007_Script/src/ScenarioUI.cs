@@ -1,4 +1,3 @@
-using Michsky.UI.ModernUIPack;
 using Script.My4D.Refacto;
 using TMPro;
 using UnityEngine;

@@ -67,9 +67,13 @@ namespace UnityEngine
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
 
+        public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
         public void SetTextureScale(int nameID, Vector2 value) => m_textureScales[nameID] = value;
+        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
         public Vector2 GetTextureScale(int nameID) => m_textureScales.TryGetValue(nameID, out var v) ? v : Vector2.one;
+        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
         public void SetTextureOffset(int nameID, Vector2 value) => m_textureOffsets[nameID] = value;
+        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
         public Vector2 GetTextureOffset(int nameID) => m_textureOffsets.TryGetValue(nameID, out var v) ? v : Vector2.zero;
 
         /// <summary>Activates a pass for immediate drawing; nothing is drawn here.</summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Script._3DModelDisplay;
 using static Script.General.AppState;
-using static NORRINO.Scripts.AnnotationManager;
 
 namespace NORRINO.Scripts
 {

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VS;
-using Debug = Script.Serializing.Debug.Debug;
 using Random = System.Random;
 
 namespace Script.Interaction.InteractiveSystem
@@ -81,7 +80,7 @@ namespace Script.Interaction.InteractiveSystem
         /**
          * Rechargement de la liste des actionnables de la scene, et du lien principal/secondaire
          */
-        public void ReloadSceneInteractivities(Scene arg0, LoadSceneMode loadSceneMode)
+        public void ReloadSceneInteractivities(Scene arg0, LoadSceneMode loadSceneMode = LoadSceneMode.Single)
         {
             m_allActionnables = SearchForActionnable();
             

@@ -321,7 +321,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
             {
                 // Only files matching the scenario file type are read; others in the folder are
                 // ignored.
-                if (Is(file, ScenarioFile))
+                if (file.Is(ScenarioFile))
                 {
                     Scenario scenario = LoadScenario(file.FullName);
                     newScenarios.Add(scenario);
@@ -387,7 +387,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
                         }
                         break;
                     }
-                    case Scenario.Zone.ElrivioHomeViSu:
+                    case Scenario.Zone.ElrivioHomeGalmeNo:
                     {
                         if (currentScene.Equals("ElrivioHomeViSu"))
                         {

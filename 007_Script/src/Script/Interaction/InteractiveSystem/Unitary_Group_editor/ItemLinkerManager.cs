@@ -8,7 +8,6 @@ using Script.Util;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Debug = Script.Serializing.Debug.Debug;
 
 namespace Script.Interaction.InteractiveSystem.Unitary_Group_editor
 {
