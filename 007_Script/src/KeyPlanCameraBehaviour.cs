@@ -8,6 +8,9 @@ using UnityEngine.Serialization;
 /// </summary>
 public class KeyPlanCameraBehaviour : MonoBehaviour 
 {
+    /// <summary> Raised when the user zooms the key plan in or out. </summary>
+    public static event System.Action OnZoomChangedByUser;
+
     public Camera m_playerCamera;
     private GameObject m_virtualCamera;
 
@@ -87,6 +90,7 @@ public class KeyPlanCameraBehaviour : MonoBehaviour
         if (zoom < m_minZoom)
             zoom = m_minZoom;
         m_keyPlanCamera.orthographicSize = zoom;
+        OnZoomChangedByUser?.Invoke();
     }
 
     /// <summary>
@@ -99,6 +103,7 @@ public class KeyPlanCameraBehaviour : MonoBehaviour
         if (zoom > m_maxZoom)
             zoom = m_maxZoom;
         m_keyPlanCamera.orthographicSize = zoom;
+        OnZoomChangedByUser?.Invoke();
     }
 
     public void Zoom(float ratio)
@@ -106,6 +111,7 @@ public class KeyPlanCameraBehaviour : MonoBehaviour
         // The ratio is inverted: 0 gives the widest view (50) and 1 the closest (10). Lerp clamps
         // the ratio to 0..1.
         m_keyPlanCamera.orthographicSize = Mathf.Lerp(m_maxZoom, m_minZoom, ratio);
+        OnZoomChangedByUser?.Invoke();
     }
 
     /// <summary>
