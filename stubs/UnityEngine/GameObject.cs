@@ -99,11 +99,13 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
 
-        /// <summary>Depth first from this object; inactive objects are skipped unless asked for.</summary>
+        /// <summary>Depth first from this object, which is always searched (a component added to an
+        /// inactive object finds its own renderer this way); inactive children are skipped unless
+        /// asked for.</summary>
         private Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
-            var result = new List<Component>();
-            Collect(this, type, includeInactive, result);
+            var result = new List<Component>(GetComponents(type));
+            foreach (Transform child in transform) Collect(child.gameObject, type, includeInactive, result);
             return result.ToArray();
         }
 
