@@ -22,9 +22,9 @@ public class DisplayManager : VSGenericManager
     }
 
     [SerializeField] private VisibilityMethod m_visibilityMethodUsed = VisibilityMethod.CameraLayerControl;
-    [SerializeField] private int m_pointCloudVisibilityLayerMask;
-    [SerializeField] private int m_modelsVisibilityLayerMask;
-    [SerializeField] private int m_panoVisibilityLayerMask;
+    [SerializeField] private LayerMask m_pointCloudVisibilityLayerMask = LayerMask.GetMask("Octree Displayed");
+    [SerializeField] private LayerMask m_modelsVisibilityLayerMask = LayerMask.GetMask("3D_Models_World", "3D_Models_Keyplan");
+    [SerializeField] private LayerMask m_panoVisibilityLayerMask = LayerMask.GetMask("Pano_World", "Pano_Keyplan");
 
     public VisibilityMethod VisibilityMethodUsed => m_visibilityMethodUsed;
     public int PointCloudVisibilityLayerMask => m_pointCloudVisibilityLayerMask;
