@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 [Serializable]
 public class Model3DManager : VSGenericManager
@@ -11,5 +12,22 @@ public class Model3DManager : VSGenericManager
     public override void Destroy()
     {
         Initialized = false;
+    }
+
+    /// <summary>
+    /// Where to stand to look at the bounds: back from their centre, horizontally towards the
+    /// reference point (or in front of them when the reference is the centre), at the larger
+    /// horizontal extent times the ratio, on the level of the bounds' bottom.
+    /// </summary>
+    public static Vector3 CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(Bounds bounds, Vector3 referencePoint, float teleportationDistanceRatio = 1.5f)
+    {
+        Vector3 direction = referencePoint - bounds.center;
+        direction.y = 0f;
+        if (direction.sqrMagnitude < 1e-6f)
+            direction = Vector3.back;
+        float distance = Mathf.Max(bounds.extents.x, bounds.extents.z) * teleportationDistanceRatio;
+        Vector3 position = bounds.center + direction.normalized * distance;
+        position.y = bounds.min.y;
+        return position;
     }
 }
