@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using JetBrains.Annotations;
 using Script;
 using Script.Tools.Measures;
-using Script.Util.Geom;
+using Script._RV;
 using Script.General.Managers;
 using Script.Interaction;
 using Script.Interaction.Tools;

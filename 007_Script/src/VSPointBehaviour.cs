@@ -1,5 +1,6 @@
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.IHM.Desktop.Toolbar;
+using Script;
 using UnityEngine;
 using Player = Script.VSPlayer;
 

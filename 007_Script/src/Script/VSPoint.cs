@@ -2,7 +2,6 @@ using System;
 using Script._RV;
 using Script.General.Managers;
 using Script.IHM.Premises;
-using Script.Util.Geom;
 using Script.Util;
 using UnityEngine;
 

@@ -32,7 +32,7 @@ namespace Script.Creation
         public BoxCollider m_mainCollider { get; private set; }
 
        
-        [Script.Serialization.Objects.SerializableEventAttribute]
+        [SerializableEvent]
         public int SE1_LineColor
         {
             get => RvColorHelper.ColorToIntARGB(ExtendingColor.ToSystem(Data.Color));
@@ -48,14 +48,14 @@ namespace Script.Creation
 
         }
         
-        [Script.Serialization.Objects.SerializableEventAttribute]
+        [SerializableEvent]
         public byte SE1_Is3D
         {
             get => (byte) (Data.Is3D ? 1 : 0);
             set => Data.Is3D = value == 1;
         }
         
-        [Script.Serialization.Objects.SerializableEventAttribute]
+        [SerializableEvent]
         public int SE1_Index
         {
             // Throws on an empty point list, since index becomes -1.
@@ -75,7 +75,7 @@ namespace Script.Creation
         
         
         
-        [Script.Serialization.Objects.SerializableEventAttribute]
+        [SerializableEvent]
         public Vector3 SE2_NextPoint
         {
             // Like SE1_Index, this getter reads index Count - 1 and throws when no points exist
@@ -110,7 +110,7 @@ namespace Script.Creation
             }
         }
         
-        [Script.Serialization.Objects.SerializableEventAttribute]
+        [SerializableEvent]
         public float SE1_BrushSize
         {
             get => Data.Width;

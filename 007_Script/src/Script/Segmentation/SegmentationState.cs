@@ -17,7 +17,7 @@ public class SegmentationState
     public byte      Visible;
   
     //Functions____________________________________________
-    public int ReadOrWrite(BinarySerializer serializer, bool bSkip = false, string version = "")
+    public int ReadOrWrite(BinarySerializer.BinarySerializer serializer, bool bSkip = false, string version = "")
     {
 			int readBytes = 0;
 			// Field order is the file format; reading and writing share this method so they cannot

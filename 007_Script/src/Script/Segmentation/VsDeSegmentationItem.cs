@@ -224,7 +224,7 @@ namespace Script.Segmentation
         /// The same code reads or writes, depending on the serializer, with Unity values converted
         /// to System.Numerics and back.
         /// </summary>
-        private int ReadOrWrite(BinarySerializer serializer, bool bSkip = false, string version = "")
+        private int ReadOrWrite(BinarySerializer.BinarySerializer serializer, bool bSkip = false, string version = "")
 		{
 			int readBytes = 0;
 

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using Script._3DModelDisplay;
+using Script._RV;
 using Script.General;
 using Script.Serialization.Objects;
 using Script.Util;
