@@ -1,3 +1,4 @@
+using Sirenix.Utilities;
 using Script;
 using Script.General.Managers;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CYLARIA.Interaction;
 using UnityEngine;
 using VS.Interaction;
 using System;

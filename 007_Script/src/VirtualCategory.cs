@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Script.General.Managers;
+using CYLARIA.Interaction;
 using UnityEngine;
 using Script.Interaction.Tools;
 using UnityEngine.EventSystems;

@@ -7,6 +7,8 @@ namespace UnityEngine
     public class AddComponentMenuAttribute : Attribute
     {
         public readonly string menuName;
+        public readonly int componentOrder;
         public AddComponentMenuAttribute(string menuName) { this.menuName = menuName; }
+        public AddComponentMenuAttribute(string menuName, int order) { this.menuName = menuName; componentOrder = order; }
     }
 }

@@ -25,5 +25,10 @@ namespace Valve.VR.InteractionSystem
 
         /// <summary>Applies the physics settings of the hand: with no simulation there is nothing to apply.</summary>
         public void UpdatePhysicsBehaviour() { }
+
+        /// <summary>Whether the hand collides physically (the PowerWall copy's overload); kept as state.</summary>
+        public bool physicsEnabled = true;
+
+        public void UpdatePhysicsBehaviour(bool enablePhysics) => physicsEnabled = enablePhysics;
     }
 }

@@ -18,7 +18,6 @@ using UnityEngine;
 using TMPro;
 using VS.Interaction.SelectionSystem;
 using VS.Util;
-using static Script.SerializableBehaviours.UserInfo;
 
 //NOTE : If you change public variable name, correct the corresponding name in the ToolBehaviourEditor.
 

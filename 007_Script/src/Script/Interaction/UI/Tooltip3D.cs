@@ -32,7 +32,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
-using UnityEngine.Localization.Tables;
+using static VS.Util.RendererUtil;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Valve.VR.InteractionSystem;

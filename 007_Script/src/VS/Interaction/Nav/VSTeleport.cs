@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
-using static Script.SerializableBehaviours.UserInfo;
 //I just reused the Teleport and TeleportPointBase codes that I adapted
 namespace VS.Interaction.Nav
 {

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace Script.Interaction.Nav
+{
+    /// <summary>
+    /// Sits beside PhysicMovingBehaviour on the player body and tells it when a step stands in the way:
+    /// a ray at the feet hits something close ahead and a ray at step height does not. While climbing,
+    /// PhysicMovingBehaviour lifts the player by m_stepForce.
+    /// </summary>
+    public class StairClimb : MonoBehaviour
+    {
+        public float m_stepForce = 2f;
+        [SerializeField] private float m_stepHeight = 0.3f;
+        [SerializeField] private float m_lookAhead = 0.4f;
+        [SerializeField] private float m_footHeight = 0.05f;
+
+        public bool m_isClimbing;
+
+        private void FixedUpdate()
+        {
+            Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
+            Vector3 feet = transform.position + Vector3.up * m_footHeight;
+            m_isClimbing = Physics.Raycast(feet, forward, out _, m_lookAhead)
+                           && !Physics.Raycast(feet + Vector3.up * m_stepHeight, forward, out _, m_lookAhead);
+        }
+    }
+}
