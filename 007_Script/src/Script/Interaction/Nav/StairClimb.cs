@@ -20,8 +20,8 @@ namespace Script.Interaction.Nav
         {
             Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
             Vector3 feet = transform.position + Vector3.up * m_footHeight;
-            m_isClimbing = Physics.Raycast(feet, forward, out _, m_lookAhead)
-                           && !Physics.Raycast(feet + Vector3.up * m_stepHeight, forward, out _, m_lookAhead);
+            m_isClimbing = UnityEngine.Physics.Raycast(feet, forward, out _, m_lookAhead)
+                           && !UnityEngine.Physics.Raycast(feet + Vector3.up * m_stepHeight, forward, out _, m_lookAhead);
         }
     }
 }
