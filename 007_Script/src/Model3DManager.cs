@@ -2,11 +2,17 @@ using System;
 using UnityEngine;
 
 [Serializable]
-public class Model3DManager : VSGenericManager
+public partial class Model3DManager : VSGenericManager
 {
     public override void Initialize()
     {
+        CreateModelHolders();
         Initialized = true;
+    }
+
+    public override void Update()
+    {
+        RunMainThreadActions();
     }
 
     public override void Destroy()
