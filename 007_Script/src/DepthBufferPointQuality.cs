@@ -20,6 +20,7 @@ public enum ConsistencyDataState
     STATE_MASTER = 1,
     STATE_MISSING = 2,
     STATE_SUPERFLUOUS = 3,
-    STATE_INCONSISTANT = 4
+    STATE_INCONSISTANT = 4,
+    STATE_VALID = 5
     
 }
