@@ -92,7 +92,7 @@ namespace Script.VSLevelDesign
                 if(!verifDontLoadJustAssetBundles)
                     m_assetBundlesReady = true;
 
-                Task<List<Script._3DModelDisplay.VsImportItem.VsImportItem>> importTask = VSImporter.MultiImportItems(levelDesignPaths.ToArray(), true, true, Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.LevelDesign, removeComponent: true, addComponent: true, progression: progression, tags: tagsList);
+                Task<List<Script._3DModelDisplay.VsImportItem.VsImportItem>> importTask = VSImporter.MultiImportItems(levelDesignPaths.ToArray(), true, true, Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.LevelDesign, allowConversion: true, canAddToModelDB: true, progress: progression, tags: tagsList);
 
                 // A task that already finished is consumed synchronously, so completion fires
                 // inside Initialize.

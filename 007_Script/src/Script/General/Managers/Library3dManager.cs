@@ -645,7 +645,7 @@ namespace Script.General.Managers
 
                     foreach (VsImportItem item in vsImports)
                     {
-                        if (item.ItemDataType == VSDataModelBase.DataType.ImportItem)
+                        if (item.ItemDataType != VsImportItem.VSItemDataType.Project)
                         {
                             list.Add(item);
                         }

@@ -475,7 +475,7 @@ namespace Script.General.Managers
                 if (inst.CurrentSessionDE != null)
                 {
                     IEnumerable<RvDEItemGroup> validData =
-                        VSImporter.multiImport(inst.GetExternalObjectsFolderPath(), false, false, VsImportItem.VSItemDataType.User).Result;
+                        VSImporter.multiImport(inst.GetExternalObjectsFolderPath(), false, false, VsImportItem.VSItemDataType.User, false, true).Result;
                     // Groups are told apart by name. Only the group named for today, for example
                     // "session du " followed by today's date in VSExportMSZ.DATE_FORMAT, becomes
                     // the current session; every other group is kept as a read-only previous
@@ -1153,7 +1153,7 @@ namespace Script.General.Managers
                 // ReadAllResourcesModelTable, so paths must keep the same order as resourcesFiles.
                 // The task returns true once the import is started, not when it has been read;
                 // ModelTableRead marks the end of reading.
-                VSImporter.multiImport(paths, false, false, VsImportItem.VSItemDataType.User).ContinueWith(task => { ReadAllResourcesModelTable(task,resourcesFiles); });
+                VSImporter.multiImport(paths, false, false, VsImportItem.VSItemDataType.User, false, true).ContinueWith(task => { ReadAllResourcesModelTable(task,resourcesFiles); });
                 return true;
             });
         }
@@ -1164,7 +1164,7 @@ namespace Script.General.Managers
             
             string path = newFile.GetModelDbPath();
 
-            VSImporter.multiImport(new[] {path}, false, false, VsImportItem.VSItemDataType.User)
+            VSImporter.multiImport(new[] {path}, false, false, VsImportItem.VSItemDataType.User, false, true)
                 .ContinueWith(task => ReadExternalResourceModelTable(task, newFile));
         }
         

@@ -1507,7 +1507,7 @@ namespace Script.General.Managers
             annotation.MarkToDestroy();
             // The session is told about the removal before the annotation object is destroyed,
             // while ToItem can still read it.
-            m_globalManager.SessionManager.OnEditableUpdateDocuments(annotation.ToItem(),  SessionManager.ActionType.REMOVE,true);
+            m_globalManager.SessionManager.OnEditableUpdateDocuments((RvAnnotation3DItem)annotation.ToItem(),  SessionManager.ActionType.REMOVE,true);
             
             // Destroy the annotation.
             Object.Destroy(annotation.gameObject);
@@ -1652,7 +1652,7 @@ namespace Script.General.Managers
             SegmentationItemBehaviour parent = segmentationModel.SegmentationItem;
 
             // If segmentation is for an import system (not APIs).
-            if (segmentationModel.ImportItem.ItemDataType == VsImportItem.VsImportItemDataType.Classic)
+            if (segmentationModel.ImportItem != null)
             {
                 VsDeSegmentationItem vsSegItem = parent.VsDeSegmentationItem;
                 segmentationModel.ImportItem.RemoveSegmentationItem(vsSegItem);
@@ -2128,7 +2128,7 @@ namespace Script.General.Managers
 
             if (!item.Has3DModelSegmentation && !item.HasCloudSegmentation)
             {
-                item.VsDeSegmentationItem.Segmented = VsDeSegmentationItem.SegmentationType.None;
+                item.VsDeSegmentationItem.Segmented = 0;
                 item.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
                 item.DataType = SegmentationItemBehaviour.SegmentationDataType.None;
             }
