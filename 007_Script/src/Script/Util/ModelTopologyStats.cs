@@ -158,6 +158,12 @@ namespace Script.Util
                 case RvTrackTemplateItem _:
                     NbTrackTemplateItem++;
                     break;
+                case RvGenericExtrudedPolygonItem _:
+                    NbGenericExtrudedPolygonItem++;
+                    break;
+                case RvGenericTubeItem _:
+                    NbGenericTubeItem++;
+                    break;
                 case RvDENotImplementedItem _:
                     NbDeNotImplementedItem++;
                     break;
@@ -166,12 +172,6 @@ namespace Script.Util
                     break;
                 case RvGenericCylinderItem _:
                     NbGenericCylinderItem++;
-                    break;
-                case RvGenericExtrudedPolygonItem _:
-                    NbGenericExtrudedPolygonItem++;
-                    break;
-                case RvGenericTubeItem _:
-                    NbGenericTubeItem++;
                     break;
                 case RvLineItem _:
                     NbLineItem++;
