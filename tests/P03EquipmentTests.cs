@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using NORRINO.Scripts.EquipmentBehaviours;
+using Script.Interaction.InteractiveSystem.Displayers;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The equipment's meters and lamps, and the training props, as the scene lays them out.</summary>
+    public class P03EquipmentTests
+    {
+        /// <summary>Sets a serialized field, as the scene file would before Awake.</summary>
+        internal static void Set(object target, string field, object value)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (info == null) continue;
+                info.SetValue(target, value);
+                return;
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// <summary>A scene object: its fields are filled before it wakes up.</summary>
+        internal static T Make<T>(string name, Action<T> fields = null, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            if (parent) go.transform.SetParent(parent, false);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            fields?.Invoke(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>A five-digit seven-segment display with its unit text.</summary>
+        private static DigitalMeterBehaviour DigitalMeter(int decimals)
+        {
+            return Make<DigitalMeterBehaviour>("Displayer", meter =>
+            {
+                var digits = new[] { "unitNumber", "tenNumber", "hundredNumber", "thousandNumber", "tenthousandNumber" };
+                foreach (var digit in digits)
+                    Set(meter, digit, Make<DigitalNumberBehaviour>(digit, number => Set(number, "m_parts",
+                        Enumerable.Range(0, 7).Select(i => new GameObject("segment" + i)).ToList()), meter.transform));
+                Set(meter, "unit", Make<TextMeshPro>("Unit", null, meter.transform));
+                meter.Dot = new GameObject("Dot").transform;
+                meter.hasDecimals = decimals > 0;
+                meter.nbOfDecimals = decimals;
+            });
+        }
+
+        internal static MeshRenderer Renderer(GameObject go, Color color)
+        {
+            var renderer = go.AddComponent<MeshRenderer>();
+            renderer.material = new Material(Shader.Find("Standard")) { color = color };
+            return renderer;
+        }
+
+        private static bool[] Segments(DigitalNumberBehaviour number) =>
+            ((List<GameObject>)typeof(DigitalNumberBehaviour).GetField("m_parts", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(number)).Select(s => s.activeSelf).ToArray();
+
+        [Fact]
+        public void MetersShowTheirOpeningOnTheirDisplayers()
+        {
+            EngineLoop.Reset();
+            var flowDisplayer = DigitalMeter(2);
+            var flow = Make<FlowMeterBehaviour>("Flow meter", f =>
+            {
+                Set(f, "m_displayer", flowDisplayer);
+                f.realMaxValue = 10; f.myUnit = "m3/h";
+            });
+            var analog = Make<AnalogMeterBehaviour>("Dial", a =>
+            {
+                foreach (var label in new[] { "first", "second", "third", "fourth", "fifth", "unit" })
+                    Set(a, label, Make<TextMeshPro>(label, null, a.transform));
+                a.Pin = new GameObject("Pin");
+                a.randomShivering = false;
+            });
+            var manometer = Make<ManometerBehaviour>("Manometer", m =>
+            {
+                Set(m, "m_displayer", analog);
+                m.realMaxValue = 10; m.maxDisplayableValue = 10; m.myUnit = "bar";
+            });
+            EngineLoop.RunFrame();
+
+            flow.SetValue(0.5f);
+            manometer.SetValue(0.3f);
+            EngineLoop.RunFrames(40);
+
+            // 0.5 of 10 with two decimals is sent as 500: digits 0 0 5 0 0.
+            Assert.Equal(500, flowDisplayer.GetValue());
+            Assert.Equal("500 m3/h", flow.GetDisplayerTrueValue());
+            Assert.Equal(0.5f, flow.GetValue(), 3);
+            Assert.Equal(new[] { false, true, true, false, true, true, true }, Segments(flowDisplayer.hundredNumber));
+            Assert.Equal(new[] { true, true, true, true, true, false, true }, Segments(flowDisplayer.unitNumber));
+
+            // The dial reads 3 bar, its labels run 0 to 10, and the pin has swept to 30 degrees.
+            Assert.Equal(0.3f, manometer.GetValue(), 3);
+            Assert.Equal(new[] { "0", "2.5", "5", "7.5", "10", "bar" },
+                new[] { analog.first, analog.second, analog.third, analog.fourth, analog.fifth, analog.unit }.Select(t => t.text));
+            Assert.Equal(30f, analog.Pin.transform.localEulerAngles.z, 1);
+        }
+
+        [Fact]
+        public void LampsSwitchColourAndSoundAndTheValveGoesIdleFiveSecondsAfterItsLastChange()
+        {
+            EngineLoop.Reset();
+            var lamp = Make<BooleanBehaviour>("Lamp", b =>
+            {
+                b.gameObject.AddComponent<AudioSource>().clip = AudioClip.Create("alarm", 4410, 1, 44100, false);
+                Set(b, "m_renderer", Renderer(b.gameObject, Color.white));
+                b.colorTrue = Color.green; b.colorFalse = Color.red; b.canEmitSound = true;
+            });
+            var valveRenderer = Renderer(new GameObject("Valve body"), Color.gray);
+            var valve = Make<ProportionnalValveBehaviour>("Valve", v =>
+            {
+                Set(v, "m_displayer", DigitalMeter(0));
+                Set(v, "m_renderer", valveRenderer);
+                v.realMaxValue = 100; v.actionColor = Color.blue;
+            });
+            EngineLoop.RunFrame();
+            Assert.Equal(Color.red, lamp.GetComponent<MeshRenderer>().material.color);
+
+            lamp.SetState(true);
+            valve.SetValue(0.25f);
+            EngineLoop.RunFrame();
+            Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
+            Assert.True(lamp.GetComponent<AudioSource>().isPlaying);
+            Assert.Equal(Color.blue, valveRenderer.material.color);
+            Assert.Equal(0.25f, valve.GetValue(), 3);
+
+            // The idle timer runs on real time.
+            EngineLoop.RunFrame();
+            System.Threading.Thread.Sleep(5100);
+            EngineLoop.RunFrame();
+            Assert.Equal(Color.gray, valveRenderer.material.color);
+            lamp.SetState(false);
+            EngineLoop.RunFrame();
+            Assert.False(lamp.GetComponent<AudioSource>().isPlaying);
+        }
+
+        [Fact]
+        public void ScriptedPropsRunTheirUpdateAndTriggerLogic()
+        {
+            EngineLoop.Reset();
+            var truck = Make<DriveTruck>("Truck", t => { t.gameObject.AddComponent<AudioSource>(); t.toggleMovement = true; });
+            var door = new GameObject("Door");
+            var button = Make<SwitchActionner>("Switch", b => Set(b, "m_target", door));
+            var clock = Make<ClockDigital>("Clock", c => c.clockText = new GameObject("Text").AddComponent<TextMeshProUGUI>());
+            Make<ClothTrash>("Trash");
+            var animator = new GameObject("Light").AddComponent<Animator>();
+            var area = Make<AreaTrigger>("Area", a => Set(a, "target", animator));
+            var cloth = new GameObject("ContaminationCloth").AddComponent<BoxCollider>();
+            var glove = new GameObject("Glove").AddComponent<BoxCollider>();
+            var player = new GameObject("Player") { layer = 6 }.AddComponent<CapsuleCollider>();
+
+            // The truck drives 2 units a second out for 10 s, then back, and is heard only while it moves.
+            EngineLoop.RunFrames(100, 0.1f);
+            Assert.InRange(truck.transform.position.x, -20.5f, -19.5f);
+            Assert.Equal(1f, truck.GetComponent<AudioSource>().volume);
+            EngineLoop.RunFrames(100, 0.1f);
+            Assert.InRange(truck.transform.position.x, -0.5f, 0.5f);
+            truck.toggleMovement = false;
+            EngineLoop.RunFrame();
+            Assert.Equal(0f, truck.GetComponent<AudioSource>().volume);
+
+            button.SwitchState();
+            Assert.False(door.activeSelf);
+            button.SwitchState();
+            Assert.True(door.activeSelf);
+
+            Assert.Matches(@"^\d\d:\d\d$", clock.clockText.text);
+
+            // The trash takes the contamination cloth only; the area lights for the player's layer only.
+            GameObject.Find("Trash").SendMessage("OnTriggerEnter", glove);
+            GameObject.Find("Trash").SendMessage("OnTriggerEnter", cloth);
+            area.SendMessage("OnTriggerEnter", glove);
+            Assert.False(animator.GetBool("IsOn"));
+            area.SendMessage("OnTriggerEnter", player);
+            Assert.True(animator.GetBool("IsOn"));
+            EngineLoop.RunFrame();
+            Assert.True(cloth == null);
+            Assert.False(glove == null);
+            area.SendMessage("OnTriggerExit", player);
+            Assert.False(animator.GetBool("IsOn"));
+        }
+    }
+}
