@@ -707,6 +707,7 @@ public class VSOctreeNode : VSGenericOctreeNode
                 };
 
                 IRvMutableSpatialIndexingRecord filterRecord = SimpleMutableSpatialIndexingRecord.createDefault();
+                System.Action<IRvMutableSpatialIndexingRecord, int> clashColor = m_clashBrother?.CreateColorTransform();
 
                 for (int eigenPointIndex = 0; eigenPointIndex < nbEigenPoints; eigenPointIndex++)
                 {
@@ -724,6 +725,7 @@ public class VSOctreeNode : VSGenericOctreeNode
                     filterRecord.setCoord(coords);
                     if (filterFunc != null && ! filterFunc(filterRecord)) continue;
 
+                    clashColor?.Invoke(m, eigenPointIndex);
                     RvUtil.getColorUnity(record, out var c);
 
                     move(realizedIndex, record.getCoords());

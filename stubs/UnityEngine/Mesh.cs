@@ -33,7 +33,21 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])m_normals.Clone(); set => m_normals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         public Vector4[] tangents { get => (Vector4[])m_tangents.Clone(); set => m_tangents = value == null ? new Vector4[0] : (Vector4[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])m_uv.Clone(); set => m_uv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-        public Color[] colors { get => (Color[])m_colors.Clone(); set => m_colors = value == null ? new Color[0] : (Color[])value.Clone(); }
+        /// <summary>The colours set here, or else those of a vertex stream given as colours.</summary>
+        public Color[] colors
+        {
+            get
+            {
+                if (m_colors.Length == 0)
+                    foreach (Array stream in m_vertexStreams.Values)
+                    {
+                        if (stream is Color[] streamColors) return (Color[])streamColors.Clone();
+                        if (stream is Color32[] streamColors32) return streamColors32.Select(c => (Color)c).ToArray();
+                    }
+                return (Color[])m_colors.Clone();
+            }
+            set => m_colors = value == null ? new Color[0] : (Color[])value.Clone();
+        }
 
         /// <summary>All triangle indices of the sub-meshes, in order.</summary>
         public int[] triangles

@@ -71,9 +71,9 @@ namespace Script.PointCloudDisplay.Context
         public static bool operator !=(VSOctreeContextNode left, VSOctreeContextNode right) => !(left == right);
 
         /// <summary>
-        /// Without a region, the whole node is meshed unfiltered. With a region, a fully included
-        /// or excluded node returns startIndex unchanged. Only a partial overlap reaches the node's
-        /// fill, with the region as point filter. The reference node defaults to this node.
+        /// Without a region, or inside it, the whole node is meshed unfiltered. An excluded node
+        /// returns startIndex unchanged. A partial overlap is filled with the region as point
+        /// filter. The reference node defaults to this node.
         /// </summary>
         internal int FillMesh(NodeCreationData d, int startIndex, VSOctreeContextNode? reference, out IntersectState state)
         {
@@ -87,7 +87,6 @@ namespace Script.PointCloudDisplay.Context
                 switch (state)
                 {
                     case IntersectState.Excluded:
-                    case IntersectState.Included:
                         return startIndex;
                     case IntersectState.Partially:
                         predicate = region.AsPredicate();
