@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.LayerMask (the Unity engine is not here): a set of layers as a bit mask.
 // The layer names live in the project's settings, which are not here: the engine's built-in layers
-// keep their indices, and each other name gets the next free index (8..31) the first time it is named.
+// keep their indices, the project's "Player" layer is 6 (AreaTrigger tests `layer == 6`), and each other
+// name gets the next free index (8..31) the first time it is named.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,6 +13,7 @@ namespace UnityEngine
         static LayerMask()
         {
             s_names[0] = "Default"; s_names[1] = "TransparentFX"; s_names[2] = "Ignore Raycast"; s_names[4] = "Water"; s_names[5] = "UI";
+            s_names[6] = "Player";
         }
 
         public int value { get; set; }
