@@ -8,5 +8,9 @@ public static class MainScene
     {
         var camera = new GameObject("Main Camera", typeof(Camera));
         camera.tag = "MainCamera";
+
+        // The data root, under which the point cloud's octree holders are built.
+        var data = new GameObject("Data");
+        new GameObject("Pointcloud").transform.SetParent(data.transform);
     }
 }
