@@ -1,4 +1,5 @@
-// Stand-in for the Ready Player Me SDK's coroutine helper (the SDK is not here): runs an operation's steps.
+// Stand-in for the Ready Player Me SDK's extension helpers (the SDK is not here): runs an operation's
+// steps; tells an empty string.
 using System.Collections;
 
 namespace ReadyPlayerMe
@@ -13,5 +14,8 @@ namespace ReadyPlayerMe
                 if (routine.Current is IEnumerator inner) inner.Run();
             }
         }
+
+        /// <summary>True for a null or empty string.</summary>
+        public static bool IsEmpty(this string value) => string.IsNullOrEmpty(value);
     }
 }

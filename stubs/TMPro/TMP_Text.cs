@@ -25,6 +25,8 @@ namespace TMPro
 
         public void SetText(string sourceText) => text = sourceText;
 
+        public void SetText(System.Text.StringBuilder sourceText) => text = sourceText.ToString();
+
         public float preferredWidth => GetPreferredValues(m_text).x;
         public float preferredHeight => GetPreferredValues(m_text).y;
 

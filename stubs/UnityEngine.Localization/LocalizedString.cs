@@ -21,6 +21,9 @@ namespace UnityEngine.Localization
         public string TableReference { get; private set; }
         public string TableEntryReference { get; private set; }
 
+        /// <summary> Values for the entry's placeholders (kept; the entry is its key here). </summary>
+        public System.Collections.Generic.IList<object> Arguments { get; set; }
+
         public void SetReference(string table, string entry)
         {
             TableReference = table;

@@ -953,6 +953,11 @@ namespace Script
 
         private static PowerWallData s_PowerWallDataInstance = new PowerWallData();
 
+        private Script.PowerWall.NonMonoClasses.PowerWallInputs m_powerWallInputs;
+
+        /// <summary> The flystick controllers and their mappings, built when first asked for. </summary>
+        public Script.PowerWall.NonMonoClasses.PowerWallInputs GetPowerWallInputs() => m_powerWallInputs ??= new Script.PowerWall.NonMonoClasses.PowerWallInputs();
+
         /// <summary>
         /// State for the simulated power wall. Several fields are static, so they are shared by all
         /// instances and outlive the InputManager. The setter of IsPowerWallModeActive always

@@ -13,7 +13,7 @@ namespace Script.PowerWall
         private void OnEnable()
         {
             // Outside power wall mode the object turns itself off as soon as it is enabled.
-            if (!InputManager.Instance.IsPowerWallMode())
+            if (!InputManager.IsPowerWallMode())
             {
                 gameObject.SetActive(false);
             }

@@ -52,7 +52,8 @@ namespace Script.UserMovement
             VerticalNavigation,
             [Obsolete]
             TeleportationAndFree,
-            None
+            None,
+            PowerWallRotateHead
         }
 
         #endregion

@@ -6,6 +6,8 @@ using Script.General.Managers;
 using Script.IHM;
 using ViSuSerializing;
 using Script.GalmeNoAPI;
+using Script.General;
+using Script.Vignettes;
 
 namespace Script.ViSuAPI
 {

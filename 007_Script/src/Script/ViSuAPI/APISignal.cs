@@ -9,7 +9,6 @@ using Script.GalmeNoAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
-using UnityEngine.Localization.Tables;
 using Valve.VR.InteractionSystem;
 using ViSuSerializing;
 using static Script.Serialization.Objects.SerializableObjectBehaviour;

@@ -37,7 +37,11 @@ namespace Script.General.Managers
         {
             ADD,
             REMOVE,
-            CHANGE
+            CHANGE,
+            // Names the API objects use for the same actions.
+            UPDATE = CHANGE,
+            EDIT = CHANGE,
+            DELETE = REMOVE
         }
         
         private static readonly object padlock = new object ();

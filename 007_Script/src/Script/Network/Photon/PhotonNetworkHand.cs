@@ -260,7 +260,7 @@ namespace Script.Network.Photon
         private void NetworkedRaycastBegin(SerializableRaycast raycast)
         {
             // Throws if m_photonView was never set by an Initialize call.
-            m_photonView.RPC(nameof(OnNetworkedRaycastBegin), RpcTarget.Others, raycast);
+            m_photonView.RPC("OnNetworkedRaycastBegin", RpcTarget.Others, raycast);
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace Script.Network.Photon
         /// </summary>
         private void NetworkedRaycastEnd(SerializableRaycast raycast)
         {
-            m_photonView.RPC(nameof(OnNetworkedRaycastEnd), RpcTarget.Others, raycast);
+            m_photonView.RPC("OnNetworkedRaycastEnd", RpcTarget.Others, raycast);
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace Script.Network.Photon
         /// </summary>
         private void NetworkedRaycastUpdate(SerializableRaycast raycast)
         {
-            m_photonView.RPC(nameof(OnNetworkedRaycastUpdate), RpcTarget.Others, raycast);
+            m_photonView.RPC("OnNetworkedRaycastUpdate", RpcTarget.Others, raycast);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace Script.Network.Photon
         /// </summary>
         private void NetworkedRaycastPress(SerializableRaycast raycast)
         {
-            m_photonView.RPC(nameof(OnNetworkedRaycastPress), RpcTarget.Others, raycast);
+            m_photonView.RPC("OnNetworkedRaycastPress", RpcTarget.Others, raycast);
         }
 
         /// <summary>

@@ -12,6 +12,7 @@ using Script._3DModelDisplay;
 using UnityEngine;
 using VS.Interaction;
 using UnityEngine.Events;
+using static Script.VSPlayer;
 
 namespace Script.Network.Photon
 {

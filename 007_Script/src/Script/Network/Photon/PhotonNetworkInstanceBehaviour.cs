@@ -346,7 +346,7 @@ namespace Script.Network.Photon
             return (itemUuidForRoom, itemUuidForPlayer);
         }
         
-        public bool IsModelInSessionParameters(VsImportItem.VsImportItem importItem)
+        public bool IsModelInSessionParameters(_3DModelDisplay.VsImportItem.VsImportItem importItem)
         {
             string uuidOfImportItem = importItem.GetUuid();
             

@@ -10,10 +10,8 @@ using Script.Serialization.Objects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DebugUtils = Script.Tools.DebugUtils;
 using TMPro;
 using UnityEngine.Events;
-using NovaEnums = Nova.Enums;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Script.Network.Photon

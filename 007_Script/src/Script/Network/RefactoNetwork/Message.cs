@@ -9,7 +9,6 @@ using Script.Serialization;
 using Sirenix.Utilities;
 using UnityEngine;
 using Object = System.Object;
-using static Script.Serialization.SerializationManager;
 
 namespace Script.Network.RefactoNetwork
 {

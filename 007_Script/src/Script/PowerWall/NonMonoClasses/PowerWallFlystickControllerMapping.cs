@@ -34,11 +34,13 @@ namespace Script.PowerWall.NonMonoClasses
 
         // -------------------------- HELPERS --------------------------
 
+        protected void ExecutePowerWallButtonLogic(bool isPressed, ref bool colorButtonHeldVariable, System.Action OnPressedAction) => ExecutePowerWallButtonLogic(isPressed, ref colorButtonHeldVariable, OnPressedAction, null);
+
         protected void ExecutePowerWallButtonLogic(bool isPressed, ref bool colorButtonHeldVariable,
             System.Action onPress, System.Action onRelease)
         {
             // ReSharper disable ConditionIsAlwaysTrueOrFalse
-            if (InputManager.IsVRMode() && m_inputManagerInstance.IsPowerWallMode())
+            if (InputManager.IsVRMode() && InputManager.IsPowerWallMode())
             {
                 if (isPressed)
                 {
