@@ -1,3 +1,4 @@
+using Script;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;

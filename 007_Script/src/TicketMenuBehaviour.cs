@@ -1,3 +1,4 @@
+using Script;
 using Script.General.Managers;
 using Script.IHM;
 using Sirenix.Utilities;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Photon.Pun;
-using Script.Creation.SelectionSystem;
 using Script.General;
 using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
-using Script.Utils.Extensions;
 using UnityEngine;
 
 namespace Script.Creation

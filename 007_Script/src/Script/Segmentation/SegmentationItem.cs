@@ -17,7 +17,6 @@ using static Script.General.Managers.GlobalManager;
 using static Script.General.Managers.SessionManager;
 using static Script.General.Managers.SessionManager.ActionType;
 using Hand = Valve.VR.InteractionSystem.Hand;
-using SegmentationAdapter = Script.General.Managers.SegmentationManager.SegmentationAdapter;
 
 
 namespace Script.Segmentation

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using Script.General.Managers;
 using Script.Library3d;
 using Script.IHM.WheelBrowser.NewWheel;
-using Script.IHM.WheelBrowser.NewWheel.Factory;
 using VS.Interaction;
 
 namespace Script.IHM.Library3d {

@@ -5,7 +5,6 @@ namespace Script.IHM.SharedFolders
     using Script._3DModelDisplay;
     using Script._3DModelDisplay.VsImportItem;
     using Script.AbstractClasses;
-    using Script.Formation.Controllers;
     using Script.Formation.Data;
     using Script.Formation.IHM;
     using Script.General.Managers;
@@ -336,7 +335,7 @@ namespace Script.IHM.SharedFolders
 
             VsResourcesFile resFile = RefSharedFolders.GetResFile();
             SessionManager sessionManager = GlobalManager.Instance.SessionManager;
-            ProjectResourcesBase projectResourcesReader = sessionManager.GetProjectResourcesReader();
+            VsProjectResourcesReader projectResourcesReader = sessionManager.GetProjectResourcesReader();
             projectResourcesReader.GetAllResFiles().Remove(resFile);
             projectResourcesReader.GetNonProjectWritableFiles().Remove(resFile);
             // The writable map is keyed by the full path of the folder's resources.vsres.
