@@ -41,7 +41,7 @@ namespace Script.Interaction.Tools
             var t0 = Time.realtimeSinceStartup;
             // RaycastAll returns hits in no guaranteed order, which is why both groups are sorted
             // by distance below.
-            var raycasts = Physics.RaycastAll(origin, direction, maxDistance, (int)pickMask.GetMasks());
+            var raycasts = UnityEngine.Physics.RaycastAll(origin, direction, maxDistance, (int)pickMask.GetMasks());
             var t1 = Time.realtimeSinceStartup;
             try
             {
