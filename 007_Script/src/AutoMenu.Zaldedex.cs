@@ -4,8 +4,6 @@ using UnityEngine;
 using VS.Util;
 using UnityEngine.UI;
 
-using CharacterController = VS.Character.CharacterController;
-using PopupMenu = MaterialUI.PopupMenu;
 
 [ExecuteAlways]
 [Serializable]

@@ -1,8 +1,6 @@
 using UnityEngine;
 #if !WEBGL
 using UnityEngine.Localization;
-using UnityEngine.Localization.SmartFormat.GlobalVariables;
-using UnityEngine.Localization.Tables;
 #endif
 
 using UnityEngine.UI;

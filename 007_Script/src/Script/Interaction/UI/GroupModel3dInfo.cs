@@ -1196,5 +1196,30 @@ namespace Script.Interaction.UI
 
             return initialBounds;
         }
+    
+
+        public override void TryChangeMaterialToOriginal()
+        {
+            int indexOfLastChild = transform.childCount - 1;
+            for (int i = 0; i <= indexOfLastChild; i++)
+            {
+                ModelInfo childState = transform.GetChild(i).GetComponent<ModelInfo>();
+                if (childState)
+                {
+                    childState.TryChangeMaterialToOriginal();
+                }
+            }
+        }
+
+        // The infobulle shows a group with what its RvDEItemGroup tells of itself.
+        public override string GetName() => m_group != null ? m_group.GetName() : name;
+        public override List<(string, string)> GetStandardInfo() => m_group != null ? m_group.GetStandardInfo() : new List<(string, string)>();
+        public override List<(string, string)> GetStandardAttributes() => m_group != null ? m_group.GetStandardAttributes() : new List<(string, string)>();
+        public override string GetAdvancedInfo() => m_group != null ? m_group.GetAdvancedInfo() : "";
+        public override List<(string, string)> GetAdvancedAttributes() => m_group != null ? m_group.GetAdvancedAttributes() : new List<(string, string)>();
+        public override string GetComments() => m_group != null ? m_group.GetComments() : "";
+        public override string GetGroupName() => m_group != null ? m_group.GetGroupName() : "";
+        public override string GetHeader() => " Informations Groupe";
+        public override string GetDescription() => "";
     }
 }

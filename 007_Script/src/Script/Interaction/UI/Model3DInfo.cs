@@ -1776,6 +1776,10 @@ namespace Script.Interaction.UI
             return attributes;
         }
 
+        public override string GetAdvancedInfo() => "";
+
+        public override List<(string, string)> GetAdvancedAttributes() => new List<(string, string)>();
+
         public override string GetComments()
         {
             if (Item == null)

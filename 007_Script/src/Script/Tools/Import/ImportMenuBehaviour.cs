@@ -18,7 +18,6 @@ using Script.IHM.SimpleFileBrowser;
 using Script.AbstractClasses;
 using System.IO;
 using Sirenix.Utilities;
-using static Script.Util.WindowsHelpers.MessageBoxDefaults;
 using System.Text;
 
 namespace Script.Tools.Import
