@@ -1,5 +1,4 @@
 using UnityEngine;
-using static NORRINO.Scripts.GH.MessageListener;
 
 namespace Script.Learning.GH
 {
