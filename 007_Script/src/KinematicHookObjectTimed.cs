@@ -2,6 +2,7 @@ using System;
 using Script.My4D;
 using UnityEngine;
 using ViSuSerializing;
+using VS.Util;
 
 /// <summary>
 /// Timed object linked, by the id read from the file, to a parent hook element elsewhere in the

@@ -287,14 +287,8 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
         }).ContinueWith((Task task, object o) =>
         {
             //load the global structure of the premises
-            VSImporter.singleImport(files[0].FullName,
-            canCulled: false,
-                importVsCheckModule: true,
-                dataType: VSItemDataType.Project,
-                computeLines: false,
-                relativeMeasuring: false,
-                scalingPivot: null,
-                onMapBackItem: null).
+            VSImporter.singleImport(files[0].FullName, addToConsistencyList: true, keepOpen: false,
+                vsItemDataType: VSItemDataType.Project, allowConversion: true, canAddToModelDB: false).
             ContinueWith((Task<RvDEItemGroup> task2, object o2) =>
             {
                 // Result is read inside an OnlyOnRanToCompletion continuation, so it does not

@@ -20,6 +20,13 @@ public class RvBox
         add(max);
     }
 
+    /// <summary>The box becomes exactly min..max.</summary>
+    public void Set(Vector3 min, Vector3 max)
+    {
+        m_min = Vector3.Min(min, max);
+        m_max = Vector3.Max(min, max);
+    }
+
     public void add(Vector3 point)
     {
         m_min = Vector3.Min(m_min, point);

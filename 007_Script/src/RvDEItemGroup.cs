@@ -157,6 +157,15 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
         return computeItemFlatList(new List<RvDEItem>());
     }
 
+    /// <summary> Adds this group's items, then its sub-groups' ones, depth first. </summary>
+    private List<RvDEItem> computeItemFlatList(List<RvDEItem> flatList)
+    {
+        flatList.AddRange(GetItems());
+        foreach (RvDEItemGroup group in GetSubGroups())
+            group.computeItemFlatList(flatList);
+        return flatList;
+    }
+
     public List<(string, string)> AdvancedMetadata() 
         => m_infoAdvanced;
     public List<(string, string)> StandardMetadata() 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using Script._3DModelDisplay.Primitives.MainPrimitives;
 using Script.AnalyzingTools;
+using VS.Util;
 using Script.Interaction.UI;
 using static Script.General.Project.ProjectReader;
 using ViSuSerializing;

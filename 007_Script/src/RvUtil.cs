@@ -65,9 +65,9 @@ public static class RvUtil
 
     public static bool IsEmpty(string text) => string.IsNullOrWhiteSpace(text);
 
-    public static BinaryReaderFromJava WrapToJavaBinaryReader(byte[] bytes) => new BinaryReaderFromJava(bytes);
+    public static BinaryReaderFromJava WrapToJavaBinaryReader(this byte[] bytes) => new BinaryReaderFromJava(bytes);
 
-    public static BinaryReaderFromJava WrapToJavaBinaryReader(Stream stream) => new BinaryReaderFromJava(stream);
+    public static BinaryReaderFromJava WrapToJavaBinaryReader(this Stream stream) => new BinaryReaderFromJava(stream);
 
     public static T[] Concat<T>(T[] first, T[] second)
     {
@@ -129,13 +129,13 @@ public static class RvUtil
     }
 
     /// <summary>The survey point (x, y, z) is (-x, z, y) in the engine.</summary>
-    public static Vector3 converterMysurveyToUnity(Vector3 point) => new Vector3(-point.x, point.z, point.y);
+    public static Vector3 converterMysurveyToUnity(this Vector3 point) => new Vector3(-point.x, point.z, point.y);
 
     /// <summary>
     /// A survey transformation in the engine's axes: P·M·P, where P (its own inverse) negates X
     /// and swaps Y and Z.
     /// </summary>
-    public static Matrix4x4 converterMysurveyToUnity(Matrix4x4 matrix)
+    public static Matrix4x4 converterMysurveyToUnity(this Matrix4x4 matrix)
     {
         Matrix4x4 axes = Matrix4x4.identity;
         axes.m00 = -1;

@@ -222,4 +222,4 @@ public enum QuestionGroupVariableTypes
 /// <summary>
 /// Textured is 0, the default for an unset field.
 /// </summary>
-public enum POVRepresentationType { Textured, Close, Far, Hidden }
+public enum POVRepresentationType { Textured, Close, Far, Hidden, Sphere }

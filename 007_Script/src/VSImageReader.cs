@@ -400,7 +400,7 @@ public class VSImageReader
     /// <param name="size"></param>
     /// <param name="mat"></param>
     /// <returns></returns>
-    public static Material BytesOfPovNodeToCubemapMaterial(PanoramicPOV.CubemapSkyBoxImages skyBoxImages, int size, Material mat)
+    public static Material BytesOfPovNodeToCubemapMaterial(PanoramicPOV.CubemapSkyBoxImages skyBoxImages, int size = 2048, Material mat = null)
     {
         // Each face is created with its name set so it can be told apart in the material and the
         // profiler.

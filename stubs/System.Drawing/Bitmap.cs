@@ -49,8 +49,23 @@ namespace System.Drawing
             return data;
         }
 
+        /// <summary>Copies the rectangle's pixels into a buffer of its own (freed by UnlockBits).</summary>
+        public BitmapData LockBits(Rectangle rect, ImageLockMode flags, PixelFormat format)
+        {
+            int bytesPerPixel = format == PixelFormat.Format24bppRgb ? 3 : 4;
+            BitmapData data = new BitmapData { Width = rect.Width, Height = rect.Height, PixelFormat = format, Stride = rect.Width * bytesPerPixel };
+            data.Scan0 = Marshal.AllocHGlobal(data.Stride * rect.Height);
+            m_ownBuffer = data.Scan0;
+            return LockBits(rect, flags, format, data);
+        }
+
+        private IntPtr m_ownBuffer;
+
         public void UnlockBits(BitmapData data)
         {
+            if (data.Scan0 != m_ownBuffer || m_ownBuffer == IntPtr.Zero) return;
+            Marshal.FreeHGlobal(m_ownBuffer);
+            m_ownBuffer = IntPtr.Zero;
         }
     }
 }

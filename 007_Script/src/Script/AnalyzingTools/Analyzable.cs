@@ -29,6 +29,7 @@ namespace Script.AnalyzingTools
         RvGenericBoxSpecificTime,
         RvGenericCylinderSpecificTime,
         RvSphereItemSpecificTime,
+        RvAnnotation3dItemSpecificTime,
         RvLineItemTime,
         RvRFItemSpecificTime,
         RvSnapshotItemTime,

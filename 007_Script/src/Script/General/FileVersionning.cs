@@ -57,7 +57,7 @@ namespace Script.General
         /// Compares only major and minor; patch is ignored, so "2.0.1" and "2.0.0" count as equal.
         /// Example: "2.1.0" against "2.0.5" is true, "1.9" against "2.0" is false.
         /// </summary>
-        public static bool IsVersionSuperiorOrEqualTo(string firstVersion, string secondVersion)
+        public static bool IsVersionSuperiorOrEqualTo(this string firstVersion, string secondVersion)
         {
             // A string without a dot has one part, so reading index 1 below throws
             // IndexOutOfRangeException once majors match.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Script._3DModelDisplay;
 using Script.General.Managers;
 using ViSuSerializing;
+using VS.Util;
 
 namespace Script.My4D
 {

@@ -160,7 +160,7 @@ namespace Script.Serialization {
       /// Parses the ToString layout, for example "X = 1.50; Y = 0.00; Z = -2.00" gives (1.5, 0,
       /// -2); any malformed part logs an error and yields (0, 0, 0).
       /// </summary>
-      public SerializableVector3(string stringVector3) {
+      public SerializableVector3(string stringVector3) : this() {
         var arraySplit = stringVector3.Split(';');
 
         // Exactly three ';'-separated parts are required, so a trailing ';' also counts as
@@ -314,7 +314,7 @@ namespace Script.Serialization {
       /// Expects "X = ..; Y = ..; Z = ..; W = .."; on any error all four components become 0, which
       /// is not a valid rotation.
       /// </summary>
-      public SerializableQuaternion(string stringQuaternion) {
+      public SerializableQuaternion(string stringQuaternion) : this() {
         var arraySplit = stringQuaternion.Split(';');
 
         if (arraySplit.Length != 4) {
@@ -465,7 +465,7 @@ namespace Script.Serialization {
       /// Same "R = ..; G = ..; B = ..; A = .." layout as ToString; on failure the colour is
       /// transparent black (0, 0, 0, 0).
       /// </summary>
-      public SerializableColor(string stringColor) {
+      public SerializableColor(string stringColor) : this() {
         var arraySplit = stringColor.Split(';');
 
         if (arraySplit.Length != 4) {

@@ -146,7 +146,7 @@ namespace Script.Util
         /// <param name="dir"></param>
         /// <param name="extensions"></param>
         /// <returns></returns>
-        public static IEnumerable<FileInfo> FindFilesOfTypes(DirectoryInfo dir, params string[] extensions)
+        public static IEnumerable<FileInfo> FindFilesOfTypes(this DirectoryInfo dir, params string[] extensions)
         {
             // Results are grouped by extension in the order given, with all subdirectories
             // searched for each.

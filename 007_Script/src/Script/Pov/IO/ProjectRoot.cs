@@ -8,6 +8,7 @@ using Cryptlex;
 using JetBrains.Annotations;
 using Script.General.Managers;
 using Script.IHM.Premises;
+using Script.Ink;
 using Script.Licensing.Cryptlex;
 using Script.Util;
 using UnityEngine;

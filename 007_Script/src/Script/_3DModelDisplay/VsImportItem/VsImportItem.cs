@@ -1605,11 +1605,11 @@ namespace Script._3DModelDisplay.VsImportItem
                     // are not mixed in.
                     m_loadingItemsDisplayContextsQueue = new System.Collections.Concurrent.ConcurrentQueue<VSDisplayContext>();
                     m_itemGroupLinked.WalkAndCreateGameObjects(
-                                    create: (item, parent) => GlobalManager.Instance.Manager3D.Create3DModelsForImportItem(
+                                    adapter: (item, parent) => GlobalManager.Instance.Manager3D.Create3DModelsForImportItem(
                                     this, item, parent, LinkModelInfoToImportItem, ref m_loadingItemsDisplayContextsQueue, cancellationToken),
-                                    visibleHolder: Holder,
-                                    cancellationToken: cancellationToken,
-                                    analyzer: GlobalManager.Instance.Manager3D.Model3dLoaderAnalyzer);
+                                    parent: Holder,
+                                    token: cancellationToken,
+                                    loaderAnalyzer: GlobalManager.Instance.Manager3D.Model3dLoaderAnalyzer);
 
                     GlobalManager.Instance.Manager3D.EnqueueMainThreadAction(() =>
                     {

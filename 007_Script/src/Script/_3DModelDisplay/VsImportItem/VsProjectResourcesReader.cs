@@ -7,6 +7,7 @@ using Nova;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.IHM;
+using SharedFolders = Script.IHM.SharedFolders;
 using UnityEngine;
 using VS.Util;
 using static Script.General.Managers.GlobalManager;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Script.AnalyzingTools;
+using VS.Util;
 using Script.Interaction.UI;
 using Script.Util;
 using ViSuSerializing;
