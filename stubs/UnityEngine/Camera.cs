@@ -25,6 +25,7 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
+        public int targetDisplay { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public bool allowHDR { get; set; } = true;

@@ -122,7 +122,7 @@ namespace Script.Tools
 			// The dropdown lists displays from 0, but in PowerWall mode display ids start at 1, so
 			// dropdown value 0 maps to display 1 and 1 maps to 2. The panel still stores the
 			// uncorrected dropdown value.
-			int id = InputManager.Instance.IsPowerWallModeStartedOnce() ? newValue + 1 : newValue; // on commence à l'index 1 lorsqu'on est dans le cas d'un PowerWall
+			int id = InputManager.IsPowerWallModeStartedOnce() ? newValue + 1 : newValue; // on commence à l'index 1 lorsqu'on est dans le cas d'un PowerWall
 			GlobalManager.Instance.MultiScreenManager.SendUiToDisplay(id,
 			 m_referenceToDesktopTablet.transform, MultiScreenManager.MultiScreenUiTypes.OutilsTablets);
 			

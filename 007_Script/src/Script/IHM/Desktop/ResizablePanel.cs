@@ -40,6 +40,24 @@ namespace Script.IHM.Desktop
 
         bool m_scaleChanged;
 
+        /// <summary> The display the panel was sent to, as the screen dropdown numbers it (from 0). </summary>
+        private int m_idCurrentDisplay;
+
+        public void SetIdCurrentDisplay(int id) => m_idCurrentDisplay = id;
+
+        public int GetUnCorrectedIdCurrentDisplay() => m_idCurrentDisplay;
+
+        /// <summary> The display's id: in PowerWall mode the displays are numbered from 1. </summary>
+        public int GetIdCurrentDisplay() => InputManager.IsPowerWallModeStartedOnce() ? m_idCurrentDisplay + 1 : m_idCurrentDisplay;
+
+        /// <summary> A panel left outside the screen after a display change comes back to its centre. </summary>
+        public void RecenterPositionIfOutsideOfScreen()
+        {
+            Vector3 position = transform.position;
+            if (position.x < 0 || position.y < 0 || position.x > Screen.width || position.y > Screen.height)
+                transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, position.z);
+        }
+
         bool m_anchorChanged;
 
         protected Vector2 m_currentAnchorDisplacement = Vector2.zero;
