@@ -190,5 +190,26 @@ namespace Tests
             area.SendMessage("OnTriggerExit", player);
             Assert.False(animator.GetBool("IsOn"));
         }
+
+        [Fact]
+        public void MetersRefuseOpeningsOutOfRangeAndClampWhatTheyRead()
+        {
+            EngineLoop.Reset();
+            var displayer = DigitalMeter(0);
+            var gauge = Make<PressureGaugeBehaviour>("Gauge", g => { Set(g, "m_displayer", displayer); g.maxValue = 50; g.myUnit = "bar"; });
+            EngineLoop.RunFrame();
+
+            gauge.SetValue(0.5f);
+            gauge.SetValue(1.5f);
+            EngineLoop.RunFrames(40);
+            Assert.Equal("25 bar", gauge.GetDisplayerTrueValue());
+            Assert.Equal(new[] { true, false, false, true, true, true, true }, Segments(displayer.tenNumber));
+
+            // A reading past the range reads as fully open; a value past five digits leaves the digits shown.
+            displayer.SetValue(123456);
+            EngineLoop.RunFrames(40);
+            Assert.Equal(1f, gauge.GetValue());
+            Assert.Equal(new[] { true, false, false, true, true, true, true }, Segments(displayer.tenNumber));
+        }
     }
 }
