@@ -18,6 +18,9 @@ public static class LocalizationUtil
 
     public static string GetLocalizedString(string table, string key) => key ?? string.Empty;
 
+    /// <summary> A string of a smart-string table, given its arguments: it falls back to its key too. </summary>
+    public static string GetLocalizedString(string table, string key, params object[] arguments) => GetLocalizedString(table, key);
+
     /// <summary> Labels the button that switches between desktop and VR with the mode it leads to. </summary>
     public static void SwitchDesktopVrTextsON(bool isVrMode, TextMeshProUGUI label)
     {

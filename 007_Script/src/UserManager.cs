@@ -1160,7 +1160,8 @@ public class UserManager : VSGenericManager
         HiddenOnly,
         Both,
         Collision,
-        Gravity
+        Gravity,
+        none
     }
 
     public enum InteractionMode

@@ -127,6 +127,12 @@ public class VSDisplayContext
         lock (m_onDisplayOnce) m_onDisplayOnce.Add(onDisplay);
     }
 
+    /// <summary>Same, handing the action the displayed object.</summary>
+    public void AddOnDisplayOnce(Action<GameObject> onDisplay)
+    {
+        AddOnDisplayOnce(() => onDisplay(Object));
+    }
+
     private void RunOnDisplayActions()
     {
         Action[] actions;

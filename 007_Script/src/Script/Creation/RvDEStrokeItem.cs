@@ -3,6 +3,7 @@ using BinarySerializer;
 using Script.AnalyzingTools;
 using Script._3DModelDisplay;
 using Script.General;
+using Script.General.Managers;
 using Script.Interfaces;
 using Script.Util;
 using UnityEngine;

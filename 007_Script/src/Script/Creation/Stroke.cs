@@ -124,7 +124,7 @@ namespace Script.Creation
             }
         }
 
-        public StrokeData Data => m_data;
+        public ref StrokeData Data => ref m_data;
 
         public float Width
         {

@@ -874,7 +874,7 @@ namespace Script.Library3d
         public void OnButton3PointsForVignettes(Library3dModelVignette vignette)
         {
             var listFiltered = new List<Library3dModelVignette>() { vignette };
-            if (vignette.GetVsImportItem() != null && vignette.GetVsImportItem().ItemDataType == VsImportItem.DataType.UserModel)
+            if (vignette.GetVsImportItem() != null && vignette.GetVsImportItem().ItemDataType == VsImportItem.VSItemDataType.User)
             {
                 OpenMultiChoiceWindowsforALLSelected(listFiltered, false);
             }

@@ -711,7 +711,6 @@ namespace Script.Segmentation
 				case VsImportItem.VSItemDataType.Library3d:
 					return;
 				case VsImportItem.VSItemDataType.User:
-				case VsImportItem.VSItemDataType.External:
 					//Do not check default resources that are always accessible on all headsets
 					var vsResourcesFile = importItem.GetResFile();
 					// The default resource pack is present on every headset, so editing its models

@@ -692,7 +692,7 @@ namespace Script.Segmentation {
 
             if (m_envelopeType == SegmentationEnvelopeType.Sphere) {
                 Transform sphereEnvelopeTransform = m_sphereEnvelope.transform;
-                return new RvSphere(position: sphereEnvelopeTransform.position, radius: m_sphereEnvelope.radius * sphereEnvelopeTransform.lossyScale.x);
+                return new RvSphere(center: sphereEnvelopeTransform.position, radius: m_sphereEnvelope.radius * sphereEnvelopeTransform.lossyScale.x);
             }
 
             return IRvRegion.Nothing;
@@ -1283,7 +1283,7 @@ namespace Script.Segmentation {
             // Rebuilt pieces already have a saved state. Only pieces cut live from RealTime import
             // items add a new state to the session record.
             if (kpFromLib) return;
-            if (importItem.ItemDataType != VSDataType.RealTime) return;
+            if (importItem.ItemDataType != VsImportItem.VSItemDataType.User) return;
 
             Transform tr = segmentationChildItemBehaviour.transform;
             SegmentationState state = new SegmentationState {

@@ -145,6 +145,7 @@ namespace Script.General.Managers // Script.General.Managers
         public DosimetryModuleManager DosimetryModuleManager;
         public VignetteGestionManager VignetteGestionManager;
         public MultiScreenManager MultiScreenManager;
+        public Script.Segmentation.SegmentationManager SegmentationManager => Script.Segmentation.SegmentationManager.Instance;
 
         public enum CameraType
         {

@@ -7,5 +7,5 @@ namespace Script.General.Managers
     /// <summary>
     /// Only Scene has an explicit value; the others follow as 1, 2 and 3.
     /// </summary>
-    public enum TypeImportTo { Scene = 0, SceneZIsUp, FrontOfUser, FrontOfUserZIsUp}
+    public enum TypeImportTo { Scene = 0, SceneZIsUp, FrontOfUser, FrontOfUserZIsUp, FrontOfEyes = FrontOfUser, FrontOfUserVolume = FrontOfUserZIsUp, FrontOfEyesVolume = FrontOfUserZIsUp}
 }

@@ -528,7 +528,7 @@ namespace Script.IHM.SharedFolders
         {
             string dbFilePath = file.GetModelDbPath();
             // The continuation runs on a worker thread, not Unity's main thread.
-            VSImporter.multiImport(new[] { dbFilePath }).ContinueWith(GetListOfItems);
+            VSImporter.multiImport(new[] { dbFilePath }, false, false, VsImportItem.VSItemDataType.User, false, false).ContinueWith(GetListOfItems);
         }
 
         public void GetListOfItems(Task<List<RvDEItemGroup>> task)

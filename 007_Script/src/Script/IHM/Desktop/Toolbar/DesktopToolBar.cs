@@ -20,6 +20,8 @@ namespace Script.IHM.Desktop.Toolbar
         private bool m_isHoveringCell;
         private bool m_isHoveringToolPanel;
 
+        public bool IsHoveringToolPanel => m_isHoveringToolPanel;
+
         public bool IsHovering
         {
             get => m_isHoveringCell || m_isHoveringToolPanel;
