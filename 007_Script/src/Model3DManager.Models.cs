@@ -16,6 +16,9 @@ public partial class Model3DManager
     private readonly ConcurrentQueue<Action> m_mainThreadActions = new ConcurrentQueue<Action>();
     private GameObject m_modelsRoot;
 
+    /// <summary>Sets up the loading and key-plan part (Model3DManager.Project.cs) when it is built.</summary>
+    partial void InitializeProjectPart();
+
     /// <summary>Measures the model loads.</summary>
     public Model3dLoaderAnalyzer Model3dLoaderAnalyzer { get; } = new Model3dLoaderAnalyzer();
 

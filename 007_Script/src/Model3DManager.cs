@@ -7,6 +7,7 @@ public partial class Model3DManager : VSGenericManager
     public override void Initialize()
     {
         CreateModelHolders();
+        InitializeProjectPart();
         Initialized = true;
     }
 

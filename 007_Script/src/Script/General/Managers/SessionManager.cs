@@ -294,7 +294,7 @@ namespace Script.General.Managers
         /// getDefaultPath always gives the project InternalDocuments folder. Otherwise a configured
         /// path is returned as stored, without being created.
         /// </summary>
-        public string GetInternalDocumentsFolderPath(bool getDefaultPath)
+        public string GetInternalDocumentsFolderPath(bool getDefaultPath = false)
         {
             var paths = m_resPack.GetDefaultRes()
                 .GetPathsFromDataType(VsResourcesFile.DataType.InternalDocuments);
