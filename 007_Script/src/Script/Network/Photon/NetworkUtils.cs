@@ -1,5 +1,6 @@
-using Script.Network.RefactoNetwork;
+using System;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace Script.Network.Photon
 {
@@ -42,19 +43,16 @@ namespace Script.Network.Photon
         {
             var color = (Color)colorObject;
             var data = new byte[COLOR_RGB_SIZE];
-            int offset = 0;
-            offset += Message.WriteFloat(color.r, data, offset);
-            offset += Message.WriteFloat(color.g, data, offset);
-            Message.WriteFloat(color.b, data, offset);
+            BitConverter.GetBytes(color.r).CopyTo(data, 0);
+            BitConverter.GetBytes(color.g).CopyTo(data, sizeof(float));
+            BitConverter.GetBytes(color.b).CopyTo(data, 2 * sizeof(float));
             return data;
         }
 
         public static object DeserializeColorRGB(byte[] data)
         {
-            float r = Message.ReadFloat(data, 0, out int offset);
-            float g = Message.ReadFloat(data, offset, out offset);
-            float b = Message.ReadFloat(data, offset, out offset);
-            return new Color(r, g, b, 1f);
+            return new Color(BitConverter.ToSingle(data, 0), BitConverter.ToSingle(data, sizeof(float)),
+                BitConverter.ToSingle(data, 2 * sizeof(float)), 1f);
         }
     }
 }
