@@ -20,6 +20,7 @@ namespace UnityEngine.InputSystem
 
             public InputActionPhase phase { get; }
             public InputAction action { get; }
+            public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => m_value is TValue v ? v : default;
         }
     }
