@@ -227,7 +227,7 @@ namespace Script.Segmentation
                 CurrentSegmentationItem.DataType = SegmentationItem.SegmentationDataType.Cloud;
             }
             
-            CurrentSegmentationItem.VsDeSegmentationItem.DataType = CurrentSegmentationItem.DataType;
+            CurrentSegmentationItem.VsDeSegmentationItem.DataType = (SegmentationItemBehaviour.SegmentationDataType)CurrentSegmentationItem.DataType;
 
             if (save)
             {

@@ -190,7 +190,7 @@ namespace Script.Segmentation
 			get => m_dataType;
 			// Writes to the field and to the session record in one assignment so the two never
 			// diverge.
-			set => m_dataType = m_vsDeSegmentationItem.DataType = value;
+			set => m_dataType = (SegmentationDataType)(m_vsDeSegmentationItem.DataType = (SegmentationItemBehaviour.SegmentationDataType)value);
 		}
 
 		public SegmentationDisplayType DisplayType
@@ -201,7 +201,7 @@ namespace Script.Segmentation
 				// The previous value is needed because leaving Isolation restores global
 				// visibility differently from other transitions.
 				var previous = m_displayType;
-				m_displayType = m_vsDeSegmentationItem.DisplayType = value;
+				m_displayType = (SegmentationDisplayType)(m_vsDeSegmentationItem.DisplayType = (SegmentationItemBehaviour.SegmentationDisplayType)value);
 				UpdateDisplayState(previous);
 				OnDisplayTypeChange?.Invoke();
 			}
@@ -424,11 +424,11 @@ namespace Script.Segmentation
 			m_segmentationModelInfo = gameObject.AddComponent<SegmentationModelInfo>();
 			m_segmentationModelInfo.Item = m_vsDeSegmentationItem;
 			Name = m_vsDeSegmentationItem.Name;
-			EnvelopeType = m_vsDeSegmentationItem.EnvelopeType;
+			EnvelopeType = (SegmentationEnvelopeType)m_vsDeSegmentationItem.EnvelopeType;
 			// Isolation is never restored from the record. It starts as None, so a reloaded
 			// session does not hide the rest of the scene.
-			m_displayType = m_vsDeSegmentationItem.DisplayType == SegmentationDisplayType.Isolation ? SegmentationDisplayType.None : m_vsDeSegmentationItem.DisplayType;
-			m_dataType = m_vsDeSegmentationItem.DataType;
+			m_displayType = (SegmentationDisplayType)m_vsDeSegmentationItem.DisplayType == SegmentationDisplayType.Isolation ? SegmentationDisplayType.None : (SegmentationDisplayType)m_vsDeSegmentationItem.DisplayType;
+			m_dataType = (SegmentationDataType)m_vsDeSegmentationItem.DataType;
 			m_model3DSegmenter.OnStart += OnSegmenterStart;
 			m_model3DSegmenter.OnComplete += OnSegmenterComplete;
 			m_cloudSegmenter.OnStart += OnSegmenterStart;
@@ -459,7 +459,7 @@ namespace Script.Segmentation
 			m_envelope.Representation.transform.localScale = new Vector3(localScale.x/ globalScale.x, localScale.y / globalScale.y, localScale.z / globalScale.z);
 			if (m_vsDeSegmentationItem.Segmented == 1)
 			{
-				switch (m_vsDeSegmentationItem.DataType)
+				switch ((SegmentationDataType)m_vsDeSegmentationItem.DataType)
 				{
 					case SegmentationDataType.Model3D:
 					case SegmentationDataType.Both:
@@ -468,7 +468,7 @@ namespace Script.Segmentation
 				}
 				// The cloud is segmented at the pose stored at segmentation time. The root is
 				// moved there before the cloud segmenter reloads, after the model pass.
-				switch (m_vsDeSegmentationItem.DataType)
+				switch ((SegmentationDataType)m_vsDeSegmentationItem.DataType)
 				{
 					case SegmentationDataType.Cloud:
 					case SegmentationDataType.Both:

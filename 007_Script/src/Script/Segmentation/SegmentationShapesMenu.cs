@@ -139,7 +139,7 @@ namespace Script.Segmentation
                 var deSegmentationItem = new VsDeSegmentationItem
                 {
                     Name = m_segmentationItem.Name,
-                    EnvelopeType = m_selectedShape,
+                    EnvelopeType = (SegmentationItemBehaviour.SegmentationEnvelopeType)m_selectedShape,
                     Position = transformSeg.position,
                     Rotation = transformSeg.rotation,
                     Scale = transformSeg.localScale
