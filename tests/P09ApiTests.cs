@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Script.General.Managers;
+using Script.ViSuAPI;
+using UnityEngine;
+using ViSuSerializing;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The external API behind the licence gate: the manager GlobalManager builds listens on this
+    /// machine, and a client writing messages with RvBinaryWriterToJava gets objects created, moved
+    /// and destroyed in the current workspace, with the answers the program sends. The manager is
+    /// updated each frame as GlobalManager does once the gate is open.
+    /// </summary>
+    public class P09ApiTests : IDisposable
+    {
+        private readonly APIManager m_api;
+        private readonly TcpClient m_client;
+        private readonly RvBinaryWriterToJava m_writer;
+        private readonly BinaryReaderFromJava m_reader;
+
+        public P09ApiTests()
+        {
+            EngineLoop.Reset();
+            m_api = new GameObject("GlobalManager").AddComponent<GlobalManager>().APIManager;
+            m_api.Initialize();
+            var workspace = new ApiWorkspace();
+            workspace.Initialize("Session", null);
+            workspace.ApiObjectHolder = new GameObject("Session");
+            m_api.CurrentApiWorkspace = workspace;
+
+            int port = FreePort();
+            m_api.StartListener("127.0.0.1", port);
+            m_client = new TcpClient();
+            m_client.Connect(IPAddress.Loopback, port);
+            m_client.ReceiveTimeout = 5000;
+            m_writer = new RvBinaryWriterToJava(m_client.GetStream());
+            m_reader = new BinaryReaderFromJava(m_client.GetStream());
+            RunFramesUntil(() => m_api.IsConnected);
+        }
+
+        public void Dispose()
+        {
+            m_client.Close();
+            m_api.CloseConnection();
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private void RunFramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                m_api.Update();
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+            Assert.True(done());
+        }
+
+        private T Send<T>(Message message) where T : Message
+        {
+            message.Write(m_writer);
+            m_client.GetStream().Flush();
+            RunFramesUntil(() => m_client.Available > 0);
+            Assert.True(Message.ReadNext(m_reader, out Message answer));
+            return Assert.IsType<T>(answer);
+        }
+
+        [Fact]
+        public void ClientCreatesMovesAndDestroysAnObjectOfTheScene()
+        {
+            var pump = new GameObject("Pump");
+            new GameObject("Valve").transform.SetParent(pump.transform);
+
+            var create = new CreateObjectMessage("Pump");
+            var created = Send<AnswerCreateObjectMessage>(create);
+            Assert.Equal(create.ID, created.OriginalMessageId);
+            Assert.Equal(new[] { "Pump", "Pump/Valve" }, created.ObjectsCreatedList.ConvertAll(t => t.Item1));
+            long id = created.ObjectsCreatedList[0].Item2;
+            GameObject copy = m_api.CurrentApiWorkspace.NonModelApiDictionary[id].GetGameObject();
+            Assert.NotSame(pump, copy);
+            Assert.Same(m_api.CurrentApiWorkspace.ApiObjectHolder.transform, copy.transform.parent);
+
+            var move = new UpdateTransformMessage(id, new System.Numerics.Vector3(1, 2, 3),
+                new System.Numerics.Vector3(0, 90, 0), new System.Numerics.Vector3(2, 2, 2));
+            var moved = Send<AnswerGeneralMessage>(move);
+            Assert.Equal(move.ID, moved.OriginalMessageId);
+            Assert.True(moved.Result);
+            Assert.Equal(new Vector3(1, 2, 3), copy.transform.position);
+            Assert.Equal(new Vector3(2, 2, 2), copy.transform.localScale);
+
+            Assert.True(Send<AnswerGeneralMessage>(new DestroyObjectMessage(id)).Result);
+            EngineLoop.RunFrame();
+            Assert.True(copy == null);
+            Assert.False(m_api.CurrentApiWorkspace.NonModelApiDictionary.ContainsKey(id));
+            Assert.True(pump != null);
+        }
+
+        [Fact]
+        public void MessagesNamingNothingAreAnsweredFalseAndTheClientLeavingClosesTheConnection()
+        {
+            Assert.False(Send<AnswerGeneralMessage>(new CreateObjectMessage("Nowhere")).Result);
+            Assert.False(Send<AnswerGeneralMessage>(new UpdateTransformMessage(42, default, default, default)).Result);
+            Assert.False(Send<AnswerGeneralMessage>(new SensorDataMessage(42, "12 °C")).Result);
+
+            bool disconnected = false;
+            m_api.OnAPIDisconnect += () => disconnected = true;
+            m_client.Close();
+            RunFramesUntil(() => disconnected);
+            Assert.False(m_api.IsConnected);
+        }
+
+        [Fact]
+        public void MetadataOfAnApiObjectAreKeptByName()
+        {
+            var created = Send<AnswerCreateObjectMessage>(new CreateObjectMessage(new GameObject("Tank").name));
+            long id = created.ObjectsCreatedList[0].Item2;
+
+            Assert.True(Send<AnswerGeneralMessage>(new UpdateMetadataMessage(id, "Level", MetadataType.FloatMetadata, 0.75f)).Result);
+
+            Assert.Equal(0.75f, m_api.GetMetadata(id, "Level"));
+        }
+    }
+}

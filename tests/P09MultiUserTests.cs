@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using Script.General.Managers;
+using Script.Network.Photon;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The room's data check: a participant compares the data entries the host published with its
+    /// own (DataConsistancyManager's list) and reports, per kind of data, what is missing,
+    /// superfluous or different.
+    /// </summary>
+    public class P09MultiUserTests
+    {
+        private static DataConsistencyStruct Entry(ConsistencyDataType type, string name, long size) =>
+            new DataConsistencyStruct(0, type, ConsistencyDataState.STATE_UNDEFINED, name, size, 0);
+
+        [Fact]
+        public void AParticipantReportsTheDataItLacksHasMoreOfOrHasOtherwise()
+        {
+            EngineLoop.Reset();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            global.DataConsistanceManager.m_dataConsistencyList.AddRange(new[]
+            {
+                Entry(ConsistencyDataType.DATA_SIOC, "site.sioc", 100),
+                Entry(ConsistencyDataType.DATA_CAD, "pump.obj", 12),
+                Entry(ConsistencyDataType.DATA_CAD, "extra.obj", 5),
+            });
+            var text = new GameObject("Report").AddComponent<TextMeshProUGUI>();
+            var check = new GameObject("Check").AddComponent<ConsistencyCheck>();
+            typeof(ConsistencyCheck).GetField("m_consistencyText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(check, text);
+            EngineLoop.RunFrame();
+
+            var room = new Hashtable
+            {
+                { "pc", new List<DataConsistencyStruct> { Entry(ConsistencyDataType.DATA_SIOC, "site.sioc", 100) } },
+                { "cad", new List<DataConsistencyStruct> { Entry(ConsistencyDataType.DATA_CAD, "pump.obj", 10), Entry(ConsistencyDataType.DATA_CAD, "valve.obj", 3) } },
+                { "name", "not data" },
+            };
+            check.GetRoomConsistencyValuesAndCompare(room);
+
+            // The differing model is listed from both sides (its two sizes).
+            Assert.StartsWith("[PointCloud Data]: OK\n" +
+                              "[3DModels Data]: KO\n  >MANQUANT:\n    -Nom :valve.obj\n  >SUPPLEMENTAIRE:\n    -Nom :extra.obj\n  >DIFFERENT:\n    -Nom :pump.obj\n",
+                              text.text);
+            Assert.EndsWith("[LocatorPlan Data]: NO Datas\n[Room Data]: NO Datas\n", text.text);
+        }
+
+        [Fact]
+        public void EntriesMatchByKindAndNameThenBySize()
+        {
+            var host = new List<DataConsistencyStruct> { Entry(ConsistencyDataType.DATA_ROOM, "a", 1), Entry(ConsistencyDataType.DATA_UNDEFINED, "u", 1) };
+            var local = new List<DataConsistencyStruct> { Entry(ConsistencyDataType.DATA_LOCATOR, "a", 1), Entry(ConsistencyDataType.DATA_UNDEFINED, "u", 1) };
+
+            var states = ConsistencyCheck.CheckConsistencyDatas(host, local).ConvertAll(e => (e.dataType, e.dataState));
+
+            Assert.Equal(new[]
+            {
+                (ConsistencyDataType.DATA_ROOM, ConsistencyDataState.STATE_MISSING),
+                (ConsistencyDataType.DATA_UNDEFINED, ConsistencyDataState.STATE_MISSING),
+                (ConsistencyDataType.DATA_LOCATOR, ConsistencyDataState.STATE_SUPERFLUOUS),
+                (ConsistencyDataType.DATA_UNDEFINED, ConsistencyDataState.STATE_SUPERFLUOUS),
+            }, states);
+        }
+    }
+}
