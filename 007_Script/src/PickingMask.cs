@@ -25,7 +25,7 @@ public class PickingMask
         PointCloud = 1,
         Model3D = 2
     }
-    public PickingMask(PickingMode[] modes)
+    public PickingMask(params PickingMode[] modes)
     {
         SetMasks(modes);
     }

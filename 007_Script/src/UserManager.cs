@@ -1169,6 +1169,7 @@ public class UserManager : VSGenericManager
         Normal,
         Hover,
         Manipulation,
+        None,
     }
 
     public void CleanFromList(GameObject go)

@@ -186,12 +186,12 @@ public class VSBrowsingWheelManager : MonoBehaviour
 
 	public void DeactivateInputWhenKeyboardSelected()
 	{
-		Script.InputManager.ActivateAllDesktopInput(activate: false);
+		Script.InputManager.ActivateAllDesktopInput(false);
 	}
 
 	public void ActivateInputWhenKeyboardDeselected()
 	{
-		Script.InputManager.ActivateAllDesktopInput(activate: true);
+		Script.InputManager.ActivateAllDesktopInput(true);
 	}
 
 	public void ItemSearchingItemSearchingByKeyboardFromTmpInputField(TMP_InputField inputField)

@@ -82,7 +82,7 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 		// drive the player; onEndEdit turns it back on.
 		if (!VSPlayer.Instance.IsVRMode())
 		{
-			InputManager.ActivateAllDesktopInput(enable: false);
+			InputManager.ActivateAllDesktopInput(false);
 		}
 		if (!(m_keyboard == null))
 		{
@@ -103,7 +103,7 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 
 	public void ActivateInputWhenDesktop(string text)
 	{
-		InputManager.ActivateAllDesktopInput(enable: true);
+		InputManager.ActivateAllDesktopInput(true);
 	}
 
 	private void HandHoverUpdate(Hand hand)
@@ -244,7 +244,7 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 			m_inputfield.ActivateInputField();
 			m_inputfield.Select();
 		}
-		InputManager.ActivateAllDesktopInput(enable: false);
+		InputManager.ActivateAllDesktopInput(false);
 		// A keyboard spawned by an earlier activation is torn down first, so each activation
 		// builds a fresh one from the prefab.
 		if ((bool)m_keyboard && !m_hasExistantKeyboard)

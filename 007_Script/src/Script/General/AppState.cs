@@ -8,7 +8,7 @@ namespace Script.General
 {
     public static class AppState
     {
-        public enum PossibleStates { IDLING, POINT_CLOUD_MODE, WHITE_ROOM, PANORAMIC_VIEW_MODE }
+        public enum PossibleStates { IDLING, POINT_CLOUD_MODE, WHITE_ROOM, PANORAMIC_VIEW_MODE, WHITE_ROOM_TARGET_LOAD, DETECTED_SURFACE_TARGET_LOAD, UndefinedOrNone }
 
         public static event Action OnChange;
         public static event Action OnEnterPhotoMode;

@@ -184,8 +184,8 @@ namespace Script.Interaction.Nav
                     {
                         switch (vrPlayer.DesktopFallbackController.PlayerMode)
                         {
-                            case VSFallBackCameraController.DesktopPlayerMode.ThirdPersonPhysicalTask:
-                            case VSFallBackCameraController.DesktopPlayerMode.Normal:
+                            case VSFallBackCameraController.DesktopPlayerMode.ThirdPersonCamFrame:
+                            case VSFallBackCameraController.DesktopPlayerMode.FirstPerson:
                                 currTransform = vrPlayer.GetCurrentCameraTransform();
                                 targetRightDirection = dir.x * Vector3.ProjectOnPlane(currTransform.transform.right, normalOfContact).normalized +
                                                        dir.y * Vector3.ProjectOnPlane(currTransform.transform.forward, normalOfContact).normalized;

@@ -27,6 +27,7 @@ using Script.Pov.IO;
 using Script.Serialization.Objects;
 using Script.Tools.InfobulleNova;
 using Script.Util;
+using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -1733,7 +1734,7 @@ namespace Script.Interaction.UI
                     }
                 }
 
-                if (m_currentInteractionMode == InteractionMode.Manipulation)
+                if (m_currentInteractionMode == InteractionMode.Edition)
                     UpdateCurrentBounds();
 
             }
@@ -1764,7 +1765,7 @@ namespace Script.Interaction.UI
                 // highlighting is spread across frames.
                 m_browsingListOfDisplayableAllStackLevel.AddRange(listModelsToHighlight);
                 yield return new WaitForEndOfFrame();
-                if (m_currentInteractionMode == InteractionMode.Manipulation)
+                if (m_currentInteractionMode == InteractionMode.Edition)
                     UpdateCurrentBounds(true, listModelsToHighlight);
 
             }

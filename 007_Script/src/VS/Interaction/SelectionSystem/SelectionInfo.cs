@@ -21,6 +21,7 @@ namespace VS.Interaction.SelectionSystem
             Force = 4,
             Idling = 5,
             Any = 6,
+            Forbidden = 7,
         }
 
         public ISelectionnable selectionnable;

@@ -17,20 +17,15 @@ namespace Script.IHM.Desktop.Toolbar
         /// <summary>The cell whose tool is open, null when none is.</summary>
         public GameObject m_cellInstancied;
 
-        private bool m_isHoveringCell;
-        private bool m_isHoveringToolPanel;
+        /// <summary>The mouse is over a cell of the bar.</summary>
+        public bool IsHovering { get; set; }
 
-        public bool IsHoveringToolPanel => m_isHoveringToolPanel;
+        /// <summary>The mouse is over (or drags) the panel of an open tool.</summary>
+        public bool IsHoveringToolPanel { get; private set; }
 
-        public bool IsHovering
-        {
-            get => m_isHoveringCell || m_isHoveringToolPanel;
-            set => m_isHoveringCell = value;
-        }
+        public void BeginToolPanelHovering() => IsHoveringToolPanel = true;
 
-        public void BeginToolPanelHovering() => m_isHoveringToolPanel = true;
-
-        public void EndToolPanelHovering() => m_isHoveringToolPanel = false;
+        public void EndToolPanelHovering() => IsHoveringToolPanel = false;
 
         public GameObject GetDesktopItemHolder() => m_desktopItemHolder;
 
