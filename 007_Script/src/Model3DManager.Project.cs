@@ -40,12 +40,6 @@ public partial class Model3DManager
         if (!LODConfig) LODConfig = new GameObject("Model LOD Config").AddComponent<ModelLODConfig>();
     }
 
-    /// <summary>The project's own models (not the user's imports).</summary>
-    public List<VsImportItem> GetProjectImportItems()
-    {
-        return GlobalManager.Instance.SessionManager.GetProjectModelsInLocalDataBase();
-    }
-
     /// <summary>
     /// Reads the import item's model file (converted first when it isn't a native one) away from
     /// the main thread, then links the group read to the item, which then ends or fails loading.
