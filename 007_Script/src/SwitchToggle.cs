@@ -17,6 +17,7 @@ public class SwitchToggle : MonoBehaviour
     private Color m_handleDefaultColor;
    
     private Toggle toggle;
+    public Toggle Toggle => GetComponent<Toggle>();
     private Vector2 m_handlePosition;
     private bool m_initialized;
     private bool m_isInitiated;

@@ -750,7 +750,7 @@ namespace Script.Segmentation
 
 			curSegmentationCollider.SegmentationState = segmentationState;
 
-			GlobalManager.Instance.RoomManager.LinkSegmentationWithFloor(m_envelope.Representation.gameObject);
+			GlobalManager.Instance.RoomManager.LinkGameObjectWithFloor(m_envelope.Representation.gameObject);
 		}
 
 		public override void Destroy()
@@ -886,7 +886,7 @@ namespace Script.Segmentation
 				// counted, so the count never reaches that number in that case.
 				if (++m_segmentedItemsCount == SegmentationItemData.SegmentedItems.Count)
 				{
-					GlobalManager.Instance.RoomManager.LinkSegmentationWithFloor(m_envelope.Representation);
+					GlobalManager.Instance.RoomManager.LinkGameObjectWithFloor(m_envelope.Representation);
 					OnComplete?.Invoke(m_segmentationItem);
 				}
 
