@@ -2,7 +2,6 @@ using Nova;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
-using UnityEngine.Localization.Tables;
 using WebSocketSharp;
 namespace Script
 {

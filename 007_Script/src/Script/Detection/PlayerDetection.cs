@@ -214,7 +214,7 @@ namespace Script.Detection
                 }
                 else
                 {
-                    VSHand leftHand = vsPlayerInstance.leftHand;
+                    VSHand leftHand = (VSHand)vsPlayerInstance.leftHand;
 
                     float newTimeToWait = m_mesh3dFrequency / 2;
                     
