@@ -824,8 +824,7 @@ namespace Script.UserMovement
             Vector3 movementMouse;
             switch (m_player.DesktopFallbackController.PlayerMode)
             {
-                case VSFallBackCameraController.DesktopPlayerMode.Unset:
-                case VSFallBackCameraController.DesktopPlayerMode.FirstPersonCamFrame:
+                case VSFallBackCameraController.DesktopPlayerMode.FirstPerson:
                     cam = m_player.GetCurrentCameraTransform();
                     movementMouse = xMouse * cam.right + zMouse * cam.forward;
                     break;
@@ -867,8 +866,7 @@ namespace Script.UserMovement
             Vector3 movement;
             switch (m_player.DesktopFallbackController.PlayerMode)
             {
-                case VSFallBackCameraController.DesktopPlayerMode.Unset:
-                case VSFallBackCameraController.DesktopPlayerMode.FirstPersonCamFrame:
+                case VSFallBackCameraController.DesktopPlayerMode.FirstPerson:
                 default:
                     usedTransform = m_player.GetCurrentCameraTransform();
                     movement = controllerInput.x * usedTransform.right + controllerInput.y * usedTransform.forward;
