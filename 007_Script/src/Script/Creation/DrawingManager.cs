@@ -44,7 +44,10 @@ namespace Script.Creation
             {
                 var allStroke = m_allStroke;
                 var i = allStroke.Count - 1;
-                Object.Destroy(allStroke[i]);
+                var stroke = allStroke[i];
+                // Taken out of its drawing and the session like an erased stroke, line included.
+                RemoveStrokeFromSession(stroke);
+                Object.Destroy(stroke.gameObject);
             }
         }
         

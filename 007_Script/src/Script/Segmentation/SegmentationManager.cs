@@ -41,7 +41,6 @@ namespace Script.Segmentation
             new Dictionary<SegmentationItemBehaviour, List<SegmentedModel3dBehaviour>>();
         
         private readonly List<SegmentationItemBehaviour> m_segmentationItems = new List<SegmentationItemBehaviour>();
-        private readonly List<SegmentationItem> m_segmentationItemsWithStrategies = new List<SegmentationItem>();
 
         private int m_segmentedCurrentCount;
         private int m_segmentedTotalCount;
@@ -338,28 +337,6 @@ namespace Script.Segmentation
             m_globalManager.VignetteGestionManager.RequestVignetteCreation(VignetteGestionManager.TypeVignette.SegmentationItem, null, item);
         }
         
-        /// <summary>
-        /// Envelopes of the newer generation (SegmentationItem with its cloud and model
-        /// segmenters) are kept beside the others.
-        /// </summary>
-        public void AddSegmentationItem(SegmentationItem item)
-        {
-            if (!m_segmentationItemsWithStrategies.Contains(item))
-            {
-                m_segmentationItemsWithStrategies.Add(item);
-            }
-
-            GlobalManager.Instance.VignetteGestionManager.RequestVignetteCreation(VignetteGestionManager.TypeVignette.SegmentationItem, null, item);
-        }
-
-        /// <summary>True while an envelope isolates its content (the rest of the scene is hidden).</summary>
-        public bool IsIsolationActive =>
-            m_segmentationItems.Any(item => item && item.DisplayType == SegmentationItemBehaviour.SegmentationDisplayType.Isolation) ||
-            m_segmentationItemsWithStrategies.Any(item => item && item.DisplayType == SegmentationItem.SegmentationDisplayType.Isolation);
-
-        /// <summary>The envelopes are placed under the manager.</summary>
-        public Transform Holder => transform;
-
         public void RemoveSegmentationItem(SegmentationItemBehaviour item)
         {
             if (m_segmentationItems.Contains(item))
