@@ -300,7 +300,7 @@ namespace Script.InfoActions
         {
             // The list is rebuilt from scratch on every change; the children are copies, and the
             // pooled originals stay in the manager.
-            ClearChildren(m_contentParentTransformOfGestionListe);
+            m_contentParentTransformOfGestionListe.ClearChildren();
 
             bool currentVignetteModified = false;
 

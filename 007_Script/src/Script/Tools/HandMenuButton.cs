@@ -143,7 +143,7 @@ namespace Script.Tools
         public void LobbySiteTeleportation()
         {
             m_audioSource.PlayOneShot(m_audioSource.clip);
-            m_globalManager.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu()?.TeleportToProjectOrToHomeGalmeNo();
+            m_globalManager.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu()?.TeleportToProjectOrToHomeViSu();
 
         }
     }
