@@ -8,6 +8,7 @@ using Script.General.Managers;
 using Script.IHM;
 using Script.Interaction.UI;
 using static Script.Serialization.StandardSerialization;
+using static Script.AnalyzingTools.Analyzable;
 using Script.Tools.Annotation;
 using Script.Tools.Import;
 using Script.Util;
