@@ -5,6 +5,6 @@ namespace Script.ViSuAPI {
     /// Gizmo for API-driven objects follows the object's rotation instead of staying axis-aligned.
     /// </summary>
     public class APIObjectController : ObjectController {
-        protected override bool ApplyRotationToGizmo => true;
+        public override bool ApplyRotationToGizmo => true;
     }
 }

@@ -14,7 +14,7 @@ namespace Script.Tools.InfobulleNova
     {
         private CrossSectionController m_crossSectionController;
 
-        protected override bool ApplyRotationToGizmo => true;
+        public override bool ApplyRotationToGizmo => true;
 
         public override void InitializeActions(InterfaceController interfaceController)
         {

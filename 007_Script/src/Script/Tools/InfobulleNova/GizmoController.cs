@@ -16,10 +16,10 @@ namespace Script.Tools.InfobulleNova
 
         [SerializeField] protected GizmoPart m_xAxe;
         [SerializeField] protected GizmoPart m_yAxe;
-        [SerializeField] private GizmoPart m_zAxe;
+        [SerializeField] protected GizmoPart m_zAxe;
         [SerializeField] protected GizmoPart m_xyTorus;
-        [SerializeField] private GizmoPart m_yzTorus;
-        [SerializeField] private GizmoPart m_xzTorus;
+        [SerializeField] protected GizmoPart m_yzTorus;
+        [SerializeField] protected GizmoPart m_xzTorus;
         [SerializeField] protected GizmoPart m_xyPlane;
         [SerializeField] protected GizmoPart m_xzPlane;
         [SerializeField] protected GizmoPart m_yzPlane;

@@ -27,6 +27,15 @@ namespace Script.Tools.InfobulleNova
             RescaleZ,
             RescaleZBis,
             UniformeScaling,
+            // Names the tri-function gizmo controllers use for the same handles.
+            X = XTranslation, Y = YTranslation, Z = ZTranslation,
+            XY = XYTranslation, XZ = XZTranslation, YZ = YZTranslation,
+            XYPlane = XYTranslation, XZPlane = XZTranslation, YZPlane = YZTranslation,
+            XR = XRotation, YR = YRotation, ZR = ZRotation,
+            XTorus = XRotation, YTorus = YRotation, ZTorus = ZRotation,
+            XS = RescaleX, YS = RescaleY, ZS = RescaleZ,
+            XRescale = RescaleX, YRescale = RescaleY, ZRescale = RescaleZ,
+            Uniform = UniformeScaling, Uniforme = UniformeScaling,
         }
         /// <summary>
         /// Returns the handle kind set in the inspector, which decides the constraint applied while

@@ -152,7 +152,7 @@ namespace Script.Tools.InfobulleNova
 
         public GizmoController Gizmo => (GizmoController)m_gizmoInstance;
 
-        protected virtual bool ApplyRotationToGizmo => !m_interfaceController.IsGlobalOrLocal;
+        public virtual bool ApplyRotationToGizmo => !m_interfaceController.IsGlobalOrLocal;
 
         public bool FollowXAxis => m_followXAxis;
         public bool FollowYAxis => m_followYAxis;
