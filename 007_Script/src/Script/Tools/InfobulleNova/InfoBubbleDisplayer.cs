@@ -183,7 +183,7 @@ namespace Script.Tools.InfobulleNova
             }
 
             // check mouse mode
-            if (m_userManager.CurrentInteractionMode != UserManager.InteractionMode.Standard)
+            if (m_userManager.CurrentInteractionMode != UserManager.InteractionMode.Normal)
             {
                 // Keeps the existing hover label following the current picked and origin points
                 // each frame.
