@@ -247,7 +247,7 @@ public class LaserPointer : DetectionMeshLineRenderer
         {
 
 			VsImportItem.VSItemDataType dataType = newModel.ImportItem.ItemDataType;
-            if (dataType == VsImportItem.VSItemDataType._3D_Model || dataType == VsImportItem.VSItemDataType.Formation)
+            if (dataType == VsImportItem.VSItemDataType.User || dataType == VsImportItem.VSItemDataType.Formation)
             {
                 if (attachedHand.GetGrabStarting(m_grabType) == m_grabType)
                 {

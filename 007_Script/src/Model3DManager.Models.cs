@@ -63,6 +63,16 @@ public partial class Model3DManager
         m_mainThreadActions.Enqueue(action);
     }
 
+    /// <summary>Switches a model's colliders as it becomes visible or invisible, at the manager's next update.</summary>
+    public void EnqueueActionOnVisibilitySwitch(Action action) => EnqueueMainThreadAction(action);
+
+    /// <summary>Builds a model's real mesh the first time it is seen, at the manager's next update; true once queued.</summary>
+    public bool EnqueueActionOnFirstBecameVisible(Action action)
+    {
+        EnqueueMainThreadAction(action);
+        return true;
+    }
+
     private void RunMainThreadActions()
     {
         while (m_mainThreadActions.TryDequeue(out Action action))

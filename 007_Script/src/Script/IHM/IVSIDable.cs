@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using Script.POV_Management;
-using static MainScript;
 
 /// <summary>
 /// Interface for menuable object

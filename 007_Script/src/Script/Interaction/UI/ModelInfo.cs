@@ -51,7 +51,7 @@ namespace Script.Interaction.UI {
         /// With no import item, editing is allowed; otherwise only Machine and Formation items can
         /// be edited.
         /// </summary>
-        protected virtual bool CanBeEdited => ImportItem == null || ImportItem.ItemDataType == VSItemDataType.Machine || ImportItem.ItemDataType == VSItemDataType.Formation;
+        protected virtual bool CanBeEdited => ImportItem == null || ImportItem.ItemDataType == VSItemDataType.User || ImportItem.ItemDataType == VSItemDataType.Formation;
 
         protected virtual void Awake() {
         }

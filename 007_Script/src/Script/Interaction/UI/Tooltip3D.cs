@@ -606,7 +606,7 @@ namespace Script.Interaction.UI
             // opens straight into edit mode. Any other element is only anchored and unfolded.
             if (GlobalManager.Instance.UserManager.CurrentInteractionMode == UserManager.InteractionMode.Manipulation && modelInfo.ImportItem != null)
             {
-                if ((modelInfo.ImportItem.ItemDataType == VsImportItem.VSItemDataType.ItemType || modelInfo.ImportItem.ItemDataType == VsImportItem.VSItemDataType.Formation) && m_modelInfo.LowerId == -1)
+                if ((modelInfo.ImportItem.ItemDataType == VsImportItem.VSItemDataType.User || modelInfo.ImportItem.ItemDataType == VsImportItem.VSItemDataType.Formation) && m_modelInfo.LowerId == -1)
                 {
                     fillInfoPostAction = ActivateFastEditing;
                 }
@@ -1206,7 +1206,7 @@ namespace Script.Interaction.UI
                 ModelInfo modelInfo = ListOfDisplayableAllStackLevel[i];
                 if (modelInfo)
                 {
-                    modelInfo.TryChangeMaterialColorAndSaveState(color, isModelInfoAggregateState: i == modelAfterOpGroupLimitIndex);
+                    modelInfo.TryChangeMaterialColorAndSaveState(color, saveChanges: i == modelAfterOpGroupLimitIndex);
                 }
             }
 
@@ -1566,7 +1566,7 @@ namespace Script.Interaction.UI
             for (int i = 0; i <= modelAfterOpGroupLimitIndex; i++)
             {
                 modelInfos[i]
-                    .ChangeVisibilityMode(!wasVisible, true, shouldAllowFBSetSubItemVisibility, i == modelAfterOpGroupLimitIndex, shouldUseForwardPropIfShould: true);
+                    .ChangeVisibilityMode(!wasVisible, true, shouldAllowFBSetSubItemVisibility, i == modelAfterOpGroupLimitIndex);
             }
 
             if (hasEnteredModeAlready)
@@ -2009,7 +2009,7 @@ namespace Script.Interaction.UI
             // is last, so it receives the aggregate state flag.
             if (!isSingleItem)
             {
-                listOfModifiableObjectsForGroup = ImportItem.GetGroupGameObjectFor((RvDEItemGroup)currentElementAsGroup, tryToReturnHolder: true);
+                listOfModifiableObjectsForGroup = ImportItem.GetGroupGameObjectFor((RvDEItemGroup)currentElementAsGroup);
                 var (holderGroupGo, objOriginGroupGo) = listOfModifiableObjectsForGroup;
                 if (holderGroupGo == null && objOriginGroupGo == null)
                 {
@@ -2249,7 +2249,7 @@ namespace Script.Interaction.UI
             (GameObject holderGroupGo, GameObject objOriginGroupGo) listOfModifiableObjectsForGroup = default;
             if (!isSingleItem)
             {
-                listOfModifiableObjectsForGroup = ImportItem.GetGroupGameObjectFor((RvDEItemGroup)currentElementAsGroup, tryToReturnHolder: true);
+                listOfModifiableObjectsForGroup = ImportItem.GetGroupGameObjectFor((RvDEItemGroup)currentElementAsGroup);
                 var (holderGroupGo, objOriginGroupGo) = listOfModifiableObjectsForGroup;
                 if (holderGroupGo == null && objOriginGroupGo == null)
                 {
@@ -2937,7 +2937,7 @@ namespace Script.Interaction.UI
                     {
                         ModelInfo localModelInfo = ListOfDisplayableAllStackLevel[i];
                         bool isFinalInfo = i == modelAfterOpGroupLimitIndex;
-                        localModelInfo.UndoCurrentState(s_lastOperation, localModelInfo.GetOriginalParent().transform, isFinalInfo: isFinalInfo, shouldUseForwardPropIfShould: isFinalInfo);
+                        localModelInfo.UndoCurrentState(s_lastOperation, localModelInfo.GetOriginalParent().transform, saveChanges: isFinalInfo);
                     }
                     if (s_lastOperation is SpecificOperation.AfficherMasker or SpecificOperation.SavedStates)
                     {
@@ -3046,7 +3046,7 @@ namespace Script.Interaction.UI
             for (int i = 0; i <= modelAfterOpGroupLimitIndex; i++)
             {
                 var localModelInfo = ListOfDisplayableAllStackLevel[i];
-                localModelInfo.ResetToInitialState(m_holderGo.transform, ModelInfo.InitialState.Open, shouldUseForwardPropIfShould: i == modelAfterOpGroupLimitIndex);
+                localModelInfo.ResetToInitialState(m_holderGo.transform, ModelInfo.InitialState.Open, saveChanges: i == modelAfterOpGroupLimitIndex);
             }
             
             ReturnGOsToOriginalParentInEditMode();

@@ -56,7 +56,7 @@ namespace Script.Interaction.UI
                 if (m_modelInfo.ImportItem != null
                     &&
                     (m_modelInfo.ImportItem.ItemDataType ==
-                     Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.Model3D
+                     Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.User
                      || m_modelInfo.ImportItem.ItemDataType ==
                      Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.Formation))
                 {

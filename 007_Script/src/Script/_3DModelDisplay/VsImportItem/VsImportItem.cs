@@ -267,21 +267,21 @@ namespace Script._3DModelDisplay.VsImportItem
                 return length;
             }
 
-            public bool IsPosDefaultValue(bool global)
+            public bool IsPosDefaultValue(bool global = true)
             {
                 return global
                     ? !Script.Util.ExtendingVector3.IsValid(GlobalPosition)
                     : !Script.Util.ExtendingVector3.IsValid(DeltaPosition);
             }
 
-            public bool IsRotDefaultValue(bool global)
+            public bool IsRotDefaultValue(bool global = true)
             {
                 return global
                     ? !ExtendingQuaternion.IsValid(GlobalRotation)
                     : !ExtendingQuaternion.IsValid(DeltaRotation);
             }
 
-            public bool IsScaleDefaultValue(bool global)
+            public bool IsScaleDefaultValue(bool global = true)
             {
                 return global
                     ? !Script.Util.ExtendingVector3.IsValid(LossyScale)
@@ -4374,7 +4374,7 @@ namespace Script._3DModelDisplay.VsImportItem
         }
 
         public void NetworkSetOperations(Tooltip3D.SpecificOperation specificOperation,
-            Model3dNetworkedBehaviour.ModelOperation modelOperation)
+            Model3dNetworkedBehaviour.ModelOperation modelOperation = Model3dNetworkedBehaviour.ModelOperation.StandardOperation)
         {
             if (!m_model3dSerializableObjectBehaviour || m_model3dSerializableObjectBehaviour.IsPhotonViewMine() == false)
             {
