@@ -12,5 +12,9 @@ namespace ViSuSerializing
         // Names used by the API side, same values.
         Active = On,
         Inactive = Off,
+        // Names the formation's camera aleas use: REC is the flickering (recording) status.
+        ON = On,
+        OFF = Off,
+        REC = Flickering,
     };
 }

@@ -9,5 +9,9 @@ namespace ViSuSerializing
         On,
         Off,
         Flickering,
+        // Names the formation's light aleas use, same values.
+        ON = On,
+        OFF = Off,
+        FLICKERING = Flickering,
     };
 }

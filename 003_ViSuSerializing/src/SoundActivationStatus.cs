@@ -13,5 +13,8 @@ namespace ViSuSerializing
         PlayOnce = OneShot,
         PlayContinue = Loop,
         PlayDefault = Play,
+        // Names the formation's sound aleas use, same values.
+        PLAY = Play,
+        STOP = Stop,
     };
 }

@@ -222,7 +222,7 @@ namespace Script.Formation.Data.Aleas
                     // Locks before setting the status, so the forced status is in place while the
                     // lock is held.
                     cameraApiObject.LockModification(true);
-                    cameraApiObject.SetActivationStatus(desiredActivationStatus);
+                    cameraApiObject.SetActivationStatus(desiredActivationStatus, true);
                     return true;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -255,7 +255,7 @@ namespace Script.Formation.Data.Aleas
                 case OverrideCameraActivationStatus.None:
                     // Reversed order from activation: the status is set while still locked, then
                     // the lock is released.
-                    cameraApiObject.SetActivationStatus(desiredActivationStatus);
+                    cameraApiObject.SetActivationStatus(desiredActivationStatus, true);
                     cameraApiObject.LockModification(false);
                     return true;
                 default:
@@ -284,7 +284,7 @@ namespace Script.Formation.Data.Aleas
             
             CameraActivationStatus desiredActivationStatus = CameraActivationStatus.ON;
             
-            cameraApiObject.SetActivationStatus(desiredActivationStatus);
+            cameraApiObject.SetActivationStatus(desiredActivationStatus, true);
             cameraApiObject.LockModification(false);
         }
     }
@@ -642,7 +642,7 @@ namespace Script.Formation.Data.Aleas
                 case OverrideLightActivationStatus.On:
                 case OverrideLightActivationStatus.None:
                     lightApiObject.LockModification(true);
-                    lightApiObject.SetActivationStatus(desiredActivationStatus);
+                    lightApiObject.SetActivationStatus(desiredActivationStatus, true);
                     return true;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -676,7 +676,7 @@ namespace Script.Formation.Data.Aleas
                     goto case OverrideLightActivationStatus.On;
                 case OverrideLightActivationStatus.On:
                 case OverrideLightActivationStatus.None:
-                    lightApiObject.SetActivationStatus(desiredActivationStatus);
+                    lightApiObject.SetActivationStatus(desiredActivationStatus, true);
                     lightApiObject.LockModification(false);
                     return true;
                 default:
@@ -769,7 +769,7 @@ namespace Script.Formation.Data.Aleas
             // override says.
             LightActivationStatus desiredActivationStatus = LightActivationStatus.ON;
 
-            lightApiObject.SetActivationStatus(desiredActivationStatus);
+            lightApiObject.SetActivationStatus(desiredActivationStatus, true);
             lightApiObject.LockModification(false);
         }
     }
