@@ -22,6 +22,14 @@ namespace NORRINO.Scripts
 
         public string AudioClipPath => m_audioClipPath;
 
+        /// <summary>A placed vocal annotation (not the palette's miniature) joins the session's annotation list.</summary>
+        protected override void Start()
+        {
+            base.Start();
+            if (!m_isMiniature)
+                GlobalManager.Instance.SessionManager.AddToAnnotationList(this);
+        }
+
         public void SetAudioClipPath(string path)
         {
             m_audioClipPath = path;

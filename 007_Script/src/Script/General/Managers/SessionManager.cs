@@ -86,12 +86,12 @@ namespace Script.General.Managers
             return listToReturn;
         }
 
-        public UnityEvent<Annotation> AnnotationAdded;
-        public UnityEvent<Annotation> AnnotationChanged;
-        public UnityEvent<Annotation> AnnotationRemoved;
-        public UnityEvent<Annotation> OnHideAnnotation;
-        public UnityEvent<Annotation> OnShowAnnotation;
-        public UnityEvent<Annotation> OnRefreshItemListEye;
+        public UnityEvent<Annotation> AnnotationAdded = new UnityEvent<Annotation>();
+        public UnityEvent<Annotation> AnnotationChanged = new UnityEvent<Annotation>();
+        public UnityEvent<Annotation> AnnotationRemoved = new UnityEvent<Annotation>();
+        public UnityEvent<Annotation> OnHideAnnotation = new UnityEvent<Annotation>();
+        public UnityEvent<Annotation> OnShowAnnotation = new UnityEvent<Annotation>();
+        public UnityEvent<Annotation> OnRefreshItemListEye = new UnityEvent<Annotation>();
 
         //List of all the additional strokeItems already added
         private List<RvDEStrokeItem> m_strokeItems = new List<RvDEStrokeItem>();
