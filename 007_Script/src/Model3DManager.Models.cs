@@ -79,6 +79,7 @@ public partial class Model3DManager
             action();
     }
 
+
     /// <summary>The context among contexts that represents element, or null.</summary>
     public static VSDisplayContext GetRepresentation(List<VSDisplayContext> contexts, VSDisplayable element)
     {

@@ -1568,7 +1568,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
                 finalPos = Model3DManager.CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(boundingBox.ToBounds(), globalCenter);
                 pointToLookAt = globalCenter;
-                boundsPoi = new Bounds(boundingBox.position, boundingBox.size);
+                boundsPoi = boundingBox.ToBounds(false);
             }
 
             var model3dInfo =
