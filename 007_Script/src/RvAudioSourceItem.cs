@@ -73,7 +73,7 @@ public class RvAudioSourceItem : RvDEItemAPI
 	/// filled.
 	/// </summary>
 	public RvAudioSourceItem(RvAudioSourceItem originalAudio, VsResourcesFile newResFile, 
-		bool keepSourceApiId,
+		bool keepSourceApiId = true,
 		VsImportItem.VSItemDataType dataType = VsImportItem.VSItemDataType.User)
 	{
 		// The resource file must be set first, because the path helpers resolve against its

@@ -35,7 +35,7 @@ public class RvDECameraItem : RvDEItemAPI
 	/// This copy also shares the live APICamera reference with the original until FillGameObjectFor
 	/// replaces it.
 	/// </summary>
-	public RvDECameraItem(RvDECameraItem originalCamera, bool keepSourceApiId, 
+	public RvDECameraItem(RvDECameraItem originalCamera, bool keepSourceApiId = true,
 		VsImportItem.VSItemDataType dataType = VsImportItem.VSItemDataType.User)
 	{
 		m_camera = originalCamera.m_camera;

@@ -32,7 +32,7 @@ public class RvDESensorItem : RvDEItemAPI
 	/// <summary>
 	/// The live APISensor is not copied. The copy gets its own one when it is filled.
 	/// </summary>
-	public RvDESensorItem(RvDESensorItem originalSensor, bool keepSourceApiId, 
+	public RvDESensorItem(RvDESensorItem originalSensor, bool keepSourceApiId = true,
 		VsImportItem.VSItemDataType dataType = VsImportItem.VSItemDataType.User)
 	{
 		Name = originalSensor.Name;

@@ -46,7 +46,7 @@ namespace Script.ViSuAPI
         /// Copy constructor. The UUID and original API id are kept, and keepSourceApiId decides
         /// whether FillGameObjectFor registers the copy as a new formation object.
         /// </summary>
-        public RvDELightItem(RvDELightItem originalLight, bool keepSourceApiId, 
+        public RvDELightItem(RvDELightItem originalLight, bool keepSourceApiId = true,
             Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType dataType = Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.User)
         {
             m_light = originalLight.m_light;

@@ -405,7 +405,7 @@ namespace Script.Formation.Data
                         .FirstOrDefault(item => item.GetUuid() == rvApiItem.GetUuid());
                     if (apiItemToRemove == null)
                         return;
-                    ApiWorkspace.RemoveApiItem(apiItemToRemove);
+                    ApiWorkspace.RemoveApiItem(apiItemToRemove, true);
                     break;
                 }
                 case IRvAleaItem rvAleaItem:

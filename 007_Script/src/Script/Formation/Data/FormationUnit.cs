@@ -109,7 +109,7 @@ namespace Script.Formation.Data
             });
 
             m_apiWorkspaceV2 = new ApiWorkspace();
-            m_apiWorkspaceV2.Initialize(m_name);
+            m_apiWorkspaceV2.Initialize(m_name, null);
             
             // The workspace may already have a holder. A new empty GameObject named after the
             // workspace is made only when none exists.
@@ -199,7 +199,7 @@ namespace Script.Formation.Data
             SetDeroule(secondaryText);
             
             m_apiWorkspaceV2 = new ApiWorkspace();
-            m_apiWorkspaceV2.Initialize(name);
+            m_apiWorkspaceV2.Initialize(name, null);
 
             if (m_apiWorkspaceV2.ApiObjectHolder == null)
             {
