@@ -88,7 +88,7 @@ public class RvGenericBoxItem : RvDEItem {
 			if (format == "light") {
 				var n = 0;
 				try {
-					n += RvMatrixTransformation.writeBinary(m_transformationMatrix, w, version, format);
+					n += RvMatrixTransformation.writeBinary(RvUtil.converterMysurveyToUnity(m_transformationMatrix), w, version, format); // back to the file's axes (the change is its own inverse)
 					n += w.Write(m_Lu);
 					n += w.Write(m_Lv);
 					n += w.Write(m_height);
