@@ -1,7 +1,7 @@
 using System;
 
 [Serializable]
-public class LearningManager : VSGenericManager
+public partial class LearningManager : VSGenericManager
 {
     /// <summary> What the user may do with a learning. </summary>
     public enum LearningAccessMode
