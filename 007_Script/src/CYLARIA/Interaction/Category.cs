@@ -7,6 +7,7 @@ using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Valve.VR.InteractionSystem;
+using VS.Interaction;
 
 namespace CYLARIA.Interaction
 {

@@ -27,6 +27,7 @@ using UnityEngine.Serialization;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
 using Script._3DModelDisplay.VsImportItem;
+using Script.Avatars.SteamVrOverride;
 
 using VS.Util;
 

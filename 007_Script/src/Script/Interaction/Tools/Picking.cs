@@ -35,7 +35,7 @@ namespace Script.Interaction.Tools
         /// models, or negative infinity vectors and a null collider when nothing is hit or an
         /// exception occurs.
         /// </summary>
-        public static async Task<(Vector3, Vector3, Collider)> GetPickedPoint(Vector3 origin, Vector3 direction, PickingMask pickMask, float maxDistance, 
+        public static async Task<(Vector3 bottom, Vector3 normal, Collider collider)> GetPickedPoint(Vector3 origin, Vector3 direction, PickingMask pickMask, float maxDistance, 
             double pointCloudPickingPlanarDistanceThresholdAtOneMeter = 1.0f / 100.0f, double pickRayNodeTinySizeLimit = 1.0f / 5.0f, int pointCloudPickingGranularityFastSearch = 5)
         {
             var t0 = Time.realtimeSinceStartup;

@@ -3094,7 +3094,7 @@ namespace Script.Interaction.UI
             {
                 var localModelInfo = ListOfDisplayableAllStackLevel[i];
             
-                localModelInfo.ResetToInitialState(m_holderGo.transform, ModelInfo.InitialState.Build, shouldUseForwardPropIfShould: i == modelAfterOpGroupLimitIndex);
+                localModelInfo.ResetToInitialState(m_holderGo.transform, ModelInfo.InitialState.Build, saveChanges: i == modelAfterOpGroupLimitIndex);
             }
 
             ReturnGOsToOriginalParentInEditMode();
