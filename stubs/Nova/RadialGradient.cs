@@ -6,6 +6,7 @@ namespace Nova
 {
     public struct RadialGradient
     {
+        public bool Enabled;
         public Color Color;
     }
 }

@@ -59,6 +59,17 @@ namespace UnityEngine
             properties.Clear();
             if (m_propertyBlock != null) foreach (var pair in m_propertyBlock.m_values) properties.m_values[pair.Key] = pair.Value;
         }
+        private readonly System.Collections.Generic.Dictionary<int, MaterialPropertyBlock> m_materialPropertyBlocks =
+            new System.Collections.Generic.Dictionary<int, MaterialPropertyBlock>();
+
+        /// <summary>The block of one of the renderer's materials, kept apart from the others'.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
+        {
+            var block = new MaterialPropertyBlock();
+            if (properties != null) foreach (var pair in properties.m_values) block.m_values[pair.Key] = pair.Value;
+            m_materialPropertyBlocks[materialIndex] = block;
+        }
+
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             m_propertyBlock = new MaterialPropertyBlock();
