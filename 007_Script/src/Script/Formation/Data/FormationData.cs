@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Michsky.UI.Shift;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AnalyzingTools;
@@ -69,7 +68,7 @@ namespace Script.Formation.Data
                 }
                 // Only the first item is checked for NotLoaded; if it has not started, the whole
                 // formation reports 0.
-                if (importItems[0].CurrentLiveState == VsImportItem.LiveState.NotLoaded)
+                if (importItems[0].CurrentLiveState == VsImportItem.LiveState.Default)
                 {
                     return 0;
                 }

@@ -149,7 +149,7 @@ namespace Script.Formation.Data
             }
         }
 
-        static void CloseOpenedFormation()
+        public static void CloseOpenedFormation()
         {
             FormationMenu.StaticResetAllTablets();
         }

@@ -187,7 +187,7 @@ namespace Script.Formation.Data
             KeepInMemoryDefaultModelsStates();
             var pos = m_pointDeDepartPosition;
             var rot = m_pointDeDepartPosition;
-            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(pos, rot, null, "", GetPointDeDepartAppState());
+            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(pos, rot, (GameObject)null, "", GetPointDeDepartAppState());
         }
 
         /// <summary>
@@ -333,11 +333,11 @@ namespace Script.Formation.Data
         public RvDEItemAPI AddAPIItemToEpisode(RvDEItemAPI item) {
 
             RvDEItemAPI episodeItem = item switch {
-                RvDESensorItem sensorItem => new RvDESensorItem(sensorItem),
+                RvDESensorItem sensorItem => new RvDESensorItem(sensorItem, true),
                 RvDESignalItem signalItem => new RvDESignalItem(signalItem),
-                RvDECameraItem CameraItem => new RvDECameraItem(CameraItem),
-                RvDELightItem lightItem => new RvDELightItem(lightItem),
-                RvAudioSourceItem audioItem => new RvAudioSourceItem(audioItem, InternalResourceFile),
+                RvDECameraItem CameraItem => new RvDECameraItem(CameraItem, true),
+                RvDELightItem lightItem => new RvDELightItem(lightItem, true),
+                RvAudioSourceItem audioItem => new RvAudioSourceItem(audioItem, InternalResourceFile, true),
                 _ => null,
             };
 

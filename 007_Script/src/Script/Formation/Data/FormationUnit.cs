@@ -18,6 +18,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Valve.VR.InteractionSystem;
 using Script.Interfaces;
+using Sirenix.Utilities;
 
 namespace Script.Formation.Data
 {

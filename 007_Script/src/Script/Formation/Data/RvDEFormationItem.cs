@@ -118,7 +118,7 @@ namespace Script.Formation.Data
                 PossibleStates appState = (PossibleStates)dis.ReadByte();
 
                 FormationStep step = new FormationStep(m_formationUnit, name);
-                step.SetTextFormationStep(name, description, deroule, pointPosition, appState);
+                step.SetTextFormationStep(name, description, deroule, pointPosition, (byte)appState);
                 
                 m_formationStep.Add(step);
             }
@@ -136,7 +136,7 @@ namespace Script.Formation.Data
             if (!Directory.Exists(internalDocumentsPath))
             {
                 Directory.CreateDirectory(internalDocumentsPath);
-                m_formationUnit.InternalResourceFile.AddInternalObjects(VsImportItem.VsResourcesFile.DataType.InternalDocuments, "InternalDocuments");
+                m_formationUnit.InternalResourceFile.AddInternalObjects(Script._3DModelDisplay.VsImportItem.VsResourcesFile.DataType.InternalDocuments, "InternalDocuments");
                 m_formationUnit.InternalResourceFile.WriteFile(m_formationUnit.DirPath.FullName);
             }
         }

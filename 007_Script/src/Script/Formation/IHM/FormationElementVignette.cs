@@ -324,7 +324,7 @@ namespace Script.Formation.IHM
                 // the item had.
                 vsImportItem.CurrentInteractionLevel = m_isEnvironment
                     ? VsImportItem.InteractionLevel.Environment
-                    : VsImportItem.InteractionLevel.None;
+                    : VsImportItem.InteractionLevel.Default;
             }
         }
         
@@ -531,7 +531,7 @@ namespace Script.Formation.IHM
             if (vsImportItem.ItemDataType == VsImportItem.VSItemDataType.LevelDesignAssetBundle)
             {
                 tpBounds = vsImportItem.GetAssetBundleBounds();
-                m_myMenuImplementationFormationMenu.TeleportTo3dModel(tpBounds, null, vsImportItem.Name, AppState.PossibleStates.POINT_CLOUD_MODE);
+                m_myMenuImplementationFormationMenu.TeleportTo3dModel(tpBounds, (GameObject)null, vsImportItem.Name, AppState.PossibleStates.POINT_CLOUD_MODE);
                 return;
             }
             

@@ -1,10 +1,13 @@
 #region
 
+using System.Collections.Generic;
+using System.IO;
 using Script._3DModelDisplay.VsImportItem;
 using Script.AbstractClasses;
 using Script.General.Managers;
 using Script.Interfaces.Adapters;
 using Script.IHM.SharedFolders;
+using Script.Library3d;
 using UnityEngine;
 
 #endregion
@@ -16,7 +19,7 @@ namespace Script.Formation.IHM
     /// the target folder.
     /// </summary>
     public class
-        FormationPartageVignette : ViewportVignettes
+        FormationPartageVignette : RefreshPartageVignettes
     {
         [SerializeField] GameObject m_iconStatutAJourGO;
         [SerializeField] GameObject m_iconStatutMettreAJourGO;
@@ -130,6 +133,11 @@ namespace Script.Formation.IHM
         {
             TargetObject = folder;
         }
+
+        protected override DirectoryInfo GetDirectory() => RefSharedFolders.GetDirectory();
+        protected override VsResourcesFile GetResFile() => RefSharedFolders.GetResFile();
+        protected override IReadOnlyList<VsImportItem> GetList3DModels() => RefSharedFolders.GetList3DModels();
+        protected override ISharedFolders GetSharedFolderRef() => RefSharedFolders;
 
         public VsResourcesFile GetKey()
         {

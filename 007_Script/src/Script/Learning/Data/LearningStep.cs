@@ -115,7 +115,7 @@ namespace Script.Learning.Data
 
         public FileStream ReadyToRead()
         {
-            if (ParentLearningPack.OpeningMode == LearningMode.None)
+            if (ParentLearningPack.OpeningMode == LearningManager.LearningAccessMode.None)
             {
                 return null;
             }

@@ -406,7 +406,7 @@ namespace Script.Formation.Data.Aleas
 
             System.Numerics.Vector3 startPointPosVec = StartPoint.ToSystem();
             // Written as a System.Numerics vector to match the ReadOrWrite call on the read side.
-            len += w.ReadOrWrite(ref startPointPosVec);
+            len += w.ReadOrWrite(ref startPointPosVec, false);
 
             len +=  w.Write((byte)AleaAppState);
             return len;
@@ -476,7 +476,7 @@ namespace Script.Formation.Data.Aleas
             GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(
                 StartPoint + 0.5f * Vector3.up - VSPlayer.Instance.hmdTransform.forward
               , StartPoint
-              , AleaAppState == PossibleStates.WHITE_ROOM ? PossibleStates.ISO_MODE : PossibleStates.WHITE_ROOM);
+              , AleaAppState == PossibleStates.WHITE_ROOM ? PossibleStates.POINT_CLOUD_MODE : PossibleStates.WHITE_ROOM);
         }
     }
 

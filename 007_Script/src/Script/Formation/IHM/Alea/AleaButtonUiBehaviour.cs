@@ -48,8 +48,8 @@ namespace Script.Formation.IHM.Alea
         private void OnAleaClicked(bool activationStatus)
         {
             m_aleaLinked.FormationDataInUse.ProcessSerializableAction(activationStatus
-                    ? FormationData.FormationSerializableAction.HighlightAleaMultipleTimes
-                    : FormationData.FormationSerializableAction.HighlightAleaMultipleTimesStop,
+                    ? FormationData.FormationSerializableAction.HazardActivation
+                    : FormationData.FormationSerializableAction.HazardDeactivation,
                 m_aleaLinked);
         }
     }

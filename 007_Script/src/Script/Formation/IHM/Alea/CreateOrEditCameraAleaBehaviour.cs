@@ -193,8 +193,8 @@ namespace Script.Formation.IHM.Alea
             FillAleaBasedOnUi();
             m_tempAleaCameraItem.SetFormationDataInUse(m_aleaEditorBehaviour.FormationDataInUse);
             m_tempAleaCameraItem.FormationDataInUse.ProcessSerializableAction(activationStatus ? 
-                FormationData.FormationSerializableAction.HazardStartPreview
-                    : FormationData.FormationSerializableAction.HazardEndPreview, m_tempAleaCameraItem);
+                FormationData.FormationSerializableAction.HazardActivation
+                    : FormationData.FormationSerializableAction.HazardDeactivation, m_tempAleaCameraItem);
         }
     }
 }

@@ -167,8 +167,8 @@ namespace Script.Formation.IHM.Alea
         {
             FillAleaBasedOnUi();
             m_tempAleaFireItem.SetFormationDataInUse(m_aleaEditorBehaviour.FormationDataInUse);
-            m_tempAleaFireItem.FormationDataInUse.ProcessSerializableAction(activationStatus ? FormationData.FormationSerializableAction.HazardStartPreview 
-                : FormationData.FormationSerializableAction.HazardEndPreview, m_tempAleaFireItem);
+            m_tempAleaFireItem.FormationDataInUse.ProcessSerializableAction(activationStatus ? FormationData.FormationSerializableAction.HazardActivation 
+                : FormationData.FormationSerializableAction.HazardDeactivation, m_tempAleaFireItem);
         }
 
         #region UI

@@ -241,8 +241,8 @@ namespace Script.Formation.IHM.Alea
             FillAleaBasedOnUi();
             m_tempAleaLightItem.SetFormationDataInUse(m_aleaEditorBehaviour.FormationDataInUse);
             m_tempAleaLightItem.FormationDataInUse.ProcessSerializableAction(activationStatus ? 
-                FormationData.FormationSerializableAction.HazardStartPreview
-                    : FormationData.FormationSerializableAction.HazardEndPreview, m_tempAleaLightItem);
+                FormationData.FormationSerializableAction.HazardActivation
+                    : FormationData.FormationSerializableAction.HazardDeactivation, m_tempAleaLightItem);
         }
     }
 }
