@@ -6,6 +6,8 @@ using NORRINO.Scripts.EquipmentBehaviours;
 using Script.Interaction.InteractiveSystem.Displayers;
 using TMPro;
 using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
 using Xunit;
 
 namespace Tests
@@ -153,10 +155,8 @@ namespace Tests
             var door = new GameObject("Door");
             var button = Make<SwitchActionner>("Switch", b => Set(b, "m_target", door));
             var clock = Make<ClockDigital>("Clock", c => c.clockText = new GameObject("Text").AddComponent<TextMeshProUGUI>());
-            Make<ClothTrash>("Trash");
             var animator = new GameObject("Light").AddComponent<Animator>();
             var area = Make<AreaTrigger>("Area", a => Set(a, "target", animator));
-            var cloth = new GameObject("ContaminationCloth").AddComponent<BoxCollider>();
             var glove = new GameObject("Glove").AddComponent<BoxCollider>();
             var player = new GameObject("Player") { layer = 6 }.AddComponent<CapsuleCollider>();
 
@@ -177,16 +177,11 @@ namespace Tests
 
             Assert.Matches(@"^\d\d:\d\d$", clock.clockText.text);
 
-            // The trash takes the contamination cloth only; the area lights for the player's layer only.
-            GameObject.Find("Trash").SendMessage("OnTriggerEnter", glove);
-            GameObject.Find("Trash").SendMessage("OnTriggerEnter", cloth);
+            // The area lights for the player's layer only.
             area.SendMessage("OnTriggerEnter", glove);
             Assert.False(animator.GetBool("IsOn"));
             area.SendMessage("OnTriggerEnter", player);
             Assert.True(animator.GetBool("IsOn"));
-            EngineLoop.RunFrame();
-            Assert.True(cloth == null);
-            Assert.False(glove == null);
             area.SendMessage("OnTriggerExit", player);
             Assert.False(animator.GetBool("IsOn"));
         }
@@ -210,6 +205,49 @@ namespace Tests
             EngineLoop.RunFrames(40);
             Assert.Equal(1f, gauge.GetValue());
             Assert.Equal(new[] { true, false, false, true, true, true, true }, Segments(displayer.tenNumber));
+        }
+
+        [Fact]
+        public void TheContaminationExerciseHandsAClothFromThePumpAndTheTrashTakesIt()
+        {
+            EngineLoop.Reset();
+            var prefab = new GameObject("Cloth");
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<Cloth>();
+            prefab.AddComponent<BoxCollider>();
+            Renderer(prefab, Color.white);
+            var taken = 0;
+            var pump = Make<ClothSelectionBehaviour>("Pump", c =>
+            {
+                Set(c, "m_clothPrefab", prefab);
+                Set(c, "m_doubleSidedMaterialRef", new Material(Shader.Find("Standard")));
+                Set(c, "m_pumpCapsuleCollider", c.gameObject.AddComponent<CapsuleCollider>());
+                c.ClothTaken = new UnityEngine.Events.UnityEvent();
+                c.ClothTaken.AddListener(() => taken++);
+            });
+            var hand = Make<Hand>("Right hand", h => { h.handType = SteamVR_Input_Sources.RightHand; h.grabGripAction = new SteamVR_Action_Boolean(); });
+            var trash = Make<ClothTrash>("Trash");
+            EngineLoop.RunFrame();
+
+            // Hovering without the grip takes nothing; the grip starting over the pump puts a cloth in the hand.
+            pump.SendMessage("HandHoverUpdate", hand);
+            Assert.Null(hand.currentAttachedObject);
+            hand.grabGripAction.SetStatePowerwall(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrame();
+            pump.SendMessage("HandHoverUpdate", hand);
+            var cloth = hand.currentAttachedObject;
+            Assert.Equal("ContaminationCloth", cloth.name);
+            Assert.Equal(1, taken);
+            Assert.False(cloth.GetComponent<Rigidbody>().isKinematic);
+            Assert.Equal(new[] { pump.GetComponent<CapsuleCollider>() }, cloth.GetComponent<Cloth>().capsuleColliders);
+
+            // The trash takes the contamination cloth only.
+            var glove = new GameObject("Glove").AddComponent<BoxCollider>();
+            trash.SendMessage("OnTriggerEnter", glove);
+            trash.SendMessage("OnTriggerEnter", cloth.GetComponent<Collider>());
+            EngineLoop.RunFrame();
+            Assert.True(cloth == null);
+            Assert.False(glove == null);
         }
     }
 }
