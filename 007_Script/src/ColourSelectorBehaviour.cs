@@ -183,7 +183,7 @@ public class ColourSelectorBehaviour : MonoBehaviour
             float centerOffset = margin * 0.1f;
             // The handle is kept inside the ring with a margin, widened by 10% of the margin on
             // each side.
-            m_outerMovablePart.SetCircular(rMin: innerRadius + margin - centerOffset, rMax: innerR - margin + centerOffset);
+            m_outerMovablePart.SetCircular(innerRadius: innerRadius + margin - centerOffset, outerRadius: innerR - margin + centerOffset);
             m_outerMovablePart.WhileHolding.AddListener(UpdateInnerImage);
         }
 
@@ -238,7 +238,7 @@ public class ColourSelectorBehaviour : MonoBehaviour
         movablePart.transform.localPosition = localPos;
         // The position is first set unclamped, then restricted to the circle; localPos is updated
         // by ref for the colour lookup.
-        movablePart.SetTransformPosRestrictedToCircle(ref localPos);
+        movablePart.SetTransformPosRestrictedToCircle(ref localPos, null);
 
         // do what the corresponding movable part would do
         methodToExecute(localPos);

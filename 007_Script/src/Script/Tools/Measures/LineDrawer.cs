@@ -208,7 +208,7 @@ namespace Script.Tools.Measures
                 if (!m_learningDictionaryForChangedPoints.TryGetValue(value, out var valueToUse))
                     return;
                 VSPoint newPt = new VSPoint(valueToUse, GetCorrectColor(Color.green), m_line);
-                m_line.ReplacePoint(ptToReplace, newPt);
+                m_line.ReplacePoint(ptToReplace, newPt, false);
                 ptToReplace.Destroy(VSPoint.PointType.Undefined);
                 newPt.Draw();
             }
@@ -224,7 +224,7 @@ namespace Script.Tools.Measures
                     // arriving with this same value can move the point back.
                     m_learningDictionaryForChangedPoints.TryAdd(value, ptToReplace.GetUsedPoint());
                 }
-                m_line?.ReplacePoint(ptToReplace, newPt);
+                m_line?.ReplacePoint(ptToReplace, newPt, false);
                 ptToReplace?.Destroy(VSPoint.PointType.Undefined);
                 newPt.Draw();
             }
