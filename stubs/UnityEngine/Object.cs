@@ -51,6 +51,8 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
 
+        public static Object FindObjectOfType(Type type, bool includeInactive = false) => FindObjectsOfType(type, includeInactive).FirstOrDefault();
+
         /// <summary>Components on (active, unless asked) objects and live non-component objects of the type.</summary>
         private static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {

@@ -399,7 +399,9 @@ namespace Script.IHM
         {
             Nothing,
             Confirm,
-            Destroy
+            Destroy,
+            // The name the action menu gives a button that acts at once, without confirmation.
+            NotConfirm = Nothing
         }
         
 
