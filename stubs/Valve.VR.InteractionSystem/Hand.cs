@@ -452,7 +452,9 @@ namespace Valve.VR.InteractionSystem
                 if (otherHand != null && otherHand.hoveringInteractable == contacting) continue;
 
                 float distance = Vector3.Distance(contacting.transform.position, hoverPosition);
-                if (distance < closestDistance)
+                bool higherPriority = closestInteractable != null && contacting.hoverPriority > closestInteractable.hoverPriority;
+                bool lowerPriority = closestInteractable != null && contacting.hoverPriority < closestInteractable.hoverPriority;
+                if (higherPriority || (!lowerPriority && distance < closestDistance))
                 {
                     closestDistance = distance;
                     closestInteractable = contacting;

@@ -14,6 +14,8 @@ namespace Valve.VR.InteractionSystem
         public SteamVR_Skeleton_Poser skeletonPoser;
         public Transform handFollowTransform;
         public bool highlightOnHover = true;
+        /// <summary>Among interactables in reach, a hand hovers the one of highest priority, then the closest.</summary>
+        public int hoverPriority;
         public GameObject[] hideHighlight;
         public bool useHandObjectAttachmentPoint = true;
         public bool hideHandOnAttach = true;

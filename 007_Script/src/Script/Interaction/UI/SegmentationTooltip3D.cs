@@ -31,6 +31,7 @@ using VS.Interaction;
 using VS.Util;
 using Valve.VR.InteractionSystem;
 using Math = System.Math;
+using SpecificOperation = Script.Interaction.UI.Tooltip3D.SpecificOperation;
 
 namespace Script.Interaction.UI
 {
