@@ -1,0 +1,97 @@
+using System.Reflection;
+using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using Xunit;
+
+namespace Tests
+{
+    public class P10GrabTests
+    {
+        private static readonly SteamVR_Action_Boolean s_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
+
+        // A serialized field, set as the scene's prefab would have it.
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        private static Hand CreateHand(SteamVR_Input_Sources source, Vector3 position)
+        {
+            var go = new GameObject(source + " hand");
+            go.transform.position = position;
+            go.AddComponent<SteamVR_Behaviour_Pose>();
+            var hand = go.AddComponent<Hand>();
+            hand.handType = source;
+            hand.grabGripAction = s_grip;
+            return hand;
+        }
+
+        private static void Grip(Hand hand, bool pressed)
+        {
+            s_grip.SetStatePowerwall(hand.handType, pressed);
+            EngineLoop.RunFrames(2);
+        }
+
+        private static (GameObject parent, RotableWithFixPlaceInSpaceBehaviour rotable) CreateRotable(bool resizable)
+        {
+            EngineLoop.Reset();
+            var parent = new GameObject("table");
+            var go = new GameObject("rotable");
+            go.transform.SetParent(parent.transform, false);
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<Interactable>();
+            go.AddComponent<Rescalable>();
+            var rotable = go.AddComponent<RotableWithFixPlaceInSpaceBehaviour>();
+            rotable.attachmentFlags = Hand.AttachmentFlags.TurnOnKinematic;
+            SetField(rotable, "m_isResizable", resizable);
+            EngineLoop.RunFrame();
+            return (parent, rotable);
+        }
+
+        [Fact]
+        public void AGrippedRotableTurnsAroundItsCentreAndStaysInPlace()
+        {
+            var (_, rotable) = CreateRotable(false);
+            var right = CreateHand(SteamVR_Input_Sources.RightHand, new Vector3(0.4f, 0f, 0f));
+            right.otherHand = right;
+            EngineLoop.RunFrames(3);
+            Assert.Same(rotable.interactable, right.hoveringInteractable);
+
+            Grip(right, true);
+            Assert.True(right.ObjectIsAttached(rotable.gameObject));
+            Assert.True(rotable.attached);
+
+            // The hand goes round the vertical axis by 90 degrees: the object turns with it, in place.
+            right.transform.position = new Vector3(0f, 0f, -0.4f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(Vector3.zero, rotable.transform.position);
+            Assert.Equal(90f, rotable.transform.eulerAngles.y, 1);
+
+            Grip(right, false);
+            Assert.False(rotable.attached);
+        }
+
+        [Fact]
+        public void ASecondHandGripRescalesByTheChangeOfDistanceBetweenTheHands()
+        {
+            var (_, rotable) = CreateRotable(true);
+            var right = CreateHand(SteamVR_Input_Sources.RightHand, new Vector3(0.2f, 0.1f, 0f));
+            EngineLoop.RunFrames(3);
+            Grip(right, true);
+            Assert.True(right.ObjectIsAttached(rotable.gameObject));
+
+            var left = CreateHand(SteamVR_Input_Sources.LeftHand, new Vector3(-0.2f, 0.1f, 0f));
+            left.otherHand = right;
+            right.otherHand = left;
+            EngineLoop.RunFrames(3);
+            Assert.Same(rotable.interactable, left.hoveringInteractable);
+            Grip(left, true);
+
+            // 0.4 m apart at the start, 0.6 m now: 1 + 0.2 / 0.8 = 1.25 on every axis.
+            left.transform.position = new Vector3(-0.4f, 0.1f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1.25f, rotable.transform.localScale.x, 3);
+            Assert.Equal(1.25f, rotable.transform.localScale.z, 3);
+        }
+    }
+}
