@@ -730,6 +730,9 @@ namespace Script._3DModelDisplay.VsImportItem
 
         public string OriginPath => m_pathToOriginItem;
 
+        /// <summary> The model file on disk: the model path, in the item's folder when it has one. </summary>
+        public string FilePath => m_directoryPath == null ? ModelPath : Path.Combine(m_directoryPath, ModelPath);
+
         private VsResourcesFile m_resourcesFile;
 
         public void SetResFile(VsResourcesFile res)
