@@ -410,7 +410,7 @@ public class APIManager : VSGenericManager
         var created = new List<Tuple<string, long>>();
         foreach (Transform t in copy.GetComponentsInChildren<Transform>(true))
         {
-            var apiObject = t.gameObject.AddComponent<DefaultAPIObject>();
+            var apiObject = t.GetComponent<DefaultAPIObject>() ?? t.gameObject.AddComponent<DefaultAPIObject>();
             long id = Register(apiObject, networkId >= 0 ? networkId + created.Count : -1);
             created.Add(new Tuple<string, long>(GetPath(t, copy.transform), id));
         }
