@@ -84,10 +84,10 @@ namespace Script.Library3d
                 // still loading are cancelled instead.
                 if (item.IsModelCreated())
                 {
-                    item.Clear(isDestroyGameObject: false, forceRemove: true);
+                    item.Clear(false);
                     continue;
                 }
-                item.CancelImport();
+                item.CancelImport(false);
             }
             resFile.ClearAllModels();
             GlobalManager.Instance.SessionManager.GetResPackFile().AddExistingResources(resourcesFilePath,
@@ -196,16 +196,16 @@ namespace Script.Library3d
 
             foreach (var targetVignette in list)
             {
-                if (targetVignette.GetResFile() != resFile) continue;
+                if (targetVignette.RefSharedFolders.GetResFile() != resFile) continue;
                 GlobalManager.Instance.VignetteGestionManager.DeleteVignetteSharedFolders(targetVignette
-                    .GetSharedFolderRef());
+                    .RefSharedFolders);
                 break;
             }
             foreach (var targetVignette in listOfficial)
             {
-                if (targetVignette.GetResFile() != resFile) continue;
+                if (targetVignette.RefSharedFolders.GetResFile() != resFile) continue;
                 GlobalManager.Instance.VignetteGestionManager.DeleteVignetteSharedFolders(targetVignette
-                    .GetSharedFolderRef());
+                    .RefSharedFolders);
                 break;
             }
             foreach (var targetVignette in listFormation)

@@ -331,6 +331,7 @@ namespace Script.General.Managers
         /// The list of all shared formation vignettes that are from the network.
         /// </summary>
         private List<FormationPartageVignette> m_listFormationPartageVignettesPartagesOfficials = new List<FormationPartageVignette>();
+        private readonly List<RefreshPartageVignettes> m_listDocumentsPartageVignettes = new List<RefreshPartageVignettes>();
 
         /// <summary>
         /// The list of all episode vignettes.
@@ -1495,6 +1496,28 @@ namespace Script.General.Managers
             {
                 File.Delete(documentToDeletePath);
             }
+        }
+
+        /// <summary>
+        /// Without removeFromSession (a shared folder read again), only the tile goes: the session
+        /// and the document file are left as they are.
+        /// </summary>
+        public void DeleteAnnotationImportedDocumentVignette(AnnotationImportedDocumentVignette vignette, bool removeFromSession)
+        {
+            if (removeFromSession)
+            {
+                DeleteAnnotationImportedDocumentVignette(vignette);
+                return;
+            }
+            m_listIAnnotationImportedDocumentVignettes.Remove((AnnotationImportedDocumentVignette)vignette.RefInPool);
+            VS.Util.GameObjectUtil.Destroy(vignette.RefInPool.gameObject);
+            OnChangeToListAnnotationImportedDocument?.Invoke();
+        }
+
+        /// <summary>The tiles of the users' shared document folders.</summary>
+        public List<RefreshPartageVignettes> GetCustomSharedDocumentVignetteList()
+        {
+            return m_listDocumentsPartageVignettes;
         }
 
         /// <summary>

@@ -620,6 +620,41 @@ namespace Script._3DModelDisplay.VsImportItem
         }
 
         /// <summary>
+        /// A folder being refreshed gives its resources file back to be read again: it is listed,
+        /// locked and shown again, and its models are imported again, while the pack keeps its
+        /// entry. Otherwise the folder is added as a new one.
+        /// </summary>
+        public void AddExistingResources(FileInfo vsres, DirectoryInfo directoryInfo, VsResourcesFile res, bool isRefresh)
+        {
+            if (!isRefresh)
+            {
+                AddExistingResources(vsres, directoryInfo);
+                return;
+            }
+            res.UpdateDirectory(directoryInfo.FullName);
+            if (!m_writableResourcesFiles.Contains(res)) m_writableResourcesFiles.Add(res);
+            if (!m_resourcesFiles.Contains(res)) m_resourcesFiles.Add(res);
+            FindAndLoadFormationVsMsz(res);
+            res.CreateLockFile(false);
+            Instance.VignetteGestionManager.RequestVignetteCreation(VignetteGestionManager.TypeVignette.SharedFolders, null, new SharedFolders.SharedFoldersAdapter(res, true, res.GetName(), true));
+            res.SetAuthToWrite(true);
+            Instance.SessionManager.ImportNewResFolder(res);
+        }
+
+        /// <summary>Same, keeping the file usable (and its lock) when dispose is false.</summary>
+        public void DestroyResFile(VsResourcesFile resFile, bool dispose)
+        {
+            if (dispose)
+            {
+                DestroyResFile(resFile);
+                return;
+            }
+            m_resourcesFiles.Remove(resFile);
+            m_writableResourcesFiles.Remove(resFile);
+            m_nonWritableResourcesFiles.Remove(resFile);
+        }
+
+        /// <summary>
         /// Disposes the file but does not remove it from the path dictionaries or the pack, so it
         /// is loaded again next session.
         /// </summary>
