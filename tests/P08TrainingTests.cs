@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using Script.General.Managers;
+using Script.General.Project;
+using Script.Learning;
+using Script.Learning.Data;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Training (P08) behind the licence gate: the managers GlobalManager builds, driven as the
+    /// program does once the gate is open.
+    /// </summary>
+    public class P08TrainingTests : IDisposable
+    {
+        private readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("p08");
+        private readonly GlobalManager m_global;
+
+        public P08TrainingTests()
+        {
+            EngineLoop.Reset();
+            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+        }
+
+        public void Dispose() => m_root.Delete(true);
+
+        /// <summary> A project whose DATA/project.conf names its VR-learning folder. </summary>
+        private DirectoryInfo ProjectWithLearnings(params string[] packs)
+        {
+            DirectoryInfo project = m_root.CreateSubdirectory("Project");
+            DirectoryInfo learnings = m_root.CreateSubdirectory("ProjectLearnings");
+            project.CreateSubdirectory("DATA");
+            File.WriteAllText(Path.Combine(project.FullName, "DATA", "project.conf"), $"VRLEARNINGPATH::absolute|{learnings.FullName}\n");
+            foreach (string pack in packs) learnings.CreateSubdirectory(pack).CreateSubdirectory("Step0");
+            return project;
+        }
+
+        [Fact]
+        public void LearningPacksOfTheProjectAreReadOnlyAndNewOnesAreEditableWithTheirSteps()
+        {
+            m_global.ProjectReader = new ProjectReader(ProjectWithLearnings("Valve maintenance"));
+            LearningManager learnings = m_global.LearningManager;
+            learnings.Initialize();
+
+            LearningPack projectPack = learnings.AllLearnings.Single(p => p.Name == "Valve maintenance");
+            Assert.Equal(LearningManager.LearningAccessMode.ReadOnly, projectPack.OpeningMode);
+            Assert.Single(projectPack.Steps);
+
+            LearningPack created = learnings.CreateNewLearning();
+            try
+            {
+                Assert.Same(created, learnings.AllLearnings[^1]);
+                Assert.Equal(LearningManager.LearningAccessMode.ReadAndWrite, created.OpeningMode);
+                Assert.True(Directory.Exists(Path.Combine(learnings.PathToLearnings.FullName, created.Name)));
+                LearningStep step = created.CreateStep();
+                Assert.Equal("Step0", step.Name);
+                Assert.Equal("Step1", created.CreateStep().Name);
+
+                // Opened again, the rights file written at creation keeps it editable.
+                learnings.Initialize();
+                LearningPack reopened = learnings.AllLearnings.Single(p => p.Name == created.Name);
+                Assert.Equal(LearningManager.LearningAccessMode.ReadAndWrite, reopened.OpeningMode);
+                Assert.Equal(new[] { "Step0", "Step1" }, reopened.Steps.Select(s => s.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(learnings.PathToLearnings.FullName, created.Name), true);
+            }
+        }
+
+        [Fact]
+        public void StepExtrasSaveAsBinaryFormatterAndLoadBackEqual()
+        {
+            m_global.ProjectReader = new ProjectReader(ProjectWithLearnings("Pack"));
+            m_global.LearningManager.Initialize();
+            LearningPack pack = m_global.LearningManager.AllLearnings.Single(p => p.Name == "Pack");
+            LearningStep step = pack.Steps[0];
+            step.Zone = new RecordingZone(new Vector3(1f, 2f, 3f));
+            // Saved as on a change of the start flag (edition mode).
+            step.SerializeExtras(false);
+
+            var reloaded = new LearningStep(step.DirPath, pack);
+            reloaded.DeserializeExtras();
+            Assert.Equal(step.Version.ToString(), reloaded.Version.ToString());
+            Assert.Equal(new Vector3(1f, 2f, 3f), reloaded.InitialPosition.Position.ToVector3());
+            Assert.Equal(step.m_initialState, reloaded.m_initialState);
+        }
+    }
+}
