@@ -124,7 +124,7 @@ public class ActionMenuGenerator : MonoBehaviour, IContextualMenu
             {
                 action.actionEvent.AddListener(selectionSubMenuBehaviour.Destroy);
                 action.actionEvent.AddListener(UnselectCollider);
-                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.NotConfirm, action.actionEvent.Invoke, action.actionName);
+                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.Nothing, action.actionEvent.Invoke, action.actionName);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Script._3DModelDisplay.VsImportItem;
+using Script.BrowsingWheel;
 using Script.General.Managers;
 using UnityEngine;
 
@@ -10,6 +11,9 @@ using UnityEngine;
 /// </summary>
 public partial class Model3DManager
 {
+    /// <summary> The RF elementary systems, as browsing groups for the wheels. </summary>
+    public List<SimpleBrowsingGroup> m_RFElementarySystemTree { get; } = new List<SimpleBrowsingGroup>();
+
     /// <summary> Shows each item under the holder of its kind. </summary>
     public void DisplayImportItems(List<VsImportItem> items)
     {

@@ -276,7 +276,7 @@ public class VSBrowsingWheelManager : MonoBehaviour
 		gameObject.name = "Wheel " + (index + 1);
 		VSBrowsingWheelBehaviour wheelBehaviour = gameObject.GetComponent<VSBrowsingWheelBehaviour>();
 		wheelBehaviour.m_wheelManager = this;
-		wheelBehaviour.m_handlePosition = ((index % 2 != 0) ? VSBrowsingWheelBehaviour.handlePositionEnum.left : VSBrowsingWheelBehaviour.handlePositionEnum.right);
+		wheelBehaviour.m_handlePosition = ((index % 2 != 0) ? VSBrowsingWheelBehaviour.handlePositionEnum.LEFT : VSBrowsingWheelBehaviour.handlePositionEnum.RIGHT);
 		wheelBehaviour.Init(index);
 		gameObject.transform.parent = base.transform;
 		return wheelBehaviour;

@@ -24,6 +24,8 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         public void SetText(string sourceText) => text = sourceText;
+        // The input box a label may be synchronised with is not part of this stand-in.
+        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
 
         public void SetText(System.Text.StringBuilder sourceText) => text = sourceText.ToString();
 

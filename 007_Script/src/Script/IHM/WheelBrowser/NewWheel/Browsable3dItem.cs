@@ -4,7 +4,6 @@ using Cryptlex;
 using Script._3DModelDisplay;
 using Script.BrowsingWheel;
 using Script.Pov.IO;
-using Script.WheelBrowser;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Script._3DModelDisplay;
 using Script.BrowsingWheel;
-using Script.WheelBrowser;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,7 +115,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
                     case RvDEItemGroup _rvGroup:
                         _childItems.Add(
                             new BrowsableGroup3dItem(
-                                _rvGroup, this, null
+                                _rvGroup, this
                             )
                         );
                         break;
@@ -155,7 +154,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
                             case RvDEItemGroup _rvGroup:
                                 _childItems.Add(
                                     new BrowsableGroup3dItem(
-                                        _rvGroup, this, null
+                                        _rvGroup, this
                                     )
                                 );
                                 break;

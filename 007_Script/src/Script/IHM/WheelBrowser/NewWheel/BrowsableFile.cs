@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Script.WheelBrowser;
 using UnityEngine;
 using UnityEngine.UI;
 

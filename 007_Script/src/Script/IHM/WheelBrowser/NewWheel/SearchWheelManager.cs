@@ -1,3 +1,4 @@
+using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.BrowsingWheel;
 using Script.General;
@@ -423,7 +424,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
                 fullBrowsable3dItemsMainImportedFilesHolder);
             m_currentPlainFolder.Add(mainImportedFilesHolder);
 
-            m_searchWheelBehaviour.Initialize(m_currentFolder, m_currentPlainFolder, usePanelPooling: true);
+            m_searchWheelBehaviour.Initialize(m_currentFolder, m_currentPlainFolder, true);
             // This reference is shared with m_currentPlainFolder. Later reassignments replace the
             // reference and never mutate the list.
             m_firstLevelList = m_currentPlainFolder;
@@ -1431,7 +1432,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             var mainProjectItemGroup =
                 new RvDEItemGroup {Name = LocalizationUtil.GetLocalizedString("SearchWheel", MAIN_PROJECT_WHEEL_PARENT)};
 
-            m_currentPlainFolder.Add(new BrowsableGroup3dItem(mainProjectItemGroup));
+            m_currentPlainFolder.Add(new BrowsableGroup3dItem(mainProjectItemGroup, null));
             
             foreach (var importItem in m_model3DManager.GetProjectImportItems())
             {
@@ -1441,7 +1442,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             var mainImportedFilesItemGroup =
                 new RvDEItemGroup {Name = LocalizationUtil.GetLocalizedString("SearchWheel", MAIN_IMPORTED_WHEEL_PARENT)};
             
-            m_currentPlainFolder.Add(new BrowsableGroup3dItem(mainImportedFilesItemGroup));
+            m_currentPlainFolder.Add(new BrowsableGroup3dItem(mainImportedFilesItemGroup, null));
             
             foreach (var importItem in GlobalManager.Instance.Library3dManager.AllImportedFilesInSession)
             {
@@ -1463,7 +1464,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             
             foreach (var item in lists)
             {
-                m_currentPlainFolder.Add(new BrowsableDefaultGroup(item));
+                m_currentPlainFolder.Add(new BrowsableDefaultGroup(item, null));
             }
                     
             m_searchWheelBehaviour.SetWheelLists(m_currentFolder, m_currentPlainFolder, true);
@@ -1481,7 +1482,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             
             foreach (var item in lists)
             {
-                m_currentPlainFolder.Add(new BrowsableDefaultGroup(item));
+                m_currentPlainFolder.Add(new BrowsableDefaultGroup(item, null));
             }
                     
             m_searchWheelBehaviour.SetWheelLists(m_currentFolder, m_currentPlainFolder, true);
@@ -1663,7 +1664,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
             if (m_anchorPlan)
             {
-                m_anchorPlan.ChangePlanFully(projectFloor);
+                m_anchorPlan.ChangePlanFully(projectFloor, true);
             }
             
         }
