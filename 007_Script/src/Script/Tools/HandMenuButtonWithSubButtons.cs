@@ -46,6 +46,20 @@ namespace Script.Tools
         {
             return m_sousCategory;
         }
+
+        /// <summary> The side the sub-buttons open towards: they are lined up from the button, one
+        /// sub-button size and spacing apart. </summary>
+        public void SetDirection(Direction newDirection)
+        {
+            m_direction = newDirection;
+            float step = (m_subButtonSize + m_spaceBetweenButtonSize) * (m_direction == Direction.RightToLeft ? -1f : 1f);
+            for (int i = 0; i < m_sousCategory.Count; i++)
+            {
+                Vector3 position = m_sousCategory[i].transform.localPosition;
+                position.x = step * (i + 1);
+                m_sousCategory[i].transform.localPosition = position;
+            }
+        }
         protected override void Awake()
         {
             base.Awake();
