@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Script.General.Managers;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -13,6 +15,15 @@ using UnityEngine.Events;
 [Serializable]
 public class DisplayManager : VSGenericManager
 {
+    private readonly GlobalManager m_globalManager;
+
+    /// <summary> Registers with the global manager as soon as it is built, like every manager. </summary>
+    public DisplayManager(GlobalManager instance)
+    {
+        m_globalManager = instance;
+        m_globalManager.Register(this);
+    }
+
     /// <summary> How visibility reaches the screen: by showing/hiding the objects, or by each
     /// camera's culling mask. </summary>
     public enum VisibilityMethod
@@ -39,6 +50,8 @@ public class DisplayManager : VSGenericManager
     public UnityEvent OnModelsVisibilityChanged = new UnityEvent();
     public UnityEvent OnPanoVisibilityChanged = new UnityEvent();
 
+    private readonly List<CameraViewLayerBehaviour> m_cameras = new List<CameraViewLayerBehaviour>();
+
     // The thread that builds the manager is the engine's main thread, the only one that may touch objects.
     private readonly SynchronizationContext m_mainThread = SynchronizationContext.Current;
 
@@ -52,22 +65,46 @@ public class DisplayManager : VSGenericManager
         Initialized = false;
     }
 
+    /// <summary> A camera whose culling follows the visibility flags. </summary>
+    public void AddToCameraList(CameraViewLayerBehaviour cameraView)
+    {
+        if (!m_cameras.Contains(cameraView))
+            m_cameras.Add(cameraView);
+    }
+
+    public void RemoveFromCameraList(CameraViewLayerBehaviour cameraView) => m_cameras.Remove(cameraView);
+
     public void SetPointCloudVisibility(bool visible)
     {
         PointCloudVisibility = visible;
+        if (m_visibilityMethodUsed == VisibilityMethod.ObjectActivation)
+            SetActive(m_globalManager.PointCloudMainGo, visible);
+        m_cameras.ForEach(cameraView => cameraView.SpecificUpdatePointCloudCameraVisibility(m_visibilityMethodUsed));
         OnPointCloudChanged.Invoke();
     }
 
     public void Set3dVisibility(bool visible)
     {
         ModelsVisibility = visible;
+        if (m_visibilityMethodUsed == VisibilityMethod.ObjectActivation)
+            SetActive(m_globalManager.ModelMainGo, visible);
+        m_cameras.ForEach(cameraView => cameraView.SpecificUpdateModels3dCameraVisibility(m_visibilityMethodUsed));
         OnModelsVisibilityChanged.Invoke();
     }
 
     public void SetUhdVisibility(bool visible)
     {
         PanoramicVisibility = visible;
+        if (m_visibilityMethodUsed == VisibilityMethod.ObjectActivation)
+            SetActive(m_globalManager.PanoMainGo, visible);
+        m_cameras.ForEach(cameraView => cameraView.SpecificUpdatePanoCameraVisibility(m_visibilityMethodUsed));
         OnPanoVisibilityChanged.Invoke();
+    }
+
+    private static void SetActive(GameObject root, bool active)
+    {
+        if (root)
+            root.SetActive(active);
     }
 
     /// <summary> Loads the element of the context on a worker thread, then builds its object on the
