@@ -3,7 +3,7 @@ using Script.Util;
 using UnityEngine;
 using UnityEngine.Events;
 using Valve.VR.InteractionSystem;
-using CYLARIA.Util;
+using VS.Util;
 
 namespace CYLARIA.Interaction
 {

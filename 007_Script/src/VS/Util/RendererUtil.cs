@@ -21,7 +21,7 @@ namespace VS.Util
 
         /// <summary> The orthographic size (half the view height) of a camera looking down on the
         /// renderer that shows all of it: half its larger horizontal extent. </summary>
-        public static float GetBestFittingOrthoSize(Renderer renderer)
+        public static float GetBestFittingOrthoSize(this Renderer renderer)
         {
             Vector3 size = renderer.bounds.size;
             return Mathf.Max(size.x, size.z) / 2f;
