@@ -27,7 +27,7 @@ namespace VS.Util
             return Mathf.Max(size.x, size.z) / 2f;
         }
 
-        public static void ChangeToTransparent(this Material material) => material.ChangeRenderMode(BlendMode.Transparent);
+        public static Material ChangeToTransparent(this Material material) => material.ChangeRenderMode(BlendMode.Transparent);
 
         /// <summary> Sets the material's render mode: blending, depth writing and the shader keywords
         /// of that mode. </summary>
