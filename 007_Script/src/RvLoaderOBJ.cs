@@ -591,9 +591,8 @@ public class RvLoaderOBJ
         string mtlPath = pointInfoToRead[0];
         long mtlIndex = 0;
         
-        // Uses a backslash separator, so the library path is resolved in Windows style next to the
-        // mesh file.
-        mtlPath = m_rootPath + "\\" + mtlPath;
+        // The library is looked up next to the mesh file.
+        mtlPath = Path.Combine(m_rootPath, mtlPath);
         if (File.Exists(mtlPath))
         {
             using StreamReader mtlReader = new StreamReader(mtlPath);
