@@ -68,7 +68,7 @@ public class LaserPointer : DetectionMeshLineRenderer
 	protected override void Start()
 	{
 		lr = GetComponent<LineRenderer>();
-		m_pickMask = new(PickingMask.PickingMode.PICKABLE_AND_INTERACTABLE);
+		m_pickMask = new(PickingMask.PickingMode.All);
 		m_standardLayer = gameObject.layer;
 		// Whatever offset line point 0 has in the prefab becomes the laser's offset from the hand,
 		// read once at start.

@@ -26,7 +26,7 @@ public class LaserPointerDesktop : LaserPointer
     protected override void Start()
     {
         lr = GetComponent<LineRenderer>();
-        m_pickMask = new(PickingMask.PickingMode.PICKABLE_AND_INTERACTABLE);
+        m_pickMask = new(PickingMask.PickingMode.All);
         m_isVRMode = false;
         if (!m_desktopToolbar)
         {

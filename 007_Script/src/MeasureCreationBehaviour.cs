@@ -666,8 +666,8 @@ public class MeasureCreationBehaviour : MonoBehaviour
 
     private static async Task<(Vector3, Vector3, Collider)> GetRayPickedPoint(Vector3 camPos, Vector3 dir)
     {
-        PickingMask mask = new PickingMask(PickingMask.PickingMode.MeasurePoints);
-        return await Picking.GetPickedPoint(camPos, dir, mask);
+        PickingMask mask = new PickingMask(PickingMask.PickingMode.All);
+        return await Picking.GetPickedPoint(camPos, dir, mask, Mathf.Infinity);
     }
 
     private static async Task<(Vector3, Vector3?, Collider)> GetLocalPickedPoint(Vector3 camPos, 
@@ -1854,8 +1854,8 @@ public class MeasureCreationBehaviour : MonoBehaviour
             Vector3 startPos = averageRay.GetPoint(0);
             Vector3 dir = averageRay.direction;
 
-            PickingMask mask = new PickingMask(PickingMask.PickingMode.MeasurePoints);
-            var pointMeasured = await Picking.GetPickedPoint(startPos, dir, mask);
+            PickingMask mask = new PickingMask(PickingMask.PickingMode.All);
+            var pointMeasured = await Picking.GetPickedPoint(startPos, dir, mask, Mathf.Infinity);
             if (ExtendingVector3.IsValid(pointMeasured.Item1))
             {
                 m_pickedResult = (pointMeasured.Item1, pointMeasured.Item2, pointMeasured.Item3);

@@ -30,7 +30,7 @@ namespace Script.Tools.Laser
         {
             m_lineRenderer = GetComponent<LineRenderer>();
             // Picking is restricted to meshes only.
-            m_pickMask = new PickingMask(new PickingMask.PickingMode[] { PickingMask.PickingMode.Mesh });
+            m_pickMask = new PickingMask(new PickingMask.PickingMode[] { PickingMask.PickingMode.Model3D });
             m_lineRendererUsedForDetection = m_lineRenderer;
             base.Start();
         }
@@ -104,12 +104,12 @@ namespace Script.Tools.Laser
         {
             if (m_currentPickingTask == null)
             {
-                m_currentPickingTask = Picking.GetPickedPoint(transformPosition, direction, m_pickMask, m_maxDistance, meshCastingCoef:0.01f, meshPointOffset: 0.2f);
+                m_currentPickingTask = Picking.GetPickedPoint(transformPosition, direction, m_pickMask, m_maxDistance);
             }
             else if (m_currentPickingTask.IsCompleted)
             {
                 ExecutePicking(direction, m_currentPickingTask.Result);
-                m_currentPickingTask = Picking.GetPickedPoint(transformPosition, direction, m_pickMask, m_maxDistance, meshCastingCoef:0.01f, meshPointOffset: 0.2f);
+                m_currentPickingTask = Picking.GetPickedPoint(transformPosition, direction, m_pickMask, m_maxDistance);
             }
         }
         
