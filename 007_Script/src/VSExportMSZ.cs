@@ -9,7 +9,7 @@ using ViSuSerializing;
 /// <summary>
 /// Writes a group tree of items as the survey model file that VSImportMSZ reads: the header,
 /// every group, then every item that can be written, each with its own write method, in the
-/// "light" v1.1 layout. A .msz/.vsz file is a zip holding one .msb entry; a .msb file is the
+/// "complete" v1.1 layout (the light one leaves out the metadata that annotations are made of). A .msz/.vsz file is a zip holding one .msb entry; a .msb file is the
 /// raw stream.
 /// </summary>
 public class VSExportMSZ
@@ -55,7 +55,7 @@ public class VSExportMSZ
 
     private void WriteMsb(RvBinaryWriterToJava w)
     {
-        string format = VSImportMSZ.FORMAT_LIGHT;
+        string format = VSImportMSZ.FORMAT_COMPLETE;
         w.Write(VERSION);
         w.Write("");                                   // project name
         w.Write("");                                   // project id

@@ -112,6 +112,13 @@ namespace UnityEngine
             if (behaviour.gameObject.activeInHierarchy) Activate(behaviour);
         }
 
+        /// <summary>A cloned script is run by the loop (Start, Update…) like an added one; its
+        /// Awake comes once the whole clone is there.</summary>
+        internal static void Cloned(Component component)
+        {
+            if (component is MonoBehaviour behaviour) s_behaviours.Add(behaviour);
+        }
+
         private static void Activate(MonoBehaviour behaviour)
         {
             if (!behaviour.m_awoken)

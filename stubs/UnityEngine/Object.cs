@@ -99,7 +99,10 @@ namespace UnityEngine
             GameObject clone = CloneHierarchy(source, map);
             foreach (var pair in map)
                 if (pair.Key is Component from && !(from is Transform))
+                {
                     CopySerializedFields(from, pair.Value, map);
+                    if (!(from is MonoBehaviour)) CopyEngineState(from, pair.Value, map);
+                }
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
             if (parent != null) t.SetParent(parent, false);
@@ -126,6 +129,7 @@ namespace UnityEngine
                 if (c is Transform || c.m_destroyed) continue;
                 var copy = go.CreateComponent(c.GetType());
                 if (c is Behaviour b) ((Behaviour)copy).m_enabled = b.m_enabled;
+                EngineLoop.Cloned(copy);
                 map[c] = copy;
             }
             foreach (Transform child in source.transform)
@@ -150,6 +154,19 @@ namespace UnityEngine
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }
+        }
+
+        /// <summary>The engine's own components (renderers, colliders, filters…) are cloned with
+        /// all their state: materials, sizes, points, meshes.</summary>
+        private static void CopyEngineState(Object from, Object to, Dictionary<Object, Object> map)
+        {
+            for (Type type = from.GetType(); type != typeof(Component) && type != typeof(Behaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object value = Remap(f.GetValue(from), map);
+                    if (value is Array array && ReferenceEquals(value, f.GetValue(from))) value = array.Clone();
+                    f.SetValue(to, value);
+                }
         }
 
         private static object Remap(object value, Dictionary<Object, Object> map)
