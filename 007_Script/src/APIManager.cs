@@ -183,12 +183,9 @@ public class APIManager : VSGenericManager
                 m_connectionChanged = true;
             }
         }
-        catch (SocketException)
+        catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
         {
             // The listener was stopped.
-        }
-        catch (ObjectDisposedException)
-        {
         }
     }
 
