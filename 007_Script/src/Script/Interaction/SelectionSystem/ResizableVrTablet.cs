@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Sirenix.Utilities;
-using CGMath = Script.Maths.CGMath;
 
 namespace Script.Interaction.SelectionSystem
 {
