@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Nova;
+using Nova.TMP;
+using Script._3DModelDisplay.VsImportItem;
+using Script.Creation;
+using Script.General.Managers;
+using Script.IHM;
+using Script.Interaction.SelectionSystem;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class P07SessionLibraryTests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p07-" + Guid.NewGuid());
+        private readonly List<string> m_libraryFiles = new List<string>();
+
+        public P07SessionLibraryTests() => Directory.CreateDirectory(m_folder);
+
+        public void Dispose()
+        {
+            Directory.Delete(m_folder, true);
+            m_libraryFiles.ForEach(File.Delete);
+        }
+
+        // The managers as GlobalManager's constructor creates them. Its Awake stops at the missing
+        // licence manager, so nothing passes the gate: each test starts what the program would
+        // start behind it.
+        private static GlobalManager StartBehindTheGate()
+        {
+            EngineLoop.Reset();
+            return new GameObject("GlobalManager").AddComponent<GlobalManager>();
+        }
+
+        // Without a project the session manager still starts, with its session kept in memory.
+        // The scene's notification overlay is not built: notifications wait in a bare manager.
+        private static GlobalManager StartWithoutProject()
+        {
+            GlobalManager program = StartBehindTheGate();
+            program.DisplayManager.Initialize();
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
+            program.SessionManager.Initialize();
+            return program;
+        }
+
+        // What the scene or a prefab would hold in a component's serialized field.
+        private static void Serialize(object target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (info == null) continue;
+                info.SetValue(target, value);
+                return;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void TheLibraryListsTheModelsOfItsFolderAndOfTheConfiguredFolders()
+        {
+            GlobalManager program = StartBehindTheGate();
+            new GameObject("Search wheel").AddComponent<Script.IHM.WheelBrowser.NewWheel.SearchWheelManager>();
+            Directory.CreateDirectory(Library3dManager.LibraryPath);
+            string chair = Path.Combine(Library3dManager.LibraryPath, "p07 chair.obj");
+            File.WriteAllText(chair, "v 0 0 0\n");
+            m_libraryFiles.Add(chair);
+            string configured = Path.Combine(m_folder, "Pipes", "Valves");
+            Directory.CreateDirectory(configured);
+            File.WriteAllText(Path.Combine(configured, "p07 valve.fbx"), "");
+            File.WriteAllText(Path.Combine(configured, "readme.txt"), "");
+            program.ConfigManager.ModelsLibraries.Add(Path.Combine(m_folder, "Pipes"));
+
+            program.Library3dManager.Initialize();
+
+            List<string> names = program.Library3dManager.FlatListModel3dItems.Select(item => item.Name).ToList();
+            Assert.Contains("p07 chair", names);
+            Assert.Contains("p07 valve", names);
+            Assert.DoesNotContain("readme", names);
+            Assert.Equal(2, program.Library3dManager.AllRootFolders.Count);
+        }
+
+        [Fact]
+        public void ASharedFolderIsWritableOnlyWhileThisUserHoldsItsLock()
+        {
+            var folder = new VsResourcesFile(m_folder, true);
+            folder.WriteFile();
+            folder.SetAuthToWrite(true);
+            folder.CreateLockFile(false);
+            string lockFile = Path.Combine(m_folder, "resources.lock");
+            Assert.True(folder.IsLockedByMe());
+            Assert.True(folder.IsWriteable());
+
+            // Another user took the folder: it is read-only here, and their lock is not removed.
+            File.WriteAllText(lockFile, "OTHER-PC|someone|" + Guid.NewGuid());
+            Assert.False(folder.IsLockedByMe());
+            Assert.False(folder.IsWriteable());
+            folder.DestroyLockFile();
+            Assert.True(File.Exists(lockFile));
+
+            // Once they let it go, the folder is taken again, and released when it is closed.
+            File.Delete(lockFile);
+            folder.CreateLockFile(false);
+            Assert.True(folder.IsWriteable());
+            folder.Dispose();
+            Assert.False(File.Exists(lockFile));
+        }
+
+        // The stroke prefab: its line, its selection and network parts, and the stroke.
+        private static GameObject StrokePrefab()
+        {
+            var prefab = new GameObject("Stroke");
+            prefab.SetActive(false);
+            prefab.AddComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<DefaultSelectionnable>();
+            var serializable = prefab.AddComponent<Script.Serialization.Objects.SerializableObjectBehaviour>();
+            Stroke stroke = prefab.AddComponent<Stroke>();
+            Serialize(stroke, "m_serializableObjectBehaviour", serializable);
+            Serialize(stroke, "m_highlightFilter", Child<MeshFilter>(prefab, "Highlight"));
+            return prefab;
+        }
+
+        [Fact]
+        public void DrawnStrokesAreConfirmedIntoTheDrawingErasedAndUndone()
+        {
+            StartWithoutProject();
+            var drawing = new RvDEStrokeItem();
+            drawing.CreateRoot();
+            GameObject prefab = StrokePrefab();
+
+            Stroke Draw(params Vector3[] points)
+            {
+                GameObject go = UnityEngine.Object.Instantiate(prefab, drawing.RootDrawing.transform);
+                go.SetActive(true);
+                Stroke stroke = go.GetComponent<Stroke>();
+                stroke.Init(drawing, DrawType.Straight, DrawMaterial.Default, 0.01f, Color.red, 0f, 16, true);
+                DrawingManager.AddStroke(stroke);
+                foreach (Vector3 point in points) stroke.AddPosition(point, true);
+                stroke.StopDrawing();
+                return stroke;
+            }
+
+            Stroke first = Draw(Vector3.zero, Vector3.right);
+            Stroke second = Draw(Vector3.up, Vector3.one);
+            Stroke third = Draw(Vector3.forward, Vector3.back);
+            Assert.Equal(new[] { first, second, third }, drawing.StrokesInstance);
+
+            DrawingManager.RemoveStrokeFromSession(second);
+            UnityEngine.Object.Destroy(second.gameObject);
+            DrawingManager.Undo();
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { first }, drawing.StrokesInstance);
+            Assert.True(third == null);
+            Assert.False(first == null);
+        }
+        // A ticket as its prefab holds it: a grabbable note with its title, text and priority.
+        private static TicketBehaviour Ticket(Transform parent = null)
+        {
+            var go = new GameObject("Ticket", typeof(BoxCollider), typeof(Rigidbody));
+            go.SetActive(false);
+            go.transform.SetParent(parent);
+            go.AddComponent<DefaultSelectionnable>();
+            TicketBehaviour ticket = go.AddComponent<TicketBehaviour>();
+            Serialize(ticket, "m_title", Child<TextMeshProTextBlock>(go, "Title"));
+            Serialize(ticket, "m_content", Child<TMP_InputField>(go, "Content"));
+            Serialize(ticket, "m_priority", Child<TextMeshProTextBlock>(go, "Priority"));
+            Serialize(ticket, "m_background", Child<UIBlock2D>(go, "Background"));
+            go.SetActive(true);
+            return ticket;
+        }
+
+        // The ticket list as the tablet holds it, with the prefab of its rows.
+        private static TicketMenuBehaviour TicketMenu()
+        {
+            var row = new GameObject("Row");
+            NoteItemListBehaviour rowBehaviour = row.AddComponent<NoteItemListBehaviour>();
+            Serialize(rowBehaviour, "m_icon", Child<Image>(row, "Icon"));
+            Serialize(rowBehaviour, "m_editButton", Child<VRButton>(row, "Edit"));
+            Serialize(rowBehaviour, "m_teleportButton", Child<VRButton>(row, "Teleport"));
+            Serialize(rowBehaviour, "m_title", Child<TextMeshProUGUI>(row, "Title"));
+            row.SetActive(false);
+
+            var go = new GameObject("Tickets");
+            go.SetActive(false);
+            TicketMenuBehaviour menu = go.AddComponent<TicketMenuBehaviour>();
+            Serialize(menu, "m_listItem", row);
+            Serialize(menu, "m_contentTransform", new GameObject("Content").transform);
+            Serialize(menu, "m_toggleTicket", Child<Toggle>(go, "Tickets"));
+            Serialize(menu, "m_toggleAnnotation", Child<Toggle>(go, "Annotations"));
+            Serialize(menu, "m_toggleAudio", Child<Toggle>(go, "Audio"));
+            Serialize(menu, "m_exportConfirmationPrefab", new GameObject("Exported"));
+            go.SetActive(true);
+            return menu;
+        }
+
+        private static List<string> RowTitles(TicketMenuBehaviour menu)
+        {
+            Transform content = GameObject.Find("Content").transform;
+            return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i))
+                .Where(row => row != null).Select(row => row.GetComponent<NoteItemListBehaviour>())
+                .Select(row => row.GetComponentsInChildren<TextMeshProUGUI>(true).First().text).ToList();
+        }
+
+        [Fact]
+        public void TheTicketListFollowsTheSessionsTicketsAndExportsThemToCsv()
+        {
+            GlobalManager program = StartWithoutProject();
+            TicketMenuBehaviour menu = TicketMenu();
+            TicketBehaviour leak = Ticket();
+            TicketBehaviour note = Ticket();
+            EngineLoop.RunFrame();
+            Assert.Equal(2, RowTitles(menu).Count);
+
+            leak.InitializeTicket("High", "Leak", "Valve V12 leaks;\nsee the photo.");
+            note.InitializeTicket("Aucune", "Note 0", "ok");
+            program.SessionManager.AnnotationChanged.Invoke(leak);
+            program.SessionManager.AnnotationChanged.Invoke(note);
+            Assert.Equal(new[] { "Leak", "Note 0" }, RowTitles(menu));
+
+            menu.ExportToCsv();
+            string csv = Path.Combine(program.SessionManager.GetFolderPath("Exports"), "export_tickets.csv");
+            string[] lines = File.ReadAllText(csv).Split('\n');
+            File.Delete(csv);
+            Assert.Equal("Id;Title;Commentary;Category;Priority", lines[0].TrimEnd(';'));
+            Assert.StartsWith("1;Leak;\"Valve V12 leaks;", lines[1]);
+            Assert.Equal("see the photo,\";Ticket;High", lines[2].TrimEnd(';'));
+            Assert.Equal("2;Note 0;\"ok\";Note;Aucune", lines[3].TrimEnd(';'));
+
+            program.SessionManager.RemoveAnnotation(note);
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { "Leak" }, RowTitles(menu));
+        }
+
+        [Fact]
+        public void ATicketsTextIsStoredEncodedAndReadBackAsWritten()
+        {
+            StartWithoutProject();
+            TicketBehaviour written = Ticket();
+            EngineLoop.RunFrame();
+            written.InitializeTicket("Medium", "Two\nlines", "A;B\n\"C\"");
+
+            RvMetadataSet stored = written.ToItem().getMetadataSet();
+            Assert.DoesNotContain("\n", stored.getMetadata("commentary").ToString());
+            Assert.DoesNotContain("\n", stored.getMetadata("title").ToString());
+
+            TicketBehaviour read = Ticket();
+            read.InitializeAnnotationByReference(stored);
+            Assert.Equal("Two\nlines", read.GetTitle());
+            Assert.Equal("A;B\n\"C\"", read.GetContent());
+            Assert.Equal(2, read.GetPriority());
+        }
+        // A start on a project folder: the scene's resources hold the ticket prefab, the tour
+        // reads the project, and the session manager opens today's session, as after the gate.
+        private static GlobalManager StartOnProject(string projectFolder)
+        {
+            GlobalManager program = StartBehindTheGate();
+            var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            // Prefabs are kept under an inactive holder, out of the running scene.
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            resources.ticketPrefab = Ticket(prefabs.transform).gameObject;
+            Serialize(program, "Resources", resources);
+            program.DisplayManager.Initialize();
+            program.TourManager.ReadProject(projectFolder);
+            program.SessionManager.Initialize();
+            Assert.True(program.SessionManager.InitProcess.Wait(20000));
+            for (int frame = 0; frame < 5; frame++) EngineLoop.RunFrame();
+            return program;
+        }
+
+        [Fact]
+        public void AnEditIsSavedInTodaysSessionAndIsBackAtTheNextStart()
+        {
+            string project = Path.Combine(m_folder, "P07 plant " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(project);
+            GlobalManager program = StartOnProject(project);
+            DirectoryInfo projectData = program.SessionManager.GetCurrentDE();
+            try
+            {
+                string today = DateTime.Today.ToString(VSExportMSZ.DATE_FORMAT);
+                Assert.Equal("session_du_" + today, program.SessionManager.GetCurrentSession().Name);
+
+                TicketBehaviour leak = Ticket();
+                EngineLoop.RunFrame();
+                leak.InitializeTicket("High", "Leak", "Valve V12");
+                string saved = Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(), string.Format(SessionManager.FILENAME_FORMAT, today));
+                Assert.True(File.Exists(saved));
+
+                program = StartOnProject(project);
+                TicketBehaviour reloaded = UnityEngine.Object.FindObjectsOfType<TicketBehaviour>().Single(ticket => ticket.GetTitle() == "Leak");
+                Assert.Equal("Valve V12", reloaded.GetContent());
+                Assert.Equal(3, reloaded.GetPriority());
+                Assert.Contains(reloaded, program.SessionManager.GetAnnotationList());
+            }
+            finally
+            {
+                projectData.Delete(true);
+            }
+        }
+        [Fact]
+        public void ASharedFolderIsAddedLockedAndLetGoWhenUnsubscribed()
+        {
+            GlobalManager program = StartWithoutProject();
+            string shared = Path.Combine(m_folder, "Shared models");
+            new VsResourcesFile(shared, true).WriteFile();
+            VsProjectResourcesReader pack = program.SessionManager.GetResPackFile();
+
+            pack.AddExistingResources(new FileInfo(Path.Combine(shared, VsResourcesFile.FILE_NAME)), new DirectoryInfo(shared));
+            VsResourcesFile folder = pack.GetAllResFiles().Single(res => res.GetDirectory().FullName == shared);
+            Assert.True(folder.IsLockedByMe());
+            Assert.True(folder.IsWriteable());
+            Assert.Contains(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
+
+            // Its tile, as the shared folders menu lists it, unsubscribes from it.
+            var tile = new GameObject("Shared folder").AddComponent<Script.IHM.SharedFolders.SharedFoldersVignette>();
+            tile.TargetObject = new Script.IHM.SharedFolders.SharedFoldersAdapter(folder, true, folder.GetName(), true);
+            tile.UnSubscribe();
+            Assert.False(File.Exists(Path.Combine(shared, "resources.lock")));
+            Assert.DoesNotContain(folder, pack.GetAllResFiles());
+            Assert.DoesNotContain(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
+            Assert.True(File.Exists(Path.Combine(shared, VsResourcesFile.FILE_NAME)));
+        }
+    }
+}
