@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Script.General.Managers;
 using Script.ViSuAPI;
+using TMPro;
 using UnityEngine;
 using ViSuSerializing;
 using Xunit;
@@ -122,6 +124,22 @@ namespace Tests
             RunFramesUntil(() => disconnected);
             Assert.False(m_api.IsConnected);
         }
+
+        [Fact]
+        public void SensorValuesFromTheClientReachTheSensor()
+        {
+            // A sensor as its prefab holds it (a value label), registered as its panel does.
+            var sensor = new GameObject("Temperature").AddComponent<APISensor>();
+            var value = new GameObject("Value").AddComponent<TextMeshProUGUI>();
+            SetField(sensor, "m_tmpValue", value);
+            long id = m_api.RegisterNewObject(sensor, m_api.CurrentApiWorkspace);
+
+            Assert.True(Send<AnswerGeneralMessage>(new SensorDataMessage(id, "21 °C")).Result);
+            Assert.Equal("21 °C", value.text);
+        }
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
         public void MetadataOfAnApiObjectAreKeptByName()
