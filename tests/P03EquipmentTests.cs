@@ -41,7 +41,7 @@ namespace Tests
         }
 
         /// <summary>A five-digit seven-segment display with its unit text.</summary>
-        private static DigitalMeterBehaviour DigitalMeter(int decimals)
+        internal static DigitalMeterBehaviour DigitalMeter(int decimals)
         {
             return Make<DigitalMeterBehaviour>("Displayer", meter =>
             {

@@ -7,6 +7,7 @@ using Script.Interaction.InteractiveSystem;
 using Script.Interaction.InteractiveSystem.Unitary_Group_editor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Valve.VR.InteractionSystem;
 using Xunit;
 using static Tests.P03EquipmentTests;
 
@@ -177,6 +178,71 @@ namespace Tests
             Assert.False(zone.enabled);
             zone.SendMessage("OnTriggerExit", player);
             Assert.False(zone.ReadState());
+        }
+
+        /// <summary>One step: the pump is forced on while the trainee opens the inlet and identifies the gauge.</summary>
+        private const string StartupScenario = @"{""Name"":""Startup"",""Scene"":2,""m_description"":""Chaudiere"",""Steps"":[{
+            ""Name"":""Open the inlet"",""m_description"":""Ouvrez la vanne d'entree"",""m_notificationDestructionTime"":6.0,
+            ""Setup"":[{""m_type"":0,""Group4Serialization"":{""Type"":0,""ActionnableName"":""Pump"",""State"":1.0}}],
+            ""StepSerializer"":{""ActionnableSuccess"":[
+                {""m_type"":1,""Group4Serialization"":{""Type"":1,""ActionnableName"":""Inlet valve"",""thresholdType"":2,""State"":0.5}},
+                {""m_type"":2,""Group4Serialization"":{""Type"":2,""ActionnableName"":""Gauge"",""thresholdType"":0,""State"":1.0}}],
+                ""ActionnableFail"":[],""QuestionSuccess"":[]}}]}";
+
+        [Fact]
+        public void TheInteractivityManagerPlaysAScenarioStepUntilItsActionnablesReachTheirThresholds()
+        {
+            EngineLoop.Reset();
+            WriteLinks("Zone chaudiere", @"{""IGSlist"":[]}");
+            var scenarios = Path.Combine(Application.streamingAssetsPath, "NORRINO", "NORRINOScenarios");
+            Directory.CreateDirectory(scenarios);
+            File.WriteAllText(Path.Combine(scenarios, "Startup.vssc"), StartupScenario);
+            var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
+            var pump = Switch("Pump");
+            var gauge = Make<FlowMeterActionnable>("Gauge", g =>
+            {
+                Set(g, "m_behaviour", Make<FlowMeterBehaviour>("Gauge meter", m => { Set(m, "m_displayer", DigitalMeter(0)); m.realMaxValue = 10; }));
+                Set(g, "Identifiable", g.gameObject.AddComponent<Script.Interaction.Tools.IdentifiableBehaviour>());
+            });
+            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
+            var manager = global.InteractivityManager;
+            // The overlay prefabs and canvases of the notifications are scene assets, not here: the queue alone stands.
+            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+            notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                manager.Initialize();
+                EngineLoop.RunFrame();
+                var ended = false;
+                var onEnd = new UnityEngine.Events.UnityEvent();
+                onEnd.AddListener(() => ended = true);
+
+                Assert.Single(manager.AllScenarios);
+                manager.PlayScenario(manager.AllScenarios[0], onEnd);
+                pump.SetState(false);
+                Assert.True(pump.ReadState());
+                Assert.True(gauge.IsIdentifiable);
+
+                inlet.SetState(0.6f);
+                manager.Update();
+                Assert.False(manager.ScenarioPlayer.IsFinished);
+
+                // A hand hovering over the gauge identifies it: the step is done and the pump released.
+                gauge.SendMessage("OnHandHoverBegin", new GameObject("Hand").AddComponent<Hand>());
+                Assert.True(gauge.HasBeenIdentified);
+                manager.Update();
+                Assert.True(ended);
+                pump.SetState(false);
+                Assert.False(pump.ReadState());
+                manager.Update();
+                Assert.Null(manager.ScenarioPlayer);
+                Assert.Null(manager.currentScenario);
+            }
+            finally
+            {
+                notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
         }
     }
 }
