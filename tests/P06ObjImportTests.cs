@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Script.General.Managers;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class P06ObjImportTests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p06-obj-" + Guid.NewGuid());
+
+        public P06ObjImportTests() => Directory.CreateDirectory(m_folder);
+
+        public void Dispose() => Directory.Delete(m_folder, true);
+
+        /// <summary>The global manager as the scene holds it, with the model prefab and material of its resources.</summary>
+        private static void CreateGlobalManager()
+        {
+            EngineLoop.Reset();
+            var manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
+            resources.animatedObjectPrefab = new Material(Shader.Find("Standard"));
+            typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, resources);
+        }
+
+        [Fact]
+        public void AnObjIsReadWithItsMaterialLibraryIntoGroupsFacesAndAMeshPerMaterial()
+        {
+            CreateGlobalManager();
+            File.WriteAllText(Path.Combine(m_folder, "panel.mtl"), "newmtl red\nKd 1 0 0\n");
+            string obj = Path.Combine(m_folder, "panel.obj");
+            File.WriteAllText(obj, "mtllib panel.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\ng panel\nusemtl red\nf 1 2 3\nf 1 3 4\n");
+
+            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+
+            Assert.Equal(2, loader.getGroups()["panel"].faces.Count);
+            Assert.All(loader.getGroups()["panel"].faces, face => Assert.Equal("red", face.material));
+            MeshFilter mesh = Assert.Single(loader.getGameObjectRoot().GetComponentsInChildren<MeshFilter>());
+            Assert.Equal(6, mesh.mesh.vertices.Length); // one mesh per material, three corners a face
+            Assert.Equal("red", mesh.GetComponent<MeshRenderer>().sharedMaterial.name);
+        }
+    }
+}
