@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using Script.Dosimetry.Devices;
+using Script.Dosimetry.Radiations;
+using Script.Formation.Data;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.Learning;
@@ -87,6 +90,69 @@ namespace Tests
             Assert.Equal(step.Version.ToString(), reloaded.Version.ToString());
             Assert.Equal(new Vector3(1f, 2f, 3f), reloaded.InitialPosition.Position.ToVector3());
             Assert.Equal(step.m_initialState, reloaded.m_initialState);
+        }
+    
+        [Fact]
+        public void AFormationIsCreatedWithItsEpisodesAndExportedAsItsMsz()
+        {
+            m_global.SessionManager.Initialize();
+            FormationManager formations = m_global.FormationManager;
+            formations.Initialize();
+            string name = "Formation " + Guid.NewGuid().ToString("N");
+            formations.CreateFormation(name);
+            FormationUnit unit = formations.FormationUnits.Single(f => f.DirPath.Name == name);
+            try
+            {
+                FormationStep episode = unit.CreateFormationStep("Episode 1");
+                Assert.NotNull(episode);
+                Assert.Null(unit.CreateFormationStep("Episode 1"));
+                unit.ExportAsMsz();
+                var msz = new FileInfo(Path.Combine(unit.DirPath.FullName, FormationUnit.FORMATION_MSZ_NAME));
+                Assert.True(File.Exists(Path.Combine(unit.DirPath.FullName, "resources.vsres")));
+                Assert.True(msz.Exists && msz.Length > 0);
+            }
+            finally
+            {
+                unit.DirPath.Delete(true);
+            }
+        }
+    
+        private static DoseEmitter Emitter(Vector3 position, float doseRate)
+        {
+            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            cube.transform.position = position;
+            DoseEmitter emitter = cube.AddComponent<DoseEmitter>();
+            emitter.DoseRate = doseRate;
+            return emitter;
+        }
+
+        [Fact]
+        public void ADosimeterTakesTheDoseRateOfTheEmitterItStandsInAndSoundsItsAlarmOncePastTheThreshold()
+        {
+            Emitter(new Vector3(10f, 0f, 0f), 7f);
+            Emitter(new Vector3(20f, 0f, 0f), 1f);
+            var dosimeterGo = new GameObject("Dosimeter") { layer = LayerMask.NameToLayer("Player") };
+            dosimeterGo.AddComponent<BoxCollider>();
+            AudioSource alarm = dosimeterGo.AddComponent<AudioSource>();
+            alarm.clip = AudioClip.Create("alarm", 1, 1, 44100, false);
+            DosimeterBehaviour dosimeter = dosimeterGo.AddComponent<DosimeterBehaviour>();
+            Assert.Equal(5f, m_global.DosimetryModuleManager.ToolManager.CurrentThresholds.MaxDoseRate);
+
+            dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.Equal(7f, dosimeter.DoseRateValue);
+            Assert.True(alarm.isPlaying);
+
+            alarm.Stop();
+            dosimeterGo.transform.position = new Vector3(20.2f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.Equal(1f, dosimeter.DoseRateValue);
+            Assert.False(alarm.isPlaying);
+
+            // Below the threshold the alarm is armed again for the next crossing.
+            dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.True(alarm.isPlaying);
         }
     }
 }
