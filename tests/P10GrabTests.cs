@@ -8,13 +8,14 @@ namespace Tests
 {
     public class P10GrabTests
     {
-        private static readonly SteamVR_Action_Boolean s_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
+        // A new action per test: the frame count starts again at each reset of the loop.
+        private readonly SteamVR_Action_Boolean s_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
 
         // A serialized field, set as the scene's prefab would have it.
         private static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
-        private static Hand CreateHand(SteamVR_Input_Sources source, Vector3 position)
+        private Hand CreateHand(SteamVR_Input_Sources source, Vector3 position)
         {
             var go = new GameObject(source + " hand");
             go.transform.position = position;
@@ -25,7 +26,7 @@ namespace Tests
             return hand;
         }
 
-        private static void Grip(Hand hand, bool pressed)
+        private void Grip(Hand hand, bool pressed)
         {
             s_grip.SetStatePowerwall(hand.handType, pressed);
             EngineLoop.RunFrames(2);
