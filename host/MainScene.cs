@@ -1,16 +1,163 @@
-// The main scene's root objects, as the engine would load them from the scene file (not here):
-// only those whose components are in the build so far.
+// The main scene's root objects, as the engine would load them from the scene file (not here): the
+// camera, the project's data roots that the code finds by path, the loading screen, the player rig
+// with its overlay cameras and canvases, the licence gate (LicenseGlobalManager, with its licence
+// screen) and GlobalManager with the components it requires and its resources asset. The values the
+// scene holds are set before anything wakes, as the engine loads a scene; the art (prefabs,
+// materials) is not here: each is a blank placeholder carrying the components the code reads.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Script;
+using Script.General.Managers;
+using Script.IHM;
+using Script.Interaction.UI;
+using Script.Licensing.Cryptlex;
+using Script.Network.Voice;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class MainScene
 {
-    public static void Build()
-    {
-        var camera = new GameObject("Main Camera", typeof(Camera));
-        camera.tag = "MainCamera";
+    public static readonly string[] DataRoots =
+        { "Pointcloud", "Maquette3D", "FormationItems", "Locaux", "Stations", "Stations On Keyplan", "Planchers", "Dosimetry" };
 
-        // The data root, under which the point cloud's octree holders are built.
-        var data = new GameObject("Data");
-        new GameObject("Pointcloud").transform.SetParent(data.transform);
+    public static GlobalManager Build()
+    {
+        SceneManager.SetActiveScene(SceneManager.CreateScene("MainScene"));
+        GlobalManager manager = null;
+        EngineLoop.LoadScene(() =>
+        {
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+
+            var data = new GameObject("Data");
+            foreach (string root in DataRoots)
+                new GameObject(root).transform.SetParent(data.transform, false);
+
+            Resources.Add("OverlayPrefabs", OverlayPrefabs());
+            VSPlayer player = BuildPlayer();
+            BuildLoadingScreen(player);
+
+            var licence = new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
+            Set(licence, "m_licenseUiPrefab", Prefab("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour)));
+
+            manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            Set(manager, "Resources", WithPlaceholders(ScriptableObject.CreateInstance<GlobalResources>()));
+            foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
+                    flag.SetValue(manager, true);
+        });
+        return manager;
+    }
+
+    /// <summary> The player rig: the player and its overlay cameras, each with a canvas under an audio menu. </summary>
+    private static VSPlayer BuildPlayer()
+    {
+        var player = new GameObject("Player").AddComponent<VSPlayer>();
+        foreach (string name in new[] { "VR Camera", "Desktop Camera", "Configuration Camera" })
+            new GameObject(name, typeof(Camera)).transform.SetParent(player.transform, false);
+        foreach (string mode in new[] { "Desktop", "VR" })
+        {
+            var overlayCamera = new GameObject("Overlay Camera " + mode, typeof(Camera));
+            overlayCamera.transform.SetParent(player.transform, false);
+            var audioMenu = new GameObject("Audio menu " + mode, typeof(RectTransform), typeof(AudioMenuBehaviour));
+            audioMenu.transform.SetParent(overlayCamera.transform, false);
+            var canvas = new GameObject("Overlay canvas " + mode, typeof(RectTransform), typeof(Canvas));
+            canvas.transform.SetParent(audioMenu.transform, false);
+            Set(player, mode == "VR" ? "m_overlayCameraVr" : "m_overlayCameraDesktop", overlayCamera.GetComponent<Camera>());
+            Set(player, mode == "VR" ? "m_overlayCameraVRCanvas" : "m_overlayCameraDesktopCanvas", canvas);
+        }
+        return player;
+    }
+
+    /// <summary> The loading screen, its camera and progress bar, and what switches the player's
+    /// cameras on once loading ends. </summary>
+    private static void BuildLoadingScreen(VSPlayer player)
+    {
+        var loading = new GameObject("LoadingImage", typeof(RectTransform));
+        var initializationCamera = new GameObject("Initialization Camera", typeof(Camera));
+        initializationCamera.transform.SetParent(loading.transform, false);
+        var progressBar = new GameObject("Progress bar", typeof(RectTransform)).AddComponent<RadialProgressBarBehaviour>();
+        progressBar.transform.SetParent(loading.transform, false);
+
+        var launching = new GameObject("Launching").AddComponent<LaunchingBehaviour>();
+        Set(launching, "m_progressBarBehaviour", progressBar);
+        Set(launching, "m_loadingImage", loading);
+        Set(launching, "m_initializationCamera", initializationCamera.GetComponent<Camera>());
+        Camera PlayerCamera(string name) => player.transform.Find(name).GetComponent<Camera>();
+        Set(launching, "m_vrCamera", PlayerCamera("VR Camera"));
+        Set(launching, "m_desktopCamera", PlayerCamera("Desktop Camera"));
+        Set(launching, "m_configurationIhmCamera", PlayerCamera("Configuration Camera"));
+        Set(launching, "m_vrOverlayCamera", PlayerCamera("Overlay Camera VR"));
+        Set(launching, "m_desktopOverlayCamera", PlayerCamera("Overlay Camera Desktop"));
+        Set(loading.AddComponent<LoadingRoomBehaviour>(), "m_launchingBehaviour", launching);
+    }
+
+    /// <summary> The overlay prefabs in their order: notification, audio HUD, audio HUD menu, desktop audio
+    /// HUD, desktop notification, tutorial command. </summary>
+    private static SpawnablePrefab OverlayPrefabs()
+    {
+        var prefabs = ScriptableObject.CreateInstance<SpawnablePrefab>();
+        prefabs.allowedPrefabs = new List<GameObject>
+        {
+            Notification("Notification"),
+            Prefab("Audio HUD", typeof(RectTransform)),
+            Prefab("Audio HUD menu", typeof(RectTransform)),
+            Prefab("Desktop audio HUD", typeof(RectTransform)),
+            Notification("Desktop notification"),
+            Prefab("Tutorial command", typeof(RectTransform))
+        };
+        return prefabs;
+    }
+
+    private static GameObject Notification(string name)
+    {
+        var prefab = Prefab(name, typeof(RectTransform), typeof(Canvas), typeof(Image));
+        var text = new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+        text.transform.SetParent(prefab.transform, false);
+        var notification = prefab.AddComponent<NotificationBehaviour>();
+        Set(notification, "m_canvas", prefab.GetComponent<Canvas>());
+        Set(notification, "m_background", prefab.GetComponent<Image>());
+        Set(notification, "m_text", text);
+        return prefab;
+    }
+
+    private static GameObject s_prefabs;
+
+    /// <summary> A prefab: an asset, kept under an inactive root outside the scene's life, that only
+    /// its clones bring to life. </summary>
+    private static GameObject Prefab(string name, params Type[] components)
+    {
+        if (!s_prefabs)
+        {
+            s_prefabs = new GameObject("Prefabs");
+            s_prefabs.SetActive(false);
+        }
+        var go = new GameObject(name, components);
+        go.transform.SetParent(s_prefabs.transform, false);
+        return go;
+    }
+
+    private static T WithPlaceholders<T>(T asset)
+    {
+        foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (field.FieldType == typeof(GameObject) && field.GetValue(asset) == null)
+                field.SetValue(asset, Prefab(field.Name));
+            else if (field.FieldType == typeof(Material) && field.GetValue(asset) == null)
+                field.SetValue(asset, new Material(Shader.Find("Standard")) { name = field.Name });
+        }
+        return asset;
+    }
+
+    private static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (info != null) { info.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

@@ -26,6 +26,8 @@ namespace UnityEngine
             s_loaded.Clear();
         }
 
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_loaded.ToArray();
+
         public string[] GetAllScenePaths() => new string[0];
     }
 }

@@ -105,10 +105,25 @@ namespace UnityEngine
         internal static void Register(GameObject go) => s_gameObjects.Add(go);
         internal static int RootIndex(Transform t) => s_gameObjects.Where(g => g.transform.parent == null).ToList().IndexOf(t.gameObject);
 
+        private static bool s_loadingScene;
+
+        /// <summary>Loads a scene as the engine does: every object the build makes is there before the
+        /// first Awake, then each active behaviour wakes (Awake, OnEnable) in the order it was added.</summary>
+        public static void LoadScene(Action build)
+        {
+            int first = s_behaviours.Count;
+            s_loadingScene = true;
+            try { build(); }
+            finally { s_loadingScene = false; }
+            foreach (var behaviour in s_behaviours.Skip(first).ToList())
+                if (!behaviour.m_destroyed && behaviour.gameObject.activeInHierarchy) Activate(behaviour);
+        }
+
         internal static void Added(Component component)
         {
             if (!(component is MonoBehaviour behaviour)) return;
             s_behaviours.Add(behaviour);
+            if (s_loadingScene) return;
             if (behaviour.gameObject.activeInHierarchy) Activate(behaviour);
         }
 
@@ -143,6 +158,7 @@ namespace UnityEngine
 
         internal static void ActiveChanged(GameObject go, bool wasActive)
         {
+            if (s_loadingScene) return;
             bool isActive = go.activeInHierarchy;
             if (isActive == wasActive) return;
             foreach (var behaviour in Hierarchy(go).SelectMany(g => g.m_components).OfType<MonoBehaviour>().ToList())

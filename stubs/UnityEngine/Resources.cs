@@ -1,8 +1,10 @@
 // Stand-in for UnityEngine.Resources (the Unity engine is not here): loads assets from a folder.
 // Paths are given under the Resources folder, '/'-separated and without the extension, as in the
 // engine. Only text/binary files are here: a file found is returned as a TextAsset named after it;
-// any other asset type (prefab, material, ScriptableObject...) or a missing file gives null.
+// any other asset type (prefab, material, ScriptableObject...) gives null, unless the host has put an
+// asset of that type under that path (as the scene's build would have packed it); a missing file gives null.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,12 +16,20 @@ namespace UnityEngine
         // The folder that stands for the player's Resources; the host may set it.
         public static string RootFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        private static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The host puts an asset of the build's Resources under its path.</summary>
+        public static void Add(string path, Object asset) => s_assets[path.Replace('\\', '/').Trim('/')] = asset;
+
         public static Object Load(string path) => Load(path, typeof(Object));
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (path != null && s_assets.TryGetValue(path.Replace('\\', '/').Trim('/'), out Object asset)
+                && asset && systemTypeInstance != null && systemTypeInstance.IsInstanceOfType(asset))
+                return asset;
             if (systemTypeInstance == null || !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
             string file = FindFile(path);
             if (file == null) return null;

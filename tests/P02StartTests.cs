@@ -1,0 +1,198 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Cryptlex;
+using Script.CONFIGURATION;
+using Script.General;
+using Script.General.Config;
+using Script.General.Managers;
+using Script.General.Project;
+using Script.Licensing.Cryptlex;
+using Script.Network.Voice;
+using Script.VSLevelDesign;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// P02: the start from the host's main scene behind the licence gate, the licence refusals, the
+    /// configuration files, notifications and level design.
+    /// </summary>
+    public class P02StartTests : IDisposable
+    {
+        private readonly string m_root = Directory.CreateTempSubdirectory("p02-").FullName;
+        private readonly StringWriter m_log = new StringWriter();
+        private readonly TextWriter m_console = Console.Out;
+
+        public P02StartTests()
+        {
+            EngineLoop.Reset();
+            Console.SetOut(m_log);
+        }
+
+        public void Dispose()
+        {
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true).Where(g => !g.transform.parent))
+                Object.DestroyImmediate(go);
+            Console.SetOut(m_console);
+            Directory.Delete(m_root, true);
+        }
+
+        /// <summary>
+        /// Installs the program (the host's launch.settings, naming the project, and its four .conf
+        /// files beside it) and a project (ViSu.vyp, DATA/project.conf), then starts the main scene.
+        /// </summary>
+        private GlobalManager Start(Func<string, string> editLaunchSettings = null, string projectConf = null)
+        {
+            string app = Directory.CreateDirectory(Path.Combine(m_root, "install", "App")).FullName;
+            Application.dataPath = Path.Combine(app, "App_Data");
+            foreach (string file in new[] { "user.conf", "graphics.conf", "network.conf", "assets.conf" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(app, file), true);
+
+            string project = Directory.CreateDirectory(Path.Combine(m_root, "Projet A", "DATA")).Parent.FullName;
+            File.WriteAllText(Path.Combine(project, "ViSu.vyp"),
+                "<NorbeLor VYPversion=\"5\"><Project><name>Projet A</name><stations>2</stations></Project></NorbeLor>");
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), projectConf ??
+                "FileVersion::1\nPOINTCLOUDPATH::Nuages ## the scans\nCADPATH::absolute|<PROJECT_PATH>/CAD\nROOMPATH::relative\nLEVELDESIGNPATH::Decor\n");
+
+            string settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "launch.settings"))
+                .Replace("CHEMINDUPROJET ::", "CHEMINDUPROJET :: " + project);
+            File.WriteAllText(Path.Combine(app, "launch.settings"), editLaunchSettings?.Invoke(settings) ?? settings);
+            return MainScene.Build();
+        }
+
+        private string ProjectPath(params string[] parts) => Path.Combine(new[] { m_root, "Projet A" }.Concat(parts).ToArray());
+
+        private static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        [Fact]
+        public void StartRefusesTheLicenceAndRunsOnlyTheLightPassOnTheProject()
+        {
+            GlobalManager manager = Start();
+            EngineLoop.RunFrames(3);
+
+            LicenseGlobalManager licence = LicenseGlobalManager.Instance;
+            Assert.Equal(LicenseGlobalManager.LICENSE_SHOW_TRIAL, licence.LicenseStatus);
+            Assert.Equal(LicenseGlobalManager.LICENSE_SHOW_TRIAL, Object.FindObjectOfType<LicensingConfigurationBehaviour>().Status);
+
+            Assert.Equal(ProjectPath(), ProjectReader.PathToProject.FullName);
+            Assert.Equal("Projet A", manager.ProjectReader.Vyp.Name);
+            Assert.Equal(ProjectPath("DATA", "Nuages"), manager.GetProjectInfo(ProjectReader.ProjectFileNames.PointCloud)?.GetPath());
+            Assert.Equal(ProjectPath("CAD"), manager.GetProjectInfo(ProjectReader.ProjectFileNames.Autoload3D)?.GetPath());
+            Assert.Equal(ProjectPath("DATA", "Locaux"), manager.GetProjectInfo(ProjectReader.ProjectFileNames.Premises)?.GetPath());
+
+            string log = m_log.ToString();
+            int configuration = log.IndexOf("Initialisation Light :::::::::::::::::::" + typeof(ConfigurationManager), StringComparison.Ordinal);
+            int levelDesign = log.IndexOf("Initialisation Light :::::::::::::::::::" + typeof(LevelDesignManager), StringComparison.Ordinal);
+            Assert.True(configuration >= 0 && levelDesign > configuration);
+            Assert.DoesNotContain("Initialisation Heavy", log);
+            Assert.True(manager.ConfigManager.Initialized);
+            Assert.False(manager.PointcloudManager.Initialized);
+            Assert.False(manager.Manager3D.Initialized);
+        }
+
+        [Fact]
+        public void LaunchSettingsSwitchAManagerOffAndRefuseAnotherVersion()
+        {
+            GlobalManager manager = Start(s => s.Replace("CHARGEMENTNUAGEDEPOINTS :: true", "CHARGEMENTNUAGEDEPOINTS :: false"));
+            Assert.False((bool)Field(manager, "m_pointCloudActivated"));
+            Assert.True((bool)Field(manager, "m_manager4DActivated"));
+
+            string file = Path.Combine(m_root, "launch.settings");
+            File.WriteAllText(file, "CHARGEMENT4D :: true\nVERSION :: 0.9.0\nCHARGEMENTLOCAUX :: true\n");
+            var options = new LaunchOptions(new FileInfo(file));
+            Assert.Contains("Launch file is too old: 0.9.0", m_log.ToString());
+            Assert.True(options.ManagersActivationMask.GetState(ManagersFlags.Manager4D));
+            Assert.False(options.ManagersActivationMask.GetState(ManagersFlags.RoomManager));
+        }
+
+        [Fact]
+        public void LicenceKeyAndTrialAreRefusedAndTheFeaturesStayOff()
+        {
+            Start();
+            EngineLoop.RunFrames(3);
+            LicenseGlobalManager licence = LicenseGlobalManager.Instance;
+
+            licence.ActivateLicense("ABCD-EFGH-IJKL-MNOP");
+            EngineLoop.RunFrames(3);
+            Assert.Equal(LexStatusCodes.LA_E_LICENSE_KEY, licence.LicenseStatus);
+            Assert.Equal(LexStatusCodes.LA_E_LICENSE_KEY, Object.FindObjectOfType<LicensingConfigurationBehaviour>().Status);
+
+            licence.ActivateTrial();
+            Assert.Equal(LexStatusCodes.LA_E_TRIAL_NOT_ALLOWED, licence.LicenseStatus);
+            Assert.False(licence.TrialActivated);
+
+            LicenseFeaturesManager features = licence.FeaturesManager;
+            Assert.False(features.VrFlag || features.DesktopFlag || features.Gestion3DModelsFlag || features.APIFlag);
+            Assert.True(features.NotificationForNonExistenceOfGestion3DModelsFlag());
+            Assert.Equal(-1, licence.GetMeterAttributeTotalValue(LicenseMetrics.Metrics.Launch));
+        }
+
+        [Fact]
+        public void ConfigurationIsReadFromTheConfFilesAndTheMenuChangesIt()
+        {
+            ConfigurationManager configuration = Start().ConfigManager;
+            Assert.Equal(3f, configuration.SprintMultiplier);
+            Assert.Equal(1.75f, configuration.PlayerHeight);
+            Assert.Equal("FRANCAIS", configuration.Langue);
+            Assert.Equal(3, configuration.FrustumCoefficient);
+            Assert.Equal(100000000L, configuration.MaxPointsNumber);
+            Assert.Equal("127.0.0.1", configuration.LocalServerIpAddress);
+
+            var menu = new GameObject("Configuration").AddComponent<ConfigurationMenu>();
+            var slider = new GameObject("Speed", typeof(RectTransform)).AddComponent<Slider>();
+            slider.maxValue = 10;
+            slider.value = 2.5f;
+            SetField(menu, "m_speedSlider", slider);
+            menu.ApplyPasDepH();
+            Assert.Equal(2.5f, configuration.ExportedSpeed);
+        }
+
+        [Fact]
+        public void MalformedConfigurationLinesKeepTheDefaultsAndTheFirstTagWins()
+        {
+            Start();
+            string file = Path.Combine(m_root, "user.conf");
+            File.WriteAllText(file, "* comment\nVITESSE_SPRINT :: abc\nLANGUE :: English ## comment\nLANGUE :: Deutsch\nNAVIGATION_MODE\n");
+            var conf = new UserConfig(file);
+            conf.Read();
+            Assert.Equal(new[] { "abc" }, conf.GetValueForParameter("VITESSE_SPRINT"));
+            Assert.Equal(new[] { "English" }, conf.GetValueForParameter("LANGUE"));
+            Assert.Null(conf.GetValueForParameter("PAS_DEPLACEMENT"));
+            Assert.Contains("Couldn't add items for LANGUE", m_log.ToString());
+        }
+
+        [Fact]
+        public void ANotificationIsShownAndATemporaryOneGoesAfterItsTime()
+        {
+            Start();
+            NotificationManager.Get().CreateTemporaryNotification("Sauvegarde faite", 2f);
+            EngineLoop.RunFrames(2);
+            NotificationBehaviour shown = Object.FindObjectOfType<NotificationBehaviour>();
+            Assert.Equal("Sauvegarde faite", shown.Text.text);
+
+            EngineLoop.RunFrames(150);
+            Assert.True(shown == null);
+        }
+
+        [Fact]
+        public void LevelDesignLoadsTheProjectsAssetBundle()
+        {
+            Directory.CreateDirectory(Path.Combine(m_root, "Projet A", "DATA", "Decor"));
+            File.WriteAllBytes(Path.Combine(m_root, "Projet A", "DATA", "Decor", "hall.scene"), new byte[] { 1, 2, 3 });
+            GlobalManager manager = Start();
+            manager.LevelDesignManager.Initialize();
+            EngineLoop.RunFrames(3);
+            Assert.Contains(AssetBundle.GetAllLoadedAssetBundles(), bundle => bundle.name == "hall");
+        }
+    }
+}
