@@ -28,6 +28,7 @@ namespace Tests
         private readonly string m_root = Directory.CreateTempSubdirectory("p02-").FullName;
         private readonly StringWriter m_log = new StringWriter();
         private readonly TextWriter m_console = Console.Out;
+        private readonly string m_dataPath = Application.dataPath;
 
         public P02StartTests()
         {
@@ -40,6 +41,7 @@ namespace Tests
             foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true).Where(g => !g.transform.parent))
                 Object.DestroyImmediate(go);
             Console.SetOut(m_console);
+            Application.dataPath = m_dataPath;
             Directory.Delete(m_root, true);
         }
 
