@@ -1,0 +1,80 @@
+using Script;
+using Script.General.Managers;
+using Script.UserMovement;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using VS.Interaction.Nav;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Teleporting behind the licence gate: the VR player, its input manager and the VS teleport as the scene holds them.</summary>
+    public class P10TeleportTests
+    {
+        [Fact]
+        public void PointingAtAMarkerAndReleasingTheTeleportMovesThePlayerThereAfterTheFade()
+        {
+            EngineLoop.Reset();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var choose = new SteamVR_Action_Boolean("/actions/VS_Movements/in/ChooseTeleport");
+            var teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
+            P03EquipmentTests.Make<InputManager>("InputManager", input =>
+            {
+                input.ChooseTeleport = choose;
+                input.Teleport = teleport;
+                input.RevertTeleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/RevertTeleport");
+                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
+            });
+
+            var player = P03EquipmentTests.Make<VSPlayer>("Player", p => p.trackingOriginTransform = p.transform);
+            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            var head = new GameObject("VR camera").AddComponent<Camera>();
+            head.transform.SetParent(player.transform, false);
+            head.transform.localPosition = new Vector3(0.3f, 1.7f, 0f);
+            P03EquipmentTests.Set(player, "m_vrMainCamera", head);
+            var handGo = new GameObject("right hand");
+            handGo.transform.SetParent(player.transform, false);
+            handGo.transform.position = new Vector3(0f, 1f, 0f);
+            handGo.transform.LookAt(new Vector3(0f, 0f, 4f));
+            handGo.AddComponent<SteamVR_Behaviour_Pose>();
+            var hand = handGo.AddComponent<Hand>();
+            hand.handType = SteamVR_Input_Sources.RightHand;
+            player.hands = new[] { hand };
+
+            var marker = new GameObject("marker");
+            marker.transform.position = new Vector3(0f, 0f, 4f);
+            marker.AddComponent<BoxCollider>().size = new Vector3(2f, 0.1f, 2f);
+            marker.AddComponent<TeleportPoint>();
+
+            P03EquipmentTests.Make<VSTeleport>("Teleporting", t =>
+            {
+                t.onActivateObjectTransform = new GameObject("on").transform;
+                t.onDeactivateObjectTransform = new GameObject("off").transform;
+            });
+            MoveManager.s_allowedTeleportSources = SteamVR_Input_Sources.Any;
+            try
+            {
+                EngineLoop.RunFrames(2);
+                choose.SetStatePowerwall(hand.handType, true);
+                teleport.SetStatePowerwall(hand.handType, true);
+                EngineLoop.RunFrames(2);
+                teleport.SetStatePowerwall(hand.handType, false);
+                EngineLoop.RunFrames(2);
+                // The view fades first: the player has not moved yet.
+                Assert.Equal(Vector3.zero, player.transform.position);
+
+                EngineLoop.RunFrames(30);
+                // The feet (under the head) land on the marker.
+                Assert.Equal(new Vector3(-0.3f, 0f, 4f), player.transform.position);
+            }
+            finally
+            {
+                MoveManager.s_allowedTeleportSources = SteamVR_Input_Sources.Head;
+            }
+        }
+    }
+}
+
