@@ -1,0 +1,65 @@
+using Script;
+using Script.General.Managers;
+using Script.Interaction.SelectionSystem;
+using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using VS.Interaction.SelectionSystem;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The selection system behind the licence gate: selectionnable objects report to the user manager that GlobalManager builds.</summary>
+    public class P10SelectionTests
+    {
+        private static (UserManager users, DefaultSelectionnable selectionnable) Scene()
+        {
+            EngineLoop.Reset();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var player = P03EquipmentTests.Make<VSPlayer>("Player");
+            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            var selectionnable = P03EquipmentTests.Make<DefaultSelectionnable>("valve", s => s.gameObject.AddComponent<BoxCollider>());
+            EngineLoop.RunFrame();
+            return (global.UserManager, selectionnable);
+        }
+
+        [Fact]
+        public void AHoveringHandMakesTheObjectHoveredForItsSourceAndLeavingMakesItIdleAgain()
+        {
+            var (users, selectionnable) = Scene();
+            var handGo = new GameObject("left hand");
+            handGo.AddComponent<SteamVR_Behaviour_Pose>();
+            var hand = handGo.AddComponent<Hand>();
+            hand.handType = SteamVR_Input_Sources.LeftHand;
+            EngineLoop.RunFrames(3);
+
+            SelectionInfo hovered = users.GetSelectionInfo(selectionnable.gameObject);
+            Assert.Equal(SelectionInfo.State.Hovering, hovered.state);
+            Assert.Equal(SteamVR_Input_Sources.LeftHand, hovered.source);
+
+            // The hand leaves: the object goes back to idle, its record kept for the next interaction.
+            handGo.transform.position = new Vector3(5f, 0f, 0f);
+            EngineLoop.RunFrames(10);
+            Assert.Equal(SelectionInfo.State.Idling, users.GetSelectionInfo(selectionnable.gameObject).state);
+        }
+
+        [Fact]
+        public void TheObjectAcceptsOnlyTheStateChangesItsRulesAllow()
+        {
+            var (_, selectionnable) = Scene();
+            var source = SteamVR_Input_Sources.RightHand;
+            // Force (a hand pointing from afar) only from idle.
+            Assert.True(selectionnable.ChangeState(source, SelectionInfo.State.Idling, SelectionInfo.State.Force));
+            Assert.False(selectionnable.ChangeState(source, SelectionInfo.State.Activated, SelectionInfo.State.Force));
+            // While selected, a hover does not take over; once unselected it does.
+            selectionnable.Selected = true;
+            Assert.False(selectionnable.ChangeState(source, SelectionInfo.State.Selected, SelectionInfo.State.Hovering));
+            Assert.True(selectionnable.ChangeState(source, SelectionInfo.State.Forbidden, SelectionInfo.State.Selected));
+            selectionnable.Selected = false;
+            Assert.True(selectionnable.ChangeState(source, SelectionInfo.State.Selected, SelectionInfo.State.Hovering));
+            Assert.False(selectionnable.ChangeState(source, SelectionInfo.State.Forbidden, SelectionInfo.State.Selected));
+            // Going idle is always allowed.
+            Assert.True(selectionnable.ChangeState(source, SelectionInfo.State.Attached, SelectionInfo.State.Idling));
+        }
+    }
+}
