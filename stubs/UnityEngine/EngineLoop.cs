@@ -38,9 +38,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Forgets every object, coroutine and timer and sets the clock back to zero.</summary>
+        /// <summary>Forgets every object, coroutine and timer and sets the clock back to zero. The forgotten
+        /// objects are gone as with a new scene: they compare equal to null, so no singleton outlives it.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in s_gameObjects)
+            {
+                foreach (Component component in go.GetComponents<Component>()) component.m_destroyed = true;
+                go.m_destroyed = true;
+            }
             s_gameObjects.Clear(); s_behaviours.Clear(); s_destroyQueue.Clear(); s_coroutines.Clear(); s_invokes.Clear();
             OtherObjects.Clear();
             QuitRequested = false;
