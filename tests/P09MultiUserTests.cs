@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using ExitGames.Client.Photon;
+using Photon.Pun;
 using Script.General.Managers;
 using Script.Network.Photon;
 using TMPro;
@@ -49,6 +50,49 @@ namespace Tests
                               text.text);
             Assert.EndsWith("[LocatorPlan Data]: NO Datas\n[Room Data]: NO Datas\n", text.text);
         }
+
+        [Fact]
+        public void ANetworkedObjectsTransformReachesTheOtherUsersCopyThroughItsStream()
+        {
+            EngineLoop.Reset();
+            PhotonNetwork.Disconnect();
+            var prefab = new GameObject("Board", typeof(PhotonView), typeof(MeetingTransformView));
+            prefab.SetActive(false);
+            PhotonNetwork.PrefabPool.ResourceCache["Board"] = prefab;
+            PhotonNetwork.ConnectUsingSettings();
+            PhotonNetwork.CreateRoom("Review");
+            GameObject board = PhotonNetwork.Instantiate("Board", new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0));
+            // The other user's copy, which this client does not control.
+            var copy = Object.Instantiate(prefab);
+            copy.SetActive(true);
+            EngineLoop.RunFrame();
+            var copyView = copy.GetComponent<PhotonView>();
+            copyView.OwnershipTransfer = OwnershipOption.Takeover;
+            copyView.TransferOwnership(PhotonNetwork.LocalPlayer.ActorNumber + 100);
+
+            Receive(copy, Send(board));
+            Assert.Equal(new Vector3(1, 2, 3), copy.transform.position);
+            Assert.Equal(90f, copy.transform.eulerAngles.y, 3);
+
+            // Later states are eased into over the following frames.
+            board.transform.position = new Vector3(5, 2, 3);
+            Receive(copy, Send(board));
+            Assert.Equal(new Vector3(1, 2, 3), copy.transform.position);
+            for (int i = 0; i < 120; i++)
+                EngineLoop.RunFrame();
+            Assert.True(Vector3.Distance(new Vector3(5, 2, 3), copy.transform.position) < 0.01f);
+            PhotonNetwork.Disconnect();
+        }
+
+        private static object[] Send(GameObject networked)
+        {
+            var stream = new PhotonStream(true, null);
+            networked.GetComponent<MeetingTransformView>().OnPhotonSerializeView(stream, default);
+            return stream.ToArray();
+        }
+
+        private static void Receive(GameObject copy, object[] data) =>
+            copy.GetComponent<MeetingTransformView>().OnPhotonSerializeView(new PhotonStream(false, data), default);
 
         [Fact]
         public void EntriesMatchByKindAndNameThenBySize()
