@@ -14,13 +14,21 @@ namespace Tests
 
         public P06ObjImportTests() => Directory.CreateDirectory(m_folder);
 
-        public void Dispose() => Directory.Delete(m_folder, true);
+        private GameObject m_globalManager;
+
+        /// <summary>The manager made here is destroyed, so the next test finds or makes its own.</summary>
+        public void Dispose()
+        {
+            if (m_globalManager) UnityEngine.Object.DestroyImmediate(m_globalManager);
+            Directory.Delete(m_folder, true);
+        }
 
         /// <summary>The global manager as the scene holds it, with the model prefab and material of its resources.</summary>
-        private static void CreateGlobalManager()
+        private void CreateGlobalManager()
         {
             EngineLoop.Reset();
             var manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            m_globalManager = manager.gameObject;
             var resources = ScriptableObject.CreateInstance<GlobalResources>();
             resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
             resources.animatedObjectPrefab = new Material(Shader.Find("Standard"));
