@@ -8,8 +8,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Script;
+using Script.Avatars.FinalIKVR;
 using Script.General.Managers;
 using Script.IHM;
+using Script.IHM.Desktop.Toolbar;
+using Script.IHM.Plan;
 using Script.Interaction.UI;
 using Script.Licensing.Cryptlex;
 using Script.Network.Voice;
@@ -30,12 +33,15 @@ public static class MainScene
         EngineLoop.LoadScene(() =>
         {
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural"));
+            new GameObject("Plan").AddComponent<AnchorPlan>();
 
             var data = new GameObject("Data");
             foreach (string root in DataRoots)
                 new GameObject(root).transform.SetParent(data.transform, false);
 
             Resources.Add("OverlayPrefabs", OverlayPrefabs());
+            Resources.Add("AnimationCurves/AvatarAnimationCurves", AvatarAnimationCurves());
             VSPlayer player = BuildPlayer();
             BuildLoadingScreen(player);
 
@@ -51,10 +57,28 @@ public static class MainScene
         return manager;
     }
 
+    /// <summary> The avatars' leg and arm stretch curves, as the build packs them in its Resources. </summary>
+    private static AnimationCurvesResources AvatarAnimationCurves()
+    {
+        var curves = ScriptableObject.CreateInstance<AnimationCurvesResources>();
+        var list = new List<AnimationCurveStruct>
+        {
+            new AnimationCurveStruct { Name = "Leg stretch", AnimationCurve = new AnimationCurve() },
+            new AnimationCurveStruct { Name = "Arm stretch", AnimationCurve = new AnimationCurve() },
+            new AnimationCurveStruct { Name = "Heel height", AnimationCurve = new AnimationCurve() },
+            new AnimationCurveStruct { Name = "Step height", AnimationCurve = new AnimationCurve() },
+        };
+        Set(curves, "m_animationCurves", list);
+        return curves;
+    }
+
     /// <summary> The player rig: the player and its overlay cameras, each with a canvas under an audio menu. </summary>
     private static VSPlayer BuildPlayer()
     {
         var player = new GameObject("Player").AddComponent<VSPlayer>();
+        var toolbar = new GameObject("Desktop toolbar", typeof(RectTransform), typeof(DesktopToolBar));
+        toolbar.transform.SetParent(player.transform, false);
+        Set(player, "m_desktopToolbar", toolbar.GetComponent<DesktopToolBar>());
         foreach (string name in new[] { "VR Camera", "Desktop Camera", "Configuration Camera" })
             new GameObject(name, typeof(Camera)).transform.SetParent(player.transform, false);
         foreach (string mode in new[] { "Desktop", "VR" })
@@ -80,6 +104,12 @@ public static class MainScene
         initializationCamera.transform.SetParent(loading.transform, false);
         var progressBar = new GameObject("Progress bar", typeof(RectTransform)).AddComponent<RadialProgressBarBehaviour>();
         progressBar.transform.SetParent(loading.transform, false);
+        var fill = new GameObject("Fill", typeof(RectTransform)).AddComponent<Image>();
+        fill.transform.SetParent(progressBar.transform, false);
+        var percent = new GameObject("Percent", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+        percent.transform.SetParent(progressBar.transform, false);
+        Set(progressBar, "m_image", fill);
+        Set(progressBar, "m_textIndicator", percent);
 
         var launching = new GameObject("Launching").AddComponent<LaunchingBehaviour>();
         Set(launching, "m_progressBarBehaviour", progressBar);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Cryptlex;
+using Script;
 using Script.CONFIGURATION;
 using Script.General;
 using Script.General.Config;
@@ -32,17 +33,28 @@ namespace Tests
 
         public P02StartTests()
         {
+            // Objects an earlier test left behind are destroyed, so that the singletons which cache
+            // them (the player, the notification overlay) find this start's scene.
+            DestroyRoots();
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
             EngineLoop.Reset();
             Console.SetOut(m_log);
         }
 
         public void Dispose()
         {
-            foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true).Where(g => !g.transform.parent))
-                Object.DestroyImmediate(go);
+            DestroyRoots();
             Console.SetOut(m_console);
             Application.dataPath = m_dataPath;
             Directory.Delete(m_root, true);
+        }
+
+        private static void DestroyRoots()
+        {
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>(true).Where(g => !g.transform.parent))
+                Object.DestroyImmediate(go);
         }
 
         /// <summary>

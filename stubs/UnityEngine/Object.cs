@@ -86,6 +86,12 @@ namespace UnityEngine
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original is Component sc ? sc.gameObject : original as GameObject;
+            if (original is Material material)
+            {
+                // A material: a copy of its shader and properties, as the engine makes it.
+                var copy = new Material(material) { name = original.name + "(Clone)" };
+                return copy;
+            }
             if (source == null)
             {
                 // A plain asset object (ScriptableObject, TextAsset…): a copy of its serialized fields.
