@@ -208,7 +208,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheContaminationExerciseHandsAClothFromThePumpAndTheTrashTakesIt()
+        public void TheContaminationExerciseHandsAClothThatTheRoomMarksTheDetectorShowsAndTheTrashTakes()
         {
             EngineLoop.Reset();
             var prefab = new GameObject("Cloth");
@@ -216,6 +216,7 @@ namespace Tests
             prefab.AddComponent<Cloth>();
             prefab.AddComponent<BoxCollider>();
             Renderer(prefab, Color.white);
+            prefab.AddComponent<ContaminationCloth>();
             var taken = 0;
             var pump = Make<ClothSelectionBehaviour>("Pump", c =>
             {
@@ -227,6 +228,15 @@ namespace Tests
             });
             var hand = Make<Hand>("Right hand", h => { h.handType = SteamVR_Input_Sources.RightHand; h.grabGripAction = new SteamVR_Action_Boolean(); });
             var trash = Make<ClothTrash>("Trash");
+            var area = Make<ContaminationArea>("Contaminated room");
+            var alarm = new GameObject("Alarm").AddComponent<AudioSource>();
+            alarm.clip = AudioClip.Create("beep", 4410, 1, 44100, false);
+            var detector = Make<ContaminationDetector>("Detector", d => { Set(d, "m_playAudioIfContaminated", true); Set(d, "m_audioSource", alarm); });
+            var lamp = Make<ContaminationLight>("Detector light", l =>
+            {
+                Set(l, "m_contaminationDetector", detector);
+                Set(l, "m_lightRenderer", Renderer(l.gameObject, Color.white));
+            });
             EngineLoop.RunFrame();
 
             // Hovering without the grip takes nothing; the grip starting over the pump puts a cloth in the hand.
@@ -241,13 +251,30 @@ namespace Tests
             Assert.False(cloth.GetComponent<Rigidbody>().isKinematic);
             Assert.Equal(new[] { pump.GetComponent<CapsuleCollider>() }, cloth.GetComponent<Cloth>().capsuleColliders);
 
-            // The trash takes the contamination cloth only.
+            // Clean, it leaves the detector quiet; through the room it comes out contaminated and is detected.
+            var collider = cloth.GetComponent<Collider>();
+            detector.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.RunFrame();
+            Assert.False(detector.DetectorState);
+            area.SendMessage("OnTriggerEnter", collider);
+            Assert.Equal(ParticuleType.Gamma, cloth.GetComponent<ContaminationCloth>().ParticuleType);
+            detector.SendMessage("OnTriggerEnter", collider);
+            EngineLoop.RunFrame();
+            Assert.True(detector.DetectorState);
+            Assert.True(alarm.isPlaying);
+            Assert.Equal(Color.red, lamp.GetComponent<MeshRenderer>().material.color);
+
+            // The trash takes the contamination cloth only; as it leaves the detector, the alarm stops.
             var glove = new GameObject("Glove").AddComponent<BoxCollider>();
             trash.SendMessage("OnTriggerEnter", glove);
-            trash.SendMessage("OnTriggerEnter", cloth.GetComponent<Collider>());
+            trash.SendMessage("OnTriggerEnter", collider);
+            detector.SendMessage("OnTriggerExit", collider);
             EngineLoop.RunFrame();
             Assert.True(cloth == null);
             Assert.False(glove == null);
+            Assert.False(detector.DetectorState);
+            Assert.False(alarm.isPlaying);
+            Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
         }
     }
 }
