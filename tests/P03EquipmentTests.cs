@@ -276,5 +276,61 @@ namespace Tests
             Assert.False(alarm.isPlaying);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
         }
+
+        private static Texture2D Page(Color color)
+        {
+            var page = new Texture2D(4, 4);
+            page.SetPixels(Enumerable.Repeat(color, 16).ToArray());
+            return page;
+        }
+
+        [Fact]
+        public void ThePidViewerPagesZoomsRecentersAndErases()
+        {
+            EngineLoop.Reset();
+            var pages = new List<Texture2D> { Page(Color.red), Page(Color.green), Page(Color.blue) };
+            var slider = Make<VSLinearDrive>("Zoom slider", d =>
+            {
+                d.linearMapping = d.gameObject.AddComponent<LinearMapping>();
+                d.startPosition = new GameObject("Start").transform;
+                d.endPosition = new GameObject("End").transform;
+                d.endPosition.position = Vector3.right;
+            });
+            var pid = Make<PIDBehavior>("PID", p =>
+            {
+                Renderer(p.gameObject, Color.white);
+                p.gameObject.AddComponent<TactilePidScreenBehaviour>();
+                Set(p, "allPages", pages);
+                Set(p, "m_linearDrive", slider);
+            });
+            var material = pid.GetComponent<MeshRenderer>().material;
+            EngineLoop.RunFrame();
+            Assert.Same(pages[0], material.mainTexture);
+            Assert.Equal(Vector2.one, material.GetTextureScale("_MainTex"));
+
+            // Pages wrap around at both ends.
+            pid.NextPid();
+            Assert.Same(pages[1], material.mainTexture);
+            pid.PreviousPid();
+            pid.PreviousPid();
+            Assert.Same(pages[2], material.mainTexture);
+
+            // The slider zooms: at 0.75 the page is shown at half its scale; recentering resets it.
+            slider.linearMapping.value = 0.75f;
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector2(0.5f, 0.5f), material.GetTextureScale("_MainTex"));
+            pid.RecenterPID();
+            Assert.Equal(0.5f, slider.linearMapping.value);
+            Assert.Equal(new Vector2(0f, -0.15f), material.GetTextureOffset("_MainTex"));
+
+            // What was drawn on a page is erased back to the original.
+            var drawn = Page(Color.black);
+            material.mainTexture = drawn;
+            pid.NextPid();
+            pid.PreviousPid();
+            Assert.Same(drawn, material.mainTexture);
+            pid.ErasePID();
+            Assert.Same(pages[2], material.mainTexture);
+        }
     }
 }
