@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using NORRINO.Scripts.EquipmentBehaviours;
@@ -331,6 +332,57 @@ namespace Tests
             Assert.Same(drawn, material.mainTexture);
             pid.ErasePID();
             Assert.Same(pages[2], material.mainTexture);
+        }
+
+        [Fact]
+        public void TheWhiteboardPaintsStrokesIntoItsTextureAndExportsThemAsAJpg()
+        {
+            EngineLoop.Reset();
+            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
+            var project = Path.Combine(Path.GetTempPath(), "p03-" + Guid.NewGuid());
+            Set(global.SessionManager, "CurrentDE", new DirectoryInfo(project));
+            Make<Script.VSPlayer>("Player");
+            // The overlay prefabs and canvases of the notifications are scene assets, not here: the queue alone stands.
+            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+            notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                // A plane of 10 units drawn at 10 pixels a unit: local x = 5 is pixel 0, x = 0 pixel 50.
+                var board = Make<WhiteBoardBehaviour>("Whiteboard", b =>
+                {
+                    Renderer(b.gameObject, Color.white);
+                    Set(b, "m_lengthX", 100);
+                    Set(b, "m_lengthZ", 100);
+                });
+                board.ChangeTextureColor(new Vector3(0, 0, 0), new Vector3(-2, 0, 0), byteColorIndex.Red, 1);
+                Assert.Equal(Color.red, board.m_texture.GetPixel(60, 50));
+                Assert.Equal(Color.red, board.m_texture.GetPixel(70, 51));
+                Assert.NotEqual(Color.red, board.m_texture.GetPixel(80, 50));
+
+                // On the canvas, points are texture coordinates.
+                board.ChangeTextureColor(new Vector2(0.2f, 0.2f), new Vector2(0.2f, 0.3f), byteColorIndex.Blue, 1);
+                Assert.Equal(Color.blue, board.m_texture.GetPixel(20, 25));
+
+                board.ExportTexture();
+                var export = Assert.Single(Directory.GetFiles(Path.Combine(project, "Exports", "Screenshots"), "*.jpg"));
+                var image = new Texture2D(2, 2);
+                Assert.True(image.LoadImage(File.ReadAllBytes(export)));
+                Assert.Equal(100, image.width);
+            }
+            finally
+            {
+                notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
+        }
+
+        [Fact]
+        public void AWhiteboardStrokeReadsBackAsItWasWritten()
+        {
+            var stroke = new WhiteboardStroke(new Vector2(12, 30), new Vector2(15.5f, 31), byteColorIndex.Green, 4);
+            var bytes = WhiteboardStroke.Serialize(stroke);
+            Assert.Equal(WhiteboardStroke.SIZE_OF, bytes.Length);
+            Assert.Equal(stroke, (WhiteboardStroke)WhiteboardStroke.Deserialize(bytes));
         }
     }
 }
