@@ -32,6 +32,16 @@ public class ConstrainedPilotable : MonoBehaviour, IPilotable
         m_handObjectSelecter = instance as HandObjectSelecter;
     }
 
+    public void OnSelection()
+    {
+    }
+
+    public GameObject GetHoveredGameObject() => m_handObjectSelecter ? m_handObjectSelecter.hoveredGameObject : null;
+
+    public GameObject GetSelectedGameObject() => m_handObjectSelecter ? m_handObjectSelecter.selectedGameObject : null;
+
+    public GameObject GetDraggedGameObject() => m_handObjectSelecter ? m_handObjectSelecter.m_draggedObject : null;
+
     public void OnDrag(Vector3 dragInfo)
     {
         // Moves the parent, not this object, so a parent must exist. Scaling by deltaTime keeps
