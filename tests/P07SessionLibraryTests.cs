@@ -36,6 +36,7 @@ namespace Tests
         private static GlobalManager StartBehindTheGate()
         {
             EngineLoop.Reset();
+            FileLoaderManager.Instance = null;
             return new GameObject("GlobalManager").AddComponent<GlobalManager>();
         }
 
@@ -280,7 +281,6 @@ namespace Tests
             program.TourManager.ReadProject(projectFolder);
             program.SessionManager.Initialize();
             Assert.True(program.SessionManager.InitProcess.Wait(20000));
-            for (int frame = 0; frame < 5; frame++) EngineLoop.RunFrame();
             return program;
         }
 
@@ -303,7 +303,16 @@ namespace Tests
                 Assert.True(File.Exists(saved));
 
                 program = StartOnProject(project);
-                TicketBehaviour reloaded = UnityEngine.Object.FindObjectsOfType<TicketBehaviour>().Single(ticket => ticket.GetTitle() == "Leak");
+                // The session's items are read on a worker and built on the frames that follow.
+                TicketBehaviour reloaded = null;
+                for (int frame = 0; frame < 500 && !reloaded; frame++)
+                {
+                    EngineLoop.RunFrame();
+                    System.Threading.Thread.Sleep(2);
+                    reloaded = UnityEngine.Object.FindObjectsOfType<TicketBehaviour>().SingleOrDefault(ticket => ticket.GetTitle() == "Leak");
+                }
+                Assert.NotNull(reloaded);
+                EngineLoop.RunFrame();
                 Assert.Equal("Valve V12", reloaded.GetContent());
                 Assert.Equal(3, reloaded.GetPriority());
                 Assert.Contains(reloaded, program.SessionManager.GetAnnotationList());
@@ -335,6 +344,47 @@ namespace Tests
             Assert.DoesNotContain(folder, pack.GetAllResFiles());
             Assert.DoesNotContain(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
             Assert.True(File.Exists(Path.Combine(shared, VsResourcesFile.FILE_NAME)));
+        }
+        [Fact]
+        public void ImportedPdfsAreListedOnTheTabletAndTheChosenOneIsShown()
+        {
+            GlobalManager program = StartWithoutProject();
+            string imported = program.SessionManager.GetImportedDocumentsFolder();
+            string report = Path.Combine(imported, "p07 inspection report.pdf");
+            string plan = Path.Combine(imported, "p07 plan.pdf");
+            File.WriteAllText(report, "%PDF-1.4\n");
+            File.WriteAllText(plan, "%PDF-1.4\n");
+            m_libraryFiles.Add(report);
+            m_libraryFiles.Add(plan);
+            program.FileLoaderManager.Initialize();
+
+            // The tablet as its prefab holds it, with the prefab of its name rows.
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            NameGroupPdf row = Child<NameGroupPdf>(prefabs, "Name");
+            row.m_label = Child<TextMeshProUGUI>(row.gameObject, "Label");
+            var go = new GameObject("PDF tablet");
+            go.SetActive(false);
+            TabletPDFBehaviour tablet = go.AddComponent<TabletPDFBehaviour>();
+            tablet.m_nameGroupPrefab = row.gameObject;
+            Serialize(tablet, "m_contentTransform", new GameObject("Documents").transform);
+            GameObject list = new GameObject("List"), viewer = new GameObject("Viewer");
+            tablet.SetListViewerPanelsTest(list, viewer);
+            tablet.m_pdfTitle = Child<TextMeshPro>(go, "Title");
+            tablet.m_pdfViewer = Child<Paroxe.PdfRenderer.PDFViewer>(go, "PDF");
+            go.SetActive(true);
+            EngineLoop.RunFrame();
+
+            List<NameGroupPdf> rows = tablet.m_instanciedGroups.Select(group => group.GetComponent<NameGroupPdf>()).ToList();
+            Assert.Equal(2, rows.Count(name => name.m_label.text.EndsWith(".pdf")));
+
+            rows.Single(name => name.m_label.text.EndsWith("p07 plan.pdf")).LoadNewDocument();
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+            Assert.True(viewer.activeSelf);
+            Assert.False(list.activeSelf);
+            Assert.Equal(plan, tablet.m_pdfViewer.FilePath);
+            Assert.True(tablet.m_pdfViewer.IsLoaded);
         }
     }
 }

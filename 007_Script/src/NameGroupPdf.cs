@@ -35,7 +35,7 @@ public class NameGroupPdf : MonoBehaviour
             int firstIndex = m_path.IndexOf('\\');
             int lastIndex = m_path.LastIndexOf('\\');
             string before = m_path.Substring(0, firstIndex + 1);
-            string after = m_path.Substring(lastIndex);
+            string after = m_path.Substring(System.Math.Max(lastIndex, 0));
             int charLeft = before.Length + after.Length;
             if (70 - charLeft > 0)
                 tmp = m_path.Substring(before.Length, 70 - charLeft);
