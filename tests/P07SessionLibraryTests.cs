@@ -28,26 +28,28 @@ namespace Tests
         {
             Directory.Delete(m_folder, true);
             m_libraryFiles.ForEach(File.Delete);
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            FileLoaderManager.Instance = null;
         }
 
         // The managers as GlobalManager's constructor creates them. Its Awake stops at the missing
         // licence manager, so nothing passes the gate: each test starts what the program would
         // start behind it.
+        // The scene's notification overlay is not built: notifications wait in a bare manager.
         private static GlobalManager StartBehindTheGate()
         {
             EngineLoop.Reset();
             FileLoaderManager.Instance = null;
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
             return new GameObject("GlobalManager").AddComponent<GlobalManager>();
         }
 
         // Without a project the session manager still starts, with its session kept in memory.
-        // The scene's notification overlay is not built: notifications wait in a bare manager.
         private static GlobalManager StartWithoutProject()
         {
             GlobalManager program = StartBehindTheGate();
             program.DisplayManager.Initialize();
-            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, new NotificationManager(false, null));
             program.SessionManager.Initialize();
             return program;
         }
