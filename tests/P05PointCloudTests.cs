@@ -1,0 +1,392 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Script;
+using Script.DayCycle;
+using Script.General;
+using Script.IHM;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using Script.PointCloudDisplay;
+using UnityEngine;
+using ViSuSerializing;
+using Xunit;
+using BlockType = RvSpatialIndexingPointGroupFormat.RvBlockType.BlockType;
+using AttType = RvRangedPointRecordAttribute.AttributeType;
+using AttStyle = RvRangedPointRecordAttribute.AttributeStyle;
+
+namespace Tests
+{
+    /// <summary>
+    /// A small V1 octree folder (0_nodeList.mso), written byte by byte (big endian) as
+    /// RvSpatialIndexingGroupInfoV1 and RvOctreeVisitor read it: a root of 3 points with one child
+    /// (octant 0) of 2 points, each point 3 bytes of packed coordinates and 3 bytes of RGB.
+    /// </summary>
+    public static class P05Octree
+    {
+        public static readonly byte[][] RootPoints = { Point(0, 0, 0, 255, 0, 0), Point(255, 255, 255, 0, 255, 0), Point(128, 64, 32, 0, 0, 255) };
+        public static readonly byte[][] ChildPoints = { Point(10, 20, 30, 1, 2, 3), Point(200, 100, 50, 4, 5, 6) };
+
+        private static byte[] Point(byte x, byte y, byte z, byte r, byte g, byte b) => new[] { x, y, z, r, g, b };
+
+        /// <summary>The root (3 points) with one child in octant 0 (2 points).</summary>
+        public static string Write(string folder, int truncateBy = 0) =>
+            Write(folder, new[] { ((byte)1, RootPoints), ((byte)0, ChildPoints) }, truncateBy);
+
+        /// <summary>A root of 2 points and its 8 children of 10 points each.</summary>
+        public static string WriteEightChildren(string folder)
+        {
+            var nodes = new List<(byte, byte[][])> { (0xFF, new[] { RootPoints[0], RootPoints[1] }) };
+            for (int child = 0; child < 8; child++)
+            {
+                var points = new byte[10][];
+                for (int i = 0; i < 10; i++) points[i] = Point((byte)(i * 25), (byte)(i * 20), (byte)(i * 10), (byte)child, 0, 0);
+                nodes.Add((0, points));
+            }
+            return Write(folder, nodes, 0);
+        }
+
+        /// <summary>The nodes in the order the index lists them (depth first): children mask, points.</summary>
+        public static string Write(string folder, IList<(byte mask, byte[][] points)> nodes, int truncateBy,
+            params (AttType type, AttStyle style, int bytes)[] attributes)
+        {
+            if (attributes.Length == 0)
+                attributes = new[] { (AttType.COORDS, AttStyle.XYZ_CENTERED_MOTOR_FLEX, 3), (AttType.COLOR_RGB, AttStyle.GENERIC, 3) };
+            Directory.CreateDirectory(folder);
+            var blocks = new List<(BlockType, byte[])>
+            {
+                (BlockType.CHECKSUM_BEGIN, new byte[0]),
+                (BlockType.FILE_IND_COUNT, Bytes(w => { w.Write((short)0); w.Write((short)1); })),
+                (BlockType.BB_32F_XYZ, Bytes(w => { w.Write(0f); w.Write(0f); w.Write(0f); w.Write(4f); w.Write(4f); w.Write(4f); })),
+                (BlockType.GRID_SIZE, Bytes(w => w.Write(128))),
+                (BlockType.MAX_GRANULARITY, Bytes(w => w.Write(1f))),
+                (BlockType.COORD_PRECISION, Bytes(w => w.Write(0.001f))),
+                (BlockType.RANGED_META, Bytes(w =>
+                {
+                    w.Write((short)5);
+                    w.Write(attributes.Length);
+                    foreach (var (type, style, bytes) in attributes) Attribute(w, type, style, bytes, type.ToString());
+                })),
+                (BlockType.ALLNODE_DATA, Bytes(w => { foreach (var node in nodes) foreach (var p in node.points) w.Write(p); })),
+                (BlockType.ALLNODE_INDEX, Bytes(w => { foreach (var node in nodes) { w.Write(node.mask); w.Write(node.points.Length * node.points[0].Length); } })),
+                (BlockType.CHECKSUM_END, Bytes(w => w.Write(0))),
+            };
+            byte[] file = Bytes(w =>
+            {
+                w.Write(0x4D534F01);
+                w.Write(blocks.Count);
+                foreach (var (type, data) in blocks)
+                {
+                    w.Write((short)type);
+                    w.Write(data.Length);
+                    w.Write(data);
+                }
+            });
+            string path = Path.Combine(folder, "0_nodeList.mso");
+            File.WriteAllBytes(path, file[..(file.Length - truncateBy)]);
+            return folder;
+        }
+
+        private static void Attribute(RvBinaryWriterToJava w, AttType type, AttStyle style, int bytes, string name)
+        {
+            w.Write((short)type);
+            w.Write((short)style);
+            w.Write(bytes);
+            w.Write(0);
+            w.Write(5);
+            w.Write((byte)127);
+            w.Write((byte)name.Length);
+            foreach (char c in name) w.Write((short)c);
+            w.Write((short)0);
+        }
+
+        /// <summary>The clash layer of the 2-node cloud: the same points, each with its clash distance.</summary>
+        public static string WriteClashes(string folder, float[] rootDistances, float[] childDistances)
+        {
+            byte[][] WithDistance(byte[][] points, float[] distances)
+            {
+                var result = new byte[points.Length][];
+                for (int i = 0; i < points.Length; i++)
+                {
+                    int d = i;
+                    result[i] = Bytes(w => { w.Write(points[d][..3]); w.Write(distances[d]); });
+                }
+                return result;
+            }
+            return Write(folder, new[] { ((byte)1, WithDistance(RootPoints, rootDistances)), ((byte)0, WithDistance(ChildPoints, childDistances)) }, 0,
+                (AttType.COORDS, AttStyle.XYZ_CENTERED_MOTOR_FLEX, 3), (AttType.FLAG_DIST, AttStyle.FLOATING, 4));
+        }
+
+        private static byte[] Bytes(Action<RvBinaryWriterToJava> write)
+        {
+            var stream = new MemoryStream();
+            var writer = new RvBinaryWriterToJava(stream);
+            write(writer);
+            writer.Dispose();
+            return stream.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Point clouds behind the licence gate: the scene's roots, the licence manager (which refuses,
+    /// so the heavy pass never starts by itself) and GlobalManager, whose point-cloud manager is
+    /// then run and initialised on an octree folder as GlobalInitialization does. The node prefab
+    /// and the virtual camera are the references the scene hands them.
+    /// </summary>
+    public class P05PointCloudTests
+    {
+        private static string Folder() => Path.Combine(Path.GetTempPath(), "p05-" + Guid.NewGuid().ToString("N"));
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        private static PointCloudManager StartManager(out Camera camera)
+        {
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = Folder();
+            MainScene.Build();
+            camera = Camera.main;
+            camera.stereoTargetEye = StereoTargetEyeMask.None;
+            new GameObject("LoadingImage").AddComponent<LoadingRoomBehaviour>();
+            new GameObject("Player").AddComponent<VSPlayer>();
+            new GameObject("License").AddComponent<LicenseGlobalManager>();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            SetField(global, "m_virtualCamera", camera);
+            PointCloudManager manager = global.PointcloudManager;
+            var prefab = new GameObject("Octree node prefab");
+            prefab.SetActive(false);
+            SetField(manager, "m_nodePrefab", prefab.AddComponent<VSOctreeNodeBehaviour>());
+            manager.IsCameraHasToBeInitialized = false;
+            manager.Run();
+            return manager;
+        }
+
+        private static VSOctreeNodeBehaviour[] Displayed() =>
+            UnityEngine.Object.FindObjectsOfType<VSOctreeNodeBehaviour>().Where(b => b.State == State.DISPLAYED).ToArray();
+
+        private static bool RunUntil(PointCloudManager manager, Func<bool> done)
+        {
+            for (int i = 0; i < 400 && !done(); i++)
+            {
+                // As the engine does with an Update that throws (the end-of-load notification
+                // needs the overlay prefabs, absent here): logged, and the next frame goes on.
+                try { manager.Update(); }
+                catch (Exception e) { Debug.LogException(e); }
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+            return done();
+        }
+
+        [Fact]
+        public void InitializeLoadsTheCloudAndDisplaysAllItsPoints()
+        {
+            var manager = StartManager(out _);
+            try
+            {
+                manager.Initialize(P05Octree.Write(Folder()));
+                Assert.True(manager.Initialized);
+                VSOctreeNode root = manager.MainOctreeContext.GetOctree().GetRoot();
+                Assert.Equal(new Vector3(-4, 0, 0), root.GetBoundingBox().min());
+                Assert.Equal(new Vector3(0, 4, 4), root.GetBoundingBox().max());
+                Assert.Equal(5, root.getNbEigenAndDescendantPoints());
+
+                Assert.True(RunUntil(manager, () => Displayed().Length > 0), "no node displayed");
+                var shown = Displayed().Single();
+                Assert.True(shown.gameObject.activeInHierarchy);
+                var rgb = new HashSet<(float, float, float)>(shown.GetComponent<MeshFilter>().sharedMesh.colors.Select(c => (c.r, c.g, c.b)));
+                Assert.Equal(new HashSet<(float, float, float)> { (1, 0, 0), (0, 1, 0), (0, 0, 1), (1 / 255f, 2 / 255f, 3 / 255f), (4 / 255f, 5 / 255f, 6 / 255f) }, rgb);
+            }
+            finally
+            {
+                manager.Quit();
+            }
+        }
+
+        [Fact]
+        public void V1IndexGivesEachNodeItsBoxPointsAndDataOffset()
+        {
+            VSOctree octree = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(P05Octree.Write(Folder())));
+
+            VSOctreeNode root = octree.GetRoot();
+            Assert.Equal(3, root.GetNbEigenPoints());
+            VSOctreeNode child = root.GetChild(0);
+            Assert.Equal(2, child.GetNbEigenPoints());
+            Assert.Equal(18, child.getDataIndex() - root.getDataIndex());
+            Assert.Equal(new Vector3(-2, 0, 0), child.GetBoundingBox().min());
+            Assert.Equal(new Vector3(0, 2, 2), child.GetBoundingBox().max());
+        }
+
+        [Fact]
+        public void LegacyIndexFileBuildsTheOctreeFromItsNodeLines()
+        {
+            string folder = Folder();
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "_index.oct"), new[]
+            {
+                "0 0 0", "4,5 4 4", "1", "5", "128", "-", "-", "0", "1", "1", ".pc",
+                "0 0 48", "03 48 32",
+            });
+
+            VSOctreeNode root = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(folder)).GetRoot();
+
+            Assert.Equal(new Vector3(4.5f, 4, 4), root.GetBoundingBox().max());
+            Assert.Equal(5, root.getNbEigenAndDescendantPoints());
+            VSOctreeNode child = root.GetChild(3);
+            Assert.Equal(2, child.GetNbEigenPoints());
+            Assert.Equal(48, child.getDataIndex());
+            Assert.Equal(VSOctree.getBoundingBoxOctree_Old(3, root.GetBoundingBox()).min(), child.GetBoundingBox().min());
+        }
+
+        [Fact]
+        public void TruncatedOrMissingOctreeIsReported()
+        {
+            Assert.ThrowsAny<Exception>(() => VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(P05Octree.Write(Folder(), truncateBy: 40))));
+            Assert.Throws<ArgumentException>(() => VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(Folder())));
+        }
+
+        [Fact]
+        public void NodeBytesDecodeToCentredPositionsAndColours()
+        {
+            VSOctreeNode root = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(P05Octree.Write(Folder()))).GetRoot();
+            var format = (RvSpatialIndexingPointFormats.OCTREE_V1)root.getFormat();
+            Assert.Equal(6, format.recordByteSize());
+
+            var read = format.CompileReader(RvUtil.WrapToJavaBinaryReader(P05Octree.RootPoints.SelectMany(p => p).ToArray()), root);
+            IRvMutableSpatialIndexingRecord record = SimpleMutableSpatialIndexingRecord.createDefault();
+            var coords = new List<Vector3>();
+            var colors = new List<Color>();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(read(record));
+                coords.Add(record.getCoords());
+                RvUtil.getColorUnity(record, out var c);
+                colors.Add(c);
+            }
+
+            // 8 bits an axis, at the middle of their step, centred, in the engine's axes (-x, z, y)
+            float low = 0.5f / 256 - 0.5f, high = 255.5f / 256 - 0.5f;
+            Assert.Equal(new Vector3(-low, low, low), coords[0]);
+            Assert.Equal(new Vector3(-high, high, high), coords[1]);
+            Assert.Equal(new Vector3(-(128.5f / 256 - 0.5f), 32.5f / 256 - 0.5f, 64.5f / 256 - 0.5f), coords[2]);
+            Assert.Equal((1f, 0f, 0f), (colors[0].r, colors[0].g, colors[0].b));
+            Assert.Equal((0f, 0f, 1f), (colors[2].r, colors[2].g, colors[2].b));
+        }
+
+        [Fact]
+        public void RangedMetaGivesEachDepthItsOwnRecordLayout()
+        {
+            var ranged = new RvPointRecordMeta(-1);
+            Assert.True(ranged.addAttribute(new RvRangedPointRecordAttribute(AttType.COORDS, 6, AttStyle.XYZ_CENTERED_MOTOR_FLEX, new RvUtil.IntRange(0, 2))));
+            Assert.True(ranged.addAttribute(new RvRangedPointRecordAttribute(AttType.COORDS, 3, AttStyle.XYZ_CENTERED_MOTOR_FLEX, new RvUtil.IntRange(3, 9))));
+            Assert.False(ranged.addAttribute(new RvRangedPointRecordAttribute(AttType.COORDS, 4, AttStyle.XYZ_CENTERED_MOTOR_FLEX, new RvUtil.IntRange(2, 3))));
+            Assert.True(ranged.addAttribute(new RvRangedPointRecordAttribute(AttType.COLOR_RGB, 3, AttStyle.GENERIC, new RvUtil.IntRange(0, 9))));
+
+            Assert.Equal(9, new RvPointRecordMeta(1, ranged).getRecordByteSize());
+            Assert.Equal(6, new RvPointRecordMeta(5, ranged).getRecordByteSize());
+        }
+
+        [Fact]
+        public void SavedParametersAreReadBackOnTheNextStart()
+        {
+            var manager = StartManager(out _);
+            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+            Assert.Null(PointCloudManager.LoadParams());
+            manager.SaveParams();
+            Assert.Equal(manager.Params, PointCloudManager.LoadParams().Value);
+        }
+
+        [Fact]
+        public void CameraPicksTheNodesWithinTheBudgetAndReleasedOnesWaitInGrace()
+        {
+            var manager = StartManager(out var camera);
+            try
+            {
+                // the parameters the start reads: 30 points at most, the children scored
+                var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
+                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
+                AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+                camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+                camera.transform.LookAt(new Vector3(-2, 2, 2));
+                manager.Initialize(P05Octree.WriteEightChildren(Folder()));
+                manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+                Assert.Equal(parameters, manager.Params);
+
+                // the top-level mesh (root) and the 3 best children of 10 points
+                Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+                Vector3 start = camera.transform.position;
+                var atStart = Displayed().Single(b => !b.IsRoot && b.NodeContext.GetNode().GetBoundingBox().Contains(start));
+
+                // to the opposite corner, looking out of the cloud: the first node falls behind
+                camera.transform.position = new Vector3(-0.5f, 3.5f, 3.5f);
+                camera.transform.LookAt(new Vector3(1, 5, 5));
+                Assert.True(RunUntil(manager, () => Displayed().Any(b => !b.IsRoot && b.NodeContext.GetNode().GetBoundingBox().Contains(camera.transform.position))), "the node at the camera is not displayed");
+                Assert.True(RunUntil(manager, () => atStart.State != State.DISPLAYED && manager.NodesInGracePeriod > 0), "not released to grace: " + atStart.State);
+
+                camera.transform.position = start;
+                camera.transform.LookAt(new Vector3(-2, 2, 2));
+                Assert.True(RunUntil(manager, () => atStart.State == State.DISPLAYED), "not back from grace: " + atStart.State);
+            }
+            finally
+            {
+                manager.Quit();
+            }
+        }
+
+        [Fact]
+        public void ClashLayerPaintsTheClashingPointsRed()
+        {
+            var manager = StartManager(out _);
+            var clashes = new ClashManager(GlobalManager.Instance);
+            try
+            {
+                manager.Pause(true);
+                manager.Initialize(P05Octree.Write(Folder()));
+                clashes.Initialize(P05Octree.WriteClashes(Folder(), new[] { 1f, 0f, 0.5f }, new[] { 0f, 2f }));
+                manager.Pause(false);
+
+                Assert.True(RunUntil(manager, () => Displayed().Length > 0), "no node displayed");
+                var colors = Displayed().Single().GetComponent<MeshFilter>().sharedMesh.colors;
+                Assert.Equal((0f, 1f, 0f), (colors[1].r, colors[1].g, colors[1].b));
+                Assert.True(colors[2].r > 0.45f && colors[2].b > 0.45f, "half way to red: " + colors[2]);
+                Assert.Equal((1f, 0f, 0f), (colors[^1].r, colors[^1].g, colors[^1].b));
+            }
+            finally
+            {
+                manager.Quit();
+            }
+        }
+
+        private static LodGroupUpdater Model(float side)
+        {
+            var model = new GameObject("model " + side);
+            model.AddComponent<MeshRenderer>().localBounds = new Bounds(Vector3.zero, Vector3.one * side);
+            return model.AddComponent<LodGroupUpdater>();
+        }
+
+        [Fact]
+        public void ModelsTakeTheLevelOfDetailOfTheirSizeFromTheChosenConfiguration()
+        {
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets");
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            // the scene's lighting optimiser, automatic, at the medium level to begin with
+            SetField(global, "m_lightingOptimizator", new GameObject("Lighting").AddComponent<WorldLightingOptimizator>());
+            var small = Model(0.1f);
+            var large = Model(3f);
+
+            var config = new GameObject("LOD config").AddComponent<ModelLODConfig>();
+            for (int i = 0; i < 100 && large.Category.Name == null; i++) EngineLoop.RunFrame();
+            Assert.Equal(("Small", 0.02f), (small.Category.Name, small.Category.Threshold));
+            Assert.Equal(("Large", 0.005f), (large.Category.Name, large.Category.Threshold));
+            Assert.True(small.GetComponent<LODGroup>().enabled);
+
+            config.UpdateLodConfig(WorldLightingOptimizator.LodOptimizationInput.High);
+            for (int i = 0; i < 100 && large.Category.Threshold != 0.0025f; i++) EngineLoop.RunFrame();
+            Assert.Equal(0.0025f, large.Category.Threshold);
+        }
+    }
+}
