@@ -16,6 +16,7 @@ using Script.IHM.Plan;
 using Script.Interaction.UI;
 using Script.Licensing.Cryptlex;
 using Script.Network.Voice;
+using Script.PointCloudDisplay;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -53,6 +54,8 @@ public static class MainScene
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
+            // The point-cloud manager's node prefab, which each displayed octree node is cloned from.
+            Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
         });
         return manager;
     }

@@ -130,13 +130,17 @@ namespace Tests
     }
 
     /// <summary>
-    /// Point clouds behind the licence gate: the scene's roots, the licence manager (which refuses,
-    /// so the heavy pass never starts by itself) and GlobalManager, whose point-cloud manager is
-    /// then run and initialised on an octree folder as GlobalInitialization does. The node prefab
-    /// and the virtual camera are the references the scene hands them.
+    /// Point clouds behind the licence gate: the main scene (whose licence manager refuses, so the
+    /// heavy pass never starts by itself), then GlobalManager's point-cloud manager run and
+    /// initialised on an octree folder as GlobalInitialization does, seen by the scene's camera as
+    /// the virtual camera.
     /// </summary>
-    public class P05PointCloudTests
+    public class P05PointCloudTests : IDisposable
     {
+        private readonly string m_streamingAssets = Application.streamingAssetsPath;
+
+        public void Dispose() => Application.streamingAssetsPath = m_streamingAssets;
+
         private static string Folder() => Path.Combine(Path.GetTempPath(), "p05-" + Guid.NewGuid().ToString("N"));
 
         private static void SetField(object target, string name, object value) =>
@@ -146,18 +150,11 @@ namespace Tests
         {
             EngineLoop.Reset();
             Application.streamingAssetsPath = Folder();
-            MainScene.Build();
+            GlobalManager global = MainScene.Build();
             camera = Camera.main;
             camera.stereoTargetEye = StereoTargetEyeMask.None;
-            new GameObject("LoadingImage").AddComponent<LoadingRoomBehaviour>();
-            new GameObject("Player").AddComponent<VSPlayer>();
-            new GameObject("License").AddComponent<LicenseGlobalManager>();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
             SetField(global, "m_virtualCamera", camera);
             PointCloudManager manager = global.PointcloudManager;
-            var prefab = new GameObject("Octree node prefab");
-            prefab.SetActive(false);
-            SetField(manager, "m_nodePrefab", prefab.AddComponent<VSOctreeNodeBehaviour>());
             manager.IsCameraHasToBeInitialized = false;
             manager.Run();
             return manager;
