@@ -369,7 +369,7 @@ namespace Tests
         {
             EngineLoop.Reset();
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets");
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            GlobalManager global = MainScene.Build();
             // the scene's lighting optimiser, automatic, at the medium level to begin with
             SetField(global, "m_lightingOptimizator", new GameObject("Lighting").AddComponent<WorldLightingOptimizator>());
             var small = Model(0.1f);
