@@ -208,5 +208,23 @@ namespace Tests
             EngineLoop.RunFrames(3);
             Assert.Contains(AssetBundle.GetAllLoadedAssetBundles(), bundle => bundle.name == "hall");
         }
+
+        [Fact]
+        public void TheLegacyLauncherRefusesToStartTheApplication()
+        {
+            typeof(LicenseManager).GetField("licenseManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(null, null);
+            var manager = new GameObject("LicenseManager").AddComponent<LicenseManager>();
+            SetField(manager, "m_turboActivatevGUID", typeof(LicenseManager).GetField("m_ViSuvGUID", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+            var launcher = new GameObject("Launcher").AddComponent<LicenseLauncher>();
+            var start = new GameObject("Start", typeof(RectTransform), typeof(Image)).AddComponent<Button>();
+            start.targetGraphic = start.GetComponent<Image>();
+            SetField(launcher, "m_startButton", start);
+            EngineLoop.RunFrames(2);
+
+            launcher.StartApplication();
+            EngineLoop.RunFrames(2);
+            Assert.Contains("LICENSE DEBUG: Not valid, nor trial", m_log.ToString());
+            Assert.True(start.interactable);
+        }
     }
 }
