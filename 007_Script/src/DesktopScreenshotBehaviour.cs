@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Script.IHM.Desktop;
 
 public class DesktopScreenshotBehaviour : ScreenshotBehaviour
 {

@@ -356,7 +356,7 @@ public class LaserPointer : DetectionMeshLineRenderer
 		{
 			PhotonNetworkManager.Instance.PhotonNetworkHelper.UnLockModel(model3DInfo.ImportItem.GetModel3DSerializable());
 			PhotonNetworkManager.Instance.PhotonNetworkHelper.ReleaseControl(model3DInfo.ImportItem.GetModel3DSerializable());
-			model3DInfo.CreateCurrentTransformStateAndChangeIt(autoFadeOut: true);
+			model3DInfo.CreateCurrentTransformStateAndChangeIt(saveChanges: true);
 		}
 		if (m_laserGrabTarget)
 		{
