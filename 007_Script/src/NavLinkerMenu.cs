@@ -13,7 +13,7 @@ public class NavLinkerMenu : MonoBehaviour
         m_moveManager = Script.General.Managers.GlobalManager.Instance.MovementsManager;
         // Subscribed here and removed in OnDestroy, so the button also follows changes made
         // elsewhere.
-        m_moveManager.OnUsePhysicalChange += SetPhysicalMovement;
+        m_moveManager.OnPhysicalModeChange += SetPhysicalMovement;
 
         m_physicalButtonBoolean?.ReferencedButton.onClick.AddListener(ChangePhysicalMovement);
         InitializeUis();
@@ -21,13 +21,13 @@ public class NavLinkerMenu : MonoBehaviour
 
     private void OnDestroy()
     {
-        m_moveManager.OnUsePhysicalChange -= SetPhysicalMovement;
+        m_moveManager.OnPhysicalModeChange -= SetPhysicalMovement;
         m_physicalButtonBoolean?.ReferencedButton.onClick.RemoveListener(ChangePhysicalMovement);
     }
 
     private void InitializeUis()
     {
-        if (m_physicalButtonBoolean) m_physicalButtonBoolean.SetState(m_moveManager.UsePhysical);
+        if (m_physicalButtonBoolean) m_physicalButtonBoolean.SetState(m_moveManager.PhysicalMode != MoveManager.PhysicalType.None);
     }
 
     /// <summary>
@@ -37,12 +37,12 @@ public class NavLinkerMenu : MonoBehaviour
     public void ChangePhysicalMovement()
     {
         if (!m_physicalButtonBoolean) return;
-        m_moveManager.UsePhysical = !m_moveManager.UsePhysical;
+        m_moveManager.PhysicalMode = m_moveManager.PhysicalMode == MoveManager.PhysicalType.None ? MoveManager.PhysicalType.OnlyCollision : MoveManager.PhysicalType.None;
         SetPhysicalMovement();
     }
 
     private void SetPhysicalMovement()
     {
-        if (m_physicalButtonBoolean) m_physicalButtonBoolean.SetState(m_moveManager.UsePhysical);
+        if (m_physicalButtonBoolean) m_physicalButtonBoolean.SetState(m_moveManager.PhysicalMode != MoveManager.PhysicalType.None);
     }
 }

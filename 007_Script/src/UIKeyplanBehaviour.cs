@@ -423,8 +423,8 @@ public class UIKeyplanBehaviour : MonoBehaviour, IMenuable, IRaycastable
             GlobalManager.Instance.UserManager
                 .TeleportPlayerBackToWorld(positionToBeTeleportedTo);
             s_needFirstTeleportTeleport = false;
-        }, "Se téléporter", caption: false,
-            addHeaderText: true, addCloseButton: true, desktopMode: m_useType != UseType.World);
+        }, "Se téléporter", isControlledByConfirmationMenu: false,
+            forceOverrideDesktop: m_useType != UseType.World);
 
         BuildMenu(m_menuTooltipPrefab, MenuableMode.Keyplan,
             headerText,
@@ -1046,8 +1046,8 @@ public class UIKeyplanBehaviour : MonoBehaviour, IMenuable, IRaycastable
         {
             GameObjectUtil.Destroy(MenuBehaviour.gameObject);
             OnTeleportAction();
-        }, "Se téléporter", caption: false,
-            addHeaderText: true, addCloseButton: true, desktopMode: desktopMode);
+        }, "Se téléporter", isControlledByConfirmationMenu: false,
+            forceOverrideDesktop: desktopMode);
 
         // On a click with nothing hovered the header is left empty until a coordinate text
         // replaces it.
@@ -1109,8 +1109,8 @@ public class UIKeyplanBehaviour : MonoBehaviour, IMenuable, IRaycastable
                     {
                         GameObjectUtil.Destroy(MenuBehaviour.gameObject);
                         DestroySelectedPOI();
-                    }, "Supprimer PoI", caption: true, addHeaderText: true,
-                        addCloseButton: true, desktopMode: desktopMode);
+                    }, "Supprimer PoI", isControlledByConfirmationMenu: true,
+                        forceOverrideDesktop: desktopMode);
 
                     BuildMenu(m_menuTooltipPrefab, MenuableMode.Keyplan,
                         tooltipHeaderText,

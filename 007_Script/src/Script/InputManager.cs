@@ -24,6 +24,9 @@ namespace Script
         /// </summary>
         [SerializeField] private bool m_useOldSystem;
 
+        /// <summary>Mouse button indices as GetMouseButton* takes them.</summary>
+        public enum VsMouseButton { Left, Right, Middle }
+
         public delegate void InputEvent();
 
         public delegate void Test(KeyCode key);
