@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Script.Dosimetry.Devices;
+using Script.Dosimetry.Mission;
 using Script.Dosimetry.Radiations;
+using Script.Dosimetry.UI;
 using Script.Formation.Data;
 using Script.General.Managers;
 using Script.General.Project;
@@ -153,6 +156,51 @@ namespace Tests
             dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
             EngineLoop.RunFrames(60);
             Assert.True(alarm.isPlaying);
+        }
+    
+        [Fact]
+        public void AMissionRecordsTheDosimeterEachSecondAndItsReportWritesTheCsv()
+        {
+            Emitter(new Vector3(10f, 0f, 0f), 36f);
+            var tool = new GameObject("AdvancedDosimeterTool");
+            var dosimeterGo = new GameObject("Dosimeter") { layer = LayerMask.NameToLayer("Player") };
+            dosimeterGo.transform.SetParent(tool.transform);
+            dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
+            dosimeterGo.AddComponent<BoxCollider>();
+            dosimeterGo.AddComponent<AudioSource>();
+            DosimeterBehaviour dosimeter = dosimeterGo.AddComponent<DosimeterBehaviour>();
+            DosimeterToolPanel panel = tool.AddComponent<DosimeterToolPanel>();
+            typeof(DosimeterToolPanel).GetField("m_dosimeterBehaviour", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, dosimeter);
+
+            var dosimetry = m_global.DosimetryModuleManager;
+            dosimetry.PathToMissions = m_root.CreateSubdirectory("Missions");
+            dosimetry.PathToReports = m_root.CreateSubdirectory("Reports");
+            dosimetry.MissionManager.LoadMissions(dosimetry.PathToMissions);
+            EngineLoop.RunFrame();
+            Assert.Same(dosimeter, dosimetry.ToolManager.CurrentDosimeterBehaviour);
+
+            int id = dosimetry.MissionManager.StartMissionRecord();
+            EngineLoop.RunFrames(60 * 3 + 30);
+            Mission mission = dosimetry.MissionManager.RecordedMission;
+            dosimetry.MissionManager.StopMissionRecord();
+
+            Assert.Equal(1, id);
+            Assert.Equal(3f, mission.Duration);
+            Assert.Equal(36f, mission.MaxDoseRateRecorded);
+            Assert.Equal(3 * 36f / 3600f, mission.AccumulatedDose, 5);
+
+            try
+            {
+                mission.CreateCsvReport();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The report is then shown in the desktop's file explorer, which this machine has not.
+            }
+            string report = File.ReadAllText(Directory.GetFiles(m_root.FullName, "*dosreport_*.csv", SearchOption.AllDirectories).Single());
+            Assert.StartsWith("Exposure report\nDuration;3;", report);
+            Assert.Contains("Temps;DoseRate µSv/h;DoseCumulée µSv;Enregistrement\n", report);
+            Assert.Contains("3;36;0.03;Live\n", report);
         }
     }
 }
