@@ -40,6 +40,9 @@ public static class MainScene
             var data = new GameObject("Data");
             foreach (string root in DataRoots)
                 new GameObject(root).transform.SetParent(data.transform, false);
+            // The parents of the hotspots and protection zones read from the project's dosimetry.
+            foreach (string holder in new[] { "Hotspot", "AlaraZone" })
+                new GameObject(holder).transform.SetParent(data.transform.Find("Dosimetry"), false);
 
             Resources.Add("OverlayPrefabs", OverlayPrefabs());
             Resources.Add("AnimationCurves/AvatarAnimationCurves", AvatarAnimationCurves());

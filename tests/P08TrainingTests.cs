@@ -10,6 +10,7 @@ using Script.Formation.Data;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.Learning;
+using Script.Licensing.Cryptlex;
 using Script.Learning.Data;
 using UnityEngine;
 using Xunit;
@@ -201,6 +202,48 @@ namespace Tests
             Assert.StartsWith("Exposure report\nDuration;3;", report);
             Assert.Contains("Temps;DoseRate µSv/h;DoseCumulée µSv;Enregistrement\n", report);
             Assert.Contains("3;36;0.03;Live\n", report);
+        }
+    
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        [Fact]
+        public void TheRadiationManagerReadsTheProjectsDoseMapHotspotsAndProtectionZones()
+        {
+            // The scene, then the licence as in the scene: its stand-in refuses, so GlobalManager
+            // does its light start (it finds the scene's holders) and waits behind the gate.
+            EngineLoop.Reset();
+            MainScene.Build();
+            new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
+            DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
+            project.CreateSubdirectory("DATA");
+            File.WriteAllText(Path.Combine(project.FullName, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose.FullName}\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "cartoDose.txt"), "0;0;0;12.5\n0.5;0;0;3\n1;0;0;0.25\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), "Name;X;Y;Z\nValve A;1;2;3\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "alaraZones.csv"), "Name;X;Y;Z\nZone 1;4;5;6\n");
+            global.ProjectReader = new ProjectReader(project);
+
+            RadiationManager radiations = global.DosimetryModuleManager.RadiationManager;
+            var hotspotPrefab = new GameObject("Hotspot prefab");
+            hotspotPrefab.AddComponent<HotspotBehaviour>();
+            var zonePrefab = new GameObject("Zone prefab");
+            zonePrefab.AddComponent<AlaraZoneBehaviour>();
+            Set(radiations, "m_hotSpotPrefab", hotspotPrefab);
+            Set(radiations, "m_alaraZonePrefab", zonePrefab);
+            radiations.Initialize();
+
+            Assert.True(radiations.CartoDoseDataHasLoaded);
+            DoseEmitter[] cells = global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
+            Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
+            Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
+            Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+
+            HotspotBehaviour hotspot = Assert.Single(global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
+            Assert.Equal(("Valve A", new Vector3(1f, 2f, 3f)), (hotspot.name, hotspot.transform.position));
+            AlaraZoneBehaviour zone = Assert.Single(global.DosimetryMainGo.transform.Find("AlaraZone").GetComponentsInChildren<AlaraZoneBehaviour>(true));
+            Assert.Equal(("Zone 1", new Vector3(4f, 5f, 6f), false), (zone.name, zone.transform.position, zone.gameObject.activeSelf));
         }
     }
 }
