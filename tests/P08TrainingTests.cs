@@ -10,7 +10,6 @@ using Script.Formation.Data;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.Learning;
-using Script.Licensing.Cryptlex;
 using Script.Learning.Data;
 using UnityEngine;
 using Xunit;
@@ -210,12 +209,10 @@ namespace Tests
         [Fact]
         public void TheRadiationManagerReadsTheProjectsDoseMapHotspotsAndProtectionZones()
         {
-            // The scene, then the licence as in the scene: its stand-in refuses, so GlobalManager
-            // does its light start (it finds the scene's holders) and waits behind the gate.
+            // The main scene: the licence stand-in refuses, so GlobalManager does its light start
+            // (it finds the scene's holders) and waits behind the gate.
             EngineLoop.Reset();
-            MainScene.Build();
-            new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            GlobalManager global = MainScene.Build();
             DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
             DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
             project.CreateSubdirectory("DATA");
@@ -244,6 +241,42 @@ namespace Tests
             Assert.Equal(("Valve A", new Vector3(1f, 2f, 3f)), (hotspot.name, hotspot.transform.position));
             AlaraZoneBehaviour zone = Assert.Single(global.DosimetryMainGo.transform.Find("AlaraZone").GetComponentsInChildren<AlaraZoneBehaviour>(true));
             Assert.Equal(("Zone 1", new Vector3(4f, 5f, 6f), false), (zone.name, zone.transform.position, zone.gameObject.activeSelf));
+        }
+    
+        [Fact]
+        public void TheMediaPlayerRecordsATimelineThenPlaysItToItsEnd()
+        {
+            new GameObject("InputManager").AddComponent<Script.InputManager>();
+            var playerGo = new GameObject("Media player");
+            var slider = new GameObject("Slider").AddComponent<UnityEngine.UI.Slider>();
+            MediaPlayerBehaviour player = playerGo.AddComponent<MediaPlayerBehaviour>();
+            Set(player, "m_slider", slider);
+            foreach (string button in new[] { "m_pausePlayingButton", "m_stopPlayingButton", "m_unpausePlayingButton", "m_playingChangesButton", "m_playButton", "m_overrideRecordingButton", "m_recordButton", "m_stopRecordingButton" })
+                typeof(MediaPlayerBehaviour).GetField(button).SetValue(player, new GameObject(button));
+            int played = 0, ended = 0;
+            // The scene's serialized events.
+            player.OnPlay = new UnityEngine.Events.UnityEvent<double>();
+            player.OnPlay.AddListener(_ => played++);
+            Action<MediaPlayerBehaviour> onEnded = p => ended++;
+            MediaPlayerBehaviour.OnVideoEnded += onEnded;
+            player.Initialize(false);
+            Assert.True(player.m_recordButton.activeSelf);
+
+            player.StartRecording();
+            EngineLoop.RunFrames(120);
+            Assert.Equal(MediaPlayerBehaviour.State.Recording, player.GetCurrentState());
+            Assert.Equal(2f, slider.maxValue, 1);
+            player.StopPlaying();
+            Assert.Equal(MediaPlayerBehaviour.State.Stopped, player.GetCurrentState());
+
+            player.StartPlaying();
+            Assert.Equal(MediaPlayerBehaviour.State.Playing, player.GetCurrentState());
+            EngineLoop.RunFrames(60 * 10);
+            Assert.Equal(MediaPlayerBehaviour.State.Ended, player.GetCurrentState());
+            Assert.True(played > 0);
+            Assert.Equal(1, ended);
+            Assert.True(player.m_playButton.activeSelf);
+            MediaPlayerBehaviour.OnVideoEnded -= onEnded;
         }
     }
 }
