@@ -12,6 +12,14 @@ using Xunit.Sdk;
 
 namespace Tests
 {
+    internal static class ThreadPoolSetup
+    {
+        // Managers under test run loops on the thread pool (scoring, loading) next to the code's own
+        // parallel reads: enough pool threads from the start that one never waits for another.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+    }
+
     public class ByNameOrderer : ITestCollectionOrderer, ITestCaseOrderer
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>

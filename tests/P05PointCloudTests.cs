@@ -289,10 +289,17 @@ namespace Tests
         public void SavedParametersAreReadBackOnTheNextStart()
         {
             var manager = StartManager(out _);
-            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
-            Assert.Null(PointCloudManager.LoadParams());
-            manager.SaveParams();
-            Assert.Equal(manager.Params, PointCloudManager.LoadParams().Value);
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+                Assert.Null(PointCloudManager.LoadParams());
+                manager.SaveParams();
+                Assert.Equal(manager.Params, PointCloudManager.LoadParams().Value);
+            }
+            finally
+            {
+                manager.Quit(); // its scoring thread ends with it
+            }
         }
 
         [Fact]
@@ -353,6 +360,7 @@ namespace Tests
             }
             finally
             {
+                clashes.Quit();
                 manager.Quit();
             }
         }
