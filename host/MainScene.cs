@@ -19,6 +19,8 @@ using Script.Network.Voice;
 using Script.PointCloudDisplay;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -48,6 +50,8 @@ public static class MainScene
             Resources.Add("AnimationCurves/AvatarAnimationCurves", AvatarAnimationCurves());
             VSPlayer player = BuildPlayer();
             BuildLoadingScreen(player);
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            BuildInputManager();
 
             var licence = new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
             Set(licence, "m_licenseUiPrefab", Prefab("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour)));
@@ -87,6 +91,8 @@ public static class MainScene
         Set(player, "m_desktopToolbar", toolbar.GetComponent<DesktopToolBar>());
         foreach (string name in new[] { "VR Camera", "Desktop Camera", "Configuration Camera" })
             new GameObject(name, typeof(Camera)).transform.SetParent(player.transform, false);
+        Set(player, "m_vrMainCamera", player.transform.Find("VR Camera").GetComponent<Camera>());
+        Set(player, "m_desktopMainCamera", player.transform.Find("Desktop Camera").GetComponent<Camera>());
         foreach (string mode in new[] { "Desktop", "VR" })
         {
             var overlayCamera = new GameObject("Overlay Camera " + mode, typeof(Camera));
@@ -99,6 +105,25 @@ public static class MainScene
             Set(player, mode == "VR" ? "m_overlayCameraVRCanvas" : "m_overlayCameraDesktopCanvas", canvas);
         }
         return player;
+    }
+
+    /// <summary> The input manager with the SteamVR actions the scene assigns it, each under its action set's path. </summary>
+    private static void BuildInputManager()
+    {
+        var input = new GameObject("InputManager", typeof(PlayerInput), typeof(UnityEngine.InputSystem.UI.VirtualMouseInput)).AddComponent<InputManager>();
+        input.OnControllerChanged = new UnityEngine.Events.UnityEvent();
+        string set = "VS_Movements";
+        foreach (FieldInfo action in typeof(InputManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (action.Name == nameof(InputManager.Cancel)) set = "VS_ObjectsInteractions";
+            if (action.Name == nameof(InputManager.GrabAction_WhiteRoom)) set = "VS_WhiteRoomInteractions";
+            if (action.FieldType.Name.StartsWith("SteamVR_Action_") && action.GetValue(input) == null)
+            {
+                object value = Activator.CreateInstance(action.FieldType);
+                action.FieldType.GetProperty("fullPath")?.SetValue(value, $"/actions/{set}/in/{action.Name}");
+                action.SetValue(input, value);
+            }
+        }
     }
 
     /// <summary> The loading screen, its camera and progress bar, and what switches the player's
