@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input (the Unity engine is not here): no device is read; the state is
 // whatever the host or a test sets. A key or mouse button set down or up counts as pressed or
-// released during the frame it was set in.
+// released during the next frame, as the engine reads the devices when a frame begins.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,7 +16,7 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down)
         {
             if (s_keys.TryGetValue(key, out var state) && state.down == down) return;
-            s_keys[key] = (down, Time.frameCount);
+            s_keys[key] = (down, Time.frameCount + 1);
         }
 
         public static bool GetKey(KeyCode key) => s_keys.TryGetValue(key, out var state) && state.down;
