@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using Photon.Realtime;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using Script.Network.Photon;
+using Script.Network.Voice;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// The multi-user lobby behind the licence gate: the launcher of the main scene connects, creates
+    /// a room with its password and joins the rooms the lobby lists by its rules (the Photon
+    /// stand-in is one offline client, so the other users' rooms reach it as the lobby's list).
+    /// </summary>
+    public class P09RoomTests : IDisposable
+    {
+        private readonly Dictionary<string, TMP_InputField> m_fields = new Dictionary<string, TMP_InputField>();
+
+        public P09RoomTests()
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
+            EngineLoop.Reset();
+            PhotonNetwork.Disconnect();
+        }
+
+        public void Dispose() => PhotonNetwork.Disconnect();
+
+        /// <summary>The main scene, and the lobby's launcher with its menu, fields and data check, connected to the lobby.</summary>
+        private PhotonNetworkLauncherBehaviour Launcher()
+        {
+            MainScene.Build();
+            var launcher = P03EquipmentTests.Make<PhotonNetworkLauncherBehaviour>("Launcher", l =>
+            {
+                foreach (string field in new[] { "m_createRoomNameIf", "m_joinRoomNameIf", "m_createPasswordIf", "m_joinPasswordIf", "m_playerNameIf", "m_playerCompanyNameIf", "m_ipAddressInputField" })
+                    P03EquipmentTests.Set(l, field, m_fields[field] = new GameObject(field).AddComponent<TMP_InputField>());
+                P03EquipmentTests.Set(l.gameObject.AddComponent<ConsistencyCheck>(), "m_consistencyText", new GameObject("Data check").AddComponent<TextMeshProUGUI>());
+                P03EquipmentTests.Set(l, "m_photonMenuBehaviour", new GameObject("Lobby menu").AddComponent<PhotonNetworkMainMenuBehaviour>());
+            });
+            EngineLoop.RunFrames(3);
+            Assert.True(launcher.m_hasJoinedLobby);
+            Assert.True(PhotonNetwork.InLobby);
+            return launcher;
+        }
+
+        private static string Notification() => Object.FindObjectsOfType<NotificationBehaviour>().Single().Text.text;
+
+        [Fact]
+        public void TheLauncherCreatesAPasswordRoomAndJoinsItAsItsHost()
+        {
+            PhotonNetworkLauncherBehaviour launcher = Launcher();
+            m_fields["m_playerNameIf"].text = "Alice";
+            m_fields["m_createRoomNameIf"].text = "Revue";
+            m_fields["m_createPasswordIf"].text = "1234";
+            launcher.CreateRoom();
+            EngineLoop.RunFrames(2);
+
+            Assert.True(PhotonNetwork.IsMasterClient);
+            Assert.Equal("Revue", PhotonNetwork.CurrentRoom.Name);
+            Assert.Equal("Alice", PhotonNetwork.NickName);
+            Assert.Equal("Alice", GlobalManager.Instance.ConfigManager.NetworkUserName);
+            // The password goes into the room's properties, listed in the lobby, beside the host's data entries.
+            Assert.Equal("1234", PhotonNetwork.CurrentRoom.CustomProperties["pw"]);
+            Assert.Equal(new[] { "pw", "cad", "pc", "rm", "loc" }.OrderBy(k => k), PhotonNetwork.CurrentRoom.CustomProperties.Keys.Select(k => k.ToString()).OrderBy(k => k));
+            Assert.StartsWith("[PointCloud Data]: OK", Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.name == "Data check").text);
+            Assert.Equal("Revue", launcher.RoomName);
+        }
+
+        [Fact]
+        public void ARoomIsJoinedOnlyByItsNameWithItsPasswordAndWhileNotFull()
+        {
+            PhotonNetworkLauncherBehaviour launcher = Launcher();
+            m_fields["m_playerNameIf"].text = "Bob";
+            // The rooms of other users, as the lobby lists them.
+            launcher.OnRoomListUpdate(new List<RoomInfo>
+            {
+                new RoomInfo("Chantier", 4, 2, new Hashtable { { "pw", "abcd" } }),
+                new RoomInfo("Pleine", 2, 2, null),
+            });
+
+            void Join(string room, string password, string refusal)
+            {
+                m_fields["m_joinRoomNameIf"].text = room;
+                m_fields["m_joinPasswordIf"].text = password;
+                launcher.JoinRoom();
+                EngineLoop.RunFrame();
+                Assert.False(PhotonNetwork.InRoom);
+                Assert.Contains(refusal, Notification());
+            }
+
+            Join("Chantier", "abce", "Invalid password");
+            Join("Pleine", "", "nombre de clients connectés maximum");
+            Join("Atelier", "", "No room 'Atelier' exists");
+
+            // A name the lobby already lists can't be taken by a new room.
+            m_fields["m_createRoomNameIf"].text = "Chantier";
+            launcher.CreateRoom();
+            EngineLoop.RunFrame();
+            Assert.False(PhotonNetwork.InRoom);
+            Assert.Contains("already being used", Notification());
+        }
+    }
+}
