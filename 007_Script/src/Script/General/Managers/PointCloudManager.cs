@@ -275,7 +275,6 @@ namespace Script.General.Managers
             VSPlayer.OnAfterSwitchingToDesktop += InitializeCameraBasedOnCurrentCameraType;
             VSPlayer.OnAfterSwitchingBetweenFirstPersonAndThirdDesktop += InitializeCameraBasedOnCurrentCameraType;
             m_globalManager.ConfigManager.OnGraphicsConfigurationUpdated += UpdateUsedParameters;
-            m_globalManager.LoadingRoomBehaviour.InitializeProgressBar();
 
             Log("[PointCloud] Initialization OK");
             
@@ -287,11 +286,13 @@ namespace Script.General.Managers
 
 
             Initialized = true;
+            m_globalManager.LoadingRoomBehaviour.InitializeProgressBar();
         }
 
         private void EndLoad()
         {
             m_loadingRatio = 100;
+            IsLoaded = true;
             NotificationManager.Get().CreateNotification("Chargement du nuage de points terminé, vous pouvez vous y téléporter");
         }
 
