@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Script.IHM;
+using Script.Network.Voice;
+using Nova;
+using Script;
+using Script.General.Managers;
+using Script.IHM.Desktop.Toolbar;
+using Script.Licensing.Cryptlex;
+using Script.Interaction.UI;
+using Script.Tools.InfobulleNova;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
+using UnityEngine.UI;
+using Valve.VR;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The info bubble of a 3D model, on the desktop: the laser's pick opens it, behind the licence gate.</summary>
+    public class P12InfoBubbleTests
+    {
+        /// <summary>The prefabs, under an inactive holder as assets that never wake.</summary>
+        internal static Transform Assets
+        {
+            get
+            {
+                if (s_assets) return s_assets;
+                var assets = new GameObject("Assets");
+                assets.SetActive(false);
+                return s_assets = assets.transform;
+            }
+        }
+
+        private static Transform s_assets;
+
+        /// <summary>The scene's licence gate, global manager with its resources, the desktop player and its input.</summary>
+        internal static void Scene()
+        {
+            EngineLoop.Reset();
+            Make<LicenseGlobalManager>("LicenseGlobalManager", licence =>
+            {
+                var screen = new GameObject("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour));
+                screen.transform.SetParent(Assets, false);
+                Set(licence, "m_licenseUiPrefab", screen);
+            });
+            Make<GlobalManager>("GlobalManager", manager => Set(manager, "Resources", ScriptableObject.CreateInstance<GlobalResources>()));
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            Make<InputManager>("InputManager", input =>
+            {
+                input.gameObject.AddComponent<VirtualMouseInput>().enabled = false;
+                input.Teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
+                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
+            });
+            var player = Make<VSPlayer>("Player", p =>
+            {
+                Set(p, "m_currentCameraMode", 1);
+                Set(p, "m_desktopMainCamera", new GameObject("Desktop camera").AddComponent<Camera>());
+                Set(p, "m_desktopToolbar", new GameObject("Toolbar").AddComponent<DesktopToolBar>());
+            });
+        }
+
+        /// <summary>A model as the import places it: a box on the models' layer.</summary>
+        internal static Model3DInfo Model(string name, Vector3 position)
+        {
+            var go = new GameObject(name, typeof(MeshFilter), typeof(BoxCollider));
+            Renderer(go, Color.grey);
+            go.layer = LayerMask.NameToLayer("3D_Models_World");
+            go.transform.position = position;
+            return go.AddComponent<Model3DInfo>();
+        }
+
+        /// <summary>The bubble's prefab, with its panels, kept under an inactive holder as an asset.</summary>
+        internal static GameObject TooltipPrefab()
+        {
+            var tooltip = Make<Tooltip3D>("Infobulle", null, Assets);
+            tooltip.gameObject.AddComponent<LineRenderer>().positionCount = 2;
+            UIBlock2D Panel<T>(string name) where T : Component
+            {
+                var panel = new GameObject(name).AddComponent<UIBlock2D>();
+                panel.transform.SetParent(tooltip.transform, false);
+                panel.gameObject.SetActive(false);
+                panel.gameObject.AddComponent<T>();
+                return panel;
+            }
+            Set(tooltip, "m_crossSection", Panel<CrossSectionController>("Cross section"));
+            Set(tooltip, "m_colorSelection", Panel<ColorSelectionController>("Colour"));
+            Set(tooltip, "m_name", new GameObject("Name").AddComponent<TextMeshPro>());
+            Set(tooltip, "m_rotateWhileWaitingGo", new GameObject("Waiting"));
+            foreach (string button in new[] { "m_arrowUpButton", "m_arrowDownButton" })
+                Set(tooltip, button, Make<Button>(button, null, tooltip.transform));
+            foreach (string button in new[] { "m_editButton", "m_hideOrShowButton", "m_collisionButton", "m_gravityButton" })
+                Set(tooltip, button, Make<CustomButtonBoolean>(button, b => Set(b, "m_button", b.GetComponent<Button>()), tooltip.transform).GetComponent<Button>());
+            return tooltip.gameObject;
+        }
+
+        private static readonly FieldInfo s_notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+
+        /// <summary>The notification manager, as the start makes it, and the queue of its temporary notices.</summary>
+        internal static Queue<NotificationBehaviour.NotificationStruct> Notifications()
+        {
+            var manager = new NotificationManager(false, null);
+            s_notifications.SetValue(null, manager);
+            return (Queue<NotificationBehaviour.NotificationStruct>)typeof(NotificationManager)
+                .GetField("m_pileOfTemporaryNotification", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+        }
+
+        internal static void NotificationsOff() => s_notifications.SetValue(null, null);
+
+        [Fact]
+        public void AShortClickOfTheDesktopLaserOnAModelOpensItsBubbleWithItsName()
+        {
+            Scene();
+            var model = Model("Pump", new Vector3(0, 0, 5));
+            var displayer = Make<InfoBubbleDisplayer>("Info bubbles", d => Set(d, "m_infoBubblePrefab", TooltipPrefab()));
+            var hand = new GameObject("Desktop hand");
+            var laser = Make<LaserPointerDesktop>("Laser", l =>
+            {
+                Set(l, "m_infoBubbleDisplayer", displayer);
+                l.GetComponent<LineRenderer>().positionCount = 2;
+            }, hand.transform);
+            laser.SetOrigin(Vector3.zero);
+            laser.SetDirection(Vector3.forward);
+            EngineLoop.RunFrame();
+
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.RunFrame();
+            Input.SetKey(KeyCode.Mouse0, false);
+            EngineLoop.RunFrames(3);
+
+            var bubble = Object.FindObjectOfType<Tooltip3D>();
+            Assert.NotNull(bubble);
+            Assert.EndsWith(">Pump", bubble.GetName());
+
+            // The stand-in licence has no Gestion3DModels flag: hiding the model is refused with its notification.
+            var pile = Notifications();
+            typeof(LaunchingBehaviour).GetProperty("InitialLoadingEnded").SetValue(null, true);
+            var hide = bubble.GetComponentsInChildren<CustomButtonBoolean>().Single(b => b.name == "m_hideOrShowButton");
+            hide.SetState(true); // the click flips the button before its handler runs
+            bubble.SwitchVisibilityMode();
+            Assert.False(hide.State);
+            Assert.True(model.GetComponent<Renderer>().enabled);
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Infobulle Nova", "NoGestion3DModelsLicense"), pile.Single().Text);
+            typeof(LaunchingBehaviour).GetProperty("InitialLoadingEnded").SetValue(null, false);
+            NotificationsOff();
+        }
+    }
+}
