@@ -1,0 +1,237 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using NORRINO.Scripts;
+using Script;
+using Script._3DModelDisplay;
+using Script.Serialization.Objects;
+using Script.General.Managers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Valve.VR.InteractionSystem;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>Training scenarios: their questions, and the 4D scenarios driven from their menu.</summary>
+    public class P03ScenarioTests
+    {
+        /// <summary>The question panel of the resources: a question, four answer buttons and a numpad field.</summary>
+        private static void QuestionPanelPrefab()
+        {
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            var panel = Make<QuestionAndAnswersBehaviour>("QcmPrefab", q =>
+            {
+                var question = new GameObject("Question");
+                question.transform.SetParent(q.transform, false);
+                Make<TextMeshProUGUI>("Label", null, question.transform);
+                var answers = new GameObject("Answers");
+                answers.transform.SetParent(q.transform, false);
+                for (int i = 0; i < 4; i++)
+                {
+                    var button = new GameObject("Button" + i);
+                    button.transform.SetParent(answers.transform, false);
+                    button.SetActive(false);
+                    Make<TextMeshPro>("Text", null, button.transform);
+                }
+                var input = new GameObject("Input");
+                input.transform.SetParent(q.transform, false);
+                Set(q, "m_questionGameObject", question);
+                Set(q, "m_qcmAnswersGameObject", answers);
+                Set(q, "m_inputAnswerGameObject", input);
+                Set(q, "m_inputFieldText", Make<Text>("Field", null, input.transform));
+                Set(q, "m_inputFieldPlaceHolder", Make<Text>("Placeholder", null, input.transform));
+            }, assets.transform);
+            Resources.Add("NORRINOScenario/QcmPrefab", panel.gameObject);
+        }
+
+        /// <summary>Two steps: how many bars (typed on the numpad), then which valve (one of three).</summary>
+        private const string QuizScenario = @"{""Name"":""Quiz"",""Scene"":2,""Steps"":[
+            {""Name"":""Pressure"",""Setup"":[],""m_description"":""Lisez le manometre"",""StepSerializer"":{""ActionnableSuccess"":[],""ActionnableFail"":[],
+                ""QuestionSuccess"":[{""m_type"":0,""Group4Serialization"":{""Type"":0,""Question"":""Combien de bars ?"",""Answer"":""50""}}]}},
+            {""Name"":""Valve"",""Setup"":[],""m_description"":""Choisissez"",""StepSerializer"":{""ActionnableSuccess"":[],""ActionnableFail"":[],
+                ""QuestionSuccess"":[{""m_type"":1,""Group4Serialization"":{""Type"":1,""Question"":""Quelle vanne ?"",""Answer"":""V2"",
+                ""PossibleChoices"":[""V1"",""V2"",""V3""]}}]}}]}";
+
+        /// <summary>The player's rig, its head 1.7 up.</summary>
+        private static void Player()
+        {
+            var head = new GameObject("Head").AddComponent<Camera>();
+            head.transform.position = new Vector3(0, 1.7f, 0);
+            Make<VSPlayer>("Player", p => { Set(p, "m_vrMainCamera", head); p.hands = new Hand[0]; });
+        }
+
+        private static QuestionAndAnswersBehaviour Panel() => UnityEngine.Object.FindObjectOfType<QuestionAndAnswersBehaviour>();
+
+        private static void Type(QuestionAndAnswersBehaviour panel, params string[] keys)
+        {
+            foreach (var key in keys)
+            {
+                var button = new GameObject(key).AddComponent<TextMeshPro>();
+                button.text = key;
+                panel.ProcessNumpadInput(button);
+            }
+        }
+
+        [Fact]
+        public void AScenarioAsksItsQuestionsRestartsAStepAnsweredWrongAndEndsWhenAllAreRight()
+        {
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "p03-" + Guid.NewGuid());
+            var folder = Path.Combine(Application.streamingAssetsPath, "NORRINO");
+            Directory.CreateDirectory(Path.Combine(folder, "NORRINOInteractions"));
+            Directory.CreateDirectory(Path.Combine(folder, "NORRINOScenarios"));
+            SceneManager.SetActiveScene(SceneManager.CreateScene("Zone chaudiere"));
+            File.WriteAllText(Path.Combine(folder, "NORRINOInteractions", "Zone chaudiere.vsig"), @"{""IGSlist"":[]}");
+            File.WriteAllText(Path.Combine(folder, "NORRINOScenarios", "Quiz.vssc"), QuizScenario);
+            QuestionPanelPrefab();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            Player();
+            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+            notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                var manager = global.InteractivityManager;
+                manager.Initialize();
+                var ended = false;
+                var onEnd = new UnityEngine.Events.UnityEvent();
+                onEnd.AddListener(() => ended = true);
+                manager.PlayScenario(manager.AllScenarios.Single(), onEnd);
+
+                // The first question is typed on the numpad, before the player's eyes.
+                var panel = Panel();
+                Assert.Equal(new Vector3(0, 2.7f, 0.5f), panel.transform.position);
+                Assert.False(panel.transform.Find("Answers").gameObject.activeSelf);
+                Assert.Equal("Combien de bars ?", panel.GetComponentInChildren<TextMeshProUGUI>().text);
+                manager.Update();
+                Assert.False(manager.ScenarioPlayer.IsFinished);
+
+                // 40 is wrong: the step fails, its panel goes, and the step is asked again.
+                Type(panel, "4", "0", "Valider");
+                manager.Update();
+                EngineLoop.RunFrames(2);
+                Assert.True(panel == null);
+                panel = Panel();
+                Assert.NotNull(panel);
+                Assert.False(ended);
+
+                // 50.2 is within 1 % of 50: the next question offers its three choices.
+                Type(panel, "5", "0", ".", "2", "Valider");
+                manager.Update();
+                EngineLoop.RunFrame();
+                panel = Panel();
+                var choices = panel.GetComponentsInChildren<TextMeshPro>().Select(t => t.text).ToArray();
+                Assert.Equal(new[] { "V1", "V2", "V3" }, choices);
+                panel.ProcessQCMAnswer(panel.GetComponentsInChildren<TextMeshPro>()[1]);
+                manager.Update();
+                Assert.True(ended);
+                EngineLoop.RunFrame();
+                Assert.Null(Panel());
+            }
+            finally
+            {
+                notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
+        }
+
+        /// <summary>The row of the 4D scenarios menu: its label and its toggle.</summary>
+        private static ScenarioUI ScenarioRowPrefab()
+        {
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            return Make<ScenarioUI>("Scenario row", row =>
+            {
+                Set(row, "m_tmpUI", Make<TextMeshProUGUI>("Label", null, row.transform));
+                Make<Toggle>("Toggle", null, row.transform);
+            }, assets.transform);
+        }
+
+        private static void RunFramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.RunFrame();
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void TheScenariosMenuListsThe4DScenariosAndItsTogglesLoadShowAndUnloadThem()
+        {
+            string project = Path.Combine(Path.GetTempPath(), "p03-4d-" + Guid.NewGuid());
+            var global = P06Manager4DTests.Project(project);
+            P06Manager4DTests.WriteScenario(Path.Combine(project, "DATA", "Animated Objects", "crane.scnvr"), "Pump",
+                Vector3.zero, new Vector3(1, 0, 0), new Vector3(2, 0, 0));
+            File.WriteAllBytes(Path.Combine(project, "DATA", "Animated Objects", "broken.scnvr"), new byte[] { 0, 1 });
+            var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            resources.linePrefab = Make<Script.Tools.Measures.LineDrawer>("Line", l =>
+            {
+                Set(l, "m_lineMaterial", new Material(Shader.Find("Standard")));
+                Set(l, "m_lineOverlayMaterial", new Material(Shader.Find("Standard")));
+                Set(l, "m_serializable", l.gameObject.AddComponent<SerializableObjectBehaviour>());
+            }, assets.transform).gameObject;
+            typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(global, resources);
+            // The project's models, as the 3D model manager has read them: a group holding the pump (a marker line).
+            var site = new RvDEItemGroup { Name = "Site" };
+            var pump = new RvLineItem { Name = "Pump" };
+            pump.AddVertex(Vector3.zero, null);
+            site.addChild(pump);
+            var file = new FileInfo(Path.Combine(project, "site.msz"));
+            new VSExportMSZ(site).SaveToFile(file);
+            var model = new Script._3DModelDisplay.VsImportItem.VsImportItem();
+            model.SetGroup(new VSImportMSZ().LoadSynchronously(file));
+            global.Manager3D.GetProjectImportItems().Add(model);
+            Player();
+            try
+            {
+                global.Manager4D.Initialize();
+                Make<AllScenariosMenu>("4D menu", m =>
+                {
+                    Set(m, "m_scenarioPrefab", ScenarioRowPrefab());
+                    Set(m, "m_contentPlaceHolder", new GameObject("Content").transform);
+                });
+                EngineLoop.RunFrames(2);
+                var rows = UnityEngine.Object.FindObjectsOfType<ScenarioUI>().OrderBy(r => r.Scenario.Name).ToArray();
+                Assert.Equal(new[] { "broken", "crane" }, rows.Select(r => r.GetComponentInChildren<TextMeshProUGUI>().text));
+                var broken = rows[0].GetComponentInChildren<Toggle>();
+                var crane = rows[1].GetComponentInChildren<Toggle>();
+                Assert.False(crane.isOn);
+
+                // A file that can't be read turns its toggle back off.
+                broken.isOn = true;
+                RunFramesUntil(() => !broken.isOn);
+                Assert.False(rows[0].Scenario.IsLoaded);
+
+                // The crane is read, loaded, and its pump shown, moved to where it is at each date.
+                crane.isOn = true;
+                RunFramesUntil(() => GameObject.Find("Pump Dyn") != null);
+                var scenario = rows[1].Scenario;
+                Assert.True(scenario.IsValid && scenario.IsLoaded);
+                Assert.Equal(20, scenario.EndTimeMillisec);
+                scenario.UpdateState(10);
+                Assert.Equal(new Vector3(1, 0, 0), GameObject.Find("Pump Dyn").transform.localPosition);
+                scenario.UpdateState(500);
+                Assert.Equal(new Vector3(2, 0, 0), GameObject.Find("Pump Dyn").transform.localPosition);
+
+                crane.isOn = false;
+                EngineLoop.RunFrame();
+                Assert.False(scenario.IsLoaded);
+                Assert.Null(GameObject.Find("Pump Dyn"));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+                Directory.Delete(project, true);
+            }
+        }
+    }
+}
