@@ -1,0 +1,183 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Newtonsoft.Json;
+using ReadyPlayerMe;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using UnityEngine;
+using VS.Util;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using Script.Avatars;
+using VS.Interaction;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// Avatars behind the licence gate: the main scene's player, and AvatarManager initialised as the
+    /// program does after the gate, on avatar folders of this test.
+    /// </summary>
+    public class P09AvatarTests : IDisposable
+    {
+        private readonly string m_root = Directory.CreateTempSubdirectory("p09-avatars-").FullName;
+
+        public P09AvatarTests()
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
+            EngineLoop.Reset();
+        }
+
+        public void Dispose() => Directory.Delete(m_root, true);
+
+        /// <summary>A half-bodied avatar as a .glb: its node tree (the skinned mesh, the head with its eyes, the hands).</summary>
+        private string HalfBodyModel(string name)
+        {
+            var json = JsonConvert.SerializeObject(new
+            {
+                scene = 0,
+                scenes = new[] { new { nodes = new[] { 0 } } },
+                nodes = new object[]
+                {
+                    new { name = "Armature", children = new[] { 1, 7 } },
+                    new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 5, 6 } },
+                    new { name = "Head", translation = new[] { 0f, 0.6f, 0f }, children = new[] { 3, 4 } },
+                    new { name = "LeftEye", translation = new[] { 0.03f, 0.05f, 0.1f } },
+                    new { name = "RightEye", translation = new[] { -0.03f, 0.05f, 0.1f } },
+                    new { name = "LeftHand", translation = new[] { 0.3f, 0.2f, 0f } },
+                    new { name = "RightHand", translation = new[] { -0.3f, 0.2f, 0f } },
+                    new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 },
+                },
+            });
+            byte[] chunk = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
+            var glb = new MemoryStream();
+            var writer = new BinaryWriter(glb);
+            writer.Write(Encoding.ASCII.GetBytes("glTF"));
+            writer.Write(2u);
+            writer.Write((uint)(20 + chunk.Length));
+            writer.Write((uint)chunk.Length);
+            writer.Write(0x4E4F534Au);
+            writer.Write(chunk);
+            string path = Path.Combine(m_root, name);
+            File.WriteAllBytes(path, glb.ToArray());
+            return path;
+        }
+
+        /// <summary>The player's rig as its prefab holds it: the desktop rig with its camera and body collider, and the rigging targets.</summary>
+        private static void PlayerRig(VSPlayer player, bool vr)
+        {
+            Transform Child(string name, Transform parent) { var t = new GameObject(name).transform; t.SetParent(parent, false); return t; }
+            player.rig2DFallback = Child("FallbackObjects", player.transform).gameObject;
+            var desktopCamera = Child("Desktop camera", player.rig2DFallback.transform);
+            desktopCamera.localPosition = new Vector3(0, 1.7f, 0);
+            P03EquipmentTests.Set(player, "m_desktopMainCamera", desktopCamera.gameObject.AddComponent<Camera>());
+            P03EquipmentTests.Set(player, "m_desktopBodyCollider", Child("Body", player.rig2DFallback.transform).gameObject.AddComponent<CapsuleCollider>());
+            var vrCamera = Child("VR camera", Child("SteamVRObjects", player.transform));
+            vrCamera.localPosition = new Vector3(0, 1.6f, 0);
+            P03EquipmentTests.Set(player, "m_vrMainCamera", vrCamera.gameObject.AddComponent<Camera>());
+            foreach (string target in new[] { "m_vrIkLeftArmTarget", "m_vrIkRightArmTarget", "m_vrIkHeadTarget", "m_vrHalfBodyHeadTarget",
+                         "m_riggingLeftArmDesktopTarget", "m_riggingRightArmDesktopTarget", "m_riggingHeadDesktopTarget" })
+                P03EquipmentTests.Set(player, target, Child(target, player.transform));
+            P03EquipmentTests.Set(player, "m_currentCameraMode", vr ? 0 : 1);
+            player.hands = new Hand[]
+            {
+                P03EquipmentTests.Make<VSHand>("LeftHand", h => { h.gameObject.AddComponent<SteamVR_Behaviour_Pose>(); h.handType = SteamVR_Input_Sources.LeftHand; }, player.transform),
+                P03EquipmentTests.Make<VSHand>("RightHand", h => { h.gameObject.AddComponent<SteamVR_Behaviour_Pose>(); h.handType = SteamVR_Input_Sources.RightHand; }, player.transform),
+            };
+        }
+
+        private AvatarManager Avatars(bool vr = false)
+        {
+            GlobalManager global = MainScene.Build();
+            PlayerRig(VSPlayer.Instance, vr);
+            EngineLoop.RunFrames(2);
+            AvatarManager avatars = global.AvatarManager;
+            P03EquipmentTests.Set(avatars, "m_mainCustomFolderAssetPath", Path.Combine(m_root, "ReadyPlayerMe"));
+            P03EquipmentTests.Set(avatars, "m_mainPredefinedFolderAssetPath", Path.Combine(m_root, "RPM"));
+            avatars.Initialize();
+            return avatars;
+        }
+
+        [Fact]
+        public void AnAvatarImportedFromALocalFileIsSavedWithItsMetadataAndWornByThePlayer()
+        {
+            AvatarManager avatars = Avatars();
+            string chosen = null;
+            avatars.OnAvatarChosen += url => chosen = url;
+            GameObject loaded = null;
+            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel("64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
+            EngineLoop.RunFrames(2);
+
+            // Saved under the custom half-bodied avatars, by its name: the model, its metadata and its key.
+            string saved = Path.Combine(m_root, "ReadyPlayerMe", "Custom", "HalfBodied", "Alice");
+            Assert.True(File.Exists(Path.Combine(saved, "64f1a.glb")));
+            Assert.Equal(BodyType.HalfBody, JsonConvert.DeserializeObject<AvatarMetadata>(File.ReadAllText(Path.Combine(saved, "metaData.json"))).BodyType);
+            Assert.Equal("https://api.readyplayer.me/v1/avatars/64f1a.glb", chosen);
+            Assert.Contains(chosen, File.ReadAllText(Path.Combine(saved, "Extra.json")));
+            Assert.Equal(saved.Replace('\\', '/'), avatars.AvatarFinderDictionary[chosen].Replace('\\', '/'));
+
+            // The player wears it: its head 10 cm under and behind the desktop camera, its hands set beside it.
+            Assert.Equal("UsersAvatar", loaded.name);
+            Transform camera = VSPlayer.Instance.hmdTransform;
+            Transform head = loaded.transform.FindDeepChild("Head");
+            Assert.True(Vector3.Distance(camera.position - new Vector3(0, 0.1f, 0.1f), head.position) < 1e-4f);
+            Assert.Equal(new Vector3(0.25f, 0, 0), loaded.transform.FindDeepChild("RightHand").localPosition);
+            // The desktop body collider goes with the avatar.
+            Assert.Same(loaded.transform, Object.FindObjectOfType<CapsuleCollider>().transform.parent);
+        }
+
+        [Fact]
+        public void InVrTheHeadControllerKeepsTheAvatarsEyesAtTheHeadsetAndTurnsItsBodyAfterTheHead()
+        {
+            AvatarManager avatars = Avatars(vr: true);
+            GameObject loaded = null;
+            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel("64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
+            EngineLoop.RunFrames(2);
+            Transform head = loaded.transform.FindDeepChild("Head");
+            Assert.NotNull(head.GetComponent<AvatarHeadController>());
+            Transform headset = VSPlayer.Instance.hmdTransform;
+            Vector3 Eyes() => (head.Find("LeftEye").position + head.Find("RightEye").position) / 2;
+            Assert.True(Vector3.Distance(headset.position - headset.forward * 0.05f, Eyes()) < 1e-4f);
+            // The hands go to the player's hand targets.
+            Assert.Equal(Vector3.zero, VSPlayer.Instance.VrIkRightArmTarget.Find("RightHand").localPosition);
+            Assert.Null(loaded.transform.FindDeepChild("RightHand"));
+
+            // The head is turned (as its aim constraint does, every frame): by 20 degrees the body stays, by 90 it follows.
+            void TurnHead(float yaw, int frames)
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    head.rotation = Quaternion.Euler(0, yaw, 0);
+                    EngineLoop.RunFrame();
+                }
+            }
+            TurnHead(20, 30);
+            Assert.Equal(0f, loaded.transform.eulerAngles.y, 3);
+            TurnHead(90, 120);
+            Assert.Equal(90f, loaded.transform.eulerAngles.y, 1);
+            Assert.True(Vector3.Distance(headset.position - headset.forward * 0.05f, Eyes()) < 1e-3f);
+        }
+
+        [Fact]
+        public void AWebAvatarCantBeFetchedHereAndAFileThatIsNoGlbIsRefused()
+        {
+            AvatarManager avatars = Avatars();
+            GameObject loaded = null;
+            avatars.ImportAvatarAndSaveAt("https://models.readyplayer.me/64f1a.glb", null, "Bob", null, (go, meta) => loaded = go);
+            string model = HalfBodyModel("64f1a.gltf");
+            avatars.ImportAvatarFromLocalFileAndSaveAt(model, null, "Carl", null, (go, meta) => loaded = go);
+            EngineLoop.RunFrames(2);
+
+            Assert.Null(loaded);
+            Assert.Empty(Directory.GetFiles(Path.Combine(m_root, "ReadyPlayerMe"), "*", SearchOption.AllDirectories));
+            Assert.Null(GameObject.Find("UsersAvatar"));
+        }
+    }
+}
