@@ -37,7 +37,10 @@ public static class MainScene
         {
             new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
             RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural"));
-            new GameObject("Plan").AddComponent<AnchorPlan>();
+            // The key plan's floors, under the home environment where the tour manager finds them.
+            var plans = new GameObject("Plans").AddComponent<AnchorPlan>();
+            plans.transform.SetParent(new GameObject("Environment").transform, false);
+            plans.transform.parent.SetParent(new GameObject("PrefabsFromEltefenWithAvatarsNewHome").transform, false);
 
             var data = new GameObject("Data");
             foreach (string root in DataRoots)

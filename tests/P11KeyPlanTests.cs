@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Script.Pov.IO;
+using Script.General.Managers;
+using Script.General.Project;
+using Script.IHM.Plan;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Valve.VR.InteractionSystem;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The key plan behind the licence gate: the project's floors drawn from their plan images and calibration pairs.</summary>
+    public class P11KeyPlanTests : IDisposable
+    {
+        private readonly string m_project = Directory.CreateTempSubdirectory("p11-keyplan-").FullName;
+
+        public void Dispose() => Directory.Delete(m_project, true);
+
+        /// <summary>
+        /// A project of three floors, each with a 40x20 plan image whose calibration pairs put pixels
+        /// (10, 10) and (30, 10) on the world points (2, 4) and (12, 4): half a unit a pixel.
+        /// </summary>
+        internal static void WriteFloors(string project)
+        {
+            string floors = "";
+            for (int i = 0; i < 3; i++)
+            {
+                string folder = Directory.CreateDirectory(Path.Combine(project, "DATA", "STRUCTURE", "N" + i)).FullName;
+                File.WriteAllBytes(Path.Combine(folder, "plan.png"), new Texture2D(40, 20).EncodeToPNG());
+                floors += $"<SiteNode><name>Level {i}</name><path>N{i}</path><Map><planImageFile>plan.png</planImageFile>" +
+                          "<realCoordOne>2 4 0</realCoordOne><pixelCoordOne>10 10 0</pixelCoordOne>" +
+                          "<realCoordTwo>12 4 0</realCoordTwo><pixelCoordTwo>30 10 0</pixelCoordTwo></Map></SiteNode>";
+            }
+            File.WriteAllText(Path.Combine(project, "DATA", "Site_Structure.xml"),
+                $"<SiteStructure><origin>0 0 0</origin><path>STRUCTURE</path>{floors}</SiteStructure>");
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "FileVersion::1\nROOMPATH::relative\n");
+            File.WriteAllText(Path.Combine(project, "ViSu.vyp"), "<NorbeLor VYPversion=\"5\"><Project><name>Plans</name></Project></NorbeLor>");
+        }
+
+        /// <summary>The main scene with the project read: the tour manager builds the plans, the room manager finds them.</summary>
+        internal static GlobalManager Start(string project)
+        {
+            EngineLoop.Reset();
+            WriteFloors(project);
+            GlobalManager global = MainScene.Build();
+            EngineLoop.RunFrame();
+            // The window-title hook calls Windows (user32/Kernel32) when a project is read: no such window here.
+            typeof(ProjectRoot).GetField(nameof(ProjectRoot.OnProjectRootCreated), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
+            global.TourManager.Initialize();
+            global.RoomManager.Initialize();
+            return global;
+        }
+
+        [Fact]
+        public void TheFloorsAreDrawnFromTheirImagesAndCalibrationAndTheMiddleOneIsShown()
+        {
+            AnchorPlan plans = Start(m_project).RoomManager.m_anchorPlan;
+            Assert.Equal(3, plans.NumberOfPlans);
+            EngineLoop.RunFrame();
+
+            GameObject shown = plans.DisplayedPlan;
+            Assert.Equal("Level 1", shown.name);
+            Assert.Equal(1, Array.FindAll(plans.GetComponentsInChildren<SpriteRenderer>(), r => r.gameObject.activeSelf).Length);
+            Assert.Equal(new Vector3(2, -10, 4), shown.transform.position);
+            Assert.Equal(Vector3.one * 0.5f, shown.transform.localScale);
+            Assert.Equal(LayerMask.NameToLayer("Keyplan"), shown.layer);
+            Sprite sprite = shown.GetComponent<SpriteRenderer>().sprite;
+            Assert.Equal(new Vector2(40, 20), sprite.rect.size);
+            // The pivot is the first calibration pixel, counted from the bottom of the image.
+            Assert.Equal(new Vector2(0.25f, 0.5f), sprite.pivot / sprite.rect.size);
+            Assert.Equal("Level 1", shown.GetComponent<PlanMetadata>().Floor.Name);
+        }
+
+        [Fact]
+        public void ACalibrationTurnedInTheImageTurnsAndScalesThePlan()
+        {
+            // The second pixel lies 20 pixels up the image from the first, the world points 10 units along x.
+            Vector4 result = AnchorPlan.TransformPlan(new Vector2(40, 20), new Vector4(0, 0, 0.5f, 1f), new Vector4(10, 0, 0.5f, 0f));
+            Assert.Equal(0.5f, result.z, 4);
+            Assert.Equal(90f, result.w, 3);
+        }
+
+        [Fact]
+        public void NextAndPreviousPlanWrapAroundAndTheZoomButtonsMoveTheSliderAndCamera()
+        {
+            GlobalManager global = Start(m_project);
+            var camera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
+            {
+                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
+                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
+            });
+            Set(global.UserManager, "m_keyPlanCamera", camera);
+            TextMeshPro Label(string name) => new GameObject(name).AddComponent<TextMeshPro>();
+            TextMeshPro name = Label("name"), next = Label("next"), previous = Label("previous");
+            var slider = new GameObject("zoom").AddComponent<Slider>();
+            var keyPlan = Make<KeyPlanBehaviour>("Key plan", k =>
+            {
+                Set(k, "m_planName", name); Set(k, "m_nextPlanName", next); Set(k, "m_previousPlanName", previous);
+                Set(k, "m_slider", slider); Set(k, "m_linearMapping", k.gameObject.AddComponent<LinearMapping>());
+            });
+            EngineLoop.RunFrames(2);
+            Assert.Equal(("Level 1", "Level 0", "Level 2"), (name.text, previous.text, next.text));
+
+            keyPlan.NextPlan();
+            Assert.Equal(("Level 2", "Level 1", "Level 0"), (name.text, previous.text, next.text));
+            keyPlan.NextPlan();
+            Assert.Equal("Level 0", name.text);
+            keyPlan.PreviousPlan();
+            Assert.Equal("Level 2", name.text);
+            Assert.Equal("Level 2", keyPlan.AnchorPlan.DisplayedPlan.name);
+
+            // One camera step of 10 over its 10..50 range is a quarter of the slider.
+            keyPlan.ZoomIn();
+            Assert.Equal(0.25f, slider.value, 4);
+            Assert.Equal(40f, camera.m_keyPlanCamera.orthographicSize, 3);
+            keyPlan.ZoomOut();
+            keyPlan.ZoomOut();
+            Assert.Equal(0f, slider.value);
+            Assert.Equal(50f, camera.m_keyPlanCamera.orthographicSize, 3);
+        }
+    }
+}
