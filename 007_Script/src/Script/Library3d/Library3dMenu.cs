@@ -1092,6 +1092,36 @@ namespace Script.Library3d
                 () => SendSelectionToPartage(listToApplyOperations, sharedFoldersVignette, true)
                 );
         }
+
+        public void ChangeTabsInteractableState(bool areTabsInteractables)
+        {
+            m_importSublet.interactable = areTabsInteractables;
+            m_bibliotheque3DSublet.interactable = areTabsInteractables;
+            m_gestionSublet.interactable = areTabsInteractables;
+            m_parametersSublet.interactable = areTabsInteractables;
+        }
+
+        /// <summary>
+        /// The multi-selection controls of the Gestion lists; those a prefab leaves unset are skipped.
+        /// </summary>
+        public void ChangeTabletElementsInteractableState(bool areInteractables)
+        {
+            foreach (Selectable element in new Selectable[] { m_toggleActivateMultiSelection_fromProject, m_buttonSelectAll_fromProject,
+                         m_buttonUNSelectAll_fromProject, m_button3Points_fromProject, m_buttonSelectAll_fromImported,
+                         m_buttonUNSelectAll_fromImported, m_button3Points_fromImported })
+            {
+                if (element) element.interactable = areInteractables;
+            }
+        }
+
+        public void ChangeInstancedModel3dItemsInteractable(bool areInteractables)
+        {
+            foreach (var vignette in m_contentParentTransformOfFromProject.GetComponentsInChildren<Library3dModelVignette>()
+                         .Concat(m_contentParentTransformOfFromImported.GetComponentsInChildren<Library3dModelVignette>()))
+            {
+                vignette.SetInteractableButtons(areInteractables);
+            }
+        }
         #endregion
     }
 }
