@@ -23,7 +23,7 @@ namespace Tests
         }
 
         /// <summary>A menu as its prefab holds it: the drawings' vignettes, the multi-selection bar and its (closed) actions window.</summary>
-        private static (MultiChoicesBehaviour choices, MultiChoicesToggle bar, Toggle toggle, CreationObjectVignette[] vignettes, MultiChoicesWindowBehaviour window) Menu()
+        private static (MultiChoicesBehaviour choices, MultiChoicesToggle bar, Toggle toggle, CreationObjectVignette[] vignettes, Components.MultiChoices.MultiChoicesWindowBehaviour window) Menu()
         {
             EngineLoop.Reset();
             var menu = new GameObject("Drawings menu", typeof(RectTransform));
@@ -48,7 +48,7 @@ namespace Tests
             bar.OnValueChanged = new UnityEvent<bool>();
             bar.OnSelectionChanged = new UnityEvent<bool>();
 
-            var window = Ui<MultiChoicesWindowBehaviour>("Actions window", menu.transform);
+            var window = Ui<Components.MultiChoices.MultiChoicesWindowBehaviour>("Actions window", menu.transform);
             window.gameObject.SetActive(false);
             Set(window, "m_messageToShow", Ui<TextMeshProUGUI>("Message", window.transform));
             Set(window, "m_btnCancel", Ui<Button>("Cancel", window.transform));
