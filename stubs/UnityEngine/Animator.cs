@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine.Animator (the Unity engine is not here): the animation state machine
 // keeps its parameters, speed and the state last played; no clip is evaluated, so bones stay where
 // the scene put them and a played state counts as finished. Bones are found by name below the object.
+// Where the controller holds states, the state machine runs in each frame's animation update (after
+// Update): it starts in the first state, enters the state played or the one a transition's parameter
+// leads to, and sends the state scripts (one copy per animator) OnStateExit and OnStateEnter.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,6 +13,12 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
         private string m_state;
+        private string m_pending;
+        private List<StateMachineBehaviour> m_behaviours;
+        private RuntimeAnimatorController.State m_current;
+        private static readonly List<Animator> s_animators = new List<Animator>();
+
+        public Animator() => s_animators.Add(this);
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -41,8 +50,13 @@ namespace UnityEngine
         public void ResetTrigger(string name) => m_parameters.Remove(StringToHash(name));
         public void ResetTrigger(int id) => m_parameters.Remove(id);
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => m_state = stateName;
-        public void Rebind() { m_parameters.Clear(); m_state = null; }
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
+        {
+            if (HasStates) m_pending = stateName;
+            else m_state = stateName;
+        }
+
+        public void Rebind() { m_parameters.Clear(); m_state = null; m_current = null; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(m_state, 1f);
 
@@ -52,7 +66,55 @@ namespace UnityEngine
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip, 1f) };
         }
 
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => new T[0];
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => Behaviours().OfType<T>().ToArray();
+
+        private bool HasStates => runtimeAnimatorController != null && runtimeAnimatorController.states.Count > 0;
+
+        /// <summary>The state scripts of this animator: its own copies of the controller's.</summary>
+        private List<StateMachineBehaviour> Behaviours()
+        {
+            if (m_behaviours == null && HasStates)
+                m_behaviours = runtimeAnimatorController.states.SelectMany(s => s.behaviours).Select(b => Instantiate(b)).ToList();
+            return m_behaviours ?? new List<StateMachineBehaviour>();
+        }
+
+        /// <summary>The animation update of every active animator, run by the frame loop after Update.</summary>
+        internal static void UpdateAll()
+        {
+            s_animators.RemoveAll(a => a == null);
+            foreach (Animator animator in s_animators.ToArray())
+                if (animator.isActiveAndEnabled && animator.HasStates) animator.Evaluate();
+        }
+
+        private void Evaluate()
+        {
+            var states = runtimeAnimatorController.states;
+            string next = m_pending ?? (m_current == null ? states[0].name : null);
+            m_pending = null;
+            if (next == null)
+                foreach (var transition in m_current.transitions)
+                {
+                    int id = StringToHash(transition.parameter);
+                    if (GetBool(id) != transition.value) continue;
+                    if (transition.trigger) ResetTrigger(id);
+                    next = transition.destination;
+                    break;
+                }
+            var state = states.FirstOrDefault(s => s.name == next);
+            if (state == null) return;
+            var behaviours = Behaviours();
+            if (m_current != null)
+                foreach (var b in ScriptsOf(m_current, behaviours)) b.OnStateExit(this, new AnimatorStateInfo(m_current.name, 1f), 0);
+            m_current = state;
+            m_state = state.name;
+            foreach (var b in ScriptsOf(state, behaviours)) b.OnStateEnter(this, new AnimatorStateInfo(state.name, 0f), 0);
+        }
+
+        private IEnumerable<StateMachineBehaviour> ScriptsOf(RuntimeAnimatorController.State state, List<StateMachineBehaviour> behaviours)
+        {
+            int first = runtimeAnimatorController.states.TakeWhile(s => s != state).Sum(s => s.behaviours.Count);
+            return behaviours.Skip(first).Take(state.behaviours.Count).ToList();
+        }
 
         /// <summary>The transform of a humanoid bone: the first one below this object named after the bone.</summary>
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)

@@ -56,7 +56,7 @@ namespace UnityEngine
             Init();
         }
 
-        /// <summary>One frame: Start, FixedUpdate, Update, coroutines and continuations, LateUpdate,
+        /// <summary>One frame: Start, FixedUpdate, Update, coroutines and continuations, animators, LateUpdate,
         /// end of frame, destroys.</summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
@@ -74,6 +74,7 @@ namespace UnityEngine
             s_context.ExecuteTasks();
             RunInvokes();
             StepCoroutines(Coroutine.Wait.NextFrame);
+            Animator.UpdateAll();
             SendToAll("LateUpdate");
             StepCoroutines(Coroutine.Wait.EndOfFrame);
             RunDestroys();

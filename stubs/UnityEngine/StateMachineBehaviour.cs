@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.StateMachineBehaviour (the Unity engine is not here): a script on an
-// animator state; the Animator stand-in runs no states, so its messages come only from callers.
+// animator state; the Animator stand-in sends it OnStateEnter/OnStateExit as its state machine moves.
 namespace UnityEngine
 {
     public abstract class StateMachineBehaviour : ScriptableObject
