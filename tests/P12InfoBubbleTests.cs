@@ -39,7 +39,7 @@ namespace Tests
         private static Transform s_assets;
 
         /// <summary>The scene's licence gate, global manager with its resources, the desktop player and its input.</summary>
-        internal static void Scene()
+        internal static void Scene(bool vr = false)
         {
             EngineLoop.Reset();
             Make<LicenseGlobalManager>("LicenseGlobalManager", licence =>
@@ -58,7 +58,8 @@ namespace Tests
             });
             var player = Make<VSPlayer>("Player", p =>
             {
-                Set(p, "m_currentCameraMode", 1);
+                Set(p, "m_currentCameraMode", vr ? 0 : 1);
+                Set(p, "m_vrMainCamera", new GameObject("VR camera").AddComponent<Camera>());
                 Set(p, "m_desktopMainCamera", new GameObject("Desktop camera").AddComponent<Camera>());
                 Set(p, "m_desktopToolbar", new GameObject("Toolbar").AddComponent<DesktopToolBar>());
             });
