@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.Linq;
+using CYLARIA.Interaction;
+using Script;
+using Script.Interaction.SelectionSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using VS.Interaction;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The VR tool palette: its category lays out the tools' miniatures; the licence decides what a grip on one makes.</summary>
+    public class P12PaletteTests
+    {
+        /// <summary>A shape with a mesh of the given size, as the art would give it.</summary>
+        private static GameObject Shape(string name, float size, Transform parent)
+        {
+            var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            go.name = name;
+            go.GetComponent<MeshFilter>().sharedMesh.bounds = new Bounds(Vector3.zero, Vector3.one * size);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// <summary>The palette prefab's one category, holding the measuring tool's prefab.</summary>
+        private static Palette Palette(out GameObject tool, Transform parent = null)
+        {
+            var prefab = tool = Shape("MeasureToolPrefab", 0.3f, P12InfoBubbleTests.Assets);
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<DefaultSelectionnable>();
+            prefab.AddComponent<ToolBehaviour>().DisplayableName = "Mètre";
+
+            var paletteGo = new GameObject("Palette", typeof(Rigidbody));
+            paletteGo.transform.SetParent(parent, false);
+            paletteGo.SetActive(false);
+            var slots = new GameObject("Slots").transform;
+            slots.SetParent(paletteGo.transform, false);
+            Shape("Slot", 0.1f, slots);
+            var utility = paletteGo.AddComponent<PaletteUtility>();
+            var category = Make<Category>("Category", c =>
+            {
+                Set(c, "m_tools", new List<GameObject> { prefab });
+                Set(c, "m_slotRoot", slots);
+                Set(c, "m_paletteUtility", utility);
+                c.enabled = false;
+            }, paletteGo.transform);
+            var palette = paletteGo.AddComponent<Palette>();
+            Set(palette, "m_categories", new[] { category });
+            Set(palette, "m_toolBehaviours", new ToolBehaviour[1]);
+            Set(palette, "m_rigidBody", paletteGo.GetComponent<Rigidbody>());
+            Set(palette, "m_paletteUtility", utility);
+            Set(category, "m_palette", palette);
+            paletteGo.SetActive(true);
+            return palette;
+        }
+
+        [Fact]
+        public void TheCategoryLaysOutAMiniatureAndAGripOnItIsRefusedWithoutTheLearningLicence()
+        {
+            P12InfoBubbleTests.Scene(vr: true);
+            var hand = Make<VSHand>("Right hand", null, VSPlayer.Instance.transform);
+            var palette = Palette(out var tool);
+            EngineLoop.RunFrames(3);
+
+            ToolBehaviour miniature = palette.GetCurrentToolBehaviours()[0];
+            Assert.True(miniature && miniature.m_isMiniature);
+            Assert.Same(tool, miniature.m_currentToolPrefab);
+            Assert.Equal("Slot", miniature.transform.parent.name);
+            Assert.True(miniature.transform.localScale.x < 1f); // shrunk to fit its slot
+            Assert.All(miniature.GetComponentsInChildren<Collider>(), c => Assert.False(c.enabled));
+
+            var pile = P12InfoBubbleTests.Notifications();
+            miniature.OnGrip(hand);
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
+            Assert.DoesNotContain(VSPlayer.Instance.GetComponentsInChildren<ToolBehaviour>(), t => !t.m_isMiniature);
+            Assert.Null(hand.currentAttachedObject);
+            P12InfoBubbleTests.NotificationsOff();
+        }
+            [Fact]
+        public void TheDesktopMirrorGreysTheUnlicensedToolAndRefusesToCreateIt()
+        {
+            P12InfoBubbleTests.Scene(vr: true);
+            Palette(out var tool, P12InfoBubbleTests.Assets);
+            var sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+            sprite.name = "MeasureToolPrefab";
+            var panel = new GameObject("Virtual palette");
+            panel.SetActive(false);
+            var virtualPalette = panel.AddComponent<VirtualPaletteBehaviour>();
+            Image Image(string name)
+            {
+                var image = new GameObject(name).AddComponent<Image>();
+                image.transform.SetParent(panel.transform, false);
+                image.material = new Material(Shader.Find("UI/Default"));
+                return image;
+            }
+            var toolImage = Image("Tool slot");
+            var button = toolImage.gameObject.AddComponent<VirtualToolButton>();
+            Set(button, "m_image", toolImage);
+            Set(button, "m_virtualPalette", virtualPalette);
+            var category = Image("Category").gameObject.AddComponent<VirtualCategory>();
+            Set(category, "m_image", category.GetComponent<Image>());
+            Set(category, "m_virtualPalette", virtualPalette);
+            Set(category, "m_images", new List<Image> { toolImage });
+            Set(category, "m_tools", new List<GameObject> { tool });
+            category.Sprites = new List<Sprite> { sprite };
+            Set(virtualPalette, "m_virtualCategories", new List<VirtualCategory> { category });
+            GameObject palettePrefab = Object.FindObjectsOfType<Palette>(true).Single().gameObject;
+            Set(virtualPalette, "m_palettePrefab", palettePrefab);
+            Set(Script.General.Managers.GlobalManager.Instance.UserManager, "m_palettePrefab", palettePrefab);
+            panel.SetActive(true);
+            EngineLoop.RunFrame();
+
+            Assert.Same(sprite, toolImage.sprite);
+            Assert.Equal(Color.gray, toolImage.material.color);
+            Assert.Equal(VirtualCategory.s_ActivatedCategoryColor, category.GetComponent<Image>().material.color);
+
+            var pile = P12InfoBubbleTests.Notifications();
+            button.Create();
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
+            Assert.DoesNotContain(Object.FindObjectsOfType<ToolBehaviour>(), t => t.name == "MeasureToolPrefab");
+            P12InfoBubbleTests.NotificationsOff();
+        }
+    }
+}
