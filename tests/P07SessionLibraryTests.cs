@@ -36,7 +36,7 @@ namespace Tests
         // licence manager, so nothing passes the gate: each test starts what the program would
         // start behind it.
         // The scene's notification overlay is not built: notifications wait in a bare manager.
-        private static GlobalManager StartBehindTheGate()
+        internal static GlobalManager StartBehindTheGate()
         {
             EngineLoop.Reset();
             FileLoaderManager.Instance = null;
@@ -46,7 +46,7 @@ namespace Tests
         }
 
         // Without a project the session manager still starts, with its session kept in memory.
-        private static GlobalManager StartWithoutProject()
+        internal static GlobalManager StartWithoutProject()
         {
             GlobalManager program = StartBehindTheGate();
             program.DisplayManager.Initialize();
@@ -55,7 +55,7 @@ namespace Tests
         }
 
         // What the scene or a prefab would hold in a component's serialized field.
-        private static void Serialize(object target, string field, object value)
+        internal static void Serialize(object target, string field, object value)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
@@ -67,7 +67,7 @@ namespace Tests
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
-        private static T Child<T>(GameObject parent, string name) where T : Component
+        internal static T Child<T>(GameObject parent, string name) where T : Component
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform);

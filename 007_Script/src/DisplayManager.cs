@@ -116,7 +116,10 @@ public class DisplayManager : VSGenericManager
         try
         {
             bool loaded = priority ? context.LoadElement() : await Task.Run(context.LoadElement);
-            if (loaded)
+            // An import item reads its model on a worker of its own: it is shown once the model is read.
+            while (context.target is Script._3DModelDisplay.VsImportItem.VsImportItem { CurrentLiveState: Script._3DModelDisplay.VsImportItem.VsImportItem.LiveState.Loading } item && !item.IsLoaded(context.displayType) && !context.canceled)
+                await Task.Delay(5);
+            if (loaded && (context.target is not Script._3DModelDisplay.VsImportItem.VsImportItem read || read.IsLoaded(context.displayType)))
                 OnMainThread(() => context.DisplayElement());
         }
         catch (Exception e)

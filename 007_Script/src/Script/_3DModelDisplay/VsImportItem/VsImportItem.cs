@@ -1884,6 +1884,7 @@ namespace Script._3DModelDisplay.VsImportItem
                 }
             }
 
+            while (m_creatingTask is { IsCompleted: false }) yield return null; // the walk ends on its worker after its last part is linked
             m_cancellationTokenSource.Dispose();
             m_creatingTask.Dispose();
 

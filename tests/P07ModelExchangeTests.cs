@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Script._3DModelDisplay.VsImportItem;
+using Script.General.Managers;
+using Script.Interaction.UI;
+using Script.Library3d;
+using Script.Serialization.Objects;
+using UnityEngine;
+using Xunit;
+using static Tests.P07SessionLibraryTests;
+
+namespace Tests
+{
+    /// <summary>Models brought into the session from the 3D library, and user models exported from it.</summary>
+    public class P07ModelExchangeTests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p07-models-" + Guid.NewGuid());
+
+        public P07ModelExchangeTests() => Directory.CreateDirectory(m_folder);
+
+        private GlobalManager m_program;
+
+        // The session made without a project is let go with what the test put in it.
+        public void Dispose()
+        {
+            Directory.Delete(m_folder, true);
+            m_program?.SessionManager.GetCurrentDE().Delete(true);
+        }
+
+        // A model as the converter leaves it in the program's own format: a box, in the light
+        // layout that geometry is written in, zipped as a .vsz.
+        private string BoxModel(string name)
+        {
+            var group = new RvDEItemGroup { Name = name };
+            var box = new RvGenericBoxItem(1, 2, 3) { Name = name + " box" };
+            group.addChild(box);
+            var msb = new MemoryStream();
+            var w = new ViSuSerializing.RvBinaryWriterToJava(msb);
+            foreach (string field in new[] { "v1.1", "", "" }) w.Write(field);
+            w.Write(group.getId());
+            w.Write(name);
+            w.Write(ExtendingColor.ToSystem(group.color()));
+            foreach (string field in new[] { "", "", "2026-01-01", "internal format=light" }) w.Write(field);
+            w.Write(1);
+            group.WriteBinary(w, "v1.1", "light");
+            w.Write(true);
+            w.Write(1);
+            box.writeBinary(w, "v1.1", "light");
+            string path = Path.Combine(m_folder, name + ".vsz");
+            using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+            using (Stream entry = archive.CreateEntry(name + ".msb").Open())
+                entry.Write(msb.ToArray());
+            return path;
+        }
+
+        // A unit cube centred on its origin: eight corners, twelve triangles.
+        internal static Mesh UnitCube()
+        {
+            var corners = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f)).ToArray();
+            int[] faces = { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
+            return new Mesh { vertices = corners, triangles = faces };
+        }
+
+        // The session's start, with the player's head, and the tablet's tile prefab for imported models.
+        private GlobalManager StartWithTablet()
+        {
+            GlobalManager program = m_program = StartWithoutProject();
+            Assert.True(program.SessionManager.ModelTableInitProcess.Wait(20000));
+            // The resources asset: the model prefab and the materials (blank, as all art here).
+            var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Model3DInfo));
+            resources.default3DModelPrefab.SetActive(false);
+            foreach (var field in typeof(GlobalResources).GetFields().Where(field => field.FieldType == typeof(Material)))
+                field.SetValue(resources, new Material(Shader.Find("Standard")));
+            resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => UnitCube()).ToList();
+            Serialize(program, "Resources", resources);
+            program.Manager3D.Initialize();
+            program.UserManager.OnVisibilityBackToNormal = new UnityEngine.Events.UnityEvent();
+            // The network part of an imported model, 18th of the spawnable prefabs.
+            var networked = new GameObject("Networked model");
+            networked.SetActive(false);
+            networked.AddComponent<Model3dSerializableObjectBehaviour>();
+            networked.AddComponent<Model3dNetworkedBehaviour>();
+            var spawnable = ScriptableObject.CreateInstance<SpawnablePrefab>();
+            spawnable.allowedPrefabs = Enumerable.Repeat(networked, 18).ToList();
+            Serialize(program.PhotonNetworkManager, "m_spawnablePrefab", spawnable);
+            var player = new GameObject("Player").AddComponent<Script.VSPlayer>();
+            Serialize(player, "m_desktopMainCamera", Child<Camera>(player.gameObject, "Desktop Camera"));
+            Serialize(player, "m_vrMainCamera", Child<Camera>(player.gameObject, "VR Camera"));
+            var tile = new GameObject("Model tile");
+            tile.SetActive(false);
+            var tileBehaviour = tile.AddComponent<Library3dModelVignette>();
+            Serialize(tileBehaviour, "m_listButtonsToBlockOnConfirmationWindowPresent", new List<UnityEngine.UI.Button>());
+            foreach (string icon in new[] { "m_dataTypeIcon", "m_projectDataTypeIcon", "m_userDataTypeIcon", "m_levelDesignDataTypeIcon" })
+                Serialize(tileBehaviour, icon, Child<Transform>(tile, icon).gameObject);
+            Serialize(program.VignetteGestionManager, "m_prefabVignetteOfGestionLibrary3D", tile);
+            program.VignetteGestionManager.Initialize();
+            return program;
+        }
+
+        // Frames as after the gate, where the global manager updates the initialized managers,
+        // until the condition holds; the model is read on a worker meanwhile.
+        private static void Frames(GlobalManager program, Func<bool> until)
+        {
+            for (int frame = 0; frame < 1000 && !until(); frame++)
+            {
+                EngineLoop.RunFrame();
+                program.Manager3D.Update();
+                program.DisplayManager.Update();
+                System.Threading.Thread.Sleep(2);
+            }
+        }
+
+        [Fact]
+        public void ALibraryModelIsImportedIntoTheSceneAndRegistered()
+        {
+            GlobalManager program = StartWithTablet();
+            string chair = BoxModel("p07 chair");
+
+            program.Library3dManager.AddToGestionImportedModels(chair, "Chair", TypeImportTo.Scene, null);
+            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => item.IsModelCreated());
+
+            // The copy in the session is shown among the imported models, with a tile of its own.
+            Assert.True(item.IsModelCreated());
+            Assert.True(File.Exists(Path.Combine(program.SessionManager.GetInternalObjectsFolderPath(), item.ModelPath)));
+            Assert.Equal(program.Manager3D.VisibleWorldImportedModelsMainGo.transform, item.Holder.transform.parent);
+            Assert.Equal("p07 chair box", item.Holder.GetComponentInChildren<BoxCollider>(true).name);
+            Library3dModelVignette tile = UnityEngine.Object.FindObjectsOfType<Library3dModelVignette>(true).Single(t => t.GetVsImportItem() == item);
+            Assert.True(tile.GetComponentsInChildren<Transform>(true).Single(t => t.name == "m_userDataTypeIcon").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ChosenUserModelsAreExportedToAFolderAsAnotherModel()
+        {
+            GlobalManager program = StartWithTablet();
+            program.Library3dManager.AddToGestionImportedModels(BoxModel("p07 pump"), "Pump", TypeImportTo.Scene, null);
+            VsImportItem pump = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => pump.IsModelCreated());
+            string uuid = pump.GetUuid();
+
+            string exports = Path.Combine(m_folder, "Exports");
+            program.SessionManager.ExportSelectedUserModels(exports, new List<VsImportItem> { pump });
+
+            // One dated folder: the model file, the shared folder's description and its model table.
+            DirectoryInfo folder = Assert.Single(new DirectoryInfo(exports).GetDirectories("Models_*"));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(program.SessionManager.GetInternalObjectsFolderPath(), pump.ModelPath)),
+                File.ReadAllBytes(Path.Combine(folder.FullName, "InternalObjects", pump.ModelPath)));
+            Assert.True(File.Exists(Path.Combine(folder.FullName, VsResourcesFile.FILE_NAME)));
+            RvDEItemGroup table = new VSImportMSZ().LoadSynchronously(new FileInfo(Path.Combine(folder.FullName, "resources_instances.msz")));
+            var exported = Assert.IsType<VsImportItem>(Assert.Single(table.GetItems()));
+            Assert.Equal(pump.ModelPath, exported.ModelPath);
+            // The copy is another model; the session's keeps its id.
+            Assert.NotEqual(uuid, exported.GetUuid());
+            Assert.Equal(uuid, pump.GetUuid());
+        }
+    }
+}
