@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using Script.Pov.IO;
+using Script;
+using Script.General;
 using Script.General.Managers;
+using Script.POI;
 using Script.General.Project;
 using Script.IHM.Plan;
 using TMPro;
@@ -123,6 +126,30 @@ namespace Tests
             keyPlan.ZoomOut();
             Assert.Equal(0f, slider.value);
             Assert.Equal(50f, camera.m_keyPlanCamera.orthographicSize, 3);
+        }
+
+        [Fact]
+        public void AStationsMiniatureOnThePlanTeleportsThePlayerThereWhenClicked()
+        {
+            EngineLoop.Reset();
+            MainScene.Build();
+            EngineLoop.RunFrame();
+            VSPlayer player = VSPlayer.Instance;
+            Transform head = player.transform.Find("VR Camera");
+            head.localPosition = new Vector3(0.2f, 1.7f, 0f);
+            Set(player, "m_vrMainCamera", head.GetComponent<Camera>());
+            var miniature = Make<MiniaturePlanPovBehaviour>("Station miniature", m => m.gameObject.AddComponent<MeshRenderer>());
+            miniature.node = new UserDefinedPOI(new Vector3(5f, 1.7f, 5f), Vector3.forward, 60f);
+            try
+            {
+                miniature.OnRaycastHoverClick(default);
+                Assert.True(Vector3.Distance(new Vector3(4.8f, 0f, 5f), player.transform.position) < 1e-4f); // the head lands on the station
+                Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            }
+            finally
+            {
+                AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+            }
         }
     }
 }
