@@ -71,7 +71,7 @@ namespace Tests
         }
 
         /// <summary>The player's rig as its prefab holds it: the desktop rig with its camera and body collider, and the rigging targets.</summary>
-        private static void PlayerRig(VSPlayer player, bool vr)
+        internal static void PlayerRig(VSPlayer player, bool vr)
         {
             Transform Child(string name, Transform parent) { var t = new GameObject(name).transform; t.SetParent(parent, false); return t; }
             player.rig2DFallback = Child("FallbackObjects", player.transform).gameObject;
@@ -79,7 +79,8 @@ namespace Tests
             desktopCamera.localPosition = new Vector3(0, 1.7f, 0);
             P03EquipmentTests.Set(player, "m_desktopMainCamera", desktopCamera.gameObject.AddComponent<Camera>());
             P03EquipmentTests.Set(player, "m_desktopBodyCollider", Child("Body", player.rig2DFallback.transform).gameObject.AddComponent<CapsuleCollider>());
-            var vrCamera = Child("VR camera", Child("SteamVRObjects", player.transform));
+            player.rigSteamVR = Child("SteamVRObjects", player.transform).gameObject;
+            var vrCamera = Child("VR camera", player.rigSteamVR.transform);
             vrCamera.localPosition = new Vector3(0, 1.6f, 0);
             P03EquipmentTests.Set(player, "m_vrMainCamera", vrCamera.gameObject.AddComponent<Camera>());
             foreach (string target in new[] { "m_vrIkLeftArmTarget", "m_vrIkRightArmTarget", "m_vrIkHeadTarget", "m_vrHalfBodyHeadTarget",

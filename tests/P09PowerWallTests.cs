@@ -1,0 +1,110 @@
+using System;
+using System.Reflection;
+using DTrack;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// The PowerWall behind the licence gate: the main scene's player in VR, the PowerWall switched on as
+    /// the configuration menu does it, and the DTrack glasses and flystick (a device stand-in driven here)
+    /// routed by the scene's DTrackHub.
+    /// </summary>
+    public class P09PowerWallTests : IDisposable
+    {
+        public P09PowerWallTests()
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
+            EngineLoop.Reset();
+        }
+
+        // The PowerWall mode is the input manager's static state: it is switched off again.
+        public void Dispose()
+        {
+            if (InputManager.IsPowerWallMode()) InputManager.SetPowerWallMode(false);
+        }
+
+        private static GameObject Prefab(string name, params Type[] components)
+        {
+            var go = new GameObject(name, components);
+            go.SetActive(false);
+            return go;
+        }
+
+        [Fact]
+        public void ThePowerWallStreamsTheVrCameraAndFollowsTheTrackedGlassesAndFlystick()
+        {
+            GlobalManager global = MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: true);
+            new GameObject("Body collider").AddComponent<BodyCollider>().transform.SetParent(player.rigSteamVR.transform, false);
+            Camera vrCamera = player.GetMainVrCamera();
+            vrCamera.gameObject.AddComponent<Stereo3D>();
+            SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
+            PowerWallManager powerWall = global.PowerWallManager;
+            P03EquipmentTests.Set(powerWall, "m_dTrackSourcePrefab", Prefab("DTrack source"));
+            P03EquipmentTests.Set(powerWall, "m_windowContainerPrefab", Prefab("Window container"));
+            P03EquipmentTests.Set(powerWall, "m_blindCameraSecondScreenPrefab", Prefab("Blind camera", typeof(Camera)));
+            powerWall.Initialize();
+            EngineLoop.RunFrames(2);
+
+            // As the configuration menu switches the PowerWall on, once in VR.
+            InputManager.SetPowerWallMode(true);
+            powerWall.AddPowerWallScriptsToVRCamera();
+            powerWall.TurnOnPowerWallStreaming();
+
+            var stereo = vrCamera.GetComponent<Stereo3D>();
+            Assert.True(stereo.enabled && stereo.S3DEnabled && stereo.SecondScreenActive);
+            // The plug-in is fed only from the second start on (the first frames of the script feed it).
+            Assert.False(stereo.CallingPluginAtEndOfFrames);
+            Assert.Equal(Stereo3D.Method.PowerWallSideBySideHalfFractal, stereo.method);
+            Assert.False(stereo.matchUserIPD);
+            Assert.Equal(9f, stereo.userIPD);
+            Assert.Same(powerWall.PowerwallCamHolder, vrCamera.transform.parent);
+            Assert.Same(powerWall.GetWindowContainer(), vrCamera.GetComponent<OffAxisCamera>().windowTransform);
+
+            // The wall's tracker: the glasses and the flystick, routed by the scene's hub.
+            var tracker = new GameObject("DTrack");
+            tracker.SetActive(false);
+            var glasses = tracker.AddComponent<DTrackReceiver6Dof>();
+            var flystick = tracker.AddComponent<DTrackReceiverFlystick>();
+            var hub = tracker.AddComponent<DTrackHub>();
+            hub.DTrackHeadScript = glasses;
+            hub.DTrackFlystick01 = flystick;
+            tracker.SetActive(true);
+
+            glasses.bodyPartTransformUpdateEvent.Invoke((int)EPowerwallBodyParts.Glasses, new Vector3(0.2f, 1.7f, -0.5f), Quaternion.identity);
+            Assert.Equal(new Vector3(0.2f, 1.7f, -0.5f), powerWall.PowerwallCamHolder.localPosition);
+            // The hand that the flystick does not hold rests beside the user, under the glasses.
+            Assert.Equal(new Vector3(0.45f, 1.25f, -0.25f), player.rightHand.transform.localPosition);
+
+            flystick.flystickTransformUpdateEvent.Invoke((int)EPowerWallFlysticks.FlystickOne, new Vector3(-0.3f, 1.2f, 0.4f), Quaternion.identity);
+            Assert.Equal(new Vector3(-0.3f, 1.2f, 0.4f), player.leftHand.transform.localPosition);
+
+            // The trigger grips with the flystick's hand.
+            flystick.button1ChangedEvent_Trigger.Invoke(1, true, (int)EPowerWallFlysticks.FlystickOne);
+            EngineLoop.RunFrames(2);
+            Assert.True(grip.GetState(SteamVR_Input_Sources.LeftHand));
+            Assert.False(grip.GetState(SteamVR_Input_Sources.RightHand));
+            flystick.button1ChangedEvent_Trigger.Invoke(1, false, (int)EPowerWallFlysticks.FlystickOne);
+            EngineLoop.RunFrames(2);
+            Assert.False(grip.GetState(SteamVR_Input_Sources.LeftHand));
+
+            powerWall.StopPowerWall();
+            Assert.False(stereo.enabled || stereo.CallingPluginAtEndOfFrames);
+            Assert.Same(player.rigSteamVR.transform, vrCamera.transform.parent);
+            powerWall.AddPowerWallScriptsToVRCamera();
+            powerWall.TurnOnPowerWallStreaming();
+            Assert.True(stereo.enabled && stereo.CallingPluginAtEndOfFrames);
+        }
+    }
+}
