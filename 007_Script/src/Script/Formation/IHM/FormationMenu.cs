@@ -355,6 +355,9 @@ namespace Script.Formation.IHM
                     case RvDEItemAPI apiItem:
                         m_currentFormation.AddApiItemToFormation(apiItem, loadModel);
                         break;
+                    case IRvAleaItem aleaItem:
+                        m_currentFormation.AddAleaItem(aleaItem);
+                        break;
                     default:
                         m_currentFormation.AddItems(item);
                         break;
