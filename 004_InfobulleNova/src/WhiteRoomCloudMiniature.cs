@@ -18,9 +18,9 @@ public class WhiteRoomCloudMiniature : MonoBehaviour
 		var floor = GlobalManager.Instance.TourManager.ProjectPovRoot.GetAllPlanchers().First();
 		var cloudBounds = context.OctreeContext.GetOctree().getOctreeBoundingBox().ToBounds(false);
 		// Place the floor 0 at y = 0.
-		var floorOffset = floor.AltitudeRange.Item2 * Vector3.up;
-		// The cloud's bounding-box center lands on the holder's origin, then it is raised by the
-		// first floor's upper altitude, so that value ends up at local y = 0.
+		var floorOffset = (cloudBounds.center.y - floor.AltitudeRange.Item2) * Vector3.up;
+		// The cloud's bounding box is centred on the holder's origin across, and the first floor's
+		// lowest altitude ends up at local y = 0.
 		holder.localPosition = -(cloudBounds.center - floorOffset);
 		holder.localRotation = Quaternion.identity;
 		holder.localScale = Vector3.one;
