@@ -8,6 +8,8 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
+        /// <summary>A listener the scene file holds, as the scene loads it.</summary>
+        public void AddPersistentListener(UnityAction call) => AddPersistent(call);
         public void Invoke() { foreach (UnityAction listener in Listeners) listener(); }
     }
 
