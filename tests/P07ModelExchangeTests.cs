@@ -31,7 +31,7 @@ namespace Tests
 
         // A model as the converter leaves it in the program's own format: a box, in the light
         // layout that geometry is written in, zipped as a .vsz.
-        private string BoxModel(string name)
+        internal static string BoxModel(string folder, string name)
         {
             var group = new RvDEItemGroup { Name = name };
             var box = new RvGenericBoxItem(1, 2, 3) { Name = name + " box" };
@@ -48,7 +48,7 @@ namespace Tests
             w.Write(true);
             w.Write(1);
             box.writeBinary(w, "v1.1", "light");
-            string path = Path.Combine(m_folder, name + ".vsz");
+            string path = Path.Combine(folder, name + ".vsz");
             using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
             using (Stream entry = archive.CreateEntry(name + ".msb").Open())
                 entry.Write(msb.ToArray());
@@ -64,20 +64,24 @@ namespace Tests
         }
 
         // The session's start, with the player's head, and the tablet's tile prefab for imported models.
-        private GlobalManager StartWithTablet()
+        internal static GlobalManager StartWithTablet()
         {
-            GlobalManager program = m_program = StartWithoutProject();
+            GlobalManager program = StartWithoutProject();
             Assert.True(program.SessionManager.ModelTableInitProcess.Wait(20000));
             // The resources asset: the model prefab and the materials (blank, as all art here).
             var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
             resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Model3DInfo));
-            resources.default3DModelPrefab.SetActive(false);
+            resources.default3DModelPrefab.transform.SetParent(prefabs.transform);
+            resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
             foreach (var field in typeof(GlobalResources).GetFields().Where(field => field.FieldType == typeof(Material)))
                 field.SetValue(resources, new Material(Shader.Find("Standard")));
             resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => UnitCube()).ToList();
             Serialize(program, "Resources", resources);
             program.Manager3D.Initialize();
             program.UserManager.OnVisibilityBackToNormal = new UnityEngine.Events.UnityEvent();
+            program.UserManager.OnVisibilityChanged = new UnityEngine.Events.UnityEvent();
             // The network part of an imported model, 18th of the spawnable prefabs.
             var networked = new GameObject("Networked model");
             networked.SetActive(false);
@@ -102,7 +106,7 @@ namespace Tests
 
         // Frames as after the gate, where the global manager updates the initialized managers,
         // until the condition holds; the model is read on a worker meanwhile.
-        private static void Frames(GlobalManager program, Func<bool> until)
+        internal static void Frames(GlobalManager program, Func<bool> until)
         {
             for (int frame = 0; frame < 1000 && !until(); frame++)
             {
@@ -116,8 +120,8 @@ namespace Tests
         [Fact]
         public void ALibraryModelIsImportedIntoTheSceneAndRegistered()
         {
-            GlobalManager program = StartWithTablet();
-            string chair = BoxModel("p07 chair");
+            GlobalManager program = m_program = StartWithTablet();
+            string chair = BoxModel(m_folder, "p07 chair");
 
             program.Library3dManager.AddToGestionImportedModels(chair, "Chair", TypeImportTo.Scene, null);
             VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
@@ -135,8 +139,8 @@ namespace Tests
         [Fact]
         public void ChosenUserModelsAreExportedToAFolderAsAnotherModel()
         {
-            GlobalManager program = StartWithTablet();
-            program.Library3dManager.AddToGestionImportedModels(BoxModel("p07 pump"), "Pump", TypeImportTo.Scene, null);
+            GlobalManager program = m_program = StartWithTablet();
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 pump"), "Pump", TypeImportTo.Scene, null);
             VsImportItem pump = program.Library3dManager.AllImportedFilesInSession.Single();
             Frames(program, () => pump.IsModelCreated());
             string uuid = pump.GetUuid();

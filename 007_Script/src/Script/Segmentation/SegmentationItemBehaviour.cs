@@ -1067,8 +1067,8 @@ namespace Script.Segmentation {
                                 }
                             }
                             else if (triangleVertexIndex == 1) {
-                                int triangleIndex0 = triangleIndex - 1;
-                                int triangleIndex2 = triangleIndex + 1;
+                                int triangleIndex0 = idx - 1;
+                                int triangleIndex2 = idx + 1;
 
                                 newIndices[vIndex] = newVertices.Count;
                                 newVertices.Add(oldVertices[vIndex]);
@@ -1100,8 +1100,8 @@ namespace Script.Segmentation {
                                 }
                             }
                             else {
-                                int triangleIndex0 = triangleIndex - 2;
-                                int triangleIndex1 = triangleIndex - 1;
+                                int triangleIndex0 = idx - 2;
+                                int triangleIndex1 = idx - 1;
 
                                 newIndices[vIndex] = newVertices.Count;
                                 newVertices.Add(oldVertices[vIndex]);
@@ -1175,8 +1175,8 @@ namespace Script.Segmentation {
                             }
                         }
                         else if (triangleVertexIndex == 1) {
-                            int triangleIndex0 = triangleIndex - 1;
-                            int triangleIndex2 = triangleIndex + 1;
+                            int triangleIndex0 = idx - 1;
+                            int triangleIndex2 = idx + 1;
 
                             int vIndex0 = triangles[triangleIndex0];
                             if (vertexIndicesState[vIndex0] < 1) {
@@ -1201,8 +1201,8 @@ namespace Script.Segmentation {
                             }
                         }
                         else {
-                            int triangleIndex0 = triangleIndex - 2;
-                            int triangleIndex1 = triangleIndex - 1;
+                            int triangleIndex0 = idx - 2;
+                            int triangleIndex1 = idx - 1;
 
                             int vIndex0 = triangles[triangleIndex0];
                             if (vertexIndicesState[vIndex0] < 1) {
