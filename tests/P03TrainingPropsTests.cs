@@ -78,7 +78,13 @@ namespace Tests
                 var mode = typeof(VSPlayer).GetField("m_currentCameraMode", BindingFlags.Instance | BindingFlags.NonPublic);
                 mode.SetValue(p, Enum.ToObject(mode.FieldType, 1)); // desktop
             });
-            Make<InputManager>("InputManager");
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Make<InputManager>("InputManager", input =>
+            {
+                input.gameObject.AddComponent<UnityEngine.InputSystem.UI.VirtualMouseInput>();
+                input.Teleport = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
+                input.Cancel = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
+            });
             var pushes = 0;
             var button = Make<PushingButtonBehaviour>("Screenshot button", b =>
             {
