@@ -36,7 +36,7 @@ public class VSDisplayContext
         SEGMENTATION_ITEM,
         _ForceMeshCreation,
         SKYBOX,
-        POV_SKYBOX,
+        POV_SKYBOX = SKYBOX,
         POV_W_TEXTURE,
         POV_WO_TEXTURE,
         POV_KEYPLAN,

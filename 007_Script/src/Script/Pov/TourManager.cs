@@ -589,7 +589,7 @@ namespace Script.Pov
             m_displayManager?.DestroyAsync(rep);
         }
 
-        public UnityEvent OnPOVChanged;
+        public UnityEvent OnPOVChanged = new UnityEvent();
 
         /// <summary>
         /// Ignores behaviours with no panorama. The previous skybox representation is destroyed
