@@ -2,6 +2,7 @@ using Script;
 using Script.General.Managers;
 using Script.Interaction.VrUI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
@@ -103,6 +104,134 @@ namespace Tests
             s_pinch.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             Assert.Equal(1, clicks);
+        }
+
+        private static T Drive<T>(string name, Transform start, Transform end, System.Action<T> fields) where T : VSLinearDrive =>
+            P03EquipmentTests.Make<T>(name, d =>
+            {
+                d.gameObject.AddComponent<BoxCollider>();
+                d.gameObject.AddComponent<Interactable>();
+                P03EquipmentTests.Set(d, "m_desiredGrabType", GrabTypes.Pinch);
+                d.startPosition = start;
+                d.endPosition = end;
+                d.OnLinearDriveAttached = new UnityEvent<float, Hand>();
+                d.OnLinearDriveUpdate = new UnityEvent<float, Hand>();
+                d.OnLinearDriveReleased = new UnityEvent<float, Hand>();
+                fields(d);
+            });
+
+        private static Transform At(string name, float x)
+        {
+            var t = new GameObject(name).transform;
+            t.position = new Vector3(x, 0f, 0f);
+            return t;
+        }
+
+        [Fact]
+        public void AVrSliderFollowsTheHandThatPinchesItsHandleAndSetsTheSlidersValue()
+        {
+            InVr();
+            var ui = new GameObject("Slider").AddComponent<Slider>();
+            ui.maxValue = 10;
+            ui.value = 2;
+            ui.targetGraphic = new GameObject("Background").AddComponent<Image>();
+            var values = new System.Collections.Generic.List<float>();
+            ui.onValueChanged.AddListener(values.Add);
+            float released = -1;
+            var slider = Drive<VrSlider>("slider handle", At("start", -0.5f), At("end", 0.5f), s =>
+            {
+                P03EquipmentTests.Set(s, "m_slider", ui);
+                s.OnLinearDriveReleased.AddListener((value, h) => released = value);
+            });
+            EngineLoop.RunFrame();
+            // The handle stands where the slider's value puts it.
+            slider.ForceGameObjectRepositioning();
+            Assert.Equal(-0.3f, slider.transform.position.x, 4);
+            var hand = HandAt(slider.transform.position);
+            Assert.Same(slider.GetComponent<Interactable>(), hand.hoveringInteractable);
+            Assert.Equal(ui.colors.highlightedColor, ui.targetGraphic.color);
+
+            s_pinch.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(hand.ObjectIsAttached(slider.gameObject));
+            hand.transform.position += new Vector3(0.5f, 0f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(7f, ui.value, 3);
+            Assert.Equal(0.2f, slider.transform.position.x, 4);
+            s_pinch.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+            Assert.False(hand.ObjectIsAttached(slider.gameObject));
+            Assert.Equal(0.7f, released, 3);
+            Assert.Equal(7f, values[^1], 3);
+        }
+
+        [Fact]
+        public void AVrScrollBarsHandleJumpsToThePinchAndScrollsWithTheHand()
+        {
+            InVr();
+            var bar = new GameObject("Scrollbar", typeof(RectTransform)).AddComponent<Scrollbar>();
+            bar.targetGraphic = new GameObject("Background").AddComponent<Image>();
+            float scrolled = -1;
+            bar.onValueChanged.AddListener(v => scrolled = v);
+            var scroll = Drive<VrScrollBar>("scrollbar handle", At("bottom", -0.5f), At("top", 0.5f), s =>
+            {
+                s.gameObject.AddComponent<RectTransform>();
+                s.gameObject.AddComponent<LinearMapping>();
+                P03EquipmentTests.Set(s, "m_scrollbar", bar);
+                P03EquipmentTests.Set(s, "m_slider", s.gameObject.AddComponent<Slider>());
+            });
+            EngineLoop.RunFrame();
+            // A vertical bar starts at its top.
+            Assert.Equal(1f, scroll.linearMapping.value);
+            scroll.transform.position = new Vector3(0.1f, 0f, 0f);
+            var hand = HandAt(scroll.transform.position);
+
+            // Pinched, the handle's mapping is where the handle is (0.1 m past the middle), then follows the hand.
+            s_pinch.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(hand.ObjectIsAttached(scroll.gameObject));
+            Assert.Equal(0.6f, scroll.linearMapping.value, 3);
+            hand.transform.position = new Vector3(-0.3f, 0f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.2f, bar.value, 3);
+            Assert.Equal(0.2f, scrolled, 3);
+            s_pinch.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+        }
+
+        [Fact]
+        public void AVrDropDownOpensAndClosesOnAShortPinchButNotOnALongOne()
+        {
+            InVr();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var dropdown = P03EquipmentTests.Make<VrDropDown>("dropdown", d =>
+            {
+                d.gameObject.AddComponent<RectTransform>();
+                d.gameObject.AddComponent<BoxCollider>();
+                d.gameObject.AddComponent<Interactable>();
+            });
+            dropdown.AddOptions(new System.Collections.Generic.List<string> { "Nuage", "Maquette" });
+            var hand = HandAt(dropdown.transform.position);
+            // The other hand, away: one hand does not hover what the other hovers.
+            var left = new GameObject("left hand");
+            left.transform.position = new Vector3(0f, 0f, 5f);
+            left.AddComponent<SteamVR_Behaviour_Pose>();
+            hand.otherHand = left.AddComponent<Hand>();
+            hand.otherHand.handType = SteamVR_Input_Sources.LeftHand;
+            hand.otherHand.otherHand = hand;
+            EngineLoop.RunFrames(2);
+            Assert.Same(dropdown.GetComponent<Interactable>(), hand.hoveringInteractable);
+
+            Pinch(hand);
+            Assert.True(dropdown.IsExpanded);
+            Pinch(hand);
+            Assert.False(dropdown.IsExpanded);
+
+            s_pinch.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(60);
+            s_pinch.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+            Assert.False(dropdown.IsExpanded);
         }
     }
 }
