@@ -3,6 +3,7 @@ using System.Linq;
 using Components.MultiChoices;
 using Script.AbstractClasses;
 using Script.Creation;
+using Script.Library3d;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -89,6 +90,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ReopeningTheMenuTurnsTheSwitchOffAndHidesTheCheckBoxes()
+        {
+            var (_, bar, toggle, vignettes, _) = Menu();
+            toggle.isOn = true;
+            bar.SelectAll();
+            Transform menu = bar.transform.parent;
+            menu.gameObject.SetActive(false);
+            menu.gameObject.SetActive(true);
+            Assert.False(toggle.isOn);
+            Assert.DoesNotContain(vignettes, CheckBoxShown);
+            Assert.True(bar.transform.Find("m_selectAllButton").gameObject.activeSelf);
+            Assert.False(bar.transform.Find("m_unselectAllButton").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void TheActionsWindowHasOneButtonPerActionAndAClickRunsItThenClosesTheWindow()
         {
             var (choices, _, _, _, window) = Menu();
@@ -109,6 +125,54 @@ namespace Tests
             actions.GetChild(2).GetComponent<Button>().onClick.Invoke();
             Assert.Equal(new[] { "teleport" }, ran);
             Assert.False(window.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheLibraryDialogShowsOnlyItsGivenActionsAndClosingItGivesTheLibraryItsTabsAndControlsBack()
+        {
+            EngineLoop.Reset();
+            var tool = new GameObject("Tablet tool");
+            tool.SetActive(false);
+            var miniature = tool.AddComponent<VS.Interaction.ToolBehaviour>();
+            miniature.m_isMiniature = true;
+            var library = Make<Library3dMenu>("Library", menu =>
+            {
+                // The tablet's miniature copy: the same panels, with no list to build.
+                Set(menu, "m_toolBehaviour", miniature);
+                foreach (var panel in new[] { "m_importMenuGo", "m_bibliotheque3DMenuGo", "m_gestionMenuGo", "m_parametersMenuGo" })
+                    Set(menu, panel, Ui<RectTransform>(panel, menu.transform).gameObject);
+                foreach (var button in new[] { "m_importSublet", "m_bibliotheque3DSublet", "m_gestionSublet", "m_parametersSublet", "m_buttonSelectAll_fromProject", "m_button3Points_fromImported" })
+                    Set(menu, button, Ui<Button>(button, menu.transform));
+                Set(menu, "m_toggleActivateMultiSelection_fromProject", Ui<Toggle>("Multi selection", menu.transform));
+                Set(menu, "m_importToDropDown", Ui<TMP_Dropdown>("Import to", menu.transform));
+                Set(menu, "m_contentParentTransformOfFromProject", Ui<RectTransform>("From project", menu.transform));
+                Set(menu, "m_contentParentTransformOfFromImported", Ui<RectTransform>("From imported", menu.transform));
+            });
+            var locked = library.GetComponentsInChildren<Button>().Concat<Selectable>(library.GetComponentsInChildren<Toggle>()).ToList();
+            var dialog = Make<MultiChoicesWindowBehaviour>("Library dialog", window =>
+            {
+                Set(window, "m_messageToShow", Ui<TextMeshProUGUI>("Message", window.transform));
+                Set(window, "m_btnCancel", Ui<Button>("Cancel", window.transform));
+                for (int i = 1; i <= 6; i++)
+                {
+                    Set(window, "m_btnAction" + i, Ui<Button>("Action " + i, window.transform));
+                    Set(window, "m_textAction" + i, Ui<TextMeshProUGUI>("Label", window.transform.Find("Action " + i)));
+                }
+            }, library.transform);
+            dialog.SetLibraryMenu(library);
+            locked.ForEach(selectable => selectable.interactable = false);
+
+            int shown = 0;
+            dialog.SetDialogBox("2 models", () => { }, () => shown++, "Show/hide", null, "Delete", null, "", null, "", null, "", null, "");
+            Assert.Equal("Show/hide", dialog.transform.Find("Action 1/Label").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(dialog.transform.Find("Action 1").gameObject.activeSelf);
+            Assert.False(dialog.transform.Find("Action 2").gameObject.activeSelf);
+            dialog.BtnAction1();
+            dialog.BtnAction2();
+            Assert.Equal(1, shown);
+
+            dialog.gameObject.SetActive(false);
+            Assert.All(locked, selectable => Assert.True(selectable.interactable));
         }
 
         [Fact]
