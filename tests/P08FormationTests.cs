@@ -7,9 +7,12 @@ using Script._3DModelDisplay;
 using Script.Formation.Data;
 using Script.Formation.Data.Aleas;
 using Script.Formation.IHM;
+using Script.Formation.IHM.Alea;
 using Script.General;
 using Script.General.Managers;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -56,6 +59,35 @@ namespace Tests
         private static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
+        /// <summary>
+        /// A scene object as the scene file holds it: its serialized references (objects and
+        /// components) are set before it wakes, each to a blank object of its own; those given are
+        /// used instead.
+        /// </summary>
+        private static T SceneObject<T>(string name, Transform parent = null, params (string field, object value)[] given) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            T component = go.AddComponent<T>();
+            for (Type type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsDefined(typeof(SerializeField)) || field.GetValue(component) is UnityEngine.Object set && set)
+                        continue;
+                    if (field.FieldType == typeof(GameObject))
+                        field.SetValue(component, new GameObject(field.Name));
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                        field.SetValue(component, new GameObject(field.Name).AddComponent(field.FieldType));
+                }
+            }
+            foreach ((string field, object value) in given)
+                Set(component, field, value);
+            go.SetActive(true);
+            return component;
+        }
+
         /// <summary> Frames until the code's own background reads have handed back. </summary>
         private static void RunFramesUntil(Func<bool> done)
         {
@@ -98,5 +130,50 @@ namespace Tests
             m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.Stop);
             Assert.True(episode.CanBeSaved);
         }
+
+        [Fact]
+        public void ALightHazardIsCreatedInTheFormationFromItsEditorThenEditedInPlace()
+        {
+            OpenNewFormation();
+            Set(m_global, "m_lightingOptimizator", SceneObject<Script.DayCycle.WorldLightingOptimizator>("Lighting"));
+            // The hazard editor: its list and its create-or-edit panel, where the tab of each hazard
+            // type opens that type's panel.
+            AleaEditorBehaviour editor = SceneObject<AleaEditorBehaviour>("Hazard editor");
+            var scroll = (ScrollRect)typeof(AleaEditorBehaviour).GetField("m_scrollView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            scroll.content = new GameObject("Content", typeof(RectTransform)).GetComponent<RectTransform>();
+            var createOrEditPanel = (GameObject)typeof(AleaEditorBehaviour).GetField("m_createOrEditMainPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            CreateOrEditLightAleaBehaviour lightPanel = SceneObject<CreateOrEditLightAleaBehaviour>("Light hazard", createOrEditPanel.transform, ("m_aleaEditorBehaviour", editor));
+            lightPanel.gameObject.SetActive(false);
+            CreateOrEditAleaMainBehaviour panels = SceneObject<CreateOrEditAleaMainBehaviour>("Hazard panels", null, ("m_createOrEditLightAleaBehaviour", lightPanel));
+            var lightTab = (Button)typeof(CreateOrEditAleaMainBehaviour).GetField("m_openCreateOrEditLightAlea", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panels);
+            lightTab.onClick.AddListener(() => lightPanel.gameObject.SetActive(true));
+            Set(editor, "m_createOrEditAleaMainBehaviour", panels);
+            editor.Initialize(m_menu);
+
+            // Created: the global lights go off on activation.
+            editor.OpenCreateOrEditMainPanel();
+            lightTab.onClick.Invoke();
+            TMP_InputField name = Field<TMP_InputField>(lightPanel, "m_nameInputField");
+            name.text = "Blackout";
+            Field<TMP_Dropdown>(lightPanel, "m_selectedLight").value = 1;
+            Field<TMP_Dropdown>(lightPanel, "m_overrideLightActivationStatus").value = 1;
+            lightPanel.CreateOrEditAlea();
+            var created = Assert.IsType<RvAleaLightItem>(Assert.Single(m_unit.GetAleasItems()));
+            Assert.Equal(("Blackout", (long)RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID, RvAleaLightItem.OverrideLightActivationStatus.Off),
+                (created.Name, created.LightId, created.OverrideLightStatusOnActivation));
+            Assert.False(createOrEditPanel.activeSelf);
+
+            // Edited: the panel shows it, and its change replaces it under the same identity.
+            editor.OpenCreateOrEditMainPanel(created);
+            Assert.Equal("Blackout", name.text);
+            Assert.Equal(1, Field<TMP_Dropdown>(lightPanel, "m_selectedLight").value);
+            name.text = "Blackout in hall";
+            lightPanel.CreateOrEditAlea();
+            var edited = Assert.IsType<RvAleaLightItem>(Assert.Single(m_unit.GetAleasItems()));
+            Assert.Equal(("Blackout in hall", created.Uuid, (long)RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID), (edited.Name, edited.Uuid, edited.LightId));
+        }
+
+        private static T Field<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
     }
 }
