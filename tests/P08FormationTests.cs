@@ -173,6 +173,52 @@ namespace Tests
             Assert.Equal(("Blackout in hall", created.Uuid, (long)RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID), (edited.Name, edited.Uuid, edited.LightId));
         }
 
+        [Fact]
+        public void AFormationIsCopiedIntoASharedFolderUnderANewIdentityThenCutThere()
+        {
+            OpenNewFormation();
+            m_unit.CreateFormationStep("Episode 1");
+            m_unit.ExportAsMsz();
+            string sourceUuid = m_unit.InternalResourceFile.GetUuid();
+            DirectoryInfo shared = Directory.CreateTempSubdirectory("p08shared");
+            try
+            {
+                var sharedFolder = new Script.IHM.SharedFolders.SharedFoldersAdapter(new Script._3DModelDisplay.VsImportItem.VsResourcesFile(shared.FullName, true), true, "Shared", true);
+                var copying = m_global.FormationManager.CopyFormation(m_unit, sharedFolder);
+                RunFramesUntil(() => copying.IsCompleted);
+                copying.GetAwaiter().GetResult();
+
+                var copy = new DirectoryInfo(Path.Combine(shared.FullName, "Formations", m_unit.DirPath.Name));
+                Assert.True(File.Exists(Path.Combine(copy.FullName, FormationUnit.FORMATION_MSZ_NAME)));
+                Assert.True(Directory.Exists(Path.Combine(copy.FullName, "Episode 1")));
+                Assert.NotEqual(sourceUuid, new Script._3DModelDisplay.VsImportItem.VsResourcesFile(copy.FullName).GetUuid());
+                // The source stays as it was.
+                Assert.Equal((sourceUuid, m_unit.DirPath.FullName), (m_unit.InternalResourceFile.GetUuid(), m_unit.InternalResourceFile.GetDirectory().FullName));
+
+                // A formation of the same name is there now: nothing is copied over it.
+                Directory.Delete(Path.Combine(copy.FullName, "Episode 1"), true);
+                var again = m_global.FormationManager.CopyFormation(m_unit, sharedFolder);
+                RunFramesUntil(() => again.IsCompleted);
+                Assert.False(Directory.Exists(Path.Combine(copy.FullName, "Episode 1")));
+
+                // Cut into another folder, it is there and no more here.
+                DirectoryInfo other = shared.CreateSubdirectory("Other");
+                var otherFolder = new Script.IHM.SharedFolders.SharedFoldersAdapter(new Script._3DModelDisplay.VsImportItem.VsResourcesFile(other.FullName, true), true, "Other", true);
+                string source = m_unit.DirPath.FullName;
+                var cutting = m_global.FormationManager.CutFormation(m_unit, otherFolder);
+                RunFramesUntil(() => cutting.IsCompleted);
+                cutting.GetAwaiter().GetResult();
+                EngineLoop.RunFrame();
+                Assert.True(Directory.Exists(Path.Combine(other.FullName, "Formations", m_unit.DirPath.Name, "Episode 1")));
+                Assert.False(Directory.Exists(source));
+                m_unit = null;
+            }
+            finally
+            {
+                shared.Delete(true);
+            }
+        }
+
         private static T Field<T>(object target, string field) =>
             (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
     }

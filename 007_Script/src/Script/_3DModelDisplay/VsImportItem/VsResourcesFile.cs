@@ -146,11 +146,12 @@ namespace Script._3DModelDisplay.VsImportItem
             WriteFile();
         }
 
-        /// <summary>Gives the folder a new id, as a copy of another one, and writes it into folder.</summary>
+        /// <summary>Writes into folder, a copy of this one's, its .vsres file under a new id; this one stays as it is.</summary>
         public void CreateUuidAndWriteFile(DirectoryInfo folder)
         {
-            m_uuid = Guid.NewGuid().ToString();
-            WriteFile(folder.FullName);
+            var copy = (VsResourcesFile)MemberwiseClone();
+            copy.m_uuid = Guid.NewGuid().ToString();
+            copy.WriteFile(folder.FullName);
         }
 
         public void UpdateDirectory(string folder)
