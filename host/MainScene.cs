@@ -23,6 +23,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Script.UserMovement;
 
 public static class MainScene
 {
@@ -60,10 +61,17 @@ public static class MainScene
             Set(licence, "m_licenseUiPrefab", Prefab("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour)));
 
             manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            // The screen shown to a desktop user whose licence has no desktop mode, and the IHM menu button.
+            var noDesktop = new GameObject("LoadingImageNoDesktopLicense", typeof(RectTransform), typeof(LoadingScreenNoLicenseDesktop));
+            new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(noDesktop.transform, false);
+            noDesktop.SetActive(false);
+            Set(manager, "m_loadingImageNoDesktopLicense", noDesktop);
+            Set(manager, "m_ihmButtonMenu", new GameObject("IHM button menu", typeof(RectTransform)));
             Set(manager, "Resources", WithPlaceholders(ScriptableObject.CreateInstance<GlobalResources>()));
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
+            Set(manager.MovementsManager, "m_inputManager", InputManager.Instance);
             // The point-cloud manager's node prefab, which each displayed octree node is cloned from.
             Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
         });
@@ -89,13 +97,35 @@ public static class MainScene
     private static VSPlayer BuildPlayer()
     {
         var player = new GameObject("Player").AddComponent<VSPlayer>();
-        var toolbar = new GameObject("Desktop toolbar", typeof(RectTransform), typeof(DesktopToolBar));
+        var toolbar = new GameObject("Desktop toolbar", typeof(RectTransform), typeof(DesktopToolBar), typeof(CursorDesktopBehavior));
         toolbar.transform.SetParent(player.transform, false);
         Set(player, "m_desktopToolbar", toolbar.GetComponent<DesktopToolBar>());
-        foreach (string name in new[] { "VR Camera", "Desktop Camera", "Configuration Camera" })
-            new GameObject(name, typeof(Camera)).transform.SetParent(player.transform, false);
-        Set(player, "m_vrMainCamera", player.transform.Find("VR Camera").GetComponent<Camera>());
-        Set(player, "m_desktopMainCamera", player.transform.Find("Desktop Camera").GetComponent<Camera>());
+        var itemHolder = new GameObject("Desktop item holder", typeof(RectTransform));
+        itemHolder.transform.SetParent(toolbar.transform, false);
+        Set(toolbar.GetComponent<DesktopToolBar>(), "m_desktopItemHolder", itemHolder);
+        // The VR rig (its head camera) is on, the desktop fallback rig (its camera, body and camera
+        // controller) off, until the player's start picks the mode.
+        foreach (string rig in new[] { "SteamVRObjects", "NoSteamVRFallbackObjects" })
+            new GameObject(rig).transform.SetParent(player.transform, false);
+        player.rigSteamVR = player.transform.Find("SteamVRObjects").gameObject;
+        player.rig2DFallback = player.transform.Find("NoSteamVRFallbackObjects").gameObject;
+        player.rig2DFallback.SetActive(false);
+        new GameObject("VR Camera", typeof(Camera)).transform.SetParent(player.rigSteamVR.transform, false);
+        new GameObject("Desktop Camera", typeof(Camera), typeof(VSFallBackCameraController)).transform.SetParent(player.rig2DFallback.transform, false);
+        new GameObject("Configuration Camera", typeof(Camera)).transform.SetParent(player.transform, false);
+        var body = new GameObject("Desktop body", typeof(CapsuleCollider));
+        body.transform.SetParent(player.rig2DFallback.transform, false);
+        var floor = new GameObject("Teleport floor");
+        floor.transform.SetParent(player.transform, false);
+        Set(player, "m_vrMainGameObject", player.rigSteamVR);
+        Set(player, "m_desktopMainGameObject", player.rig2DFallback);
+        Set(player, "m_vrMainCamera", player.transform.Find("SteamVRObjects/VR Camera").GetComponent<Camera>());
+        Set(player, "m_desktopMainCamera", player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera").GetComponent<Camera>());
+        Set(player, "m_desktopBodyCollider", body.GetComponent<CapsuleCollider>());
+        Set(player, "m_floorTeleport", floor);
+        player.hmdTransforms = new[] { player.transform.Find("SteamVRObjects/VR Camera"), player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera") };
+        Set(player, "m_vrGameObjectsOtherThanMain", new List<GameObject>());
+        Set(player, "m_desktopGameObjectsOtherThanMain", new List<GameObject>());
         foreach (string mode in new[] { "Desktop", "VR" })
         {
             var overlayCamera = new GameObject("Overlay Camera " + mode, typeof(Camera));
@@ -150,8 +180,8 @@ public static class MainScene
         Set(launching, "m_loadingImage", loading);
         Set(launching, "m_initializationCamera", initializationCamera.GetComponent<Camera>());
         Camera PlayerCamera(string name) => player.transform.Find(name).GetComponent<Camera>();
-        Set(launching, "m_vrCamera", PlayerCamera("VR Camera"));
-        Set(launching, "m_desktopCamera", PlayerCamera("Desktop Camera"));
+        Set(launching, "m_vrCamera", PlayerCamera("SteamVRObjects/VR Camera"));
+        Set(launching, "m_desktopCamera", PlayerCamera("NoSteamVRFallbackObjects/Desktop Camera"));
         Set(launching, "m_configurationIhmCamera", PlayerCamera("Configuration Camera"));
         Set(launching, "m_vrOverlayCamera", PlayerCamera("Overlay Camera VR"));
         Set(launching, "m_desktopOverlayCamera", PlayerCamera("Overlay Camera Desktop"));

@@ -1,0 +1,143 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using RootMotion.FinalIK;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using Script.Network.Voice;
+using Script.UserMovement;
+using TMPro;
+using UnityEngine;
+using Valve.VR;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>The player rig of the main scene: its start in desktop or VR, the licence's desktop flag and the headset.</summary>
+    public class P13PlayerTests : IDisposable
+    {
+        public P13PlayerTests()
+        {
+            EngineLoop.Reset();
+            // Singletons and static events of the players and managers an earlier test built.
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ForgetPlayerEvents();
+            IHMManager.Instance = null;
+        }
+
+        /// <summary>The player's static events, which the objects of earlier tests subscribed to (a new program starts without).</summary>
+        internal static void ForgetPlayerEvents()
+        {
+            foreach (FieldInfo e in typeof(VSPlayer).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(UnityEngine.Events.UnityAction)))
+                e.SetValue(null, null);
+        }
+
+        public void Dispose()
+        {
+            InputManager.ActivateAllDesktopInput(true);
+            SteamVR.initializedState = SteamVR.InitializedStates.None;
+            ForgetPlayerEvents();
+            IHMManager.Instance = null;
+        }
+
+        [Fact]
+        public void WithoutSteamVRThePlayerStartsOnDesktopAndWithoutTheLicencesDesktopFlagDesktopIsDisabledAndTheUserTold()
+        {
+            GlobalManager global = MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            EngineLoop.RunFrame();
+            // Behind the gate, the user manager initializes the player (the licence stand-in refuses: no desktop flag).
+            player.Initialize();
+            EngineLoop.RunFrames(7, 1f);
+
+            Assert.False(player.IsVRMode());
+            Assert.True(player.rig2DFallback.activeSelf);
+            Assert.False(player.rigSteamVR.activeSelf);
+            Assert.Same(player.GetMainDesktopCamera().transform, player.hmdTransform);
+            // No headset: the user is told (the notification waits in the queue of the GlobalManager, switched
+            // off since), then the desktop is refused by the licence.
+            NotificationManager.Get().TryEmptyQueue();
+            Assert.Contains(Object.FindObjectsOfType<NotificationBehaviour>(true), n => n.Text.text == "CantUseVRCheckIfHMDConnected");
+            Assert.False(InputManager.MoveInputActivated);
+            Assert.False(player.GetMainDesktopCamera().GetComponent<VSFallBackCameraController>().enabled);
+            Assert.False(player.GetDesktopOverlayCamera().enabled);
+            GameObject noDesktop = Object.FindObjectOfType<LoadingScreenNoLicenseDesktop>(true).gameObject;
+            Assert.True(noDesktop.activeSelf);
+            Assert.Equal("NoDesktopModeChangeToVRMode", noDesktop.GetComponentInChildren<TextMeshProUGUI>(true).text);
+            Assert.False(global.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheFullBodyAvatarIsScaledToTheUsersHeightWithItsFeetOnTheFloor()
+        {
+            new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            // Toes to head 1.6, head to eye 0.1 (twice, for the top of the skull): the avatar measures 1.8.
+            var avatar = new GameObject("Avatar", typeof(Animator));
+            Transform Bone(string name, Transform parent, float y)
+            {
+                var bone = new GameObject(name).transform;
+                bone.SetParent(parent, false);
+                bone.localPosition = new Vector3(0f, y, 0f);
+                return bone;
+            }
+            Bone("LeftLeg", avatar.transform, 0.9f);
+            Bone("LeftToes", avatar.transform, 0f);
+            Bone("LeftEye", Bone("Head", avatar.transform, 1.6f), 0.1f);
+            VSPlayer player = P03EquipmentTests.Make<VSPlayer>("Player", p =>
+            {
+                P03EquipmentTests.Set(p, "m_currentAvatar", avatar);
+                P03EquipmentTests.Set(p, "m_avatarAnimator", avatar.GetComponent<Animator>());
+            });
+            avatar.transform.SetParent(player.transform, false);
+            avatar.transform.localPosition = new Vector3(0f, 0.3f, 0f);
+            int described = 0;
+            player.OnUserDescriptionChanged += () => described++;
+
+            player.UserHeight = 1.62f;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.9f, avatar.transform.localScale.y, 4);
+            Assert.Equal(0f, avatar.transform.localPosition.y);
+            Assert.Equal(1, described);
+
+            // A height out of bounds leaves the avatar as it is.
+            player.UserHeight = 12f;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0.9f, avatar.transform.localScale.y, 4);
+        }
+
+        [Fact]
+        public void TakingTheHeadsetOffIdlesTheAvatarAndPuttingItBackOnDrivesItAgain()
+        {
+            new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var headset = new SteamVR_Action_Boolean("/actions/default/in/HeadsetOnHead");
+            var avatar = new GameObject("Avatar", typeof(Animator), typeof(VRIK));
+            VSPlayer player = P03EquipmentTests.Make<VSPlayer>("Player", p =>
+            {
+                p.headsetOnHead = headset;
+                P03EquipmentTests.Set(p, "m_currentAvatar", avatar);
+                P03EquipmentTests.Set(p, "m_avatarAnimator", avatar.GetComponent<Animator>());
+                P03EquipmentTests.Set(p, "m_vrIkAvatar", avatar.GetComponent<VRIK>());
+            });
+            SteamVR.initializedState = SteamVR.InitializedStates.InitializeSuccess;
+            headset.SetStatePowerwall(SteamVR_Input_Sources.Head, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(avatar.GetComponent<VRIK>().enabled);
+
+            headset.SetStatePowerwall(SteamVR_Input_Sources.Head, false);
+            EngineLoop.RunFrame();
+            Assert.False(avatar.GetComponent<VRIK>().enabled);
+            headset.SetStatePowerwall(SteamVR_Input_Sources.Head, true);
+            EngineLoop.RunFrame();
+            Assert.True(avatar.GetComponent<VRIK>().enabled);
+
+            // Without SteamVR the headset is not read.
+            SteamVR.initializedState = SteamVR.InitializedStates.InitializeFailure;
+            headset.SetStatePowerwall(SteamVR_Input_Sources.Head, false);
+            EngineLoop.RunFrame();
+            Assert.True(avatar.GetComponent<VRIK>().enabled);
+        }
+    }
+}
