@@ -135,7 +135,7 @@ namespace Tests
             MainScene.Build();
             EngineLoop.RunFrame();
             VSPlayer player = VSPlayer.Instance;
-            Transform head = player.transform.Find("VR Camera");
+            Transform head = player.GetMainVrCamera().transform;
             head.localPosition = new Vector3(0.2f, 1.7f, 0f);
             Set(player, "m_vrMainCamera", head.GetComponent<Camera>());
             var miniature = Make<MiniaturePlanPovBehaviour>("Station miniature", m => m.gameObject.AddComponent<MeshRenderer>());

@@ -28,7 +28,7 @@ namespace Tests
             GlobalManager global = MainScene.Build();
             EngineLoop.RunFrame();
             Camera Camera(string name) => GameObject.Find(name).GetComponent<Camera>();
-            Camera initialization = Camera("LoadingImage/Initialization Camera"), desktop = Camera("Player/Desktop Camera");
+            Camera initialization = Camera("LoadingImage/Initialization Camera"), desktop = Script.VSPlayer.Instance.GetMainDesktopCamera();
             GameObject loading = GameObject.Find("LoadingImage");
             TMP_Text percent = GameObject.Find("LoadingImage/Progress bar/Percent").GetComponent<TMP_Text>();
             Assert.True(initialization.enabled);
@@ -58,7 +58,7 @@ namespace Tests
 
                 EngineLoop.RunFrames(3 * 60);
                 Assert.False(initialization.enabled);
-                Assert.True(desktop.enabled && Camera("Player/VR Camera").enabled);
+                Assert.True(desktop.enabled && Script.VSPlayer.Instance.GetMainVrCamera().enabled);
                 Assert.False(loading.activeSelf);
                 Assert.True(LaunchingBehaviour.InitialLoadingEnded);
             }
@@ -74,7 +74,7 @@ namespace Tests
             EngineLoop.Reset();
             GlobalManager global = MainScene.Build();
             EngineLoop.RunFrame();
-            Camera desktop = GameObject.Find("Player/Desktop Camera").GetComponent<Camera>();
+            Camera desktop = Script.VSPlayer.Instance.GetMainDesktopCamera();
             Assert.False(desktop.enabled);
 
             Assert.False(global.PointcloudManager.IsReadyForInitialization());
