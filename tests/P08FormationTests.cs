@@ -45,7 +45,7 @@ namespace Tests
             m_global.FormationManager.CreateFormation(name);
             m_unit = m_global.FormationManager.FormationUnits.Single(f => f.DirPath.Name == name);
             // The player's head: its VR camera, as the scene sets it.
-            Set(Script.VSPlayer.Instance, "m_vrMainCamera", Script.VSPlayer.Instance.transform.Find("VR Camera").GetComponent<Camera>());
+            Set(Script.VSPlayer.Instance, "m_vrMainCamera", Script.VSPlayer.Instance.GetMainVrCamera());
             m_menu = new GameObject("Tablet").AddComponent<FormationMenu>();
             m_menu.OpenFormation(m_unit);
         }
