@@ -152,6 +152,38 @@ namespace Tests
         }
 
         [Fact]
+        public void InGlobalModeTheHeldGizmoStaysOnTheWorldAxesAndItsLocalFrameShowsTheObjectsAxes()
+        {
+            var hand = Scene(new Vector3(5, 4, 3));
+            var (prefab, _) = TriFunctionPrefab();
+            // The tooltip's interface, its reference-frame button unset: global.
+            var panels = new GameObject("Tooltip interface");
+            panels.SetActive(false);
+            var ui = panels.AddComponent<InterfaceController>();
+            Set(ui, "m_advancedTransformController", panels.AddComponent<AdvancedTransformController>());
+            Set(ui, "m_advancedOptionsController", panels.AddComponent<AdvancedOptionsController>());
+            var valve = Make<ObjectController>("valve", c =>
+            {
+                Set(c, "m_gizmoPrefab", prefab);
+                Set(c, "m_chapeau", c.gameObject);
+                Set(c, "m_interfaceController", ui);
+            });
+            valve.transform.rotation = Quaternion.Euler(0, 30, 0);
+            valve.InitializeGizmo();
+            EngineLoop.RunFrame();
+            var gizmo = (TriFuntionGizmoController)valve.Gizmo;
+
+            hand.transform.position = new Vector3(1, 0, 0);
+            hand.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            Grip(hand, true);
+            Assert.True(gizmo.IsGizmoInHand);
+            Assert.True(gizmo.transform.rotation == Quaternion.identity);
+            Assert.True(gizmo.transform.Find("Local frame").rotation == valve.transform.rotation);
+            Grip(hand, false);
+        }
+
+        [Fact]
         public void EachAxisShowsTheArrowNearestTheCameraAndThePlaneFarthestFromIt()
         {
             Scene(new Vector3(5, -4, 3));
