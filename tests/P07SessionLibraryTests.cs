@@ -173,7 +173,7 @@ namespace Tests
             Assert.False(first == null);
         }
         // A ticket as its prefab holds it: a grabbable note with its title, text and priority.
-        private static TicketBehaviour Ticket(Transform parent = null)
+        internal static TicketBehaviour Ticket(Transform parent = null)
         {
             var go = new GameObject("Ticket", typeof(BoxCollider), typeof(Rigidbody));
             go.SetActive(false);
@@ -189,7 +189,7 @@ namespace Tests
         }
 
         // The ticket list as the tablet holds it, with the prefab of its rows.
-        private static TicketMenuBehaviour TicketMenu()
+        internal static TicketMenuBehaviour TicketMenu()
         {
             var row = new GameObject("Row");
             NoteItemListBehaviour rowBehaviour = row.AddComponent<NoteItemListBehaviour>();
@@ -212,7 +212,7 @@ namespace Tests
             return menu;
         }
 
-        private static List<string> RowTitles(TicketMenuBehaviour menu)
+        internal static List<string> RowTitles(TicketMenuBehaviour menu)
         {
             Transform content = GameObject.Find("Content").transform;
             return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i))
