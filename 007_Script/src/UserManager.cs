@@ -733,7 +733,7 @@ public class UserManager : VSGenericManager
                     
         // Turns the rig around the world up axis by the horizontal angle between the gaze and the
         // target, so only yaw changes.
-        rigTransform.Rotate(Vector3.up, Vector3.SignedAngle(hmdTransform.forward, posToFace - hmdPos, Vector3.up));
+        rigTransform.Rotate(Vector3.up, Vector3.SignedAngle(Vector3.ProjectOnPlane(hmdTransform.forward, Vector3.up), Vector3.ProjectOnPlane(posToFace - hmdPos, Vector3.up), Vector3.up));
 
         // Rotating the rig moves the head if it is not at the rig origin; shifting the rig back by
         // that drift keeps the head in place. Example: head 0.3 m off the pivot, 180° turn, gives

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Nova;
+using Script;
+using Script.General;
+using Script.General.Managers;
+using Script.IHM.WheelBrowser.NewWheel;
+using Script.Interaction.UI;
+using Script.Library3d;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The browsing wheel behind the licence gate: the models of the session listed, searched, and reached.</summary>
+    public class P11SearchWheelTests : IDisposable
+    {
+        private readonly string m_folder = Directory.CreateTempSubdirectory("p11-wheel-").FullName;
+        private GlobalManager m_program;
+
+        public void Dispose()
+        {
+            Directory.Delete(m_folder, true);
+            m_program?.SessionManager.GetCurrentDE().Delete(true);
+            AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+        }
+
+        /// <summary>
+        /// The wheel as its prefab holds it: seven panels round a centred one, each with its label and
+        /// miniature, the parent panel, and the animator whose select and back states hand over the lists.
+        /// </summary>
+        private static SearchWheelBehaviour Wheel()
+        {
+            var controller = new RuntimeAnimatorController();
+            var idle = new RuntimeAnimatorController.State { name = "Idle" };
+            controller.states.Add(idle);
+            foreach (string step in new[] { "Select", "Back" })
+            {
+                idle.transitions.Add(new RuntimeAnimatorController.Transition { destination = step, parameter = step, trigger = true });
+                var state = new RuntimeAnimatorController.State { name = step };
+                state.behaviours.Add(ScriptableObject.CreateInstance<ExecuteActionsOnStateMachine>());
+                state.transitions.Add(new RuntimeAnimatorController.Transition { destination = "Idle", parameter = step, value = false });
+                controller.states.Add(state);
+            }
+            return Make<SearchWheelBehaviour>("Search wheel", w =>
+            {
+                w.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
+                GameObject Panel(string name)
+                {
+                    var panel = new GameObject(name);
+                    panel.transform.SetParent(w.transform, false);
+                    new GameObject("label").AddComponent<Text>().transform.SetParent(panel.transform, false);
+                    return panel;
+                }
+                Set(w, "m_childrenPanels", Enumerable.Range(0, 7).Select(i => Panel("panel " + i)).ToArray());
+                Set(w, "m_childrenPanelsMiniature", Enumerable.Range(0, 7).Select(_ => new GameObject("miniature").AddComponent<Image>()).ToList());
+                Set(w, "m_parentPanel", Panel("parent"));
+                Set(w, "m_parentPanelMiniature", new GameObject("parent miniature").AddComponent<Image>());
+                Set(w, "m_informationTextMeshPro", new GameObject("information").AddComponent<TextMeshPro>());
+            });
+        }
+
+        private static string[] Labels(SearchWheelBehaviour wheel) => wheel.GetAllPanels().Skip(1)
+            .Where(p => p.activeSelf).Select(p => p.GetComponentInChildren<Text>().text).ToArray();
+
+        [Fact]
+        public void TheWheelListsTheSessionsModelsFindsOneByNameAndTeleportsToIt()
+        {
+            m_program = P07ModelExchangeTests.StartWithTablet();
+            // The title shown beside a model reached through the wheel, from the resources asset.
+            var tooltip = new GameObject("Highlight tooltip");
+            tooltip.SetActive(false);
+            Set(tooltip.AddComponent<Tooltip3DHighlight>(), "m_title", tooltip.AddComponent<TextBlock>());
+            var line = tooltip.AddComponent<LineRenderer>();
+            line.positionCount = 2;
+            Set(tooltip.GetComponent<Tooltip3DHighlight>(), "m_lineRenderer", line);
+            m_program.GetResources().tooltipHighlight = tooltip;
+
+            string chair = P07ModelExchangeTests.BoxModel(m_folder, "p11 chair");
+            m_program.Library3dManager.AddToGestionImportedModels(chair, "Chair", TypeImportTo.Scene, null);
+            var item = m_program.Library3dManager.AllImportedFilesInSession.Single();
+            for (int frame = 0; frame < 1000 && !item.IsModelCreated(); frame++)
+            {
+                EngineLoop.RunFrame();
+                m_program.Manager3D.Update();
+                m_program.DisplayManager.Update();
+                System.Threading.Thread.Sleep(2);
+            }
+
+            SearchWheelBehaviour wheel = Wheel();
+            var manager = Make<SearchWheelManager>("Search wheel manager", m =>
+            {
+                Set(m, "m_searchWheelBehaviour", wheel);
+                var holder = new GameObject("Miniature holder", typeof(BoxCollider));
+                holder.AddComponent<ThrowableWithFixPlaceInSpaceBehaviour>();
+                Set(m, "m_miniaturePlaceHolder", holder.transform);
+            });
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            Assert.Equal(new[] { SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT, SearchWheelManager.MAIN_IMPORTED_WHEEL_PARENT }, Labels(wheel));
+
+            // A typed search lists every model whose name holds the text, wherever it is in the tree.
+            manager.ItemSearchingByKeyboard("BOX");
+            EngineLoop.RunFrames(4);
+            Assert.Equal(new[] { "p11 chair box" }, Labels(wheel));
+            Assert.Equal("p11 chair box", wheel.CurrentShownItem.BrowsableName);
+
+            manager.TeleportToHighlightedObject();
+            Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            Transform head = VSPlayer.Instance.hmdTransform;
+            Bounds box = item.Holder.GetComponentInChildren<Renderer>().bounds;
+            Assert.NotEqual(Vector3.zero, head.position);
+            // The user looks at the model, its name beside it.
+            Vector3 toBox = box.center - head.position;
+            Assert.True(Vector3.Angle(Vector3.ProjectOnPlane(head.forward, Vector3.up), Vector3.ProjectOnPlane(toBox, Vector3.up)) < 1f);
+            Assert.Equal("p11 chair box", Tooltip3DHighlight.Instance.GetComponent<TextBlock>().Text);
+        }
+    }
+}
