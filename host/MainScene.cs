@@ -24,6 +24,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Script.UserMovement;
+using Valve.VR.InteractionSystem;
 
 public static class MainScene
 {
@@ -115,6 +116,11 @@ public static class MainScene
         new GameObject("Configuration Camera", typeof(Camera)).transform.SetParent(player.transform, false);
         var body = new GameObject("Desktop body", typeof(CapsuleCollider));
         body.transform.SetParent(player.rig2DFallback.transform, false);
+        // The snap turn of the VR rig, switched on once the player starts in VR.
+        var snapTurn = new GameObject("Snap Turn", typeof(SnapTurn));
+        snapTurn.transform.SetParent(player.rigSteamVR.transform, false);
+        snapTurn.SetActive(false);
+        Set(player, "m_snapTurnObject", snapTurn.GetComponent<SnapTurn>());
         var floor = new GameObject("Teleport floor");
         floor.transform.SetParent(player.transform, false);
         Set(player, "m_vrMainGameObject", player.rigSteamVR);

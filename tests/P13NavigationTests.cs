@@ -1,0 +1,149 @@
+using System;
+using System.Reflection;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using Script.Interaction.SelectionSystem.Raycast;
+using Script.UserMovement;
+using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using VS.Interaction;
+using Xunit;
+using static Script.UserMovement.MoveManager;
+
+namespace Tests
+{
+    /// <summary>
+    /// Navigation behind the licence gate: the main scene's player in VR with its left hand's navigation holder, moved by
+    /// GlobalManager's move manager; the desktop camera controller; the areas the player stands in.
+    /// </summary>
+    public class P13NavigationTests : IDisposable
+    {
+        private readonly GlobalManager m_global;
+        private readonly VSPlayer m_player;
+        private readonly InputManager m_input;
+
+        public P13NavigationTests()
+        {
+            EngineLoop.Reset();
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            P13PlayerTests.ForgetPlayerEvents();
+            m_global = MainScene.Build();
+            m_player = VSPlayer.Instance;
+            m_input = InputManager.Instance;
+        }
+
+        public void Dispose()
+        {
+            P13PlayerTests.ForgetPlayerEvents();
+            InputManager.ActivateAllDesktopInput(true);
+        }
+
+        /// <summary>The player started in VR (as with a headset): its VR rig and a left hand holding its navigation.</summary>
+        private NavigationHolder VrHand(MovementMode mode)
+        {
+            P03EquipmentTests.Set(m_player, "m_currentCameraMode", 0);
+            P03EquipmentTests.Set(m_player, "m_initializationState", 3);
+            m_player.GetMainVrCamera().transform.localPosition = new Vector3(0f, 1.7f, 0f);
+            VSHand hand = P03EquipmentTests.Make<VSHand>("LeftHand", h =>
+            {
+                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
+                h.gameObject.AddComponent<NavigationHolder>();
+                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
+                h.handType = SteamVR_Input_Sources.LeftHand;
+            }, m_player.rigSteamVR.transform);
+            m_player.hands = new Hand[] { hand };
+            hand.NavigationHolder.SelectedNavMode = mode;
+            m_input.ChooseMoveDirection.activeBinding = true;
+            EngineLoop.RunFrame();
+            m_player.transform.position = Vector3.zero;
+            return hand.NavigationHolder;
+        }
+
+        /// <summary>One frame of GlobalManager's loop as it runs after the gate: the move manager's update, then the frame.</summary>
+        private void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                m_global.MovementsManager.Update();
+                EngineLoop.RunFrame();
+            }
+        }
+
+        [Fact]
+        public void TheStickMovesTheVrPlayerOnTheFloorWhereItLooksAtTheConfiguredSpeedAndFasterWhilePinching()
+        {
+            NavigationHolder holder = VrHand(MovementMode.HorizontalNavigation);
+            // Looking 30° down: horizontal navigation keeps the player on the floor.
+            m_player.GetMainVrCamera().transform.localRotation = Quaternion.Euler(30f, 0f, 0f);
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0f, 1f));
+            float speed = m_global.ConfigManager.ExportedSpeed;
+
+            Frames(1);
+            // From rest, the speed starts at the VR initial speed and gains the configured speed over two seconds.
+            float first = Mathf.Min(speed, 0.25f + speed / 2f * Time.deltaTime) * Time.deltaTime;
+            Assert.Equal(0f, m_player.transform.position.y);
+            Assert.Equal(0f, m_player.transform.position.x, 5);
+            Assert.Equal(first, m_player.transform.position.z, 5);
+
+            Frames(180);
+            Assert.Equal(speed, holder.CurrentSpeed, 4);
+            Assert.True(m_global.MovementsManager.IsMoving);
+
+            // Pinching sprints: the speed climbs past the configured one towards its sprint multiple.
+            m_input.Grab.SetStatePowerwall(SteamVR_Input_Sources.LeftHand, true);
+            Frames(300);
+            Assert.Equal(speed * m_global.ConfigManager.SprintMultiplier, holder.CurrentSpeed, 3);
+
+            // Released, the stick stops the player at once.
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, Vector2.zero);
+            Frames(1);
+            Vector3 stopped = m_player.transform.position;
+            Frames(2);
+            Assert.Equal(stopped, m_player.transform.position);
+            Assert.Equal(0f, holder.CurrentSpeed);
+        }
+
+        [Fact]
+        public void VerticalNavigationGoesStraightUpOnlyForAForwardStickAndFreesTheSnapTurn()
+        {
+            NavigationHolder holder = VrHand(MovementMode.VerticalNavigation);
+            SnapTurn snapTurn = m_player.GetComponentInChildren<SnapTurn>(true);
+            // The vertical mode leaves the stick free for the snap turn.
+            Assert.True(snapTurn.canUseLeftHand && snapTurn.gameObject.activeSelf);
+
+            m_player.GetMainVrCamera().transform.localRotation = Quaternion.Euler(0f, 45f, 0f);
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0.8f, 0.5f));
+            Frames(5);
+            Assert.Equal(Vector3.zero, m_player.transform.position);
+
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0.3f, 1f));
+            Frames(5);
+            Assert.True(m_player.transform.position.y > 0f);
+            Assert.Equal(0f, m_player.transform.position.x);
+            Assert.Equal(0f, m_player.transform.position.z);
+
+            // In horizontal navigation the left stick moves the player: the snap turn no longer uses it.
+            m_global.MovementsManager.RemoveHolder(holder);
+            holder.SelectedNavMode = MovementMode.HorizontalNavigation;
+            m_global.MovementsManager.RegisterHolder(holder);
+            Assert.False(snapTurn.canUseLeftHand);
+        }
+
+        [Fact]
+        public void WithoutAModeOrABoundStickTheVrPlayerStays()
+        {
+            VrHand(MovementMode.None);
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0f, 1f));
+            Frames(3);
+            Assert.Equal(Vector3.zero, m_player.transform.position);
+
+            m_player.GetComponentInChildren<NavigationHolder>().SelectedNavMode = MovementMode.Free;
+            m_input.ChooseMoveDirection.activeBinding = false;
+            Frames(3);
+            Assert.Equal(Vector3.zero, m_player.transform.position);
+        }
+    }
+}
