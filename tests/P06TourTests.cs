@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Script.General;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.POI;
 using Script.Pov.IO;
+using VS.Interaction;
 using Script.Pov;
 using UnityEngine;
 using Xunit;
@@ -38,6 +40,11 @@ namespace Tests
             string station = Directory.CreateDirectory(Path.Combine(m_project, "DATA", "STRUCTURE", "N1", "ST01")).FullName;
             File.WriteAllText(Path.Combine(station, "ST01.loc"), "NAME::ST01\nSCANNER POSITION::4 5 1.5\nEND\n");
             File.WriteAllBytes(Path.Combine(m_project, "DATA", "STRUCTURE", "N1", "plan.png"), new Texture2D(256, 128).EncodeToPNG());
+            // The station's panorama: the six faces of its cube, and its thumbnail.
+            string cube = Directory.CreateDirectory(Path.Combine(station, "CUB")).FullName;
+            File.WriteAllBytes(Path.Combine(cube, "ST01_z.png"), new Texture2D(256, 128).EncodeToPNG());
+            foreach (var face in new[] { "FRONT", "RIGHT", "BACK", "LEFT", "UP", "DOWN" })
+                File.WriteAllBytes(Path.Combine(cube, "ST01_" + face + ".png"), new Texture2D(8, 8).EncodeToPNG());
             // The scene's parts the tour reads: the sky, the key plan's floors, the stations' root and the player.
             RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural"));
             var plans = new GameObject("Plans").AddComponent<Script.IHM.Plan.AnchorPlan>();
@@ -45,8 +52,21 @@ namespace Tests
             plans.transform.parent.SetParent(new GameObject("PrefabsFromEltefenWithAvatarsNewHome").transform, false);
             var data = new GameObject("Data");
             m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            // Its post-processing volume, whose panorama pass fades the panoramas.
+            var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+            profile.settings.Add(ScriptableObject.CreateInstance<Script.Pov.PovRenderPass>());
+            m_global.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
             var head = new GameObject("Head").AddComponent<Camera>();
             P03EquipmentTests.Make<Script.VSPlayer>("Player", p => P03EquipmentTests.Set(p, "m_vrMainCamera", head));
+            head.transform.SetParent(Script.VSPlayer.Instance.transform, false);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            P03EquipmentTests.Make<Script.InputManager>("InputManager", input =>
+            {
+                input.gameObject.AddComponent<UnityEngine.InputSystem.UI.VirtualMouseInput>();
+                input.Teleport = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
+                input.Cancel = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
+                input.Grab = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Grab");
+            });
             // The data roots that Awake finds past the licence gate.
             foreach (var (root, property) in new[] { ("Stations", "PanoMainGo"), ("Stations On Keyplan", "PanoOnKeyPlanMainGo"), ("Planchers", "FloorMainGo"), ("Locaux", "RoomMainGo") })
             {
@@ -68,7 +88,9 @@ namespace Tests
             tour.m_prefabTextureSphereUHD = P03EquipmentTests.Make<EatablePovBehaviour>("Station orb", orb =>
             {
                 orb.gameObject.AddComponent<Rigidbody>();
+                orb.gameObject.AddComponent<POIBehaviour>();
                 orb.gameObject.AddComponent<PoVSelectionWithHand>();
+                P03EquipmentTests.Set(orb, "textureMeshRenderer", P03EquipmentTests.Renderer(orb.gameObject, Color.white));
                 P03EquipmentTests.Set(orb, "m_panoName", P03EquipmentTests.Make<TMPro.TextMeshProUGUI>("Name", null, orb.transform));
             }, prefabs.transform);
             tour.EnableLocatorLoading(false); // the stations' images are read when a station is entered
@@ -122,6 +144,43 @@ namespace Tests
             Assert.DoesNotContain(poi, tour.AllPointsOfInterest);
             Assert.Equal(new[] { SessionManager.ActionType.ADD, SessionManager.ActionType.REMOVE }, changes);
             Assert.True(poi.WorldRepresentation == null);
+        }
+
+        [Fact]
+        public void PinchingAStationOrbEntersItsPanoramaAndWalkingAwayLeavesIt()
+        {
+            TourManager tour = StartTour();
+            RunFramesUntil(() => GameObject.Find("ST01") != null);
+            var orb = GameObject.Find("ST01").GetComponent<EatablePovBehaviour>();
+            var changes = 0;
+            tour.OnPOVChanged.AddListener(() => changes++);
+            var hand = P03EquipmentTests.Make<VSHand>("Right hand", h =>
+            {
+                h.handType = Valve.VR.SteamVR_Input_Sources.RightHand;
+                P03EquipmentTests.Make<Script.Nova.NovaHandMenuController>("Watch menu", null, h.transform);
+            }, Script.VSPlayer.Instance.transform);
+            hand.enabled = false; // its own tracking and rays are not the tour's
+            hand.grabPinchAction.SetStatePowerwall(Valve.VR.SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrame();
+
+            orb.SendMessage("HandHoverUpdate", hand);
+            RunFramesUntil(() => RenderSettings.skybox.GetTexture("_FrontTex") != null);
+            Assert.Equal(AppState.PossibleStates.PANORAMIC_VIEW_MODE, AppState.GetApplicationMode());
+            Assert.Equal(1, changes);
+            Assert.Equal(new Vector3(4, 1.5f, 5), Script.VSPlayer.Instance.hmdTransform.position);
+            Assert.Equal("FRONT", RenderSettings.skybox.GetTexture("_FrontTex").name);
+
+            // A step aside fades the panorama by how far it goes past 0.2; past 0.75, the tour leaves it for the point cloud.
+            var fade = m_global.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.GetSetting<PovRenderPass>().alphaControl;
+            Script.VSPlayer.Instance.Translate(new Vector3(0.475f, 0, 0), Space.World);
+            tour.Update();
+            Assert.Equal(0.5f, fade.value, 3);
+            Assert.Equal(AppState.PossibleStates.PANORAMIC_VIEW_MODE, AppState.GetApplicationMode());
+            Script.VSPlayer.Instance.Translate(new Vector3(0.5f, 0, 0), Space.World);
+            tour.Update();
+            Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            Assert.Equal(2, changes);
+            Assert.Equal(1f, fade.value);
         }
     }
 }

@@ -293,6 +293,7 @@ namespace Script.Pov.IO
 
 			// Valid only with exactly six face images; face order follows file enumeration order.
 			IsValid = iterator == CubeMapImages.Length;
+			HasLoadedImages = true;
 		}
 
 		public void ObtainThumbnail()
