@@ -116,7 +116,7 @@ namespace Tests
             TourManager tour = StartTour();
             RunFramesUntil(() => GameObject.Find("ST01") != null);
 
-            Assert.True(tour.Initialized);
+            Assert.True(tour.InitProcess.Result);
             Assert.Equal("Level 1", Assert.Single(tour.ProjectPovRoot.GetAllPlanchers()).Name);
             var station = Assert.IsType<PanoramicPOV>(Assert.Single(tour.AllPointsOfInterest));
             Assert.Equal(new Vector3(4, 1.5f, 5), station.Position);
