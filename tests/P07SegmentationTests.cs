@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Script._3DModelDisplay.VsImportItem;
+using Script.General;
 using Script.General.Managers;
 using Script.IHM;
+using Script.PointCloudDisplay;
 using Script.Segmentation;
 using UnityEngine;
 using UnityEngine.UI;
@@ -99,6 +101,17 @@ namespace Tests
             return menu;
         }
 
+        // The shape chosen on the shapes menu, created: the new envelope, kept by the segmentation manager.
+        private static SegmentationItemBehaviour CreateEnvelope(string shape)
+        {
+            Serialize(Script.VSPlayer.Instance, "m_currentCameraMode", 1); // on the desktop
+            SegmentationShapesMenuBehaviour menu = ShapesMenu();
+            menu.GetComponentsInChildren<Toggle>(true).Single(t => t.name == shape).isOn = true;
+            menu.SelectShape();
+            menu.CreateShape();
+            return SegmentationManager.Instance.SegmentationItems.Last();
+        }
+
         private static System.Collections.Generic.IEnumerable<Vector3[]> Triangles(Mesh mesh) =>
             Enumerable.Range(0, mesh.triangles.Length / 3).Select(t => Enumerable.Range(3 * t, 3).Select(i => mesh.vertices[mesh.triangles[i]]).ToArray());
 
@@ -112,13 +125,7 @@ namespace Tests
             VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
             Frames(program, () => tank.IsModelCreated());
 
-            Serialize(Script.VSPlayer.Instance, "m_currentCameraMode", 1); // on the desktop
-            SegmentationShapesMenuBehaviour menu = ShapesMenu();
-            Toggle cube = menu.GetComponentsInChildren<Toggle>(true).Single(t => t.name == "Cube");
-            cube.isOn = true;
-            menu.SelectShape();
-            menu.CreateShape();
-            SegmentationItemBehaviour envelope = SegmentationManager.Instance.SegmentationItems.Single();
+            SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
             Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cube, envelope.EnvelopeType);
 
             // The envelope is put on one corner of the tank, and cuts its model out.
@@ -153,6 +160,87 @@ namespace Tests
             Assert.False(program.DisplayManager.ModelsVisibility);
             envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
             Assert.True(program.DisplayManager.ModelsVisibility);
+        }
+
+        // The parts of the cloud that a context shows.
+        private static VSOctreeNodeBehaviour[] Displayed(Transform holder) =>
+            holder.GetComponentsInChildren<VSOctreeNodeBehaviour>().Where(node => node.State == State.DISPLAYED).ToArray();
+
+        // Frames with the point-cloud manager's updates, as after the gate, until the condition holds.
+        private static void CloudFrames(PointCloudManager cloud, Func<bool> until)
+        {
+            for (int frame = 0; frame < 400 && !until(); frame++)
+            {
+                cloud.Update();
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        [Fact]
+        public void ASphereEnvelopeTakesThePointsItHoldsOutOfTheCloud()
+        {
+            // The main scene with its point cloud, started as behind the gate.
+            EngineLoop.Reset();
+            string assets = Application.streamingAssetsPath;
+            Application.streamingAssetsPath = Path.Combine(m_folder, "assets");
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new NotificationManager(false, null));
+            GlobalManager program = m_program = MainScene.Build();
+            Serialize(program, "m_virtualCamera", Camera.main);
+            program.DisplayManager.Initialize();
+            program.SessionManager.Initialize();
+            program.VignetteGestionManager.Initialize();
+            new GameObject("Segmentation").AddComponent<SegmentationManager>();
+            PointCloudManager cloud = program.PointcloudManager;
+            cloud.IsCameraHasToBeInitialized = false;
+            cloud.Run();
+            try
+            {
+                // A cloud of eight parts, seen from one corner: the parts in view are shown.
+                var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
+                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
+                Serialize(cloud, "m_octreeLayerDisplayed", LayerMask.NameToLayer("Octree Displayed"));
+                Serialize(cloud, "m_octreeLayerHidden", LayerMask.NameToLayer("Octree Hidden"));
+                AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+                Camera.main.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+                Camera.main.transform.LookAt(new Vector3(-2, 2, 2));
+                cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud")));
+                cloud.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+                CloudFrames(cloud, () => Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Length > 1);
+
+                // A sphere at the heart of the cloud takes the points it holds out of it.
+                SegmentationItemBehaviour envelope = CreateEnvelope("Sphere");
+                envelope.transform.position = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
+                envelope.CurrentEnvelope.transform.localScale = Vector3.one * 2.4f;
+                envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Cloud;
+                bool complete = false;
+                envelope.OnCompleteItemSegmentation += _ => complete = true;
+                Assert.True(envelope.CloudSegmentation(envelope.GetVolume()));
+                CloudFrames(cloud, () => complete);
+                Assert.True(complete);
+                Vector3 centre = envelope.transform.position;
+                Assert.NotEmpty(Displayed(envelope.CloudHolder.Main));
+                Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
+                Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * 10));
+                Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+
+                // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
+                GameObject main = cloud.MainOctreeContext.ScoringContext.Holder.Main.gameObject;
+                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Exclusion;
+                Assert.False(envelope.CloudHolder.Main.gameObject.activeSelf);
+                Assert.True(main.activeSelf);
+                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Isolation;
+                Assert.True(envelope.CloudHolder.Main.gameObject.activeSelf);
+                Assert.False(main.activeSelf);
+                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
+                Assert.True(main.activeSelf);
+            }
+            finally
+            {
+                cloud.Quit();
+                Application.streamingAssetsPath = assets;
+            }
         }
     }
 }
