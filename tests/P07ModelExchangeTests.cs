@@ -160,5 +160,25 @@ namespace Tests
             Assert.NotEqual(uuid, exported.GetUuid());
             Assert.Equal(uuid, pump.GetUuid());
         }
+
+        [Fact]
+        public void AModelFileThatIsGoneIsNotImported()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            var progress = new List<float>();
+            UnityEngine.Events.UnityAction<float, Library3dManager> follow = (percent, _) => progress.Add(percent);
+            Library3dManager.OnMainImportProgressInPercentageChanged += follow;
+            try
+            {
+                program.Library3dManager.AddToGestionImportedModels(Path.Combine(m_folder, "gone.vsz"), "Gone", TypeImportTo.Scene, null);
+            }
+            finally
+            {
+                Library3dManager.OnMainImportProgressInPercentageChanged -= follow;
+            }
+            // The progress opened is closed at once (past 100), and nothing joins the session.
+            Assert.Equal(new[] { 0f, 101f }, progress);
+            Assert.Empty(program.Library3dManager.AllImportedFilesInSession);
+        }
     }
 }

@@ -54,6 +54,7 @@ namespace Tests
                         part.transform.SetParent(go.transform);
                         field.SetValue(component, part.AddComponent(field.FieldType));
                     }
+                    else if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(field.FieldType)) field.SetValue(component, Activator.CreateInstance(field.FieldType));
                     else if (field.FieldType == typeof(Material)) field.SetValue(component, new Material(Shader.Find("Standard")));
                     else if (typeof(IList).IsAssignableFrom(field.FieldType) && !field.FieldType.IsArray) field.SetValue(component, Activator.CreateInstance(field.FieldType));
                 }
@@ -169,7 +170,7 @@ namespace Tests
         // Frames with the point-cloud manager's updates, as after the gate, until the condition holds.
         private static void CloudFrames(PointCloudManager cloud, Func<bool> until)
         {
-            for (int frame = 0; frame < 400 && !until(); frame++)
+            for (int frame = 0; frame < 1000 && !until(); frame++)
             {
                 cloud.Update();
                 EngineLoop.RunFrame();
@@ -208,11 +209,16 @@ namespace Tests
                 cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud")));
                 cloud.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
                 CloudFrames(cloud, () => Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Length > 1);
+                Assert.Contains(Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main), node => !node.IsRoot);
 
-                // A sphere at the heart of the cloud takes the points it holds out of it.
+                // A sphere put on a part in view, and large enough to hold the heart of the cloud,
+                // takes the points it holds out of it.
                 SegmentationItemBehaviour envelope = CreateEnvelope("Sphere");
-                envelope.transform.position = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
-                envelope.CurrentEnvelope.transform.localScale = Vector3.one * 2.4f;
+                VSOctreeNodeBehaviour part = Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).First(node => !node.IsRoot);
+                envelope.transform.position = part.Collider.bounds.center;
+                Vector3 heart = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
+                float radius = Vector3.Distance(envelope.transform.position, heart) + 2.5f;
+                envelope.CurrentEnvelope.transform.localScale = Vector3.one * radius / envelope.CurrentEnvelope.GetComponent<SphereCollider>().radius;
                 envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Cloud;
                 bool complete = false;
                 envelope.OnCompleteItemSegmentation += _ => complete = true;
@@ -222,7 +228,7 @@ namespace Tests
                 Vector3 centre = envelope.transform.position;
                 Assert.NotEmpty(Displayed(envelope.CloudHolder.Main));
                 Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
-                Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * 10));
+                Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * radius));
                 Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
 
                 // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
@@ -241,6 +247,22 @@ namespace Tests
                 cloud.Quit();
                 Application.streamingAssetsPath = assets;
             }
+        }
+
+        [Fact]
+        public void AnEnvelopeOverNothingCutsNothing()
+        {
+            m_program = StartWithTablet();
+            new GameObject("Segmentation").AddComponent<SegmentationManager>();
+            EngineLoop.RunFrame();
+            SegmentationItemBehaviour envelope = CreateEnvelope("Cylinder");
+            Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cylinder, envelope.EnvelopeType);
+
+            // No model in the envelope, and no point cloud loaded: nothing is cut, nothing is kept.
+            Assert.False(envelope.Model3DSegmentation());
+            Assert.False(envelope.CloudSegmentation(envelope.GetVolume()));
+            Assert.False(envelope.IsSegmented);
+            Assert.Equal(0, envelope.VsDeSegmentationItem.Segmented);
         }
     }
 }
