@@ -1,0 +1,118 @@
+using System;
+using System.Reflection;
+using Script;
+using Script.Interaction.Whiteboard;
+using Script.Licensing.Cryptlex;
+using UnityEngine;
+using UnityEngine.UI;
+using VS.Interaction;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>
+    /// The whiteboard pencils behind the licence gate, in the main scene: the engine's contacts of the
+    /// pencil tip with the board ("Cube") are raised here as the physics engine would raise them.
+    /// </summary>
+    public class P10PencilTests
+    {
+        public P10PencilTests()
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>A board: a plane of 10 units at 10 pixels a unit (local x = 5 is pixel 0, x = 0 pixel 50), whose surface is its "Cube".</summary>
+        private static (WhiteBoardBehaviour board, Collider surface) Whiteboard()
+        {
+            var board = P03EquipmentTests.Make<WhiteBoardBehaviour>("Whiteboard", b =>
+            {
+                P03EquipmentTests.Renderer(b.gameObject, Color.white);
+                P03EquipmentTests.Set(b, "m_lengthX", 100);
+                P03EquipmentTests.Set(b, "m_lengthZ", 100);
+            });
+            // Standing at 1 m, its face towards -z.
+            board.transform.SetPositionAndRotation(new Vector3(0f, 1f, 0f), Quaternion.Euler(-90f, 0f, 0f));
+            var cube = new GameObject("Cube").AddComponent<BoxCollider>();
+            cube.transform.SetParent(board.transform, false);
+            cube.size = new Vector3(10f, 0.01f, 10f);
+            return (board, cube);
+        }
+
+        [Fact]
+        public void AnchoredAtTheBoardOnDesktopTheMouseDrawsWithTheHandsTipAlongTheBoard()
+        {
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: false);
+            var hand = P03EquipmentTests.Make<VSHand>("Desktop hand", h =>
+            {
+                h.gameObject.AddComponent<Valve.VR.SteamVR_Behaviour_Pose>();
+                h.gameObject.AddComponent<Rigidbody>();
+                P03EquipmentTests.Set(h, "m_isForDesktopUse", true);
+            }, player.rig2DFallback.transform);
+            var (board, surface) = Whiteboard();
+            var anchor = new GameObject("Anchor").transform;
+            anchor.position = new Vector3(0f, 1f, -1f);
+            var controller = P03EquipmentTests.Make<WhiteboardDesktopController>("Whiteboard desktop", c =>
+            {
+                P03EquipmentTests.Set(c, "m_anchorForDesktopTransform", anchor);
+                P03EquipmentTests.Set(c, "m_anchorForAnchorageNotification", anchor);
+                var notification = new GameObject("Anchorage notification");
+                notification.SetActive(false);
+                P03EquipmentTests.Set(c, "m_prefabForAnchorageNotification", notification);
+                var black = new GameObject("Black").AddComponent<Button>();
+                black.image = black.gameObject.AddComponent<Image>();
+                P03EquipmentTests.Set(c, "m_blackButton", black);
+                P03EquipmentTests.Set(c, "m_minDistanceForInteraction", 3f);
+            });
+            EngineLoop.RunFrames(2);
+            // The start parks the player away until a project is loaded: it stands at the board here.
+            player.transform.position = Vector3.zero;
+            EngineLoop.RunFrames(2);
+
+            // Close to the board the player is offered the anchorage, and takes it with F.
+            Assert.Equal(1, anchor.childCount);
+            Input.SetKey(KeyCode.F, true);
+            EngineLoop.RunFrames(2);
+            Input.SetKey(KeyCode.F, false);
+            var pencil = hand.GetComponent<DesktopPencilBehaviour>();
+            Assert.NotNull(pencil);
+            Assert.True(Vector3.Distance(new Vector3(0f, 1f, -1f), player.hmdTransform.position) < 1e-4f);
+
+            // The hand follows the mouse over the board; the mouse pressed, then moved across it from x = 1 to x = -1.
+            var collider = hand.GetComponent<SphereCollider>();
+            Collision Contact() => new Collision(surface, new ContactPoint(hand.transform.position, Vector3.back, collider, surface));
+            Camera camera = player.GetCurrentDesktopCamera();
+            Input.mousePosition = camera.WorldToScreenPoint(new Vector3(1f, 1f, 0f));
+            EngineLoop.RunFrame();
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.RunFrame();
+            pencil.OnCollisionStay(Contact());
+            for (int i = 1; i <= 6; i++)
+            {
+                Input.mousePosition = camera.WorldToScreenPoint(new Vector3(1f - i / 3f, 1f, 0f));
+                EngineLoop.RunFrame();
+                pencil.OnCollisionStay(Contact());
+            }
+            Input.SetKey(KeyCode.Mouse0, false);
+            Input.mousePosition = Vector3.zero;
+
+            // Black (the controller's colour) from x = 1 to x = -1: pixels 40 to 60 of the middle row.
+            Assert.Equal(Color.black, board.m_texture.GetPixel(45, 50));
+            Assert.Equal(Color.black, board.m_texture.GetPixel(58, 50));
+            Assert.NotEqual(Color.black, board.m_texture.GetPixel(30, 50));
+            Assert.NotEqual(Color.black, board.m_texture.GetPixel(50, 70));
+
+            // Escape gives the hand back: its pencil goes.
+            Input.SetKey(KeyCode.Escape, true);
+            EngineLoop.RunFrames(2);
+            Input.SetKey(KeyCode.Escape, false);
+            EngineLoop.RunFrame();
+            Assert.Null(hand.GetComponent<DesktopPencilBehaviour>());
+        }
+    }
+}
