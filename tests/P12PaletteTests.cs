@@ -122,5 +122,33 @@ namespace Tests
             Assert.DoesNotContain(Object.FindObjectsOfType<ToolBehaviour>(), t => t.name == "MeasureToolPrefab");
             P12InfoBubbleTests.NotificationsOff();
         }
+            [Fact]
+        public void TheDesktopToolbarGreysTheUnlicensedToolsCellAndRefusesToOpenIt()
+        {
+            P12InfoBubbleTests.Scene(vr: false);
+            var toolbar = VSPlayer.Instance.GetDesktopToolbar();
+            var panel = new GameObject("MeasureToolPanel");
+            panel.SetActive(false);
+            var cell = Make<Script.DesktopToolBarCell>("Measure cell", c =>
+            {
+                for (int i = 0; i < 4; i++)
+                    new GameObject("Part " + i, typeof(Image)).transform.SetParent(c.transform, false);
+                c.m_cellImage = c.transform.GetChild(0).GetComponent<Image>();
+                c.m_cellImage.sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+                c.m_subCellPrefab = new GameObject("Sub cell");
+                c.m_subMenu = new GameObject("Sub menu");
+                c.m_instanceOfCell = panel;
+            }, toolbar.transform);
+            EngineLoop.RunFrame();
+            Assert.Equal(Color.grey, cell.m_cellImage.color);
+
+            var pile = P12InfoBubbleTests.Notifications();
+            cell.OnClick();
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
+            Assert.False(panel.activeSelf);
+            Assert.False(cell.m_subMenu.activeSelf);
+            Assert.Equal(Color.black, cell.m_borderImage.color);
+            P12InfoBubbleTests.NotificationsOff();
+        }
     }
 }
