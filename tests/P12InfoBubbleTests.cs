@@ -101,13 +101,13 @@ namespace Tests
 
         private static readonly FieldInfo s_notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
 
-        /// <summary>The notification manager, as the start makes it, and the queue of its temporary notices.</summary>
-        internal static Queue<NotificationBehaviour.NotificationStruct> Notifications()
+        /// <summary>The notification manager, as the start makes it, and the queue of its temporary (or lasting) notices.</summary>
+        internal static Queue<NotificationBehaviour.NotificationStruct> Notifications(bool temporary = true)
         {
             var manager = new NotificationManager(false, null);
             s_notifications.SetValue(null, manager);
             return (Queue<NotificationBehaviour.NotificationStruct>)typeof(NotificationManager)
-                .GetField("m_pileOfTemporaryNotification", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+                .GetField(temporary ? "m_pileOfTemporaryNotification" : "m_pileOfNotification", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
         }
 
         internal static void NotificationsOff() => s_notifications.SetValue(null, null);
