@@ -70,5 +70,89 @@ namespace Tests
             var poi = (UserDefinedPOI)Assert.Single(global.TourManager.AllPointsOfInterest, p => p is UserDefinedPOI);
             Assert.Equal(new Vector3(1, 2, 3), poi.Position);
         }
+            [Fact]
+        public void TheDesktopScreenshotWritesTheWholeScreenToAPngAndShowsTheInterfaceAgain()
+        {
+            P12InfoBubbleTests.Scene();
+            Set(GlobalManager.Instance.SessionManager, "CurrentDE", new DirectoryInfo(m_folder));
+            new GameObject("Tooltips").AddComponent<Script.IHM.Desktop.CanvasToolTip>();
+            var interfaceParts = new System.Collections.Generic.List<GameObject>();
+            GameObject Part(string name, bool image = false)
+            {
+                var part = image ? new GameObject(name, typeof(UnityEngine.UI.Image)) : new GameObject(name);
+                interfaceParts.Add(part);
+                return part;
+            }
+            var camera = new GameObject("Desktop camera").AddComponent<Camera>();
+            var tool = Make<DesktopScreenshotBehaviour>("Screenshot", s =>
+            {
+                Set(s, "m_mainCamera", camera);
+                Set(s, "m_cameraOverlay", new GameObject("Overlay camera").AddComponent<Camera>());
+                Set(s, "m_openFolderMsg", new GameObject("Open the folder"));
+                Set(s, "m_desktopToolbar", Part("Toolbar"));
+                Set(s, "m_navOptionsUserScreenshotImage", Part("Nav image", true));
+                Set(s, "m_navOptionsUserScreenshotImageImage", Part("Nav image image", true));
+                Set(s, "m_navOptionsUserScreenshotEmotesMenu", Part("Emotes"));
+                Set(s, "m_navOptionsUserScreenshotRemiseAHauteur", Part("Height"));
+                Set(s, "m_navOptionsUserScreenshotToggleDesktopNavMode", Part("Nav mode"));
+                Set(s, "m_displayOptions", Part("Display options"));
+                Set(s, "m_toggleLobbySiteHolder", Part("Lobby"));
+            });
+            Screen.width = 320;
+            Screen.height = 200;
+            P12InfoBubbleTests.Notifications(temporary: false);
+
+            tool.TakeAScreenshot();
+
+            string file = Assert.Single(Directory.GetFiles(Path.Combine(m_folder, "Exports", "Screenshots"), "*.png"));
+            Assert.Equal((320, 200), PngSize(file)); // the whole screen
+            Assert.All(interfaceParts, part => Assert.True(part.activeSelf));
+            Assert.True(interfaceParts[1].GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.Null(camera.targetTexture);
+            Screen.width = 1920;
+            Screen.height = 1080;
+            P12InfoBubbleTests.NotificationsOff();
+        }
+
+        [Fact]
+        public void TheZoomCameraFollowsItsSliderAndAMiniatureNeitherRendersNorIsHit()
+        {
+            P12InfoBubbleTests.Scene(vr: true);
+            var tool = new GameObject("Zoom tool", typeof(Rigidbody), typeof(Script.Interaction.SelectionSystem.DefaultSelectionnable), typeof(BoxCollider))
+                .AddComponent<VS.Interaction.ToolBehaviour>();
+            var mapping = new GameObject("Slider mapping").AddComponent<Valve.VR.InteractionSystem.LinearMapping>();
+            var slider = new GameObject("Slider").AddComponent<UnityEngine.UI.Slider>();
+            slider.maxValue = 20;
+            var camera = new GameObject("Zoom camera").AddComponent<Camera>();
+            var zoom = Make<SlideCameraFov>("Zoom", z =>
+            {
+                Set(z, "m_toolBehaviour", tool);
+                Set(z, "m_camera", camera);
+                Set(z, "m_linearMapping", mapping);
+                Set(z, "m_col", tool.GetComponent<Collider>());
+                Set(z, "m_slider", slider);
+            });
+            mapping.value = 0.25f;
+            EngineLoop.RunFrame();
+            Assert.Equal(97.5f, camera.fieldOfView, 3);
+            Assert.True(camera.enabled);
+
+            slider.value = 9.5f;
+            zoom.ZoomPlus();
+            zoom.ZoomPlus();
+            Assert.Equal(10f, slider.value); // the zoom stops at 10 whatever the slider allows
+            zoom.ZoomMinus();
+            Assert.Equal(9f, slider.value);
+
+            int poiLayer = 1 << LayerMask.NameToLayer("Pano_World");
+            Assert.NotEqual(0, camera.cullingMask & poiLayer);
+            zoom.TogglePOIDisplay();
+            Assert.Equal(0, camera.cullingMask & poiLayer);
+
+            tool.m_isMiniature = true;
+            EngineLoop.RunFrame();
+            Assert.False(camera.enabled);
+            Assert.False(tool.GetComponent<Collider>().enabled);
+        }
     }
 }
