@@ -154,5 +154,38 @@ namespace Tests
             Assert.False(camera.enabled);
             Assert.False(tool.GetComponent<Collider>().enabled);
         }
+            [Fact]
+        public void TheMagnifierBuildsItsCubeOfTwelveByTwelveTilesAFaceAndHidesItOutOfThePanoramas()
+        {
+            P12InfoBubbleTests.Scene(vr: true);
+            var tile = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            tile.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            MagnifierRenderer Magnifier(bool miniature)
+            {
+                var tool = new GameObject("Magnifier", typeof(Rigidbody), typeof(Script.Interaction.SelectionSystem.DefaultSelectionnable))
+                    .AddComponent<VS.Interaction.ToolBehaviour>();
+                tool.m_isMiniature = miniature;
+                return Make<MagnifierRenderer>("Renderer", m =>
+                {
+                    Set(m, "m_toolBehaviour", tool);
+                    Set(m, "m_rigidbody", tool.GetComponent<Rigidbody>());
+                    Set(m, "m_cam", new GameObject("Magnifier camera").AddComponent<Camera>());
+                    Set(m, "m_UHDVignettePrefab", tile);
+                }, tool.transform);
+            }
+            var miniatureCamera = (Camera)typeof(MagnifierRenderer).GetField("m_cam", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Magnifier(true));
+            EngineLoop.RunFrame();
+            Assert.False(miniatureCamera.enabled);
+            Assert.Null(GameObject.Find("UHDCube"));
+
+            Magnifier(false);
+            EngineLoop.RunFrame();
+            Transform cube = UnityEngine.Object.FindObjectsOfType<Transform>(true).Single(t => t.name == "UHDCube");
+            Assert.Equal(6 * 12 * 12, cube.childCount);
+            Assert.Equal(new Vector3(-5.5f, 5.5f, 6f), cube.Find("FRONT_0_0").position);
+            Assert.Equal(new Vector3(5.5f, 6f, -5.5f), cube.Find("UP_0_11").position); // the top face, turned up from the front
+            Assert.Equal(LayerMask.NameToLayer("UHDZoom"), cube.Find("BACK_3_4").gameObject.layer);
+            Assert.False(cube.gameObject.activeSelf); // shown only in a panorama
+        }
     }
 }
