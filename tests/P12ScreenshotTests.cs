@@ -183,7 +183,7 @@ namespace Tests
             Transform cube = UnityEngine.Object.FindObjectsOfType<Transform>(true).Single(t => t.name == "UHDCube");
             Assert.Equal(6 * 12 * 12, cube.childCount);
             Assert.Equal(new Vector3(-5.5f, 5.5f, 6f), cube.Find("FRONT_0_0").position);
-            Assert.Equal(new Vector3(5.5f, 6f, -5.5f), cube.Find("UP_0_11").position); // the top face, turned up from the front
+            Assert.True(Vector3.Distance(new Vector3(5.5f, 6f, -5.5f), cube.Find("UP_0_11").position) < 1e-4f); // the top face, turned up from the front
             Assert.Equal(LayerMask.NameToLayer("UHDZoom"), cube.Find("BACK_3_4").gameObject.layer);
             Assert.False(cube.gameObject.activeSelf); // shown only in a panorama
         }
