@@ -57,7 +57,7 @@ namespace Tests
         {
             string project = Directory.CreateDirectory(Path.Combine(m_folder, "project")).FullName;
             GlobalManager global = P11KeyPlanTests.Start(project);
-            EngineLoop.RunFrames(2);
+            Assert.True(global.TourManager.InitProcess.Wait(5000)); // as the start waits for it
             var camera = new GameObject("Tool camera").AddComponent<Camera>();
             camera.fieldOfView = 40;
             camera.transform.position = new Vector3(1, 2, 3);
