@@ -1,0 +1,96 @@
+using System.Linq;
+using Script.General.Managers;
+using Script.Tools.Ecrans;
+using Script.ViSuAPI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The screens tool: a grid of screen panels, each showing the API camera chosen in its list.</summary>
+    public class P12ScreensTests
+    {
+        private static TMP_Dropdown Dropdown(string name, Transform parent, params string[] options)
+        {
+            var dropdown = new GameObject(name).AddComponent<TMP_Dropdown>();
+            dropdown.transform.SetParent(parent, false);
+            dropdown.AddOptions(options.ToList());
+            return dropdown;
+        }
+
+        [Fact]
+        public void TheScreensShowTheChosenQuantityAndAPanelStreamsTheApiCameraChosenInItsList()
+        {
+            P12InfoBubbleTests.Scene();
+            APIManager api = GlobalManager.Instance.APIManager;
+            var workspace = new ApiWorkspace();
+            workspace.Initialize("Session", null);
+            workspace.ApiObjectHolder = new GameObject("Session");
+            api.CurrentApiWorkspace = workspace;
+            var apiCamera = Make<APICamera>("Door camera", c =>
+            {
+                Set(c, "m_camera", c.gameObject.AddComponent<Camera>());
+                Set(c, "m_originalMaterial", new Material(Shader.Find("Unlit/Texture")));
+                Set(c, "m_imagePreview", new GameObject("Camera's own preview").AddComponent<RawImage>());
+            });
+            apiCamera.ToItem().Name = "Porte";
+            long id = api.RegisterNewObject(apiCamera, workspace);
+            EngineLoop.RunFrame();
+
+            var panelPrefab = Make<PanelEcranPrefabBehaviour>("Screen", p =>
+            {
+                Set(p, "m_imagePreview", Make<RawImage>("Preview", null, p.transform));
+                Set(p, "m_dropDownSelectedCamera", Dropdown("Cameras", p.transform));
+                Set(p, "m_labelFovValue", Make<TextMeshProUGUI>("Fov", null, p.transform));
+                Set(p, "m_fovSlider", Make<Slider>("Fov slider", s => s.maxValue = 180, p.transform));
+                Set(p, "m_btnFullScreenGO", new GameObject("Full screen"));
+                Set(p, "m_btnWindowedScreenGO", new GameObject("Windowed"));
+            }, P12InfoBubbleTests.Assets);
+            var menuGo = new GameObject("Screens menu");
+            menuGo.SetActive(false);
+            var grid = new GameObject("Grid").AddComponent<GridLayoutGroup>();
+            grid.transform.SetParent(menuGo.transform, false);
+            var quantity = Dropdown("Quantity", menuGo.transform, "1", "4", "9");
+            var menu = menuGo.AddComponent<EcransMenu>();
+            Set(menu, "m_panelEcranPrefab", panelPrefab.gameObject);
+            Set(menu, "m_dropDownSelectionQuantityEcrans", quantity);
+            Set(menu, "m_GridLayoutGroup", grid);
+            menuGo.SetActive(true);
+
+            var screens = grid.GetComponentsInChildren<PanelEcranPrefabBehaviour>(true);
+            Assert.Equal(9, screens.Length);
+            Assert.Single(screens, s => s.gameObject.activeSelf);
+            quantity.value = 1;
+            menu.OnDropDownSelectionQuantityEcrans();
+            Assert.Equal(4, screens.Count(s => s.gameObject.activeSelf));
+            Assert.Equal(new Vector2(144, 90), grid.cellSize);
+            Assert.Equal(Vector3.one * 0.5f, screens[0].transform.localScale);
+
+            // The panel's list: no camera, the user, then the scene's cameras.
+            var cameras = (TMP_Dropdown)typeof(PanelEcranPrefabBehaviour).GetField("m_dropDownSelectedCamera", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screens[0]);
+            Assert.Equal(new[] { "NA", "User", id + " : Porte" }, cameras.options.Select(o => o.text));
+            cameras.value = 2;
+            screens[0].OnDropDownCameraChange();
+            var preview = screens[0].transform.Find("Preview").GetComponent<RawImage>();
+            Assert.True(preview.gameObject.activeSelf);
+            Assert.Same(apiCamera.GetMaterialImagePreview(), preview.material);
+            screens[0].OnSliderCameraFov(30);
+            Assert.Equal(30, apiCamera.Fov);
+
+            // Enlarged, the panel is alone and the quantity is locked; back, the grid returns.
+            screens[0].BtnFocus();
+            Assert.Single(screens, s => s.gameObject.activeSelf);
+            Assert.False(quantity.interactable);
+            Assert.Equal(new Vector2(290, 180), grid.cellSize);
+            screens[0].BtnFocus();
+            Assert.Equal(4, screens.Count(s => s.gameObject.activeSelf));
+
+            cameras.value = 0;
+            screens[0].OnDropDownCameraChange();
+            Assert.False(preview.gameObject.activeSelf);
+        }
+    }
+}
