@@ -26,20 +26,26 @@ namespace Tests
             Directory.Delete(m_project, true);
         }
 
-        /// <summary>The main scene on a project of one floor and one station, its tour initialised as the light pass does.</summary>
         private TourManager StartTour()
         {
+            m_global = StartTour(m_project);
+            return m_global.TourManager;
+        }
+
+        /// <summary>The main scene on a project of one floor and one station, its tour initialised as the light pass does.</summary>
+        internal static GlobalManager StartTour(string project)
+        {
             EngineLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(m_project, "DATA"));
-            File.WriteAllText(Path.Combine(m_project, "DATA", "project.conf"), "");
-            File.WriteAllText(Path.Combine(m_project, "DATA", "Site_Structure.xml"),
+            Directory.CreateDirectory(Path.Combine(project, "DATA"));
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
+            File.WriteAllText(Path.Combine(project, "DATA", "Site_Structure.xml"),
                 "<SiteStructure><origin>0 0 0</origin><path>STRUCTURE</path>" +
                 "<SiteNode><name>Level 1</name><path>N1</path><locator>ST01/ST01.loc</locator>" +
                 "<Map><planImageFile>plan.png</planImageFile><realCoordOne>1 1 0</realCoordOne><pixelCoordOne>10 10 0</pixelCoordOne>" +
                 "<realCoordTwo>20 10 0</realCoordTwo><pixelCoordTwo>200 100 0</pixelCoordTwo></Map></SiteNode></SiteStructure>");
-            string station = Directory.CreateDirectory(Path.Combine(m_project, "DATA", "STRUCTURE", "N1", "ST01")).FullName;
+            string station = Directory.CreateDirectory(Path.Combine(project, "DATA", "STRUCTURE", "N1", "ST01")).FullName;
             File.WriteAllText(Path.Combine(station, "ST01.loc"), "NAME::ST01\nSCANNER POSITION::4 5 1.5\nEND\n");
-            File.WriteAllBytes(Path.Combine(m_project, "DATA", "STRUCTURE", "N1", "plan.png"), new Texture2D(256, 128).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(project, "DATA", "STRUCTURE", "N1", "plan.png"), new Texture2D(256, 128).EncodeToPNG());
             // The station's panorama: the six faces of its cube, and its thumbnail.
             string cube = Directory.CreateDirectory(Path.Combine(station, "CUB")).FullName;
             File.WriteAllBytes(Path.Combine(cube, "ST01_z.png"), new Texture2D(256, 128).EncodeToPNG());
@@ -51,11 +57,11 @@ namespace Tests
             plans.transform.SetParent(new GameObject("Environment").transform, false);
             plans.transform.parent.SetParent(new GameObject("PrefabsFromEltefenWithAvatarsNewHome").transform, false);
             var data = new GameObject("Data");
-            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
             // Its post-processing volume, whose panorama pass fades the panoramas.
             var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
             profile.settings.Add(ScriptableObject.CreateInstance<Script.Pov.PovRenderPass>());
-            m_global.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
+            global.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
             var head = new GameObject("Head").AddComponent<Camera>();
             P03EquipmentTests.Make<Script.VSPlayer>("Player", p => P03EquipmentTests.Set(p, "m_vrMainCamera", head));
             head.transform.SetParent(Script.VSPlayer.Instance.transform, false);
@@ -72,7 +78,7 @@ namespace Tests
             {
                 var go = new GameObject(root);
                 go.transform.SetParent(data.transform, false);
-                typeof(GlobalManager).GetProperty(property).SetValue(m_global, go);
+                typeof(GlobalManager).GetProperty(property).SetValue(global, go);
             }
             var prefabs = new GameObject("Assets");
             prefabs.SetActive(false);
@@ -80,10 +86,10 @@ namespace Tests
             var resources = typeof(MainScene).GetMethod("WithPlaceholders", BindingFlags.NonPublic | BindingFlags.Static)
                 .MakeGenericMethod(typeof(GlobalResources)).Invoke(null, new object[] { ScriptableObject.CreateInstance<GlobalResources>() });
             ((GlobalResources)resources).POISpherePrefab = P03EquipmentTests.Make<POIBehaviour>("POI sphere", p => p.gameObject.AddComponent<PoVSelectionWithHand>(), prefabs.transform);
-            P03EquipmentTests.Set(m_global, "Resources", resources);
-            m_global.DisplayManager.Initialize();
-            m_global.ProjectReader = new ProjectReader(new DirectoryInfo(m_project));
-            TourManager tour = m_global.TourManager;
+            P03EquipmentTests.Set(global, "Resources", resources);
+            global.DisplayManager.Initialize();
+            global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
+            TourManager tour = global.TourManager;
             // The station orb the scene gives the tour: its sphere, its name label and its hand selection.
             tour.m_prefabTextureSphereUHD = P03EquipmentTests.Make<EatablePovBehaviour>("Station orb", orb =>
             {
@@ -96,7 +102,7 @@ namespace Tests
             tour.EnableLocatorLoading(false); // the stations' images are read when a station is entered
             Assert.True(tour.IsReadyForInitialization());
             tour.Initialize();
-            return tour;
+            return global;
         }
 
         /// <summary>Frames, while the display manager loads on the thread pool what the frames then show.</summary>

@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using Script.General.Managers;
+using Script.POI;
+using UnityEngine;
+using ViSuSerializing;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The rooms: the premises model and its floor mapping, and what lies in each room and floor.</summary>
+    public class P06RoomTests : IDisposable
+    {
+        private readonly string m_project = Path.Combine(Path.GetTempPath(), "p06-rooms-" + Guid.NewGuid());
+        private GlobalManager m_global;
+
+        public void Dispose()
+        {
+            if (m_global) UnityEngine.Object.DestroyImmediate(m_global.gameObject);
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Directory.Delete(m_project, true);
+        }
+
+        /// <summary>The premises model as the survey tool delivers it: a zipped model of light item data.</summary>
+        private static void WritePremises(string path, RvDEItemGroup root)
+        {
+            var msb = new MemoryStream();
+            var w = new RvBinaryWriterToJava(msb);
+            w.Write("v1.1"); w.Write(""); w.Write(""); w.Write(root.getId()); w.Write(root.Name);
+            w.Write(ExtendingColor.ToSystem(root.color())); w.Write(""); w.Write("survey"); w.Write("2024-01-01");
+            w.Write("internal format=" + VSImportMSZ.FORMAT_LIGHT);
+            var groups = new[] { root }.Concat(root.GetSubGroups()).ToList();
+            w.Write(groups.Count);
+            groups.ForEach(group => group.WriteBinary(w, "v1.1", VSImportMSZ.FORMAT_LIGHT));
+            var items = groups.SelectMany(group => group.GetItems()).ToList();
+            w.Write(true);
+            w.Write(items.Count);
+            items.ForEach(item => item.writeBinary(w, "v1.1", VSImportMSZ.FORMAT_LIGHT));
+            using var archive = new ZipArchive(File.Create(path), ZipArchiveMode.Create);
+            using var entry = archive.CreateEntry("Locaux.msb").Open();
+            entry.Write(msb.ToArray());
+        }
+
+        [Fact]
+        public void InitializeBuildsTheRoomsOfThePremisesModelAndLinksItemsToRoomsAndFloors()
+        {
+            Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));
+            var premises = new RvDEItemGroup { Name = "Locaux" };
+            var level = new RvDEItemGroup { Name = "Etage 1" };
+            premises.addChild(level);
+            var office = new RvGenericBoxItem(4, 4, 3) { Name = "Bureau 101" };
+            office.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(4, 0, 5)));
+            level.addChild(office);
+            WritePremises(Path.Combine(m_project, "DATA", "Locaux", "Locaux.VSZ"), premises);
+            File.WriteAllText(Path.Combine(m_project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
+            m_global = P06TourTests.StartTour(m_project);
+            // The primitives' meshes of the resources: a unit cube for the boxes.
+            var corners = (from x in new[] { -0.5f, 0.5f } from y in new[] { -0.5f, 0.5f } from z in new[] { -0.5f, 0.5f } select new Vector3(x, y, z)).ToArray();
+            var cube = new Mesh { vertices = corners, normals = corners.Select(c => c.normalized).ToArray(), triangles = new[] { 0, 1, 2, 1, 3, 2 } };
+            GlobalResources resources = m_global.GetResources();
+            resources.m_primitivesTab.AddRange(Enumerable.Repeat(cube, 6));
+            resources.default3DModelPrefab.AddComponent<MeshFilter>();
+            resources.default3DModelPrefab.AddComponent<MeshRenderer>();
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
+            m_global.SessionManager.Initialize();
+            Assert.True(m_global.SessionManager.InitProcess.Wait(20000));
+
+            RoomManager rooms = m_global.RoomManager;
+            Assert.True(rooms.IsReadyForInitialization());
+            rooms.Initialize();
+            for (int i = 0; i < 200 && rooms.RoomFlatList.Count == 0; i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.RunFrame();
+            }
+
+            EngineLoop.RunFrame();
+            var room = Assert.Single(rooms.RoomFlatList);
+            Assert.Equal("Bureau 101", room.name);
+            Assert.Equal("Level 1", RoomManager.GetProjectNameFromPremiseName("Etage 1"));
+
+            // Once the program is initialised, the floors get their heights and the rooms their floors.
+            m_global.EventAppInitialized.Invoke();
+            var floor = Assert.Single(rooms.RealFloorList);
+            Assert.Equal("Level 1", floor.name);
+            Assert.Contains(floor.ProjectFloor, room.ProjectFloors);
+
+            // A point of interest in the office is in its room and on its floor; one far away, in the rest of the world.
+            var inside = new UserDefinedPOI(new Vector3(4, 1, 5), Vector3.forward, 60);
+            var outside = new UserDefinedPOI(new Vector3(40, 1, 50), Vector3.forward, 60);
+            m_global.TourManager.AddPOI(inside);
+            m_global.TourManager.AddPOI(outside);
+            Assert.Same(room, inside.Room);
+            Assert.Same(RoomManager.RestOfTheWorldRoom, outside.Room);
+            Assert.Equal("Level 1", inside.Floor?.name);
+        }
+    }
+}
