@@ -44,6 +44,16 @@ namespace Tests
             entry.Write(msb.ToArray());
         }
 
+        /// <summary>The scene and its tour on the project, then the session, which the rooms come after.</summary>
+        private void Start()
+        {
+            m_global = P06TourTests.StartTour(m_project);
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
+            m_global.SessionManager.Initialize();
+            Assert.True(m_global.SessionManager.InitProcess.Wait(20000));
+        }
+
         [Fact]
         public void InitializeBuildsTheRoomsOfThePremisesModelAndLinksItemsToRoomsAndFloors()
         {
@@ -56,7 +66,7 @@ namespace Tests
             level.addChild(office);
             WritePremises(Path.Combine(m_project, "DATA", "Locaux", "Locaux.VSZ"), premises);
             File.WriteAllText(Path.Combine(m_project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
-            m_global = P06TourTests.StartTour(m_project);
+            Start();
             // The primitives' meshes of the resources: a unit cube for the boxes.
             var corners = (from x in new[] { -0.5f, 0.5f } from y in new[] { -0.5f, 0.5f } from z in new[] { -0.5f, 0.5f } select new Vector3(x, y, z)).ToArray();
             var cube = new Mesh { vertices = corners, normals = corners.Select(c => c.normalized).ToArray(), triangles = new[] { 0, 1, 2, 1, 3, 2 } };
@@ -64,10 +74,6 @@ namespace Tests
             resources.m_primitivesTab.AddRange(Enumerable.Repeat(cube, 6));
             resources.default3DModelPrefab.AddComponent<MeshFilter>();
             resources.default3DModelPrefab.AddComponent<MeshRenderer>();
-            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, new NotificationManager(false, null));
-            m_global.SessionManager.Initialize();
-            Assert.True(m_global.SessionManager.InitProcess.Wait(20000));
 
             RoomManager rooms = m_global.RoomManager;
             Assert.True(rooms.IsReadyForInitialization());
@@ -97,6 +103,22 @@ namespace Tests
             Assert.Same(room, inside.Room);
             Assert.Same(RoomManager.RestOfTheWorldRoom, outside.Room);
             Assert.Equal("Level 1", inside.Floor?.name);
+        }
+
+        [Fact]
+        public void PremisesWithoutAModelGiveNoRoomsAndEveryItemIsInTheRestOfTheWorld()
+        {
+            Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));
+            Start();
+            RoomManager rooms = m_global.RoomManager;
+            Assert.True(rooms.IsReadyForInitialization());
+            rooms.Initialize();
+
+            Assert.True(rooms.InitProcess.Result);
+            Assert.Empty(rooms.RoomFlatList);
+            var poi = new UserDefinedPOI(new Vector3(4, 1, 5), Vector3.forward, 60);
+            m_global.TourManager.AddPOI(poi);
+            Assert.Same(RoomManager.RestOfTheWorldRoom, poi.Room);
         }
     }
 }
