@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Script;
+using Script.Interaction.SelectionSystem;
 using Script.Interaction.Whiteboard;
 using Script.Licensing.Cryptlex;
 using UnityEngine;
@@ -113,6 +114,66 @@ namespace Tests
             Input.SetKey(KeyCode.Escape, false);
             EngineLoop.RunFrame();
             Assert.Null(hand.GetComponent<DesktopPencilBehaviour>());
+        }
+
+        [Fact]
+        public void InVrThePencilHeldOnTheBoardStaysOnItsPlaneAndDrawsWhereItsTipGoes()
+        {
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: true);
+            var hand = P03EquipmentTests.Make<VSHand>("Right hand", h =>
+            {
+                h.gameObject.AddComponent<Valve.VR.SteamVR_Behaviour_Pose>();
+                h.handType = Valve.VR.SteamVR_Input_Sources.RightHand;
+                var ray = h.gameObject.AddComponent<Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI>();
+                ray.enabled = false;
+                P03EquipmentTests.Set(h, "m_raycastForUI", ray);
+            }, player.transform);
+            hand.otherHand = hand;
+            var (board, surface) = Whiteboard();
+            P03EquipmentTests.Set(board, "m_distanceForBeingFixedToPlane", 0.001f);
+            P03EquipmentTests.Set(board, "m_distanceForBeingOutOfPlane", 0.3f);
+            // A pencil: its body, and its tip 10 cm ahead of it, in red.
+            var pencil = P03EquipmentTests.Make<PencilBehaviour>("Pencil", p =>
+            {
+                p.gameObject.AddComponent<DefaultSelectionnable>();
+                var tip = new GameObject("pointe");
+                tip.transform.SetParent(p.transform, false);
+                tip.transform.localPosition = new Vector3(0f, 0f, 0.1f);
+                P03EquipmentTests.Renderer(tip, Color.white);
+                tip.AddComponent<SphereCollider>().radius = 0.005f;
+                P03EquipmentTests.Set(p, "m_pointeTrForFixingAndWriting", tip.transform);
+                P03EquipmentTests.Set(p, "m_rings", new GameObject[0]);
+                p.m_colorV2 = 2;
+            });
+            EngineLoop.RunFrames(2);
+
+            // Held in the hand, its tip touches the board at x = 1.
+            hand.transform.position = new Vector3(1f, 1f, -0.1f);
+            hand.AttachObject(pencil.gameObject, Valve.VR.InteractionSystem.GrabTypes.Pinch, Valve.VR.InteractionSystem.Hand.AttachmentFlags.ParentToHand);
+            pencil.transform.localPosition = Vector3.zero;
+            Transform tip = pencil.transform.Find("pointe");
+            pencil.OnCollisionEnter(new Collision(surface, new ContactPoint(tip.position, Vector3.back, tip.GetComponent<Collider>(), surface)));
+            Assert.False(hand.IsHandFollowUpdateEnabled);
+
+            // The hand goes along the board and 2 cm into it: the pencil stays on the board's plane.
+            for (int i = 1; i <= 12; i++)
+            {
+                hand.transform.position = new Vector3(1f - i / 6f, 1f, -0.08f);
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(0f, tip.position.z, 3);
+            Assert.Equal(Color.red, board.m_texture.GetPixel(45, 50));
+            Assert.Equal(Color.red, board.m_texture.GetPixel(58, 50));
+            Assert.NotEqual(Color.red, board.m_texture.GetPixel(30, 50));
+
+            // Taken away from the board (after its 0.2 s of real time fixed), it comes off its plane and the hand follows its tracking again.
+            System.Threading.Thread.Sleep(250);
+            EngineLoop.RunFrame();
+            hand.transform.position = new Vector3(-1f, 1f, -1f);
+            EngineLoop.RunFrames(20);
+            Assert.True(hand.IsHandFollowUpdateEnabled);
         }
     }
 }
