@@ -115,15 +115,10 @@ namespace Tests
             return child;
         }
 
-        [Fact]
-        public void TheActionMenuRunsAPlainActionAtOnceAndAsksConfirmationForAScenesOwnAction()
+        /// <summary>A menu prefab: header, button panel, close button, and the confirmation panel (hidden) with its question and yes button.</summary>
+        internal static SelectionSubMenuBehaviour MenuPrefab(Transform assets)
         {
-            EngineLoop.Reset();
-            MainScene.Build();
-            EngineLoop.RunFrame();
-            var assets = new GameObject("Prefabs").transform;
-            assets.gameObject.SetActive(false);
-            var holder = Make<SelectionSubMenuBehaviour>("Contextual menu", m =>
+            return Make<SelectionSubMenuBehaviour>("Contextual menu", m =>
             {
                 Set(m, "m_buttonPrefab", ButtonPrefab(assets, "Menu button"));
                 Set(m, "m_buttonPanelRectTransform", Child<RectTransform>(m.transform, "buttons"));
@@ -136,6 +131,17 @@ namespace Tests
                 Set(m, "m_acceptConfirmationButton", Child<Button>(confirmation.transform, "yes"));
                 Set(m, "m_closeButton", Child<Button>(m.transform, "close"));
             }, assets);
+        }
+
+        [Fact]
+        public void TheActionMenuRunsAPlainActionAtOnceAndAsksConfirmationForAScenesOwnAction()
+        {
+            EngineLoop.Reset();
+            MainScene.Build();
+            EngineLoop.RunFrame();
+            var assets = new GameObject("Prefabs").transform;
+            assets.gameObject.SetActive(false);
+            SelectionSubMenuBehaviour holder = MenuPrefab(assets);
 
             int hidden = 0, deleted = 0, unselected = 0;
             var hide = new Button.ButtonClickedEvent();
