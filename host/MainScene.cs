@@ -62,6 +62,7 @@ public static class MainScene
             Set(licence, "m_licenseUiPrefab", Prefab("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour)));
 
             manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            manager.DefaultHomeSkybox = RenderSettings.skybox; // the home's sky, which the white room puts back
             // The screen shown to a desktop user whose licence has no desktop mode, and the IHM menu button.
             var noDesktop = new GameObject("LoadingImageNoDesktopLicense", typeof(RectTransform), typeof(LoadingScreenNoLicenseDesktop));
             new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(noDesktop.transform, false);
