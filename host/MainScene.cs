@@ -16,7 +16,10 @@ using Script.IHM.Plan;
 using Script.Interaction.UI;
 using Script.Licensing.Cryptlex;
 using Script.Network.Voice;
+using Script.POI;
 using Script.PointCloudDisplay;
+using Script.Pov;
+using Script.Pov.IO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -69,7 +72,14 @@ public static class MainScene
             noDesktop.SetActive(false);
             Set(manager, "m_loadingImageNoDesktopLicense", noDesktop);
             Set(manager, "m_ihmButtonMenu", new GameObject("IHM button menu", typeof(RectTransform)));
-            Set(manager, "Resources", WithPlaceholders(ScriptableObject.CreateInstance<GlobalResources>()));
+            var resources = ScriptableObject.CreateInstance<GlobalResources>();
+            resources.POISpherePrefab = Prefab("POI sphere", typeof(POIBehaviour), typeof(PoVSelectionWithHand)).GetComponent<POIBehaviour>();
+            Set(manager, "Resources", WithPlaceholders(resources));
+            // Its post-processing volume, whose panorama pass fades the panoramas in and out.
+            var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+            profile.settings.Add(ScriptableObject.CreateInstance<PovRenderPass>());
+            manager.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
+            manager.TourManager.m_prefabTextureSphereUHD = StationOrb();
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
@@ -193,6 +203,18 @@ public static class MainScene
         Set(launching, "m_vrOverlayCamera", PlayerCamera("Overlay Camera VR"));
         Set(launching, "m_desktopOverlayCamera", PlayerCamera("Overlay Camera Desktop"));
         Set(loading.AddComponent<LoadingRoomBehaviour>(), "m_launchingBehaviour", launching);
+    }
+
+    /// <summary> The station orb the tour clones for each station: its sphere, its name label and its hand selection. </summary>
+    private static EatablePovBehaviour StationOrb()
+    {
+        var orb = Prefab("Station orb", typeof(Rigidbody), typeof(POIBehaviour), typeof(PoVSelectionWithHand), typeof(MeshRenderer));
+        var name = new GameObject("Name", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+        name.transform.SetParent(orb.transform, false);
+        var station = orb.AddComponent<EatablePovBehaviour>();
+        Set(station, "textureMeshRenderer", orb.GetComponent<MeshRenderer>());
+        Set(station, "m_panoName", name);
+        return station;
     }
 
     /// <summary> The overlay prefabs in their order: notification, audio HUD, audio HUD menu, desktop audio
