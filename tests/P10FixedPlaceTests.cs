@@ -65,5 +65,44 @@ namespace Tests
             Assert.True(Vector3.Distance(new Vector3(0f, 1.2f, 2f), toolbar.transform.position) < 0.001f);
             Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, toolbar.transform.rotation), 2);
         }
+
+        [Fact]
+        public void WithAttachOnClickAGripClickTakesTheObjectAndTheNextClickLetsItGo()
+        {
+            EngineLoop.Reset();
+            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            // As the configuration menu's automatic grab toggle sets it.
+            global.UserManager.IsUsingAttachOnClick = true;
+            var player = P03EquipmentTests.Make<VSPlayer>("Player");
+            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            var toolbar = P03EquipmentTests.Make<ThrowableWithFixPlaceInSpaceBehaviour>("toolbar", t =>
+            {
+                t.gameObject.AddComponent<BoxCollider>();
+                t.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                t.gameObject.AddComponent<Interactable>();
+                t.attachmentFlags = Hand.AttachmentFlags.ParentToHand;
+            }, new GameObject("table").transform);
+            var grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
+            var handGo = new GameObject("right hand");
+            handGo.AddComponent<SteamVR_Behaviour_Pose>();
+            var hand = handGo.AddComponent<Hand>();
+            hand.handType = SteamVR_Input_Sources.RightHand;
+            hand.grabGripAction = grip;
+            hand.otherHand = hand;
+            EngineLoop.RunFrames(3);
+            void Click()
+            {
+                grip.SetStatePowerwall(hand.handType, true);
+                EngineLoop.RunFrames(2);
+                grip.SetStatePowerwall(hand.handType, false);
+                EngineLoop.RunFrames(2);
+            }
+
+            // A click takes it, and it stays held once the grip is let go; the next click lets it go.
+            Click();
+            Assert.True(hand.ObjectIsAttached(toolbar.gameObject));
+            Click();
+            Assert.False(hand.ObjectIsAttached(toolbar.gameObject));
+        }
     }
 }
