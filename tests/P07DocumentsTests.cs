@@ -19,7 +19,7 @@ namespace Tests
         public void Dispose()
         {
             m_program?.SessionManager.GetCurrentDE().Delete(true);
-            FileLoaderManager.Instance = null;
+            LeaveNoManagers();
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Tests
         {
             Directory.Delete(m_folder, true);
             m_program?.SessionManager.GetCurrentDE().Delete(true);
+            LeaveNoManagers();
         }
 
         // A model as the converter leaves it in the program's own format: a box, in the light

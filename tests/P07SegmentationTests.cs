@@ -29,6 +29,7 @@ namespace Tests
         {
             Directory.Delete(m_folder, true);
             m_program?.SessionManager.GetCurrentDE().Delete(true);
+            LeaveNoManagers();
         }
 
         // A prefab as the scene holds it: the component, with its referenced parts built under it

@@ -28,6 +28,12 @@ namespace Tests
         {
             Directory.Delete(m_folder, true);
             m_libraryFiles.ForEach(File.Delete);
+            LeaveNoManagers();
+        }
+
+        // A test leaves no notification or file loader manager behind.
+        internal static void LeaveNoManagers()
+        {
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             FileLoaderManager.Instance = null;
         }
