@@ -145,5 +145,35 @@ namespace Tests
             Frames(3);
             Assert.Equal(Vector3.zero, m_player.transform.position);
         }
+
+        [Fact]
+        public void RealisticWalkingIsAllowedOnlyWhileTheBodyIsInsideAnAreaAndLeavingItDropsIt()
+        {
+            P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
+            MoveManager moves = m_global.MovementsManager;
+            LocationArea area = P03EquipmentTests.Make<LocationArea>("White room", a => a.Id = PlayerLocationArea.WhiteRoom);
+            EngineLoop.RunFrame();
+            int changes = 0;
+            moves.OnPlayerLocationChange += () => changes++;
+
+            moves.PhysicalMode = PhysicalType.Realistic;
+            Assert.Equal(PhysicalType.None, moves.PhysicalMode);
+
+            // The physics engine reports the colliders entering the area's trigger: only the player's body counts.
+            area.SendMessage("OnTriggerEnter", new GameObject("Crate").AddComponent<BoxCollider>());
+            Assert.False(area.IsInside);
+            area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
+            Assert.True(area.IsInside);
+            // The area is read once the last switch of the physical mode has settled (half a second).
+            EngineLoop.RunFrames(40);
+            Assert.Equal(1, changes);
+            moves.PhysicalMode = PhysicalType.Realistic;
+            Assert.Equal(PhysicalType.Realistic, moves.PhysicalMode);
+
+            area.SendMessage("OnTriggerExit", m_player.BodyCollider);
+            EngineLoop.RunFrames(40);
+            Assert.Equal(2, changes);
+            Assert.Equal(PhysicalType.None, moves.PhysicalMode);
+        }
     }
 }

@@ -1,0 +1,122 @@
+using System;
+using System.Reflection;
+using Script;
+using Script.General.Managers;
+using Script.Licensing.Cryptlex;
+using Script.UserMovement;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The desktop camera controller of the main scene's player, in first and third person, behind the licence gate.</summary>
+    public class P13DesktopCameraTests : IDisposable
+    {
+        private readonly VSPlayer m_player;
+        private readonly VSFallBackCameraController m_camera;
+
+        public P13DesktopCameraTests()
+        {
+            EngineLoop.Reset();
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            P13PlayerTests.ForgetPlayerEvents();
+            MainScene.Build();
+            m_player = VSPlayer.Instance;
+            // The player started on desktop: the fallback rig is on, the VR rig off.
+            P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
+            m_player.rigSteamVR.SetActive(false);
+            m_player.rig2DFallback.SetActive(true);
+            m_camera = m_player.GetFallBackController();
+            m_camera.transform.localPosition = new Vector3(0f, 1.7f, 0f);
+            EngineLoop.RunFrame();
+            m_player.transform.position = Vector3.zero;
+        }
+
+        public void Dispose()
+        {
+            foreach (KeyCode key in new[] { KeyCode.Z, KeyCode.Q, KeyCode.LeftShift, KeyCode.Mouse1 }) Input.SetKey(key, false);
+            Input.mousePosition = Vector3.zero;
+            P13PlayerTests.ForgetPlayerEvents();
+        }
+
+        [Fact]
+        public void InFirstPersonTheKeysMoveThePlayerWhereTheCameraLooksAndTheRightDragTurnsTheCamera()
+        {
+            // A right drag of a quarter of the screen's width turns the camera by 90° to the right.
+            Input.mousePosition = new Vector3(100f, 500f, 0f);
+            Input.SetKey(KeyCode.Mouse1, true);
+            EngineLoop.RunFrames(2);
+            Input.mousePosition = new Vector3(100f + Screen.width / 4f, 500f, 0f);
+            EngineLoop.RunFrame();
+            Input.SetKey(KeyCode.Mouse1, false);
+            EngineLoop.RunFrame();
+            Assert.Equal(90f, m_camera.transform.localEulerAngles.y, 3);
+
+            // Z (forward on an AZERTY keyboard) now walks the player along +x; Q (left) along +z.
+            Input.SetKey(KeyCode.Z, true);
+            EngineLoop.RunFrames(3);
+            Input.SetKey(KeyCode.Z, false);
+            Vector3 walked = m_player.transform.position;
+            Assert.True(walked.x > 0f);
+            Assert.Equal(0f, walked.z, 4);
+            Assert.False(m_camera.IsSprinting);
+
+            Input.SetKey(KeyCode.Q, true);
+            Input.SetKey(KeyCode.LeftShift, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(m_camera.IsSprinting);
+            Assert.Equal(new Vector2(-1f, 0f), m_camera.PlanarInput);
+            Assert.True(m_player.transform.position.z > 0f);
+            Assert.Equal(walked.x, m_player.transform.position.x, 4);
+        }
+
+        [Fact]
+        public void WhenTheMoveManagerLeadsTheKeysLeaveThePlayerWhereItIs()
+        {
+            m_camera.IsMovementControlledByMoveManager = true;
+            Input.SetKey(KeyCode.Z, true);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(Vector3.zero, m_player.transform.position);
+        }
+
+        [Fact]
+        public void TheThirdPersonViewTakesOverFromTheFirstPersonCameraAndZoomsWithinItsRange()
+        {
+            // The scene's third-person camera, 2 m behind the head, and the desktop underworld camera and head target.
+            var third = new GameObject("Third person camera", typeof(Camera));
+            third.transform.SetParent(m_camera.transform, false);
+            third.transform.localPosition = new Vector3(0f, 0f, -2f);
+            third.SetActive(false);
+            m_camera.gameObject.AddComponent<CameraViewLayerBehaviour>();
+            P03EquipmentTests.Set(m_camera, "m_thirdViewCamera", third.GetComponent<Camera>());
+            P03EquipmentTests.Set(m_camera, "m_firstPersonViewCamera", m_camera.GetComponent<Camera>());
+            var underworld = new GameObject("Underworld camera desktop", typeof(Camera));
+            P03EquipmentTests.Set(m_player, "m_underworldCameraDesktop", underworld.GetComponent<Camera>());
+            P03EquipmentTests.Set(m_player, "m_riggingHeadDesktopTarget", new GameObject("Head target").transform);
+            int switched = 0;
+            VSPlayer.OnAfterSwitchingBetweenFirstPersonAndThirdDesktop += () => switched++;
+
+            m_camera.SwitchThirdView((int)VSFallBackCameraController.DesktopPlayerMode.ThirdPersonCamFrame);
+            Assert.True(m_camera.ThirdPersonEnabled && third.activeSelf);
+            Assert.False(m_camera.GetComponent<Camera>().enabled);
+            Assert.Same(third.GetComponent<Camera>(), m_player.GetCurrentCamera());
+            Assert.Same(third.transform, m_player.GetDesktopOverlayCamera().transform.parent);
+            Assert.Same(third.transform, underworld.transform.parent);
+
+            // The zoom brings the camera nearer in steps proportional to its distance, never nearer than 1 cm.
+            m_camera.ThirdPersonCamMove(0.1f);
+            Assert.Equal(1.2f, Vector3.Distance(third.transform.position, m_camera.transform.position), 4);
+            m_camera.ThirdPersonCamMove(5f);
+            Assert.Equal(0.01f, Vector3.Distance(third.transform.position, m_camera.transform.position), 4);
+
+            // Between the two third-person views, nothing is raised; back to first person, the camera is the desktop one again.
+            m_camera.SwitchThirdView((int)VSFallBackCameraController.DesktopPlayerMode.ThirdPersonAvatarFrame);
+            m_camera.SwitchThirdView((int)VSFallBackCameraController.DesktopPlayerMode.FirstPerson);
+            Assert.Equal(2, switched);
+            Assert.False(third.activeSelf);
+            Assert.Same(m_camera.GetComponent<Camera>(), m_player.GetCurrentCamera());
+            Assert.Same(m_camera.transform, m_player.GetDesktopOverlayCamera().transform.parent);
+        }
+    }
+}
