@@ -1,6 +1,7 @@
 // Stand-in for Vuplex.WebView.CanvasWebViewPrefab (the Vuplex web view and its browser engine are not
 // here): a plain web view on a canvas. Its page is blank: it loads nothing and runs no script, so no
-// message, focus or key reaches a page; it keeps the URLs it is sent to, with back/forward history.
+// focus or key reaches a page; it keeps the URLs it is sent to, with back/forward history. What a page's
+// script would post (vuplex.postMessage) is posted by the host or a test through PostMessageFromPage.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -28,6 +29,9 @@ namespace Vuplex.WebView
         }
 
         public void SetCutoutRect(Rect rect) { }
+
+        /// <summary>A message posted by the page's script, raised to the web view's MessageEmitted.</summary>
+        public void PostMessageFromPage(string message) => ((BlankWebView)WebView).Emit(message);
 
         private sealed class BlankWebView : IWebView
         {
@@ -68,6 +72,8 @@ namespace Vuplex.WebView
                 m_current++;
                 UrlChanged?.Invoke(this, new UrlChangedEventArgs(Url));
             }
+
+            public void Emit(string message) => MessageEmitted?.Invoke(this, new EventArgs<string>(message));
 
             public void PostMessage(string data) { }
             public void SendKey(string key) { }
