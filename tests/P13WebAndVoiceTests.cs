@@ -64,6 +64,9 @@ namespace Tests
         [Fact]
         public void ASpokenCommandOfTheGrammarPutsThePlanTabletInFrontOfTheUserAndTakesItAway()
         {
+            // The program's StreamingAssets, where the grammar ships (an earlier test may have pointed it elsewhere).
+            string streamingAssets = Application.streamingAssetsPath;
+            Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets");
             MainScene.Build();
             EngineLoop.RunFrame();
             VSPlayer player = VSPlayer.Instance;
@@ -94,6 +97,7 @@ namespace Tests
             {
                 // Its recogniser stops listening.
                 UnityEngine.Object.DestroyImmediate(voice.gameObject);
+                Application.streamingAssetsPath = streamingAssets;
             }
         }
     }
