@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Video.VideoPlayer (the Unity engine is not here): keeps its source, time and
-// play state; no video is decoded, so a prepared video has no frames, no length and no texture.
+// play state; no video is decoded, so a prepared video has no texture, and its frame rate and length
+// are only those given to it (what the engine's decoder would read from the clip).
 using System.Collections.Generic;
 
 namespace UnityEngine.Video
@@ -15,8 +16,8 @@ namespace UnityEngine.Video
         public float playbackSpeed { get; set; } = 1f;
         public double time { get; set; }
         public long frame { get; set; } = -1;
-        public float frameRate => 0f;
-        public double length => 0d;
+        public float frameRate { get; set; }
+        public double length { get; set; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }

@@ -1,0 +1,139 @@
+using System;
+using System.Reflection;
+using Script.General.Managers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>
+    /// The video viewer of imported documents behind the licence gate: its list of imported videos, its
+    /// media controls and the (stand-in) decoder they drive.
+    /// </summary>
+    public class P08VideoTests : IDisposable
+    {
+        private const string Path = @"C:\Imports\site visit.mp4";
+        private readonly GlobalManager m_global;
+        private readonly VideoPlayerBehaviour m_viewer;
+        private readonly MediaPlayerBehaviour m_media;
+        private VideoPlayer m_video;
+        private Slider m_slider;
+        private TextMeshPro m_title;
+        private GameObject m_screen, m_list;
+        private Transform m_content;
+
+        public P08VideoTests()
+        {
+            EngineLoop.Reset();
+            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            FileLoaderManager.Instance = m_global.FileLoaderManager;
+            new GameObject("InputManager").AddComponent<Script.InputManager>();
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            NameGroupVideo entry = Make<NameGroupVideo>("Name group", n => Set(n, "m_label", Make<TextMeshProUGUI>("Label", null, n.transform)), assets.transform);
+            m_viewer = Make<VideoPlayerBehaviour>("Video viewer", v =>
+            {
+                m_video = v.gameObject.AddComponent<VideoPlayer>();
+                m_screen = new GameObject("Screen");
+                m_screen.transform.SetParent(v.transform, false);
+                m_screen.AddComponent<RectTransform>().sizeDelta = new Vector2(160f, 90f);
+                m_screen.AddComponent<RawImage>();
+                m_list = new GameObject("List");
+                m_list.transform.SetParent(v.transform, false);
+                m_content = new GameObject("Content").transform;
+                m_content.SetParent(m_list.transform, false);
+                m_slider = Make<Slider>("Slider", null, v.transform);
+                m_title = Make<TextMeshPro>("Title", null, v.transform);
+                MediaPlayerBehaviour media = Make<MediaPlayerBehaviour>("Controls", m =>
+                {
+                    Set(m, "m_slider", m_slider);
+                    foreach (FieldInfo field in typeof(MediaPlayerBehaviour).GetFields())
+                    {
+                        if (field.FieldType == typeof(GameObject)) field.SetValue(m, new GameObject(field.Name));
+                        // The scene's serialized events.
+                        if (field.FieldType == typeof(UnityEvent)) field.SetValue(m, new UnityEvent());
+                    }
+                }, v.transform);
+                Set(v, "m_videoPlayer", m_video);
+                Set(v, "m_mediaPlayer", media);
+                Set(v, "m_screen", m_screen);
+                Set(v, "m_screenGameObject", m_screen);
+                Set(v, "m_controlGameObject", media.gameObject);
+                Set(v, "m_secondaryScreenGameObject", m_list);
+                Set(v, "m_contentTransform", m_content);
+                Set(v, "m_nameGroupPrefab", entry.gameObject);
+                Set(v, "m_renderTexture", new RenderTexture(1920, 1080, 0));
+                Set(v, "m_slider", m_slider);
+                Set(v, "m_videoTitle", m_title);
+            });
+            m_media = m_viewer.GetMediaPlayer();
+            // The clip as the decoder reads it.
+            m_video.frameRate = 25f;
+            m_video.length = 20d;
+        }
+
+        public void Dispose() => FileLoaderManager.Instance = null;
+
+        /// <summary> The imported video chosen in the viewer's list. </summary>
+        private void ChooseImportedVideo()
+        {
+            m_global.FileLoaderManager.ImportedVideoPath.Add(Path);
+            EngineLoop.RunFrame();
+            Assert.Single(m_content.GetComponentsInChildren<NameGroupVideo>()).LoadNewVideo();
+            EngineLoop.RunFrame();
+        }
+
+        [Fact]
+        public void AnImportedVideoChosenInTheListIsShownOnTheScreenAndPlays()
+        {
+            ChooseImportedVideo();
+            Assert.Equal((VideoSource.Url, Path, "site visit.mp4"), (m_video.source, m_video.url, m_title.text));
+            Assert.Equal(20f, m_slider.maxValue);
+            Assert.True(m_screen.activeSelf);
+            Assert.False(m_list.activeSelf);
+            Assert.Same(m_video.targetTexture, m_screen.GetComponent<RawImage>().texture);
+            m_media.StartPlaying();
+            Assert.True(m_video.isPlaying);
+        }
+
+        [Fact]
+        public void AtItsEndTheVideoIsRewoundAndOfferedAgain()
+        {
+            ChooseImportedVideo();
+            m_slider.value = 19.5f;
+            m_viewer.SetSliderTimeByClicking();
+            m_media.StartPlaying();
+            EngineLoop.RunFrames(60);
+            Assert.False(m_video.isPlaying);
+            Assert.True(m_video.isPrepared);
+            Assert.Equal(0d, m_video.time);
+            Assert.Equal(MediaPlayerBehaviour.State.Initialized, m_media.GetCurrentState());
+            Assert.True(m_media.m_playButton.activeSelf);
+        }
+
+        [Fact]
+        public void TheListFollowsTheImportsAndAHiddenViewerIgnoresAVideo()
+        {
+            m_global.FileLoaderManager.ImportedVideoPath.Add(@"C:\Imports\a.mp4");
+            EngineLoop.RunFrame();
+            m_global.FileLoaderManager.ImportedVideoPath.Add(@"C:\Imports\b.avi");
+            EngineLoop.RunFrame();
+            Assert.Equal(2, m_content.GetComponentsInChildren<NameGroupVideo>().Length);
+
+            m_viewer.DisplayListImportedVideos();
+            Assert.True(m_list.activeSelf);
+            Assert.False(m_screen.activeSelf);
+            Assert.Equal(MediaPlayerBehaviour.State.Paused, m_media.GetCurrentState());
+
+            m_viewer.gameObject.SetActive(false);
+            m_viewer.SetUrlVideo(Path);
+            EngineLoop.RunFrame();
+            Assert.Null(m_video.url);
+        }
+    }
+}
