@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using Script._3DModelDisplay;
+using Script.Tools;
+using UnityEngine;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The bounding-box generator: a box shown on each mesh, in the user's export folder's place.</summary>
+    public class P12BoundingBoxTests : IDisposable
+    {
+        private readonly string m_home = Directory.CreateTempSubdirectory("p12-home-").FullName;
+        private readonly string m_previousHome = Environment.GetEnvironmentVariable("USERPROFILE");
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("USERPROFILE", m_previousHome);
+            Directory.Delete(m_home, true);
+        }
+
+        [Fact]
+        public void EachMeshGetsABoxOfItsSizeAtItsCentre()
+        {
+            P12InfoBubbleTests.Scene();
+            Environment.SetEnvironmentVariable("USERPROFILE", m_home); // the user's folder, on this machine
+            var resources = Script.General.Managers.GlobalManager.Instance.GetResources();
+            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
+            resources.default3DModelPrefab.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            resources.visibleOpaqueMaterial = new Material(Shader.Find("Standard"));
+            resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => new Mesh()).ToList();
+            var equipment = new GameObject("Equipment");
+            foreach (var (name, x) in new[] { ("Pump", 2f), ("Valve", -1f) })
+            {
+                var part = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                part.name = name;
+                part.GetComponent<MeshFilter>().sharedMesh.bounds = new Bounds(Vector3.zero, new Vector3(1, 2, 4));
+                part.transform.SetParent(equipment.transform, false);
+                part.transform.position = new Vector3(x, 0, 0);
+            }
+            var boxPrefab = new GameObject("Box");
+            boxPrefab.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            Make<BoundingBoxGenerator>("Generator", g =>
+            {
+                Set(g, "m_objectList", equipment);
+                Set(g, "m_objectPrefab", boxPrefab);
+            });
+            EngineLoop.RunFrame();
+
+            Transform shown = equipment.transform.Find("Pump/boundingbox");
+            Assert.Equal(new Vector3(2, 0, 0), shown.position);
+            Assert.Equal(new Vector3(-1, 0, 0), equipment.transform.Find("Valve/boundingbox").position);
+            Bounds box = Assert.Single(shown.GetComponentsInChildren<BoxCollider>()).bounds;
+            Assert.True(Vector3.Distance(new Vector3(1, 2, 4), box.size) < 1e-4f, box.size.ToString()); // the mesh's size
+            Assert.True(Vector3.Distance(new Vector3(2, 0, 0), box.center) < 1e-4f, box.center.ToString());
+            Assert.True(Directory.Exists(Path.Combine(m_home, "Documents"))); // the export goes to the user's documents
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Script.General.Managers;
+using Script.IHM;
+using Script.Tools.Import;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>The document import menu: files chosen are copied into the session and listed by type.</summary>
+    public class P12ImportTests : IDisposable
+    {
+        private readonly string m_folder = Directory.CreateTempSubdirectory("p12-import-").FullName;
+        private static readonly FieldInfo s_defaultFolderField = typeof(SessionManager).GetField("DefaultDE", BindingFlags.Static | BindingFlags.NonPublic);
+        private readonly object m_previousFolder = s_defaultFolderField.GetValue(null);
+
+        public void Dispose()
+        {
+            s_defaultFolderField.SetValue(null, m_previousFolder);
+            FileLoaderManager.Instance = null;
+            Directory.Delete(m_folder, true);
+        }
+
+        [Fact]
+        public void ChosenFilesAreCopiedIntoTheSessionAndListedByTypeAndAnExistingNameIsRefused()
+        {
+            P12InfoBubbleTests.Scene();
+            string session = Directory.CreateDirectory(Path.Combine(m_folder, "session")).FullName;
+            s_defaultFolderField.SetValue(null, new DirectoryInfo(session));
+            GlobalManager global = GlobalManager.Instance;
+            FileLoaderManager.Instance = global.FileLoaderManager;
+            var vignette = Make<ImportedDocumentVignette>("Document", v =>
+            {
+                foreach (string icon in new[] { "m_pdfIcon", "m_imageIcon", "m_videoIcon", "m_soundIcon" })
+                    Set(v, icon, new GameObject(icon));
+                Set(v, "m_selectButton", v.gameObject.AddComponent<VRButton>());
+                Set(v, "m_labelVignetteNameToDisplay", Make<TextMeshProUGUI>("Name", null, v.transform));
+            }, P12InfoBubbleTests.Assets);
+            Set(global.VignetteGestionManager, "m_prefabVignetteImportDocument", vignette.gameObject);
+            global.VignetteGestionManager.Initialize();
+
+            var menuGo = new GameObject("Import menu");
+            menuGo.SetActive(false);
+            var tabs = Make<MenuWithTabsGenerator>("Tabs", g =>
+            {
+                var strip = new GameObject("Strip").AddComponent<RectTransform>();
+                strip.SetParent(g.transform, false);
+                var menus = new GameObject("Menus").AddComponent<RectTransform>();
+                menus.SetParent(g.transform, false);
+                Set(g, "m_tabsRectTransform", strip);
+                Set(g, "m_menuRectTransform", menus);
+                var tab = new GameObject("Tab", typeof(RectTransform)).AddComponent<Button>();
+                tab.targetGraphic = tab.gameObject.AddComponent<Image>();
+                tab.transform.SetParent(P12InfoBubbleTests.Assets, false);
+                new GameObject("Label", typeof(RectTransform)).AddComponent<TextMeshProUGUI>().transform.SetParent(tab.transform, false);
+                Set(g, "m_buttonPrefab", tab.gameObject);
+            }, menuGo.transform);
+            var browserTab = new GameObject("Browser tab", typeof(RectTransform));
+            tabs.AddTabRuntime(browserTab, "Fichiers");
+            tabs.Navigate(browserTab);
+            var list = new GameObject("List").transform;
+            list.SetParent(menuGo.transform, false);
+            var input = Make<TMP_InputField>("Path", null, menuGo.transform);
+            Toggle Filter(string name)
+            {
+                var toggle = Make<Toggle>(name, null, menuGo.transform);
+                toggle.isOn = true;
+                return toggle;
+            }
+            var menu = menuGo.AddComponent<ImportMenuBehaviour>();
+            Set(menu, "m_contentParentTransform", list);
+            Set(menu, "m_inputField", input);
+            Set(menu, "m_menuWithTabsGenerator", tabs);
+            Set(menu, "m_toggleAllFiles", Filter("Files"));
+            var images = Filter("Images");
+            Set(menu, "m_toggleAllImages", images);
+            Set(menu, "m_toggleAllVideos", Filter("Videos"));
+            Set(menu, "m_toggleAllSounds", Filter("Sounds"));
+            menuGo.SetActive(true);
+
+            string source = Directory.CreateDirectory(Path.Combine(m_folder, "source")).FullName;
+            string[] files = new[] { "plan.png", "notice.pdf", "alarm.wav", "visit.mp4", "notes.txt" }
+                .Select(name => Path.Combine(source, name)).ToArray();
+            foreach (string file in files) File.WriteAllText(file, "x");
+            input.text = string.Join(";", files) + ";";
+            menu.ImportDocument();
+            EngineLoop.RunFrame(); // the list's previous copies go at the end of the frame
+
+            Assert.Equal("", input.text);
+            string imported = Path.Combine(session, "ImportedDocuments");
+            Assert.Equal(files.Select(Path.GetFileName).OrderBy(n => n), Directory.GetFiles(imported).Select(Path.GetFileName).OrderBy(n => n));
+            var listed = list.GetComponentsInChildren<ImportedDocumentVignette>(true);
+            Assert.Equal(new[] { DocumentType.Pdf, DocumentType.Image, DocumentType.Video, DocumentType.Sound }, listed.Select(v => v.Document.Type).OrderBy(t => t));
+            Assert.Equal(Path.Combine(imported, "plan.png"), listed.Single(v => v.Document.Type == DocumentType.Image).Document.FilePath);
+
+            // The images' filter hides them; a file of a name already imported is refused.
+            images.isOn = false;
+            menu.ToggleAllImages();
+            Assert.False(listed.Single(v => v.Document.Type == DocumentType.Image).gameObject.activeSelf);
+            var pile = P12InfoBubbleTests.Notifications();
+            input.text = files[0];
+            menu.ImportDocument();
+            EngineLoop.RunFrame();
+            Assert.Equal(LocalizationUtil.GetLocalizedString("ImportMenu", "FileAlreadyExists"), pile.Single().Text);
+            Assert.Equal(4, list.GetComponentsInChildren<ImportedDocumentVignette>(true).Length);
+            P12InfoBubbleTests.NotificationsOff();
+            UnityEngine.Object.DestroyImmediate(menuGo); // its handlers leave the managers' events
+            global.VignetteGestionManager.Destroy();
+        }
+    }
+}
