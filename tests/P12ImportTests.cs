@@ -35,6 +35,7 @@ namespace Tests
             s_defaultFolderField.SetValue(null, new DirectoryInfo(session));
             GlobalManager global = GlobalManager.Instance;
             FileLoaderManager.Instance = global.FileLoaderManager;
+            FileLoaderManager.ImportListUpdated = null; // no earlier program's manager listens any more
             var vignette = Make<ImportedDocumentVignette>("Document", v =>
             {
                 foreach (string icon in new[] { "m_pdfIcon", "m_imageIcon", "m_videoIcon", "m_soundIcon" })

@@ -112,8 +112,8 @@ namespace Tests
 
         internal static void NotificationsOff() => s_notifications.SetValue(null, null);
 
-        [Fact]
-        public void AShortClickOfTheDesktopLaserOnAModelOpensItsBubbleWithItsName()
+        /// <summary>The desktop laser over the info bubbles' displayer, aimed at a model 5 m ahead.</summary>
+        private static Model3DInfo DesktopLaserOnAModel()
         {
             Scene();
             var model = Model("Pump", new Vector3(0, 0, 5));
@@ -127,11 +127,26 @@ namespace Tests
             laser.SetOrigin(Vector3.zero);
             laser.SetDirection(Vector3.forward);
             EngineLoop.RunFrame();
+            return model;
+        }
 
+        /// <summary>The left button pressed, held the given time while the mouse moves, and released.</summary>
+        private static void Click(float held = 1f / 60f, float moved = 0f)
+        {
+            Input.mousePosition = new Vector3(100, 100, 0);
             Input.SetKey(KeyCode.Mouse0, true);
             EngineLoop.RunFrame();
+            Input.mousePosition += new Vector3(moved, 0, 0);
             Input.SetKey(KeyCode.Mouse0, false);
-            EngineLoop.RunFrames(3);
+            EngineLoop.RunFrame(held);
+            EngineLoop.RunFrames(2);
+        }
+
+        [Fact]
+        public void AShortClickOfTheDesktopLaserOnAModelOpensItsBubbleWithItsName()
+        {
+            var model = DesktopLaserOnAModel();
+            Click();
 
             var bubble = Object.FindObjectOfType<Tooltip3D>();
             Assert.NotNull(bubble);
@@ -148,6 +163,23 @@ namespace Tests
             Assert.Equal(LocalizationUtil.GetLocalizedString("Infobulle Nova", "NoGestion3DModelsLicense"), pile.Single().Text);
             typeof(LaunchingBehaviour).GetProperty("InitialLoadingEnded").SetValue(null, false);
             NotificationsOff();
+        }
+            [Fact]
+        public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
+        {
+            DesktopLaserOnAModel();
+            Click(held: 0.3f);
+            Click(moved: 20f);
+            VSPlayer.Instance.GetDesktopToolbar().IsHovering = true;
+            Click();
+            Assert.Null(Object.FindObjectOfType<Tooltip3D>());
+
+            VSPlayer.Instance.GetDesktopToolbar().IsHovering = false;
+            Click();
+            var first = Object.FindObjectOfType<Tooltip3D>();
+            Click();
+            Tooltip3D second = Assert.Single(Object.FindObjectsOfType<Tooltip3D>());
+            Assert.NotSame(first, second);
         }
     }
 }

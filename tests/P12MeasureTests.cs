@@ -69,7 +69,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheTelemeterSensorShowsTheDistanceToTheModelItsLaserPicks()
+        public void TheTelemeterSensorShowsTheDistanceToTheModelItsLaserPicksAndTheTapeItsLength()
         {
             P12InfoBubbleTests.Scene(vr: true);
             var sensorGo = new GameObject("Sensor");
@@ -80,6 +80,7 @@ namespace Tests
             var sensor = sensorGo.AddComponent<MeasureSensor>();
             P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", measure);
             P03EquipmentTests.Set(sensor, "m_endPickSphere", new GameObject("End sphere"));
+            P03EquipmentTests.Set(sensor, "m_tapePickSphereBehaviour", new GameObject("Tape end").AddComponent<PickingSphereBehaviour>());
             P03EquipmentTests.Set(screen, "measureSensor", sensor);
             var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor)
                 .GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
@@ -96,6 +97,17 @@ namespace Tests
             sensorGo.transform.rotation = Quaternion.Euler(0, 180, 0);
             EngineLoop.RunFrame();
             Assert.Equal("Aucun point trouvé.", text.text);
+
+            // The tape measure reads its own length, whatever is in front.
+            var modes = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_measureDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
+            modes.value = 0;
+            measure.ToggleMeasureMode();
+            sensorGo.transform.rotation = Quaternion.identity;
+            EngineLoop.RunFrame();
+            Assert.Equal(MeasureCreationBehaviour.MeasureMode.TapeMeasure, measure.m_measureMode);
+            Assert.Equal("0.25", text.text);
+            modes.value = 1;
+            measure.ToggleMeasureMode(); // the next tool starts as a telemeter again
         }
 
         [Fact]
