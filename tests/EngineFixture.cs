@@ -16,8 +16,17 @@ namespace Tests
     {
         // Managers under test run loops on the thread pool (scoring, loading) next to the code's own
         // parallel reads: enough pool threads from the start that one never waits for another.
+        // The panorama upload loop of each scene's GlobalManager spins on a pool thread until the program
+        // quits: a new scene stops the loops of the one before, as the end of that program run would.
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Init() => System.Threading.ThreadPool.SetMinThreads(64, 64);
+        internal static void Init()
+        {
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+            UnityEngine.EngineLoop.BeforeReset += () =>
+            {
+                foreach (var loop in UnityEngine.Object.FindObjectsOfType<Script.Pov.PovRenderingLoop>(true)) loop.Stop();
+            };
+        }
     }
 
     public class ByNameOrderer : ITestCollectionOrderer, ITestCaseOrderer

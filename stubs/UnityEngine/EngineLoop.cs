@@ -38,10 +38,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Raised by Reset while the old objects still live: a host or test ends what they run off the frame loop.</summary>
+        public static event System.Action BeforeReset;
+
         /// <summary>Forgets every object, coroutine and timer and sets the clock back to zero. The forgotten
         /// objects are gone as with a new scene: they compare equal to null, so no singleton outlives it.</summary>
         public static void Reset()
         {
+            BeforeReset?.Invoke();
             foreach (GameObject go in s_gameObjects)
             {
                 foreach (Component component in go.GetComponents<Component>()) component.m_destroyed = true;
