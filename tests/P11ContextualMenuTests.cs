@@ -24,7 +24,7 @@ namespace Tests
         /// An object carrying a contact menu (grip held for 1 s, then a bar filling in 0.5 s) and a
         /// hand touching it; the bar and menu prefabs are assets, kept under an inactive root.
         /// </summary>
-        private void Build()
+        private void Build(bool openOnClick = false)
         {
             EngineLoop.Reset();
             var assets = new GameObject("Prefabs");
@@ -49,6 +49,7 @@ namespace Tests
                 Set(c, "m_grabType", GrabTypes.Grip);
                 Set(c, "m_useTimeInsteadOfSpeed", true);
                 Set(c, "m_timeOfDisplay", 0.5f);
+                Set(c, "m_openOnClick", openOnClick);
                 Set(c, "MenuToOpen", menu);
                 c.Action = new UnityEngine.Events.UnityEvent();
                 c.Action.AddListener(() => m_actions++);
@@ -95,6 +96,23 @@ namespace Tests
             Assert.False(m_contact.IsLoading);
             Assert.Equal(0, Menus());
             Assert.Equal(0, m_actions);
+        }
+
+        [Fact]
+        public void AMenuOpenedOnClickOpensAtOnceAndTheNextPressFillsNoBar()
+        {
+            Build(openOnClick: true);
+            m_grip.SetStatePowerwall(m_hand.handType, true);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1, Menus());
+            Assert.Equal(1, m_actions);
+
+            m_grip.SetStatePowerwall(m_hand.handType, false);
+            EngineLoop.RunFrames(2);
+            m_grip.SetStatePowerwall(m_hand.handType, true);
+            EngineLoop.RunFrames(90);
+            Assert.False(m_contact.IsLoading);
+            Assert.Equal(1, Menus());
         }
 
         /// <summary>A button prefab: its image, its collider for the VR pointer, and its label under it.</summary>

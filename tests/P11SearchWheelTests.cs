@@ -104,6 +104,10 @@ namespace Tests
             Assert.True(manager.InitializeWheel().Result);
             EngineLoop.RunFrames(6);
             Assert.Equal(new[] { SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT, SearchWheelManager.MAIN_IMPORTED_WHEEL_PARENT }, Labels(wheel));
+            // A top-level holder is no place to go: the user stays where they are.
+            Vector3 before = VSPlayer.Instance.transform.position;
+            manager.TeleportToHighlightedObject();
+            Assert.Equal(before, VSPlayer.Instance.transform.position);
 
             // A typed search lists every model whose name holds the text, wherever it is in the tree.
             manager.ItemSearchingByKeyboard("BOX");
