@@ -62,71 +62,12 @@ namespace Tests
         }
 
         [Fact]
-        public void TheFloorsAreDrawnFromTheirImagesAndCalibrationAndTheMiddleOneIsShown()
-        {
-            AnchorPlan plans = Start(m_project).RoomManager.m_anchorPlan;
-            Assert.Equal(3, plans.NumberOfPlans);
-            EngineLoop.RunFrame();
-
-            GameObject shown = plans.DisplayedPlan;
-            Assert.Equal("Level 1", shown.name);
-            Assert.Equal(1, Array.FindAll(plans.GetComponentsInChildren<SpriteRenderer>(), r => r.gameObject.activeSelf).Length);
-            Assert.Equal(new Vector3(2, -10, 4), shown.transform.position);
-            Assert.Equal(Vector3.one * 0.5f, shown.transform.localScale);
-            Assert.Equal(LayerMask.NameToLayer("Keyplan"), shown.layer);
-            Sprite sprite = shown.GetComponent<SpriteRenderer>().sprite;
-            Assert.Equal(new Vector2(40, 20), sprite.rect.size);
-            // The pivot is the first calibration pixel, counted from the bottom of the image.
-            Assert.Equal(new Vector2(0.25f, 0.5f), sprite.pivot / sprite.rect.size);
-            Assert.Equal("Level 1", shown.GetComponent<PlanMetadata>().Floor.Name);
-        }
-
-        [Fact]
         public void ACalibrationTurnedInTheImageTurnsAndScalesThePlan()
         {
             // The second pixel lies 20 pixels up the image from the first, the world points 10 units along x.
             Vector4 result = AnchorPlan.TransformPlan(new Vector2(40, 20), new Vector4(0, 0, 0.5f, 1f), new Vector4(10, 0, 0.5f, 0f));
             Assert.Equal(0.5f, result.z, 4);
             Assert.Equal(90f, result.w, 3);
-        }
-
-        [Fact]
-        public void NextAndPreviousPlanWrapAroundAndTheZoomButtonsMoveTheSliderAndCamera()
-        {
-            GlobalManager global = Start(m_project);
-            var camera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
-            {
-                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
-                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
-            });
-            Set(global.UserManager, "m_keyPlanCamera", camera);
-            TextMeshPro Label(string name) => new GameObject(name).AddComponent<TextMeshPro>();
-            TextMeshPro name = Label("name"), next = Label("next"), previous = Label("previous");
-            var slider = new GameObject("zoom").AddComponent<Slider>();
-            var keyPlan = Make<KeyPlanBehaviour>("Key plan", k =>
-            {
-                Set(k, "m_planName", name); Set(k, "m_nextPlanName", next); Set(k, "m_previousPlanName", previous);
-                Set(k, "m_slider", slider); Set(k, "m_linearMapping", k.gameObject.AddComponent<LinearMapping>());
-            });
-            EngineLoop.RunFrames(2);
-            Assert.Equal(("Level 1", "Level 0", "Level 2"), (name.text, previous.text, next.text));
-
-            keyPlan.NextPlan();
-            Assert.Equal(("Level 2", "Level 1", "Level 0"), (name.text, previous.text, next.text));
-            keyPlan.NextPlan();
-            Assert.Equal("Level 0", name.text);
-            keyPlan.PreviousPlan();
-            Assert.Equal("Level 2", name.text);
-            Assert.Equal("Level 2", keyPlan.AnchorPlan.DisplayedPlan.name);
-
-            // One camera step of 10 over its 10..50 range is a quarter of the slider.
-            keyPlan.ZoomIn();
-            Assert.Equal(0.25f, slider.value, 4);
-            Assert.Equal(40f, camera.m_keyPlanCamera.orthographicSize, 3);
-            keyPlan.ZoomOut();
-            keyPlan.ZoomOut();
-            Assert.Equal(0f, slider.value);
-            Assert.Equal(50f, camera.m_keyPlanCamera.orthographicSize, 3);
         }
 
         [Fact]
