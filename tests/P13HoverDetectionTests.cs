@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using Script;
+using Script.Detection;
+using Script.General.Managers;
+using Script.General.Project;
+using Script.Interaction.UI;
+using UnityEngine;
+using Xunit;
+using static Tests.P03EquipmentTests;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    /// <summary>The player's 3D detection loop: hover-only models shown near the headset, in the transparency of their distance band.</summary>
+    public class P13HoverDetectionTests : IDisposable
+    {
+        private static readonly int s_outline = Shader.PropertyToID("_OverrideColor");
+        private readonly Camera m_camera;
+        private readonly PlayerDetection m_detection;
+
+        public P13HoverDetectionTests()
+        {
+            EngineLoop.Reset();
+            new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            m_camera = new GameObject("Desktop camera").AddComponent<Camera>();
+            Make<VSPlayer>("Player", p =>
+            {
+                Set(p, "m_currentCameraMode", 1);
+                Set(p, "m_desktopMainCamera", m_camera);
+            });
+            var tranches = new List<DetectionSphere.Tranche>
+            {
+                new DetectionSphere.Tranche { Min = 0f, Max = 2f, Name = "near", TransparencyAlpha = 0.8f },
+                new DetectionSphere.Tranche { Min = 2f, Max = 5f, Name = "far", TransparencyAlpha = 0.3f },
+            };
+            m_detection = Make<PlayerDetection>("Detection", d =>
+            {
+                Set(d, "m_3dLayerToDetect", (LayerMask)(1 << LayerMask.NameToLayer("3D_Models_World")));
+                Set(d, "m_3dDetectionRadius", 5f);
+                Set(d, "m_3dTranches", tranches);
+                Set(d, "m_3dFrequency", 0.02f);
+                Set(d, "m_uiTranches", new List<DetectionSphere.Tranche>());
+                Set(d, "m_uiFrequency", 0.5f);
+            });
+        }
+
+        public void Dispose()
+        {
+            Object.DestroyImmediate(m_detection.gameObject);
+            P13PlayerTests.ForgetPlayerEvents();
+        }
+
+        /// <summary>A model of the project tagged to show only when hovered: hidden, on the models' layer.</summary>
+        private static Renderer HoveredOnly(string name, Vector3 position)
+        {
+            var go = new GameObject(name, typeof(MeshRenderer), typeof(BoxCollider));
+            go.layer = LayerMask.NameToLayer("3D_Models_World");
+            go.transform.position = position;
+            var renderer = go.GetComponent<Renderer>();
+            renderer.sharedMaterial = new Material(Shader.Find("Standard"));
+            renderer.enabled = false;
+            var item = new RvGenericBoxItem(1, 1, 1);
+            item.SetTags(new List<ProjectReader.ProjectFileTags> { ProjectReader.ProjectFileTags.BehaviorHoveredOnly });
+            go.AddComponent<Model3DInfo>().ItemAsRvDeItem = item;
+            return renderer;
+        }
+
+        /// <summary>Frames until the detection has made the change, its passes being spaced in real time.</summary>
+        private static void FramesUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        [Fact]
+        public void HoveredOnlyModelsNearTheHeadsetAreShownInTheirBandsTransparencyAndHiddenWhenItLeaves()
+        {
+            Renderer near = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
+            Renderer far = HoveredOnly("Valve", new Vector3(0f, 0f, 3.5f));
+            Renderer outside = HoveredOnly("Tank", new Vector3(9f, 0f, 0f));
+            FramesUntil(() => near.enabled && far.enabled);
+
+            Assert.True(near.enabled && far.enabled);
+            Assert.False(outside.enabled);
+            Assert.Equal(0.8f, near.sharedMaterial.GetColor(s_outline).a);
+            Assert.Equal(0.3f, far.sharedMaterial.GetColor(s_outline).a);
+
+            m_camera.transform.position = new Vector3(9f, 0f, 0f);
+            FramesUntil(() => outside.enabled && !near.enabled);
+            Assert.False(near.enabled || far.enabled);
+            Assert.True(outside.enabled);
+            Assert.Equal(0.8f, outside.sharedMaterial.GetColor(s_outline).a);
+        }
+
+        [Fact]
+        public void AModelStayingInRangeTakesTheTransparencyOfTheBandItMovesTo()
+        {
+            Renderer pipe = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
+            FramesUntil(() => pipe.enabled);
+            Assert.Equal(0.8f, pipe.sharedMaterial.GetColor(s_outline).a);
+
+            pipe.transform.position = new Vector3(4f, 0f, 0f);
+            FramesUntil(() => pipe.sharedMaterial.GetColor(s_outline).a != 0.8f);
+            Assert.True(pipe.enabled);
+            Assert.Equal(0.3f, pipe.sharedMaterial.GetColor(s_outline).a);
+        }
+    }
+}
