@@ -1,0 +1,83 @@
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The video player (P08) behind the licence gate: its media player's controls drive the video,
+    /// which the engine's decoder (a plain stand-in here) plays.
+    /// </summary>
+    public class P08MediaTests
+    {
+        private static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        [Fact]
+        public void TheVideoPlayerPlaysPausesAndStepsBackHalfASecondOfFramesEachHalfSecondInReverse()
+        {
+            EngineLoop.Reset();
+            Script.General.Managers.GlobalManager global = MainScene.Build();
+            global.FileLoaderManager.Initialize();
+            new GameObject("InputManager").AddComponent<Script.InputManager>();
+
+            // The scene's video panel: the media player's controls, the screen and the decoder.
+            var panel = new GameObject("Video panel");
+            panel.SetActive(false);
+            VideoPlayer decoder = panel.AddComponent<VideoPlayer>();
+            MediaPlayerBehaviour controls = panel.AddComponent<MediaPlayerBehaviour>();
+            var slider = new GameObject("Slider").AddComponent<Slider>();
+            Set(controls, "m_slider", slider);
+            foreach (string button in new[] { "m_pausePlayingButton", "m_stopPlayingButton", "m_unpausePlayingButton", "m_playingChangesButton", "m_playButton", "m_overrideRecordingButton", "m_recordButton", "m_stopRecordingButton" })
+                typeof(MediaPlayerBehaviour).GetField(button).SetValue(controls, new GameObject(button));
+            foreach (string controlEvent in new[] { "Play", "Record", "Stop", "End", "Pause", "AskingToRecord", "AskingToOverrideRecording", "Unpause", "Forward", "Reverse", "FastForward", "FastReverse" })
+                typeof(MediaPlayerBehaviour).GetField(controlEvent).SetValue(controls, new UnityEngine.Events.UnityEvent());
+            VideoPlayerBehaviour video = panel.AddComponent<VideoPlayerBehaviour>();
+            video.SetVideoPlayer(decoder);
+            Set(video, "m_mediaPlayer", controls);
+            Set(video, "m_slider", slider);
+            Set(video, "m_screen", new GameObject("Screen", typeof(RectTransform), typeof(RawImage)));
+            Set(video, "m_renderTexture", new RenderTexture(256, 256, 0));
+            Set(video, "m_videoTitle", new GameObject("Title").AddComponent<TextMeshPro>());
+            panel.SetActive(true);
+            EngineLoop.RunFrame();
+
+            // A 10-second clip at 24 frames a second, as the decoder reads it once prepared.
+            decoder.frameRate = 24f;
+            decoder.length = 10d;
+            video.SetUrlVideo("C:\\Videos\\Pump start.mp4");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(10f, slider.maxValue);
+            Assert.Equal("Pump start.mp4", ((TextMeshPro)typeof(VideoPlayerBehaviour).GetField("m_videoTitle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video)).text);
+
+            controls.StartPlaying();
+            Assert.True(decoder.isPlaying);
+            controls.PausePlaying();
+            Assert.True(decoder.isPaused);
+
+            // Moved to 5 s on the timeline, then played in reverse: paused, the frames go back.
+            slider.value = 5f;
+            video.SetSliderTimeByClicking();
+            Assert.Equal(120, video.GetVideoCurrentFrame());
+            controls.UnPausePlaying();
+            controls.SetBackward();
+            Assert.True(video.Reverse);
+            Assert.False(decoder.isPlaying);
+            EngineLoop.RunFrames(31);
+            Assert.Equal(120 - 12, video.GetVideoCurrentFrame());
+            controls.SetFastBackward();
+            EngineLoop.RunFrames(31);
+            Assert.Equal(120 - 12 - 48, video.GetVideoCurrentFrame());
+
+            // Forward again, the decoder plays and the frames stay where the decoder takes them.
+            controls.SetForward();
+            Assert.False(video.Reverse);
+            Assert.True(decoder.isPlaying);
+            EngineLoop.RunFrames(31);
+            Assert.Equal(60, video.GetVideoCurrentFrame());
+        }
+    }
+}
