@@ -10,6 +10,7 @@ using Script.Formation.IHM;
 using Script.Formation.IHM.Alea;
 using Script.General;
 using Script.General.Managers;
+using Script.ViSuAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -217,6 +218,41 @@ namespace Tests
             {
                 shared.Delete(true);
             }
+        }
+
+        [Fact]
+        public void ElementsTickedAmongThoseOfferedUnderTheChosenTabAreCopiedIntoTheFormation()
+        {
+            OpenNewFormation();
+            // The elements offered for adding, each on its tile under the tablet's menu.
+            FormationAjouterElementVignette Offered(RvDEItemAPI item, FormationMenu.GestionElementsSubTypes subType)
+            {
+                FormationAjouterElementVignette tile = SceneObject<FormationAjouterElementVignette>(item.Name, m_menu.transform);
+                tile.TargetObject = item;
+                tile.SetCurrentTypeOfElement(FormationMenu.GestionElements.API);
+                tile.SetCurrentGestionElementSubType(subType);
+                return tile;
+            }
+            var light = new RvDELightItem { Name = "Hall light" };
+            var camera = new RvDECameraItem { Name = "Hall camera" };
+            light.CreateNewUuid();
+            camera.CreateNewUuid();
+            FormationAjouterElementVignette lightTile = Offered(light, FormationMenu.GestionElementsSubTypes.API_Lumieres);
+            FormationAjouterElementVignette cameraTile = Offered(camera, FormationMenu.GestionElementsSubTypes.API_Cameras);
+
+            m_menu.SetCurrentGestionElementsSubTypes(FormationMenu.GestionElementsSubTypes.API_Lumieres);
+            m_menu.LoadAjouterElements();
+            Assert.True(lightTile.gameObject.activeSelf);
+            Assert.False(cameraTile.gameObject.activeSelf);
+
+            lightTile.BtnAjouter();
+            Assert.True(lightTile.IsSelectedForAjouter);
+            m_menu.AddSelectedElementsToFormation();
+            var added = Assert.IsType<RvDELightItem>(m_menu.GetItemInCurrentlyLoadedData(light));
+            Assert.NotSame(light, added);
+            Assert.Single(m_unit.ApiWorkspace.ApiItems);
+            Assert.Null(m_menu.GetItemInCurrentlyLoadedData(camera));
+            Assert.False(lightTile.IsSelectedForAjouter);
         }
 
         private static T Field<T>(object target, string field) =>

@@ -112,5 +112,6 @@ namespace Tests
             Assert.Single(projectPack.Steps);
             Assert.Single(flow.Cast<Transform>());
         }
+
     }
 }

@@ -366,6 +366,16 @@ namespace Script.Formation.IHM
             m_currentFormation.SaveFormation();
         }
 
+        /// <summary>
+        /// The elements offered for adding that were ticked go into the formation, and are unticked.
+        /// </summary>
+        public void AddSelectedElementsToFormation()
+        {
+            var selected = GetComponentsInChildren<FormationAjouterElementVignette>(true).Where(vignette => vignette.IsSelectedForAjouter).ToList();
+            AddElementsToFormation(selected.Select(vignette => vignette.TargetObject).OfType<RvDEItem>().ToList(), true);
+            selected.ForEach(vignette => vignette.BtnCheckSign());
+        }
+
         public void AddElementToEpisodeByToggle(IItemVignettable item)
         {
             if (m_currentEpisode == null) return;
