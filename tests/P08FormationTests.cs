@@ -45,8 +45,6 @@ namespace Tests
             string name = "Formation " + Guid.NewGuid().ToString("N");
             m_global.FormationManager.CreateFormation(name);
             m_unit = m_global.FormationManager.FormationUnits.Single(f => f.DirPath.Name == name);
-            // The player's head: its VR camera, as the scene sets it.
-            Set(Script.VSPlayer.Instance, "m_vrMainCamera", Script.VSPlayer.Instance.GetMainVrCamera());
             m_menu = new GameObject("Tablet").AddComponent<FormationMenu>();
             m_menu.OpenFormation(m_unit);
         }
@@ -132,23 +130,35 @@ namespace Tests
             Assert.True(episode.CanBeSaved);
         }
 
+        /// <summary>
+        /// The hazard editor: its list and its create-or-edit panel, where the tab of each hazard
+        /// type opens that type's panel (the one asked for here), and the lights the hazards act on.
+        /// </summary>
+        private AleaEditorBehaviour HazardEditor<T>(string panelField, string tabField, out T panel, out Button tab, out GameObject createOrEditPanel, params (string field, object value)[] given)
+            where T : CreateOrEditAleaBaseClassBehaviour
+        {
+            Set(m_global, "m_lightingOptimizator", SceneObject<Script.DayCycle.WorldLightingOptimizator>("Lighting"));
+            AleaEditorBehaviour editor = SceneObject<AleaEditorBehaviour>("Hazard editor");
+            Field<ScrollRect>(editor, "m_scrollView").content = new GameObject("Content", typeof(RectTransform)).GetComponent<RectTransform>();
+            createOrEditPanel = Field<GameObject>(editor, "m_createOrEditMainPanel");
+            T typePanel = SceneObject<T>(typeof(T).Name, createOrEditPanel.transform, given.Append(("m_aleaEditorBehaviour", editor)).ToArray());
+            typePanel.gameObject.SetActive(false);
+            CreateOrEditAleaMainBehaviour panels = SceneObject<CreateOrEditAleaMainBehaviour>("Hazard panels", null, (panelField, typePanel));
+            tab = Field<Button>(panels, tabField);
+            tab.onClick.AddListener(() => typePanel.gameObject.SetActive(true));
+            Set(editor, "m_createOrEditAleaMainBehaviour", panels);
+            panel = typePanel;
+            return editor;
+        }
+
+        private AleaEditorBehaviour LightHazardEditor(out CreateOrEditLightAleaBehaviour lightPanel, out Button lightTab, out GameObject createOrEditPanel) =>
+            HazardEditor("m_createOrEditLightAleaBehaviour", "m_openCreateOrEditLightAlea", out lightPanel, out lightTab, out createOrEditPanel);
+
         [Fact]
         public void ALightHazardIsCreatedInTheFormationFromItsEditorThenEditedInPlace()
         {
             OpenNewFormation();
-            Set(m_global, "m_lightingOptimizator", SceneObject<Script.DayCycle.WorldLightingOptimizator>("Lighting"));
-            // The hazard editor: its list and its create-or-edit panel, where the tab of each hazard
-            // type opens that type's panel.
-            AleaEditorBehaviour editor = SceneObject<AleaEditorBehaviour>("Hazard editor");
-            var scroll = (ScrollRect)typeof(AleaEditorBehaviour).GetField("m_scrollView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
-            scroll.content = new GameObject("Content", typeof(RectTransform)).GetComponent<RectTransform>();
-            var createOrEditPanel = (GameObject)typeof(AleaEditorBehaviour).GetField("m_createOrEditMainPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
-            CreateOrEditLightAleaBehaviour lightPanel = SceneObject<CreateOrEditLightAleaBehaviour>("Light hazard", createOrEditPanel.transform, ("m_aleaEditorBehaviour", editor));
-            lightPanel.gameObject.SetActive(false);
-            CreateOrEditAleaMainBehaviour panels = SceneObject<CreateOrEditAleaMainBehaviour>("Hazard panels", null, ("m_createOrEditLightAleaBehaviour", lightPanel));
-            var lightTab = (Button)typeof(CreateOrEditAleaMainBehaviour).GetField("m_openCreateOrEditLightAlea", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panels);
-            lightTab.onClick.AddListener(() => lightPanel.gameObject.SetActive(true));
-            Set(editor, "m_createOrEditAleaMainBehaviour", panels);
+            AleaEditorBehaviour editor = LightHazardEditor(out CreateOrEditLightAleaBehaviour lightPanel, out Button lightTab, out GameObject createOrEditPanel);
             editor.Initialize(m_menu);
 
             // Created: the global lights go off on activation.
@@ -172,6 +182,65 @@ namespace Tests
             lightPanel.CreateOrEditAlea();
             var edited = Assert.IsType<RvAleaLightItem>(Assert.Single(m_unit.GetAleasItems()));
             Assert.Equal(("Blackout in hall", created.Uuid, (long)RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID), (edited.Name, edited.Uuid, edited.LightId));
+        }
+
+        [Fact]
+        public void AHazardCreatedFromAnEpisodeGoesIntoItsFormationTooAndIsOnlyShownThere()
+        {
+            OpenNewFormation();
+            AleaEditorBehaviour editor = LightHazardEditor(out CreateOrEditLightAleaBehaviour lightPanel, out Button lightTab, out _);
+            m_menu.CreateNewEpisode();
+            FormationStep episode = m_unit.m_steps.Single();
+            m_menu.OpenEpisode(episode);
+            editor.Initialize(m_menu);
+
+            editor.OpenCreateOrEditMainPanel();
+            lightTab.onClick.Invoke();
+            Field<TMP_InputField>(lightPanel, "m_nameInputField").text = "Blackout";
+            Field<TMP_Dropdown>(lightPanel, "m_selectedLight").value = 1;
+            lightPanel.CreateOrEditAlea();
+            IRvAleaItem created = Assert.Single(m_unit.GetAleasItems());
+            Assert.Same(created, Assert.Single(episode.GetAleasItems()));
+            Assert.True(editor.IsAleaInEpisode(created));
+
+            // Opened from the episode, it can be neither edited nor created again.
+            editor.OpenCreateOrEditMainPanel(created);
+            Assert.False(Field<GameObject>(lightPanel, "m_editAleaButton").activeSelf);
+            Assert.False(Field<GameObject>(lightPanel, "m_createNewAleaButton").activeSelf);
+            Assert.False(Field<TMP_InputField>(lightPanel, "m_nameInputField").interactable);
+        }
+
+        [Fact]
+        public void AFireHazardStartsWhereItsTypedCoordinatesPointAndAnUnreadableOneChangesNothing()
+        {
+            OpenNewFormation();
+            var flags = new GameObject("Prefabs");
+            flags.SetActive(false);
+            var flag = new GameObject("Fire flag", typeof(BoxCollider), typeof(Valve.VR.InteractionSystem.Throwable));
+            flag.transform.SetParent(flags.transform, false);
+            AleaEditorBehaviour editor = HazardEditor("m_createOrEditFireAleaBehaviour", "m_openCreateOrEditFireAlea",
+                out CreateOrEditFireAleaBehaviour firePanel, out Button fireTab, out _, ("m_flagPrefab", flag));
+            editor.Initialize(m_menu);
+            void Create(string name, string x, string y, string z)
+            {
+                editor.OpenCreateOrEditMainPanel();
+                fireTab.onClick.Invoke();
+                Field<TMP_InputField>(firePanel, "m_nameInputField").text = name;
+                Field<TMP_InputField>(firePanel, "m_xFireStartPos").text = x;
+                Field<TMP_InputField>(firePanel, "m_yFireStartPos").text = y;
+                Field<TMP_InputField>(firePanel, "m_zFireStartPos").text = z;
+                firePanel.CreateOrEditAlea();
+            }
+
+            // The fields read X, Y (across) and Z (up): the scene's up is their Z.
+            Create("Pump fire", "2", "5", "1");
+            var fire = Assert.IsType<RvAleaFireItem>(Assert.Single(m_unit.GetAleasItems()));
+            Assert.Equal(("Pump fire", new Vector3(2f, 1f, 5f)), (fire.Name, fire.StartPoint));
+
+            Create("Tank fire", "two", "5", "1");
+            var unread = Assert.IsType<RvAleaFireItem>(m_unit.GetAleasItems()[1]);
+            Assert.Equal(RvAleaFireItem.CreateNew().Name, unread.Name);
+            Assert.True(float.IsNegativeInfinity(unread.StartPoint.x));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Tests
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
-        public void TheVideoPlayerPlaysPausesAndStepsBackHalfASecondOfFramesEachHalfSecondInReverse()
+        public void TheVideoPlayerPlaysPausesShowsItsTimeAndStepsBackHalfASecondOfFramesEachHalfSecondInReverse()
         {
             EngineLoop.Reset();
             Script.General.Managers.GlobalManager global = MainScene.Build();
@@ -30,6 +30,12 @@ namespace Tests
             VideoPlayer decoder = panel.AddComponent<VideoPlayer>();
             MediaPlayerBehaviour controls = panel.AddComponent<MediaPlayerBehaviour>();
             var slider = new GameObject("Slider").AddComponent<Slider>();
+            // The timeline under the slider shows its time and length.
+            TimelineBehaviour timeline = slider.gameObject.AddComponent<TimelineBehaviour>();
+            var shownTime = new GameObject("Time").AddComponent<TextMeshProUGUI>();
+            var shownLength = new GameObject("Length").AddComponent<TextMeshProUGUI>();
+            Set(timeline, "m_timeStampTextUGUI", shownTime);
+            Set(timeline, "m_timeMaximumTextUGUI", shownLength);
             Set(controls, "m_slider", slider);
             foreach (string button in new[] { "m_pausePlayingButton", "m_stopPlayingButton", "m_unpausePlayingButton", "m_playingChangesButton", "m_playButton", "m_overrideRecordingButton", "m_recordButton", "m_stopRecordingButton" })
                 typeof(MediaPlayerBehaviour).GetField(button).SetValue(controls, new GameObject(button));
@@ -62,6 +68,8 @@ namespace Tests
             slider.value = 5f;
             video.SetSliderTimeByClicking();
             Assert.Equal(120, video.GetVideoCurrentFrame());
+            EngineLoop.RunFrame();
+            Assert.Equal(("0:05", "0:10"), (shownTime.text, shownLength.text));
             controls.UnPausePlaying();
             controls.SetBackward();
             Assert.True(video.Reverse);

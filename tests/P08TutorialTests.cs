@@ -23,8 +23,6 @@ namespace Tests
         {
             EngineLoop.Reset();
             GlobalManager global = MainScene.Build();
-            // The player's head: its VR camera, as the scene sets it.
-            Set(Script.VSPlayer.Instance, "m_vrMainCamera", Script.VSPlayer.Instance.transform.Find("VR Camera").GetComponent<Camera>());
 
             // The scene's home tutorial: its anchors, its information menu and its first instance,
             // whose start action the scene sets.
