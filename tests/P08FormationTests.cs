@@ -244,6 +244,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ASignalHazardTakesTheApiSignalsChosenInItsListsAndShowsThemAgainWhenEdited()
+        {
+            OpenNewFormation();
+            m_global.APIManager.Signals.Add(new Signal("Pump start", "S1", ""));
+            m_global.APIManager.Signals.Add(new Signal("Pump stop", "S2", ""));
+            AleaEditorBehaviour editor = HazardEditor("m_createOrEditSignalAleaBehaviour", "m_openCreateOrEditSignalAlea",
+                out CreateOrEditSignalAleaBehaviour signalPanel, out Button signalTab, out _);
+            editor.Initialize(m_menu);
+            TMP_Dropdown onActivation = Field<TMP_Dropdown>(signalPanel, "m_signalOnActivationDropdown");
+            TMP_Dropdown onDeactivation = Field<TMP_Dropdown>(signalPanel, "m_signalOnDeactivationDropdown");
+
+            editor.OpenCreateOrEditMainPanel();
+            signalTab.onClick.Invoke();
+            Assert.Equal(new[] { "N/A", "Pump start", "Pump stop" }, onActivation.options.Select(o => o.text));
+            onActivation.value = 2;
+            onDeactivation.value = 1;
+            signalPanel.CreateOrEditAlea();
+            var hazard = Assert.IsType<RvAleaSignalItem>(Assert.Single(m_unit.GetAleasItems()));
+            Assert.Equal(("S2", "S1"), (hazard.SignalActivationId, hazard.SignalDeactivationId));
+
+            editor.OpenCreateOrEditMainPanel(hazard);
+            Assert.Equal((2, 1), (onActivation.value, onDeactivation.value));
+        }
+
+        [Fact]
         public void AFormationIsCopiedIntoASharedFolderUnderANewIdentityThenCutThere()
         {
             OpenNewFormation();
