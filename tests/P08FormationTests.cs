@@ -53,6 +53,7 @@ namespace Tests
         {
             FormationMenu.StaticResetAllTablets();
             m_unit?.DirPath.Delete(true);
+            P07SessionLibraryTests.LeaveNoManagers();
         }
 
         private static void Set(object target, string field, object value) =>

@@ -26,6 +26,7 @@ namespace Tests
         {
             if (m_created != null) Directory.Delete(Path.Combine(m_global.LearningManager.PathToLearnings.FullName, m_created.Name), true);
             m_root.Delete(true);
+            P07SessionLibraryTests.LeaveNoManagers();
         }
 
         private static void Set(object target, string field, object value) =>

@@ -86,6 +86,7 @@ namespace Tests
             Assert.True(decoder.isPlaying);
             EngineLoop.RunFrames(31);
             Assert.Equal(60, video.GetVideoCurrentFrame());
+            P07SessionLibraryTests.LeaveNoManagers();
         }
     }
 }

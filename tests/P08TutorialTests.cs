@@ -86,6 +86,7 @@ namespace Tests
             Assert.Equal(quit.position, Script.VSPlayer.Instance.hmdTransform.position);
             Assert.Equal(2, started);
             Assert.NotSame(fresh, Assert.Single(home.GetComponentsInChildren<TutorialInstanceBehaviour>()));
+            P07SessionLibraryTests.LeaveNoManagers();
         }
 
         [Fact]
