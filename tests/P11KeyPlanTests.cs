@@ -6,6 +6,9 @@ using Script;
 using Script.General;
 using Script.General.Managers;
 using Script.POI;
+using Script.IHM;
+using Script.Interaction.SelectionSystem.Raycast;
+using Valve.VR;
 using Script.General.Project;
 using Script.IHM.Plan;
 using TMPro;
@@ -62,12 +65,71 @@ namespace Tests
         }
 
         [Fact]
+        public void TheFloorsAreDrawnFromTheirImagesAndCalibrationAndTheMiddleOneIsShown()
+        {
+            AnchorPlan plans = Start(m_project).RoomManager.m_anchorPlan;
+            Assert.Equal(3, plans.NumberOfPlans);
+            EngineLoop.RunFrame();
+
+            GameObject shown = plans.DisplayedPlan;
+            Assert.Equal("Level 1", shown.name);
+            Assert.Equal(1, Array.FindAll(plans.GetComponentsInChildren<SpriteRenderer>(), r => r.gameObject.activeSelf).Length);
+            Assert.Equal(new Vector3(2, -10, 4), shown.transform.position);
+            Assert.Equal(Vector3.one * 0.5f, shown.transform.localScale);
+            Assert.Equal(LayerMask.NameToLayer("Keyplan"), shown.layer);
+            Sprite sprite = shown.GetComponent<SpriteRenderer>().sprite;
+            Assert.Equal(new Vector2(40, 20), sprite.rect.size);
+            // The pivot is the first calibration pixel, counted from the bottom of the image.
+            Assert.Equal(new Vector2(0.25f, 0.5f), sprite.pivot / sprite.rect.size);
+            Assert.Equal("Level 1", shown.GetComponent<PlanMetadata>().Floor.Name);
+        }
+
+        [Fact]
         public void ACalibrationTurnedInTheImageTurnsAndScalesThePlan()
         {
             // The second pixel lies 20 pixels up the image from the first, the world points 10 units along x.
             Vector4 result = AnchorPlan.TransformPlan(new Vector2(40, 20), new Vector4(0, 0, 0.5f, 1f), new Vector4(10, 0, 0.5f, 0f));
             Assert.Equal(0.5f, result.z, 4);
             Assert.Equal(90f, result.w, 3);
+        }
+
+        [Fact]
+        public void NextAndPreviousPlanWrapAroundAndTheZoomButtonsMoveTheSliderAndCamera()
+        {
+            GlobalManager global = Start(m_project);
+            var camera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
+            {
+                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
+                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
+            });
+            Set(global.UserManager, "m_keyPlanCamera", camera);
+            TextMeshPro Label(string name) => new GameObject(name).AddComponent<TextMeshPro>();
+            TextMeshPro name = Label("name"), next = Label("next"), previous = Label("previous");
+            var slider = new GameObject("zoom").AddComponent<Slider>();
+            var keyPlan = Make<KeyPlanBehaviour>("Key plan", k =>
+            {
+                Set(k, "m_planName", name); Set(k, "m_nextPlanName", next); Set(k, "m_previousPlanName", previous);
+                Set(k, "m_slider", slider); Set(k, "m_linearMapping", k.gameObject.AddComponent<LinearMapping>());
+            });
+            EngineLoop.RunFrames(2);
+            Assert.Equal(("Level 1", "Level 0", "Level 2"), (name.text, previous.text, next.text));
+
+            keyPlan.NextPlan();
+            Assert.Equal(("Level 2", "Level 1", "Level 0"), (name.text, previous.text, next.text));
+            keyPlan.NextPlan();
+            Assert.Equal("Level 0", name.text);
+            keyPlan.PreviousPlan();
+            Assert.Equal("Level 2", name.text);
+            Assert.Equal("Level 2", keyPlan.AnchorPlan.DisplayedPlan.name);
+
+            // One camera step of 10 over its 10..50 range is a quarter of the slider.
+            keyPlan.ZoomIn();
+            Assert.Equal(0.25f, slider.value, 4);
+            Assert.Equal(40f, camera.m_keyPlanCamera.orthographicSize, 3);
+            keyPlan.ZoomOut();
+            keyPlan.ZoomOut();
+            Assert.Equal(0f, slider.value);
+            Assert.Equal(50f, camera.m_keyPlanCamera.orthographicSize, 3);
         }
 
         [Fact]
@@ -87,6 +149,77 @@ namespace Tests
                 miniature.OnRaycastHoverClick(default);
                 Assert.True(Vector3.Distance(new Vector3(4.8f, 0f, 5f), player.transform.position) < 1e-4f); // the head lands on the station
                 Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            }
+            finally
+            {
+                AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+            }
+        }
+
+        [Fact]
+        public void APointPickedOnTheKeyPlanScreenOffersATeleportToItOnTheShownFloor()
+        {
+            GlobalManager global = Start(m_project); // the middle floor, at altitude 3, is shown
+            EngineLoop.RunFrame();
+            VSPlayer player = VSPlayer.Instance;
+            Transform head = player.GetMainVrCamera().transform;
+            head.localPosition = new Vector3(0f, 1.7f, 0f);
+            // The key plan camera looks straight down on the plan, 20 units across.
+            var planCamera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
+            {
+                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
+                k.m_keyPlanCamera.orthographic = true;
+                k.m_keyPlanCamera.aspect = 1f;
+                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
+            });
+            planCamera.transform.SetPositionAndRotation(new Vector3(10f, 50f, 5f), Quaternion.Euler(90f, 0f, 0f));
+            planCamera.m_keyPlanCamera.orthographicSize = 10f;
+            Set(global.UserManager, "m_keyPlanCamera", planCamera);
+            var assets = new GameObject("Prefabs").transform;
+            assets.gameObject.SetActive(false);
+            var screen = Make<UIKeyplanBehaviour>("Key plan Screen", s =>
+            {
+                s.gameObject.AddComponent<MeshFilter>().mesh = new Mesh
+                {
+                    vertices = new[] { new Vector3(-0.5f, -0.5f), new Vector3(0.5f, -0.5f), new Vector3(-0.5f, 0.5f), new Vector3(0.5f, 0.5f) },
+                    uv = new[] { Vector2.zero, Vector2.right, Vector2.up, Vector2.one },
+                    triangles = new[] { 0, 2, 1, 1, 2, 3 },
+                };
+                s.gameObject.AddComponent<BoxCollider>();
+                Set(s, "m_useType", UIKeyplanBehaviour.UseType.World);
+                Set(s, "m_tooltipCanvas", new GameObject("Tooltips").AddComponent<Canvas>());
+                Set(s, "m_menuTooltipPrefab", P11ContextualMenuTests.MenuPrefab(assets).gameObject);
+            });
+            var pinch = new SteamVR_Action_Boolean("/actions/default/in/GrabPinch");
+            var hand = new GameObject("right hand").AddComponent<Hand>();
+            hand.handType = SteamVR_Input_Sources.RightHand;
+            hand.grabPinchAction = pinch;
+            EngineLoop.RunFrame();
+
+            // The ray hits the screen at three quarters across and a quarter up: the plan camera's
+            // view there is the floor point (15, 0).
+            var ray = new HandRaycastForUI.RaycastStruct
+            {
+                hand = hand,
+                e = new PointerEventArgs { target = screen.transform, hitPoint = screen.transform.TransformPoint(new Vector3(0.25f, -0.25f, 0f)) },
+            };
+            pinch.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrame();
+            screen.OnRaycastHoverUpdate(ray);
+            pinch.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+
+            SelectionSubMenuBehaviour menu = screen.MenuBehaviour;
+            Assert.Equal("x : 15.00; y : 0.00; z : 4.70", menu.transform.Find("header").GetComponent<TextMeshProUGUI>().text);
+            Button teleport = menu.transform.Find("buttons").GetComponentInChildren<Button>();
+            Assert.Equal("Se téléporter", teleport.GetComponentInChildren<TextMeshProUGUI>().text);
+            try
+            {
+                teleport.onClick.Invoke();
+                // The eyes land on the point, at the floor's altitude plus the user's eye height.
+                Assert.True(Vector3.Distance(new Vector3(15f, 4.7f, 0f), head.position) < 1e-3f);
+                EngineLoop.RunFrame();
+                Assert.True(screen.MenuBehaviour == null);
             }
             finally
             {
