@@ -327,7 +327,14 @@ namespace Tests
             }
             finally
             {
-                projectData.Delete(true);
+                // As the program quits: its resources files stop being watched and their lock files go;
+                // a save still running on a worker may write into the folder a moment longer.
+                program.SessionManager.GetResPackFile().DestroyAllUsedLocFilesAndTimers();
+                for (int attempt = 0; ; attempt++)
+                {
+                    try { projectData.Delete(true); break; }
+                    catch (IOException) when (attempt < 50) { System.Threading.Thread.Sleep(20); }
+                }
             }
         }
         [Fact]
