@@ -18,7 +18,7 @@ namespace Tests
 
         public void Dispose()
         {
-            m_program?.SessionManager.GetCurrentDE().Delete(true);
+            if (m_program != null) P07SessionLibraryTests.DeleteSessionFolder(m_program, m_program.SessionManager.GetCurrentDE());
             LeaveNoManagers();
         }
 

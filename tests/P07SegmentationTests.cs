@@ -28,7 +28,7 @@ namespace Tests
         public void Dispose()
         {
             Directory.Delete(m_folder, true);
-            m_program?.SessionManager.GetCurrentDE().Delete(true);
+            if (m_program != null) P07SessionLibraryTests.DeleteSessionFolder(m_program, m_program.SessionManager.GetCurrentDE());
             LeaveNoManagers();
         }
 

@@ -292,6 +292,18 @@ namespace Tests
             return program;
         }
 
+        /// <summary>Deletes a session's folder as the program quits: its resources files stop being watched and
+        /// their lock files go; a save still running on a worker may write into the folder a moment longer.</summary>
+        internal static void DeleteSessionFolder(GlobalManager program, DirectoryInfo folder)
+        {
+            program.SessionManager.GetResPackFile()?.DestroyAllUsedLocFilesAndTimers();
+            for (int attempt = 0; folder.Exists; attempt++)
+            {
+                try { folder.Delete(true); break; }
+                catch (IOException) when (attempt < 50) { System.Threading.Thread.Sleep(20); folder.Refresh(); }
+            }
+        }
+
         [Fact]
         public void AnEditIsSavedInTodaysSessionAndIsBackAtTheNextStart()
         {
@@ -327,14 +339,7 @@ namespace Tests
             }
             finally
             {
-                // As the program quits: its resources files stop being watched and their lock files go;
-                // a save still running on a worker may write into the folder a moment longer.
-                program.SessionManager.GetResPackFile().DestroyAllUsedLocFilesAndTimers();
-                for (int attempt = 0; ; attempt++)
-                {
-                    try { projectData.Delete(true); break; }
-                    catch (IOException) when (attempt < 50) { System.Threading.Thread.Sleep(20); }
-                }
+                DeleteSessionFolder(program, projectData);
             }
         }
         [Fact]
