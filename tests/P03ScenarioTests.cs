@@ -152,7 +152,8 @@ namespace Tests
             }, assets.transform);
         }
 
-        private static void RunFramesUntil(Func<bool> done)
+        /// <summary>Frames, while the code's background work hands back what the frames then show.</summary>
+        internal static void RunFramesUntil(Func<bool> done)
         {
             for (int i = 0; i < 200 && !done(); i++)
             {

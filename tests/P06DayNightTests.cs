@@ -1,13 +1,12 @@
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
     public class P06DayNightTests
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         private static object Get(object target, string field) =>
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);

@@ -105,22 +105,11 @@ namespace Tests
             return global;
         }
 
-        /// <summary>Frames, while the display manager loads on the thread pool what the frames then show.</summary>
-        private static void RunFramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                System.Threading.Thread.Sleep(5);
-                EngineLoop.RunFrame();
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void TheTourIsBuiltFromTheProjectStructureWithOneStationPerLocator()
         {
             TourManager tour = StartTour();
-            RunFramesUntil(() => GameObject.Find("ST01") != null);
+            P03ScenarioTests.RunFramesUntil(() => GameObject.Find("ST01") != null);
 
             Assert.True(tour.InitProcess.Result);
             Assert.Equal("Level 1", Assert.Single(tour.ProjectPovRoot.GetAllPlanchers()).Name);
@@ -140,7 +129,7 @@ namespace Tests
             var poi = new UserDefinedPOI(new Vector3(1, 2, 3), Vector3.forward, 60);
 
             tour.AddPOI(poi);
-            RunFramesUntil(() => poi.WorldRepresentation != null);
+            P03ScenarioTests.RunFramesUntil(() => poi.WorldRepresentation != null);
             Assert.Contains(poi, tour.AllPointsOfInterest);
             Assert.NotNull(poi.WorldRepresentation);
             Assert.Equal(new Vector3(1, 2, 3), poi.WorldRepresentation.transform.position);
@@ -156,7 +145,7 @@ namespace Tests
         public void PinchingAStationOrbEntersItsPanoramaAndWalkingAwayLeavesIt()
         {
             TourManager tour = StartTour();
-            RunFramesUntil(() => GameObject.Find("ST01") != null);
+            P03ScenarioTests.RunFramesUntil(() => GameObject.Find("ST01") != null);
             var orb = GameObject.Find("ST01").GetComponent<EatablePovBehaviour>();
             var changes = 0;
             tour.OnPOVChanged.AddListener(() => changes++);
@@ -170,7 +159,7 @@ namespace Tests
             EngineLoop.RunFrame();
 
             orb.SendMessage("HandHoverUpdate", hand);
-            RunFramesUntil(() => RenderSettings.skybox.GetTexture("_FrontTex") != null);
+            P03ScenarioTests.RunFramesUntil(() => RenderSettings.skybox.GetTexture("_FrontTex") != null);
             Assert.Equal(AppState.PossibleStates.PANORAMIC_VIEW_MODE, AppState.GetApplicationMode());
             Assert.Equal(1, changes);
             Assert.Equal(new Vector3(4, 1.5f, 5), Script.VSPlayer.Instance.hmdTransform.position);

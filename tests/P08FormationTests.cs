@@ -15,6 +15,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -56,8 +57,6 @@ namespace Tests
             P07SessionLibraryTests.LeaveNoManagers();
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         /// <summary>
         /// A scene object as the scene file holds it: its serialized references (objects and

@@ -9,6 +9,7 @@ using Script.Learning.Data;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -29,8 +30,6 @@ namespace Tests
             P07SessionLibraryTests.LeaveNoManagers();
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         private static T Field<T>(object target, string field) =>
             (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);

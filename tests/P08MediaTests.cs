@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -13,8 +14,6 @@ namespace Tests
     /// </summary>
     public class P08MediaTests
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
         public void TheVideoPlayerPlaysPausesShowsItsTimeAndStepsBackHalfASecondOfFramesEachHalfSecondInReverse()

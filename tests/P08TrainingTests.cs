@@ -13,6 +13,7 @@ using Script.Learning;
 using Script.Learning.Data;
 using UnityEngine;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -203,8 +204,6 @@ namespace Tests
             Assert.Contains("3;36;0.03;Live\n", report);
         }
     
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
         public void TheRadiationManagerReadsTheProjectsDoseMapHotspotsAndProtectionZones()

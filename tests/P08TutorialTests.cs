@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -15,8 +16,6 @@ namespace Tests
     /// </summary>
     public class P08TutorialTests
     {
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
         public void TheHomeTutorialStartsRestartsWithAFreshInstanceAndQuitsToItsAnchor()
