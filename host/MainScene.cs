@@ -80,6 +80,7 @@ public static class MainScene
             profile.settings.Add(ScriptableObject.CreateInstance<PovRenderPass>());
             manager.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
             manager.TourManager.m_prefabTextureSphereUHD = StationOrb();
+            Set(manager.AvatarManager, "m_desktopRuntimeAnimatorController", DesktopAvatarController());
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
@@ -103,6 +104,17 @@ public static class MainScene
         };
         Set(curves, "m_animationCurves", list);
         return curves;
+    }
+
+    /// <summary> The full-bodied avatars' desktop animator controller: standing, and the emote slot that its trigger plays. </summary>
+    private static RuntimeAnimatorController DesktopAvatarController()
+    {
+        var controller = new RuntimeAnimatorController { name = "Desktop avatar" };
+        controller.animationClips = new[] { new AnimationClip { name = "Idle" }, new AnimationClip { name = VSPlayer.STANDARD_EMOTE_ANIMATION_TO_OVERRIDE } };
+        var emote = new RuntimeAnimatorController.Transition { destination = VSPlayer.STANDARD_EMOTE_ANIMATION_TO_OVERRIDE, parameter = DesktopEmotesMenu.Emote, trigger = true };
+        controller.states.Add(new RuntimeAnimatorController.State { name = "Idle", transitions = { emote } });
+        controller.states.Add(new RuntimeAnimatorController.State { name = VSPlayer.STANDARD_EMOTE_ANIMATION_TO_OVERRIDE });
+        return controller;
     }
 
     /// <summary> The player rig: the player and its overlay cameras, each with a canvas under an audio menu. </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,6 +14,8 @@ using VS.Util;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
 using Script.Avatars;
+using Script.IHM.Desktop.Toolbar;
+using UnityEngine.UI;
 using VS.Interaction;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -38,24 +41,34 @@ namespace Tests
         public void Dispose() => Directory.Delete(m_root, true);
 
         /// <summary>A half-bodied avatar as a .glb: its node tree (the skinned mesh, the head with its eyes, the hands).</summary>
-        private string HalfBodyModel(string name)
+        private string HalfBodyModel(string name) => Glb(name,
+            new { name = "Armature", children = new[] { 1, 7 } },
+            new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 5, 6 } },
+            new { name = "Head", translation = new[] { 0f, 0.6f, 0f }, children = new[] { 3, 4 } },
+            new { name = "LeftEye", translation = new[] { 0.03f, 0.05f, 0.1f } },
+            new { name = "RightEye", translation = new[] { -0.03f, 0.05f, 0.1f } },
+            new { name = "LeftHand", translation = new[] { 0.3f, 0.2f, 0f } },
+            new { name = "RightHand", translation = new[] { -0.3f, 0.2f, 0f } },
+            new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 });
+
+        /// <summary>A full-bodied avatar as a .glb: the spine up to the head with its eyes, and the left leg down to the toes.</summary>
+        private string FullBodyModel(string name) => Glb(name,
+            new { name = "Armature", children = new[] { 1, 11 } },
+            new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 8 } },
+            new { name = "Spine", translation = new[] { 0f, 0.1f, 0f }, children = new[] { 3 } },
+            new { name = "Spine1", translation = new[] { 0f, 0.15f, 0f }, children = new[] { 4 } },
+            new { name = "Spine2", translation = new[] { 0f, 0.15f, 0f }, children = new[] { 5 } },
+            new { name = "Head", translation = new[] { 0f, 0.3f, 0f }, children = new[] { 6, 7 } },
+            new { name = "LeftEye", translation = new[] { 0.03f, 0.05f, 0.1f } },
+            new { name = "RightEye", translation = new[] { -0.03f, 0.05f, 0.1f } },
+            new { name = "LeftUpLeg", translation = new[] { 0.1f, 0f, 0f }, children = new[] { 9 } },
+            new { name = "LeftLeg", translation = new[] { 0f, -0.5f, 0f }, children = new[] { 10 } },
+            new { name = "LeftToes", translation = new[] { 0f, -0.45f, 0.1f } },
+            new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 });
+
+        private string Glb(string name, params object[] nodes)
         {
-            var json = JsonConvert.SerializeObject(new
-            {
-                scene = 0,
-                scenes = new[] { new { nodes = new[] { 0 } } },
-                nodes = new object[]
-                {
-                    new { name = "Armature", children = new[] { 1, 7 } },
-                    new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 5, 6 } },
-                    new { name = "Head", translation = new[] { 0f, 0.6f, 0f }, children = new[] { 3, 4 } },
-                    new { name = "LeftEye", translation = new[] { 0.03f, 0.05f, 0.1f } },
-                    new { name = "RightEye", translation = new[] { -0.03f, 0.05f, 0.1f } },
-                    new { name = "LeftHand", translation = new[] { 0.3f, 0.2f, 0f } },
-                    new { name = "RightHand", translation = new[] { -0.3f, 0.2f, 0f } },
-                    new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 },
-                },
-            });
+            var json = JsonConvert.SerializeObject(new { scene = 0, scenes = new[] { new { nodes = new[] { 0 } } }, nodes });
             byte[] chunk = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
             var glb = new MemoryStream();
             var writer = new BinaryWriter(glb);
@@ -180,5 +193,42 @@ namespace Tests
             Assert.Empty(Directory.GetFiles(Path.Combine(m_root, "ReadyPlayerMe"), "*", SearchOption.AllDirectories));
             Assert.Null(GameObject.Find("UsersAvatar"));
         }
+
+        [Fact]
+        public void AnEmoteOfTheDesktopMenuPlaysOnTheFullBodiedAvatarAndIsNotRestartedWhilePlaying()
+        {
+            AvatarManager avatars = Avatars();
+            avatars.ImportAvatarFromLocalFileAndSaveAt(FullBodyModel("64f1b.glb"), null, "Dan", null, null);
+            var wave = new AnimationClip { name = "Wave" };
+            var emotes = ScriptableObject.CreateInstance<EmotesResources>();
+            P03EquipmentTests.Set(emotes, "m_emotes", new List<EmoteStruct> { new EmoteStruct { AnimationClip = wave } });
+            // The menu's button prefab (an asset, out of the scene's life): its image, and the border image as its third child.
+            var button = new GameObject("Emote button", typeof(RectTransform), typeof(Image));
+            foreach (string part in new[] { "Icon", "Label", "Border" })
+                new GameObject(part, typeof(RectTransform), typeof(Image)).transform.SetParent(button.transform, false);
+            button.transform.SetParent(new GameObject("Prefabs").transform, false);
+            button.transform.parent.gameObject.SetActive(false);
+            var menu = P03EquipmentTests.Make<DesktopEmotesMenu>("Emotes menu", m =>
+            {
+                P03EquipmentTests.Set(m, "m_emotesResources", emotes);
+                P03EquipmentTests.Set(m, "m_emoteItemPrefab", button.AddComponent<DesktopEmoteItem>());
+            });
+            EngineLoop.RunFrame(0.5f);
+
+            // The avatar stands in its desktop controller's first state.
+            Animator animator = VSPlayer.Instance.AvatarAnimator;
+            Assert.Same(animator, GameObject.Find("UsersAvatar").GetComponent<Animator>());
+            Assert.Equal("Idle", animator.GetCurrentAnimatorClipInfo(0)[0].clip.name);
+
+            DesktopEmoteItem item = menu.GetComponentInChildren<DesktopEmoteItem>();
+            item.PlayAnimation();
+            EngineLoop.RunFrames(2);
+            Assert.Same(wave, animator.GetCurrentAnimatorClipInfo(0)[0].clip);
+            // Pressed again while the emote plays (half a second later): it is not restarted.
+            EngineLoop.RunFrame(0.5f);
+            item.PlayAnimation();
+            Assert.Same(wave, animator.GetCurrentAnimatorClipInfo(0)[0].clip);
+        }
+
     }
 }

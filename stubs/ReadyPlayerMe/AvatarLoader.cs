@@ -2,7 +2,8 @@
 // by URL: URL → metadata → model → import. The web is not reachable here, so a load by URL fails at the
 // metadata download. Importing model bytes (ImportModel) reads the binary glTF (.glb) node tree into the
 // avatar's GameObjects (names, local transforms, a skinned or plain renderer where a node has a mesh: the
-// meshes themselves are not rendered here), and completes the load.
+// meshes themselves are not rendered here), gives a full-bodied avatar its Animator (a half-bodied one has
+// none), and completes the load.
 using System;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -120,6 +121,7 @@ namespace ReadyPlayerMe
 
         protected virtual void PrepareAvatar(GameObject avatar)
         {
+            if (avatarMetadata.BodyType == BodyType.FullBody) avatar.AddComponent<Animator>();
         }
 
         protected void ProgressChanged(float progress, ProgressType type)

@@ -3,7 +3,8 @@
 // the scene put them and a played state counts as finished. Bones are found by name below the object.
 // Where the controller holds states, the state machine runs in each frame's animation update (after
 // Update): it starts in the first state, enters the state played or the one a transition's parameter
-// leads to, and sends the state scripts (one copy per animator) OnStateExit and OnStateEnter.
+// leads to, and sends the state scripts (one copy per animator) OnStateExit and OnStateEnter. An override
+// controller plays the states of the controller it overrides, with its clips in place of theirs.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -62,19 +63,23 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            var clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && c.name == m_state);
+            var clip = Played?.animationClips.FirstOrDefault(c => c != null && c.name == m_state);
+            if (clip != null && runtimeAnimatorController is AnimatorOverrideController overrides) clip = overrides[clip.name] ?? clip;
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip, 1f) };
         }
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour => Behaviours().OfType<T>().ToArray();
 
-        private bool HasStates => runtimeAnimatorController != null && runtimeAnimatorController.states.Count > 0;
+        /// <summary>The controller whose states and clips are played.</summary>
+        private RuntimeAnimatorController Played => runtimeAnimatorController is AnimatorOverrideController overrides ? overrides.runtimeAnimatorController : runtimeAnimatorController;
+
+        private bool HasStates => Played != null && Played.states.Count > 0;
 
         /// <summary>The state scripts of this animator: its own copies of the controller's.</summary>
         private List<StateMachineBehaviour> Behaviours()
         {
             if (m_behaviours == null && HasStates)
-                m_behaviours = runtimeAnimatorController.states.SelectMany(s => s.behaviours).Select(b => Instantiate(b)).ToList();
+                m_behaviours = Played.states.SelectMany(s => s.behaviours).Select(b => Instantiate(b)).ToList();
             return m_behaviours ?? new List<StateMachineBehaviour>();
         }
 
@@ -88,7 +93,7 @@ namespace UnityEngine
 
         private void Evaluate()
         {
-            var states = runtimeAnimatorController.states;
+            var states = Played.states;
             string next = m_pending ?? (m_current == null ? states[0].name : null);
             m_pending = null;
             if (next == null)
@@ -112,7 +117,7 @@ namespace UnityEngine
 
         private IEnumerable<StateMachineBehaviour> ScriptsOf(RuntimeAnimatorController.State state, List<StateMachineBehaviour> behaviours)
         {
-            int first = runtimeAnimatorController.states.TakeWhile(s => s != state).Sum(s => s.behaviours.Count);
+            int first = Played.states.TakeWhile(s => s != state).Sum(s => s.behaviours.Count);
             return behaviours.Skip(first).Take(state.behaviours.Count).ToList();
         }
 
