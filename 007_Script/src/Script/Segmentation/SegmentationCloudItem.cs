@@ -15,6 +15,8 @@ namespace Script.Segmentation
         /// </summary>
         public readonly SegmentationItemBehaviour SegmentationItem;
         public          ScoringContext            CloudContext;
+        // The envelope of the newer generation that made the cut, if one did.
+        public readonly SegmentationItem          Envelope;
 
         /// <summary>
         /// Both values are kept as given; nothing here checks them for null.
@@ -23,6 +25,12 @@ namespace Script.Segmentation
         {
             SegmentationItem = item;
             CloudContext     = cloudContext;
+        }
+
+        public SegmentationCloudItem(SegmentationItem envelope, ScoringContext cloudContext)
+        {
+            Envelope     = envelope;
+            CloudContext = cloudContext;
         }
     }
 }

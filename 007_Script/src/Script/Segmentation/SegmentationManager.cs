@@ -50,6 +50,16 @@ namespace Script.Segmentation
 
         public List<SegmentationItemBehaviour> SegmentationItems => m_segmentationItems;
 
+        // The envelopes of the newer generation (SegmentationItem) made in this session.
+        private readonly List<SegmentationItem> m_envelopes = new List<SegmentationItem>();
+
+        /// <summary>Where created envelopes are kept, as the ones restored from the session.</summary>
+        public Transform Holder => transform;
+
+        /// <summary>True while an envelope of either generation shows its content alone.</summary>
+        public bool IsIsolationActive => SegmentationItemBehaviour.IsIsolationActive ||
+            m_envelopes.Any(envelope => envelope && envelope.DisplayType == SegmentationItem.SegmentationDisplayType.Isolation);
+
         public static SegmentationManager Instance
         {
             get
@@ -337,6 +347,15 @@ namespace Script.Segmentation
             m_globalManager.VignetteGestionManager.RequestVignetteCreation(VignetteGestionManager.TypeVignette.SegmentationItem, null, item);
         }
         
+        /// <summary>
+        /// A newer envelope is kept for IsIsolationActive; the segmentation tiles of this version
+        /// show the older items only, so it gets none.
+        /// </summary>
+        public void AddSegmentationItem(SegmentationItem item)
+        {
+            if (!m_envelopes.Contains(item)) m_envelopes.Add(item);
+        }
+
         public void RemoveSegmentationItem(SegmentationItemBehaviour item)
         {
             if (m_segmentationItems.Contains(item))

@@ -18,6 +18,8 @@ namespace Script.Segmentation
     {
         public SegmentationGroupItemBehaviour SegmentationGroupItem { get; private set; }
         public bool isReady { get; private set; }
+        // The same cut made by an envelope of the newer generation (SegmentationItem).
+        public SegmentationModel3dGroupItem SegmentationModel3DGroupItem { get; private set; }
 
         public const string SEGMENTED_PREFIX = "[_SEG_]";
 
@@ -31,6 +33,10 @@ namespace Script.Segmentation
 
         private readonly Dictionary<SegmentationItemBehaviour, Matrix4x4> m_relativeTransformItemToSeg =
             new Dictionary<SegmentationItemBehaviour, Matrix4x4>();
+
+        // The pose and envelope scale of each newer envelope that cuts this model.
+        private readonly Dictionary<SegmentationItem, (Matrix4x4, Vector3)> m_envelopeSegmentations =
+            new Dictionary<SegmentationItem, (Matrix4x4, Vector3)>();
         
         public Material GetMaterial()
         {
@@ -136,6 +142,39 @@ namespace Script.Segmentation
                 name += SEGMENTED_PREFIX;
             }
         }
+
+        /// <summary>
+        /// The newer envelopes' cuts: their pieces clip themselves (SegmentationModel3dChildItem),
+        /// so they are not handed to the manager's clip arrays, which take the older items only.
+        /// </summary>
+        public void RegisterAsSegmentation(SegmentationModel3dGroupItem duplicated)
+        {
+            SegmentationModel3DGroupItem = duplicated;
+            isReady = true;
+        }
+
+        public void ApplySegmentedAppearance(SegmentationItem segmentationItem)
+        {
+            var rightLocalMat = segmentationItem.transform.worldToLocalMatrix * transform.localToWorldMatrix;
+            ApplySegmentedAppearance(segmentationItem, rightLocalMat.ExtractPosition(), rightLocalMat.ExtractRotation(),
+                rightLocalMat.ExtractScale(), segmentationItem.Envelope.Representation.transform.lossyScale);
+        }
+
+        public void ApplySegmentedAppearance(SegmentationItem segmentationItem, Vector3 matrixPosition, Quaternion matrixRotation, Vector3 matrixScale, Vector3 envelopeScale)
+        {
+            m_envelopeSegmentations.Add(segmentationItem, (Matrix4x4.TRS(matrixPosition, matrixRotation, matrixScale), envelopeScale));
+            var model3dInfo = GetComponent<Interaction.UI.Model3DInfo>();
+            bool transparent = model3dInfo.IsTransparent();
+            model3dInfo.ChangeMaterialToSegmentedMaterial(model3dInfo.Representation.IsVisible
+                ? transparent ? m_transparentSegmentedVisibleModelMat : m_opaqueSegmentedVisibleModelMat
+                : transparent ? m_transparentSegmentedHiddenModelMat : m_opaqueSegmentedHiddenModelMat);
+            if (name.EndsWith(SEGMENTED_PREFIX) == false)
+            {
+                name += SEGMENTED_PREFIX;
+            }
+        }
+
+        public bool ContainsItem(SegmentationItem item) => m_envelopeSegmentations.ContainsKey(item);
 
         public void RemoveSegmentation()
         {

@@ -756,6 +756,27 @@ namespace Script.General.Managers
             return ctx;
         }
 
+        /// <summary>
+        /// A context made as CreateOctreeContext makes it, under the given name, but left out of the
+        /// contexts that are scored and loaded (and of the main region) until it is added to them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        public ScoringContext CreateOctreeContextWithoutAddingToScoring(IRvRegion volume, ScoringContext.ScoringContextType type, string name)
+        {
+            var octree = new VSOctreeContext(m_octree) { Name = name };
+            if (volume != null)
+            {
+                octree.SetRegion(volume);
+            }
+
+            var holder = new PointCloudHolder(octree.Name, m_octreeLayerHidden, m_octreeLayerDisplayed, m_mainObject);
+            var behaviour = MakeNodeOnMainThread(type.ToString());
+            behaviour.gameObject.SetParent(holder.Main);
+            var scoring = new PointCloudScoring(this, GetNextScoringIndex());
+            CallOffThread(() => scoring.BuildScoring(scoring.BuildTopLevelOffThread(octree, behaviour)));
+            return new ScoringContext(octree, scoring, holder, type);
+        }
+
         private void UpdateMainOctreeContextRegion()
         {
             MainOctreeContext!.SetRegion(ComputeMainOctreeRegion());

@@ -743,6 +743,10 @@ namespace Script.General.Managers
                 return null;
             }
 
+            // The segmentation tiles of this version take the older (…Behaviour) items: the cuts
+            // of the newer envelopes (SegmentationItem) get none.
+            if (itemVignettable is SegmentationModel3dGroupItem || itemVignettable is SegmentationCloudItem { Envelope: not null }) return null;
+
             ViewportVignettes vignette = null;
             // Each cast throws InvalidCastException when the item or menu is of another type,
             // while a null menu or item casts through as null. A type with no case here returns

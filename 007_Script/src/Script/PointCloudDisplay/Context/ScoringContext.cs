@@ -27,6 +27,8 @@ namespace Script.PointCloudDisplay.Context {
         /// </summary>
         public bool IsActive => Type != ScoringContextType.Empty;
 
+        public bool IsMain => Type == ScoringContextType.Main;
+
         public ScoringContext(VSOctreeContext octreeContext, PointCloudScoring scoring, PointCloudHolder holder, ScoringContextType type = ScoringContextType.Empty) {
             OctreeContext = octreeContext;
             Scoring = scoring;
