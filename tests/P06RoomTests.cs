@@ -19,13 +19,18 @@ namespace Tests
 
         public void Dispose()
         {
-            if (m_global) UnityEngine.Object.DestroyImmediate(m_global.gameObject);
-            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Stop(m_global);
             Directory.Delete(m_project, true);
         }
 
+        internal static void Stop(GlobalManager global)
+        {
+            if (global) UnityEngine.Object.DestroyImmediate(global.gameObject);
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
+
         /// <summary>The premises model as the survey tool delivers it: a zipped model of light item data.</summary>
-        private static void WritePremises(string path, RvDEItemGroup root)
+        internal static void WritePremises(string path, RvDEItemGroup root)
         {
             var msb = new MemoryStream();
             var w = new RvBinaryWriterToJava(msb);
@@ -45,37 +50,38 @@ namespace Tests
         }
 
         /// <summary>The scene and its tour on the project, then the session, which the rooms come after.</summary>
-        private void Start()
+        private static GlobalManager Start(string project)
         {
-            m_global = P06TourTests.StartTour(m_project);
+            GlobalManager global = P06TourTests.StartTour(project);
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, new NotificationManager(false, null));
-            m_global.SessionManager.Initialize();
-            Assert.True(m_global.SessionManager.InitProcess.Wait(20000));
+            global.SessionManager.Initialize();
+            Assert.True(global.SessionManager.InitProcess.Wait(20000));
+            return global;
         }
 
-        [Fact]
-        public void InitializeBuildsTheRoomsOfThePremisesModelAndLinksItemsToRoomsAndFloors()
+        /// <summary>The program on a project whose premises model holds office 101 on its first level, its rooms built.</summary>
+        internal static GlobalManager StartWithAnOffice(string project)
         {
-            Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));
+            Directory.CreateDirectory(Path.Combine(project, "DATA", "Locaux"));
             var premises = new RvDEItemGroup { Name = "Locaux" };
             var level = new RvDEItemGroup { Name = "Etage 1" };
             premises.addChild(level);
             var office = new RvGenericBoxItem(4, 4, 3) { Name = "Bureau 101" };
             office.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(4, 0, 5)));
             level.addChild(office);
-            WritePremises(Path.Combine(m_project, "DATA", "Locaux", "Locaux.VSZ"), premises);
-            File.WriteAllText(Path.Combine(m_project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
-            Start();
+            WritePremises(Path.Combine(project, "DATA", "Locaux", "Locaux.VSZ"), premises);
+            File.WriteAllText(Path.Combine(project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
+            GlobalManager global = Start(project);
             // The primitives' meshes of the resources: a unit cube for the boxes.
             var corners = (from x in new[] { -0.5f, 0.5f } from y in new[] { -0.5f, 0.5f } from z in new[] { -0.5f, 0.5f } select new Vector3(x, y, z)).ToArray();
             var cube = new Mesh { vertices = corners, normals = corners.Select(c => c.normalized).ToArray(), triangles = new[] { 0, 1, 2, 1, 3, 2 } };
-            GlobalResources resources = m_global.GetResources();
+            GlobalResources resources = global.GetResources();
             resources.m_primitivesTab.AddRange(Enumerable.Repeat(cube, 6));
             resources.default3DModelPrefab.AddComponent<MeshFilter>();
             resources.default3DModelPrefab.AddComponent<MeshRenderer>();
 
-            RoomManager rooms = m_global.RoomManager;
+            RoomManager rooms = global.RoomManager;
             Assert.True(rooms.IsReadyForInitialization());
             rooms.Initialize();
             for (int i = 0; i < 200 && rooms.RoomFlatList.Count == 0; i++)
@@ -85,6 +91,14 @@ namespace Tests
             }
 
             EngineLoop.RunFrame();
+            return global;
+        }
+
+        [Fact]
+        public void InitializeBuildsTheRoomsOfThePremisesModelAndLinksItemsToRoomsAndFloors()
+        {
+            m_global = StartWithAnOffice(m_project);
+            RoomManager rooms = m_global.RoomManager;
             var room = Assert.Single(rooms.RoomFlatList);
             Assert.Equal("Bureau 101", room.name);
             Assert.Equal("Level 1", RoomManager.GetProjectNameFromPremiseName("Etage 1"));
@@ -109,7 +123,7 @@ namespace Tests
         public void PremisesWithoutAModelGiveNoRoomsAndEveryItemIsInTheRestOfTheWorld()
         {
             Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));
-            Start();
+            m_global = Start(m_project);
             RoomManager rooms = m_global.RoomManager;
             Assert.True(rooms.IsReadyForInitialization());
             rooms.Initialize();

@@ -22,12 +22,14 @@ namespace Tests
     {
         private readonly string m_folder = Directory.CreateTempSubdirectory("p11-wheel-").FullName;
         private GlobalManager m_program;
+        private GlobalManager m_premisesProgram;
 
         public void Dispose()
         {
             Directory.Delete(m_folder, true);
             m_program?.SessionManager.GetCurrentDE().Delete(true);
             AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+            P06RoomTests.Stop(m_premisesProgram);
         }
 
         /// <summary>
@@ -65,6 +67,14 @@ namespace Tests
             });
         }
 
+        private static SearchWheelManager Manager(SearchWheelBehaviour wheel) => Make<SearchWheelManager>("Search wheel manager", m =>
+        {
+            Set(m, "m_searchWheelBehaviour", wheel);
+            var holder = new GameObject("Miniature holder", typeof(BoxCollider));
+            holder.AddComponent<ThrowableWithFixPlaceInSpaceBehaviour>();
+            Set(m, "m_miniaturePlaceHolder", holder.transform);
+        });
+
         private static string[] Labels(SearchWheelBehaviour wheel) => wheel.GetAllPanels().Skip(1)
             .Where(p => p.activeSelf).Select(p => p.GetComponentInChildren<Text>().text).ToArray();
 
@@ -93,13 +103,7 @@ namespace Tests
             }
 
             SearchWheelBehaviour wheel = Wheel();
-            var manager = Make<SearchWheelManager>("Search wheel manager", m =>
-            {
-                Set(m, "m_searchWheelBehaviour", wheel);
-                var holder = new GameObject("Miniature holder", typeof(BoxCollider));
-                holder.AddComponent<ThrowableWithFixPlaceInSpaceBehaviour>();
-                Set(m, "m_miniaturePlaceHolder", holder.transform);
-            });
+            var manager = Manager(wheel);
             EngineLoop.RunFrames(4);
             Assert.True(manager.InitializeWheel().Result);
             EngineLoop.RunFrames(6);
@@ -124,6 +128,34 @@ namespace Tests
             Vector3 toBox = box.center - head.position;
             Assert.True(Vector3.Angle(Vector3.ProjectOnPlane(head.forward, Vector3.up), Vector3.ProjectOnPlane(toBox, Vector3.up)) < 1f);
             Assert.Equal("p11 chair box", Tooltip3DHighlight.Instance.GetComponent<TextBlock>().Text);
+        }
+
+        [Fact]
+        public void TheRoomTreeListsTheFloorsWithTheirRoomsOfThePremisesModelAndFindsARoomByName()
+        {
+            m_premisesProgram = P06RoomTests.StartWithAnOffice(Path.Combine(m_folder, "project"));
+            // Once the program is initialised, the floors take their rooms and head the tree.
+            m_premisesProgram.EventAppInitialized.Invoke();
+            SearchWheelBehaviour wheel = Wheel();
+            SearchWheelManager manager = Manager(wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+
+            manager.SwitchToAnotherBrowsingTree(SearchWheelManager.WheelTreeType.FLOOR_ROOM_TREE);
+            EngineLoop.RunFrames(4);
+            Assert.Equal(new[] { "floorsRoomsTree" }, Labels(wheel));
+            manager.ItemSearchingByKeyboard("1");
+            EngineLoop.RunFrames(4);
+            Assert.Equal(new[] { "Level 1", "Bureau 101" }, Labels(wheel));
+            manager.ItemSearchingByKeyboard("BUREAU");
+            EngineLoop.RunFrames(4);
+            Assert.Equal("Bureau 101", wheel.CurrentShownItem.BrowsableName);
+
+            // A room is a plain group of the wheel, which teleports to models only: the user stays.
+            Vector3 before = VSPlayer.Instance.transform.position;
+            manager.TeleportToHighlightedObject();
+            Assert.Equal(before, VSPlayer.Instance.transform.position);
         }
     }
 }

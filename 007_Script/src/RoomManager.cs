@@ -794,6 +794,13 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
     #region Link premises with floors
     public void LinkAllRoomsWithFloors()
     {
+        foreach (RealFloorBehaviour floor in RealFloorList)
+        {
+            // The floors head the browsing wheel's floors/rooms tree, once each, as HandleLevelOneForPremises set the levels.
+            if (m_floorsRoomsTree == null || floor.Group.Parent != null) continue;
+            floor.Group.SetParent(m_floorsRoomsTree[0]);
+            m_floorsRoomsTree[0].AddChild(floor.Group);
+        }
         foreach (RealPremiseBehaviour realPremise in RoomFlatList)
         {
             LinkRoomWithFloor(realPremise);
