@@ -81,6 +81,7 @@ public static class MainScene
             manager.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
             manager.TourManager.m_prefabTextureSphereUHD = StationOrb();
             Set(manager.AvatarManager, "m_desktopRuntimeAnimatorController", DesktopAvatarController());
+            PowerWallPrefabs(manager.PowerWallManager);
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
@@ -104,6 +105,19 @@ public static class MainScene
         };
         Set(curves, "m_animationCurves", list);
         return curves;
+    }
+
+    /// <summary> The PowerWall's prefabs: the DTrack source (the receivers of the tracked glasses and flystick, and the hub
+    /// that links them to the input manager), the window container and the second screen's blind camera. </summary>
+    private static void PowerWallPrefabs(PowerWallManager powerWall)
+    {
+        var dTrack = Prefab("DTrack source", typeof(DTrack.DTrackReceiver6Dof), typeof(DTrack.DTrackReceiverFlystick));
+        var hub = dTrack.AddComponent<DTrackHub>();
+        hub.DTrackHeadScript = dTrack.GetComponent<DTrack.DTrackReceiver6Dof>();
+        hub.DTrackFlystick01 = dTrack.GetComponent<DTrack.DTrackReceiverFlystick>();
+        Set(powerWall, "m_dTrackSourcePrefab", dTrack);
+        Set(powerWall, "m_windowContainerPrefab", Prefab("Window container"));
+        Set(powerWall, "m_blindCameraSecondScreenPrefab", Prefab("Blind camera second screen", typeof(Camera)));
     }
 
     /// <summary> The full-bodied avatars' desktop animator controller: standing, and the emote slot that its trigger plays. </summary>

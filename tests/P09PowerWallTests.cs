@@ -15,7 +15,7 @@ namespace Tests
     /// <summary>
     /// The PowerWall behind the licence gate: the main scene's player in VR, the PowerWall switched on as
     /// the configuration menu does it, and the DTrack glasses and flystick (a device stand-in driven here)
-    /// routed by the scene's DTrackHub.
+    /// routed by the DTrack source's hub that the manager puts in the scene.
     /// </summary>
     public class P09PowerWallTests : IDisposable
     {
@@ -33,13 +33,6 @@ namespace Tests
             if (InputManager.IsPowerWallMode()) InputManager.SetPowerWallMode(false);
         }
 
-        private static GameObject Prefab(string name, params Type[] components)
-        {
-            var go = new GameObject(name, components);
-            go.SetActive(false);
-            return go;
-        }
-
         [Fact]
         public void ThePowerWallStreamsTheVrCameraAndFollowsTheTrackedGlassesAndFlystick()
         {
@@ -51,9 +44,6 @@ namespace Tests
             vrCamera.gameObject.AddComponent<Stereo3D>();
             SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
             PowerWallManager powerWall = global.PowerWallManager;
-            P03EquipmentTests.Set(powerWall, "m_dTrackSourcePrefab", Prefab("DTrack source"));
-            P03EquipmentTests.Set(powerWall, "m_windowContainerPrefab", Prefab("Window container"));
-            P03EquipmentTests.Set(powerWall, "m_blindCameraSecondScreenPrefab", Prefab("Blind camera", typeof(Camera)));
             powerWall.Initialize();
             EngineLoop.RunFrames(2);
 
@@ -72,15 +62,10 @@ namespace Tests
             Assert.Same(powerWall.PowerwallCamHolder, vrCamera.transform.parent);
             Assert.Same(powerWall.GetWindowContainer(), vrCamera.GetComponent<OffAxisCamera>().windowTransform);
 
-            // The wall's tracker: the glasses and the flystick, routed by the scene's hub.
-            var tracker = new GameObject("DTrack");
-            tracker.SetActive(false);
-            var glasses = tracker.AddComponent<DTrackReceiver6Dof>();
-            var flystick = tracker.AddComponent<DTrackReceiverFlystick>();
-            var hub = tracker.AddComponent<DTrackHub>();
-            hub.DTrackHeadScript = glasses;
-            hub.DTrackFlystick01 = flystick;
-            tracker.SetActive(true);
+            // The wall's tracker, from the DTrack source the manager put in the scene: its hub routes the glasses and the flystick.
+            var tracker = GameObject.Find("TSH_PowerWall_Root/DTrack source(Clone)");
+            var glasses = tracker.GetComponent<DTrackReceiver6Dof>();
+            var flystick = tracker.GetComponent<DTrackReceiverFlystick>();
 
             glasses.bodyPartTransformUpdateEvent.Invoke((int)EPowerwallBodyParts.Glasses, new Vector3(0.2f, 1.7f, -0.5f), Quaternion.identity);
             Assert.Equal(new Vector3(0.2f, 1.7f, -0.5f), powerWall.PowerwallCamHolder.localPosition);
