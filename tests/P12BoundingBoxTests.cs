@@ -9,7 +9,7 @@ using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
-    /// <summary>The bounding-box generator: a box shown on each mesh, in the user's export folder's place.</summary>
+    /// <summary>The bounding-box generator: a box shown on each mesh, and their mirrored copies exported to the user's documents.</summary>
     public class P12BoundingBoxTests : IDisposable
     {
         private readonly string m_home = Directory.CreateTempSubdirectory("p12-home-").FullName;
@@ -22,7 +22,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EachMeshGetsABoxOfItsSizeAtItsCentre()
+        public void EachMeshGetsABoxOfItsSizeAtItsCentreAndTheMirroredBoxesAreWrittenToAModelFile()
         {
             P12InfoBubbleTests.Scene();
             Environment.SetEnvironmentVariable("USERPROFILE", m_home); // the user's folder, on this machine
@@ -55,7 +55,15 @@ namespace Tests
             Bounds box = Assert.Single(shown.GetComponentsInChildren<BoxCollider>()).bounds;
             Assert.True(Vector3.Distance(new Vector3(1, 2, 4), box.size) < 1e-4f, box.size.ToString()); // the mesh's size
             Assert.True(Vector3.Distance(new Vector3(2, 0, 0), box.center) < 1e-4f, box.center.ToString());
-            Assert.True(Directory.Exists(Path.Combine(m_home, "Documents"))); // the export goes to the user's documents
+
+            // The export, in the user's documents: the mirrored boxes, read back as a model file.
+            var file = new FileInfo(Path.Combine(m_home, "Documents", "Galmeno", "BBGeneration", "ExportNORRINO_BB.msz"));
+            RvDEItemGroup read = new VSImportMSZ().LoadSynchronously(file);
+            var boxes = read.GetItems().Cast<RvGenericBoxItem>().OrderBy(b => b.Name).ToArray();
+            Assert.Equal(new[] { "Pump", "Valve" }, boxes.Select(b => b.Name));
+            Assert.Equal(new Vector3(-2, 0, 0), boxes[0].m_transformationMatrix.GetPosition());
+            Assert.Equal(new Vector3(1, 0, 0), boxes[1].m_transformationMatrix.GetPosition());
+            Assert.True(Vector3.Distance(new Vector3(-1, 4, 2), boxes[0].InnerScale) < 1e-4f, boxes[0].InnerScale.ToString()); // width mirrored, in the file's x, z, y order
         }
     }
 }

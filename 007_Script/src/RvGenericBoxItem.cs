@@ -83,9 +83,10 @@ public class RvGenericBoxItem : RvDEItem {
 	}
 
 	protected override int writeBinarySpecificData(RvBinaryWriterToJava w, string version, string format) {
-		// Only "v1.1" or "v1.3" with format "light" is written; every other combination throws.
+		// Only "v1.1" or "v1.3" is written, in the light or the complete format (the reader takes the
+		// same data in both); every other combination throws.
 		if (version == "v1.1" || version == "v1.3") {
-			if (format == "light") {
+			if (format == "light" || format == "complete") {
 				var n = 0;
 				try {
 					n += RvMatrixTransformation.writeBinary(RvUtil.converterMysurveyToUnity(m_transformationMatrix), w, version, format); // back to the file's axes (the change is its own inverse)
@@ -102,7 +103,7 @@ public class RvGenericBoxItem : RvDEItem {
 				return n;
 			}
 		}
-		throw new NotImplementedException("ViSu only exports LIGHT v1.1 or v1.3 item data for now. sorry");
+		throw new NotImplementedException("ViSu only exports v1.1 or v1.3 item data for now. sorry");
 	}
 
 	public void compileWithThisPrimitive() {
