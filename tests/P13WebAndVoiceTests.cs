@@ -3,9 +3,13 @@ using System.Linq;
 using System.Reflection;
 using Script;
 using Script.General.Managers;
+using Script.Interaction.SelectionSystem.Raycast;
 using Script.Licensing.Cryptlex;
 using UnityEngine;
 using UnityEngine.Windows.Speech;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using VS.Interaction;
 using Vuplex.WebView;
 using Xunit;
 
@@ -59,6 +63,72 @@ namespace Tests
             Assert.Equal(0.5f, main.Resolution);
             for (int i = 0; i < 12; i++) tablet.OnZoomOutPressed();
             Assert.Equal(5f, main.Resolution);
+        }
+
+        [Fact]
+        public void TheVrHandRayPressingThePageClicksItWhereItPointsAndDraggingWhilePinchedScrollsIt()
+        {
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            P03EquipmentTests.Set(player, "m_initializationState", 3);
+            InputManager input = InputManager.Instance;
+            // The right hand, pointing ahead, casts for the UI layer.
+            VSHand hand = P03EquipmentTests.Make<VSHand>("RightHand", h =>
+            {
+                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
+                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
+                P03EquipmentTests.Set(h, "forceProjectionAxis", Vector3.forward);
+                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
+                P03EquipmentTests.Set(h, "m_forceDebugGO", new GameObject("Ray debug"));
+                h.handType = SteamVR_Input_Sources.RightHand;
+            }, player.rigSteamVR.transform);
+            player.hands = new Hand[] { hand };
+            // The tablet's page, 1 m x 0.6 m (100 x 60 canvas units), 1 m ahead at 1.5 m high.
+            var main = new GameObject("Main web view", typeof(RectTransform)).AddComponent<CanvasWebViewPrefab>();
+            WebTabletController tablet = P03EquipmentTests.Make<WebTabletController>("Web tablet", t =>
+            {
+                P03EquipmentTests.Set(t, "m_mainWebView", main);
+                P03EquipmentTests.Set(t, "m_urlParent", new GameObject("Url bar", typeof(RectTransform)));
+            });
+            P03EquipmentTests.Make<PageWebController>("Web page", p =>
+            {
+                p.tag = "VR_IHM";
+                p.gameObject.layer = LayerMask.NameToLayer("UI");
+                p.gameObject.AddComponent<BoxCollider>().size = new Vector3(100f, 60f, 1f);
+                p.transform.SetPositionAndRotation(new Vector3(0f, 1.5f, 1f), Quaternion.identity);
+                p.transform.localScale = Vector3.one * 0.01f;
+                P03EquipmentTests.Set(p, "m_mainWebView", main);
+                P03EquipmentTests.Set(p, "m_webTabletController", tablet);
+            });
+            hand.transform.position = new Vector3(0.25f, 1.65f, 0f);
+            EngineLoop.RunFrames(2);
+            tablet.OnUrlPressed();
+
+            // The trigger pressed with the ray a quarter up and right of the page's centre clicks there,
+            // from the page's top left; the keyboard then types into the page, not the URL bar.
+            input.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrame();
+            var page = (CanvasWebViewPrefab.BlankWebView)main.WebView;
+            Vector2 click = Assert.Single(page.Clicks);
+            Assert.Equal(0.75f, click.x, 4);
+            Assert.Equal(0.25f, click.y, 4);
+            Assert.False(tablet.m_urlPressed);
+
+            // Held past 0.2 s, the pinch drags the page: 10.5 units right and 5.5 up scroll it by whole
+            // units, the horizontal way inverted.
+            EngineLoop.RunFrames(15);
+            hand.transform.position += new Vector3(0.105f, 0.055f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(new Vector2Int(-10, 5), page.Scrolled);
+
+            // Released, the drag ends: moving back scrolls no more.
+            input.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, false);
+            EngineLoop.RunFrame();
+            hand.transform.position -= new Vector3(0.105f, 0.055f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(new Vector2Int(-10, 5), page.Scrolled);
+            Assert.Single(page.Clicks);
         }
 
         [Fact]

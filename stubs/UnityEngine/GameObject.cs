@@ -2,6 +2,7 @@
 // Transform and components. AddComponent runs Awake and OnEnable at once on an active object;
 // Find takes names or paths ("Data/Pointcloud") and sees active objects only.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -147,12 +148,12 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.GameObjects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 
-        /// <summary>A primitive with its mesh, renderer and collider, as the engine builds it.</summary>
+        /// <summary>A primitive with its mesh, renderer (with the default material) and collider, as the engine builds it.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
-            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
             switch (type)
             {
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
@@ -191,7 +192,12 @@ namespace UnityEngine
                 var method = EngineLoop.FindMethod(behaviour.GetType(), methodName);
                 if (method == null) continue;
                 received = true;
-                try { method.Invoke(behaviour, method.GetParameters().Length == 0 ? null : new[] { value }); }
+                try
+                {
+                    // A message method that is a coroutine is started as one, as the engine does.
+                    if (method.Invoke(behaviour, method.GetParameters().Length == 0 ? null : new[] { value }) is IEnumerator routine)
+                        behaviour.StartCoroutine(routine);
+                }
                 catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
             return received;

@@ -26,8 +26,11 @@ namespace UnityEngine
             {
                 Bounds box = collider.bounds;
                 if (radius > 0f) box.Expand(radius * 2f);
-                if (box.IntersectRay(ray, out float distance) && distance <= maxDistance)
-                    yield return RaycastHit.On(collider, ray, distance, box);
+                if (!box.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
+                RaycastHit hit = RaycastHit.On(collider, ray, distance, box);
+                // A swept sphere touches the collider at the collider's point nearest the sphere's centre.
+                if (radius > 0f && distance > 0f) hit.point = collider.bounds.ClosestPoint(hit.point);
+                yield return hit;
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for Vuplex.WebView.CanvasWebViewPrefab (the Vuplex web view and its browser engine are not
 // here): a plain web view on a canvas. Its page is blank: it loads nothing and runs no script, so no
-// focus or key reaches a page; it keeps the URLs it is sent to, with back/forward history. What a page's
-// script would post (vuplex.postMessage) is posted by the host or a test through PostMessageFromPage.
+// focus or key reaches a page; it keeps the URLs it is sent to, with back/forward history, the points
+// clicked and how far the page was scrolled. What a page's script would post (vuplex.postMessage) is
+// posted by the host or a test through PostMessageFromPage.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -33,7 +34,7 @@ namespace Vuplex.WebView
         /// <summary>A message posted by the page's script, raised to the web view's MessageEmitted.</summary>
         public void PostMessageFromPage(string message) => ((BlankWebView)WebView).Emit(message);
 
-        private sealed class BlankWebView : IWebView
+        public sealed class BlankWebView : IWebView
         {
             private readonly List<string> m_history = new List<string>();
             private int m_current = -1;
@@ -77,8 +78,13 @@ namespace Vuplex.WebView
 
             public void PostMessage(string data) { }
             public void SendKey(string key) { }
-            public void Click(Vector2 normalizedPoint) { }
-            public void Scroll(int scrollDeltaX, int scrollDeltaY) { }
+            /// <summary>The points clicked, from the page's top left (0, 0) to its bottom right (1, 1).</summary>
+            public List<Vector2> Clicks { get; } = new List<Vector2>();
+            /// <summary>The sum of the scroll deltas the page was given.</summary>
+            public Vector2Int Scrolled { get; private set; }
+
+            public void Click(Vector2 normalizedPoint) => Clicks.Add(normalizedPoint);
+            public void Scroll(int scrollDeltaX, int scrollDeltaY) => Scrolled += new Vector2Int(scrollDeltaX, scrollDeltaY);
         }
     }
 }
