@@ -77,7 +77,7 @@ namespace Tests
             resources.default3DModelPrefab.transform.SetParent(prefabs.transform);
             resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
             foreach (var field in typeof(GlobalResources).GetFields().Where(field => field.FieldType == typeof(Material)))
-                field.SetValue(resources, new Material(Shader.Find("Standard")));
+                field.SetValue(resources, new Material(Shader.Find("Standard")) { name = field.Name });
             resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => UnitCube()).ToList();
             Serialize(program, "Resources", resources);
             program.Manager3D.Initialize();

@@ -1734,7 +1734,7 @@ namespace Script.Interaction.UI
                     }
                 }
 
-                if (m_currentInteractionMode == InteractionMode.Edition)
+                if (m_currentInteractionMode == InteractionMode.Normal)
                     UpdateCurrentBounds();
 
             }
@@ -1765,7 +1765,7 @@ namespace Script.Interaction.UI
                 // highlighting is spread across frames.
                 m_browsingListOfDisplayableAllStackLevel.AddRange(listModelsToHighlight);
                 yield return new WaitForEndOfFrame();
-                if (m_currentInteractionMode == InteractionMode.Edition)
+                if (m_currentInteractionMode == InteractionMode.Normal)
                     UpdateCurrentBounds(true, listModelsToHighlight);
 
             }
