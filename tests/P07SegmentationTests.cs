@@ -22,11 +22,15 @@ namespace Tests
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p07-seg-" + Guid.NewGuid());
         private GlobalManager m_program;
+        private PointCloudManager m_cloud;
+        private string m_assets;
 
         public P07SegmentationTests() => Directory.CreateDirectory(m_folder);
 
         public void Dispose()
         {
+            m_cloud?.Quit();
+            if (m_assets != null) Application.streamingAssetsPath = m_assets;
             Directory.Delete(m_folder, true);
             if (m_program != null) P07SessionLibraryTests.DeleteSessionFolder(m_program, m_program.SessionManager.GetCurrentDE());
             LeaveNoManagers();
@@ -179,12 +183,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void ASphereEnvelopeTakesThePointsItHoldsOutOfTheCloud()
+        // The main scene with its point cloud, started as behind the gate: a cloud of eight parts,
+        // seen from one corner until the parts in view are shown. The test's end quits it.
+        private PointCloudManager StartWithCloud()
         {
-            // The main scene with its point cloud, started as behind the gate.
             EngineLoop.Reset();
-            string assets = Application.streamingAssetsPath;
+            m_assets = Application.streamingAssetsPath;
             Application.streamingAssetsPath = Path.Combine(m_folder, "assets");
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new NotificationManager(false, null));
             GlobalManager program = m_program = MainScene.Build();
@@ -193,61 +197,209 @@ namespace Tests
             program.SessionManager.Initialize();
             program.VignetteGestionManager.Initialize();
             new GameObject("Segmentation").AddComponent<SegmentationManager>();
-            PointCloudManager cloud = program.PointcloudManager;
+            PointCloudManager cloud = m_cloud = program.PointcloudManager;
             cloud.IsCameraHasToBeInitialized = false;
             cloud.Run();
-            try
-            {
-                // A cloud of eight parts, seen from one corner: the parts in view are shown.
-                var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
-                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
-                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
-                Serialize(cloud, "m_octreeLayerDisplayed", LayerMask.NameToLayer("Octree Displayed"));
-                Serialize(cloud, "m_octreeLayerHidden", LayerMask.NameToLayer("Octree Hidden"));
-                AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
-                Camera.main.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
-                Camera.main.transform.LookAt(new Vector3(-2, 2, 2));
-                cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud")));
-                cloud.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
-                CloudFrames(cloud, () => Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Length > 1);
-                Assert.Contains(Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main), node => !node.IsRoot);
+            var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
+            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
+            Serialize(cloud, "m_octreeLayerDisplayed", LayerMask.NameToLayer("Octree Displayed"));
+            Serialize(cloud, "m_octreeLayerHidden", LayerMask.NameToLayer("Octree Hidden"));
+            AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+            Camera.main.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+            Camera.main.transform.LookAt(new Vector3(-2, 2, 2));
+            cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud")));
+            cloud.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+            CloudFrames(cloud, () => Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Length > 1);
+            Assert.Contains(Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main), node => !node.IsRoot);
+            return cloud;
+        }
 
-                // A sphere put on a part in view, and large enough to hold the heart of the cloud,
-                // takes the points it holds out of it.
-                SegmentationItemBehaviour envelope = CreateEnvelope("Sphere");
-                VSOctreeNodeBehaviour part = Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).First(node => !node.IsRoot);
-                envelope.transform.position = part.Collider.bounds.center;
-                Vector3 heart = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
-                float radius = Vector3.Distance(envelope.transform.position, heart) + 2.5f;
-                envelope.CurrentEnvelope.transform.localScale = Vector3.one * radius / envelope.CurrentEnvelope.GetComponent<SphereCollider>().radius;
-                envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Cloud;
-                bool complete = false;
-                envelope.OnCompleteItemSegmentation += _ => complete = true;
-                Assert.True(envelope.CloudSegmentation(envelope.GetVolume()));
-                CloudFrames(cloud, () => complete);
-                Assert.True(complete);
-                Vector3 centre = envelope.transform.position;
-                Assert.NotEmpty(Displayed(envelope.CloudHolder.Main));
-                Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
-                Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * radius));
-                Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+        // A sphere put on a part of the cloud in view, and large enough to hold the heart of the
+        // cloud: its radius.
+        private static float OnAPartInView(PointCloudManager cloud, Transform envelope, SphereCollider sphere)
+        {
+            VSOctreeNodeBehaviour part = Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).First(node => !node.IsRoot);
+            envelope.position = part.Collider.bounds.center;
+            Vector3 heart = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
+            float radius = Vector3.Distance(envelope.position, heart) + 2.5f;
+            sphere.transform.localScale = Vector3.one * radius / sphere.radius;
+            return radius;
+        }
 
-                // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
-                GameObject main = cloud.MainOctreeContext.ScoringContext.Holder.Main.gameObject;
-                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Exclusion;
-                Assert.False(envelope.CloudHolder.Main.gameObject.activeSelf);
-                Assert.True(main.activeSelf);
-                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Isolation;
-                Assert.True(envelope.CloudHolder.Main.gameObject.activeSelf);
-                Assert.False(main.activeSelf);
-                envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
-                Assert.True(main.activeSelf);
-            }
-            finally
+        [Fact]
+        public void ASphereEnvelopeTakesThePointsItHoldsOutOfTheCloud()
+        {
+            PointCloudManager cloud = StartWithCloud();
+            SegmentationItemBehaviour envelope = CreateEnvelope("Sphere");
+            float radius = OnAPartInView(cloud, envelope.transform, envelope.CurrentEnvelope.GetComponent<SphereCollider>());
+            envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Cloud;
+            bool complete = false;
+            envelope.OnCompleteItemSegmentation += _ => complete = true;
+            Assert.True(envelope.CloudSegmentation(envelope.GetVolume()));
+            CloudFrames(cloud, () => complete);
+            Assert.True(complete);
+            Vector3 centre = envelope.transform.position;
+            Assert.NotEmpty(Displayed(envelope.CloudHolder.Main));
+            Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
+            Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * radius));
+            Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+
+            // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
+            GameObject main = cloud.MainOctreeContext.ScoringContext.Holder.Main.gameObject;
+            envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Exclusion;
+            Assert.False(envelope.CloudHolder.Main.gameObject.activeSelf);
+            Assert.True(main.activeSelf);
+            envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Isolation;
+            Assert.True(envelope.CloudHolder.Main.gameObject.activeSelf);
+            Assert.False(main.activeSelf);
+            envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
+            Assert.True(main.activeSelf);
+        }
+
+        [Fact]
+        public void ANewerEnvelopeFromTheShapesMenuTakesThePointsItHoldsOutOfTheCloud()
+        {
+            PointCloudManager cloud = StartWithCloud();
+            SegmentationItem envelope = CreateNewerEnvelope("Sphere", out SegmentationEditionMenu edition);
+            float radius = OnAPartInView(cloud, envelope.transform, (SphereCollider)envelope.Envelope.GetCollider());
+
+            // Applied to the cloud from the edition menu: the points inside leave the main cloud for the cut.
+            Flip(edition, "m_cloudToggleBtn", true, () => edition.OnDataTypeChange());
+            edition.Segmentation();
+            CloudFrames(cloud, () => envelope.Interactable);
+            Assert.True(envelope.Interactable); // the cut is complete
+            Vector3 centre = envelope.transform.position;
+            Assert.NotEmpty(Displayed(envelope.CloudHolder.Main));
+            Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
+            Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * radius));
+            Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+
+            // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
+            Flip(edition, "m_exclusionToggleBtn", true, edition.OnDisplayTypeChange);
+            Assert.False(envelope.CloudHolder.Main.gameObject.activeSelf);
+            Assert.True(m_program.DisplayManager.PointCloudVisibility);
+            Flip(edition, "m_exclusionToggleBtn", false, () => { });
+            Flip(edition, "m_isolationToggleBtn", true, edition.OnDisplayTypeChange);
+            Assert.True(envelope.CloudHolder.Main.gameObject.activeSelf);
+            Assert.False(m_program.DisplayManager.PointCloudVisibility);
+        }
+
+        // The newer generation: the envelope prefab (its shapes and its segmenters for the models and
+        // the cloud on its root), the tablet's shapes menu, and the edition menu it hands the new envelope to.
+        private static SegmentationEditionMenu NewerEditionMenu(out SegmentationShapesMenu shapes)
+        {
+            SegmentationModel3dChildItem piece = Prefab<SegmentationModel3dChildItem>("Piece");
+            SegmentationModel3dGroupItem group = Prefab<SegmentationModel3dGroupItem>("Segmented model", ("m_subItemPrefab", piece.gameObject));
+            UnityEngine.Object.DestroyImmediate(group.Vignette.gameObject); // its tile is made with it
+            var root = new GameObject("Segmentation envelope");
+            root.transform.SetParent(group.transform.parent);
+            var item = root.AddComponent<SegmentationItem>();
+            var envelope = root.AddComponent<SegmentationEnvelope>();
+            SphereCollider sphere = Envelope<SphereCollider>(root, "Sphere");
+            foreach (var (field, shape) in new (string, Collider)[] { ("m_sphereEnvelope", sphere), ("m_cubeEnvelope", Envelope<BoxCollider>(root, "Cube")), ("m_cylinderEnvelope", Envelope<BoxCollider>(root, "Cylinder")) })
+                Serialize(envelope, field, shape);
+            Serialize(envelope, "m_sphereEnvelopeRenderer", sphere.GetComponent<MeshRenderer>());
+            var models = root.AddComponent<Model3dSegmenter>();
+            Serialize(models, "m_duplicatedMeshPrefab", group.gameObject);
+            foreach (SegmentationStrategy segmenter in new SegmentationStrategy[] { models, root.AddComponent<CloudSegmenter>() })
             {
-                cloud.Quit();
-                Application.streamingAssetsPath = assets;
+                Serialize(segmenter, "m_segmentationItem", item);
+                Serialize(segmenter, "m_envelope", envelope);
             }
+            Serialize(item, "m_envelope", envelope);
+            Serialize(item, "m_model3DSegmenter", models);
+            Serialize(item, "m_cloudSegmenter", root.GetComponent<CloudSegmenter>());
+
+            var holder = new GameObject("Shapes");
+            Button tab = Prefab<Button>("Edition tab", ("m_TargetGraphic", new GameObject("Tab image").AddComponent<Image>()));
+            MenuWithTabsGenerator tablet = Prefab<MenuWithTabsGenerator>("Segmentation tablet", ("m_firstTabOpenedIsControlledSomewhereElse", true),
+                ("m_listOfTabs", new System.Collections.Generic.List<Button> { tab }));
+            SegmentationEditionMenu edition = Prefab<SegmentationEditionMenu>("Edition", ("m_menuTabs", tablet),
+                ("m_shapeDisplaySwitchToggle", Switch("Shape shown")), ("m_contentDisplaySwitchToggle", Switch("Content shown")));
+            UnityEngine.Object.DestroyImmediate(edition.CurrentSegmentationItem.gameObject); // no envelope in hand yet
+            Serialize(tablet, "m_listOfMenu", new System.Collections.Generic.List<IMenu> { edition.gameObject.AddComponent<AutoMenu>() });
+            edition.transform.SetParent(tablet.transform);
+            shapes = Prefab<SegmentationShapesMenu>("Shapes menu", ("m_tabsMenu", tablet), ("m_prefabSegmentationItem", root), ("m_buttonsHolder", holder.transform),
+                ("m_editionMenu", edition), ("m_cubeToggleBtn", Child<Toggle>(holder, "Cube")), ("m_sphereToggleBtn", Child<Toggle>(holder, "Sphere")),
+                ("m_cylinderToggleBtn", Child<Toggle>(holder, "Cylinder")));
+            holder.transform.SetParent(shapes.transform);
+            tablet.transform.SetParent(null);
+            shapes.transform.SetParent(null);
+            return edition;
+        }
+
+        // A switch of the edition menu: its toggle, and the handle it slides on its background.
+        private static SwitchToggle Switch(string name)
+        {
+            var background = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Toggle));
+            background.SetActive(false);
+            var handle = Child<RectTransform>(background, "Handle");
+            handle.gameObject.AddComponent<Image>();
+            var switchToggle = background.AddComponent<SwitchToggle>();
+            Serialize(switchToggle, "m_uiHandleRectTransform", handle);
+            background.SetActive(true);
+            return switchToggle;
+        }
+
+        // The shape chosen on the newer shapes menu and created: the edition menu holds the new envelope.
+        private static SegmentationItem CreateNewerEnvelope(string shape, out SegmentationEditionMenu edition)
+        {
+            Serialize(Script.VSPlayer.Instance, "m_currentCameraMode", 1); // on the desktop
+            edition = NewerEditionMenu(out SegmentationShapesMenu menu);
+            menu.GetComponentsInChildren<Toggle>(true).Single(t => t.name == shape).isOn = true;
+            menu.SelectShape();
+            menu.CreateShape();
+            Assert.True(edition.gameObject.activeInHierarchy);
+            return edition.CurrentSegmentationItem;
+        }
+
+        // A toggle of the edition menu switched by the user, and the menu's handler that the scene ties to it.
+        private static void Flip(SegmentationEditionMenu edition, string toggle, bool on, Action handler)
+        {
+            ((Toggle)typeof(SegmentationEditionMenu).GetField(toggle, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(edition)).isOn = on;
+            handler();
+        }
+
+        [Fact]
+        public void ANewerEnvelopeFromTheShapesMenuCutsTheTrianglesItHoldsOutOfAModel()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            new GameObject("Segmentation").AddComponent<SegmentationManager>();
+            EngineLoop.RunFrame();
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
+            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => tank.IsModelCreated());
+
+            SegmentationItem envelope = CreateNewerEnvelope("Cube", out SegmentationEditionMenu edition);
+            Assert.Equal(SegmentationItem.SegmentationEnvelopeType.Cube, envelope.EnvelopeType);
+            MeshFilter tankMesh = tank.Holder.GetComponentInChildren<MeshFilter>(true);
+            envelope.transform.position = tankMesh.GetComponent<Renderer>().bounds.max;
+            envelope.Envelope.Transform.localScale = Vector3.one * 0.5f;
+
+            // Applied to the models from the edition menu: the triangles with a corner inside are kept whole.
+            Flip(edition, "m_models3DToggleBtn", true, () => edition.OnDataTypeChange());
+            edition.Segmentation();
+            EngineLoop.RunFrames(3);
+            SegmentationModel3dGroupItem cut = envelope.Models3DGroups.Single();
+            Assert.Equal(tank, cut.ImportItem);
+            Bounds inside = envelope.Envelope.GetBounds();
+            var kept = Triangles(cut.GetComponentInChildren<MeshFilter>().mesh).ToList();
+            var touching = Triangles(tankMesh.mesh).Where(t => t.Any(corner => inside.Contains(tankMesh.transform.TransformPoint(corner)))).ToList();
+            Assert.NotEmpty(touching);
+            Assert.All(touching, t => Assert.Contains(kept, k => k.SequenceEqual(t)));
+            Assert.True(kept.Count < tankMesh.mesh.triangles.Length / 3);
+            Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+            Assert.True(envelope.Interactable); // the cut is complete
+
+            // Excluded, the cut is hidden; isolated, it is shown alone.
+            Flip(edition, "m_exclusionToggleBtn", true, edition.OnDisplayTypeChange);
+            Assert.Equal(envelope.HiddenHolder, cut.transform.parent);
+            Assert.True(program.DisplayManager.ModelsVisibility);
+            Flip(edition, "m_exclusionToggleBtn", false, () => { });
+            Flip(edition, "m_isolationToggleBtn", true, edition.OnDisplayTypeChange);
+            Assert.Equal(envelope.VisibleHolder, cut.transform.parent);
+            Assert.False(program.DisplayManager.ModelsVisibility);
         }
 
         [Fact]
