@@ -82,6 +82,7 @@ public static class MainScene
             manager.TourManager.m_prefabTextureSphereUHD = StationOrb();
             Set(manager.AvatarManager, "m_desktopRuntimeAnimatorController", DesktopAvatarController());
             PowerWallPrefabs(manager.PowerWallManager);
+            Set(manager.MultiScreenManager, "m_extraDisplayCanvasContainerPrefab", ExtraDisplayCanvasContainer());
             foreach (FieldInfo flag in typeof(GlobalManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (flag.FieldType == typeof(bool) && flag.Name.EndsWith("Activated"))
                     flag.SetValue(manager, true);
@@ -118,6 +119,27 @@ public static class MainScene
         Set(powerWall, "m_dTrackSourcePrefab", dTrack);
         Set(powerWall, "m_windowContainerPrefab", Prefab("Window container"));
         Set(powerWall, "m_blindCameraSecondScreenPrefab", Prefab("Blind camera second screen", typeof(Camera)));
+    }
+
+    /// <summary> What an extra display shows: its background camera and default canvas, with the holders of the
+    /// tablets, the configuration panel and the desktop overlay. </summary>
+    private static GameObject ExtraDisplayCanvasContainer()
+    {
+        var container = Prefab("Extra display canvas container");
+        var camera = new GameObject("Background camera", typeof(Camera));
+        var canvas = new GameObject("Default canvas", typeof(RectTransform), typeof(Canvas));
+        camera.transform.SetParent(container.transform, false);
+        canvas.transform.SetParent(container.transform, false);
+        var script = container.AddComponent<Script.MultiScreen.ExtraDisplayCanvasContainer>();
+        Set(script, "m_backgroundCamera", camera.GetComponent<Camera>());
+        Set(script, "m_defaultCanvas", canvas.GetComponent<Canvas>());
+        foreach (string holder in new[] { "m_containerOutilsPanelHolder", "m_containerRedesignedConfigurationIHMWithTabsVariant", "m_containerDefaultCanvas" })
+        {
+            var go = new GameObject(holder.Substring(2), typeof(RectTransform));
+            go.transform.SetParent(canvas.transform, false);
+            Set(script, holder, go);
+        }
+        return container;
     }
 
     /// <summary> The full-bodied avatars' desktop animator controller: standing, and the emote slot that its trigger plays. </summary>

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Screen (the Unity engine is not here): a window size and mode the host may set.
+// Stand-in for UnityEngine.Screen (the Unity engine is not here): a window size and mode the host may set. A window
+// put full screen keeps the full-screen mode it already has.
 namespace UnityEngine
 {
     public static class Screen
@@ -9,7 +10,7 @@ namespace UnityEngine
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+            set => fullScreenMode = !value ? FullScreenMode.Windowed : fullScreen ? fullScreenMode : FullScreenMode.FullScreenWindow;
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)

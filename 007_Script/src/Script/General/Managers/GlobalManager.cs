@@ -942,6 +942,7 @@ namespace Script.General.Managers // Script.General.Managers
                     case LevelDesignManager _:
                     case FormationManager _:
                     case APIManager _:
+                    case MultiScreenManager _:
                         // IsReadyForInitialization gates every Initialize call. A manager that is
                         // not ready is still logged as initialized here.
                         if (man.IsReadyForInitialization())
