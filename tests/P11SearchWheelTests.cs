@@ -8,6 +8,7 @@ using Script.General;
 using Script.General.Managers;
 using Script.IHM.WheelBrowser.NewWheel;
 using Script.Interaction.UI;
+using Script.Interaction.VrUI;
 using Script.Library3d;
 using TMPro;
 using UnityEngine;
@@ -17,7 +18,10 @@ using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
-    /// <summary>The browsing wheel behind the licence gate: the models of the session listed, searched, and reached.</summary>
+    /// <summary>
+    /// The browsing wheels behind the licence gate: the models of the session and the premises' floors
+    /// and rooms listed and searched, the models reached; and the older wheel.
+    /// </summary>
     public class P11SearchWheelTests : IDisposable
     {
         private readonly string m_folder = Directory.CreateTempSubdirectory("p11-wheel-").FullName;
@@ -156,6 +160,91 @@ namespace Tests
             Vector3 before = VSPlayer.Instance.transform.position;
             manager.TeleportToHighlightedObject();
             Assert.Equal(before, VSPlayer.Instance.transform.position);
+        }
+
+        /// <summary>The older wheel as its prefab holds it: its hinge, three labels 20 degrees apart and a handle.</summary>
+        private static VSBrowsingWheelBehaviour OlderWheel(Transform parent) => Make<VSBrowsingWheelBehaviour>("Older wheel", w =>
+        {
+            w.centerOfRotation = new GameObject("Center", typeof(Rigidbody), typeof(HingeJoint));
+            var virtualCenter = new GameObject("Virtual center");
+            w.m_HandleModel = new GameObject("Handle");
+            foreach (var part in new[] { w.centerOfRotation, virtualCenter, w.m_HandleModel })
+                part.transform.SetParent(w.transform, false);
+            Set(w, "m_virtualCenter", virtualCenter);
+            var label = Make<WheelLabelBehaviour>("Label", l =>
+            {
+                l.m_labelName = Make<TextMeshProUGUI>("Name", null, l.transform);
+                l.gameObject.AddComponent<AlwaysFaceObject>();
+                Renderer(l.gameObject, Color.white);
+            }, w.transform);
+            label.gameObject.SetActive(false);
+            w.m_LabelButtonModel = label.gameObject;
+            w.startAngleInDegree = 20;
+            w.endAngleInDegreeForLabel = -20;
+        }, parent);
+
+        private static string[] Labels(VSBrowsingWheelBehaviour wheel) =>
+            wheel.m_labelButtonList.Where(l => l.activeSelf).Select(l => l.GetComponent<WheelLabelBehaviour>().m_labelName.text).ToArray();
+
+        [Fact]
+        public void TheOlderWheelListsAModelTreeFiltersItAndTheChosenItemIsShownAndReached()
+        {
+            m_premisesProgram = P06RoomTests.StartWithAnOffice(Path.Combine(m_folder, "project"));
+            m_premisesProgram.EventAppInitialized.Invoke();
+            // Nothing in the program starts the older wheel (only its room toggle reaches it): it is started as a
+            // caller would, with a model tree, and its preview takes the older model prefab's component.
+            m_premisesProgram.GetResources().default3DModelPrefab.AddComponent<VSItemBehaviour>();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var zone = new GameObject("Display zone");
+            Renderer(zone, Color.white);
+            var info = Enumerable.Range(0, 5).Select(i => new GameObject("Info " + i).AddComponent<TextMeshPro>()).ToList();
+            var manager = Make<VSBrowsingWheelManager>("Older wheel manager", m =>
+            {
+                m.WheelPrefab = OlderWheel(prefabs.transform).gameObject;
+                m.FirstWheel = UnityEngine.Object.Instantiate(m.WheelPrefab);
+                m.m_nbWheels = 2;
+                m.m_ObjectDisplayZone = zone;
+                m.m_waitAnimation = new GameObject("Wait");
+                m.m_infoInputList = info;
+            });
+            EngineLoop.RunFrames(2);
+            var furniture = new RvDEItemGroup { Name = "Furniture" };
+            var chair = new RvGenericBoxItem(1, 1, 1) { Name = "Chair" };
+            chair.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(4, 0, 5)));
+            chair.compileWithThisPrimitive();
+            furniture.addChild(chair);
+            furniture.addChild(new RvGenericBoxItem(2, 1, 1) { Name = "Table" });
+
+            // The first wheel lists the tree's top; a group chosen there lists its children on the next one.
+            manager.Initialize(new List<RvDEItemGroup> { furniture }, null);
+            var wheels = manager.GetComponentsInChildren<VSBrowsingWheelBehaviour>();
+            Assert.Equal(new[] { "Furniture" }, Labels(wheels[0]));
+            wheels[0].SelectedLabel(wheels[0].m_labelButtonList.First(l => l.activeSelf));
+            Assert.Equal(new[] { "Chair", "Table" }, Labels(wheels[1]));
+            manager.ItemSearchingByKeyboard("CHAIR");
+            Assert.Equal(new[] { "Chair" }, Labels(wheels[0]));
+            Assert.Empty(Labels(wheels[1]));
+
+            // Choosing the chair shows it in the display zone with its place, and the jump button takes the user in front of it.
+            wheels[0].SelectedLabel(wheels[0].m_labelButtonList.First(l => l.activeSelf));
+            EngineLoop.RunFrames(2);
+            Assert.Same(chair, manager.SelectedItem());
+            Assert.Equal("Chair", zone.transform.GetChild(0).name);
+            Assert.Equal(chair.BB.center().ToString(), info[3].text);
+            var jump = Make<JumpToWheelSelectedItemBehaviour>("Jump", j =>
+            {
+                Renderer(j.gameObject, Color.white);
+                j.m_wheelManager = manager;
+            });
+            jump.SendMessage("OnRaycastHoverClick");
+            Transform head = VSPlayer.Instance.hmdTransform;
+            Assert.Equal(chair.BB.center() - head.forward * chair.BB.size(), head.position);
+
+            // The room toggle puts the program's floors/rooms tree on the wheel.
+            var rooms = Make<VrToggleForSearchWheel>("Rooms", t => t.m_TreeType = VSBrowsingWheelManager.WheelTreeType.FLOOR_ROOM_TREE);
+            rooms.SwitchToAnotherBrowsingTree();
+            Assert.Equal(new[] { "floorsRoomsTree" }, Labels(wheels[0]));
         }
     }
 }

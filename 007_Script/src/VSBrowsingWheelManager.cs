@@ -104,6 +104,9 @@ public class VSBrowsingWheelManager : MonoBehaviour
 
 	private void Start()
 	{
+		// The floors/rooms tree and the preview's display come from the program's managers.
+		m_roomManager = Script.General.Managers.GlobalManager.Instance.RoomManager;
+		m_displayManager = Script.General.Managers.GlobalManager.Instance.DisplayManager;
 	}
 
 	public void SetSearchValue(string searcValue)
