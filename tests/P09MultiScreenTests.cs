@@ -67,6 +67,9 @@ namespace Tests
 
             bar.DropdownSwitchScreenValueChanged(0);
             Assert.Same(overlay.transform, tablet.transform.parent);
+            // Past the eighth display, nothing moves.
+            bar.DropdownSwitchScreenValueChanged(8);
+            Assert.Same(overlay.transform, tablet.transform.parent);
             // Opening the screen menu lists the monitors through user32: here the call is missing, and nothing in the code catches it.
             Assert.Throws<DllNotFoundException>(bar.BtnOpenContextualMenu);
         }
