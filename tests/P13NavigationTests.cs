@@ -175,5 +175,24 @@ namespace Tests
             Assert.Equal(2, changes);
             Assert.Equal(PhysicalType.None, moves.PhysicalMode);
         }
+
+        [Fact]
+        public void AnAreaOfTheShareableNamespaceTellsTheMoveManagerTheLevelDesignTheBodyIsIn()
+        {
+            P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
+            MoveManager moves = m_global.MovementsManager;
+            var area = P03EquipmentTests.Make<Script.Shareable.LocationArea>("Level design", a => a.Id = Script.Shareable.PlayerLocationArea.LevelDesign);
+            EngineLoop.RunFrame();
+
+            area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
+            EngineLoop.RunFrames(40);
+            moves.PhysicalMode = PhysicalType.Realistic;
+            Assert.Equal(PhysicalType.Realistic, moves.PhysicalMode);
+
+            // Disabled, the area counts as left.
+            area.enabled = false;
+            EngineLoop.RunFrames(40);
+            Assert.Equal(PhysicalType.None, moves.PhysicalMode);
+        }
     }
 }

@@ -70,6 +70,7 @@ namespace Script.UserMovement
         }
 
         private List<LocationArea> m_locationAreas = new();
+        private List<Script.Shareable.LocationArea> m_shareableLocationAreas = new();
         
         
 
@@ -935,6 +936,13 @@ namespace Script.UserMovement
             InitAreaLocations();
         }
 
+        /// <summary>An area of the Shareable namespace: followed like the others, its Id has the same values.</summary>
+        public void RegisterAreaLocation(Script.Shareable.LocationArea area)
+        {
+            m_shareableLocationAreas.Add(area);
+            area.OnLocationAreaChange += OnLocationAreaChange;
+        }
+
         private void InitAreaLocations()
         {
             foreach (var locationArea in m_locationAreas)
@@ -976,6 +984,12 @@ namespace Script.UserMovement
                 if (locationArea.IsInside)
                     currentLocation = locationArea.Id;
             }
+            // The Shareable areas are read after the others, in their own registration order.
+            foreach (var locationArea in m_shareableLocationAreas)
+            {
+                if (locationArea.IsInside)
+                    currentLocation = (PlayerLocationArea)locationArea.Id;
+            }
             
             if (currentLocation != m_playerLocation)
             {
@@ -998,6 +1012,8 @@ namespace Script.UserMovement
             {
                 locationArea.OnLocationAreaChange -= OnLocationAreaChange;
             }
+            foreach (var locationArea in m_shareableLocationAreas)
+                locationArea.OnLocationAreaChange -= OnLocationAreaChange;
             OnPlayerLocationChange -= OnPlayerEnterNewLocation;
             var configManager = GlobalManager.Instance.ConfigManager;
             configManager.OnNavigationChange -= OnNavigationChange;
