@@ -64,6 +64,8 @@ public static class MainScene
             var licence = new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
             Set(licence, "m_licenseUiPrefab", Prefab("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour)));
 
+            // The network helper, whose view carries the users' shared grabs, locks and states.
+            new GameObject("NetworkHelper", typeof(Photon.Pun.PhotonView), typeof(Script.Network.Photon.PhotonNetworkHelperBehaviour));
             manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
             manager.DefaultHomeSkybox = RenderSettings.skybox; // the home's sky, which the white room puts back
             // The screen shown to a desktop user whose licence has no desktop mode, and the IHM menu button.

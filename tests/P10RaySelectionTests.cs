@@ -1,0 +1,111 @@
+using System;
+using System.Reflection;
+using Photon.Pun;
+using Script;
+using Script.General.Managers;
+using Script.Interaction.SelectionSystem;
+using Script.Interaction.SelectionSystem.Raycast;
+using Script.Licensing.Cryptlex;
+using Script.UserMovement;
+using UnityEngine;
+using Valve.VR;
+using Valve.VR.InteractionSystem;
+using VS.Interaction;
+using VS.Interaction.SelectionSystem;
+using Xunit;
+using static Script.UserMovement.MoveManager;
+
+namespace Tests
+{
+    /// <summary>The selection under a hand's ray and its sharing in a room, behind the licence gate, in the main scene's VR player.</summary>
+    public class P10RaySelectionTests
+    {
+        /// <summary>The main scene, built on the frame loop's context (what its scripts start asynchronously runs on the loop).</summary>
+        private static GlobalManager VrScene()
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, null);
+            EngineLoop.Reset();
+            GlobalManager global = MainScene.Build();
+            P03EquipmentTests.Set(VSPlayer.Instance, "m_currentCameraMode", 0);
+            P03EquipmentTests.Set(VSPlayer.Instance, "m_initializationState", 3);
+            return global;
+        }
+
+        [Fact]
+        public void TheHandsRayOnAToolSelectsItWhileTheGrabIsHeldAndThePressActivatesIt()
+        {
+            GlobalManager global = VrScene();
+            // The right hand, its ray along its right axis (as the scene sets it) over the UI layer.
+            VSHand hand = P03EquipmentTests.Make<VSHand>("RightHand", h =>
+            {
+                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>().inputSource = SteamVR_Input_Sources.RightHand;
+                h.gameObject.AddComponent<NavigationHolder>();
+                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
+                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
+                var forceDebug = new GameObject("Force debug", typeof(LineRenderer));
+                forceDebug.transform.SetParent(h.transform, false);
+                P03EquipmentTests.Set(h, "m_forceDebugGO", forceDebug);
+                h.handType = SteamVR_Input_Sources.RightHand;
+            }, VSPlayer.Instance.rigSteamVR.transform);
+            hand.transform.position = new Vector3(0f, 1f, 0f);
+            // The teleport tool of the hand menu, 1 m to the right of the hand.
+            var tool = P03EquipmentTests.Make<NavigationToolBehaviour>("Teleport tool", t =>
+            {
+                t.gameObject.layer = LayerMask.NameToLayer("UI");
+                t.gameObject.tag = "VR_IHM";
+                t.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+                t.gameObject.AddComponent<Rigidbody>();
+                P03EquipmentTests.Renderer(t.gameObject, Color.white);
+                P03EquipmentTests.Set(t, "m_soundOnActivation", t.gameObject.AddComponent<AudioSource>());
+                t.navigationMode = MovementMode.Teleportation;
+            });
+            tool.transform.position = new Vector3(1f, 1f, 0f);
+            hand.NavigationHolder.SelectedNavMode = MovementMode.HorizontalNavigation;
+            EngineLoop.RunFrames(3);
+            Assert.True(hand.RaycastForUI.enabled);
+            Assert.False(hand.RaycastForUI.IsSomethingSelected());
+
+            InputManager.Instance.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(hand.RaycastForUI.IsSomethingSelected());
+            Assert.Equal(SelectionInfo.State.Selected, global.UserManager.GetSelectionInfo(tool.gameObject).state);
+            Assert.Equal(MovementMode.Teleportation, hand.NavigationHolder.SelectedNavMode);
+        }
+
+        [Fact]
+        public void InARoomGrabbingASelectionnableTakesItsControlForThisUserAndLettingGoReleasesIt()
+        {
+            VrScene();
+            PhotonNetwork.Disconnect();
+            PhotonNetwork.ConnectUsingSettings();
+            PhotonNetwork.CreateRoom("Review");
+            // A networked valve, last moved by another user.
+            var valve = P03EquipmentTests.Make<DefaultSelectionnable>("Valve", s =>
+            {
+                s.gameObject.AddComponent<BoxCollider>();
+                s.gameObject.AddComponent<Rigidbody>();
+                s.gameObject.AddComponent<PhotonView>().OwnershipTransfer = OwnershipOption.Takeover;
+            });
+            PhotonView view = valve.GetPhotonView();
+            view.TransferOwnership(PhotonNetwork.LocalPlayer.ActorNumber + 1);
+            var hand = P03EquipmentTests.Make<Hand>("Right hand", h =>
+            {
+                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
+                h.handType = SteamVR_Input_Sources.RightHand;
+            });
+            EngineLoop.RunFrame();
+
+            hand.AttachObject(valve.gameObject, GrabTypes.Grip);
+            EngineLoop.RunFrames(2);
+            Assert.True(view.IsMine);
+            Assert.True(valve.IsNetworkedAttached());
+
+            hand.DetachObject(valve.gameObject);
+            EngineLoop.RunFrames(2);
+            Assert.False(valve.IsNetworkedAttached());
+            PhotonNetwork.Disconnect();
+        }
+    }
+}
