@@ -667,6 +667,19 @@ namespace Script
             transform.eulerAngles = new Vector3(0,angleAroundUpAxis,0);
             script.IsLockedInVerticalPosition = true;
         }
+
+        /// <summary>
+        /// Locks or frees the verticality; an angle given also sets the yaw, pitch and roll at 0.
+        /// </summary>
+        public void SetVerticality(bool locked, float? angleAroundUpAxis)
+        {
+            if (angleAroundUpAxis.HasValue)
+            {
+                transform.eulerAngles = new Vector3(0, angleAroundUpAxis.Value, 0);
+            }
+            GetComponentAlwaysFacePlayer().IsLockedInVerticalPosition = locked;
+            UpdateMenuButtons();
+        }
         
         public void ToggleFacingToPlayer()
         {
@@ -684,13 +697,13 @@ namespace Script
         }
         
         [Obsolete]
-        public void SetFacingToPlayer(bool newEnabled, float forcedEulerAngleY)
+        public void SetFacingToPlayer(bool newEnabled, float? forcedEulerAngleY)
         {
             if (newEnabled)
             {
                 return;
             }
-            SetLockedVerticality(forcedEulerAngleY);
+            if (forcedEulerAngleY.HasValue) SetLockedVerticality(forcedEulerAngleY.Value); // without an angle only the facing stops
             GetComponentAlwaysFacePlayer().StopFollowUser =true;
             UpdateMenuButtons();
             if (Application.isPlaying)

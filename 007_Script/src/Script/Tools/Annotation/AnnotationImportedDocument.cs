@@ -81,6 +81,13 @@ namespace Script.Tools.Annotation
         public DocumentType DocumentType { get => m_documentType; }
 
         /// <summary>
+        /// The facing and verticality locks last in use; a gizmo rotation clears them with the
+        /// locks.
+        /// </summary>
+        public bool LastFacingUseValue { get; set; }
+        public bool LastVerticalityLockedValue { get; set; }
+
+        /// <summary>
         /// Static events fire for every viewer and player in the scene, so each handler checks that
         /// the sender is this note's own instance.
         /// </summary>

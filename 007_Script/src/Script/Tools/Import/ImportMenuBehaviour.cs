@@ -776,6 +776,20 @@ namespace Script.Tools.Import
             MultiChoicesBehaviour.OpenWindow(actionList);
         }
 
+        /// <summary>
+        /// A shared documents folder's tile is read again from its folder once the user confirms,
+        /// as the shared folders' menu does.
+        /// </summary>
+        public void Refresh(DocumentsPartageVignette vignette)
+        {
+            m_confirmationWindowBehaviour.gameObject.SetActive(true);
+            m_confirmationWindowBehaviour.SetDialogBox(LocalizationUtil.GetLocalizedString(m_tabletId, "RefreshPartage"), () =>
+            {
+                CancelDelete();
+                vignette.Refresh();
+            }, CancelDelete);
+        }
+
         public void CloseMultiChoicesWindow()
         {
             MultiChoicesBehaviour.CloseWindow();
