@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Script;
 using Script.General.Managers;
 using Script.General.Project;
 using Script.Learning;
@@ -22,11 +23,13 @@ namespace Tests
         private readonly DirectoryInfo m_root = Directory.CreateTempSubdirectory("p08learning");
         private GlobalManager m_global;
         private LearningPack m_created;
+        private string m_madeFolder;
 
         public void Dispose()
         {
             if (m_created != null) Directory.Delete(Path.Combine(m_global.LearningManager.PathToLearnings.FullName, m_created.Name), true);
             m_root.Delete(true);
+            if (m_madeFolder != null) Directory.Delete(m_madeFolder, true);
             P07SessionLibraryTests.LeaveNoManagers();
         }
 
@@ -111,6 +114,137 @@ namespace Tests
             focus.CreateNewStep();
             Assert.Single(projectPack.Steps);
             Assert.Single(flow.Cast<Transform>());
+        }
+
+        /// <summary> A prefab whose clones come to life: kept under an inactive root, outside the scene's life. </summary>
+        private static GameObject Asset(string name, params Type[] components)
+        {
+            var assets = new GameObject("Prefabs");
+            assets.SetActive(false);
+            var asset = new GameObject(name);
+            asset.transform.SetParent(assets.transform, false);
+            foreach (Type component in components) asset.AddComponent(component);
+            return asset;
+        }
+
+        /// <summary> The user prefab a step's lookalike is cloned from: its body, head frame with the name tags, and hands. </summary>
+        private static GameObject LookalikePrefab()
+        {
+            GameObject root = Asset("Lookalike", typeof(Photon.Pun.PhotonView), typeof(Script.Serialization.Objects.SerializableObjectBehaviour));
+            Transform Part(string name, Transform parent, params Type[] components)
+            {
+                Transform part = new GameObject(name, components).transform;
+                part.SetParent(parent, false);
+                return part;
+            }
+            Transform localFrame = Part("Local frame", root.transform), headFrame = Part("Head frame", localFrame);
+            var hint = Part("Key plan hint", headFrame).gameObject.AddComponent<FloorInteraction>();
+            var user = root.AddComponent<LearningOtherUserBehaviour>();
+            foreach ((string field, object value) in new (string, object)[]
+                     {
+                         ("m_localFrame", localFrame), ("m_headRotationLocalFrame", headFrame), ("m_keyplanHint", hint),
+                         ("m_riggingHeadTarget", Part("Head target", headFrame)), ("m_riggingLeftHandTarget", Part("Left hand target", root.transform)),
+                         ("m_riggingRightHandTarget", Part("Right hand target", root.transform)),
+                         ("m_leftHandHolder", Part("Left hand", root.transform)), ("m_rightHandHolder", Part("Right hand", root.transform)),
+                         ("m_nameTextMesh", Part("Name", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>()),
+                         ("m_companyNameTextMesh", Part("Company", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>()),
+                     })
+                Set(user, field, value);
+            return root;
+        }
+
+        [Fact]
+        public void AStepRecordedByTheUserInTheirAvatarIsPlayedBackByALookalikeWearingItOnTheRecordedPoses()
+        {
+            // The recorders' events, which the objects of earlier tests subscribed to (a new program starts without).
+            StepEditionMenu.OnStartRecording = null;
+            StepEditionMenu.OnEndRecording = null;
+            LearningManager learnings = Learnings();
+            m_global.FileLoaderManager.Initialize();
+            // The annotation images folder ships with the program; the class keeps the one of the first program this run started.
+            string images = (string)typeof(AnnotationImages).GetField("ANNOTATION_IMAGE_PATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            for (string missing = images; !Directory.Exists(missing); missing = Path.GetDirectoryName(missing)) m_madeFolder = missing;
+            Directory.CreateDirectory(images);
+            // The player wears an avatar imported from a local file, as the avatar menu does it.
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, false);
+            EngineLoop.RunFrames(2);
+            AvatarManager avatars = m_global.AvatarManager;
+            Set(avatars, "m_mainCustomFolderAssetPath", Path.Combine(m_root.FullName, "ReadyPlayerMe"));
+            Set(avatars, "m_mainPredefinedFolderAssetPath", Path.Combine(m_root.FullName, "RPM"));
+            avatars.Initialize();
+            avatars.ImportAvatarFromLocalFileAndSaveAt(P09AvatarTests.HalfBodyModel(m_root.FullName, "64f1a.glb"), null, "Alice");
+            EngineLoop.RunFrames(2);
+
+            // The tablet: the pack's focus menu and the step edition menu with its media player.
+            var overlay = new GameObject("OverlayCameraDesktop(ScreenSpace)").transform;
+            overlay.SetParent(new GameObject("FallbackObjects").transform, false);
+            overlay.parent.SetParent(player.rig2DFallback.transform, false);
+            GameObject pathFinder = Asset("Path finder");
+            new GameObject("ImageAnchor").transform.SetParent(pathFinder.transform, false);
+            new GameObject("Distance", typeof(TextMeshPro)).transform.SetParent(pathFinder.transform, false);
+            var save = new GameObject("Save", typeof(UnityEngine.UI.Image)).AddComponent<UnityEngine.UI.Button>();
+            save.image = save.GetComponent<UnityEngine.UI.Image>();
+            var edition = new GameObject("Step edition");
+            edition.SetActive(false);
+            edition.AddComponent<AudioRecordingBehavior>().m_audioSource = edition.AddComponent<AudioSource>();
+            MediaPlayerBehaviour media = edition.AddComponent<MediaPlayerBehaviour>();
+            Set(media, "m_slider", new GameObject("Timeline").AddComponent<UnityEngine.UI.Slider>());
+            foreach (FieldInfo field in typeof(MediaPlayerBehaviour).GetFields())
+                if (field.FieldType == typeof(GameObject)) field.SetValue(media, new GameObject(field.Name));
+                else if (field.FieldType == typeof(UnityEngine.Events.UnityEvent)) field.SetValue(media, new UnityEngine.Events.UnityEvent());
+                else if (field.FieldType == typeof(UnityEngine.Events.UnityEvent<double>)) field.SetValue(media, new UnityEngine.Events.UnityEvent<double>());
+            StepEditionMenu stepEdition = edition.AddComponent<StepEditionMenu>();
+            GameObject flag = Asset("Flag", typeof(FlagBehaviour));
+            foreach ((string field, object value) in new (string, object)[]
+                     {
+                         ("m_mediaPlayer", media), ("m_focusMenu", new GameObject("Focus")), ("m_microphoneOn", new GameObject("Mic on")), ("m_microphoneOff", new GameObject("Mic off")),
+                         ("m_confirmationPrefab", new GameObject("Confirm")), ("m_overrideRecordingConfirmation", new GameObject("Confirm override")),
+                         ("m_saveChangesButton", save), ("m_otherToInstantiate", LookalikePrefab()), ("m_pathFinderPrefab", pathFinder), ("m_editableFlagPrefab", flag),
+                     })
+                Set(stepEdition, field, value);
+            LearningFocusMenu focus = SceneObject<LearningFocusMenu>("Focus menu",
+                ("m_stepPrefab", Prefab("Step row")), ("m_learningFlow", new GameObject("Flow").transform), ("m_title", new GameObject("Title").AddComponent<TextMeshProUGUI>()),
+                ("m_addStepButton", new GameObject("Add step").AddComponent<UnityEngine.UI.Button>()), ("m_editableGameObjectImage", new GameObject("Rights").AddComponent<UnityEngine.UI.Image>()),
+                ("m_stepEditionMenu", edition), ("m_miniature", edition));
+            focus.gameObject.SetActive(true);
+
+            // A new pack and its step, opened for edition from the focus menu.
+            m_created = learnings.CreateNewLearning();
+            focus.FocusOn(m_created);
+            focus.CreateNewStep();
+            LearningStep step = m_created.Steps[0];
+            focus.OnSelection(step);
+            EngineLoop.RunFrame();
+
+            // Recorded: the user stands at the start, then steps 3 m aside and turns.
+            player.transform.position = Vector3.zero;
+            Vector3 body = player.AvatarTransform.position, head = player.hmdTransform.position;
+            media.EnterRecording();
+            media.StartRecording();
+            Assert.True(stepEdition.IsRecording);
+            EngineLoop.RunFrames(15);
+            player.transform.SetPositionAndRotation(new Vector3(3f, 0f, 0f), Quaternion.Euler(0f, 90f, 0f));
+            Vector3 bodyAside = player.AvatarTransform.position, headAside = player.hmdTransform.position;
+            EngineLoop.RunFrames(45);
+            media.StopPlaying();
+            Assert.False(stepEdition.IsRecording);
+            // The avatar worn is kept in the step.
+            Assert.True(File.Exists(Path.Combine(step.DirPath.FullName, "Avatars", "Alice", "64f1a.glb")));
+            player.transform.position = new Vector3(-5f, 0f, 0f);
+
+            // Played back: a lookalike wearing the step's avatar takes the recorded poses.
+            media.StartPlaying();
+            Assert.True(stepEdition.IsReading);
+            EngineLoop.RunFrames(6);
+            var lookalike = GameObject.Find("LearningSingleUserCopy").GetComponent<LearningOtherUserBehaviour>();
+            Assert.Equal("Head", lookalike.AvatarRealHeadTransform.name);
+            Transform headFrame = lookalike.transform.Find("Local frame/Head frame");
+            Assert.True(lookalike.transform.position == body && headFrame.position == head);
+            EngineLoop.RunFrames(30);
+            Assert.True(lookalike.transform.position == bodyAside && headFrame.position == headAside);
+            Assert.Equal(90f, lookalike.transform.eulerAngles.y, 3);
+            media.StopPlaying();
         }
 
     }

@@ -40,8 +40,8 @@ namespace Tests
 
         public void Dispose() => Directory.Delete(m_root, true);
 
-        /// <summary>A half-bodied avatar as a .glb: its node tree (the skinned mesh, the head with its eyes, the hands).</summary>
-        private string HalfBodyModel(string name) => Glb(name,
+        /// <summary>A half-bodied avatar as a .glb in this folder: its node tree (the skinned mesh, the head with its eyes, the hands).</summary>
+        internal static string HalfBodyModel(string folder, string name) => Glb(folder, name,
             new { name = "Armature", children = new[] { 1, 7 } },
             new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 5, 6 } },
             new { name = "Head", translation = new[] { 0f, 0.6f, 0f }, children = new[] { 3, 4 } },
@@ -52,7 +52,7 @@ namespace Tests
             new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 });
 
         /// <summary>A full-bodied avatar as a .glb: the spine up to the head with its eyes, and the left leg down to the toes.</summary>
-        private string FullBodyModel(string name) => Glb(name,
+        private string FullBodyModel(string name) => Glb(m_root, name,
             new { name = "Armature", children = new[] { 1, 11 } },
             new { name = "Hips", translation = new[] { 0f, 1f, 0f }, children = new[] { 2, 8 } },
             new { name = "Spine", translation = new[] { 0f, 0.1f, 0f }, children = new[] { 3 } },
@@ -66,7 +66,7 @@ namespace Tests
             new { name = "LeftToes", translation = new[] { 0f, -0.45f, 0.1f } },
             new { name = "Wolf3D_Avatar", mesh = 0, skin = 0 });
 
-        private string Glb(string name, params object[] nodes)
+        private static string Glb(string folder, string name, params object[] nodes)
         {
             var json = JsonConvert.SerializeObject(new { scene = 0, scenes = new[] { new { nodes = new[] { 0 } } }, nodes });
             byte[] chunk = Encoding.UTF8.GetBytes(json.PadRight((json.Length + 3) / 4 * 4));
@@ -78,7 +78,7 @@ namespace Tests
             writer.Write((uint)chunk.Length);
             writer.Write(0x4E4F534Au);
             writer.Write(chunk);
-            string path = Path.Combine(m_root, name);
+            string path = Path.Combine(folder, name);
             File.WriteAllBytes(path, glb.ToArray());
             return path;
         }
@@ -126,7 +126,7 @@ namespace Tests
             string chosen = null;
             avatars.OnAvatarChosen += url => chosen = url;
             GameObject loaded = null;
-            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel("64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
+            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel(m_root, "64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
             EngineLoop.RunFrames(2);
 
             // Saved under the custom half-bodied avatars, by its name: the model, its metadata and its key.
@@ -152,7 +152,7 @@ namespace Tests
         {
             AvatarManager avatars = Avatars(vr: true);
             GameObject loaded = null;
-            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel("64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
+            avatars.ImportAvatarFromLocalFileAndSaveAt(HalfBodyModel(m_root, "64f1a.glb"), null, "Alice", null, (go, meta) => loaded = go);
             EngineLoop.RunFrames(2);
             Transform head = loaded.transform.FindDeepChild("Head");
             Assert.NotNull(head.GetComponent<AvatarHeadController>());
@@ -185,7 +185,7 @@ namespace Tests
             AvatarManager avatars = Avatars();
             GameObject loaded = null;
             avatars.ImportAvatarAndSaveAt("https://models.readyplayer.me/64f1a.glb", null, "Bob", null, (go, meta) => loaded = go);
-            string model = HalfBodyModel("64f1a.gltf");
+            string model = HalfBodyModel(m_root, "64f1a.gltf");
             avatars.ImportAvatarFromLocalFileAndSaveAt(model, null, "Carl", null, (go, meta) => loaded = go);
             EngineLoop.RunFrames(2);
 

@@ -97,9 +97,9 @@ namespace Script.Avatars
                 onAvatarLoaded?.Invoke(args.Avatar, avatarMetadata);
             };
 
-            // Only backslash separators are split. Dropping the last two segments makes the main
+            // The path is split on the system's directory separator. Dropping the last two segments makes the main
             // path the grandparent of the given folder. For example, "C:\A\B\C" gives "C/A".
-            var splittedString = path.Split("\\", StringSplitOptions.None);
+            var splittedString = path.Split(Path.DirectorySeparatorChar);
             int correctNumberOfElements = splittedString.Length - 2;
             int startIndex = 0;
             string[] correctedString = splittedString.SubArray(startIndex, correctNumberOfElements);
