@@ -74,6 +74,56 @@ namespace Tests
             Assert.Equal(MovementMode.Teleportation, hand.NavigationHolder.SelectedNavMode);
         }
 
+        /// <summary>One press of the grab: down for two frames, then up for two.</summary>
+        private static void Press()
+        {
+            InputManager.Instance.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrames(2);
+            InputManager.Instance.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, false);
+            EngineLoop.RunFrames(2);
+        }
+
+        [Fact]
+        public void APressOnTheKeyboardKeepsTheFieldTheRaySelectedAndAPressOnNothingUnselectsIt()
+        {
+            VrScene();
+            // A text field at 1 m, and below it the keyboard bound to it: its key's collider hangs on the keyboard's body.
+            var field = P03EquipmentTests.Make<VrInputfield>("Name field", f =>
+            {
+                f.gameObject.layer = LayerMask.NameToLayer("UI");
+                f.gameObject.tag = "VR_IHM";
+                f.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+                f.m_tmpInputField = f.gameObject.AddComponent<TMPro.TMP_InputField>();
+                f.m_tmpInputField.textComponent = f.gameObject.AddComponent<TMPro.TextMeshPro>();
+                P03EquipmentTests.Set(f, "m_isUsingTmpInputField", true);
+                f.m_keyboard = P03EquipmentTests.Make<KeyboardController>("Keyboard", k => k.gameObject.AddComponent<Rigidbody>());
+            });
+            field.transform.position = new Vector3(1f, 1f, 0f);
+            var key = new GameObject("Key A") { layer = LayerMask.NameToLayer("UI"), tag = "VR_IHM" };
+            key.transform.SetParent(field.m_keyboard.transform, false);
+            key.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            field.m_keyboard.transform.position = new Vector3(1f, 0.5f, 0f);
+            // The right hand's ray, pointing along the world's right axis.
+            var ray = P03EquipmentTests.Make<HandRaycastForUI>("Right hand", r =>
+                r.gameObject.AddComponent<SteamVR_Behaviour_Pose>().inputSource = SteamVR_Input_Sources.RightHand);
+            ray.transform.position = new Vector3(0f, 1f, 0f);
+            EngineLoop.RunFrame();
+
+            Press();
+            Assert.True(field.IsSelected);
+            Assert.True(field.m_tmpInputField.isFocused);
+
+            ray.transform.position = new Vector3(0f, 0.5f, 0f);
+            Press();
+            Assert.True(field.IsSelected);
+
+            ray.transform.position = new Vector3(0f, 3f, 0f);
+            Press();
+            Assert.False(field.IsSelected);
+            Assert.False(field.m_tmpInputField.isFocused);
+            Assert.False(ray.IsSomethingSelected());
+        }
+
         [Fact]
         public void InARoomGrabbingASelectionnableTakesItsControlForThisUserAndLettingGoReleasesIt()
         {
