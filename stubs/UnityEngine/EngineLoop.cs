@@ -31,11 +31,10 @@ namespace UnityEngine
         /// <summary>Installs the frame loop's SynchronizationContext on the calling (main) thread.</summary>
         public static void Init()
         {
-            if (s_context == null || System.Threading.SynchronizationContext.Current != s_context)
-            {
-                s_context = new UnitySynchronizationContext();
+            // One context for the loop's life: what was posted to it before stays queued for the next frame.
+            s_context ??= new UnitySynchronizationContext();
+            if (System.Threading.SynchronizationContext.Current != s_context)
                 System.Threading.SynchronizationContext.SetSynchronizationContext(s_context);
-            }
         }
 
         /// <summary>Raised by Reset while the old objects still live: a host or test ends what they run off the frame loop.</summary>
