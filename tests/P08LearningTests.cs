@@ -153,21 +153,18 @@ namespace Tests
             return root;
         }
 
-        [Fact]
-        public void AStepRecordedByTheUserInTheirAvatarIsPlayedBackByALookalikeWearingItOnTheRecordedPoses()
+        /// <summary> The user's avatar, imported from a local file as the avatar menu does it: recording keeps it in the step. </summary>
+        private void WearAvatar()
         {
             // The recorders' events, which the objects of earlier tests subscribed to (a new program starts without).
             StepEditionMenu.OnStartRecording = null;
             StepEditionMenu.OnEndRecording = null;
-            LearningManager learnings = Learnings();
             m_global.FileLoaderManager.Initialize();
             // The annotation images folder ships with the program; the class keeps the one of the first program this run started.
             string images = (string)typeof(AnnotationImages).GetField("ANNOTATION_IMAGE_PATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             for (string missing = images; !Directory.Exists(missing); missing = Path.GetDirectoryName(missing)) m_madeFolder = missing;
             Directory.CreateDirectory(images);
-            // The player wears an avatar imported from a local file, as the avatar menu does it.
-            VSPlayer player = VSPlayer.Instance;
-            P09AvatarTests.PlayerRig(player, false);
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
             EngineLoop.RunFrames(2);
             AvatarManager avatars = m_global.AvatarManager;
             Set(avatars, "m_mainCustomFolderAssetPath", Path.Combine(m_root.FullName, "ReadyPlayerMe"));
@@ -175,11 +172,14 @@ namespace Tests
             avatars.Initialize();
             avatars.ImportAvatarFromLocalFileAndSaveAt(P09AvatarTests.HalfBodyModel(m_root.FullName, "64f1a.glb"), null, "Alice");
             EngineLoop.RunFrames(2);
+        }
 
-            // The tablet: the pack's focus menu and the step edition menu with its media player.
+        /// <summary> The tablet's focus menu on the pack, and its step edition menu (with the media player) opened on a step from it. </summary>
+        private static StepEditionMenu OpenStep(LearningPack pack, int step)
+        {
             var overlay = new GameObject("OverlayCameraDesktop(ScreenSpace)").transform;
             overlay.SetParent(new GameObject("FallbackObjects").transform, false);
-            overlay.parent.SetParent(player.rig2DFallback.transform, false);
+            overlay.parent.SetParent(VSPlayer.Instance.rig2DFallback.transform, false);
             GameObject pathFinder = Asset("Path finder");
             new GameObject("ImageAnchor").transform.SetParent(pathFinder.transform, false);
             new GameObject("Distance", typeof(TextMeshPro)).transform.SetParent(pathFinder.transform, false);
@@ -195,12 +195,11 @@ namespace Tests
                 else if (field.FieldType == typeof(UnityEngine.Events.UnityEvent)) field.SetValue(media, new UnityEngine.Events.UnityEvent());
                 else if (field.FieldType == typeof(UnityEngine.Events.UnityEvent<double>)) field.SetValue(media, new UnityEngine.Events.UnityEvent<double>());
             StepEditionMenu stepEdition = edition.AddComponent<StepEditionMenu>();
-            GameObject flag = Asset("Flag", typeof(FlagBehaviour));
             foreach ((string field, object value) in new (string, object)[]
                      {
                          ("m_mediaPlayer", media), ("m_focusMenu", new GameObject("Focus")), ("m_microphoneOn", new GameObject("Mic on")), ("m_microphoneOff", new GameObject("Mic off")),
-                         ("m_confirmationPrefab", new GameObject("Confirm")), ("m_overrideRecordingConfirmation", new GameObject("Confirm override")),
-                         ("m_saveChangesButton", save), ("m_otherToInstantiate", LookalikePrefab()), ("m_pathFinderPrefab", pathFinder), ("m_editableFlagPrefab", flag),
+                         ("m_confirmationPrefab", Prefab("Confirm")), ("m_overrideRecordingConfirmation", Prefab("Confirm override")),
+                         ("m_saveChangesButton", save), ("m_otherToInstantiate", LookalikePrefab()), ("m_pathFinderPrefab", pathFinder), ("m_editableFlagPrefab", Asset("Flag", typeof(FlagBehaviour))),
                      })
                 Set(stepEdition, field, value);
             LearningFocusMenu focus = SceneObject<LearningFocusMenu>("Focus menu",
@@ -208,16 +207,35 @@ namespace Tests
                 ("m_addStepButton", new GameObject("Add step").AddComponent<UnityEngine.UI.Button>()), ("m_editableGameObjectImage", new GameObject("Rights").AddComponent<UnityEngine.UI.Image>()),
                 ("m_stepEditionMenu", edition), ("m_miniature", edition));
             focus.gameObject.SetActive(true);
-
-            // A new pack and its step, opened for edition from the focus menu.
-            m_created = learnings.CreateNewLearning();
-            focus.FocusOn(m_created);
-            focus.CreateNewStep();
-            LearningStep step = m_created.Steps[0];
-            focus.OnSelection(step);
+            focus.FocusOn(pack);
+            if (pack.Steps.Count == 0) focus.CreateNewStep();
+            focus.OnSelection(pack.Steps[step]);
             EngineLoop.RunFrame();
+            return stepEdition;
+        }
+
+        /// <summary> Records the user from the media player (its record button, or override once recorded, then the end of the countdown) for these frames. </summary>
+        private static void Record(MediaPlayerBehaviour media, int frames, bool again = false)
+        {
+            if (again) media.OverrideRecording();
+            else media.EnterRecording();
+            media.StartRecording();
+            EngineLoop.RunFrames(frames);
+            media.StopPlaying();
+        }
+
+        [Fact]
+        public void AStepRecordedByTheUserInTheirAvatarIsPlayedBackByALookalikeWearingItOnTheRecordedPoses()
+        {
+            LearningManager learnings = Learnings();
+            WearAvatar();
+            m_created = learnings.CreateNewLearning();
+            StepEditionMenu stepEdition = OpenStep(m_created, 0);
+            MediaPlayerBehaviour media = stepEdition.GetComponent<MediaPlayerBehaviour>();
+            LearningStep step = stepEdition.Step;
 
             // Recorded: the user stands at the start, then steps 3 m aside and turns.
+            VSPlayer player = VSPlayer.Instance;
             player.transform.position = Vector3.zero;
             Vector3 body = player.AvatarTransform.position, head = player.hmdTransform.position;
             media.EnterRecording();
@@ -229,7 +247,8 @@ namespace Tests
             EngineLoop.RunFrames(45);
             media.StopPlaying();
             Assert.False(stepEdition.IsRecording);
-            // The avatar worn is kept in the step.
+            // With no start point set, the user's position at the start became the step's, and the avatar worn is kept in the step.
+            Assert.True(step.Zone.StartPoint == head);
             Assert.True(File.Exists(Path.Combine(step.DirPath.FullName, "Avatars", "Alice", "64f1a.glb")));
             player.transform.position = new Vector3(-5f, 0f, 0f);
 
@@ -245,6 +264,37 @@ namespace Tests
             Assert.True(lookalike.transform.position == bodyAside && headFrame.position == headAside);
             Assert.Equal(90f, lookalike.transform.eulerAngles.y, 3);
             media.StopPlaying();
+        }
+
+        [Fact]
+        public void RecordingAStepAgainReplacesTheEarlierRecording()
+        {
+            LearningManager learnings = Learnings();
+            WearAvatar();
+            m_created = learnings.CreateNewLearning();
+            StepEditionMenu stepEdition = OpenStep(m_created, 0);
+            MediaPlayerBehaviour media = stepEdition.GetComponent<MediaPlayerBehaviour>();
+            // Two seconds at 20 frames a second.
+            Record(media, 120);
+            Assert.InRange(stepEdition.SerializationHandler.ClientStateBuffer.Count, 38, 40);
+
+            // Recorded again, for half a second: the step holds the new recording alone.
+            Record(media, 30, again: true);
+            Assert.InRange(stepEdition.SerializationHandler.ClientStateBuffer.Count, 8, 10);
+        }
+
+        [Fact]
+        public void AStepOfAReadOnlyPackIsNotRecordedAndTheUserIsTold()
+        {
+            LearningPack projectPack = Learnings("Valve maintenance").AllLearnings[0];
+            StepEditionMenu stepEdition = OpenStep(projectPack, 0);
+            var notices = P12InfoBubbleTests.Notifications();
+            MediaPlayerBehaviour media = stepEdition.GetComponent<MediaPlayerBehaviour>();
+            media.EnterRecording();
+            media.OverrideRecording();
+            Assert.False(Field<GameObject>(stepEdition, "m_confirmationPrefab").activeSelf || Field<GameObject>(stepEdition, "m_overrideRecordingConfirmation").activeSelf);
+            Assert.Equal(2, notices.Count(n => n.Text.Contains("accès en écriture")));
+            P12InfoBubbleTests.NotificationsOff();
         }
 
     }
