@@ -125,6 +125,45 @@ namespace Tests
         }
 
         [Fact]
+        public void OnDesktopTheMouseReleasedOverADropdownOpensItThroughTheDesktopRay()
+        {
+            VrScene();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: false);
+            new GameObject("Configuration IHM").AddComponent<VSConfigurationIHMManager>();
+            // The desktop hand, following the mouse, with its ray over the UI layer.
+            var hand = P03EquipmentTests.Make<VSHand>("Desktop hand", h =>
+            {
+                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
+                P03EquipmentTests.Set(h, "m_isForDesktopUse", true);
+                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUiDesktop>());
+                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
+            }, player.rig2DFallback.transform);
+            // A dropdown of a world panel, 2 m before the desktop camera.
+            Camera camera = player.GetCurrentDesktopCamera();
+            var dropdown = P03EquipmentTests.Make<VrDropDown>("Dropdown", d =>
+            {
+                d.gameObject.layer = LayerMask.NameToLayer("UI");
+                d.gameObject.tag = "VR_IHM";
+                d.gameObject.AddComponent<RectTransform>();
+                d.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.4f, 0.1f);
+            });
+            dropdown.AddOptions(new System.Collections.Generic.List<string> { "Nuage", "Maquette" });
+            dropdown.transform.position = camera.transform.position + new Vector3(0f, 0f, 2f);
+            Input.mousePosition = camera.WorldToScreenPoint(dropdown.transform.position);
+            EngineLoop.RunFrames(3);
+            Assert.True(hand.RaycastForUI.enabled);
+
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.RunFrames(2);
+            Assert.False(dropdown.IsExpanded);
+            Input.SetKey(KeyCode.Mouse0, false);
+            EngineLoop.RunFrames(2);
+            Assert.True(dropdown.IsExpanded);
+            Assert.True(hand.RaycastForUI.IsSomethingSelected());
+        }
+
+        [Fact]
         public void InARoomGrabbingASelectionnableTakesItsControlForThisUserAndLettingGoReleasesIt()
         {
             VrScene();
