@@ -72,6 +72,15 @@ namespace Tests
             return go;
         }
 
+        /// <summary> The step row prefab: a blank row with its label. </summary>
+        private static GameObject StepRow()
+        {
+            GameObject row = Prefab("Step row", typeof(StepUIBehaviour));
+            Set(row.GetComponent<StepUIBehaviour>(), "m_label", new GameObject("Label").AddComponent<TextMeshProUGUI>());
+            row.SetActive(true);
+            return row;
+        }
+
         [Fact]
         public void TheLearningMenuListsThePacksCreatesOneAndItsFocusMenuAddsStepsOnlyWhereItMayWrite()
         {
@@ -83,7 +92,7 @@ namespace Tests
             Transform flow = new GameObject("Flow").transform;
             var addStep = new GameObject("Add step").AddComponent<UnityEngine.UI.Button>();
             LearningFocusMenu focus = SceneObject<LearningFocusMenu>("Focus menu",
-                ("m_stepPrefab", Prefab("Step row")), ("m_learningFlow", flow), ("m_backlog", new GameObject("Backlog").transform), ("m_title", new GameObject("Title").AddComponent<TextMeshProUGUI>()),
+                ("m_stepPrefab", StepRow()), ("m_learningFlow", flow), ("m_backlog", new GameObject("Backlog").transform), ("m_title", new GameObject("Title").AddComponent<TextMeshProUGUI>()),
                 ("m_addStepButton", addStep), ("m_editableGameObjectImage", new GameObject("Rights").AddComponent<UnityEngine.UI.Image>()));
             LearningMenu menu = SceneObject<LearningMenu>("Learning menu", ("m_learningPrefab", row), ("m_contentPanel", content), ("m_focusMenu", focus));
             Set(focus, "m_mainMenu", menu);
@@ -104,6 +113,7 @@ namespace Tests
             focus.CreateNewStep();
             Assert.Single(m_created.Steps);
             Assert.Single(flow.Cast<Transform>());
+            Assert.Equal(m_created.Steps[0].Name, Field<TextMeshProUGUI>(flow.GetChild(0).GetComponent<StepUIBehaviour>(), "m_label").text);
 
             // The project's pack is read only: no step is added to it.
             focus.Back();
@@ -203,13 +213,13 @@ namespace Tests
                      })
                 Set(stepEdition, field, value);
             LearningFocusMenu focus = SceneObject<LearningFocusMenu>("Focus menu",
-                ("m_stepPrefab", Prefab("Step row")), ("m_learningFlow", new GameObject("Flow").transform), ("m_title", new GameObject("Title").AddComponent<TextMeshProUGUI>()),
+                ("m_stepPrefab", StepRow()), ("m_learningFlow", new GameObject("Flow").transform), ("m_title", new GameObject("Title").AddComponent<TextMeshProUGUI>()),
                 ("m_addStepButton", new GameObject("Add step").AddComponent<UnityEngine.UI.Button>()), ("m_editableGameObjectImage", new GameObject("Rights").AddComponent<UnityEngine.UI.Image>()),
                 ("m_stepEditionMenu", edition), ("m_miniature", edition));
             focus.gameObject.SetActive(true);
             focus.FocusOn(pack);
             if (pack.Steps.Count == 0) focus.CreateNewStep();
-            focus.OnSelection(pack.Steps[step]);
+            Field<Transform>(focus, "m_learningFlow").GetChild(step).GetComponent<StepUIBehaviour>().Focus();
             EngineLoop.RunFrame();
             return stepEdition;
         }
