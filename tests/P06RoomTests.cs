@@ -60,8 +60,8 @@ namespace Tests
             return global;
         }
 
-        /// <summary>The program on a project whose premises model holds office 101 on its first level, its rooms built.</summary>
-        internal static GlobalManager StartWithAnOffice(string project)
+        /// <summary>The program on a project whose premises model holds office 101 (and the other offices named, side by side) on its first level, its rooms built.</summary>
+        internal static GlobalManager StartWithAnOffice(string project, params string[] otherOffices)
         {
             Directory.CreateDirectory(Path.Combine(project, "DATA", "Locaux"));
             var premises = new RvDEItemGroup { Name = "Locaux" };
@@ -70,6 +70,12 @@ namespace Tests
             var office = new RvGenericBoxItem(4, 4, 3) { Name = "Bureau 101" };
             office.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(4, 0, 5)));
             level.addChild(office);
+            for (int i = 0; i < otherOffices.Length; i++)
+            {
+                var other = new RvGenericBoxItem(4, 4, 3) { Name = otherOffices[i] };
+                other.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(9 + 5 * i, 0, 5)));
+                level.addChild(other);
+            }
             WritePremises(Path.Combine(project, "DATA", "Locaux", "Locaux.VSZ"), premises);
             File.WriteAllText(Path.Combine(project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
             GlobalManager global = Start(project);
