@@ -76,6 +76,7 @@ public static class MainScene
             Set(manager, "m_ihmButtonMenu", new GameObject("IHM button menu", typeof(RectTransform)));
             var resources = ScriptableObject.CreateInstance<GlobalResources>();
             resources.POISpherePrefab = Prefab("POI sphere", typeof(POIBehaviour), typeof(PoVSelectionWithHand)).GetComponent<POIBehaviour>();
+            ApiPrefabs(resources);
             Set(manager, "Resources", WithPlaceholders(resources));
             // Its post-processing volume, whose panorama pass fades the panoramas in and out.
             var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
@@ -93,6 +94,41 @@ public static class MainScene
             Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
         });
         return manager;
+    }
+
+    /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens and
+    /// preview, the light with its bulb and labels, the text label, the gauge, and the sound source with its speaker. </summary>
+    private static void ApiPrefabs(GlobalResources resources)
+    {
+        T Part<T>(GameObject prefab, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(prefab.transform, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+        var camera = Prefab("API camera").AddComponent<Script.ViSuAPI.APICamera>();
+        Set(camera, "m_camera", Part<Camera>(camera.gameObject, "Lens"));
+        Set(camera, "m_originalMaterial", new Material(Shader.Find("Unlit/Texture")));
+        Set(camera, "m_imagePreview", Part<RawImage>(camera.gameObject, "Preview"));
+        Set(camera, "m_canvas", Part<Canvas>(camera.gameObject, "Canvas").gameObject);
+        Set(camera, "m_defaultSelectionnable", camera.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        resources.APICamera = camera.gameObject;
+        var light = Prefab("API light").AddComponent<Script.ViSuAPI.APILight>();
+        Set(light, "m_light", Part<Light>(light.gameObject, "Bulb"));
+        Set(light, "m_sphereMeshRenderer", Part<MeshRenderer>(light.gameObject, "Sphere"));
+        light.transform.Find("Sphere").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        Set(light, "m_tmpTitle", Part<TextMeshProUGUI>(light.gameObject, "Title"));
+        Set(light, "m_tmpDescription", Part<TextMeshProUGUI>(light.gameObject, "Description"));
+        Set(light, "m_descriptionGo", light.transform.Find("Description").gameObject);
+        Set(light, "m_canvas", Part<Canvas>(light.gameObject, "Canvas").gameObject);
+        Set(light, "m_uiOffsetGo", Part<RectTransform>(light.gameObject, "UI offset").gameObject);
+        Set(light, "m_defaultSelectionnable", light.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        resources.APILight = light.gameObject;
+        var text = Prefab("API text", typeof(RectTransform), typeof(BoxCollider)).AddComponent<Script.ViSuAPI.APITextObject>();
+        Set(text, "m_tmpText", Part<TextMeshProUGUI>(text.gameObject, "Text"));
+        Set(text, "m_rectTransform", text.GetComponent<RectTransform>());
+        Set(text, "m_boxCollider", text.GetComponent<BoxCollider>());
+        resources.APITextObject = text.gameObject;
     }
 
     /// <summary> The avatars' leg and arm stretch curves, as the build packs them in its Resources. </summary>

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using Script;
+using Script.General.Managers;
+using Script.ViSuAPI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.P03EquipmentTests;
+
+namespace Tests
+{
+    /// <summary>
+    /// The API objects made from their panels behind the licence gate: the main scene, its session
+    /// started, and a panel whose create button is pressed as the user would.
+    /// </summary>
+    public class P09ApiPanelTests : IDisposable
+    {
+        private readonly GlobalManager m_global;
+
+        // Without a project the session is saved in a new empty project: each test starts with none and leaves none.
+        private static readonly string s_emptyProject = Path.Combine(SessionManager.MyDocuments, "Visu", SessionManager.NEW_EMPTY_PROJECT_NAME);
+
+        public P09ApiPanelTests()
+        {
+            EngineLoop.Reset();
+            if (Directory.Exists(s_emptyProject))
+                Directory.Delete(s_emptyProject, true);
+            m_global = MainScene.Build();
+            m_global.SessionManager.Initialize();
+            EngineLoop.RunFrame();
+        }
+
+        public void Dispose()
+        {
+            P07SessionLibraryTests.LeaveNoManagers();
+            EngineLoop.Reset();
+            Directory.Delete(s_emptyProject, true);
+        }
+
+        /// <summary> A panel as its prefab holds it: its fields, and the create button calling the creation. </summary>
+        private static T Panel<T>(Action<T> fields, Func<T, Action> create) where T : Component
+        {
+            T panel = Make<T>(typeof(T).Name, p =>
+            {
+                Set(p, p is APICameraPanelBehaviour ? "m_cameraName" : "m_lightName", Field<TMP_InputField>("Name", p.transform));
+                fields(p);
+            });
+            foreach (Button button in panel.GetComponentsInChildren<Button>(true))
+                if (button.name == "Create")
+                    button.onClick.AddListener(() => create(panel)());
+            return panel;
+        }
+
+        private static T Field<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            T field = go.GetComponent<T>() ?? go.AddComponent<T>();
+            if (field is TMP_InputField)
+                go.AddComponent<VrInputfield>();
+            if (field is Slider slider)
+                slider.maxValue = 180;
+            return field;
+        }
+
+        private static void Press(Component panel) =>
+            Array.Find(panel.GetComponentsInChildren<Button>(true), b => b.name == "Create").onClick.Invoke();
+
+        [Fact]
+        public void TheCameraAndLightPanelsCreateTheirObjectInFrontOfTheUserInTheSession()
+        {
+            ApiWorkspace session = m_global.SessionManager.SessionApiWorkspace;
+            Transform head = VSPlayer.Instance.hmdTransform;
+
+            var cameraPanel = Panel<APICameraPanelBehaviour>(p =>
+            {
+                Set(p, "m_cameraDescription", Field<TMP_InputField>("Description", p.transform));
+                Set(p, "m_cameraSlider", Field<Slider>("Fov", p.transform));
+                Set(p, "m_cameraSliderValue", Field<TextMeshProUGUI>("Fov value", p.transform));
+                foreach (string button in new[] { "Create", "Save", "Cancel" })
+                    Set(p, $"m_camera{button}Button", Field<VRButton>(button, p.transform));
+            }, p => p.CreateCamera);
+            cameraPanel.transform.Find("Fov").GetComponent<Slider>().value = 74.6f;
+            cameraPanel.transform.Find("Description").GetComponent<TMP_InputField>().text = "Over the door";
+            Press(cameraPanel);
+            EngineLoop.RunFrame();
+
+            APICamera camera = Assert.Single(m_global.APIManager.GetAllAPICameras());
+            Assert.Same(session.ApiObjectHolder.transform, camera.transform.parent);
+            Assert.Equal(head.position + head.forward, camera.transform.position);
+            Assert.Equal(75f, camera.Fov);
+            Assert.Equal("Over the door", camera.Description);
+            Assert.Equal($"Camera {camera.ID}", camera.name);
+            Assert.True(session.ApiItems.ContainsKey(camera.Item));
+            // The panel is back to a new camera's values.
+            Assert.Equal(60f, cameraPanel.transform.Find("Fov").GetComponent<Slider>().value);
+
+            var lightPanel = Panel<APILightPanelBehaviour>(p =>
+            {
+                Set(p, "m_lightDescription", Field<TMP_InputField>("Description", p.transform));
+                var type = Field<VrDropDown>("Type", p.transform);
+                type.AddOptions(new System.Collections.Generic.List<string> { "Point", "Spot" });
+                Set(p, "m_lightType", type);
+                Set(p, "m_lightColorButton", Field<VRButton>("Colour", p.transform));
+                Set(p, "m_colorSelector", Field<ColourSelectorBehaviour>("Colour selector", p.transform));
+                foreach (string slider in new[] { "Intensity", "MaxDistance", "Angle" })
+                {
+                    Set(p, $"m_light{slider}Slider", Field<Slider>(slider, p.transform));
+                    Set(p, $"m_light{slider}SliderValue", Field<TextMeshProUGUI>(slider + " value", p.transform));
+                }
+                Set(p, "m_lightAngleSliderGroup", Field<CanvasGroup>("Angle group", p.transform));
+                Set(p, "m_lightAngleSliderCollider", Field<BoxCollider>("Angle collider", p.transform));
+                foreach (string button in new[] { "Create", "Save", "Cancel" })
+                    Set(p, $"m_light{button}Button", Field<VRButton>(button, p.transform));
+            }, p => p.CreateLight);
+            lightPanel.transform.Find("Name").GetComponent<TMP_InputField>().text = "Lamp";
+            lightPanel.transform.Find("Intensity").GetComponent<Slider>().value = 2.74f;
+            Press(lightPanel);
+            EngineLoop.RunFrame();
+
+            APILight light = Assert.Single(m_global.APIManager.GetAllAPILights());
+            Assert.Equal("Lamp", light.name);
+            Assert.Equal(LightType.Spot, light.LightType);
+            Assert.Equal(2.5f, light.Intensity);
+            Assert.Equal(10f, light.MaxDistance);
+            Assert.Equal(30f, light.Fov);
+            Assert.Equal(Color.white, light.Color);
+            Assert.Same(session.ApiObjectHolder.transform, light.transform.parent);
+            Assert.True(session.ApiItems.ContainsKey(light.Item));
+        }
+    }
+}
