@@ -132,9 +132,9 @@ namespace Script.ViSuAPI
         {
             m_signalActivated = true;
             GlobalManager.Instance.APIManager.SocketSendMessage(new SignalMessage(m_signalCode));
-            // m_serializableObject is set only by SetSerializableObjectForFormation; this call
-            // needs it to have been set.
-            m_serializableObject.RaiseEventMessageFlag();
+            // m_serializableObject is set only by SetSerializableObjectForFormation; outside a
+            // formation there is no event to raise.
+            m_serializableObject?.RaiseEventMessageFlag();
             m_signalActivated = false;
         }
 
