@@ -29,7 +29,7 @@ namespace Tests
         public P09ApiTests()
         {
             EngineLoop.Reset();
-            m_api = new GameObject("GlobalManager").AddComponent<GlobalManager>().APIManager;
+            m_api = MainScene.Build().APIManager;
             m_api.Initialize();
             var workspace = new ApiWorkspace();
             workspace.Initialize("Session", null);
@@ -109,6 +109,24 @@ namespace Tests
             Assert.True(copy == null);
             Assert.False(m_api.CurrentApiWorkspace.NonModelApiDictionary.ContainsKey(id));
             Assert.True(pump != null);
+        }
+
+        [Fact]
+        public void ClientCreatesATextObjectWithItsTextAndSize()
+        {
+            var create = new CreateTextObjectMessage(new System.Numerics.Vector3(4, 1, 2), TextType.MEDIUM, "Valve V12 closed");
+            var created = Send<AnswerCreateObjectMessage>(create);
+            Assert.Equal(create.ID, created.OriginalMessageId);
+            long id = created.ObjectsCreatedList[0].Item2;
+            GameObject text = m_api.CurrentApiWorkspace.NonModelApiDictionary[id].GetGameObject();
+            Assert.Equal("Valve V12 closed", text.GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal(new Vector3(4, 1, 2), text.transform.position);
+            Assert.Equal(new Vector2(200, 200), text.GetComponent<RectTransform>().sizeDelta);
+            Assert.Same(m_api.CurrentApiWorkspace.ApiObjectHolder.transform, text.transform.parent);
+            // The creation was answered once, by the objects created: the next answer is the move's.
+            var move = new UpdateTransformMessage(id, new System.Numerics.Vector3(0, 3, 0), default, new System.Numerics.Vector3(1, 1, 1));
+            var moved = Send<AnswerGeneralMessage>(move);
+            Assert.Equal(move.ID, moved.OriginalMessageId);
         }
 
         [Fact]

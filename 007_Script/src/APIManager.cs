@@ -366,7 +366,7 @@ public class APIManager : VSGenericManager
             return;
         if (result)
             PhotonHelper?.SendMessageOverNetwork(message, createdId);
-        if (!(message is CreateObjectMessage && result))
+        if (!((message is CreateObjectMessage || message is CreateTextObjectMessage) && result))
             SocketSendMessage(new AnswerGeneralMessage(message.ID, result));
     }
 
