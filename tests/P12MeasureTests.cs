@@ -1,6 +1,7 @@
 using Script;
 using Script.General.Managers;
 using Script.Network.Voice;
+using Script.Tools.Measures;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -149,6 +150,142 @@ namespace Tests
             buttons[2].ExecuteAction();
             Assert.Equal(AXIS.Y | AXIS.Z, seen);
             Assert.False(buttons[0].Unlocked);
+        }
+
+        /// <summary>The line and point prefabs the resources hold: a line drawer with its segment collider, label and axis helper prefabs, and a point sphere.</summary>
+        private static void LineAndPointPrefabs()
+        {
+            var assets = P12InfoBubbleTests.Assets;
+            var resources = GlobalManager.Instance.GetResources();
+            resources.VSPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            resources.VSPointPrefab.transform.SetParent(assets, false);
+            resources.VSPointPrefab.transform.localScale = Vector3.one * 0.05f;
+            resources.VSPointPrefab.AddComponent<VSDottedLine>();
+            resources.VSPointPrefab.AddComponent<VSPointBehaviour>();
+            var segment = new GameObject("Segment", typeof(CapsuleCollider), typeof(LineCollider), typeof(ActionMenuGenerator));
+            segment.transform.SetParent(assets, false);
+            P03EquipmentTests.Set(segment.GetComponent<LineCollider>(), "m_collider", segment.GetComponent<CapsuleCollider>());
+            var label = new GameObject("Label", typeof(Nova.UIBlock2D));
+            label.transform.SetParent(assets, false);
+            new GameObject("Text", typeof(TMPro.TextMeshPro), typeof(Nova.TextBlock)).transform.SetParent(label.transform, false);
+            var axes = new GameObject("Axes", typeof(AxisRendererBehaviour));
+            axes.transform.SetParent(assets, false);
+            resources.linePrefab = P03EquipmentTests.Make<LineDrawer>("Line", l =>
+            {
+                P03EquipmentTests.Set(l, "m_lineMaterial", new Material(Shader.Find("Standard")));
+                P03EquipmentTests.Set(l, "m_lineOverlayMaterial", new Material(Shader.Find("Standard")));
+                P03EquipmentTests.Set(l, "m_serializable", l.gameObject.AddComponent<Script.Serialization.Objects.SerializableObjectBehaviour>());
+                P03EquipmentTests.Set(l, "m_lineColliderPrefab", segment);
+                P03EquipmentTests.Set(l, "m_lineLabelPrefab", label);
+                P03EquipmentTests.Set(l, "m_axisRendererPrefab", axes);
+            }, assets).gameObject;
+        }
+
+        /// <summary>The selection menu prefab: its header, button panel and button, and its confirmation panel.</summary>
+        private static GameObject SelectionMenuPrefab()
+        {
+            var menu = new GameObject("Selection menu", typeof(RectTransform));
+            menu.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            var button = new GameObject("Button", typeof(RectTransform), typeof(BoxCollider), typeof(Button));
+            button.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            var panel = new GameObject("Buttons", typeof(RectTransform));
+            panel.transform.SetParent(menu.transform, false);
+            var confirmation = new GameObject("Confirmation");
+            confirmation.transform.SetParent(menu.transform, false);
+            var sub = menu.AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
+            P03EquipmentTests.Set(sub, "m_buttonPrefab", button);
+            P03EquipmentTests.Set(sub, "m_buttonPanelRectTransform", panel.GetComponent<RectTransform>());
+            P03EquipmentTests.Set(sub, "m_header", P03EquipmentTests.Make<TMPro.TextMeshProUGUI>("Header", null, menu.transform));
+            P03EquipmentTests.Set(sub, "m_confirmationGameObject", confirmation);
+            P03EquipmentTests.Set(sub, "m_acceptConfirmationButton", P03EquipmentTests.Make<Button>("Accept", null, confirmation.transform));
+            return menu;
+        }
+
+        [Fact]
+        public void TheHeldTapeMeasuresALineOfPointsAndAPointMovedOrDeletedUpdatesItsLengths()
+        {
+            P12InfoBubbleTests.Scene(vr: true);
+            LineAndPointPrefabs();
+            var action = InputManager.Instance.Action1 = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Action1");
+            var sensorGo = new GameObject("Sensor");
+            sensorGo.SetActive(false);
+            var tapeEnd = P03EquipmentTests.Make<PickingSphereBehaviour>("Tape end", t => P03EquipmentTests.Set(t, "m_measureDetectionLayerMask", (LayerMask)LayerMask.GetMask("Measures")));
+            var measure = HeldTool();
+            P03EquipmentTests.Set(measure, "m_selectedLineMenuPrefab", SelectionMenuPrefab());
+            P03EquipmentTests.Set(measure, "m_anchorForSelectionMenu", measure.transform);
+            var sensor = sensorGo.AddComponent<MeasureSensor>();
+            P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", measure);
+            P03EquipmentTests.Set(sensor, "m_endPickSphere", new GameObject("End sphere"));
+            P03EquipmentTests.Set(sensor, "m_tapePickSphereBehaviour", tapeEnd);
+            var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor)
+                .GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
+            captured.AddListener(measure.ReceiveMeasure);
+            sensorGo.transform.SetParent(measure.transform, false);
+            tapeEnd.transform.SetParent(sensorGo.transform, false);
+            tapeEnd.transform.localPosition = new Vector3(0, 0, 0.25f);
+            sensorGo.SetActive(true);
+            var hand = P03EquipmentTests.Make<Valve.VR.InteractionSystem.Hand>("Right hand", h => h.handType = Valve.VR.SteamVR_Input_Sources.RightHand);
+            hand.AttachObject(measure.gameObject, Valve.VR.InteractionSystem.GrabTypes.Grip);
+            EngineLoop.RunFrame();
+            // A multiple line, measured with the tape, whose end is 0.25 m before the hand.
+            var modes = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_measureDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
+            var styles = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_lineStyleDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
+            modes.value = 0;
+            measure.ToggleMeasureMode();
+            styles.value = 1;
+            measure.ToggleLineStyle();
+            void PressAt(Vector3 tape)
+            {
+                hand.transform.position = tape - new Vector3(0, 0, 0.25f);
+                EngineLoop.RunFrames(8); // the tape end's sphere looks for a point every 0.1 s
+                action.SetStatePowerwall(hand.handType, true);
+                EngineLoop.RunFrame();
+                action.SetStatePowerwall(hand.handType, false);
+                EngineLoop.RunFrame();
+            }
+            void Click(string button) => Object.FindObjectsOfType<Button>().Single(b => b.name.StartsWith(button)).onClick.Invoke();
+            try
+            {
+                PressAt(new Vector3(0, 1, 1));
+                PressAt(new Vector3(1, 1, 1));
+                PressAt(new Vector3(1, 1, 3));
+                measure.FinishMeasurement(true);
+                EngineLoop.RunFrame();
+                var line = Object.FindObjectsOfType<LineDrawer>().Single();
+                string[] Lengths() => line.GetComponentsInChildren<TMPro.TextMeshPro>(true).Where(t => t.transform.parent.name.StartsWith("MeasureText")).Select(t => t.text).ToArray();
+                Assert.Equal(new[] { new Vector3(0, 1, 1), new Vector3(1, 1, 1), new Vector3(1, 1, 3) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
+                var renderer = line.GetComponent<LineRenderer>();
+                Assert.Equal(3, renderer.positionCount);
+                Assert.Equal(new Vector3(1, 1, 3), renderer.GetPosition(2));
+                Assert.Equal(new[] { "1.00m", "2.00m" }, Lengths());
+                Assert.Equal(2, line.GetComponentsInChildren<LineCollider>().Length);
+
+                // The second point, picked with the tape end, is moved where the tape is next pressed.
+                PressAt(new Vector3(1, 1, 1));
+                Click("Modification du point");
+                PressAt(new Vector3(0, 1, 4));
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(0, 1, 4), line.m_line.GetPoints()[1].GetUsedPoint());
+                Assert.Equal(new Vector3(0, 1, 4), renderer.GetPosition(1));
+                Assert.Equal(new[] { "3.00m", "1.41m" }, Lengths());
+
+                // Deleted (once confirmed), the first point goes with its segment.
+                PressAt(new Vector3(0, 1, 1));
+                Click("Supprimer le point");
+                Click("Accept");
+                EngineLoop.RunFrames(2);
+                Assert.Equal(new[] { new Vector3(0, 1, 4), new Vector3(1, 1, 3) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
+                Assert.Equal(new[] { "1.41m" }, Lengths());
+                Assert.Single(line.GetComponentsInChildren<LineCollider>());
+                Assert.Equal(2, line.GetComponentsInChildren<VSPointBehaviour>().Length);
+            }
+            finally
+            {
+                modes.value = 1;
+                measure.ToggleMeasureMode();
+                styles.value = 0;
+                measure.ToggleLineStyle(); // the next tool starts as a simple telemeter again
+            }
         }
     }
 }
