@@ -97,7 +97,7 @@ public static class MainScene
     }
 
     /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens and
-    /// preview, the light with its bulb and labels, the text label, the gauge, and the sound source with its speaker. </summary>
+    /// preview, the light with its bulb and labels, the text label and the sound source with its speaker. </summary>
     private static void ApiPrefabs(GlobalResources resources)
     {
         T Part<T>(GameObject prefab, string name) where T : Component
@@ -129,6 +129,11 @@ public static class MainScene
         Set(text, "m_rectTransform", text.GetComponent<RectTransform>());
         Set(text, "m_boxCollider", text.GetComponent<BoxCollider>());
         resources.APITextObject = text.gameObject;
+        var sound = Prefab("API sound source").AddComponent<Script.ViSuAPI.AudioSourceObjectBehaviour>();
+        Set(sound, "m_audioSource", Part<AudioSource>(sound.gameObject, "Speaker"));
+        Set(sound, "m_canvas", Part<Canvas>(sound.gameObject, "Canvas").gameObject);
+        Set(sound, "m_defaultSelectionnable", sound.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        resources.AudioSource = sound.gameObject;
     }
 
     /// <summary> The avatars' leg and arm stretch curves, as the build packs them in its Resources. </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Script;
+using Script.GalmeNoAPI;
 using Script.General.Managers;
 using Script.ViSuAPI;
 using TMPro;
@@ -40,11 +41,11 @@ namespace Tests
         }
 
         /// <summary> A panel as its prefab holds it: its fields, and the create button calling the creation. </summary>
-        private static T Panel<T>(Action<T> fields, Func<T, Action> create) where T : Component
+        private static T Panel<T>(string nameField, Action<T> fields, Func<T, Action> create) where T : Component
         {
             T panel = Make<T>(typeof(T).Name, p =>
             {
-                Set(p, p is APICameraPanelBehaviour ? "m_cameraName" : "m_lightName", Field<TMP_InputField>("Name", p.transform));
+                Set(p, nameField, Field<TMP_InputField>("Name", p.transform));
                 fields(p);
             });
             foreach (Button button in panel.GetComponentsInChildren<Button>(true))
@@ -74,7 +75,7 @@ namespace Tests
             ApiWorkspace session = m_global.SessionManager.SessionApiWorkspace;
             Transform head = VSPlayer.Instance.hmdTransform;
 
-            var cameraPanel = Panel<APICameraPanelBehaviour>(p =>
+            var cameraPanel = Panel<APICameraPanelBehaviour>("m_cameraName", p =>
             {
                 Set(p, "m_cameraDescription", Field<TMP_InputField>("Description", p.transform));
                 Set(p, "m_cameraSlider", Field<Slider>("Fov", p.transform));
@@ -97,7 +98,7 @@ namespace Tests
             // The panel is back to a new camera's values.
             Assert.Equal(60f, cameraPanel.transform.Find("Fov").GetComponent<Slider>().value);
 
-            var lightPanel = Panel<APILightPanelBehaviour>(p =>
+            var lightPanel = Panel<APILightPanelBehaviour>("m_lightName", p =>
             {
                 Set(p, "m_lightDescription", Field<TMP_InputField>("Description", p.transform));
                 var type = Field<VrDropDown>("Type", p.transform);
@@ -129,6 +130,53 @@ namespace Tests
             Assert.Equal(Color.white, light.Color);
             Assert.Same(session.ApiObjectHolder.transform, light.transform.parent);
             Assert.True(session.ApiItems.ContainsKey(light.Item));
+        }
+
+        [Fact]
+        public void TheSoundPanelCreatesASourcePlayingACopyOfTheImportedSoundChosen()
+        {
+            // A sound imported into the session's documents, as the import menu lists it.
+            string imported = Path.Combine(m_global.SessionManager.GetImportedDocumentsFolder(), "alarm.wav");
+            File.WriteAllBytes(imported, new byte[44]);
+            FileLoaderManager.Instance.ImportedSoundPath.Add(imported);
+
+            var panel = Panel<SoundEditionMenu>("m_nameInput", p =>
+            {
+                Set(p, "m_descriptionInput", Field<TMP_InputField>("Description", p.transform));
+                Set(p, "m_defaultSoundDropdown", Field<VrDropDown>("Sound", p.transform));
+                foreach (string button in new[] { "import", "playSound", "stopSound", "create", "save", "cancel" })
+                    Set(p, $"m_{button}Button", Field<VRButton>(char.ToUpper(button[0]) + button.Substring(1), p.transform));
+                foreach (string slider in new[] { "volume", "maxDistance" })
+                {
+                    Set(p, $"m_{slider}Slider", Field<Slider>(slider, p.transform));
+                    Set(p, $"m_{slider}Text", Field<TextMeshProUGUI>(slider + " value", p.transform));
+                }
+                foreach (string toggle in new[] { "loop", "spatial", "playOnStart" })
+                    Set(p, $"m_{toggle}Toggle", Field<Toggle>(toggle, p.transform));
+                Set(p, "m_audioSource", Field<AudioSource>("Preview", p.transform));
+                Set(p, "m_uiToHide", new GameObject("Form"));
+            }, p => p.CreateSource);
+            var sound = panel.transform.Find("Sound").GetComponent<VrDropDown>();
+            Assert.Equal(new[] { "Default : N/A", "alarm.wav" }, sound.options.ConvertAll(o => o.text));
+            // Without a sound chosen the source is refused.
+            Press(panel);
+            Assert.Empty(m_global.APIManager.GetAllAPIAudioSources());
+
+            sound.value = 1;
+            panel.transform.Find("loop").GetComponent<Toggle>().isOn = true;
+            Press(panel);
+            EngineLoop.RunFrame();
+
+            AudioSourceObjectBehaviour source = Assert.Single(m_global.APIManager.GetAllAPIAudioSources());
+            Assert.Equal($"AudioSource {source.ID}", source.ObjectName);
+            Assert.True(source.IsLooping && source.Is3D && !source.PlayOnStart);
+            Assert.Equal(100f, source.Volume);
+            Assert.Equal(50f, source.MaxDistance);
+            // The source plays its own copy, kept with the session's internal documents.
+            Assert.NotEqual(imported, source.DefaultAudioGlobalPath);
+            Assert.Equal("alarm.wav", Path.GetFileName(source.DefaultAudioGlobalPath));
+            Assert.True(File.Exists(source.DefaultAudioGlobalPath));
+            Assert.True(m_global.SessionManager.SessionApiWorkspace.ApiItems.ContainsKey(source.Item));
         }
     }
 }
