@@ -201,54 +201,73 @@ namespace Tests
             return menu;
         }
 
-        [Fact]
-        public void TheHeldTapeMeasuresALineOfPointsAndAPointMovedOrDeletedUpdatesItsLengths()
+        /// <summary>The measuring tool held in the right hand, its tape (whose end, 0.25 m before the hand, finds the points it touches) measuring lines of the given style.</summary>
+        private static Valve.VR.InteractionSystem.Hand TapeInHand(MeasureCreationBehaviour.LineStyle style, out MeasureCreationBehaviour measure)
         {
             P12InfoBubbleTests.Scene(vr: true);
             LineAndPointPrefabs();
-            var action = InputManager.Instance.Action1 = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Action1");
+            InputManager.Instance.Action1 = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Action1");
             var sensorGo = new GameObject("Sensor");
             sensorGo.SetActive(false);
             var tapeEnd = P03EquipmentTests.Make<PickingSphereBehaviour>("Tape end", t => P03EquipmentTests.Set(t, "m_measureDetectionLayerMask", (LayerMask)LayerMask.GetMask("Measures")));
-            var measure = HeldTool();
-            P03EquipmentTests.Set(measure, "m_selectedLineMenuPrefab", SelectionMenuPrefab());
-            P03EquipmentTests.Set(measure, "m_anchorForSelectionMenu", measure.transform);
+            var tool = measure = HeldTool();
+            P03EquipmentTests.Set(tool, "m_selectedLineMenuPrefab", SelectionMenuPrefab());
+            P03EquipmentTests.Set(tool, "m_anchorForSelectionMenu", tool.transform);
             var sensor = sensorGo.AddComponent<MeasureSensor>();
-            P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", measure);
+            P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", tool);
             P03EquipmentTests.Set(sensor, "m_endPickSphere", new GameObject("End sphere"));
             P03EquipmentTests.Set(sensor, "m_tapePickSphereBehaviour", tapeEnd);
             var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor)
                 .GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
-            captured.AddListener(measure.ReceiveMeasure);
-            sensorGo.transform.SetParent(measure.transform, false);
+            captured.AddListener(tool.ReceiveMeasure);
+            sensorGo.transform.SetParent(tool.transform, false);
             tapeEnd.transform.SetParent(sensorGo.transform, false);
             tapeEnd.transform.localPosition = new Vector3(0, 0, 0.25f);
             sensorGo.SetActive(true);
             var hand = P03EquipmentTests.Make<Valve.VR.InteractionSystem.Hand>("Right hand", h => h.handType = Valve.VR.SteamVR_Input_Sources.RightHand);
-            hand.AttachObject(measure.gameObject, Valve.VR.InteractionSystem.GrabTypes.Grip);
+            hand.AttachObject(tool.gameObject, Valve.VR.InteractionSystem.GrabTypes.Grip);
             EngineLoop.RunFrame();
-            // A multiple line, measured with the tape, whose end is 0.25 m before the hand.
-            var modes = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_measureDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
-            var styles = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_lineStyleDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
-            modes.value = 0;
+            Dropdown(tool, "m_measureDropdown").value = 0;
+            tool.ToggleMeasureMode();
+            Dropdown(tool, "m_lineStyleDropdown").value = (int)style;
+            tool.ToggleLineStyle();
+            return hand;
+        }
+
+        private static TMPro.TMP_Dropdown Dropdown(MeasureCreationBehaviour measure, string field) =>
+            (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
+
+        /// <summary>The next tool starts as a simple telemeter again.</summary>
+        private static void PutTheToolBack(MeasureCreationBehaviour measure)
+        {
+            Dropdown(measure, "m_measureDropdown").value = 1;
             measure.ToggleMeasureMode();
-            styles.value = 1;
+            Dropdown(measure, "m_lineStyleDropdown").value = 0;
             measure.ToggleLineStyle();
-            void PressAt(Vector3 tape)
-            {
-                hand.transform.position = tape - new Vector3(0, 0, 0.25f);
-                EngineLoop.RunFrames(8); // the tape end's sphere looks for a point every 0.1 s
-                action.SetStatePowerwall(hand.handType, true);
-                EngineLoop.RunFrame();
-                action.SetStatePowerwall(hand.handType, false);
-                EngineLoop.RunFrame();
-            }
-            void Click(string button) => Object.FindObjectsOfType<Button>().Single(b => b.name.StartsWith(button)).onClick.Invoke();
+        }
+
+        /// <summary>The hand brings the tape's end to a place, and its trigger is pressed there.</summary>
+        private static void PressAt(Valve.VR.InteractionSystem.Hand hand, Vector3 tape)
+        {
+            hand.transform.position = tape - new Vector3(0, 0, 0.25f);
+            EngineLoop.RunFrames(8); // the tape end's sphere looks for a point every 0.1 s
+            InputManager.Instance.Action1.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrame();
+            InputManager.Instance.Action1.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrame();
+        }
+
+        private static void Click(string button) => Object.FindObjectsOfType<Button>().Single(b => b.name.StartsWith(button)).onClick.Invoke();
+
+        [Fact]
+        public void TheHeldTapeMeasuresALineOfPointsAndAPointMovedOrDeletedUpdatesItsLengths()
+        {
+            var hand = TapeInHand(MeasureCreationBehaviour.LineStyle.Multiple, out var measure);
             try
             {
-                PressAt(new Vector3(0, 1, 1));
-                PressAt(new Vector3(1, 1, 1));
-                PressAt(new Vector3(1, 1, 3));
+                PressAt(hand, new Vector3(0, 1, 1));
+                PressAt(hand, new Vector3(1, 1, 1));
+                PressAt(hand, new Vector3(1, 1, 3));
                 measure.FinishMeasurement(true);
                 EngineLoop.RunFrame();
                 var line = Object.FindObjectsOfType<LineDrawer>().Single();
@@ -261,16 +280,16 @@ namespace Tests
                 Assert.Equal(2, line.GetComponentsInChildren<LineCollider>().Length);
 
                 // The second point, picked with the tape end, is moved where the tape is next pressed.
-                PressAt(new Vector3(1, 1, 1));
+                PressAt(hand, new Vector3(1, 1, 1));
                 Click("Modification du point");
-                PressAt(new Vector3(0, 1, 4));
+                PressAt(hand, new Vector3(0, 1, 4));
                 EngineLoop.RunFrame();
                 Assert.Equal(new Vector3(0, 1, 4), line.m_line.GetPoints()[1].GetUsedPoint());
                 Assert.Equal(new Vector3(0, 1, 4), renderer.GetPosition(1));
                 Assert.Equal(new[] { "3.00m", "1.41m" }, Lengths());
 
                 // Deleted (once confirmed), the first point goes with its segment.
-                PressAt(new Vector3(0, 1, 1));
+                PressAt(hand, new Vector3(0, 1, 1));
                 Click("Supprimer le point");
                 Click("Accept");
                 EngineLoop.RunFrames(2);
@@ -281,10 +300,44 @@ namespace Tests
             }
             finally
             {
-                modes.value = 1;
-                measure.ToggleMeasureMode();
-                styles.value = 0;
-                measure.ToggleLineStyle(); // the next tool starts as a simple telemeter again
+                PutTheToolBack(measure);
+            }
+        }
+
+        [Fact]
+        public void ASimpleLineEndsOnItsSecondPointALonePointIsDroppedAndAPairLosingOneGoesWhole()
+        {
+            var hand = TapeInHand(MeasureCreationBehaviour.LineStyle.Simple, out var measure);
+            var saved = (System.Collections.Generic.List<Script._RV.VSLine>)typeof(Model3DManager)
+                .GetField("m_lines", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GlobalManager.Instance.Manager3D);
+            try
+            {
+                PressAt(hand, new Vector3(0, 1, 1));
+                PressAt(hand, new Vector3(0, 1, 2));
+                PressAt(hand, new Vector3(2, 1, 2)); // a new line starts here
+                EngineLoop.RunFrame();
+                var lines = Object.FindObjectsOfType<LineDrawer>().OrderBy(l => l.m_line.GetNbPoints()).ToArray();
+                Assert.Equal(new[] { 1, 2 }, lines.Select(l => l.m_line.GetNbPoints()));
+                Assert.Equal(new[] { lines[1].m_line }, saved);
+
+                // Given up with its one point, the new line is not kept.
+                measure.FinishMeasurement();
+                EngineLoop.RunFrame();
+                Assert.False(lines[0]);
+                Assert.Equal(0, Object.FindObjectsOfType<VSPointBehaviour>().Count(p => p.Point.m_parentLine == lines[0].m_line));
+
+                // A point deleted from a line of two takes the whole line, and it is no longer saved.
+                PressAt(hand, new Vector3(0, 1, 2));
+                Click("Supprimer le point");
+                Click("Accept");
+                EngineLoop.RunFrame();
+                Assert.False(lines[1]);
+                Assert.Empty(saved);
+                Assert.Empty(Object.FindObjectsOfType<LineDrawer>());
+            }
+            finally
+            {
+                PutTheToolBack(measure);
             }
         }
     }
