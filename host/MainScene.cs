@@ -97,7 +97,7 @@ public static class MainScene
     }
 
     /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens and
-    /// preview, the light with its bulb and labels, the text label and the sound source with its speaker. </summary>
+    /// preview, the light with its bulb and labels, the text label, the gauge with its handle, and the sound source with its speaker. </summary>
     private static void ApiPrefabs(GlobalResources resources)
     {
         T Part<T>(GameObject prefab, string name) where T : Component
@@ -129,6 +129,14 @@ public static class MainScene
         Set(text, "m_rectTransform", text.GetComponent<RectTransform>());
         Set(text, "m_boxCollider", text.GetComponent<BoxCollider>());
         resources.APITextObject = text.gameObject;
+        var gauge = Prefab("API gauge", typeof(RectTransform)).AddComponent<Script.ViSuAPI.GradientDataBehaviour>();
+        Set(gauge, "m_rootTransform", gauge.GetComponent<RectTransform>());
+        gauge.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        foreach (string label in new[] { "title", "min", "max", "current" })
+            Set(gauge, $"m_{label}Text", Part<TextMeshProUGUI>(gauge.gameObject, label));
+        Set(gauge, "m_handle", Part<RectTransform>(gauge.gameObject, "Handle"));
+        gauge.transform.Find("Handle").GetComponent<RectTransform>().sizeDelta = new Vector2(20, 20);
+        resources.APIPhysicalDataGradient = gauge.gameObject;
         var sound = Prefab("API sound source").AddComponent<Script.ViSuAPI.AudioSourceObjectBehaviour>();
         Set(sound, "m_audioSource", Part<AudioSource>(sound.gameObject, "Speaker"));
         Set(sound, "m_canvas", Part<Canvas>(sound.gameObject, "Canvas").gameObject);

@@ -130,6 +130,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientLinksAGaugeOfItsValueToAnObject()
+        {
+            long tank = Send<AnswerCreateObjectMessage>(new CreateObjectMessage(new GameObject("Tank").name)).ObjectsCreatedList[0].Item2;
+
+            var create = new CreatePhysicalColorGradientMessage(tank, 0, 10, 2.5f, "Level");
+            long id = Send<AnswerCreateObjectMessage>(create).ObjectsCreatedList[0].Item2;
+
+            var gauge = (GradientDataBehaviour)m_api.CurrentApiWorkspace.NonModelApiDictionary[id];
+            Assert.Same(m_api.CurrentApiWorkspace.NonModelApiDictionary[tank].GetGameObject().transform, gauge.transform.parent);
+            Assert.Equal("Level", gauge.Title);
+            Assert.Equal(2.5f, gauge.CurrentValue);
+            // The handle a quarter along the gauge, less its own width: (200 - 20) / 4.
+            Assert.Equal(45f, gauge.transform.Find("Handle").GetComponent<RectTransform>().anchoredPosition.x);
+            Assert.False(Send<AnswerGeneralMessage>(new CreatePhysicalColorGradientMessage(42, 0, 1, 0, "Nowhere")).Result);
+        }
+
+        [Fact]
         public void MessagesNamingNothingAreAnsweredFalseAndTheClientLeavingClosesTheConnection()
         {
             Assert.False(Send<AnswerGeneralMessage>(new CreateObjectMessage("Nowhere")).Result);

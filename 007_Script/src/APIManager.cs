@@ -344,6 +344,9 @@ public class APIManager : VSGenericManager
             case CreateTextObjectMessage text:
                 result = CreateTextObject(text, networkId, out createdId);
                 break;
+            case CreatePhysicalColorGradientMessage gradient:
+                result = CreateColorGradient(gradient, networkId, out createdId);
+                break;
             case UpdateMetadataMessage metadata:
                 result = UpdateMetadata(metadata);
                 break;
@@ -366,7 +369,8 @@ public class APIManager : VSGenericManager
             return;
         if (result)
             PhotonHelper?.SendMessageOverNetwork(message, createdId);
-        if (!((message is CreateObjectMessage || message is CreateTextObjectMessage) && result))
+        // A creation that succeeded was answered by the objects created.
+        if (createdId < 0)
             SocketSendMessage(new AnswerGeneralMessage(message.ID, result));
     }
 
@@ -452,6 +456,27 @@ public class APIManager : VSGenericManager
             SocketSendMessage(new AnswerCreateObjectMessage(message.ID, createdId,
                 new List<Tuple<string, long>> { new Tuple<string, long>(go.name, createdId) }));
         m_globalManager.VignetteGestionManager?.RequestVignetteCreation(VignetteGestionManager.TypeVignette.APIGameObject, null, new GameObjectHolderForVignette(go));
+        return true;
+    }
+
+    /// <summary> A gauge showing the client's value between its limits, on the API object it is linked to. </summary>
+    private bool CreateColorGradient(CreatePhysicalColorGradientMessage message, long networkId, out long createdId)
+    {
+        createdId = -1;
+        GameObject linked = GetApiObject(message.LinkedObjectId)?.GetGameObject();
+        GameObject prefab = m_globalManager.GetResources()?.APIPhysicalDataGradient;
+        if (!linked || !prefab)
+            return false;
+        var gradient = Object.Instantiate(prefab, linked.transform).GetComponent<GradientDataBehaviour>();
+        gradient.Title = message.Text;
+        gradient.MinValue = message.Min;
+        gradient.MaxValue = message.Max;
+        gradient.CurrentValue = message.Current;
+        createdId = Register(gradient, networkId);
+        if (networkId < 0)
+            SocketSendMessage(new AnswerCreateObjectMessage(message.ID, createdId,
+                new List<Tuple<string, long>> { new Tuple<string, long>(gradient.name, createdId) }));
+        m_globalManager.VignetteGestionManager?.RequestVignetteCreation(VignetteGestionManager.TypeVignette.APIGameObject, null, new GameObjectHolderForVignette(gradient.gameObject));
         return true;
     }
 
