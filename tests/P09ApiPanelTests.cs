@@ -66,6 +66,28 @@ namespace Tests
             return field;
         }
 
+        private static APICameraPanelBehaviour CameraPanel() => Panel<APICameraPanelBehaviour>("m_cameraName", p =>
+        {
+            Set(p, "m_cameraDescription", Field<TMP_InputField>("Description", p.transform));
+            Set(p, "m_cameraSlider", Field<Slider>("Fov", p.transform));
+            Set(p, "m_cameraSliderValue", Field<TextMeshProUGUI>("Fov value", p.transform));
+            foreach (string button in new[] { "Create", "Save", "Cancel" })
+                Set(p, $"m_camera{button}Button", Field<VRButton>(button, p.transform));
+        }, p => p.CreateCamera);
+
+        [Fact]
+        public void InVrANewCameraLooksTheUsersWayLevel()
+        {
+            Set(VSPlayer.Instance, "m_currentCameraMode", 0); // the VR rig's camera mode
+            Transform head = VSPlayer.Instance.hmdTransform;
+            head.rotation = Quaternion.Euler(30, 90, 0);
+
+            Press(CameraPanel());
+
+            APICamera camera = Assert.Single(m_global.APIManager.GetAllAPICameras());
+            Assert.True(Vector3.Distance(Vector3.right, camera.transform.forward) < 1e-5f);
+        }
+
         private static void Press(Component panel) =>
             Array.Find(panel.GetComponentsInChildren<Button>(true), b => b.name == "Create").onClick.Invoke();
 
@@ -73,16 +95,12 @@ namespace Tests
         public void TheCameraAndLightPanelsCreateTheirObjectInFrontOfTheUserInTheSession()
         {
             ApiWorkspace session = m_global.SessionManager.SessionApiWorkspace;
+            Set(VSPlayer.Instance, "m_currentCameraMode", 1); // the desktop rig's camera mode
             Transform head = VSPlayer.Instance.hmdTransform;
 
-            var cameraPanel = Panel<APICameraPanelBehaviour>("m_cameraName", p =>
-            {
-                Set(p, "m_cameraDescription", Field<TMP_InputField>("Description", p.transform));
-                Set(p, "m_cameraSlider", Field<Slider>("Fov", p.transform));
-                Set(p, "m_cameraSliderValue", Field<TextMeshProUGUI>("Fov value", p.transform));
-                foreach (string button in new[] { "Create", "Save", "Cancel" })
-                    Set(p, $"m_camera{button}Button", Field<VRButton>(button, p.transform));
-            }, p => p.CreateCamera);
+            // On the desktop the user looks down a little, to the right: the camera looks just the same way.
+            head.rotation = Quaternion.Euler(30, 90, 0);
+            var cameraPanel = CameraPanel();
             cameraPanel.transform.Find("Fov").GetComponent<Slider>().value = 74.6f;
             cameraPanel.transform.Find("Description").GetComponent<TMP_InputField>().text = "Over the door";
             Press(cameraPanel);
@@ -91,6 +109,7 @@ namespace Tests
             APICamera camera = Assert.Single(m_global.APIManager.GetAllAPICameras());
             Assert.Same(session.ApiObjectHolder.transform, camera.transform.parent);
             Assert.Equal(head.position + head.forward, camera.transform.position);
+            Assert.True(Vector3.Distance(head.forward, camera.transform.forward) < 1e-5f);
             Assert.Equal(75f, camera.Fov);
             Assert.Equal("Over the door", camera.Description);
             Assert.Equal($"Camera {camera.ID}", camera.name);
