@@ -7,6 +7,7 @@ using Script.ViSuAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ViSuSerializing;
 using Xunit;
 using static Tests.P03EquipmentTests;
 
@@ -35,6 +36,7 @@ namespace Tests
 
         public void Dispose()
         {
+            m_global.APIManager.CloseConnection();
             P07SessionLibraryTests.LeaveNoManagers();
             EngineLoop.Reset();
             Directory.Delete(s_emptyProject, true);
@@ -98,6 +100,22 @@ namespace Tests
             Set(VSPlayer.Instance, "m_currentCameraMode", 1); // the desktop rig's camera mode
             Transform head = VSPlayer.Instance.hmdTransform;
 
+            // The outside program, connected, hears of each object made.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            m_global.APIManager.StartListener("127.0.0.1", port);
+            using var client = new System.Net.Sockets.TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 };
+            var reader = new BinaryReaderFromJava(client.GetStream());
+            for (int i = 0; i < 200 && !m_global.APIManager.IsConnected; i++)
+                System.Threading.Thread.Sleep(5);
+            T Heard<T>() where T : Message
+            {
+                Assert.True(Message.ReadNext(reader, out Message message));
+                return Assert.IsType<T>(message);
+            }
+
             // On the desktop the user looks down a little, to the right: the camera looks just the same way.
             head.rotation = Quaternion.Euler(30, 90, 0);
             var cameraPanel = CameraPanel();
@@ -114,6 +132,8 @@ namespace Tests
             Assert.Equal("Over the door", camera.Description);
             Assert.Equal($"Camera {camera.ID}", camera.name);
             Assert.True(session.ApiItems.ContainsKey(camera.Item));
+            CreateCameraMessage heardCamera = Heard<CreateCameraMessage>();
+            Assert.Equal((camera.ID, camera.name), (heardCamera.CameraCreatedId, heardCamera.CameraName));
             // The panel is back to a new camera's values.
             Assert.Equal(60f, cameraPanel.transform.Find("Fov").GetComponent<Slider>().value);
 
@@ -149,6 +169,7 @@ namespace Tests
             Assert.Equal(Color.white, light.Color);
             Assert.Same(session.ApiObjectHolder.transform, light.transform.parent);
             Assert.True(session.ApiItems.ContainsKey(light.Item));
+            Assert.Equal(light.ID, Heard<CreateLightMessage>().LightCreatedId);
         }
 
         [Fact]
