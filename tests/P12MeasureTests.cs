@@ -340,5 +340,51 @@ namespace Tests
                 PutTheToolBack(measure);
             }
         }
+
+        /// <summary>Today's session of a project, started behind the gate in the scene laid out, with the line and point prefabs.</summary>
+        private static GlobalManager SessionOn(string project)
+        {
+            var program = GlobalManager.Instance;
+            if (!program.GetResources().linePrefab) LineAndPointPrefabs();
+            program.DisplayManager.Initialize();
+            program.TourManager.ReadProject(project);
+            program.SessionManager.Initialize();
+            Assert.True(program.SessionManager.InitProcess.Wait(20000));
+            return program;
+        }
+
+        [Fact]
+        public void AMeasuredLineIsSavedInTodaysSessionAndIsBackWithItsLengthAtTheNextStart()
+        {
+            string project = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P12 measures " + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(project);
+            var hand = TapeInHand(MeasureCreationBehaviour.LineStyle.Simple, out var measure);
+            var program = SessionOn(project);
+            var projectData = program.SessionManager.GetCurrentDE();
+            try
+            {
+                PressAt(hand, new Vector3(0, 1, 1));
+                PressAt(hand, new Vector3(0, 1, 2.5f));
+                string saved = System.IO.Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(),
+                    string.Format(SessionManager.FILENAME_FORMAT, System.DateTime.Today.ToString(VSExportMSZ.DATE_FORMAT)));
+                Assert.True(System.IO.File.Exists(saved));
+                PutTheToolBack(measure);
+
+                P12InfoBubbleTests.Scene(vr: true);
+                program = SessionOn(project);
+                LineDrawer line = null;
+                P03ScenarioTests.RunFramesUntil(() => (line = Object.FindObjectsOfType<LineDrawer>().SingleOrDefault()) &&
+                    line.GetComponentsInChildren<TMPro.TextMeshPro>(true).Any(t => t.text == "1.50m"));
+                Assert.Equal(new[] { new Vector3(0, 1, 1), new Vector3(0, 1, 2.5f) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
+                Assert.Equal(new[] { new Vector3(0, 1, 1), new Vector3(0, 1, 2.5f) }, line.GetComponentsInChildren<VSPointBehaviour>().Select(p => p.transform.position));
+                Assert.Single(line.GetComponentsInChildren<LineCollider>());
+            }
+            finally
+            {
+                if (measure) PutTheToolBack(measure);
+                P07SessionLibraryTests.DeleteSessionFolder(program, projectData);
+                System.IO.Directory.Delete(project, true);
+            }
+        }
     }
 }

@@ -132,9 +132,12 @@ public partial class Model3DManager
             SetLayerOfImportItemAccordingToTheFloor(floor, importItem);
     }
 
+    /// <summary>Keeps a measured line for the key plan, and hands it to the session as added, or changed when known.</summary>
     public void AddLine(VSLine line)
     {
-        if (!m_lines.Contains(line)) m_lines.Add(line);
+        bool known = m_lines.Contains(line);
+        if (!known) m_lines.Add(line);
+        OnLineEdit?.Invoke(line.ToItem(), known ? SessionManager.ActionType.CHANGE : SessionManager.ActionType.ADD);
     }
 
     public void RemoveLine(VSLine line)

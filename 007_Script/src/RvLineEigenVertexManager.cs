@@ -32,11 +32,15 @@ public class RvLineEigenVertexManager
 
     public void Clear() => m_vertices.Clear();
 
-    /// <summary>Puts a point on the line for each vertex, movable when editable.</summary>
+    /// <summary>Puts a point on the line for each vertex and draws it, movable when editable.</summary>
     public void Fill(VSLine line, bool editable)
     {
         foreach ((Vector3 real, Vector3? constrained) in m_vertices)
-            line.AddPoint(new VSPoint(real, constrained, Color.green, line) { Interactive = editable });
+        {
+            var point = new VSPoint(real, constrained, Color.green, line) { Interactive = editable };
+            line.AddPoint(point);
+            point.Draw();
+        }
     }
 
     /// <summary>
