@@ -180,6 +180,8 @@ namespace Tests
                 Set(l, "m_lineOverlayMaterial", new Material(Shader.Find("Standard")));
                 Set(l, "m_serializable", l.gameObject.AddComponent<SerializableObjectBehaviour>());
             }, assets.transform).gameObject;
+            resources.VSPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere); // the line's points
+            resources.VSPointPrefab.AddComponent<VSPointBehaviour>().transform.SetParent(assets.transform, false);
             typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(global, resources);
             // The project's models, as the 3D model manager has read them: a group holding the pump (a marker line).
             var site = new RvDEItemGroup { Name = "Site" };
