@@ -162,8 +162,9 @@ namespace Tests
             resources.VSPointPrefab.transform.localScale = Vector3.one * 0.05f;
             resources.VSPointPrefab.AddComponent<VSDottedLine>();
             resources.VSPointPrefab.AddComponent<VSPointBehaviour>();
-            var segment = new GameObject("Segment", typeof(CapsuleCollider), typeof(LineCollider), typeof(ActionMenuGenerator));
+            var segment = new GameObject("Segment", typeof(CapsuleCollider), typeof(LineCollider), typeof(ActionMenuGenerator)) { layer = LayerMask.NameToLayer("Measures") };
             segment.transform.SetParent(assets, false);
+            segment.GetComponent<CapsuleCollider>().radius = 0.02f;
             P03EquipmentTests.Set(segment.GetComponent<LineCollider>(), "m_collider", segment.GetComponent<CapsuleCollider>());
             var label = new GameObject("Label", typeof(Nova.UIBlock2D));
             label.transform.SetParent(assets, false);
@@ -354,7 +355,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AMeasuredLineIsSavedInTodaysSessionAndIsBackWithItsLengthAtTheNextStart()
+        public void AMeasuredLineIsBackWithItsLengthAtTheNextStartButNotOneDeletedWhole()
         {
             string project = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P12 measures " + System.Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(project);
@@ -365,6 +366,14 @@ namespace Tests
             {
                 PressAt(hand, new Vector3(0, 1, 1));
                 PressAt(hand, new Vector3(0, 1, 2.5f));
+                // A second line, deleted whole from its segment's menu, leaves the session.
+                PressAt(hand, new Vector3(2, 1, 1));
+                PressAt(hand, new Vector3(3, 1, 1));
+                PressAt(hand, new Vector3(2.5f, 1, 1));
+                Click("Supprimer la polyligne");
+                Click("Accept");
+                EngineLoop.RunFrame();
+                Assert.Single(Object.FindObjectsOfType<LineDrawer>());
                 string saved = System.IO.Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(),
                     string.Format(SessionManager.FILENAME_FORMAT, System.DateTime.Today.ToString(VSExportMSZ.DATE_FORMAT)));
                 Assert.True(System.IO.File.Exists(saved));

@@ -140,9 +140,10 @@ public partial class Model3DManager
         OnLineEdit?.Invoke(line.ToItem(), known ? SessionManager.ActionType.CHANGE : SessionManager.ActionType.ADD);
     }
 
+    /// <summary>Drops a kept line, and tells the session it is removed.</summary>
     public void RemoveLine(VSLine line)
     {
-        m_lines.Remove(line);
+        if (m_lines.Remove(line)) OnLineEdit?.Invoke(line.ToItem(), SessionManager.ActionType.REMOVE);
     }
 
     /// <summary>A measured line shows on the key plan when it lies on the floor shown.</summary>
