@@ -391,7 +391,7 @@ namespace Tests
             finally
             {
                 if (measure) PutTheToolBack(measure);
-                P07SessionLibraryTests.DeleteSessionFolder(program, projectData);
+                P07SessionLibraryTests.DeleteSessionFolder(program, new System.IO.DirectoryInfo(projectData.FullName)); // as it is now
                 System.IO.Directory.Delete(project, true);
             }
         }
