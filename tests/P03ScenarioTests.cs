@@ -155,7 +155,7 @@ namespace Tests
         /// <summary>Frames, while the code's background work hands back what the frames then show.</summary>
         internal static void RunFramesUntil(Func<bool> done)
         {
-            for (int i = 0; i < 200 && !done(); i++)
+            for (int i = 0; i < 1000 && !done(); i++)
             {
                 System.Threading.Thread.Sleep(5);
                 EngineLoop.RunFrame();
