@@ -39,7 +39,7 @@ namespace Tests
             m_global.APIManager.CloseConnection();
             P07SessionLibraryTests.LeaveNoManagers();
             EngineLoop.Reset();
-            Directory.Delete(s_emptyProject, true);
+            P07SessionLibraryTests.DeleteSessionFolder(m_global, new DirectoryInfo(s_emptyProject)); // a save still running on a worker finishes first
         }
 
         /// <summary> A panel as its prefab holds it: its fields, and the create button calling the creation. </summary>
