@@ -17,7 +17,8 @@ namespace Tests
         // Managers under test run loops on the thread pool (scoring, loading) next to the code's own
         // parallel reads: enough pool threads from the start that one never waits for another.
         // The panorama upload loop of each scene's GlobalManager spins on a pool thread until the program
-        // quits: a new scene stops the loops of the one before, as the end of that program run would.
+        // quits: a new scene stops the loops of the one before, as the end of that program run would,
+        // and a destroyed one (a second GlobalManager, a test's own) stops its loop.
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Init()
         {
@@ -26,6 +27,7 @@ namespace Tests
             {
                 foreach (var loop in UnityEngine.Object.FindObjectsOfType<Script.Pov.PovRenderingLoop>(true)) loop.Stop();
             };
+            UnityEngine.EngineLoop.BehaviourDestroyed += behaviour => (behaviour as Script.Pov.PovRenderingLoop)?.Stop(); // a destroyed scene object's loop too
         }
     }
 

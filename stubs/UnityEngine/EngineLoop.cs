@@ -40,6 +40,9 @@ namespace UnityEngine
         /// <summary>Raised by Reset while the old objects still live: a host or test ends what they run off the frame loop.</summary>
         public static event System.Action BeforeReset;
 
+        /// <summary>Raised when a behaviour is destroyed: a host or test ends what it runs off the frame loop.</summary>
+        public static event System.Action<MonoBehaviour> BehaviourDestroyed;
+
         /// <summary>Forgets every object, coroutine and timer and sets the clock back to zero. The forgotten
         /// objects are gone as with a new scene: they compare equal to null, so no singleton outlives it.</summary>
         public static void Reset()
@@ -244,6 +247,7 @@ namespace UnityEngine
             c.m_destroyed = true;
             if (c is MonoBehaviour b)
             {
+                BehaviourDestroyed?.Invoke(b);
                 s_behaviours.Remove(b);
                 s_invokes.RemoveAll(i => i.Owner == b);
                 s_coroutines.RemoveAll(co => co.Owner == b);
