@@ -36,9 +36,7 @@ namespace Tests
             // Objects an earlier test left behind are destroyed, so that the singletons which cache
             // them (the player, the notification overlay) find this start's scene.
             DestroyRoots();
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
-                    .SetValue(null, null);
+            P13PlayerTests.ForgetSingletons(inputManager: false);
             EngineLoop.Reset();
             Console.SetOut(m_log);
         }

@@ -82,16 +82,7 @@ namespace Tests
         private static T Get<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
-        private void RunFramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                m_api.Update();
-                EngineLoop.RunFrame();
-                Thread.Sleep(5);
-            }
-            Assert.True(done());
-        }
+        private void RunFramesUntil(Func<bool> done) => P09ApiTests.RunFramesUntil(m_api, done);
 
         [Fact]
         public void TheMenuListensBehindTheGateAndASignalOfTheSceneSendsItsCodeToTheClient()
@@ -102,7 +93,7 @@ namespace Tests
             disconnect.onClick.AddListener(m_menu.CloseConnection);
             TMP_InputField ip = Get<TMP_InputField>(m_menu, "m_ipInput"), port = Get<TMP_InputField>(m_menu, "m_portInput");
             ip.text = "127.0.0.1";
-            port.text = FreePort().ToString();
+            port.text = P09ApiTests.FreePort().ToString();
 
             // The licence stand-in gives no API flag: the button tells so and nothing listens.
             connect.onClick.Invoke();
@@ -149,15 +140,6 @@ namespace Tests
             disconnect.onClick.Invoke();
             Assert.False(m_api.IsListening);
             Assert.True(connect.gameObject.activeSelf);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Tests
             m_api.CloseConnection();
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -61,11 +61,14 @@ namespace Tests
             return port;
         }
 
-        private void RunFramesUntil(Func<bool> done)
+        private void RunFramesUntil(Func<bool> done) => RunFramesUntil(m_api, done);
+
+        /// <summary>Frames, the API manager running the messages received meanwhile, until the condition holds.</summary>
+        internal static void RunFramesUntil(APIManager api, Func<bool> done)
         {
             for (int i = 0; i < 200 && !done(); i++)
             {
-                m_api.Update();
+                api.Update();
                 EngineLoop.RunFrame();
                 Thread.Sleep(5);
             }

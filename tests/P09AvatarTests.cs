@@ -32,9 +32,7 @@ namespace Tests
 
         public P09AvatarTests()
         {
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
-                    .SetValue(null, null);
+            P13PlayerTests.ForgetSingletons(inputManager: false);
             EngineLoop.Reset();
         }
 

@@ -28,9 +28,7 @@ namespace Tests
 
         public P09RoomTests()
         {
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
-                    .SetValue(null, null);
+            P13PlayerTests.ForgetSingletons(inputManager: false);
             EngineLoop.Reset();
             PhotonNetwork.Disconnect();
         }

@@ -20,9 +20,7 @@ namespace Tests
     {
         public P10PencilTests()
         {
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
-                    .SetValue(null, null);
+            P13PlayerTests.ForgetSingletons(inputManager: false);
             EngineLoop.Reset();
         }
 

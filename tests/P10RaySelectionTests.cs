@@ -23,9 +23,7 @@ namespace Tests
         /// <summary>The main scene, built on the frame loop's context (what its scripts start asynchronously runs on the loop).</summary>
         private static GlobalManager VrScene()
         {
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic)
-                    .SetValue(null, null);
+            P13PlayerTests.ForgetSingletons();
             EngineLoop.Reset();
             GlobalManager global = MainScene.Build();
             P03EquipmentTests.Set(VSPlayer.Instance, "m_currentCameraMode", 0);

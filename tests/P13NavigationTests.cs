@@ -27,8 +27,7 @@ namespace Tests
         public P13NavigationTests()
         {
             EngineLoop.Reset();
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            P13PlayerTests.ForgetSingletons();
             P13PlayerTests.ForgetPlayerEvents();
             m_global = MainScene.Build();
             m_player = VSPlayer.Instance;

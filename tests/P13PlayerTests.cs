@@ -22,10 +22,16 @@ namespace Tests
         {
             EngineLoop.Reset();
             // Singletons and static events of the players and managers an earlier test built.
-            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) })
-                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ForgetSingletons();
             ForgetPlayerEvents();
             IHMManager.Instance = null;
+        }
+
+        /// <summary>The singletons of the player, the notification overlay, the licence gate and (unless told not to) the input manager that an earlier test built.</summary>
+        internal static void ForgetSingletons(bool inputManager = true)
+        {
+            foreach (Type singleton in new[] { typeof(NotificationManager), typeof(VSPlayer), typeof(LicenseGlobalManager), typeof(InputManager) }.Take(inputManager ? 4 : 3))
+                singleton.GetField(singleton == typeof(NotificationManager) ? "_notificationManager" : "_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         /// <summary>The player's static events, which the objects of earlier tests subscribed to (a new program starts without).</summary>
