@@ -721,35 +721,10 @@ namespace Script.General.Managers
             ScoringContext.ScoringContextType type = ScoringContext.ScoringContextType.Segmentation
         )
         {
-            var octree = new VSOctreeContext(m_octree)
-            {
-                Name = type == ScoringContext.ScoringContextType.Segmentation
+            var ctx = CreateOctreeContextWithoutAddingToScoring(volume, type,
+                type == ScoringContext.ScoringContextType.Segmentation
                     ? m_octrees.Length.ToString()
-                    : type.ToString(),
-            };
-            if (volume != null)
-            {
-                octree.SetRegion(volume);
-            }
- 
-            var holder = new PointCloudHolder(
-                octree.Name,
-                m_octreeLayerHidden, m_octreeLayerDisplayed,
-                m_mainObject
-            );
-            var behaviour = MakeNodeOnMainThread(type.ToString());
-            behaviour.gameObject.SetParent(holder.Main);
-            var scoring = new PointCloudScoring(this, GetNextScoringIndex());
-            
-            
-            CallOffThread(() =>
-            {
-                var nodes = scoring.BuildTopLevelOffThread(octree, behaviour);
-                scoring.BuildScoring(nodes);
-            });
-            
-            
-            var ctx = new ScoringContext(octree, scoring, holder, type);
+                    : type.ToString());
             AddScoringContext(ctx);
             if (volume != null)
                 UpdateMainOctreeContextRegion();
@@ -757,8 +732,8 @@ namespace Script.General.Managers
         }
 
         /// <summary>
-        /// A context made as CreateOctreeContext makes it, under the given name, but left out of the
-        /// contexts that are scored and loaded (and of the main region) until it is added to them.
+        /// A context under the given name, its scoring built off the main thread, but left out of the
+        /// contexts that are scored and loaded (and of the main region): CreateOctreeContext adds it.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         public ScoringContext CreateOctreeContextWithoutAddingToScoring(IRvRegion volume, ScoringContext.ScoringContextType type, string name)
