@@ -451,11 +451,7 @@ public class APIManager : VSGenericManager
         var text = go.GetComponent<APITextObject>();
         text.SetText(message.ObjectText);
         text.Resize(message.CreatedTextObjectType);
-        createdId = Register(text, networkId);
-        if (networkId < 0)
-            SocketSendMessage(new AnswerCreateObjectMessage(message.ID, createdId,
-                new List<Tuple<string, long>> { new Tuple<string, long>(go.name, createdId) }));
-        m_globalManager.VignetteGestionManager?.RequestVignetteCreation(VignetteGestionManager.TypeVignette.APIGameObject, null, new GameObjectHolderForVignette(go));
+        createdId = RegisterCreated(text, go, message.ID, networkId);
         return true;
     }
 
@@ -472,12 +468,19 @@ public class APIManager : VSGenericManager
         gradient.MinValue = message.Min;
         gradient.MaxValue = message.Max;
         gradient.CurrentValue = message.Current;
-        createdId = Register(gradient, networkId);
-        if (networkId < 0)
-            SocketSendMessage(new AnswerCreateObjectMessage(message.ID, createdId,
-                new List<Tuple<string, long>> { new Tuple<string, long>(gradient.name, createdId) }));
-        m_globalManager.VignetteGestionManager?.RequestVignetteCreation(VignetteGestionManager.TypeVignette.APIGameObject, null, new GameObjectHolderForVignette(gradient.gameObject));
+        createdId = RegisterCreated(gradient, gradient.gameObject, message.ID, networkId);
         return true;
+    }
+
+    /// <summary> One object a message created: registered, answered with its id when the client asked, and given its tile. </summary>
+    private long RegisterCreated(IApiObject obj, GameObject go, long messageId, long networkId)
+    {
+        long id = Register(obj, networkId);
+        if (networkId < 0)
+            SocketSendMessage(new AnswerCreateObjectMessage(messageId, id,
+                new List<Tuple<string, long>> { new Tuple<string, long>(go.name, id) }));
+        m_globalManager.VignetteGestionManager?.RequestVignetteCreation(VignetteGestionManager.TypeVignette.APIGameObject, null, new GameObjectHolderForVignette(go));
+        return id;
     }
 
     /// <summary> Metadata the client gives an API object, kept by object id and name. </summary>
