@@ -29,7 +29,7 @@ using UnityEngine.UI;
 using Script.UserMovement;
 using Valve.VR.InteractionSystem;
 
-public static class MainScene
+public static partial class MainScene
 {
     public static readonly string[] DataRoots =
         { "Pointcloud", "Maquette3D", "FormationItems", "Locaux", "Stations", "Stations On Keyplan", "Planchers", "Dosimetry" };
