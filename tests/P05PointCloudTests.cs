@@ -35,18 +35,13 @@ namespace Tests
         public static string Write(string folder, int truncateBy = 0) =>
             Write(folder, new[] { ((byte)1, RootPoints), ((byte)0, ChildPoints) }, truncateBy);
 
+        /// <summary>The 10 points of each of 8 children, each tagged by its colour: its child, its rank, full blue.</summary>
+        public static readonly byte[][][] EightChildrenPoints = Enumerable.Range(0, 8).Select(child => Enumerable.Range(0, 10)
+            .Select(i => Point((byte)(i * 25), (byte)(i * 20), (byte)(i * 10), (byte)(child * 30), (byte)(i * 25), 255)).ToArray()).ToArray();
+
         /// <summary>A root of 2 points and its 8 children of 10 points each.</summary>
-        public static string WriteEightChildren(string folder)
-        {
-            var nodes = new List<(byte, byte[][])> { (0xFF, new[] { RootPoints[0], RootPoints[1] }) };
-            for (int child = 0; child < 8; child++)
-            {
-                var points = new byte[10][];
-                for (int i = 0; i < 10; i++) points[i] = Point((byte)(i * 25), (byte)(i * 20), (byte)(i * 10), (byte)child, 0, 0);
-                nodes.Add((0, points));
-            }
-            return Write(folder, nodes, 0);
-        }
+        public static string WriteEightChildren(string folder) =>
+            Write(folder, EightChildrenPoints.Select(points => ((byte)0, points)).Prepend(((byte)0xFF, new[] { RootPoints[0], RootPoints[1] })).ToList(), 0);
 
         /// <summary>The nodes in the order the index lists them (depth first): children mask, points.</summary>
         public static string Write(string folder, IList<(byte mask, byte[][] points)> nodes, int truncateBy,

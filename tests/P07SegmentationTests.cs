@@ -227,6 +227,26 @@ namespace Tests
             return radius;
         }
 
+        // Each point of the eight-part cloud by its tag colour, and where it stands: its bytes read by
+        // the cloud's own reader, in the box of its part.
+        private static System.Collections.Generic.Dictionary<Color32, Vector3> TaggedPoints(VSOctreeNode root)
+        {
+            var points = new System.Collections.Generic.Dictionary<Color32, Vector3>();
+            var parts = root.GetNonNullChildren().Zip(P05Octree.EightChildrenPoints).Prepend((root, new[] { P05Octree.RootPoints[0], P05Octree.RootPoints[1] }));
+            foreach (var (node, bytes) in parts)
+            {
+                var read = ((RvSpatialIndexingPointFormats.OCTREE_V1)node.getFormat()).CompileReader(RvUtil.WrapToJavaBinaryReader(bytes.SelectMany(b => b).ToArray()), node);
+                IRvMutableSpatialIndexingRecord record = SimpleMutableSpatialIndexingRecord.createDefault();
+                foreach (var _ in bytes)
+                {
+                    Assert.True(read(record));
+                    RvUtil.getColorUnity(record, out Color tag);
+                    points.Add(tag, (float)node.GetBoundingBox().LengthX() * record.getCoords() + node.GetBoundingBox().center());
+                }
+            }
+            return points;
+        }
+
         [Fact]
         public void ASphereEnvelopeTakesThePointsItHoldsOutOfTheCloud()
         {
@@ -244,6 +264,18 @@ namespace Tests
             Assert.False(cloud.MainOctreeContext.GetRegion().Contains(centre));
             Assert.True(cloud.MainOctreeContext.GetRegion().Contains(centre + Vector3.one * radius));
             Assert.Equal(1, envelope.VsDeSegmentationItem.Segmented);
+
+            // Of the parts that each shows, the cut shows every point inside the sphere and the rest every
+            // point outside, each by its own tag: no slot is left unfilled.
+            var points = TaggedPoints(cloud.MainOctreeContext.GetOctree().GetRoot());
+            foreach (var (holder, inside) in new[] { (envelope.CloudHolder.Main, true), (cloud.MainOctreeContext.ScoringContext.Holder.Main, false) })
+            {
+                Color32[] shown = Displayed(holder).SelectMany(node => node.GetComponent<MeshFilter>().sharedMesh.colors.Select(c => (Color32)c)).ToArray();
+                Assert.All(shown, tag => Assert.True(points.ContainsKey(tag), "an untagged point " + tag));
+                var parts = shown.Select(tag => tag.b == 255 ? tag.r : -1).ToHashSet();
+                var expected = points.Keys.Where(tag => parts.Contains(tag.b == 255 ? tag.r : -1) && Vector3.Distance(points[tag], centre) < radius == inside);
+                Assert.True(expected.ToHashSet().SetEquals(shown), (inside ? "cut: " : "rest: ") + string.Join(" ", shown));
+            }
 
             // Excluded, the cut points are hidden; isolated, the rest of the cloud is.
             GameObject main = cloud.MainOctreeContext.ScoringContext.Holder.Main.gameObject;

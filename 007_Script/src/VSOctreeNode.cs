@@ -711,12 +711,11 @@ public class VSOctreeNode : VSGenericOctreeNode
 
                 for (int eigenPointIndex = 0; eigenPointIndex < nbEigenPoints; eigenPointIndex++)
                 {
-                    int realizedIndex = startIndex + eigenPointIndex;
+                    int realizedIndex = startIndex + actualReadPoints;
                     if (!readFunc(m))
                     {
-                        // On a short read, this returns the slot index that the failed point would
-                        // have used. Skipped points make that differ from startIndex plus the
-                        // points read.
+                        // On a short read, this returns the next free slot: startIndex plus the
+                        // points kept.
                         return realizedIndex;
                     }
 
