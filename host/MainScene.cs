@@ -92,6 +92,7 @@ public static partial class MainScene
             Set(manager.MovementsManager, "m_inputManager", InputManager.Instance);
             // The point-cloud manager's node prefab, which each displayed octree node is cloned from.
             Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
+            ManagerPrefabs(manager);
         });
         return manager;
     }
