@@ -77,6 +77,7 @@ public static partial class MainScene
             var resources = ScriptableObject.CreateInstance<GlobalResources>();
             resources.POISpherePrefab = Prefab("POI sphere", typeof(POIBehaviour), typeof(PoVSelectionWithHand)).GetComponent<POIBehaviour>();
             ApiPrefabs(resources);
+            ResourcesPrefabs(resources);
             Set(manager, "Resources", WithPlaceholders(resources));
             // Its post-processing volume, whose panorama pass fades the panoramas in and out.
             var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
@@ -329,7 +330,7 @@ public static partial class MainScene
             Prefab("Audio HUD menu", typeof(RectTransform)),
             Prefab("Desktop audio HUD", typeof(RectTransform)),
             Notification("Desktop notification"),
-            Prefab("Tutorial command", typeof(RectTransform))
+            Notification("Tutorial command")
         };
         return prefabs;
     }

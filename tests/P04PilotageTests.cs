@@ -9,9 +9,7 @@ namespace Tests
         public void HandHoversSelectsAndDragsAPilotableObjectWhichShowsItsStateAndAxes()
         {
             EngineLoop.Reset();
-            // The build's Resources hold the label and the axis arrow (blank placeholders here).
-            Resources.Add("Etiquette", new GameObject("Etiquette"));
-            Resources.Add("UI/fleche", new GameObject("fleche", typeof(MeshRenderer)));
+            MainScene.Build(); // the build's Resources hold the label, the axis arrow and its materials
 
             var cube = new GameObject("Cube", typeof(BoxCollider), typeof(MeshRenderer));
             var renderer = cube.GetComponent<MeshRenderer>();
@@ -33,7 +31,7 @@ namespace Tests
             EngineLoop.RunFrames(2);
             Assert.Same(pilotable.selectedMaterial, renderer.sharedMaterial);
             Assert.NotNull(cube.GetComponent<DrawAxis>());
-            Assert.NotNull(cube.transform.Find("xAxis"));
+            Assert.Equal("AxisX", cube.transform.Find("xAxis").GetComponent<MeshRenderer>().sharedMaterial.name.Replace(" (Instance)", ""));
 
             pilotable.OnDrag(new Vector3(1, 2, 3));
             Assert.Equal(new Vector3(1, 2, 3), cube.transform.position);

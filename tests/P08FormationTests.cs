@@ -100,9 +100,7 @@ namespace Tests
         [Fact]
         public void AnEpisodeSavesItsHazardAndPlaysFromItsStartingPointWithEveryHazardReset()
         {
-            OpenNewFormation();
-            // The scene's fire prefab spreads its flames.
-            m_global.GetResources().FirePrefab.AddComponent<Script.Fx.SpreadingFire>();
+            OpenNewFormation(); // the scene's fire prefab spreads its flames
             var fire = new RvAleaFireItem("Fire", "", new Vector3(3f, 0f, 4f));
             m_menu.AddElementsToFormation(new List<RvDEItem> { fire }, false);
             m_menu.CreateNewEpisode();
