@@ -4,7 +4,6 @@ using System.Reflection;
 using NORRINO.Scripts;
 using NORRINO.Scripts.EquipmentBehaviours;
 using Script.Interaction.InteractiveSystem;
-using Script.Interaction.InteractiveSystem.Unitary_Group_editor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Valve.VR.InteractionSystem;
@@ -47,15 +46,17 @@ namespace Tests
         public void LinkedActionnablesFollowTheirDrivers()
         {
             EngineLoop.Reset();
-            WriteLinks("Zone chaudiere", @"{""IGSlist"":[{""name"":""feed"",""InteractersName"":[""Inlet valve"",""Pump""],
+            P13PlayerTests.ForgetSingletons();
+            WriteLinks("MainScene", @"{""IGSlist"":[{""name"":""feed"",""InteractersName"":[""Inlet valve"",""Pump""],
                 ""TargetsName"":[""Outlet valve"",""Running light""]}]}");
             var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
             var pump = Switch("Pump");
             var outlet = Valve<QuarterTurnValveActionnable>("Outlet valve");
             var light = Switch("Running light");
-            EngineLoop.RunFrame();
 
-            new ItemLinkerManager(InteractivityManager.SearchForActionnable());
+            // The main scene's load links its equipment (the interactivity manager hears sceneLoaded).
+            MainScene.Build();
+            EngineLoop.RunFrame();
             inlet.SetState(0.8f);
             pump.SetState(true);
             EngineLoop.RunFrame();

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (the Unity engine is not here). Scene files
-// are not here either: the host creates the main scene and makes it active; loading any other scene
-// fails as it does for a scene missing from the build (an error, and no operation). Unloading a known
-// scene marks it unloaded and raises sceneUnloaded.
+// are not here either: the host creates the main scene and makes it active, and its load
+// (EngineLoop.LoadScene) raises sceneLoaded; loading any other scene fails as it does for a scene
+// missing from the build (an error, and no operation). Unloading a known scene marks it unloaded and
+// raises sceneUnloaded.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -23,6 +24,8 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
+
+        internal static void Loaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
 
         internal static SceneData Get(int handle) => handle > 0 && handle <= s_scenes.Count ? s_scenes[handle - 1] : null;
 

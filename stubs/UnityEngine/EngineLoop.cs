@@ -121,7 +121,8 @@ namespace UnityEngine
         private static bool s_loadingScene;
 
         /// <summary>Loads a scene as the engine does: every object the build makes is there before the
-        /// first Awake, then each active behaviour wakes (Awake, OnEnable) in the order it was added.</summary>
+        /// first Awake, then each active behaviour wakes (Awake, OnEnable) in the order it was added, and
+        /// sceneLoaded is raised for the active scene before any Start.</summary>
         public static void LoadScene(Action build)
         {
             int first = s_behaviours.Count;
@@ -130,6 +131,7 @@ namespace UnityEngine
             finally { s_loadingScene = false; }
             foreach (var behaviour in s_behaviours.Skip(first).ToList())
                 if (!behaviour.m_destroyed && behaviour.gameObject.activeInHierarchy) Activate(behaviour);
+            SceneManagement.SceneManager.Loaded(SceneManagement.SceneManager.GetActiveScene());
         }
 
         internal static void Added(Component component)
