@@ -255,6 +255,7 @@ public static partial class MainScene
             Set(player, mode == "VR" ? "m_overlayCameraVr" : "m_overlayCameraDesktop", overlayCamera.GetComponent<Camera>());
             Set(player, mode == "VR" ? "m_overlayCameraVRCanvas" : "m_overlayCameraDesktopCanvas", canvas);
         }
+        BuildRig(player);
         return player;
     }
 

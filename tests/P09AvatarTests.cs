@@ -81,28 +81,14 @@ namespace Tests
             return path;
         }
 
-        /// <summary>The player's rig as its prefab holds it: the desktop rig with its camera and body collider, and the rigging targets.</summary>
+        /// <summary>The main scene's player started in VR or on desktop (its rig on), its cameras at a standing user's height.</summary>
         internal static void PlayerRig(VSPlayer player, bool vr)
         {
-            Transform Child(string name, Transform parent) { var t = new GameObject(name).transform; t.SetParent(parent, false); return t; }
-            player.rig2DFallback = Child("FallbackObjects", player.transform).gameObject;
-            var desktopCamera = Child("Desktop camera", player.rig2DFallback.transform);
-            desktopCamera.localPosition = new Vector3(0, 1.7f, 0);
-            P03EquipmentTests.Set(player, "m_desktopMainCamera", desktopCamera.gameObject.AddComponent<Camera>());
-            P03EquipmentTests.Set(player, "m_desktopBodyCollider", Child("Body", player.rig2DFallback.transform).gameObject.AddComponent<CapsuleCollider>());
-            player.rigSteamVR = Child("SteamVRObjects", player.transform).gameObject;
-            var vrCamera = Child("VR camera", player.rigSteamVR.transform);
-            vrCamera.localPosition = new Vector3(0, 1.6f, 0);
-            P03EquipmentTests.Set(player, "m_vrMainCamera", vrCamera.gameObject.AddComponent<Camera>());
-            foreach (string target in new[] { "m_vrIkLeftArmTarget", "m_vrIkRightArmTarget", "m_vrIkHeadTarget", "m_vrHalfBodyHeadTarget",
-                         "m_riggingLeftArmDesktopTarget", "m_riggingRightArmDesktopTarget", "m_riggingHeadDesktopTarget" })
-                P03EquipmentTests.Set(player, target, Child(target, player.transform));
+            player.rigSteamVR.SetActive(vr);
+            player.rig2DFallback.SetActive(!vr);
+            player.GetMainDesktopCamera().transform.localPosition = new Vector3(0, 1.7f, 0);
+            player.GetMainVrCamera().transform.localPosition = new Vector3(0, 1.6f, 0);
             P03EquipmentTests.Set(player, "m_currentCameraMode", vr ? 0 : 1);
-            player.hands = new Hand[]
-            {
-                P03EquipmentTests.Make<VSHand>("LeftHand", h => { h.gameObject.AddComponent<SteamVR_Behaviour_Pose>(); h.handType = SteamVR_Input_Sources.LeftHand; }, player.transform),
-                P03EquipmentTests.Make<VSHand>("RightHand", h => { h.gameObject.AddComponent<SteamVR_Behaviour_Pose>(); h.handType = SteamVR_Input_Sources.RightHand; }, player.transform),
-            };
         }
 
         private AvatarManager Avatars(bool vr = false)
@@ -142,7 +128,7 @@ namespace Tests
             Assert.True(Vector3.Distance(camera.position - new Vector3(0, 0.1f, 0.1f), head.position) < 1e-4f);
             Assert.Equal(new Vector3(0.25f, 0, 0), loaded.transform.FindDeepChild("RightHand").localPosition);
             // The desktop body collider goes with the avatar.
-            Assert.Same(loaded.transform, Object.FindObjectOfType<CapsuleCollider>().transform.parent);
+            Assert.Same(loaded.transform, VSPlayer.Instance.BodyCollider.transform.parent);
         }
 
         [Fact]

@@ -47,12 +47,7 @@ namespace Tests
             MainScene.Build();
             VSPlayer player = VSPlayer.Instance;
             P09AvatarTests.PlayerRig(player, vr: false);
-            var hand = P03EquipmentTests.Make<VSHand>("Desktop hand", h =>
-            {
-                h.gameObject.AddComponent<Valve.VR.SteamVR_Behaviour_Pose>();
-                h.gameObject.AddComponent<Rigidbody>();
-                P03EquipmentTests.Set(h, "m_isForDesktopUse", true);
-            }, player.rig2DFallback.transform);
+            var hand = (VSHand)player.leftHand;
             var (board, surface) = Whiteboard();
             var anchor = new GameObject("Anchor").transform;
             anchor.position = new Vector3(0f, 1f, -1f);
@@ -120,15 +115,7 @@ namespace Tests
             MainScene.Build();
             VSPlayer player = VSPlayer.Instance;
             P09AvatarTests.PlayerRig(player, vr: true);
-            var hand = P03EquipmentTests.Make<VSHand>("Right hand", h =>
-            {
-                h.gameObject.AddComponent<Valve.VR.SteamVR_Behaviour_Pose>();
-                h.handType = Valve.VR.SteamVR_Input_Sources.RightHand;
-                var ray = h.gameObject.AddComponent<Script.Interaction.SelectionSystem.Raycast.HandRaycastForUI>();
-                ray.enabled = false;
-                P03EquipmentTests.Set(h, "m_raycastForUI", ray);
-            }, player.transform);
-            hand.otherHand = hand;
+            var hand = (VSHand)player.rightHand;
             var (board, surface) = Whiteboard();
             P03EquipmentTests.Set(board, "m_distanceForBeingFixedToPlane", 0.001f);
             P03EquipmentTests.Set(board, "m_distanceForBeingOutOfPlane", 0.3f);

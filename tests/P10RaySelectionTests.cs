@@ -35,18 +35,8 @@ namespace Tests
         public void TheHandsRayOnAToolSelectsItWhileTheGrabIsHeldAndThePressActivatesIt()
         {
             GlobalManager global = VrScene();
-            // The right hand, its ray along its right axis (as the scene sets it) over the UI layer.
-            VSHand hand = P03EquipmentTests.Make<VSHand>("RightHand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>().inputSource = SteamVR_Input_Sources.RightHand;
-                h.gameObject.AddComponent<NavigationHolder>();
-                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
-                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
-                var forceDebug = new GameObject("Force debug", typeof(LineRenderer));
-                forceDebug.transform.SetParent(h.transform, false);
-                P03EquipmentTests.Set(h, "m_forceDebugGO", forceDebug);
-                h.handType = SteamVR_Input_Sources.RightHand;
-            }, VSPlayer.Instance.rigSteamVR.transform);
+            // The right hand, its ray along its right axis over the UI layer.
+            var hand = (VSHand)VSPlayer.Instance.rightHand;
             hand.transform.position = new Vector3(0f, 1f, 0f);
             // The teleport tool of the hand menu, 1 m to the right of the hand.
             var tool = P03EquipmentTests.Make<NavigationToolBehaviour>("Teleport tool", t =>
@@ -82,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void APressOnTheKeyboardKeepsTheFieldTheRaySelectedAndAPressOnNothingUnselectsIt()
+        public void APressOnTheKeyboardKeepsTheFieldTheRaySelectedAndAPressBesideItUnselectsIt()
         {
             VrScene();
             // A text field at 1 m, and below it the keyboard bound to it: its key's collider hangs on the keyboard's body.
@@ -101,21 +91,25 @@ namespace Tests
             key.transform.SetParent(field.m_keyboard.transform, false);
             key.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
             field.m_keyboard.transform.position = new Vector3(1f, 0.5f, 0f);
-            // The right hand's ray, pointing along the world's right axis.
-            var ray = P03EquipmentTests.Make<HandRaycastForUI>("Right hand", r =>
-                r.gameObject.AddComponent<SteamVR_Behaviour_Pose>().inputSource = SteamVR_Input_Sources.RightHand);
-            ray.transform.position = new Vector3(0f, 1f, 0f);
+            // The right hand, its ray pointing along the world's right axis.
+            var hand = (VSHand)VSPlayer.Instance.rightHand;
+            HandRaycastForUI ray = hand.RaycastForUI;
+            hand.transform.position = new Vector3(0f, 1f, 0f);
             EngineLoop.RunFrame();
 
             Press();
             Assert.True(field.IsSelected);
             Assert.True(field.m_tmpInputField.isFocused);
 
-            ray.transform.position = new Vector3(0f, 0.5f, 0f);
+            hand.transform.position = new Vector3(0f, 0.5f, 0f);
             Press();
             Assert.True(field.IsSelected);
 
-            ray.transform.position = new Vector3(0f, 3f, 0f);
+            // Beside it, on the panel's untagged background (the hand's ray stays on over the UI).
+            var background = new GameObject("Panel background") { layer = LayerMask.NameToLayer("UI") };
+            background.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            background.transform.position = new Vector3(1f, 3f, 0f);
+            hand.transform.position = new Vector3(0f, 3f, 0f);
             Press();
             Assert.False(field.IsSelected);
             Assert.False(field.m_tmpInputField.isFocused);
@@ -130,13 +124,7 @@ namespace Tests
             P09AvatarTests.PlayerRig(player, vr: false);
             new GameObject("Configuration IHM").AddComponent<VSConfigurationIHMManager>();
             // The desktop hand, following the mouse, with its ray over the UI layer.
-            var hand = P03EquipmentTests.Make<VSHand>("Desktop hand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                P03EquipmentTests.Set(h, "m_isForDesktopUse", true);
-                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUiDesktop>());
-                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
-            }, player.rig2DFallback.transform);
+            var hand = (VSHand)player.leftHand;
             // A dropdown of a world panel, 2 m before the desktop camera.
             Camera camera = player.GetCurrentDesktopCamera();
             var dropdown = P03EquipmentTests.Make<VrDropDown>("Dropdown", d =>
@@ -177,11 +165,7 @@ namespace Tests
             });
             PhotonView view = valve.GetPhotonView();
             view.TransferOwnership(PhotonNetwork.LocalPlayer.ActorNumber + 1);
-            var hand = P03EquipmentTests.Make<Hand>("Right hand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                h.handType = SteamVR_Input_Sources.RightHand;
-            });
+            Hand hand = VSPlayer.Instance.rightHand;
             EngineLoop.RunFrame();
 
             hand.AttachObject(valve.gameObject, GrabTypes.Grip);

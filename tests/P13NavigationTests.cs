@@ -3,7 +3,6 @@ using System.Reflection;
 using Script;
 using Script.General.Managers;
 using Script.Licensing.Cryptlex;
-using Script.Interaction.SelectionSystem.Raycast;
 using Script.UserMovement;
 using UnityEngine;
 using Valve.VR;
@@ -40,20 +39,13 @@ namespace Tests
             InputManager.ActivateAllDesktopInput(true);
         }
 
-        /// <summary>The player started in VR (as with a headset): its VR rig and a left hand holding its navigation.</summary>
+        /// <summary>The player started in VR (as with a headset): its VR rig and its left hand holding its navigation.</summary>
         private NavigationHolder VrHand(MovementMode mode)
         {
             P03EquipmentTests.Set(m_player, "m_currentCameraMode", 0);
             P03EquipmentTests.Set(m_player, "m_initializationState", 3);
             m_player.GetMainVrCamera().transform.localPosition = new Vector3(0f, 1.7f, 0f);
-            VSHand hand = P03EquipmentTests.Make<VSHand>("LeftHand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                h.gameObject.AddComponent<NavigationHolder>();
-                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
-                h.handType = SteamVR_Input_Sources.LeftHand;
-            }, m_player.rigSteamVR.transform);
-            m_player.hands = new Hand[] { hand };
+            var hand = (VSHand)m_player.leftHand;
             hand.NavigationHolder.SelectedNavMode = mode;
             m_input.ChooseMoveDirection.activeBinding = true;
             EngineLoop.RunFrame();

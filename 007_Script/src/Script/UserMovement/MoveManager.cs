@@ -274,7 +274,6 @@ namespace Script.UserMovement
             if (!m_player.IsInitialized)
                 return;
             var moved = false;
-            Vector3 movement = Vector3.zero;
 
             foreach (var holder in m_holders)
             {
@@ -314,9 +313,7 @@ namespace Script.UserMovement
                     }
                     moved = moved || hasMoved;
 
-                    // movement is declared outside the holder loop, so every Translate below gets
-                    // the total of all holders processed so far, not just this holder's share.
-                    movement += dir * (speed * Time.deltaTime);
+                    Vector3 movement = dir * (speed * Time.deltaTime);
 
                     // Up / Down with keyboard arrows key
                     if (isDesktopHolder && InputManager.MoveInputActivated)
