@@ -166,10 +166,11 @@ public class RvSnapshotItem : RvDEItem
             // From Legacy :  originLocator is currently deactivated -> we don't take its influence into acount
             // Not the right Eye but we cant do anything better for backward compatibility
             m_poi = VsPOI.CreateInstance(m_eye, (m_pointInSight-m_eye), m_fov, this);
+            // Set the name that was saved in the RV3D file, before the tour manager's update
+            // writes the POI's name back into this item
+            m_poi.Name = Name;
             // Add snapshot(VSPOI) to the tourmanager
             GlobalManager.Instance.TourManager.AddPOI(m_poi);
-            // Set the name that was saved in the RV3D file
-            m_poi.Name = Name;
         }
         // Tell the POI to create the GameObject to be instantiate on the scene
         return m_poi.CreateGameObjectFor(theRepresentation);

@@ -9,7 +9,8 @@ using ViSuSerializing;
 /// <summary>
 /// Writes a group tree of items as the survey model file that VSImportMSZ reads: the header,
 /// every group, then every item that can be written, each with its own write method, in the
-/// "complete" v1.1 layout (the light one leaves out the metadata that annotations are made of). A .msz/.vsz file is a zip holding one .msb entry; a .msb file is the
+/// "complete" v1.3 layout (the light one leaves out the metadata that annotations are made of; v1.1
+/// has no eye for a point of interest and leaves out an annotation's position). A .msz/.vsz file is a zip holding one .msb entry; a .msb file is the
 /// raw stream.
 /// </summary>
 public class VSExportMSZ
@@ -17,7 +18,7 @@ public class VSExportMSZ
     /// <summary>Date format of the session groups, folders and files.</summary>
     public const string DATE_FORMAT = "yyyy-MM-dd";
 
-    private const string VERSION = "v1.1";
+    private const string VERSION = "v1.3";
 
     private readonly RvDEItemGroup m_group;
 
