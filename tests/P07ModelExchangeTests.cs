@@ -64,43 +64,25 @@ namespace Tests
             return new Mesh { vertices = corners, triangles = faces };
         }
 
-        // The session's start, with the player's head, and the tablet's tile prefab for imported models.
+        // The main scene's session started without a project, and the managers that an import goes through, as past the gate.
         internal static GlobalManager StartWithTablet()
         {
-            GlobalManager program = StartWithoutProject();
+            EngineLoop.Reset();
+            FileLoaderManager.Instance = null;
+            typeof(NotificationManager).GetField("_notificationManager", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
+            GlobalManager program = MainScene.Build();
+            program.DisplayManager.Initialize();
+            program.SessionManager.Initialize();
             Assert.True(program.SessionManager.ModelTableInitProcess.Wait(20000));
-            // The resources asset: the model prefab and the materials (blank, as all art here).
-            var resources = ScriptableObject.CreateInstance<GlobalResources>();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
+            // The resources asset: the model prefab and the primitives' meshes (blank, as all art here).
+            GlobalResources resources = program.GetResources();
             resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Model3DInfo));
-            resources.default3DModelPrefab.transform.SetParent(prefabs.transform);
+            resources.default3DModelPrefab.transform.SetParent(resources.SegmentationItemPrefab.transform.parent);
             resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
-            foreach (var field in typeof(GlobalResources).GetFields().Where(field => field.FieldType == typeof(Material)))
-                field.SetValue(resources, new Material(Shader.Find("Standard")) { name = field.Name });
             resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => UnitCube()).ToList();
-            Serialize(program, "Resources", resources);
             program.Manager3D.Initialize();
-            program.UserManager.OnVisibilityBackToNormal = new UnityEngine.Events.UnityEvent();
-            program.UserManager.OnVisibilityChanged = new UnityEngine.Events.UnityEvent();
-            // The network part of an imported model, 18th of the spawnable prefabs.
-            var networked = new GameObject("Networked model");
-            networked.SetActive(false);
-            networked.AddComponent<Model3dSerializableObjectBehaviour>();
-            networked.AddComponent<Model3dNetworkedBehaviour>();
-            var spawnable = ScriptableObject.CreateInstance<SpawnablePrefab>();
-            spawnable.allowedPrefabs = Enumerable.Repeat(networked, 18).ToList();
-            Serialize(program.PhotonNetworkManager, "m_spawnablePrefab", spawnable);
-            var player = new GameObject("Player").AddComponent<Script.VSPlayer>();
-            Serialize(player, "m_desktopMainCamera", Child<Camera>(player.gameObject, "Desktop Camera"));
-            Serialize(player, "m_vrMainCamera", Child<Camera>(player.gameObject, "VR Camera"));
-            var tile = new GameObject("Model tile");
-            tile.SetActive(false);
-            var tileBehaviour = tile.AddComponent<Library3dModelVignette>();
-            Serialize(tileBehaviour, "m_listButtonsToBlockOnConfirmationWindowPresent", new List<UnityEngine.UI.Button>());
-            foreach (string icon in new[] { "m_dataTypeIcon", "m_projectDataTypeIcon", "m_userDataTypeIcon", "m_levelDesignDataTypeIcon" })
-                Serialize(tileBehaviour, icon, Child<Transform>(tile, icon).gameObject);
-            Serialize(program.VignetteGestionManager, "m_prefabVignetteOfGestionLibrary3D", tile);
+            program.PhotonNetworkManager.Initialize();
             program.VignetteGestionManager.Initialize();
             return program;
         }

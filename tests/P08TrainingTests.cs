@@ -222,12 +222,6 @@ namespace Tests
             global.ProjectReader = new ProjectReader(project);
 
             RadiationManager radiations = global.DosimetryModuleManager.RadiationManager;
-            var hotspotPrefab = new GameObject("Hotspot prefab");
-            hotspotPrefab.AddComponent<HotspotBehaviour>();
-            var zonePrefab = new GameObject("Zone prefab");
-            zonePrefab.AddComponent<AlaraZoneBehaviour>();
-            Set(radiations, "m_hotSpotPrefab", hotspotPrefab);
-            Set(radiations, "m_alaraZonePrefab", zonePrefab);
             radiations.Initialize();
 
             Assert.True(radiations.CartoDoseDataHasLoaded);
