@@ -5,7 +5,6 @@ using System.Reflection;
 using NORRINO.Scripts;
 using Script;
 using Script._3DModelDisplay;
-using Script.Serialization.Objects;
 using Script.General.Managers;
 using TMPro;
 using UnityEngine;
@@ -174,20 +173,14 @@ namespace Tests
             var resources = ScriptableObject.CreateInstance<GlobalResources>();
             var assets = new GameObject("Assets");
             assets.SetActive(false);
-            resources.linePrefab = Make<Script.Tools.Measures.LineDrawer>("Line", l =>
-            {
-                Set(l, "m_lineMaterial", new Material(Shader.Find("Standard")));
-                Set(l, "m_lineOverlayMaterial", new Material(Shader.Find("Standard")));
-                Set(l, "m_serializable", l.gameObject.AddComponent<SerializableObjectBehaviour>());
-            }, assets.transform).gameObject;
-            resources.VSPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere); // the line's points
-            resources.VSPointPrefab.AddComponent<VSPointBehaviour>().transform.SetParent(assets.transform, false);
+            // The models' prefab, and the (blank) meshes of the primitives that boxes are drawn with.
+            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
+            resources.default3DModelPrefab.transform.SetParent(assets.transform, false);
+            resources.m_primitivesTab.AddRange(Enumerable.Repeat(new Mesh(), 6));
             typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(global, resources);
-            // The project's models, as the 3D model manager has read them: a group holding the pump (a marker line).
+            // The project's models, as the 3D model manager has read them: a group holding the pump (a box).
             var site = new RvDEItemGroup { Name = "Site" };
-            var pump = new RvLineItem { Name = "Pump" };
-            pump.AddVertex(Vector3.zero, null);
-            site.addChild(pump);
+            site.addChild(new RvGenericBoxItem(1, 1, 1) { Name = "Pump" });
             var file = new FileInfo(Path.Combine(project, "site.msz"));
             new VSExportMSZ(site).SaveToFile(file);
             var model = new Script._3DModelDisplay.VsImportItem.VsImportItem();
@@ -217,6 +210,13 @@ namespace Tests
                 // The crane is read, loaded, and its pump shown, moved to where it is at each date.
                 crane.isOn = true;
                 RunFramesUntil(() => GameObject.Find("Pump Dyn") != null);
+                // Some frames later the pump is still shown once, by the object that the scenario moves.
+                for (int i = 0; i < 20; i++)
+                {
+                    System.Threading.Thread.Sleep(5);
+                    EngineLoop.RunFrame();
+                }
+                Assert.Equal("Pump Dyn", Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Pump")).name);
                 var scenario = rows[1].Scenario;
                 Assert.True(scenario.IsValid && scenario.IsLoaded);
                 Assert.Equal(20, scenario.EndTimeMillisec);

@@ -108,10 +108,11 @@ public class DisplayManager : VSGenericManager
     }
 
     /// <summary> Loads the element of the context on a worker thread, then builds its object on the
-    /// main thread. A priority context is loaded at once, on the caller's thread. </summary>
+    /// main thread. A priority context is loaded at once, on the caller's thread. A context already
+    /// displayed keeps its object. </summary>
     public async void DisplayAsync(VSDisplayContext context, bool priority = false)
     {
-        if (!context || context.canceled)
+        if (!context || context.canceled || context.IsDisplayed)
             return;
         try
         {
