@@ -91,7 +91,6 @@ namespace Tests
             tooltip.SetActive(false);
             Set(tooltip.AddComponent<Tooltip3DHighlight>(), "m_title", tooltip.AddComponent<TextBlock>());
             var line = tooltip.AddComponent<LineRenderer>();
-            line.positionCount = 2;
             Set(tooltip.GetComponent<Tooltip3DHighlight>(), "m_lineRenderer", line);
             m_program.GetResources().tooltipHighlight = tooltip;
 
@@ -132,6 +131,9 @@ namespace Tests
             Vector3 toBox = box.center - head.position;
             Assert.True(Vector3.Angle(Vector3.ProjectOnPlane(head.forward, Vector3.up), Vector3.ProjectOnPlane(toBox, Vector3.up)) < 1f);
             Assert.Equal("p11 chair box", Tooltip3DHighlight.Instance.GetComponent<TextBlock>().Text);
+            // Its line runs from the model to the label.
+            line = Tooltip3DHighlight.Instance.GetComponent<LineRenderer>();
+            Assert.Equal((box.center, Tooltip3DHighlight.Instance.transform.position), (line.GetPosition(0), line.GetPosition(1)));
         }
 
         [Fact]

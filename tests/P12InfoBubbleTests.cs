@@ -79,7 +79,7 @@ namespace Tests
         internal static GameObject TooltipPrefab()
         {
             var tooltip = Make<Tooltip3D>("Infobulle", null, Assets);
-            tooltip.gameObject.AddComponent<LineRenderer>().positionCount = 2;
+            tooltip.gameObject.AddComponent<LineRenderer>();
             UIBlock2D Panel<T>(string name) where T : Component
             {
                 var panel = new GameObject(name).AddComponent<UIBlock2D>();
@@ -119,11 +119,7 @@ namespace Tests
             var model = Model("Pump", new Vector3(0, 0, 5));
             var displayer = Make<InfoBubbleDisplayer>("Info bubbles", d => Set(d, "m_infoBubblePrefab", TooltipPrefab()));
             var hand = new GameObject("Desktop hand");
-            var laser = Make<LaserPointerDesktop>("Laser", l =>
-            {
-                Set(l, "m_infoBubbleDisplayer", displayer);
-                l.GetComponent<LineRenderer>().positionCount = 2;
-            }, hand.transform);
+            var laser = Make<LaserPointerDesktop>("Laser", l => Set(l, "m_infoBubbleDisplayer", displayer), hand.transform);
             laser.SetOrigin(Vector3.zero);
             laser.SetDirection(Vector3.forward);
             EngineLoop.RunFrame();

@@ -1,12 +1,13 @@
 // Stand-in for UnityEngine.LineRenderer (the Unity engine is not here): a line that keeps its points
-// and widths; draws nothing. Its bounds hold its points.
+// and widths (two points at the origin to begin with, as the engine's default); draws nothing. Its
+// bounds hold its points.
 using System;
 
 namespace UnityEngine
 {
     public class LineRenderer : Renderer
     {
-        private Vector3[] m_positions = new Vector3[0];
+        private Vector3[] m_positions = new Vector3[2];
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
