@@ -37,9 +37,7 @@ namespace Tests
             GlobalManager global = MainScene.Build();
             VSPlayer player = VSPlayer.Instance;
             P09AvatarTests.PlayerRig(player, vr: true);
-            new GameObject("Body collider").AddComponent<BodyCollider>().transform.SetParent(player.rigSteamVR.transform, false);
             Camera vrCamera = player.GetMainVrCamera();
-            vrCamera.gameObject.AddComponent<Stereo3D>();
             SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
             PowerWallManager powerWall = global.PowerWallManager;
             powerWall.Initialize();

@@ -29,18 +29,8 @@ namespace Tests
             MainScene.Build();
             m_player = VSPlayer.Instance;
             m_player.transform.position = Vector3.zero;
-            m_hand = P03EquipmentTests.Make<VSHand>("LeftHand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                h.handType = SteamVR_Input_Sources.LeftHand;
-            }, m_player.rigSteamVR.transform);
-            VSHand right = P03EquipmentTests.Make<VSHand>("RightHand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                h.handType = SteamVR_Input_Sources.RightHand;
-            }, m_player.rigSteamVR.transform);
-            right.transform.position = new Vector3(0f, -10f, 0f);
-            m_player.hands = new Hand[] { m_hand, right };
+            m_hand = (VSHand)m_player.leftHand;
+            m_player.rightHand.transform.position = new Vector3(0f, -10f, 0f);
         }
 
         public void Dispose() => P13PlayerTests.ForgetPlayerEvents();
@@ -64,14 +54,10 @@ namespace Tests
         private void Detection()
         {
             var tranches = new List<DetectionSphere.Tranche> { new DetectionSphere.Tranche { Min = 0f, Max = 1f, Name = "Near" } };
-            P03EquipmentTests.Make<PlayerDetection>("Detection", d =>
-            {
-                P03EquipmentTests.Set(d, "m_mesh3dLayerToDetect", (LayerMask)(1 << LayerMask.NameToLayer("3D_Models_World")));
-                P03EquipmentTests.Set(d, "m_mesh3dDetectionRadius", 0.5f);
-                P03EquipmentTests.Set(d, "m_mesh3dTranches", tranches);
-                P03EquipmentTests.Set(d, "m_mesh3dFrequency", 0.02f);
-                foreach (string other in new[] { "m_3dTranches", "m_uiTranches" }) P03EquipmentTests.Set(d, other, new List<DetectionSphere.Tranche>());
-            }, m_player.transform);
+            PlayerDetection detection = m_player.PlayerDetection;
+            P03EquipmentTests.Set(detection, "m_mesh3dDetectionRadius", 0.5f);
+            P03EquipmentTests.Set(detection, "m_mesh3dTranches", tranches);
+            P03EquipmentTests.Set(detection, "m_mesh3dFrequency", 0.02f);
             VSPlayer.OnAfterSwitchingToVr?.Invoke();
         }
 
@@ -106,12 +92,9 @@ namespace Tests
         [Fact]
         public void OnDesktopTheModelsAlongThePointerFromTheCameraAreDetected()
         {
-            P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
-            m_player.rig2DFallback.SetActive(true);
-            Transform camera = m_player.GetMainDesktopCamera().transform;
-            camera.position = new Vector3(0f, 1.7f, 0f);
-            // The desktop pointer a metre ahead of the camera: the models on its line, however far, are found.
-            m_hand.transform.position = new Vector3(0f, 1.7f, 1f);
+            P09AvatarTests.PlayerRig(m_player, vr: false);
+            // The desktop hand, the pointer, a metre ahead of the camera: the models on its line, however far, are found.
+            m_player.leftHand.transform.position = new Vector3(0f, 1.7f, 1f);
             Model3DInfo ahead = Model(new Vector3(0f, 1.7f, 20f)), aside = Model(new Vector3(5f, 1.7f, 20f));
             Detection();
 

@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>The player's 3D detection loop: hover-only models shown near the headset, in the transparency of their distance band.</summary>
+    /// <summary>The main scene's player's 3D detection loop: hover-only models shown near the headset, in the transparency of their distance band.</summary>
     public class P13HoverDetectionTests : IDisposable
     {
         private static readonly int s_outline = Shader.PropertyToID("_OverrideColor");
@@ -22,32 +22,29 @@ namespace Tests
         public P13HoverDetectionTests()
         {
             EngineLoop.Reset();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            m_camera = new GameObject("Desktop camera").AddComponent<Camera>();
-            Make<VSPlayer>("Player", p =>
-            {
-                Set(p, "m_currentCameraMode", 1);
-                Set(p, "m_desktopMainCamera", m_camera);
-            });
+            P13PlayerTests.ForgetSingletons();
+            P13PlayerTests.ForgetPlayerEvents();
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            Set(player, "m_currentCameraMode", 1);
+            m_camera = player.GetMainDesktopCamera();
+            // The start parks the player away until a project is loaded: it stands at the origin here.
+            EngineLoop.RunFrame();
+            player.transform.position = Vector3.zero;
             var tranches = new List<DetectionSphere.Tranche>
             {
                 new DetectionSphere.Tranche { Min = 0f, Max = 2f, Name = "near", TransparencyAlpha = 0.8f },
                 new DetectionSphere.Tranche { Min = 2f, Max = 5f, Name = "far", TransparencyAlpha = 0.3f },
             };
-            m_detection = Make<PlayerDetection>("Detection", d =>
-            {
-                Set(d, "m_3dLayerToDetect", (LayerMask)(1 << LayerMask.NameToLayer("3D_Models_World")));
-                Set(d, "m_3dDetectionRadius", 5f);
-                Set(d, "m_3dTranches", tranches);
-                Set(d, "m_3dFrequency", 0.02f);
-                Set(d, "m_uiTranches", new List<DetectionSphere.Tranche>());
-                Set(d, "m_uiFrequency", 0.5f);
-            });
+            // The scene's distance bands of the player's detection.
+            m_detection = player.PlayerDetection;
+            Set(m_detection, "m_3dDetectionRadius", 5f);
+            Set(m_detection, "m_3dTranches", tranches);
+            Set(m_detection, "m_3dFrequency", 0.02f);
         }
 
         public void Dispose()
         {
-            Object.DestroyImmediate(m_detection.gameObject);
             P13PlayerTests.ForgetPlayerEvents();
         }
 

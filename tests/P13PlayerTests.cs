@@ -117,16 +117,13 @@ namespace Tests
         [Fact]
         public void TakingTheHeadsetOffIdlesTheAvatarAndPuttingItBackOnDrivesItAgain()
         {
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var headset = new SteamVR_Action_Boolean("/actions/default/in/HeadsetOnHead");
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            SteamVR_Action_Boolean headset = player.headsetOnHead;
             var avatar = new GameObject("Avatar", typeof(Animator), typeof(VRIK));
-            VSPlayer player = P03EquipmentTests.Make<VSPlayer>("Player", p =>
-            {
-                p.headsetOnHead = headset;
-                P03EquipmentTests.Set(p, "m_currentAvatar", avatar);
-                P03EquipmentTests.Set(p, "m_avatarAnimator", avatar.GetComponent<Animator>());
-                P03EquipmentTests.Set(p, "m_vrIkAvatar", avatar.GetComponent<VRIK>());
-            });
+            P03EquipmentTests.Set(player, "m_currentAvatar", avatar);
+            P03EquipmentTests.Set(player, "m_avatarAnimator", avatar.GetComponent<Animator>());
+            P03EquipmentTests.Set(player, "m_vrIkAvatar", avatar.GetComponent<VRIK>());
             SteamVR.initializedState = SteamVR.InitializedStates.InitializeSuccess;
             headset.SetStatePowerwall(SteamVR_Input_Sources.Head, true);
             EngineLoop.RunFrames(2);

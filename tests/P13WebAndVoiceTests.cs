@@ -72,17 +72,9 @@ namespace Tests
             P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
             P03EquipmentTests.Set(player, "m_initializationState", 3);
             InputManager input = InputManager.Instance;
-            // The right hand, pointing ahead, casts for the UI layer.
-            VSHand hand = P03EquipmentTests.Make<VSHand>("RightHand", h =>
-            {
-                h.gameObject.AddComponent<SteamVR_Behaviour_Pose>();
-                P03EquipmentTests.Set(h, "m_raycastForUI", h.gameObject.AddComponent<HandRaycastForUI>());
-                P03EquipmentTests.Set(h, "forceProjectionAxis", Vector3.forward);
-                P03EquipmentTests.Set(h, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
-                P03EquipmentTests.Set(h, "m_forceDebugGO", new GameObject("Ray debug"));
-                h.handType = SteamVR_Input_Sources.RightHand;
-            }, player.rigSteamVR.transform);
-            player.hands = new Hand[] { hand };
+            // The right hand, turned to point ahead (along its right axis, where it casts for the UI layer).
+            var hand = (VSHand)player.rightHand;
+            hand.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
             // The tablet's page, 1 m x 0.6 m (100 x 60 canvas units), 1 m ahead at 1.5 m high.
             var main = new GameObject("Main web view", typeof(RectTransform)).AddComponent<CanvasWebViewPrefab>();
             WebTabletController tablet = P03EquipmentTests.Make<WebTabletController>("Web tablet", t =>
