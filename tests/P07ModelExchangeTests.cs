@@ -64,8 +64,8 @@ namespace Tests
             return new Mesh { vertices = corners, triangles = faces };
         }
 
-        // The main scene's session started without a project, and the managers that an import goes through, as past the gate.
-        internal static GlobalManager StartWithTablet()
+        // The main scene's session started (on the project, if one is given), and the managers that an import goes through, as past the gate.
+        internal static GlobalManager StartWithTablet(string project = null)
         {
             EngineLoop.Reset();
             FileLoaderManager.Instance = null;
@@ -73,6 +73,7 @@ namespace Tests
                 .SetValue(null, new NotificationManager(false, null));
             GlobalManager program = MainScene.Build();
             program.DisplayManager.Initialize();
+            if (project != null) program.TourManager.ReadProject(project);
             program.SessionManager.Initialize();
             Assert.True(program.SessionManager.ModelTableInitProcess.Wait(20000));
             // The resources asset: the model prefab and the primitives' meshes (blank, as all art here).

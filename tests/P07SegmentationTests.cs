@@ -168,6 +168,27 @@ namespace Tests
             Assert.True(program.DisplayManager.ModelsVisibility);
         }
 
+        [Fact]
+        public void AnEnvelopeSavedInTodaysSessionIsBackFromTheScenesSegmentationItemAtTheNextStart()
+        {
+            string project = Directory.CreateDirectory(Path.Combine(m_folder, "P07 plant")).FullName;
+            m_program = StartWithTablet(project);
+            _ = SegmentationManager.Instance;
+            EngineLoop.RunFrame();
+            SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
+            envelope.transform.position = new Vector3(1, 2, 3);
+            envelope.SaveTransform();
+
+            // The next start's segmentation manager makes the session's envelopes from the scene's segmentation item.
+            m_program = StartWithTablet(project);
+            SegmentationManager segmentation = SegmentationManager.Instance;
+            P03ScenarioTests.RunFramesUntil(() => segmentation.SegmentationItems.Count > 0);
+            SegmentationItemBehaviour restored = segmentation.SegmentationItems.Single();
+            Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cube, restored.EnvelopeType);
+            Assert.Equal(new Vector3(1, 2, 3), restored.transform.position);
+            Assert.True(restored.CurrentEnvelope.activeInHierarchy && restored.CurrentEnvelope.GetComponent<BoxCollider>());
+        }
+
         // The parts of the cloud that a context shows.
         private static VSOctreeNodeBehaviour[] Displayed(Transform holder) =>
             holder.GetComponentsInChildren<VSOctreeNodeBehaviour>().Where(node => node.State == State.DISPLAYED).ToArray();

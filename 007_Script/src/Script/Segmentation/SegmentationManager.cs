@@ -218,7 +218,6 @@ namespace Script.Segmentation
                     segmentationItem.Initialize(vsDeSegmentationItem, true);
                     // An already-segmented item stays locked until its segmentation completes.
                     segmentationItem.Interactable = vsDeSegmentationItem.Segmented != 1;
-                    m_segmentationItems.Add(segmentationItem);
                 }
 
                 // With no pending segmentation, the start event is never raised and the complete
