@@ -19,36 +19,6 @@ namespace Tests
     /// <summary>Training scenarios: their questions, and the 4D scenarios driven from their menu.</summary>
     public class P03ScenarioTests
     {
-        /// <summary>The question panel of the resources: a question, four answer buttons and a numpad field.</summary>
-        private static void QuestionPanelPrefab()
-        {
-            var assets = new GameObject("Assets");
-            assets.SetActive(false);
-            var panel = Make<QuestionAndAnswersBehaviour>("QcmPrefab", q =>
-            {
-                var question = new GameObject("Question");
-                question.transform.SetParent(q.transform, false);
-                Make<TextMeshProUGUI>("Label", null, question.transform);
-                var answers = new GameObject("Answers");
-                answers.transform.SetParent(q.transform, false);
-                for (int i = 0; i < 4; i++)
-                {
-                    var button = new GameObject("Button" + i);
-                    button.transform.SetParent(answers.transform, false);
-                    button.SetActive(false);
-                    Make<TextMeshPro>("Text", null, button.transform);
-                }
-                var input = new GameObject("Input");
-                input.transform.SetParent(q.transform, false);
-                Set(q, "m_questionGameObject", question);
-                Set(q, "m_qcmAnswersGameObject", answers);
-                Set(q, "m_inputAnswerGameObject", input);
-                Set(q, "m_inputFieldText", Make<Text>("Field", null, input.transform));
-                Set(q, "m_inputFieldPlaceHolder", Make<Text>("Placeholder", null, input.transform));
-            }, assets.transform);
-            Resources.Add("NORRINOScenario/QcmPrefab", panel.gameObject);
-        }
-
         /// <summary>Two steps: how many bars (typed on the numpad), then which valve (one of three).</summary>
         private const string QuizScenario = @"{""Name"":""Quiz"",""Scene"":2,""Steps"":[
             {""Name"":""Pressure"",""Setup"":[],""m_description"":""Lisez le manometre"",""StepSerializer"":{""ActionnableSuccess"":[],""ActionnableFail"":[],
@@ -56,14 +26,6 @@ namespace Tests
             {""Name"":""Valve"",""Setup"":[],""m_description"":""Choisissez"",""StepSerializer"":{""ActionnableSuccess"":[],""ActionnableFail"":[],
                 ""QuestionSuccess"":[{""m_type"":1,""Group4Serialization"":{""Type"":1,""Question"":""Quelle vanne ?"",""Answer"":""V2"",
                 ""PossibleChoices"":[""V1"",""V2"",""V3""]}}]}}]}";
-
-        /// <summary>The player's rig, its head 1.7 up.</summary>
-        private static void Player()
-        {
-            var head = new GameObject("Head").AddComponent<Camera>();
-            head.transform.position = new Vector3(0, 1.7f, 0);
-            Make<VSPlayer>("Player", p => { Set(p, "m_vrMainCamera", head); p.hands = new Hand[0]; });
-        }
 
         private static QuestionAndAnswersBehaviour Panel() => UnityEngine.Object.FindObjectOfType<QuestionAndAnswersBehaviour>();
 
@@ -85,14 +47,12 @@ namespace Tests
             var folder = Path.Combine(Application.streamingAssetsPath, "NORRINO");
             Directory.CreateDirectory(Path.Combine(folder, "NORRINOInteractions"));
             Directory.CreateDirectory(Path.Combine(folder, "NORRINOScenarios"));
-            SceneManager.SetActiveScene(SceneManager.CreateScene("Zone chaudiere"));
             File.WriteAllText(Path.Combine(folder, "NORRINOInteractions", "Zone chaudiere.vsig"), @"{""IGSlist"":[]}");
             File.WriteAllText(Path.Combine(folder, "NORRINOScenarios", "Quiz.vssc"), QuizScenario);
-            QuestionPanelPrefab();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            Player();
-            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
-            notifications.SetValue(null, new NotificationManager(false, null));
+            P13PlayerTests.ForgetSingletons();
+            var global = MainScene.Build(); // the build's Resources hold the question panel
+            SceneManager.SetActiveScene(SceneManager.CreateScene("Zone chaudiere")); // the zone, beside the main scene
+            VSPlayer.Instance.hmdTransform.position = new Vector3(0, 1.7f, 0);
             try
             {
                 var manager = global.InteractivityManager;
@@ -101,10 +61,13 @@ namespace Tests
                 var onEnd = new UnityEngine.Events.UnityEvent();
                 onEnd.AddListener(() => ended = true);
                 manager.PlayScenario(manager.AllScenarios.Single(), onEnd);
+                // The step's text is shown to the user, on the overlay, until the step is done.
+                NotificationManager.Get().TryEmptyQueue();
+                Assert.Equal("Lisez le manometre", VSPlayer.Instance.GetOverlayCamera().GetComponentInChildren<Script.Network.Voice.NotificationBehaviour>().Text.text);
 
                 // The first question is typed on the numpad, before the player's eyes.
                 var panel = Panel();
-                Assert.Equal(new Vector3(0, 2.7f, 0.5f), panel.transform.position);
+                Assert.True(Vector3.Distance(new Vector3(0, 2.7f, 0.5f), panel.transform.position) < 1e-4f);
                 Assert.False(panel.transform.Find("Answers").gameObject.activeSelf);
                 Assert.Equal("Combien de bars ?", panel.GetComponentInChildren<TextMeshProUGUI>().text);
                 manager.Update();
@@ -134,8 +97,7 @@ namespace Tests
             }
             finally
             {
-                notifications.SetValue(null, null);
-                UnityEngine.Object.DestroyImmediate(global.gameObject);
+                P13PlayerTests.ForgetSingletons();
             }
         }
 
@@ -170,14 +132,6 @@ namespace Tests
             P06Manager4DTests.WriteScenario(Path.Combine(project, "DATA", "Animated Objects", "crane.scnvr"), "Pump",
                 Vector3.zero, new Vector3(1, 0, 0), new Vector3(2, 0, 0));
             File.WriteAllBytes(Path.Combine(project, "DATA", "Animated Objects", "broken.scnvr"), new byte[] { 0, 1 });
-            var resources = ScriptableObject.CreateInstance<GlobalResources>();
-            var assets = new GameObject("Assets");
-            assets.SetActive(false);
-            // The models' prefab, and the (blank) meshes of the primitives that boxes are drawn with.
-            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
-            resources.default3DModelPrefab.transform.SetParent(assets.transform, false);
-            resources.m_primitivesTab.AddRange(Enumerable.Repeat(new Mesh(), 6));
-            typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(global, resources);
             // The project's models, as the 3D model manager has read them: a group holding the pump (a box).
             var site = new RvDEItemGroup { Name = "Site" };
             site.addChild(new RvGenericBoxItem(1, 1, 1) { Name = "Pump" });
@@ -186,7 +140,6 @@ namespace Tests
             var model = new Script._3DModelDisplay.VsImportItem.VsImportItem();
             model.SetGroup(new VSImportMSZ().LoadSynchronously(file));
             global.Manager3D.GetProjectImportItems().Add(model);
-            Player();
             try
             {
                 global.Manager4D.Initialize();

@@ -58,7 +58,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
             foreach (var file in animatedFiles)
                 WriteScenario(Path.Combine(animated, file), "Pump", Vector3.zero);
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            var global = MainScene.Build();
             global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
             return global;
         }

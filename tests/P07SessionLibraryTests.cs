@@ -52,10 +52,22 @@ namespace Tests
             return new GameObject("GlobalManager").AddComponent<GlobalManager>();
         }
 
-        // Without a project the session manager still starts, with its session kept in memory.
-        internal static GlobalManager StartWithoutProject()
+        // The main scene as the host lays it out (its resources hold the ticket prefab), behind the gate.
+        internal static GlobalManager StartOnTheMainScene()
         {
-            GlobalManager program = StartBehindTheGate();
+            EngineLoop.Reset();
+            FileLoaderManager.Instance = null;
+            P13PlayerTests.ForgetSingletons();
+            GlobalManager program = MainScene.Build();
+            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, new NotificationManager(false, null));
+            return program;
+        }
+
+        // Without a project the session manager still starts, with its session kept in memory.
+        internal static GlobalManager StartWithoutProject(bool onTheMainScene = false)
+        {
+            GlobalManager program = onTheMainScene ? StartOnTheMainScene() : StartBehindTheGate();
             program.DisplayManager.Initialize();
             program.SessionManager.Initialize();
             return program;
@@ -179,21 +191,9 @@ namespace Tests
             Assert.True(third == null);
             Assert.False(first == null);
         }
-        // A ticket as its prefab holds it: a grabbable note with its title, text and priority.
-        internal static TicketBehaviour Ticket(Transform parent = null)
-        {
-            var go = new GameObject("Ticket", typeof(BoxCollider), typeof(Rigidbody));
-            go.SetActive(false);
-            go.transform.SetParent(parent);
-            go.AddComponent<DefaultSelectionnable>();
-            TicketBehaviour ticket = go.AddComponent<TicketBehaviour>();
-            Serialize(ticket, "m_title", Child<TextMeshProTextBlock>(go, "Title"));
-            Serialize(ticket, "m_content", Child<TMP_InputField>(go, "Content"));
-            Serialize(ticket, "m_priority", Child<TextMeshProTextBlock>(go, "Priority"));
-            Serialize(ticket, "m_background", Child<UIBlock2D>(go, "Background"));
-            go.SetActive(true);
-            return ticket;
-        }
+        // A ticket, cloned from the scene's prefab.
+        internal static TicketBehaviour Ticket() =>
+            UnityEngine.Object.Instantiate(GlobalManager.Instance.GetResources().ticketPrefab).GetComponent<TicketBehaviour>();
 
         // The ticket list as the tablet holds it, with the prefab of its rows.
         internal static TicketMenuBehaviour TicketMenu()
@@ -230,7 +230,7 @@ namespace Tests
         [Fact]
         public void TheTicketListFollowsTheSessionsTicketsAndExportsThemToCsv()
         {
-            GlobalManager program = StartWithoutProject();
+            GlobalManager program = StartWithoutProject(onTheMainScene: true);
             TicketMenuBehaviour menu = TicketMenu();
             TicketBehaviour leak = Ticket();
             TicketBehaviour note = Ticket();
@@ -260,7 +260,7 @@ namespace Tests
         [Fact]
         public void ATicketsTextIsStoredEncodedAndReadBackAsWritten()
         {
-            StartWithoutProject();
+            StartWithoutProject(onTheMainScene: true);
             TicketBehaviour written = Ticket();
             EngineLoop.RunFrame();
             written.InitializeTicket("Medium", "Two\nlines", "A;B\n\"C\"");
@@ -279,13 +279,7 @@ namespace Tests
         // reads the project, and the session manager opens today's session, as after the gate.
         private static GlobalManager StartOnProject(string projectFolder)
         {
-            GlobalManager program = StartBehindTheGate();
-            var resources = ScriptableObject.CreateInstance<GlobalResources>();
-            // Prefabs are kept under an inactive holder, out of the running scene.
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            resources.ticketPrefab = Ticket(prefabs.transform).gameObject;
-            Serialize(program, "Resources", resources);
+            GlobalManager program = StartOnTheMainScene();
             program.DisplayManager.Initialize();
             program.TourManager.ReadProject(projectFolder);
             program.SessionManager.Initialize();

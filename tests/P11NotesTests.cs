@@ -14,16 +14,13 @@ namespace Tests
         [Fact]
         public void TheFormCreatesNumberedNotesAndTicketsInFrontOfTheUserAndEditsThemFromTheList()
         {
-            P07SessionLibraryTests.StartWithoutProject();
-            VSPlayer player = Make<VSPlayer>("Player", p => p.trackingOriginTransform = p.transform);
-            var head = new GameObject("VR camera").AddComponent<Camera>();
-            head.transform.SetParent(player.transform, false);
-            head.transform.localPosition = new Vector3(0f, 1.7f, 0f);
-            Set(player, "m_vrMainCamera", head);
+            Script.General.Managers.GlobalManager program = P07SessionLibraryTests.StartWithoutProject(onTheMainScene: true);
+            VSPlayer player = VSPlayer.Instance;
+            player.trackingOriginTransform = player.transform;
+            player.transform.position = Vector3.zero; // the user stands at the origin, his head 1.7 up
+            player.GetMainVrCamera().transform.localPosition = new Vector3(0f, 1.7f, 0f);
             TicketMenuBehaviour list = P07SessionLibraryTests.TicketMenu();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject notePrefab = P07SessionLibraryTests.Ticket(prefabs.transform).gameObject;
+            GameObject notePrefab = program.GetResources().ticketPrefab;
 
             T Field<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
             VrDropDown Dropdown(string name, params string[] options) => Make<VrDropDown>(name, d =>
