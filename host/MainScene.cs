@@ -94,6 +94,7 @@ public static partial class MainScene
             // The point-cloud manager's node prefab, which each displayed octree node is cloned from.
             Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
             ManagerPrefabs(manager);
+            BuildFinds(manager);
         });
         return manager;
     }

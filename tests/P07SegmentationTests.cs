@@ -125,7 +125,6 @@ namespace Tests
         public void ABoxEnvelopeCutsTheTrianglesOfAModelThatItHolds()
         {
             GlobalManager program = m_program = StartWithTablet();
-            new GameObject("Segmentation").AddComponent<SegmentationManager>();
             EngineLoop.RunFrame();
             program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
             VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
@@ -217,7 +216,6 @@ namespace Tests
             program.DisplayManager.Initialize();
             program.SessionManager.Initialize();
             program.VignetteGestionManager.Initialize();
-            new GameObject("Segmentation").AddComponent<SegmentationManager>();
             PointCloudManager cloud = m_cloud = program.PointcloudManager;
             cloud.IsCameraHasToBeInitialized = false;
             cloud.Run();
@@ -418,7 +416,6 @@ namespace Tests
         public void ANewerEnvelopeFromTheShapesMenuCutsTheTrianglesItHoldsOutOfAModel()
         {
             GlobalManager program = m_program = StartWithTablet();
-            new GameObject("Segmentation").AddComponent<SegmentationManager>();
             EngineLoop.RunFrame();
             program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
             VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
@@ -459,7 +456,6 @@ namespace Tests
         public void AnEnvelopeOverNothingCutsNothing()
         {
             m_program = StartWithTablet();
-            new GameObject("Segmentation").AddComponent<SegmentationManager>();
             EngineLoop.RunFrame();
             SegmentationItemBehaviour envelope = CreateEnvelope("Cylinder");
             Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cylinder, envelope.EnvelopeType);

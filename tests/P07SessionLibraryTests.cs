@@ -96,8 +96,9 @@ namespace Tests
         [Fact]
         public void TheLibraryListsTheModelsOfItsFolderAndOfTheConfiguredFolders()
         {
-            GlobalManager program = StartBehindTheGate();
-            new GameObject("Search wheel").AddComponent<Script.IHM.WheelBrowser.NewWheel.SearchWheelManager>();
+            EngineLoop.Reset();
+            GlobalManager program = MainScene.Build(); // the library's folders take their sprites from the scene's search wheel
+            EngineLoop.RunFrame();
             Directory.CreateDirectory(Library3dManager.LibraryPath);
             string chair = Path.Combine(Library3dManager.LibraryPath, "p07 chair.obj");
             File.WriteAllText(chair, "v 0 0 0\n");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Nova;
 using Script;
 using Script.General;
@@ -36,48 +37,14 @@ namespace Tests
             P06RoomTests.Stop(m_premisesProgram);
         }
 
-        /// <summary>
-        /// The wheel as its prefab holds it: seven panels round a centred one, each with its label and
-        /// miniature, the parent panel, and the animator whose select and back states hand over the lists.
-        /// </summary>
-        private static SearchWheelBehaviour Wheel()
+        /// <summary>The main scene's search wheel, opened as its menu opens it: its manager, and the wheel it drives.</summary>
+        private static SearchWheelManager OpenWheel(out SearchWheelBehaviour wheel)
         {
-            var controller = new RuntimeAnimatorController();
-            var idle = new RuntimeAnimatorController.State { name = "Idle" };
-            controller.states.Add(idle);
-            foreach (string step in new[] { "Select", "Back" })
-            {
-                idle.transitions.Add(new RuntimeAnimatorController.Transition { destination = step, parameter = step, trigger = true });
-                var state = new RuntimeAnimatorController.State { name = step };
-                state.behaviours.Add(ScriptableObject.CreateInstance<ExecuteActionsOnStateMachine>());
-                state.transitions.Add(new RuntimeAnimatorController.Transition { destination = "Idle", parameter = step, value = false });
-                controller.states.Add(state);
-            }
-            return Make<SearchWheelBehaviour>("Search wheel", w =>
-            {
-                w.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
-                GameObject Panel(string name)
-                {
-                    var panel = new GameObject(name);
-                    panel.transform.SetParent(w.transform, false);
-                    new GameObject("label").AddComponent<Text>().transform.SetParent(panel.transform, false);
-                    return panel;
-                }
-                Set(w, "m_childrenPanels", Enumerable.Range(0, 7).Select(i => Panel("panel " + i)).ToArray());
-                Set(w, "m_childrenPanelsMiniature", Enumerable.Range(0, 7).Select(_ => new GameObject("miniature").AddComponent<Image>()).ToList());
-                Set(w, "m_parentPanel", Panel("parent"));
-                Set(w, "m_parentPanelMiniature", new GameObject("parent miniature").AddComponent<Image>());
-                Set(w, "m_informationTextMeshPro", new GameObject("information").AddComponent<TextMeshPro>());
-            });
+            SearchWheelManager manager = SearchWheelManager.Instance;
+            manager.gameObject.SetActive(true);
+            wheel = manager.GetComponentInChildren<SearchWheelBehaviour>();
+            return manager;
         }
-
-        private static SearchWheelManager Manager(SearchWheelBehaviour wheel) => Make<SearchWheelManager>("Search wheel manager", m =>
-        {
-            Set(m, "m_searchWheelBehaviour", wheel);
-            var holder = new GameObject("Miniature holder", typeof(BoxCollider));
-            holder.AddComponent<ThrowableWithFixPlaceInSpaceBehaviour>();
-            Set(m, "m_miniaturePlaceHolder", holder.transform);
-        });
 
         private static string[] Labels(SearchWheelBehaviour wheel) => wheel.GetAllPanels().Skip(1)
             .Where(p => p.activeSelf).Select(p => p.GetComponentInChildren<Text>().text).ToArray();
@@ -105,8 +72,7 @@ namespace Tests
                 System.Threading.Thread.Sleep(2);
             }
 
-            SearchWheelBehaviour wheel = Wheel();
-            var manager = Manager(wheel);
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
             EngineLoop.RunFrames(4);
             Assert.True(manager.InitializeWheel().Result);
             EngineLoop.RunFrames(6);
@@ -142,8 +108,9 @@ namespace Tests
             m_premisesProgram = P06RoomTests.StartWithAnOffice(Path.Combine(m_folder, "project"));
             // Once the program is initialised, the floors take their rooms and head the tree.
             m_premisesProgram.EventAppInitialized.Invoke();
-            SearchWheelBehaviour wheel = Wheel();
-            SearchWheelManager manager = Manager(wheel);
+            // The tour's scene holds the main scene's search wheel.
+            typeof(MainScene).GetMethod("SearchWheel", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
             EngineLoop.RunFrames(4);
             Assert.True(manager.InitializeWheel().Result);
             EngineLoop.RunFrames(6);

@@ -73,9 +73,9 @@ namespace Tests
             [Fact]
         public void TheDesktopScreenshotWritesTheWholeScreenToAPngAndShowsTheInterfaceAgain()
         {
-            P12InfoBubbleTests.Scene();
+            EngineLoop.Reset();
+            MainScene.Build(); // its shared tooltip, hidden with the interface, is the resources asset's
             Set(GlobalManager.Instance.SessionManager, "CurrentDE", new DirectoryInfo(m_folder));
-            new GameObject("Tooltips").AddComponent<Script.IHM.Desktop.CanvasToolTip>();
             var interfaceParts = new System.Collections.Generic.List<GameObject>();
             GameObject Part(string name, bool image = false)
             {
