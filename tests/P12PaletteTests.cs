@@ -68,7 +68,7 @@ namespace Tests
             Assert.True(miniature && miniature.m_isMiniature);
             Assert.Same(tool, miniature.m_currentToolPrefab);
             Assert.Equal("Slot", miniature.transform.parent.name);
-            Assert.True(miniature.transform.localScale.x < 1f); // shrunk to fit its slot
+            Assert.Equal(0.1f / 0.3f, miniature.transform.localScale.x, 3); // shrunk to fit its slot
             Assert.All(miniature.GetComponentsInChildren<Collider>(), c => Assert.False(c.enabled));
 
             var pile = P12InfoBubbleTests.Notifications();

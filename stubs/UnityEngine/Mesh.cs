@@ -79,6 +79,20 @@ namespace UnityEngine
 
         public void ClearBlendShapes() => blendShapeCount = 0;
 
+        /// <summary>A copy with the mesh's data and bounds, as Instantiate makes it (the arrays are replaced, never written in place).</summary>
+        internal Mesh Copy()
+        {
+            var copy = new Mesh
+            {
+                m_vertices = m_vertices, m_normals = m_normals, m_tangents = m_tangents, m_uv = m_uv, m_colors = m_colors,
+                m_indices = new List<int[]>(m_indices), m_topologies = new List<MeshTopology>(m_topologies),
+                m_bufferVertexCount = m_bufferVertexCount, m_indexBuffer = m_indexBuffer,
+                indexFormat = indexFormat, bounds = bounds, blendShapeCount = blendShapeCount, name = name + "(Clone)",
+            };
+            foreach (var stream in m_vertexStreams) copy.m_vertexStreams.Add(stream.Key, stream.Value);
+            return copy;
+        }
+
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void SetVertices(Vector3[] inVertices, int start, int length, MeshUpdateFlags flags = MeshUpdateFlags.Default)

@@ -92,6 +92,7 @@ namespace UnityEngine
                 var copy = new Material(material) { name = original.name + "(Clone)" };
                 return copy;
             }
+            if (original is Mesh mesh) return mesh.Copy();
             if (source == null)
             {
                 // A plain asset object (ScriptableObject, TextAsset…): a copy of its serialized fields.
