@@ -1,18 +1,27 @@
 // The player rig's parts that the player prefab holds in the scene file (not here), laid out as the code reads
 // them: the VR hands (their pose, UI ray, navigation holder and watch) and the desktop hand, the avatars' fallback
 // hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the VR
-// camera, the player's detection and headset action. The art is not here: each part is a blank placeholder
+// camera, the player's detection and headset action, the info bubbles and the desktop laser, the key plan's user
+// icon, the underworld cameras, the photo mode's fader, the teleport and the human-height tool. The art is not here: each part is a blank placeholder
 // carrying the components the code reads.
 using System.Collections.Generic;
 using Script;
+using Nova;
 using Script.Detection;
+using Script.IHM;
+using Script.IHM.Plan;
 using Script.Interaction.SelectionSystem.Raycast;
+using Script.Interaction.UI;
 using Script.Nova;
+using Script.Tools.InfobulleNova;
 using Script.UserMovement;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
 using VS.Interaction;
+using VS.Interaction.Nav;
 
 public static partial class MainScene
 {
@@ -77,6 +86,73 @@ public static partial class MainScene
         Detect("mesh3d", "3D_Models_World", 1f, 0.2f);
         Detect("ui", "UI", 5f, 0.5f);
         Set(player, "m_playerDetection", detection);
+
+        // The info bubbles that the hands and the desktop laser open on the models they pick.
+        var bubbles = Part("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
+        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
+        foreach (VSHand hand in player.hands)
+            Set(hand, "m_infoBubbleDisplayer", bubbles);
+        var laser = Part("Laser", desktopHand.transform).AddComponent<LaserPointerDesktop>();
+        laser.GetComponent<LineRenderer>().positionCount = 2;
+        Set(laser, "m_infoBubbleDisplayer", bubbles);
+        // The user's icon on the key plan, following the camera in use.
+        var hint = Part("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
+        Set(hint, "m_userIcon", hint.GetComponent<SpriteRenderer>());
+        hint.m_vrCamera = vrCamera.GetComponent<Camera>();
+        hint.m_desktopCamera = desktopCamera.GetComponent<Camera>();
+        Set(player, "m_keyplanHint", hint);
+        // The underworld cameras (off until the underworld shows) and the desktop photo mode's fader over the overlay canvas.
+        foreach ((string field, Transform camera) in new[] { ("m_underworldCameraVR", vrCamera), ("m_underworldCameraDesktop", desktopCamera) })
+        {
+            var underworld = Part("Underworld camera", camera, typeof(Camera)).GetComponent<Camera>();
+            underworld.enabled = false;
+            Set(player, field, underworld);
+        }
+        var fader = Part("Photo mode fader camera", desktopCamera, typeof(Camera)).AddComponent<CameraToRawImage>();
+        fader.RawImage = Part("Photo mode fader", player.GetOverlayCameraDesktopCanvas().transform, typeof(RectTransform)).AddComponent<RawImage>();
+        fader.gameObject.SetActive(false);
+        Set(player, "m_PhotoModeFaderCameraDesktop", fader.gameObject);
+
+        // The teleport, which the hands point with, and its pointer's on/off feedback.
+        var teleport = new GameObject("Teleporting").AddComponent<VSTeleport>();
+        teleport.onActivateObjectTransform = Part("On activate", teleport.transform).transform;
+        teleport.onDeactivateObjectTransform = Part("On deactivate", teleport.transform).transform;
+    }
+
+    /// <summary> The human-height tool that the input manager's action activates. </summary>
+    private static VSHumainHeightBehaviour HumanHeightTool() => new GameObject("Human height tool").AddComponent<VSHumainHeightBehaviour>();
+
+    /// <summary> A model's info bubble: its name, its waiting spinner, its arrows and state buttons, its cross section and colour panels. </summary>
+    private static GameObject InfoBubblePrefab()
+    {
+        var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
+        tooltip.GetComponent<LineRenderer>().positionCount = 2;
+        T Part<T>(string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(tooltip.transform, false);
+            return go.AddComponent<T>();
+        }
+        foreach ((string field, System.Type controller) in new[] { ("m_crossSection", typeof(CrossSectionController)), ("m_colorSelection", typeof(ColorSelectionController)) })
+        {
+            var panel = Part<UIBlock2D>(field.Substring(2));
+            panel.gameObject.SetActive(false);
+            panel.gameObject.AddComponent(controller);
+            Set(tooltip, field, panel);
+        }
+        Set(tooltip, "m_name", Part<TextMeshPro>("Name"));
+        var waiting = new GameObject("Waiting");
+        waiting.transform.SetParent(tooltip.transform, false);
+        Set(tooltip, "m_rotateWhileWaitingGo", waiting);
+        foreach (string button in new[] { "m_arrowUpButton", "m_arrowDownButton" })
+            Set(tooltip, button, Part<Button>(button));
+        foreach (string button in new[] { "m_editButton", "m_hideOrShowButton", "m_collisionButton", "m_gravityButton" })
+        {
+            var state = Part<CustomButtonBoolean>(button);
+            Set(state, "m_button", state.GetComponent<Button>());
+            Set(tooltip, button, state.GetComponent<Button>());
+        }
+        return tooltip.gameObject;
     }
 
     /// <summary> A VR hand: its pose, its UI ray (switched on when UI is in reach), its navigation holder, its force

@@ -264,6 +264,7 @@ public static partial class MainScene
     private static void BuildInputManager()
     {
         var input = new GameObject("InputManager", typeof(PlayerInput), typeof(UnityEngine.InputSystem.UI.VirtualMouseInput)).AddComponent<InputManager>();
+        Set(input, "m_humainHeightBehaviour", HumanHeightTool());
         input.OnControllerChanged = new UnityEngine.Events.UnityEvent();
         string set = "VS_Movements";
         foreach (FieldInfo action in typeof(InputManager).GetFields(BindingFlags.Instance | BindingFlags.Public))

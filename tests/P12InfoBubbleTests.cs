@@ -38,31 +38,13 @@ namespace Tests
 
         private static Transform s_assets;
 
-        /// <summary>The scene's licence gate, global manager with its resources, the desktop player and its input.</summary>
+        /// <summary>The main scene, its player started on desktop (or in VR) and standing at the origin.</summary>
         internal static void Scene(bool vr = false)
         {
             EngineLoop.Reset();
-            Make<LicenseGlobalManager>("LicenseGlobalManager", licence =>
-            {
-                var screen = new GameObject("Licence screen", typeof(RectTransform), typeof(LicensingConfigurationBehaviour));
-                screen.transform.SetParent(Assets, false);
-                Set(licence, "m_licenseUiPrefab", screen);
-            });
-            Make<GlobalManager>("GlobalManager", manager => Set(manager, "Resources", ScriptableObject.CreateInstance<GlobalResources>()));
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            Make<InputManager>("InputManager", input =>
-            {
-                input.gameObject.AddComponent<VirtualMouseInput>().enabled = false;
-                input.Teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-            });
-            var player = Make<VSPlayer>("Player", p =>
-            {
-                Set(p, "m_currentCameraMode", vr ? 0 : 1);
-                Set(p, "m_vrMainCamera", new GameObject("VR camera").AddComponent<Camera>());
-                Set(p, "m_desktopMainCamera", new GameObject("Desktop camera").AddComponent<Camera>());
-                Set(p, "m_desktopToolbar", new GameObject("Toolbar").AddComponent<DesktopToolBar>());
-            });
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, vr);
         }
 
         /// <summary>A model as the import places it: a box on the models' layer.</summary>
@@ -73,30 +55,6 @@ namespace Tests
             go.layer = LayerMask.NameToLayer("3D_Models_World");
             go.transform.position = position;
             return go.AddComponent<Model3DInfo>();
-        }
-
-        /// <summary>The bubble's prefab, with its panels, kept under an inactive holder as an asset.</summary>
-        internal static GameObject TooltipPrefab()
-        {
-            var tooltip = Make<Tooltip3D>("Infobulle", null, Assets);
-            tooltip.gameObject.AddComponent<LineRenderer>();
-            UIBlock2D Panel<T>(string name) where T : Component
-            {
-                var panel = new GameObject(name).AddComponent<UIBlock2D>();
-                panel.transform.SetParent(tooltip.transform, false);
-                panel.gameObject.SetActive(false);
-                panel.gameObject.AddComponent<T>();
-                return panel;
-            }
-            Set(tooltip, "m_crossSection", Panel<CrossSectionController>("Cross section"));
-            Set(tooltip, "m_colorSelection", Panel<ColorSelectionController>("Colour"));
-            Set(tooltip, "m_name", new GameObject("Name").AddComponent<TextMeshPro>());
-            Set(tooltip, "m_rotateWhileWaitingGo", new GameObject("Waiting"));
-            foreach (string button in new[] { "m_arrowUpButton", "m_arrowDownButton" })
-                Set(tooltip, button, Make<Button>(button, null, tooltip.transform));
-            foreach (string button in new[] { "m_editButton", "m_hideOrShowButton", "m_collisionButton", "m_gravityButton" })
-                Set(tooltip, button, Make<CustomButtonBoolean>(button, b => Set(b, "m_button", b.GetComponent<Button>()), tooltip.transform).GetComponent<Button>());
-            return tooltip.gameObject;
         }
 
         private static readonly FieldInfo s_notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
@@ -112,14 +70,12 @@ namespace Tests
 
         internal static void NotificationsOff() => s_notifications.SetValue(null, null);
 
-        /// <summary>The desktop laser over the info bubbles' displayer, aimed at a model 5 m ahead.</summary>
+        /// <summary>The desktop hand's laser over the player's info bubbles, aimed at a model 5 m ahead.</summary>
         private static Model3DInfo DesktopLaserOnAModel()
         {
             Scene();
             var model = Model("Pump", new Vector3(0, 0, 5));
-            var displayer = Make<InfoBubbleDisplayer>("Info bubbles", d => Set(d, "m_infoBubblePrefab", TooltipPrefab()));
-            var hand = new GameObject("Desktop hand");
-            var laser = Make<LaserPointerDesktop>("Laser", l => Set(l, "m_infoBubbleDisplayer", displayer), hand.transform);
+            var laser = VSPlayer.Instance.leftHand.GetComponentInChildren<LaserPointerDesktop>();
             laser.SetOrigin(Vector3.zero);
             laser.SetDirection(Vector3.forward);
             EngineLoop.RunFrame();
