@@ -141,6 +141,27 @@ namespace Tests
         private static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
+        [Fact]
+        public void TheEnvironmentMiniaturisedGoesToTheMiniatureHolderAndComesBackToWhereItStood()
+        {
+            EngineLoop.Reset();
+            GlobalManager global = MainScene.Build();
+            EngineLoop.RunFrame();
+            Transform data = GameObject.Find("Data").transform;
+            Transform holder = GameObject.Find("Miniature point cloud").transform;
+            holder.position = new Vector3(1, 1, 2);
+            holder.localScale = Vector3.one * 0.01f;
+
+            global.MiniaturizeEnvironment(); // as the scene's button does
+            Assert.Same(holder, data.parent);
+            Assert.Equal(holder.position, data.position);
+            Assert.Equal(0.01f, data.lossyScale.x, 5);
+
+            global.ReturnEnvironmentToStandard();
+            Assert.Null(data.parent);
+            Assert.Equal((Vector3.zero, Vector3.one), (data.position, data.lossyScale));
+        }
+
         private static PointCloudManager StartManager(out Camera camera)
         {
             EngineLoop.Reset();

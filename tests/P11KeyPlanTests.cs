@@ -133,6 +133,30 @@ namespace Tests
         }
 
         [Fact]
+        public void TheZoomSliderOfTheKeyPlanPanelZoomsTheScenesKeyPlanCamera()
+        {
+            EngineLoop.Reset();
+            MainScene.Build();
+            EngineLoop.RunFrame();
+            // The panel's slider (the panel is not in the main scene): its drive between its two ends, and its mapping.
+            var zoom = Make<CYLARIA.Interaction.KeyplanSlideCameraFov>("Zoom slider", z =>
+            {
+                var drive = z.gameObject.AddComponent<VSLinearDrive>();
+                drive.linearMapping = z.gameObject.AddComponent<LinearMapping>();
+                drive.startPosition = new GameObject("Start").transform;
+                drive.endPosition = new GameObject("End").transform;
+                drive.endPosition.position = new Vector3(0, 1, 0);
+                Set(z, "linearDrive", drive);
+            });
+            Camera keyPlan = GameObject.Find("KeyplanCamera").GetComponent<Camera>();
+            Assert.Equal(130f, keyPlan.orthographicSize); // its default size, with no plan to fit
+
+            zoom.UpdateSliderValue(0.5f, null); // as the drive's update, which the panel ties to it
+            Assert.Equal(67.5f, keyPlan.orthographicSize, 3);
+            Assert.Equal(new Vector3(0, 0.5f, 0), zoom.transform.position);
+        }
+
+        [Fact]
         public void AStationsMiniatureOnThePlanTeleportsThePlayerThereWhenClicked()
         {
             EngineLoop.Reset();
