@@ -62,9 +62,10 @@ public static partial class MainScene
     /// <summary> The segmentation item: its three envelopes, its holders, and the prefab of a model's cut (a group of pieces). </summary>
     private static GameObject SegmentationItem()
     {
-        var piece = WithParts(Prefab("Segmented piece", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<SegmentationChildItemBehaviour>());
+        var piece = Prefab("Segmented piece", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<SegmentationChildItemBehaviour>();
         piece.m_meshFilter = piece.GetComponent<MeshFilter>();
         piece.m_meshRenderer = piece.GetComponent<MeshRenderer>();
+        WithParts(piece);
         var group = Prefab("Segmented model").AddComponent<SegmentationGroupItemBehaviour>();
         group.m_subItemPrefab = piece.gameObject;
         var item = Prefab("Segmentation item").AddComponent<SegmentationItemBehaviour>();
