@@ -3,6 +3,7 @@ using Script.General.Managers;
 using Script.UserMovement;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.XR;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
 using VS.Interaction.Nav;
@@ -73,6 +74,24 @@ namespace Tests
             finally
             {
                 MoveManager.s_allowedTeleportSources = SteamVR_Input_Sources.Head;
+            }
+        }
+
+        [Fact]
+        public void TheTeleportPointSitsTheHeadsHeightBelowItsParent()
+        {
+            EngineLoop.Reset();
+            var point = new GameObject("Teleport point").AddComponent<TeleportPointPositionning>();
+            // The headset, as its device reports it, 1.7 m above the floor.
+            InputTracking.SetLocalPose(XRNode.Head, new Vector3(0.2f, 1.7f, 0.1f), Quaternion.identity);
+            try
+            {
+                EngineLoop.RunFrame();
+                Assert.Equal(new Vector3(0f, -1.7f, 0f), point.transform.localPosition);
+            }
+            finally
+            {
+                InputTracking.SetLocalPose(XRNode.Head, Vector3.zero, Quaternion.identity);
             }
         }
     }
