@@ -23,16 +23,11 @@ namespace Tests
             Directory.Delete(m_folder, true);
         }
 
-        /// <summary>The global manager as the scene holds it, with the model prefab and material of its resources.</summary>
+        /// <summary>The main scene's global manager, with the model prefab and material of its resources.</summary>
         private void CreateGlobalManager()
         {
             EngineLoop.Reset();
-            var manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            m_globalManager = manager.gameObject;
-            var resources = ScriptableObject.CreateInstance<GlobalResources>();
-            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
-            resources.animatedObjectPrefab = new Material(Shader.Find("Standard"));
-            typeof(GlobalManager).GetField("Resources", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, resources);
+            m_globalManager = MainScene.Build().gameObject;
         }
 
         [Fact]

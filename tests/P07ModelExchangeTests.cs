@@ -76,12 +76,6 @@ namespace Tests
             if (project != null) program.TourManager.ReadProject(project);
             program.SessionManager.Initialize();
             Assert.True(program.SessionManager.ModelTableInitProcess.Wait(20000));
-            // The resources asset: the model prefab and the primitives' meshes (blank, as all art here).
-            GlobalResources resources = program.GetResources();
-            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Model3DInfo));
-            resources.default3DModelPrefab.transform.SetParent(resources.SegmentationItemPrefab.transform.parent);
-            resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
-            resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => UnitCube()).ToList();
             program.Manager3D.Initialize();
             program.PhotonNetworkManager.Initialize();
             program.VignetteGestionManager.Initialize();

@@ -52,14 +52,7 @@ namespace Tests
         [Fact]
         public void TheWheelListsTheSessionsModelsFindsOneByNameAndTeleportsToIt()
         {
-            m_program = P07ModelExchangeTests.StartWithTablet();
-            // The title shown beside a model reached through the wheel, from the resources asset.
-            var tooltip = new GameObject("Highlight tooltip");
-            tooltip.SetActive(false);
-            Set(tooltip.AddComponent<Tooltip3DHighlight>(), "m_title", tooltip.AddComponent<TextBlock>());
-            var line = tooltip.AddComponent<LineRenderer>();
-            Set(tooltip.GetComponent<Tooltip3DHighlight>(), "m_lineRenderer", line);
-            m_program.GetResources().tooltipHighlight = tooltip;
+            m_program = P07ModelExchangeTests.StartWithTablet(); // its resources hold the title shown beside a model reached through the wheel
 
             string chair = P07ModelExchangeTests.BoxModel(m_folder, "p11 chair");
             m_program.Library3dManager.AddToGestionImportedModels(chair, "Chair", TypeImportTo.Scene, null);
@@ -98,7 +91,7 @@ namespace Tests
             Assert.True(Vector3.Angle(Vector3.ProjectOnPlane(head.forward, Vector3.up), Vector3.ProjectOnPlane(toBox, Vector3.up)) < 1f);
             Assert.Equal("p11 chair box", Tooltip3DHighlight.Instance.GetComponent<TextBlock>().Text);
             // Its line runs from the model to the label.
-            line = Tooltip3DHighlight.Instance.GetComponent<LineRenderer>();
+            var line = Tooltip3DHighlight.Instance.GetComponent<LineRenderer>();
             Assert.Equal((box.center, Tooltip3DHighlight.Instance.transform.position), (line.GetPosition(0), line.GetPosition(1)));
         }
 

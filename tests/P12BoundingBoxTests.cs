@@ -24,13 +24,10 @@ namespace Tests
         [Fact]
         public void EachMeshGetsABoxOfItsSizeAtItsCentreAndTheMirroredBoxesAreWrittenToAModelFile()
         {
-            P12InfoBubbleTests.Scene();
+            EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
             Environment.SetEnvironmentVariable("USERPROFILE", m_home); // the user's folder, on this machine
-            var resources = Script.General.Managers.GlobalManager.Instance.GetResources();
-            resources.default3DModelPrefab = new GameObject("Model", typeof(MeshFilter), typeof(MeshRenderer));
-            resources.default3DModelPrefab.transform.SetParent(P12InfoBubbleTests.Assets, false);
-            resources.visibleOpaqueMaterial = new Material(Shader.Find("Standard"));
-            resources.m_primitivesTab = Enumerable.Range(0, 6).Select(_ => new Mesh()).ToList();
             var equipment = new GameObject("Equipment");
             foreach (var (name, x) in new[] { ("Pump", 2f), ("Valve", -1f) })
             {
