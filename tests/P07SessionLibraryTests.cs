@@ -312,7 +312,16 @@ namespace Tests
                 string today = DateTime.Today.ToString(VSExportMSZ.DATE_FORMAT);
                 Assert.Equal("session_du_" + today, program.SessionManager.GetCurrentSession().Name);
 
+                var places = new Dictionary<string, Vector3> { ["Vue compresseur"] = new Vector3(2, 1.6f, -3), ["Vue sortie"] = new Vector3(-8, 1.7f, 5) };
+                foreach ((string name, Vector3 place) in places)
+                {
+                    // As the camera tool makes one, looking along z, then named.
+                    VsPOI poi = VsPOI.CreateInstance(place, Vector3.forward, 60, null);
+                    poi.Name = name;
+                    program.TourManager.AddPOI(poi);
+                }
                 TicketBehaviour leak = Ticket();
+                leak.transform.position = new Vector3(1, 1.2f, 4); // in front of the user, as the note form puts it
                 EngineLoop.RunFrame();
                 leak.InitializeTicket("High", "Leak", "Valve V12");
                 string saved = Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(), string.Format(SessionManager.FILENAME_FORMAT, today));
@@ -332,44 +341,7 @@ namespace Tests
                 Assert.Equal("Valve V12", reloaded.GetContent());
                 Assert.Equal(3, reloaded.GetPriority());
                 Assert.Contains(reloaded, program.SessionManager.GetAnnotationList());
-            }
-            finally
-            {
-                DeleteSessionFolder(program, projectData);
-            }
-        }
-        // A start of the program on a project folder in the main scene the host lays out: the tour
-        // reads the project, and the session manager opens today's session, as after the gate.
-        private static GlobalManager MainSceneOnProject(string projectFolder)
-        {
-            GlobalManager program = MainScene.Build();
-            program.DisplayManager.Initialize();
-            program.TourManager.ReadProject(projectFolder);
-            program.SessionManager.Initialize();
-            Assert.True(program.SessionManager.InitProcess.Wait(20000));
-            return program;
-        }
-
-        [Fact]
-        public void PointsOfInterestSavedInTodaysSessionAreBackWithTheirNamesAndPlacesAtTheNextStart()
-        {
-            string project = Path.Combine(m_folder, "P07 plant " + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(project);
-            GlobalManager program = MainSceneOnProject(project);
-            DirectoryInfo projectData = program.SessionManager.GetCurrentDE();
-            var places = new Dictionary<string, Vector3> { ["Vue compresseur"] = new Vector3(2, 1.6f, -3), ["Vue sortie"] = new Vector3(-8, 1.7f, 5) };
-            try
-            {
-                foreach ((string name, Vector3 place) in places)
-                {
-                    // As the camera tool makes one, looking along z, then named.
-                    VsPOI poi = VsPOI.CreateInstance(place, Vector3.forward, 60, null);
-                    poi.Name = name;
-                    program.TourManager.AddPOI(poi);
-                }
-
-                program = MainSceneOnProject(project);
-                // The session's items are read on a worker and built on the frames that follow.
+                Assert.Equal(new Vector3(1, 1.2f, 4), reloaded.transform.position);
                 P03ScenarioTests.RunFramesUntil(() => program.TourManager.AllPointsOfInterest.OfType<UserDefinedPOI>().Count() == 2);
                 foreach ((string name, Vector3 place) in places)
                 {
