@@ -60,8 +60,8 @@ namespace Tests
             return global;
         }
 
-        /// <summary>The program on a project whose premises model holds office 101 (and the other offices named, side by side) on its first level, its rooms built.</summary>
-        internal static GlobalManager StartWithAnOffice(string project, params string[] otherOffices)
+        /// <summary>The project's premises model: office 101 (and the other offices named, side by side) on its first level, the floor Level 1.</summary>
+        internal static void WriteOffices(string project, params string[] otherOffices)
         {
             Directory.CreateDirectory(Path.Combine(project, "DATA", "Locaux"));
             var premises = new RvDEItemGroup { Name = "Locaux" };
@@ -78,6 +78,12 @@ namespace Tests
             }
             WritePremises(Path.Combine(project, "DATA", "Locaux", "Locaux.VSZ"), premises);
             File.WriteAllText(Path.Combine(project, "DATA", "Mapping_Locaux_Plans.fpm"), "Plancher :: Level 1 == Etage 1\n");
+        }
+
+        /// <summary>The program on a project whose premises model holds office 101 (and the other offices named, side by side) on its first level, its rooms built.</summary>
+        internal static GlobalManager StartWithAnOffice(string project, params string[] otherOffices)
+        {
+            WriteOffices(project, otherOffices);
             GlobalManager global = Start(project);
             // The primitives' meshes of the resources: a unit cube for the boxes.
             var corners = (from x in new[] { -0.5f, 0.5f } from y in new[] { -0.5f, 0.5f } from z in new[] { -0.5f, 0.5f } select new Vector3(x, y, z)).ToArray();

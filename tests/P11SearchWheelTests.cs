@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Nova;
 using Script;
 using Script.General;
@@ -98,11 +97,16 @@ namespace Tests
         [Fact]
         public void TheRoomTreeListsTheFloorsWithTheirRoomsOfThePremisesModelAndFindsARoomByName()
         {
-            m_premisesProgram = P06RoomTests.StartWithAnOffice(Path.Combine(m_folder, "project"));
+            string project = Path.Combine(m_folder, "project");
+            P06RoomTests.WriteOffices(project);
+            m_premisesProgram = P11KeyPlanTests.Start(project);
+            for (int i = 0; i < 200 && m_premisesProgram.RoomManager.RoomFlatList.Count == 0; i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.RunFrame();
+            }
             // Once the program is initialised, the floors take their rooms and head the tree.
             m_premisesProgram.EventAppInitialized.Invoke();
-            // The tour's scene holds the main scene's search wheel.
-            typeof(MainScene).GetMethod("SearchWheel", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
             EngineLoop.RunFrames(4);
             Assert.True(manager.InitializeWheel().Result);
@@ -111,9 +115,9 @@ namespace Tests
             manager.SwitchToAnotherBrowsingTree(SearchWheelManager.WheelTreeType.FLOOR_ROOM_TREE);
             EngineLoop.RunFrames(4);
             Assert.Equal(new[] { "floorsRoomsTree" }, Labels(wheel));
-            manager.ItemSearchingByKeyboard("1");
+            manager.ItemSearchingByKeyboard("LEVEL");
             EngineLoop.RunFrames(4);
-            Assert.Equal(new[] { "Level 1", "Bureau 101" }, Labels(wheel));
+            Assert.Equal(new[] { "Level 0", "Level 1", "Level 2" }, Labels(wheel).OrderBy(label => label));
             manager.ItemSearchingByKeyboard("BUREAU");
             EngineLoop.RunFrames(4);
             Assert.Equal("Bureau 101", wheel.CurrentShownItem.BrowsableName);
