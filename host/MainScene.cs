@@ -95,6 +95,7 @@ public static partial class MainScene
             Set(manager.PointcloudManager, "m_nodePrefab", Prefab("Octree node", typeof(VSOctreeNodeBehaviour)).GetComponent<VSOctreeNodeBehaviour>());
             ManagerPrefabs(manager);
             BuildFinds(manager);
+            BuildStart(manager, player);
         });
         return manager;
     }
@@ -210,7 +211,7 @@ public static partial class MainScene
     /// <summary> The player rig: the player and its overlay cameras, each with a canvas under an audio menu. </summary>
     private static VSPlayer BuildPlayer()
     {
-        var player = new GameObject("Player").AddComponent<VSPlayer>();
+        var player = new GameObject("Player ViSu Variant").AddComponent<VSPlayer>();
         var toolbar = new GameObject("Desktop toolbar", typeof(RectTransform), typeof(DesktopToolBar), typeof(CursorDesktopBehavior));
         toolbar.transform.SetParent(player.transform, false);
         Set(player, "m_desktopToolbar", toolbar.GetComponent<DesktopToolBar>());
@@ -313,6 +314,7 @@ public static partial class MainScene
     private static EatablePovBehaviour StationOrb()
     {
         var orb = Prefab("Station orb", typeof(Rigidbody), typeof(POIBehaviour), typeof(PoVSelectionWithHand), typeof(MeshRenderer));
+        orb.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")); // the sphere's, which takes the thumbnail
         var name = new GameObject("Name", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
         name.transform.SetParent(orb.transform, false);
         var station = orb.AddComponent<EatablePovBehaviour>();

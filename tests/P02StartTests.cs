@@ -12,6 +12,8 @@ using Script.General.Project;
 using Script.Licensing.Cryptlex;
 using Script.Network.Voice;
 using Script.VSLevelDesign;
+using Script.POI;
+using Script.Network.Photon;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -38,6 +40,7 @@ namespace Tests
             DestroyRoots();
             P13PlayerTests.ForgetSingletons(inputManager: false);
             EngineLoop.Reset();
+            Photon.Pun.PhotonNetwork.Disconnect(); // the network client of an earlier test's program
             Console.SetOut(m_log);
         }
 
@@ -110,6 +113,58 @@ namespace Tests
             Assert.True(manager.ConfigManager.Initialized);
             Assert.False(manager.PointcloudManager.Initialized);
             Assert.False(manager.Manager3D.Initialized);
+        }
+
+        /// <summary>
+        /// The site's export in the project: a floor with its plan image, a station with its cube and thumbnail, the
+        /// titles page (index.html) and the loading screen's customer logo, site image and logo.
+        /// </summary>
+        private void WriteSiteExport()
+        {
+            string structure = Directory.CreateDirectory(ProjectPath("DATA", "STRUCTURE")).FullName;
+            File.WriteAllText(ProjectPath("DATA", "Site_Structure.xml"),
+                "<SiteStructure><origin>0 0 0</origin><path>STRUCTURE</path>" +
+                "<SiteNode><name>Level 1</name><path>N1</path><locator>ST01/ST01.loc</locator>" +
+                "<Map><planImageFile>plan.png</planImageFile><realCoordOne>1 1 0</realCoordOne><pixelCoordOne>10 10 0</pixelCoordOne>" +
+                "<realCoordTwo>20 10 0</realCoordTwo><pixelCoordTwo>200 100 0</pixelCoordTwo></Map></SiteNode></SiteStructure>");
+            string station = Directory.CreateDirectory(Path.Combine(structure, "N1", "ST01", "CUB")).Parent.FullName;
+            File.WriteAllText(Path.Combine(station, "ST01.loc"), "NAME::ST01\nSCANNER POSITION::4 5 1.5\nEND\n");
+            File.WriteAllBytes(Path.Combine(structure, "N1", "plan.png"), new Texture2D(256, 128).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(station, "CUB", "ST01_z.png"), new Texture2D(256, 128).EncodeToPNG());
+            foreach (string face in new[] { "FRONT", "RIGHT", "BACK", "LEFT", "UP", "DOWN" })
+                File.WriteAllBytes(Path.Combine(station, "CUB", "ST01_" + face + ".png"), new Texture2D(8, 8).EncodeToPNG());
+            File.WriteAllText(Path.Combine(structure, "index.html"), "<div class=\"titre\" align=\"center\" style=\"margin-top:0px;font-size:24px;\">Centrale \u00e9st</div>" +
+                "<div class=\"titre\" align=\"center\" style=\"font-size:22px;\">Tranche 2</div>", System.Text.Encoding.Latin1);
+            foreach (string image in new[] { "customer_logo.png", "image_fond.png", "site_logo.png" })
+                File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(structure, "_Images")).FullName, image), new Texture2D(40, 20).EncodeToPNG());
+        }
+
+        [Fact]
+        public void TheStartOnASitesProjectFindsItsSceneObjectsAndLogsNoExceptionButTheCodesOwn()
+        {
+            WriteSiteExport();
+            GlobalManager manager = Start(projectConf: "");
+            EngineLoop.RunFrames(3);
+            // The user comes near the station: its orb shows the station's thumbnail.
+            VSPlayer.Instance.transform.position = new Vector3(6, 0, 5);
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal("Centrale \u00e9st", GameObject.Find("LoadingImage/mainTitle").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("Tranche 2", GameObject.Find("LoadingImage/secondaryTitle").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(20, GameObject.Find("LoadingImage/siteImage").GetComponent<RawImage>().texture.height);
+            Assert.NotNull(GameObject.Find("Data/Stations/ST01").GetComponent<EatablePovBehaviour>().GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
+            // The network launcher is found and has joined the lobby; the user manager has spawned its palette (its
+            // initialisation then stops at the licence's flags, read before they are created).
+            Assert.True(manager.PhotonNetworkManager.CanConnect && manager.PhotonNetworkManager.Initialized);
+            Assert.True(Object.FindObjectOfType<PhotonNetworkLauncherBehaviour>().m_hasJoinedLobby);
+            Assert.Single(VSPlayer.Instance.GetComponentsInChildren<Palette>(true));
+
+            // Each error and exception logged, with its stack: none but the code's own (README): the licence's flags read
+            // before LicenseGlobalManager.Start creates them, and the calls that need Windows.
+            string[] own = { "UserManager.InitializeXrBasedOnLicense", "UserManager.set_CurrentVisibility", "DosimetryModuleManager.IsReadyForInitialization", "DllNotFoundException" };
+            var logged = System.Text.RegularExpressions.Regex.Split(m_log.ToString(), @"\n(?=\S)")
+                .Where(entry => entry.StartsWith("[Exception]") || (entry.StartsWith("[Error]") && (entry.Contains("Exception") || entry.Contains("found in"))));
+            Assert.Empty(logged.Where(entry => !own.Any(entry.Contains)));
         }
 
         [Fact]

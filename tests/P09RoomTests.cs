@@ -35,18 +35,14 @@ namespace Tests
 
         public void Dispose() => PhotonNetwork.Disconnect();
 
-        /// <summary>The main scene, and the lobby's launcher with its menu, fields and data check, connected to the lobby.</summary>
+        /// <summary>The main scene, whose launcher connects to the lobby at its start, and the launcher's fields.</summary>
         private PhotonNetworkLauncherBehaviour Launcher()
         {
             MainScene.Build();
-            var launcher = P03EquipmentTests.Make<PhotonNetworkLauncherBehaviour>("Launcher", l =>
-            {
-                foreach (string field in new[] { "m_createRoomNameIf", "m_joinRoomNameIf", "m_createPasswordIf", "m_joinPasswordIf", "m_playerNameIf", "m_playerCompanyNameIf", "m_ipAddressInputField" })
-                    P03EquipmentTests.Set(l, field, m_fields[field] = new GameObject(field).AddComponent<TMP_InputField>());
-                P03EquipmentTests.Set(l.gameObject.AddComponent<ConsistencyCheck>(), "m_consistencyText", new GameObject("Data check").AddComponent<TextMeshProUGUI>());
-                P03EquipmentTests.Set(l, "m_photonMenuBehaviour", new GameObject("Lobby menu").AddComponent<PhotonNetworkMainMenuBehaviour>());
-            });
             EngineLoop.RunFrames(3);
+            var launcher = Object.FindObjectOfType<PhotonNetworkLauncherBehaviour>();
+            foreach (string field in new[] { "m_createRoomNameIf", "m_joinRoomNameIf", "m_createPasswordIf", "m_joinPasswordIf", "m_playerNameIf" })
+                m_fields[field] = (TMP_InputField)typeof(PhotonNetworkLauncherBehaviour).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(launcher);
             Assert.True(launcher.m_hasJoinedLobby);
             Assert.True(PhotonNetwork.InLobby);
             return launcher;
@@ -71,7 +67,7 @@ namespace Tests
             // The password goes into the room's properties, listed in the lobby, beside the host's data entries.
             Assert.Equal("1234", PhotonNetwork.CurrentRoom.CustomProperties["pw"]);
             Assert.Equal(new[] { "pw", "cad", "pc", "rm", "loc" }.OrderBy(k => k), PhotonNetwork.CurrentRoom.CustomProperties.Keys.Select(k => k.ToString()).OrderBy(k => k));
-            Assert.StartsWith("[PointCloud Data]: OK", Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.name == "Data check").text);
+            Assert.StartsWith("[PointCloud Data]: OK", Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.name == "consistencyText").text);
             Assert.Equal("Revue", launcher.RoomName);
         }
 

@@ -24,36 +24,20 @@ namespace Tests
             return go;
         }
 
-        /// <summary>The palette prefab's one category, holding the measuring tool's prefab.</summary>
-        private static Palette Palette(out GameObject tool, Transform parent = null)
+        /// <summary>The palette UserManager spawned under the player from the scene's prefab, its one category given the
+        /// measuring tool's prefab and a slot for it, as the art would.</summary>
+        private static Palette Palette(GameObject palette, out GameObject tool)
         {
             var prefab = tool = Shape("MeasureToolPrefab", 0.3f, P12InfoBubbleTests.Assets);
             prefab.AddComponent<Rigidbody>();
             prefab.AddComponent<DefaultSelectionnable>();
             prefab.AddComponent<ToolBehaviour>().DisplayableName = "Mètre";
 
-            var paletteGo = new GameObject("Palette", typeof(Rigidbody));
-            paletteGo.transform.SetParent(parent, false);
-            paletteGo.SetActive(false);
-            var slots = new GameObject("Slots").transform;
-            slots.SetParent(paletteGo.transform, false);
-            Shape("Slot", 0.1f, slots);
-            var utility = paletteGo.AddComponent<PaletteUtility>();
-            var category = Make<Category>("Category", c =>
-            {
-                Set(c, "m_tools", new List<GameObject> { prefab });
-                Set(c, "m_slotRoot", slots);
-                Set(c, "m_paletteUtility", utility);
-                c.enabled = false;
-            }, paletteGo.transform);
-            var palette = paletteGo.AddComponent<Palette>();
-            Set(palette, "m_categories", new[] { category });
-            Set(palette, "m_toolBehaviours", new ToolBehaviour[1]);
-            Set(palette, "m_rigidBody", paletteGo.GetComponent<Rigidbody>());
-            Set(palette, "m_paletteUtility", utility);
-            Set(category, "m_palette", palette);
-            paletteGo.SetActive(true);
-            return palette;
+            var category = palette.GetComponentInChildren<Category>(true);
+            Set(category, "m_tools", new List<GameObject> { prefab });
+            Shape("Slot", 0.1f, category.transform.Find("slotRoot"));
+            Set(palette.GetComponent<Palette>(), "m_toolBehaviours", new ToolBehaviour[1]);
+            return palette.GetComponent<Palette>();
         }
 
         [Fact]
@@ -61,7 +45,8 @@ namespace Tests
         {
             P12InfoBubbleTests.Scene(vr: true);
             var hand = Make<VSHand>("Right hand", null, VSPlayer.Instance.transform);
-            var palette = Palette(out var tool);
+            var palette = Palette(UserManager.GetInstanceOfPalette().gameObject, out var tool);
+            palette.gameObject.SetActive(true);
             EngineLoop.RunFrames(3);
 
             ToolBehaviour miniature = palette.GetCurrentToolBehaviours()[0];
@@ -82,7 +67,9 @@ namespace Tests
         public void TheDesktopMirrorGreysTheUnlicensedToolAndRefusesToCreateIt()
         {
             P12InfoBubbleTests.Scene(vr: true);
-            Palette(out var tool, P12InfoBubbleTests.Assets);
+            var palettePrefab = (GameObject)typeof(UserManager).GetField("m_palettePrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .GetValue(Script.General.Managers.GlobalManager.Instance.UserManager);
+            Palette(UserManager.GetInstanceOfPalette().gameObject, out var tool);
             var sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             sprite.name = "MeasureToolPrefab";
             var panel = new GameObject("Virtual palette");
@@ -106,9 +93,7 @@ namespace Tests
             Set(category, "m_tools", new List<GameObject> { tool });
             category.Sprites = new List<Sprite> { sprite };
             Set(virtualPalette, "m_virtualCategories", new List<VirtualCategory> { category });
-            GameObject palettePrefab = Object.FindObjectsOfType<Palette>(true).Single().gameObject;
             Set(virtualPalette, "m_palettePrefab", palettePrefab);
-            Set(Script.General.Managers.GlobalManager.Instance.UserManager, "m_palettePrefab", palettePrefab);
             panel.SetActive(true);
             EngineLoop.RunFrame();
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Debug (the Unity engine is not here): log lines go to the console
-// (warnings and errors marked); drawing is a no-op.
+// (warnings and errors marked, an exception with its stack as the engine's console shows it); drawing is a no-op.
 using System;
 
 namespace UnityEngine
@@ -21,7 +21,7 @@ namespace UnityEngine
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message);
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + Environment.NewLine + exception.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
