@@ -115,6 +115,7 @@ public static partial class MainScene
 
         // The teleport, which the hands point with, and its pointer's on/off feedback.
         var teleport = new GameObject("Teleporting").AddComponent<VSTeleport>();
+        teleport.traceLayerMask = ~LayerMask.GetMask("Player"); // the pointer passes through the player's own colliders
         teleport.onActivateObjectTransform = Part("On activate", teleport.transform).transform;
         teleport.onDeactivateObjectTransform = Part("On deactivate", teleport.transform).transform;
     }

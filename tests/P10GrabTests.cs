@@ -1,4 +1,5 @@
 using System.Reflection;
+using Script;
 using UnityEngine;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
@@ -8,33 +9,33 @@ namespace Tests
 {
     public class P10GrabTests
     {
-        // A new action per test: the frame count starts again at each reset of the loop.
-        private readonly SteamVR_Action_Boolean s_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
-
         // A serialized field, set as the scene's prefab would have it.
         private static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
-        private Hand CreateHand(SteamVR_Input_Sources source, Vector3 position)
+        /// <summary>A hand of the main scene's player, started in VR at the origin, put where the test holds it.</summary>
+        private static Hand PlaceHand(Hand hand, Vector3 position)
         {
-            var go = new GameObject(source + " hand");
-            go.transform.position = position;
-            go.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = go.AddComponent<Hand>();
-            hand.handType = source;
-            hand.grabGripAction = s_grip;
+            hand.transform.position = position;
             return hand;
         }
 
-        private void Grip(Hand hand, bool pressed)
+        private static void Grip(Hand hand, bool pressed)
         {
-            s_grip.SetStatePowerwall(hand.handType, pressed);
+            InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
             EngineLoop.RunFrames(2);
         }
 
         private static (GameObject parent, RotableWithFixPlaceInSpaceBehaviour rotable) CreateRotable(bool resizable)
         {
             EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, vr: true);
+            EngineLoop.RunFrame();
+            VSPlayer.Instance.transform.position = Vector3.zero;
+            // The hands rest away from the table until the test brings them.
+            foreach (Hand hand in VSPlayer.Instance.hands) hand.transform.position = new Vector3(0f, 10f, 0f);
             var parent = new GameObject("table");
             var go = new GameObject("rotable");
             go.transform.SetParent(parent.transform, false);
@@ -53,9 +54,8 @@ namespace Tests
         public void AGrippedRotableTurnsAroundItsCentreAndStaysInPlace()
         {
             var (_, rotable) = CreateRotable(false);
-            var right = CreateHand(SteamVR_Input_Sources.RightHand, new Vector3(0.4f, 0f, 0f));
-            right.otherHand = right;
-            EngineLoop.RunFrames(3);
+            var right = PlaceHand(VSPlayer.Instance.rightHand, new Vector3(0.4f, 0f, 0f));
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
             Assert.Same(rotable.interactable, right.hoveringInteractable);
 
             Grip(right, true);
@@ -76,15 +76,13 @@ namespace Tests
         public void ASecondHandGripRescalesByTheChangeOfDistanceBetweenTheHands()
         {
             var (_, rotable) = CreateRotable(true);
-            var right = CreateHand(SteamVR_Input_Sources.RightHand, new Vector3(0.2f, 0.1f, 0f));
-            EngineLoop.RunFrames(3);
+            var right = PlaceHand(VSPlayer.Instance.rightHand, new Vector3(0.2f, 0.1f, 0f));
+            EngineLoop.RunFrames(10);
             Grip(right, true);
             Assert.True(right.ObjectIsAttached(rotable.gameObject));
 
-            var left = CreateHand(SteamVR_Input_Sources.LeftHand, new Vector3(-0.2f, 0.1f, 0f));
-            left.otherHand = right;
-            right.otherHand = left;
-            EngineLoop.RunFrames(3);
+            var left = PlaceHand(VSPlayer.Instance.leftHand, new Vector3(-0.2f, 0.1f, 0f));
+            EngineLoop.RunFrames(10);
             Assert.Same(rotable.interactable, left.hoveringInteractable);
             Grip(left, true);
 

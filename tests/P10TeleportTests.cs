@@ -18,43 +18,24 @@ namespace Tests
         public void PointingAtAMarkerAndReleasingTheTeleportMovesThePlayerThereAfterTheFade()
         {
             EngineLoop.Reset();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var choose = new SteamVR_Action_Boolean("/actions/VS_Movements/in/ChooseTeleport");
-            var teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-            P03EquipmentTests.Make<InputManager>("InputManager", input =>
-            {
-                input.ChooseTeleport = choose;
-                input.Teleport = teleport;
-                input.RevertTeleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/RevertTeleport");
-                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-            });
-
-            var player = P03EquipmentTests.Make<VSPlayer>("Player", p => p.trackingOriginTransform = p.transform);
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
-            var head = new GameObject("VR camera").AddComponent<Camera>();
-            head.transform.SetParent(player.transform, false);
-            head.transform.localPosition = new Vector3(0.3f, 1.7f, 0f);
-            P03EquipmentTests.Set(player, "m_vrMainCamera", head);
-            var handGo = new GameObject("right hand");
-            handGo.transform.SetParent(player.transform, false);
-            handGo.transform.position = new Vector3(0f, 1f, 0f);
-            handGo.transform.LookAt(new Vector3(0f, 0f, 4f));
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            player.hands = new[] { hand };
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: true);
+            EngineLoop.RunFrame();
+            player.transform.position = Vector3.zero;
+            SteamVR_Action_Boolean choose = InputManager.Instance.ChooseTeleport, teleport = InputManager.Instance.Teleport;
+            player.GetMainVrCamera().transform.localPosition = new Vector3(0.3f, 1.7f, 0f);
+            // The right hand points down at the marker.
+            Hand hand = player.rightHand;
+            hand.transform.position = new Vector3(0f, 1f, 0f);
+            hand.transform.LookAt(new Vector3(0f, 0f, 4f));
 
             var marker = new GameObject("marker");
             marker.transform.position = new Vector3(0f, 0f, 4f);
             marker.AddComponent<BoxCollider>().size = new Vector3(2f, 0.1f, 2f);
             marker.AddComponent<TeleportPoint>();
 
-            P03EquipmentTests.Make<VSTeleport>("Teleporting", t =>
-            {
-                t.onActivateObjectTransform = new GameObject("on").transform;
-                t.onDeactivateObjectTransform = new GameObject("off").transform;
-            });
             MoveManager.s_allowedTeleportSources = SteamVR_Input_Sources.Any;
             try
             {

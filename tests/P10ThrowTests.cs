@@ -1,5 +1,4 @@
 using Script;
-using Script.General.Managers;
 using UnityEngine;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
@@ -14,9 +13,16 @@ namespace Tests
         public void AThrowableWithForceLeavesTheHandWithTheVelocityOfTheThrow()
         {
             EngineLoop.Reset();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P09AvatarTests.PlayerRig(player, vr: true);
+            EngineLoop.RunFrame();
+            player.transform.position = Vector3.zero;
+            // The main scene's right hand, on the ball at the origin; the left one away.
+            Hand hand = player.rightHand;
+            hand.transform.position = Vector3.zero;
+            player.leftHand.transform.position = new Vector3(0f, 10f, 0f);
             var ball = P03EquipmentTests.Make<ThrowableWithForce>("ball", t =>
             {
                 t.gameObject.AddComponent<SphereCollider>();
@@ -24,13 +30,8 @@ namespace Tests
                 t.gameObject.AddComponent<Interactable>();
                 t.gameObject.AddComponent<VelocityEstimator>();
             });
-            var grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
-            var handGo = new GameObject("right hand");
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabGripAction = grip;
-            EngineLoop.RunFrames(3);
+            SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
 
             grip.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(2);
@@ -40,7 +41,7 @@ namespace Tests
             // The hand sweeps along x at 3 m/s (5 cm a frame at 60 frames a second), then lets go.
             for (int i = 0; i < 10; i++)
             {
-                handGo.transform.position += new Vector3(0.05f, 0f, 0f);
+                hand.transform.position += new Vector3(0.05f, 0f, 0f);
                 EngineLoop.RunFrame();
             }
             grip.SetStatePowerwall(hand.handType, false);
