@@ -89,11 +89,15 @@ public static partial class MainScene
         Set(highlight, "m_lineRenderer", highlight.GetComponent<LineRenderer>());
         resources.tooltipHighlight = highlight.gameObject;
         var tooltip = Prefab("Canvas tooltip", typeof(RectTransform), typeof(Canvas));
+        var tooltipText = PrefabPart<TextMeshProUGUI>(tooltip, "Text");
+        var tooltipBackground = PrefabPart<RectTransform>(tooltip, "Background");
         foreach (MonoBehaviour script in new MonoBehaviour[] { tooltip.AddComponent<Script.CanvasToolTip>(), tooltip.AddComponent<Script.IHM.Desktop.CanvasToolTip>() })
         {
-            Set(script, "m_toolTipTmp", PrefabPart<TextMeshProUGUI>(tooltip, "Text"));
-            Set(script, "m_backgroundTransform", PrefabPart<RectTransform>(tooltip, "Background"));
+            Set(script, "m_toolTipTmp", tooltipText);
+            Set(script, "m_backgroundTransform", tooltipBackground);
         }
+        // The text's localisation, which the tooltips fill from their table and key.
+        Set(tooltip.GetComponent<Script.IHM.Desktop.CanvasToolTip>(), "m_localizeStringEvent", tooltipText.gameObject.AddComponent<UnityEngine.Localization.Components.LocalizeStringEvent>());
         resources.canvasTooltip = tooltip;
         foreach (var (shape, field) in new[] { (PrimitiveType.Cube, "APISensorCube"), (PrimitiveType.Cylinder, "APISensorCylinder"), (PrimitiveType.Sphere, "APISensorSphere") })
         {

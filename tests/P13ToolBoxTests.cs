@@ -80,6 +80,29 @@ namespace Tests
         }
 
         [Fact]
+        public void TheToolBoxButtonHoveredShowsItsLocalizedNameInTheSharedTooltipUntilTheMouseLeavesIt()
+        {
+            var button = new GameObject("Tool box button", typeof(RectTransform));
+            button.transform.SetParent(VSPlayer.Instance.GetOverlayCameraDesktopCanvas().transform, false);
+            button.SetActive(false);
+            ToolBox toolBox = button.AddComponent<ToolBox>();
+            P03EquipmentTests.Set(toolBox, "m_tableName", "Toolbar");
+            P03EquipmentTests.Set(toolBox, "m_tableKey", "Tool box");
+            button.SetActive(true);
+
+            toolBox.OnMouseEnterCell();
+            EngineLoop.RunFrame();
+            // The scene has no tooltip of its own: the resources asset's is cloned, put on the button and shown.
+            CanvasToolTip tooltip = CanvasToolTip.Instance;
+            Assert.Same(button.transform, tooltip.transform.parent);
+            Assert.True(tooltip.gameObject.activeSelf);
+            Assert.Equal("Tool box", tooltip.GetComponentInChildren<TextMeshProUGUI>().text);
+
+            toolBox.OnMouseExitCell();
+            Assert.False(tooltip.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void WithoutTheLicencesPermitATablettesToolIsGreyedAndTheDesktopCellDoesNotOpenItsToolAndTellsTheUser()
         {
             // The tablet's tool item: greyed and its button switched off from its start on.
