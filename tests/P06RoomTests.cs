@@ -84,15 +84,7 @@ namespace Tests
         internal static GlobalManager StartWithAnOffice(string project, params string[] otherOffices)
         {
             WriteOffices(project, otherOffices);
-            GlobalManager global = Start(project);
-            // The primitives' meshes of the resources: a unit cube for the boxes.
-            var corners = (from x in new[] { -0.5f, 0.5f } from y in new[] { -0.5f, 0.5f } from z in new[] { -0.5f, 0.5f } select new Vector3(x, y, z)).ToArray();
-            var cube = new Mesh { vertices = corners, normals = corners.Select(c => c.normalized).ToArray(), triangles = new[] { 0, 1, 2, 1, 3, 2 } };
-            GlobalResources resources = global.GetResources();
-            resources.m_primitivesTab.AddRange(Enumerable.Repeat(cube, 6));
-            resources.default3DModelPrefab.AddComponent<MeshFilter>();
-            resources.default3DModelPrefab.AddComponent<MeshRenderer>();
-
+            GlobalManager global = Start(project); // the resources asset holds the primitives' meshes and the model prefab
             RoomManager rooms = global.RoomManager;
             Assert.True(rooms.IsReadyForInitialization());
             rooms.Initialize();

@@ -51,54 +51,15 @@ namespace Tests
             File.WriteAllBytes(Path.Combine(cube, "ST01_z.png"), new Texture2D(256, 128).EncodeToPNG());
             foreach (var face in new[] { "FRONT", "RIGHT", "BACK", "LEFT", "UP", "DOWN" })
                 File.WriteAllBytes(Path.Combine(cube, "ST01_" + face + ".png"), new Texture2D(8, 8).EncodeToPNG());
-            // The scene's parts the tour reads: the sky, the key plan's floors, the stations' root and the player.
-            RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural"));
-            var plans = new GameObject("Plans").AddComponent<Script.IHM.Plan.AnchorPlan>();
-            plans.transform.SetParent(new GameObject("Environment").transform, false);
-            plans.transform.parent.SetParent(new GameObject("PrefabsFromEltefenWithAvatarsNewHome").transform, false);
-            var data = new GameObject("Data");
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            // Its post-processing volume, whose panorama pass fades the panoramas.
-            var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
-            profile.settings.Add(ScriptableObject.CreateInstance<Script.Pov.PovRenderPass>());
-            global.gameObject.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile = profile;
-            var head = new GameObject("Head").AddComponent<Camera>();
-            P03EquipmentTests.Make<Script.VSPlayer>("Player", p => P03EquipmentTests.Set(p, "m_vrMainCamera", head));
-            head.transform.SetParent(Script.VSPlayer.Instance.transform, false);
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            P03EquipmentTests.Make<Script.InputManager>("InputManager", input =>
-            {
-                input.gameObject.AddComponent<UnityEngine.InputSystem.UI.VirtualMouseInput>();
-                input.Teleport = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-                input.Cancel = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-                input.Grab = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Grab");
-            });
-            // The data roots that Awake finds past the licence gate.
+            // The main scene (the sky, the key plan's floors, the data roots, the player, the resources asset and
+            // the station orb the tour reads), and the data roots that Awake finds past the licence gate.
+            P13PlayerTests.ForgetSingletons();
+            var global = MainScene.Build();
             foreach (var (root, property) in new[] { ("Stations", "PanoMainGo"), ("Stations On Keyplan", "PanoOnKeyPlanMainGo"), ("Planchers", "FloorMainGo"), ("Locaux", "RoomMainGo") })
-            {
-                var go = new GameObject(root);
-                go.transform.SetParent(data.transform, false);
-                typeof(GlobalManager).GetProperty(property).SetValue(global, go);
-            }
-            var prefabs = new GameObject("Assets");
-            prefabs.SetActive(false);
-            // The scene's resources asset, its prefabs blank placeholders as the host lays them out.
-            var resources = typeof(MainScene).GetMethod("WithPlaceholders", BindingFlags.NonPublic | BindingFlags.Static)
-                .MakeGenericMethod(typeof(GlobalResources)).Invoke(null, new object[] { ScriptableObject.CreateInstance<GlobalResources>() });
-            ((GlobalResources)resources).POISpherePrefab = P03EquipmentTests.Make<POIBehaviour>("POI sphere", p => p.gameObject.AddComponent<PoVSelectionWithHand>(), prefabs.transform);
-            P03EquipmentTests.Set(global, "Resources", resources);
+                typeof(GlobalManager).GetProperty(property).SetValue(global, GameObject.Find("Data/" + root));
             global.DisplayManager.Initialize();
             global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
             TourManager tour = global.TourManager;
-            // The station orb the scene gives the tour: its sphere, its name label and its hand selection.
-            tour.m_prefabTextureSphereUHD = P03EquipmentTests.Make<EatablePovBehaviour>("Station orb", orb =>
-            {
-                orb.gameObject.AddComponent<Rigidbody>();
-                orb.gameObject.AddComponent<POIBehaviour>();
-                orb.gameObject.AddComponent<PoVSelectionWithHand>();
-                P03EquipmentTests.Set(orb, "textureMeshRenderer", P03EquipmentTests.Renderer(orb.gameObject, Color.white));
-                P03EquipmentTests.Set(orb, "m_panoName", P03EquipmentTests.Make<TMPro.TextMeshProUGUI>("Name", null, orb.transform));
-            }, prefabs.transform);
             tour.EnableLocatorLoading(false); // the stations' images are read when a station is entered
             Assert.True(tour.IsReadyForInitialization());
             tour.Initialize();

@@ -158,8 +158,7 @@ namespace Tests
             m_premisesProgram = P06RoomTests.StartWithAnOffice(Path.Combine(m_folder, "project"));
             m_premisesProgram.EventAppInitialized.Invoke();
             // Nothing in the program starts the older wheel (only its room toggle reaches it): it is started as a
-            // caller would, with a model tree, and its preview takes the older model prefab's component.
-            m_premisesProgram.GetResources().default3DModelPrefab.AddComponent<VSItemBehaviour>();
+            // caller would, with a model tree, and its preview takes the model prefab's older component.
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             var zone = new GameObject("Display zone");
