@@ -2,7 +2,7 @@
 // them: the VR hands (their pose, UI ray, navigation holder and watch) and the desktop hand, the avatars' fallback
 // hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the VR
 // camera, the player's detection and headset action, the info bubbles and the desktop laser, the key plan's user
-// icon, the underworld cameras, the photo mode's fader, the teleport and the human-height tool. The art is not here: each part is a blank placeholder
+// icon, the desktop camera's third-person camera, the underworld cameras, the photo mode's fader, the teleport and the human-height tool. The art is not here: each part is a blank placeholder
 // carrying the components the code reads.
 using System.Collections.Generic;
 using Script;
@@ -69,6 +69,15 @@ public static partial class MainScene
             Set(player, target, Part(target.Substring(2), target.Contains("Head") ? vrCamera : vrRig).transform);
         foreach (string target in new[] { "m_riggingLeftArmDesktopTarget", "m_riggingRightArmDesktopTarget", "m_riggingHeadDesktopTarget" })
             Set(player, target, Part(target.Substring(2), target.Contains("Head") ? desktopCamera : desktopRig).transform);
+        // The desktop camera controller's third-person camera, 2 m behind the head, off until the user switches to it.
+        var controller = desktopCamera.GetComponent<VSFallBackCameraController>();
+        desktopCamera.gameObject.AddComponent<CameraViewLayerBehaviour>();
+        var third = Part("Third person camera", desktopCamera, typeof(Camera));
+        third.transform.localPosition = new Vector3(0f, 0f, -2f);
+        third.SetActive(false);
+        Set(controller, "m_thirdViewCamera", third.GetComponent<Camera>());
+        Set(controller, "m_firstPersonViewCamera", desktopCamera.GetComponent<Camera>());
+        Set(controller, "m_desktopHeadTarget", player.RiggingHeadDesktopTarget);
         Set(player, "m_leftRpmFallbackPoser", Part("Left fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
         Set(player, "m_rightRpmFallbackPoser", Part("Right fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
 

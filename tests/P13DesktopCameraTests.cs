@@ -82,17 +82,9 @@ namespace Tests
         [Fact]
         public void TheThirdPersonViewTakesOverFromTheFirstPersonCameraAndZoomsWithinItsRange()
         {
-            // The scene's third-person camera, 2 m behind the head, and the desktop underworld camera and head target.
-            var third = new GameObject("Third person camera", typeof(Camera));
-            third.transform.SetParent(m_camera.transform, false);
-            third.transform.localPosition = new Vector3(0f, 0f, -2f);
-            third.SetActive(false);
-            m_camera.gameObject.AddComponent<CameraViewLayerBehaviour>();
-            P03EquipmentTests.Set(m_camera, "m_thirdViewCamera", third.GetComponent<Camera>());
-            P03EquipmentTests.Set(m_camera, "m_firstPersonViewCamera", m_camera.GetComponent<Camera>());
-            var underworld = new GameObject("Underworld camera desktop", typeof(Camera));
-            P03EquipmentTests.Set(m_player, "m_underworldCameraDesktop", underworld.GetComponent<Camera>());
-            P03EquipmentTests.Set(m_player, "m_riggingHeadDesktopTarget", new GameObject("Head target").transform);
+            // The scene's third-person camera, 2 m behind the head, and the desktop underworld camera.
+            GameObject third = m_camera.ThirdPersonCam.gameObject;
+            Camera underworld = m_player.GetUnderworldCamera();
             int switched = 0;
             VSPlayer.OnAfterSwitchingBetweenFirstPersonAndThirdDesktop += () => switched++;
 
