@@ -1,7 +1,8 @@
 // The main scene's objects that the code finds by itself (FindObjectOfType, GameObject.Find by name): the search
 // wheel's manager with its wheel, closed until a menu opens it; the segmentation manager; the environment
 // controller on the data root, with the holder its miniature goes to; the home scene's behaviour; and the key
-// plan's camera. Blank placeholders carrying the components and references the code reads, as the rest of MainScene.
+// plan's camera, which UserManager switches on. Blank placeholders carrying the components and references the code
+// reads, as the rest of MainScene.
 using Script.General.Managers;
 using Script.IHM.WheelBrowser.NewWheel;
 using Script.Interaction.SelectionSystem;
@@ -23,7 +24,14 @@ public static partial class MainScene
         Set(environment, "m_scaleInfoPrefab", Prefab("Scale info", typeof(TextMeshPro)));
         Set(manager, "m_miniaturePointCloudTr", new GameObject("Miniature point cloud").transform);
         GameObject.Find("PrefabsFromEltefenWithAvatarsNewHome").AddComponent<SceneHomeBehaviour>();
-        new GameObject("KeyplanCamera", typeof(Camera)).GetComponent<Camera>().orthographic = true;
+        // The key plan's camera, on while a key plan screen shows it (UserManager counts them), moved freely.
+        var keyPlan = new GameObject("KeyplanCamera", typeof(Camera)).AddComponent<KeyPlanCameraBehaviour>();
+        keyPlan.gameObject.SetActive(false);
+        keyPlan.m_keyPlanCamera = keyPlan.GetComponent<Camera>();
+        keyPlan.m_keyPlanCamera.orthographic = true;
+        keyPlan.m_playerCamera = Script.VSPlayer.Instance.GetMainVrCamera();
+        keyPlan.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
+        Set(manager.UserManager, "m_keyPlanCamera", keyPlan);
     }
 
     /// <summary> The search wheel, closed: its manager with the miniature holder, the teleport button and the items'

@@ -97,12 +97,8 @@ namespace Tests
         public void NextAndPreviousPlanWrapAroundAndTheZoomButtonsMoveTheSliderAndCamera()
         {
             GlobalManager global = Start(m_project);
-            var camera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
-            {
-                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
-                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
-            });
-            Set(global.UserManager, "m_keyPlanCamera", camera);
+            KeyPlanCameraBehaviour camera = global.UserManager.KeyPlanCameraBehaviour;
+            global.UserManager.OnKeyPlanCameraEnableOrDisable(true); // as a key plan screen does when it opens
             TextMeshPro Label(string name) => new GameObject(name).AddComponent<TextMeshPro>();
             TextMeshPro name = Label("name"), next = Label("next"), previous = Label("previous");
             var slider = new GameObject("zoom").AddComponent<Slider>();
@@ -136,7 +132,7 @@ namespace Tests
         public void TheZoomSliderOfTheKeyPlanPanelZoomsTheScenesKeyPlanCamera()
         {
             EngineLoop.Reset();
-            MainScene.Build();
+            MainScene.Build().UserManager.OnKeyPlanCameraEnableOrDisable(true); // as the key plan's screen does when it opens
             EngineLoop.RunFrame();
             // The panel's slider (the panel is not in the main scene): its drive between its two ends, and its mapping.
             var zoom = Make<CYLARIA.Interaction.KeyplanSlideCameraFov>("Zoom slider", z =>
@@ -188,17 +184,12 @@ namespace Tests
             VSPlayer player = VSPlayer.Instance;
             Transform head = player.GetMainVrCamera().transform;
             head.localPosition = new Vector3(0f, 1.7f, 0f);
-            // The key plan camera looks straight down on the plan, 20 units across.
-            var planCamera = Make<KeyPlanCameraBehaviour>("Key plan camera", k =>
-            {
-                k.m_keyPlanCamera = k.gameObject.AddComponent<Camera>();
-                k.m_keyPlanCamera.orthographic = true;
-                k.m_keyPlanCamera.aspect = 1f;
-                k.CameraMode = KeyPlanCameraBehaviour.OrthoCameraMode.Free;
-            });
+            // The key plan camera, on as the screen opens, looks straight down on the plan, 20 units across.
+            KeyPlanCameraBehaviour planCamera = global.UserManager.KeyPlanCameraBehaviour;
+            global.UserManager.OnKeyPlanCameraEnableOrDisable(true);
+            planCamera.m_keyPlanCamera.aspect = 1f;
             planCamera.transform.SetPositionAndRotation(new Vector3(10f, 50f, 5f), Quaternion.Euler(90f, 0f, 0f));
             planCamera.m_keyPlanCamera.orthographicSize = 10f;
-            Set(global.UserManager, "m_keyPlanCamera", planCamera);
             var assets = new GameObject("Prefabs").transform;
             assets.gameObject.SetActive(false);
             var screen = Make<UIKeyplanBehaviour>("Key plan Screen", s =>
