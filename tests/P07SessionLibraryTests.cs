@@ -144,28 +144,13 @@ namespace Tests
             Assert.False(File.Exists(lockFile));
         }
 
-        // The stroke prefab: its line, its selection and network parts, and the stroke.
-        private static GameObject StrokePrefab()
-        {
-            var prefab = new GameObject("Stroke");
-            prefab.SetActive(false);
-            prefab.AddComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            prefab.AddComponent<Rigidbody>();
-            prefab.AddComponent<DefaultSelectionnable>();
-            var serializable = prefab.AddComponent<Script.Serialization.Objects.SerializableObjectBehaviour>();
-            Stroke stroke = prefab.AddComponent<Stroke>();
-            Serialize(stroke, "m_serializableObjectBehaviour", serializable);
-            Serialize(stroke, "m_highlightFilter", Child<MeshFilter>(prefab, "Highlight"));
-            return prefab;
-        }
-
         [Fact]
         public void DrawnStrokesAreConfirmedIntoTheDrawingErasedAndUndone()
         {
-            StartWithoutProject();
+            GlobalManager program = StartWithoutProject(onTheMainScene: true);
             var drawing = new RvDEStrokeItem();
             drawing.CreateRoot();
-            GameObject prefab = StrokePrefab();
+            GameObject prefab = program.GetResources().Stroke;
 
             Stroke Draw(params Vector3[] points)
             {

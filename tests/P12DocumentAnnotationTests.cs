@@ -35,40 +35,14 @@ namespace Tests
             P07SessionLibraryTests.LeaveNoManagers();
         }
 
-        /// <summary>The annotation's prefab: its sprite, text, lock and miniature buttons, and a part per document type.</summary>
-        private static GameObject AnnotationPrefab()
-        {
-            var prefab = new GameObject("AnnotationImportedDocument", typeof(Rigidbody), typeof(Interactable), typeof(DefaultSelectionnable),
-                typeof(SerializableObjectBehaviour), typeof(AlwaysFacePlayer), typeof(RescalableWithoutUI));
-            prefab.transform.SetParent(P12InfoBubbleTests.Assets, false);
-            var annotation = prefab.AddComponent<AnnotationImportedDocument>();
-            GameObject Part(string field, Transform parent = null)
-            {
-                var part = new GameObject(field);
-                part.transform.SetParent(parent ?? prefab.transform, false);
-                Set(annotation, field, part);
-                return part;
-            }
-            Set(annotation, "m_prefab", prefab);
-            Set(annotation, "m_icon", Make<SpriteRenderer>("Icon", icon => icon.sharedMaterial = new Material(Shader.Find("Sprites/Default"))));
-            annotation.GetIcon.transform.SetParent(Part("m_imageGO").transform, false);
-            Set(annotation, "m_tmpInputField", Make<TMP_InputField>("Text", null, Part("m_textGameObject").transform));
-            foreach (string field in new[] { "m_pdfGO", "m_videoGO", "m_lockVerticalityButton", "m_unlockVerticalityButton", "m_lockRotationButton",
-                "m_unlockRotationButton", "m_showAsMiniatureButton", "m_dontShowAsMiniatureButton" })
-                Part(field);
-            Transform miniature = Part("m_miniatureHolderGO").transform;
-            foreach (string field in new[] { "m_miniatureFileNotFoundGO", "m_miniatureImageGO", "m_miniaturePdfGO", "m_miniatureVideoGO" })
-                Part(field, miniature);
-            return prefab;
-        }
-
         [Fact]
         public void AnImportedImageChosenInTheMenuIsPlacedBeforeTheUserAsAnAnnotationOfTheSessionAndListed()
         {
-            P12InfoBubbleTests.Scene();
+            EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build(); // its resources hold the imported document annotation's prefab
             s_defaultFolderField.SetValue(null, new DirectoryInfo(m_folder));
             GlobalManager program = m_program = GlobalManager.Instance;
-            program.GetResources().AnnotationImportedDocumentPrefab = AnnotationPrefab();
             program.DisplayManager.Initialize();
             program.TourManager.ReadProject(Directory.CreateDirectory(Path.Combine(m_folder, "Plant")).FullName);
             program.SessionManager.Initialize();

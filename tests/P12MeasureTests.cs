@@ -152,34 +152,12 @@ namespace Tests
             Assert.False(buttons[0].Unlocked);
         }
 
-        /// <summary>The line and point prefabs the resources hold: a line drawer with its segment collider, label and axis helper prefabs, and a point sphere.</summary>
-        private static void LineAndPointPrefabs()
+        /// <summary>The main scene, whose resources hold the line and point prefabs; its player starts in VR.</summary>
+        private static void MainScene()
         {
-            var assets = P12InfoBubbleTests.Assets;
-            var resources = GlobalManager.Instance.GetResources();
-            resources.VSPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            resources.VSPointPrefab.transform.SetParent(assets, false);
-            resources.VSPointPrefab.transform.localScale = Vector3.one * 0.05f;
-            resources.VSPointPrefab.AddComponent<VSDottedLine>();
-            resources.VSPointPrefab.AddComponent<VSPointBehaviour>();
-            var segment = new GameObject("Segment", typeof(CapsuleCollider), typeof(LineCollider), typeof(ActionMenuGenerator)) { layer = LayerMask.NameToLayer("Measures") };
-            segment.transform.SetParent(assets, false);
-            segment.GetComponent<CapsuleCollider>().radius = 0.02f;
-            P03EquipmentTests.Set(segment.GetComponent<LineCollider>(), "m_collider", segment.GetComponent<CapsuleCollider>());
-            var label = new GameObject("Label", typeof(Nova.UIBlock2D));
-            label.transform.SetParent(assets, false);
-            new GameObject("Text", typeof(TMPro.TextMeshPro), typeof(Nova.TextBlock)).transform.SetParent(label.transform, false);
-            var axes = new GameObject("Axes", typeof(AxisRendererBehaviour));
-            axes.transform.SetParent(assets, false);
-            resources.linePrefab = P03EquipmentTests.Make<LineDrawer>("Line", l =>
-            {
-                P03EquipmentTests.Set(l, "m_lineMaterial", new Material(Shader.Find("Standard")));
-                P03EquipmentTests.Set(l, "m_lineOverlayMaterial", new Material(Shader.Find("Standard")));
-                P03EquipmentTests.Set(l, "m_serializable", l.gameObject.AddComponent<Script.Serialization.Objects.SerializableObjectBehaviour>());
-                P03EquipmentTests.Set(l, "m_lineColliderPrefab", segment);
-                P03EquipmentTests.Set(l, "m_lineLabelPrefab", label);
-                P03EquipmentTests.Set(l, "m_axisRendererPrefab", axes);
-            }, assets).gameObject;
+            EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            global::MainScene.Build();
         }
 
         /// <summary>The selection menu prefab: its header, button panel and button, and its confirmation panel.</summary>
@@ -205,9 +183,7 @@ namespace Tests
         /// <summary>The measuring tool held in the right hand, its tape (whose end, 0.25 m before the hand, finds the points it touches) measuring lines of the given style.</summary>
         private static Valve.VR.InteractionSystem.Hand TapeInHand(MeasureCreationBehaviour.LineStyle style, out MeasureCreationBehaviour measure)
         {
-            P12InfoBubbleTests.Scene(vr: true);
-            LineAndPointPrefabs();
-            InputManager.Instance.Action1 = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Action1");
+            MainScene();
             var sensorGo = new GameObject("Sensor");
             sensorGo.SetActive(false);
             var tapeEnd = P03EquipmentTests.Make<PickingSphereBehaviour>("Tape end", t => P03EquipmentTests.Set(t, "m_measureDetectionLayerMask", (LayerMask)LayerMask.GetMask("Measures")));
@@ -225,7 +201,7 @@ namespace Tests
             tapeEnd.transform.SetParent(sensorGo.transform, false);
             tapeEnd.transform.localPosition = new Vector3(0, 0, 0.25f);
             sensorGo.SetActive(true);
-            var hand = P03EquipmentTests.Make<Valve.VR.InteractionSystem.Hand>("Right hand", h => h.handType = Valve.VR.SteamVR_Input_Sources.RightHand);
+            var hand = VSPlayer.Instance.rightHand;
             hand.AttachObject(tool.gameObject, Valve.VR.InteractionSystem.GrabTypes.Grip);
             EngineLoop.RunFrame();
             Dropdown(tool, "m_measureDropdown").value = 0;
@@ -342,11 +318,10 @@ namespace Tests
             }
         }
 
-        /// <summary>Today's session of a project, started behind the gate in the scene laid out, with the line and point prefabs.</summary>
+        /// <summary>Today's session of a project, started behind the gate in the main scene.</summary>
         private static GlobalManager SessionOn(string project)
         {
             var program = GlobalManager.Instance;
-            if (!program.GetResources().linePrefab) LineAndPointPrefabs();
             program.DisplayManager.Initialize();
             program.TourManager.ReadProject(project);
             program.SessionManager.Initialize();
@@ -379,7 +354,7 @@ namespace Tests
                 Assert.True(System.IO.File.Exists(saved));
                 PutTheToolBack(measure);
 
-                P12InfoBubbleTests.Scene(vr: true);
+                MainScene();
                 program = SessionOn(project);
                 LineDrawer line = null;
                 P03ScenarioTests.RunFramesUntil(() => (line = Object.FindObjectsOfType<LineDrawer>().SingleOrDefault()) &&
