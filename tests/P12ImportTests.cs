@@ -64,7 +64,14 @@ namespace Tests
             }, menuGo.transform);
             var browserTab = new GameObject("Browser tab", typeof(RectTransform));
             tabs.AddTabRuntime(browserTab, "Fichiers");
+            var viewingTab = new GameObject("Viewing tab", typeof(RectTransform));
+            tabs.AddTabRuntime(viewingTab, "Visualisation");
             tabs.Navigate(browserTab);
+            var viewer = Make<ImagePanelBehaviour>("Image viewer", p =>
+            {
+                Set(p, "m_imageName", Make<TextMeshProUGUI>("Name", null, p.transform));
+                Set(p, "m_rawImage", Make<RawImage>("Image", null, p.transform));
+            }, menuGo.transform);
             var list = new GameObject("List").transform;
             list.SetParent(menuGo.transform, false);
             var input = Make<TMP_InputField>("Path", null, menuGo.transform);
@@ -83,6 +90,10 @@ namespace Tests
             Set(menu, "m_toggleAllImages", images);
             Set(menu, "m_toggleAllVideos", Filter("Videos"));
             Set(menu, "m_toggleAllSounds", Filter("Sounds"));
+            Set(menu, "m_visualisationUI", viewingTab);
+            Set(menu, "m_imageViewerVR", viewer.gameObject);
+            Set(menu, "m_pdfViewerVR", new GameObject("PDF viewer"));
+            Set(menu, "m_videoViewerVR", new GameObject("Video viewer"));
             menuGo.SetActive(true);
 
             string source = Directory.CreateDirectory(Path.Combine(m_folder, "source")).FullName;
@@ -99,6 +110,12 @@ namespace Tests
             var listed = list.GetComponentsInChildren<ImportedDocumentVignette>(true);
             Assert.Equal(new[] { DocumentType.Pdf, DocumentType.Image, DocumentType.Video, DocumentType.Sound }, listed.Select(v => v.Document.Type).OrderBy(t => t));
             Assert.Equal(Path.Combine(imported, "plan.png"), listed.Single(v => v.Document.Type == DocumentType.Image).Document.FilePath);
+
+            // The .png, which is no image, opens in the image viewer under its name, blank.
+            menu.SelectDocument(listed.Single(v => v.Document.Type == DocumentType.Image));
+            Assert.True(viewer.gameObject.activeSelf);
+            Assert.Equal(listed.Single(v => v.Document.Type == DocumentType.Image).GetName(), viewer.GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.NotNull(viewer.Image.texture);
 
             // The images' filter hides them; a file of a name already imported is refused.
             images.isOn = false;

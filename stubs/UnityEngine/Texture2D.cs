@@ -88,11 +88,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Decodes a PNG or JPG file: the texture takes the image's size and pixels.</summary>
+        /// <summary>Decodes a PNG or JPG file: the texture takes the image's size and pixels. Bytes that
+        /// are no image give false.</summary>
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0) return false;
-            using (var bitmap = SKBitmap.Decode(data))
+            using (var codec = SKCodec.Create(new System.IO.MemoryStream(data)))
+            using (var bitmap = codec == null ? null : SKBitmap.Decode(codec))
             {
                 if (bitmap == null) return false;
                 width = bitmap.Width;
