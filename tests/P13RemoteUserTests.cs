@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Photon.Pun;
 using Script;
 using Script.Avatars;
-using Script.General.Managers;
 using Script.IHM.Desktop.Toolbar;
-using Script.Licensing.Cryptlex;
-using Script.Network.Photon;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -29,51 +25,23 @@ namespace Tests
             EngineLoop.Reset();
             P13PlayerTests.ForgetSingletons();
             P13PlayerTests.ForgetPlayerEvents();
-            MainScene.Build();
+            // Past the gate, the network manager finds the scene's network object; a room created, the launcher's network
+            // manager spawns this user's own copy of the scene's user prefab.
+            MainScene.Build().PhotonNetworkManager.Initialize();
             PhotonNetwork.Disconnect();
             PhotonNetwork.ConnectUsingSettings();
             PhotonNetwork.CreateRoom("Review");
+            EngineLoop.RunFrame();
 
-            // The user prefab: body, its head frame with the name tags and key-plan hint, the hands and their networked parts.
-            var root = new GameObject("Remote user", typeof(PhotonView));
-            root.SetActive(false);
-            Transform Part(string name, Transform parent, params Type[] components)
-            {
-                var part = new GameObject(name, components).transform;
-                part.SetParent(parent, false);
-                return part;
-            }
-            // The user's body is the prefab's root (its head holder when none is set).
-            m_body = root.transform;
-            Transform localFrame = Part("Local frame", m_body);
-            m_headFrame = Part("Head frame", localFrame);
-            m_user = root.AddComponent<OtherUserBehaviour>();
-            var fields = new Dictionary<string, object>
-            {
-                ["m_localFrame"] = localFrame, ["m_headRotationLocalFrame"] = m_headFrame,
-                ["m_realHead"] = Part("Real head", root.transform), ["m_realLeftHand"] = Part("Real left hand", root.transform),
-                ["m_realRightHand"] = Part("Real right hand", root.transform),
-                ["m_riggingHeadTarget"] = Part("Head target", m_headFrame),
-                ["m_riggingLeftHandTarget"] = Part("Left hand target", m_body), ["m_riggingRightHandTarget"] = Part("Right hand target", m_body),
-                ["m_leftHandHolder"] = Part("Left hand", root.transform, typeof(PhotonNetworkHand)),
-                ["m_rightHandHolder"] = Part("Right hand", root.transform, typeof(PhotonNetworkHand)),
-                ["m_photonNetworkDesktopHand"] = Part("Desktop hand", root.transform, typeof(PhotonNetworkHand)).GetComponent<PhotonNetworkHand>(),
-                ["m_nameTextMesh"] = Part("Name", m_headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>(),
-                ["m_companyNameTextMesh"] = Part("Company", m_headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>(),
-                ["m_speakerInWorldAnimator"] = Part("Speaker", m_headFrame, typeof(Animator)).GetComponent<Animator>(),
-            };
-            FloorInteraction hint = Part("Key plan hint", m_headFrame, typeof(FloorInteraction)).GetComponent<FloorInteraction>();
-            P03EquipmentTests.Set(hint, "m_keyPlanHintSpriteRenderer", Part("Icon", hint.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
-            fields["m_keyplanHint"] = hint;
-            fields["m_photonNetworkLeftHand"] = ((Transform)fields["m_leftHandHolder"]).GetComponent<PhotonNetworkHand>();
-            fields["m_photonNetworkRightHand"] = ((Transform)fields["m_rightHandHolder"]).GetComponent<PhotonNetworkHand>();
-            foreach (var field in fields) P03EquipmentTests.Set(m_user, field.Key, field.Value);
-            ((Animator)fields["m_speakerInWorldAnimator"]).gameObject.SetActive(false);
-            // Another client's user: this client does not control it.
-            var view = root.GetComponent<PhotonView>();
+            // Another client's user, as the network spawns it from the same prefab: this client does not control it.
+            GameObject other = PhotonNetwork.Instantiate(MainScene.NetworkUserPrefabName, Vector3.zero, Quaternion.identity);
+            var view = other.GetComponent<PhotonView>();
             view.OwnershipTransfer = OwnershipOption.Takeover;
             view.TransferOwnership(PhotonNetwork.LocalPlayer.ActorNumber + 1);
-            root.SetActive(true);
+            // The user's body is the prefab's root (its head holder when none is set).
+            m_user = other.GetComponent<OtherUserBehaviour>();
+            m_body = other.transform;
+            m_headFrame = other.transform.Find("Local frame/Head frame");
             EngineLoop.RunFrame();
         }
 
@@ -161,9 +129,12 @@ namespace Tests
             m_user.SetUserColor(Color.blue);
             Assert.Equal(Color.blue, m_user.GetKeyPlanUserColor());
 
-            Animator speaker = m_user.transform.Find("Local frame/Head frame/Speaker").GetComponent<Animator>();
+            // The speaker shows while they talk, and stays the user's when they put another avatar on.
+            Animator speaker = m_user.transform.Find("Local frame/Speaker").GetComponent<Animator>();
+            m_user.SetReadyPlayerMeHead(HalfBodyAvatar(), false);
+            EngineLoop.RunFrame();
             m_user.SetStateOfSpeakerInWorld(true, false);
-            Assert.True(speaker.gameObject.activeSelf && speaker.GetBool("play"));
+            Assert.True(speaker && speaker.gameObject.activeSelf && speaker.GetBool("play"));
             m_user.SetStateOfSpeakerInWorld(false, false);
             Assert.False(speaker.gameObject.activeSelf);
         }
