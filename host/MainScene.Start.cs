@@ -1,7 +1,7 @@
 // The main scene's objects that the start reads beside the managers: the loading screen's titles and
 // images, the player's underworld cameras, the white room's player anchor and UserManager's palette, the Photon network object (its
 // launcher with its fields and data check, and its lobby menu) and the configuration panel that the
-// configuration camera shows. The art is not here: each is a blank placeholder carrying the
+// configuration camera shows, with the scene's lighting optimizer that its menu reads. The art is not here: each is a blank placeholder carrying the
 // components and references the code reads.
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,7 @@ using Script;
 using Script.General.Managers;
 using Script.IHM;
 using Script.Network.Photon;
+using Script.CONFIGURATION;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -34,16 +35,63 @@ public static partial class MainScene
         var anchor = new GameObject("Player anchor").AddComponent<PlayerAnchorBehaviour>();
         anchor.transform.SetParent(whiteRoom.transform, false);
         anchor.WhiteRoom = whiteRoom;
-        // The player's underworld cameras, which show the underground beside the main camera of each mode.
+        // The player's underworld cameras, which show the underground beside the main camera of each mode, and the main
+        // cameras' post-processing (its blur).
         foreach (Camera main in new[] { player.GetMainVrCamera(), player.GetMainDesktopCamera() })
         {
             var underworld = new GameObject("Underworld " + main.name, typeof(Camera)).GetComponent<Camera>();
             underworld.transform.SetParent(main.transform, false);
             underworld.enabled = false;
             Set(player, main == player.GetMainVrCamera() ? "m_underworldCameraVR" : "m_underworldCameraDesktop", underworld);
+            main.gameObject.AddComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>();
         }
         Set(manager.UserManager, "m_palettePrefab", PalettePrefab());
         PhotonNetworkObject(whiteRoom.transform);
+        ConfigurationPanel(manager, player);
+    }
+
+    /// <summary> The configuration panel that the configuration camera shows, which registers with the configuration
+    /// manager: its menu (its tabs and each setting's control) closed until the user opens it; and the scene's lighting
+    /// optimizer that the menu reads (the sun, no user light, and its models' level-of-detail settings). </summary>
+    private static void ConfigurationPanel(GlobalManager manager, VSPlayer player)
+    {
+        var lighting = new GameObject("World lighting", typeof(Script.DayCycle.WorldLightingOptimizator), typeof(ModelLODConfig));
+        var sun = new GameObject("Directional Light").AddComponent<Light>();
+        sun.transform.SetParent(lighting.transform, false);
+        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_worldDirectionalLight", sun);
+        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_worldPlayerLights", new Light[0]);
+        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_modelLodConfig", lighting.GetComponent<ModelLODConfig>());
+        Set(manager, "m_lightingOptimizator", lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>());
+
+        var panel = new GameObject("Configuration panel", typeof(RectTransform), typeof(Canvas)).AddComponent<VSConfigurationIHMManager>();
+        panel.transform.SetParent(player.transform.Find("Configuration Camera"), false);
+        var menu = new GameObject("Configuration menu", typeof(RectTransform), typeof(MenuWithTabsGenerator)).AddComponent<ConfigurationMenu>();
+        menu.transform.SetParent(panel.transform, false);
+        menu.gameObject.SetActive(false);
+        // Its tabs (the user help, the user's settings, the point cloud), each opening its page.
+        var tabs = menu.GetComponent<MenuWithTabsGenerator>();
+        Component strip = Child(tabs, "m_tabsRectTransform"), pages = Child(tabs, "m_menuRectTransform");
+        var tabButtons = new List<Button>();
+        foreach (var (tab, page) in new[] { ("m_userHelpSublet", "m_userHelpMenuGo"), ("m_userParametersSublet", "m_userParameterMenuGo"), ("m_pointCloudSublet", "m_pointCloudMenuGo") })
+        {
+            tabButtons.Add((Button)Child(menu, tab, strip.transform));
+            Child(menu, page, pages.transform).gameObject.AddComponent<AutoMenu>();
+        }
+        Set(tabs, "m_listOfTabs", tabButtons);
+        Set(tabs, "m_firstOpenedTab", pages.GetComponentInChildren<AutoMenu>(true));
+        Set(menu, "m_menuWithTabsGenerator", WithParts(tabs));
+        foreach (FieldInfo text in typeof(ConfigurationMenu).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            if (text.FieldType == typeof(TMP_Text))
+                Child(menu, text.Name);
+        WithParts(menu);
+        foreach (Button button in menu.GetComponentsInChildren<Button>(true))
+            button.image = button.gameObject.AddComponent<Image>(); // each button's own picture
+        foreach (TMP_Dropdown dropdown in menu.GetComponentsInChildren<TMP_Dropdown>(true))
+            dropdown.captionText = Child(dropdown, "m_CaptionText").GetComponent<TextMeshProUGUI>(); // the chosen option's label
+        Set(panel, "m_configurationMenu", menu);
+        foreach (FieldInfo change in typeof(Script.UserMovement.MoveManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            if (change.FieldType == typeof(UnityEngine.Events.UnityEvent) && change.GetValue(manager.MovementsManager) == null)
+                change.SetValue(manager.MovementsManager, new UnityEngine.Events.UnityEvent()); // the moves' events the menu listens to
     }
 
     /// <summary> The Photon network object that PhotonNetworkManager finds: its launcher (the user's, room, password and

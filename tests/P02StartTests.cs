@@ -47,6 +47,8 @@ namespace Tests
         public void Dispose()
         {
             DestroyRoots();
+            // The locale the configuration menu applied (the user's, French) goes back to the program's first.
+            UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale = UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.Locales[0];
             Console.SetOut(m_console);
             Application.dataPath = m_dataPath;
             Directory.Delete(m_root, true);
@@ -215,13 +217,13 @@ namespace Tests
             Assert.Equal(100000000L, configuration.MaxPointsNumber);
             Assert.Equal("127.0.0.1", configuration.LocalServerIpAddress);
 
-            var menu = new GameObject("Configuration").AddComponent<ConfigurationMenu>();
-            var slider = new GameObject("Speed", typeof(RectTransform)).AddComponent<Slider>();
-            slider.maxValue = 10;
-            slider.value = 2.5f;
-            SetField(menu, "m_speedSlider", slider);
-            menu.ApplyPasDepH();
-            Assert.Equal(2.5f, configuration.ExportedSpeed);
+            // The user opens the configuration panel's menu, picks the medium quality and applies.
+            ConfigurationMenu menu = configuration.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            ((TMP_Dropdown)Field(menu, "m_qualityIndexDropDown")).value = (int)ConfigurationMenu.QualityIndexValuesOrder.Moyenne;
+            menu.ApplyAllChangesConf();
+            Assert.Equal((int)ConfigurationMenu.QualityIndexValuesFrustumValues.Moyenne, configuration.FrustumCoefficient);
         }
 
         [Fact]

@@ -122,7 +122,6 @@ namespace Tests
             VrScene();
             VSPlayer player = VSPlayer.Instance;
             P09AvatarTests.PlayerRig(player, vr: false);
-            new GameObject("Configuration IHM").AddComponent<VSConfigurationIHMManager>();
             // The desktop hand, following the mouse, with its ray over the UI layer.
             var hand = (VSHand)player.leftHand;
             // A dropdown of a world panel, 2 m before the desktop camera.
