@@ -91,6 +91,21 @@ namespace Tests
             P03EquipmentTests.Set(player, "m_currentCameraMode", vr ? 0 : 1);
         }
 
+        /// <summary>The main scene, its player started in VR (or on desktop) and standing at the origin, its hands put aside.</summary>
+        internal static VSPlayer StandingPlayer(bool vr = true)
+        {
+            EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            PlayerRig(player, vr);
+            // The start parks the player away until a project is loaded: it stands at the origin here.
+            EngineLoop.RunFrame();
+            player.transform.position = Vector3.zero;
+            foreach (Hand hand in player.hands) hand.transform.position = new Vector3(0f, 10f, 0f);
+            return player;
+        }
+
         private AvatarManager Avatars(bool vr = false)
         {
             GlobalManager global = MainScene.Build();

@@ -13,10 +13,7 @@ namespace Tests
         [Fact]
         public void AThrowableWithAFixedPlaceEasesBackToItsPlaceOnItsParentWhenLetGo()
         {
-            EngineLoop.Reset();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            VSPlayer player = P09AvatarTests.StandingPlayer();
             var table = new GameObject("table");
             table.transform.position = new Vector3(0f, 1f, 0f);
             var toolbar = P03EquipmentTests.Make<ThrowableWithFixPlaceInSpaceBehaviour>("toolbar", t =>
@@ -27,22 +24,18 @@ namespace Tests
                 t.attachmentFlags = Hand.AttachmentFlags.ParentToHand;
             }, table.transform);
             toolbar.transform.localPosition = new Vector3(0f, 0.2f, 0f);
-            var grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
-            var handGo = new GameObject("right hand");
-            handGo.transform.position = toolbar.transform.position;
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabGripAction = grip;
-            hand.otherHand = hand;
-            EngineLoop.RunFrames(3);
+            SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
+            // The main scene's right hand, on the toolbar.
+            Hand hand = player.rightHand;
+            hand.transform.position = toolbar.transform.position;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
 
             grip.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(2);
             Assert.True(hand.ObjectIsAttached(toolbar.gameObject));
             // Held, it goes with the hand and stays there.
-            handGo.transform.position += new Vector3(0.5f, 0f, 0f);
-            handGo.transform.rotation = Quaternion.Euler(0f, 40f, 0f);
+            hand.transform.position += new Vector3(0.5f, 0f, 0f);
+            hand.transform.rotation = Quaternion.Euler(0f, 40f, 0f);
             EngineLoop.RunFrames(3);
             Assert.Equal(new Vector3(0.5f, 1.2f, 0f), toolbar.transform.position);
 
@@ -69,12 +62,9 @@ namespace Tests
         [Fact]
         public void WithAttachOnClickAGripClickTakesTheObjectAndTheNextClickLetsItGo()
         {
-            EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            VSPlayer player = P09AvatarTests.StandingPlayer();
             // As the configuration menu's automatic grab toggle sets it.
-            global.UserManager.IsUsingAttachOnClick = true;
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            GlobalManager.Instance.UserManager.IsUsingAttachOnClick = true;
             var toolbar = P03EquipmentTests.Make<ThrowableWithFixPlaceInSpaceBehaviour>("toolbar", t =>
             {
                 t.gameObject.AddComponent<BoxCollider>();
@@ -82,14 +72,11 @@ namespace Tests
                 t.gameObject.AddComponent<Interactable>();
                 t.attachmentFlags = Hand.AttachmentFlags.ParentToHand;
             }, new GameObject("table").transform);
-            var grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
-            var handGo = new GameObject("right hand");
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabGripAction = grip;
-            hand.otherHand = hand;
-            EngineLoop.RunFrames(3);
+            SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
+            // The main scene's right hand, on the toolbar.
+            Hand hand = player.rightHand;
+            hand.transform.position = toolbar.transform.position;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
             void Click()
             {
                 grip.SetStatePowerwall(hand.handType, true);

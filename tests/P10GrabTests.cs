@@ -28,14 +28,7 @@ namespace Tests
 
         private static (GameObject parent, RotableWithFixPlaceInSpaceBehaviour rotable) CreateRotable(bool resizable)
         {
-            EngineLoop.Reset();
-            P13PlayerTests.ForgetSingletons();
-            MainScene.Build();
-            P09AvatarTests.PlayerRig(VSPlayer.Instance, vr: true);
-            EngineLoop.RunFrame();
-            VSPlayer.Instance.transform.position = Vector3.zero;
-            // The hands rest away from the table until the test brings them.
-            foreach (Hand hand in VSPlayer.Instance.hands) hand.transform.position = new Vector3(0f, 10f, 0f);
+            P09AvatarTests.StandingPlayer();
             var parent = new GameObject("table");
             var go = new GameObject("rotable");
             go.transform.SetParent(parent.transform, false);

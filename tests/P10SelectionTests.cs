@@ -14,10 +14,8 @@ namespace Tests
     {
         private static (UserManager users, DefaultSelectionnable selectionnable) Scene()
         {
-            EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            P09AvatarTests.StandingPlayer();
+            GlobalManager global = GlobalManager.Instance;
             var selectionnable = P03EquipmentTests.Make<DefaultSelectionnable>("valve", s => s.gameObject.AddComponent<BoxCollider>());
             EngineLoop.RunFrame();
             return (global.UserManager, selectionnable);
@@ -27,18 +25,17 @@ namespace Tests
         public void AHoveringHandMakesTheObjectHoveredForItsSourceAndLeavingMakesItIdleAgain()
         {
             var (users, selectionnable) = Scene();
-            var handGo = new GameObject("left hand");
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.LeftHand;
-            EngineLoop.RunFrames(3);
+            // The main scene's left hand, on the valve.
+            Hand hand = VSPlayer.Instance.leftHand;
+            hand.transform.position = Vector3.zero;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
 
             SelectionInfo hovered = users.GetSelectionInfo(selectionnable.gameObject);
             Assert.Equal(SelectionInfo.State.Hovering, hovered.state);
             Assert.Equal(SteamVR_Input_Sources.LeftHand, hovered.source);
 
             // The hand leaves: the object goes back to idle, its record kept for the next interaction.
-            handGo.transform.position = new Vector3(5f, 0f, 0f);
+            hand.transform.position = new Vector3(5f, 0f, 0f);
             EngineLoop.RunFrames(10);
             Assert.Equal(SelectionInfo.State.Idling, users.GetSelectionInfo(selectionnable.gameObject).state);
         }

@@ -16,10 +16,8 @@ namespace Tests
         [Fact]
         public void ASlotLightsUpUnderAHeldToolAndHooksItWhenItIsLetGo()
         {
-            EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            P09AvatarTests.StandingPlayer();
+            GlobalManager global = GlobalManager.Instance;
             var hovered = new Material(Shader.Find("Standard")) { name = "hovered" };
             var idle = new Material(Shader.Find("Standard")) { name = "idle" };
             var slot = P03EquipmentTests.Make<SlotBehaviour>("belt slot", s =>

@@ -17,13 +17,7 @@ namespace Tests
         [Fact]
         public void PointingAtAMarkerAndReleasingTheTeleportMovesThePlayerThereAfterTheFade()
         {
-            EngineLoop.Reset();
-            P13PlayerTests.ForgetSingletons();
-            MainScene.Build();
-            VSPlayer player = VSPlayer.Instance;
-            P09AvatarTests.PlayerRig(player, vr: true);
-            EngineLoop.RunFrame();
-            player.transform.position = Vector3.zero;
+            VSPlayer player = P09AvatarTests.StandingPlayer();
             SteamVR_Action_Boolean choose = InputManager.Instance.ChooseTeleport, teleport = InputManager.Instance.Teleport;
             player.GetMainVrCamera().transform.localPosition = new Vector3(0.3f, 1.7f, 0f);
             // The right hand points down at the marker.

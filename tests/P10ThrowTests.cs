@@ -12,17 +12,9 @@ namespace Tests
         [Fact]
         public void AThrowableWithForceLeavesTheHandWithTheVelocityOfTheThrow()
         {
-            EngineLoop.Reset();
-            P13PlayerTests.ForgetSingletons();
-            MainScene.Build();
-            VSPlayer player = VSPlayer.Instance;
-            P09AvatarTests.PlayerRig(player, vr: true);
-            EngineLoop.RunFrame();
-            player.transform.position = Vector3.zero;
-            // The main scene's right hand, on the ball at the origin; the left one away.
-            Hand hand = player.rightHand;
+            // The main scene's right hand, on the ball at the origin.
+            Hand hand = P09AvatarTests.StandingPlayer().rightHand;
             hand.transform.position = Vector3.zero;
-            player.leftHand.transform.position = new Vector3(0f, 10f, 0f);
             var ball = P03EquipmentTests.Make<ThrowableWithForce>("ball", t =>
             {
                 t.gameObject.AddComponent<SphereCollider>();

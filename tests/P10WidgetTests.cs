@@ -13,36 +13,24 @@ namespace Tests
     /// <summary>The VR widgets pressed by a hand, behind the licence gate: GlobalManager and the VR player as the program creates them.</summary>
     public class P10WidgetTests
     {
-        // A new action per test: the frame count starts again at each reset of the loop.
-        private readonly SteamVR_Action_Boolean s_pinch = new SteamVR_Action_Boolean("/actions/default/in/GrabPinch");
+        private static void InVr() => P09AvatarTests.StandingPlayer();
 
-        private static void InVr()
+        /// <summary>The main scene's right hand, put at the widget.</summary>
+        private static Hand HandAt(Vector3 position)
         {
-            EngineLoop.Reset();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            var player = P03EquipmentTests.Make<VSPlayer>("Player");
-            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
-            EngineLoop.RunFrame();
-        }
-
-        private Hand HandAt(Vector3 position)
-        {
-            var go = new GameObject("right hand");
-            go.transform.position = position;
-            go.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = go.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabPinchAction = s_pinch;
-            hand.otherHand = hand;
-            EngineLoop.RunFrames(3);
+            Hand hand = VSPlayer.Instance.rightHand;
+            hand.transform.position = position;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
             return hand;
         }
 
-        private void Pinch(Hand hand)
+        private static SteamVR_Action_Boolean Pinching => InputManager.Instance.Grab;
+
+        private static void Pinch(Hand hand)
         {
-            s_pinch.SetStatePowerwall(hand.handType, true);
+            Pinching.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(2);
-            s_pinch.SetStatePowerwall(hand.handType, false);
+            Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
         }
 
@@ -99,9 +87,9 @@ namespace Tests
             Pinch(hand);
             Assert.Equal(1, clicks);
 
-            s_pinch.SetStatePowerwall(hand.handType, true);
+            Pinching.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(60);
-            s_pinch.SetStatePowerwall(hand.handType, false);
+            Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             Assert.Equal(1, clicks);
         }
@@ -151,14 +139,14 @@ namespace Tests
             Assert.Same(slider.GetComponent<Interactable>(), hand.hoveringInteractable);
             Assert.Equal(ui.colors.highlightedColor, ui.targetGraphic.color);
 
-            s_pinch.SetStatePowerwall(hand.handType, true);
+            Pinching.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(2);
             Assert.True(hand.ObjectIsAttached(slider.gameObject));
             hand.transform.position += new Vector3(0.5f, 0f, 0f);
             EngineLoop.RunFrames(2);
             Assert.Equal(7f, ui.value, 3);
             Assert.Equal(0.2f, slider.transform.position.x, 4);
-            s_pinch.SetStatePowerwall(hand.handType, false);
+            Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             Assert.False(hand.ObjectIsAttached(slider.gameObject));
             Assert.Equal(0.7f, released, 3);
@@ -187,7 +175,7 @@ namespace Tests
             var hand = HandAt(scroll.transform.position);
 
             // Pinched, the handle's mapping is where the handle is (0.1 m past the middle), then follows the hand.
-            s_pinch.SetStatePowerwall(hand.handType, true);
+            Pinching.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(2);
             Assert.True(hand.ObjectIsAttached(scroll.gameObject));
             Assert.Equal(0.6f, scroll.linearMapping.value, 3);
@@ -195,7 +183,7 @@ namespace Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(0.2f, bar.value, 3);
             Assert.Equal(0.2f, scrolled, 3);
-            s_pinch.SetStatePowerwall(hand.handType, false);
+            Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
         }
 
@@ -203,7 +191,6 @@ namespace Tests
         public void AVrDropDownOpensAndClosesOnAShortPinchButNotOnALongOne()
         {
             InVr();
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             var dropdown = P03EquipmentTests.Make<VrDropDown>("dropdown", d =>
             {
                 d.gameObject.AddComponent<RectTransform>();
@@ -213,12 +200,7 @@ namespace Tests
             dropdown.AddOptions(new System.Collections.Generic.List<string> { "Nuage", "Maquette" });
             var hand = HandAt(dropdown.transform.position);
             // The other hand, away: one hand does not hover what the other hovers.
-            var left = new GameObject("left hand");
-            left.transform.position = new Vector3(0f, 0f, 5f);
-            left.AddComponent<SteamVR_Behaviour_Pose>();
-            hand.otherHand = left.AddComponent<Hand>();
-            hand.otherHand.handType = SteamVR_Input_Sources.LeftHand;
-            hand.otherHand.otherHand = hand;
+            hand.otherHand.transform.position = new Vector3(0f, 0f, 5f);
             EngineLoop.RunFrames(2);
             Assert.Same(dropdown.GetComponent<Interactable>(), hand.hoveringInteractable);
 
@@ -227,9 +209,9 @@ namespace Tests
             Pinch(hand);
             Assert.False(dropdown.IsExpanded);
 
-            s_pinch.SetStatePowerwall(hand.handType, true);
+            Pinching.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrames(60);
-            s_pinch.SetStatePowerwall(hand.handType, false);
+            Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             Assert.False(dropdown.IsExpanded);
         }

@@ -18,9 +18,7 @@ namespace Tests
         [Fact]
         public void AThirdConstraintIsRefusedAndItsToggleStaysOff()
         {
-            EngineLoop.Reset();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            P03EquipmentTests.Set(P03EquipmentTests.Make<VSPlayer>("Player"), "m_currentCameraMode", 1);
+            P12InfoBubbleTests.Scene();
             Toggle x = new GameObject("X").AddComponent<Toggle>(), y = new GameObject("Y").AddComponent<Toggle>(), z = new GameObject("Z").AddComponent<Toggle>();
             var measure = P03EquipmentTests.Make<MeasureCreationBehaviour>("Measure", m =>
             {

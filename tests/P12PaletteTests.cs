@@ -44,7 +44,7 @@ namespace Tests
         public void TheCategoryLaysOutAMiniatureAndAGripOnItIsRefusedWithoutTheLearningLicence()
         {
             P12InfoBubbleTests.Scene(vr: true);
-            var hand = Make<VSHand>("Right hand", null, VSPlayer.Instance.transform);
+            var hand = (VSHand)VSPlayer.Instance.rightHand;
             var palette = Palette(UserManager.GetInstanceOfPalette().gameObject, out var tool);
             palette.gameObject.SetActive(true);
             EngineLoop.RunFrames(3);
