@@ -1,8 +1,8 @@
-// The main scene's objects that the start reads beside the managers: the loading screen's titles and
-// images, the player's underworld cameras, the white room's player anchor and UserManager's palette, the Photon network object (its
-// launcher with its fields and data check, and its lobby menu) and the configuration panel that the
-// configuration camera shows, with the scene's lighting optimizer that its menu reads. The art is not here: each is a blank placeholder carrying the
-// components and references the code reads.
+// The main scene's objects that the start reads beside the managers: the loading screen's titles and images, the
+// player's underworld cameras, the white room's player anchor and UserManager's palette, the Photon network object
+// (its launcher with its fields and data check, and its lobby menu) and the configuration panel that the
+// configuration camera shows, with the scene's lighting optimizer that its menu reads. The art is not here: each is
+// a blank placeholder carrying the components and references the code reads.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -55,13 +55,13 @@ public static partial class MainScene
     /// optimizer that the menu reads (the sun, no user light, and its models' level-of-detail settings). </summary>
     private static void ConfigurationPanel(GlobalManager manager, VSPlayer player)
     {
-        var lighting = new GameObject("World lighting", typeof(Script.DayCycle.WorldLightingOptimizator), typeof(ModelLODConfig));
+        var lighting = new GameObject("World lighting", typeof(ModelLODConfig)).AddComponent<Script.DayCycle.WorldLightingOptimizator>();
         var sun = new GameObject("Directional Light").AddComponent<Light>();
         sun.transform.SetParent(lighting.transform, false);
-        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_worldDirectionalLight", sun);
-        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_worldPlayerLights", new Light[0]);
-        Set(lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>(), "m_modelLodConfig", lighting.GetComponent<ModelLODConfig>());
-        Set(manager, "m_lightingOptimizator", lighting.GetComponent<Script.DayCycle.WorldLightingOptimizator>());
+        Set(lighting, "m_worldDirectionalLight", sun);
+        Set(lighting, "m_worldPlayerLights", new Light[0]);
+        Set(lighting, "m_modelLodConfig", lighting.GetComponent<ModelLODConfig>());
+        Set(manager, "m_lightingOptimizator", lighting);
 
         var panel = new GameObject("Configuration panel", typeof(RectTransform), typeof(Canvas)).AddComponent<VSConfigurationIHMManager>();
         panel.transform.SetParent(player.transform.Find("Configuration Camera"), false);
@@ -87,11 +87,15 @@ public static partial class MainScene
         foreach (Button button in menu.GetComponentsInChildren<Button>(true))
             button.image = button.gameObject.AddComponent<Image>(); // each button's own picture
         foreach (TMP_Dropdown dropdown in menu.GetComponentsInChildren<TMP_Dropdown>(true))
-            dropdown.captionText = Child(dropdown, "m_CaptionText").GetComponent<TextMeshProUGUI>(); // the chosen option's label
+        {
+            var caption = new GameObject("Caption", typeof(RectTransform)).AddComponent<TextMeshProUGUI>(); // the chosen option's label
+            caption.transform.SetParent(dropdown.transform, false);
+            dropdown.captionText = caption;
+        }
         Set(panel, "m_configurationMenu", menu);
         foreach (FieldInfo change in typeof(Script.UserMovement.MoveManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
-            if (change.FieldType == typeof(UnityEngine.Events.UnityEvent) && change.GetValue(manager.MovementsManager) == null)
-                change.SetValue(manager.MovementsManager, new UnityEngine.Events.UnityEvent()); // the moves' events the menu listens to
+            if (change.FieldType == typeof(UnityEvent) && change.GetValue(manager.MovementsManager) == null)
+                change.SetValue(manager.MovementsManager, new UnityEvent()); // the moves' events the menu listens to
     }
 
     /// <summary> The Photon network object that PhotonNetworkManager finds: its launcher (the user's, room, password and
