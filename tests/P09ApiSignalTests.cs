@@ -34,11 +34,10 @@ namespace Tests
         public P09ApiSignalTests()
         {
             EngineLoop.Reset();
-            typeof(LicenseGlobalManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            P13PlayerTests.ForgetSingletons();
+            GlobalManager global = MainScene.Build();
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, new NotificationManager(false, null));
-            GlobalManager global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
             global.Library3dManager.SpecialLibraryLoaded = true;
             m_api = global.APIManager;
             m_api.Initialize();
@@ -110,15 +109,9 @@ namespace Tests
             Assert.True(disconnect.gameObject.activeSelf);
             Assert.False(ip.interactable);
 
-            // A signal button of the scene, as its prefab holds it, registered as the signal panel does.
-            ConfirmationWindowBehaviour confirmation = Make<ConfirmationWindowBehaviour>("Confirmation");
-            APISignal signal = Make<APISignal>("Signal", s =>
-            {
-                Set(s, "m_confirmationWindowBehaviour", confirmation);
-                Set(s, "m_tmpTitle", Make<TextMeshPro>("Title", null, s.transform));
-                Set(s, "m_tmpDescription", Make<TextMeshPro>("Description", null, s.transform));
-                Set(s, "m_buttonTransform", new GameObject("Button").transform);
-            });
+            // A signal button of the scene's prefab, registered as the signal panel does.
+            APISignal signal = UnityEngine.Object.Instantiate(GlobalManager.Instance.GetResources().APISignal).GetComponent<APISignal>();
+            var confirmation = signal.GetComponentInChildren<ConfirmationWindowBehaviour>();
             m_api.RegisterNewObject(signal, m_api.CurrentApiWorkspace);
             signal.ToItem();
             signal.SetSignal("Pump start", "P_START", "Starts the pump");

@@ -166,18 +166,14 @@ namespace Tests
         [Fact]
         public void SensorValuesFromTheClientReachTheSensor()
         {
-            // A sensor as its prefab holds it (a value label), registered as its panel does.
-            var sensor = new GameObject("Temperature").AddComponent<APISensor>();
-            var value = new GameObject("Value").AddComponent<TextMeshProUGUI>();
-            SetField(sensor, "m_tmpValue", value);
+            // A sensor of the scene's prefab (its value label), registered as its panel does.
+            var sensor = UnityEngine.Object.Instantiate(GlobalManager.Instance.GetResources().APISensorCube).GetComponent<APISensor>();
+            var value = sensor.transform.Find("Value").GetComponent<TMP_Text>();
             long id = m_api.RegisterNewObject(sensor, m_api.CurrentApiWorkspace);
 
             Assert.True(Send<AnswerGeneralMessage>(new SensorDataMessage(id, "21 °C")).Result);
             Assert.Equal("21 °C", value.text);
         }
-
-        private static void SetField(object target, string name, object value) =>
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         [Fact]
         public void MetadataOfAnApiObjectAreKeptByName()
