@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.InputSystem.InputSystem (the Unity engine is not here): the devices known
-// to the input system. No device is found by itself: the host or a test adds them, and adding,
-// removing, enabling and disabling raise onDeviceChange.
+// to the input system. As on a desktop, the mouse and the keyboard are there from the start; no other
+// device is found by itself: the host or a test adds them, and adding, removing, enabling and
+// disabling raise onDeviceChange.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace UnityEngine.InputSystem
 {
     public static class InputSystem
     {
-        private static readonly List<InputDevice> s_devices = new List<InputDevice>();
+        private static readonly List<InputDevice> s_devices = new List<InputDevice> { Mouse.current, new Keyboard() };
 
         public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
 

@@ -1,12 +1,13 @@
 // Stand-in for UnityEngine.InputSystem.Mouse (the Unity engine is not here): a mouse device keeping its
-// position and left button; the last one added is the current one.
+// position and left button; the desktop's mouse, there from the start, is the current one until
+// another is added.
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
     public class Mouse : InputDevice
     {
-        public static Mouse current { get; internal set; }
+        public static Mouse current { get; internal set; } = new Mouse();
 
         public Vector2Control position { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl();
