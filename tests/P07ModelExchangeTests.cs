@@ -72,6 +72,9 @@ namespace Tests
             typeof(NotificationManager).GetField("_notificationManager", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(null, new NotificationManager(false, null));
             GlobalManager program = MainScene.Build();
+            // The light pass has started the session without a project: its model table is read (on a worker, from the
+            // session's files when it reads them) before the session starts again, or both would read the project's.
+            for (int i = 0; i < 4000 && !program.SessionManager.ModelTableRead; i++) System.Threading.Thread.Sleep(5);
             program.DisplayManager.Initialize();
             if (project != null) program.TourManager.ReadProject(project);
             program.SessionManager.Initialize();
