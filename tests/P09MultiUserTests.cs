@@ -24,16 +24,17 @@ namespace Tests
         public void AParticipantReportsTheDataItLacksHasMoreOfOrHasOtherwise()
         {
             EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            PhotonNetwork.Disconnect();
+            GlobalManager global = MainScene.Build();
             global.DataConsistanceManager.m_dataConsistencyList.AddRange(new[]
             {
                 Entry(ConsistencyDataType.DATA_SIOC, "site.sioc", 100),
                 Entry(ConsistencyDataType.DATA_CAD, "pump.obj", 12),
                 Entry(ConsistencyDataType.DATA_CAD, "extra.obj", 5),
             });
-            var text = new GameObject("Report").AddComponent<TextMeshProUGUI>();
-            var check = new GameObject("Check").AddComponent<ConsistencyCheck>();
-            typeof(ConsistencyCheck).GetField("m_consistencyText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(check, text);
+            // The network launcher's data check, and the text it reports in.
+            var check = Object.FindObjectOfType<ConsistencyCheck>();
+            var text = (TextMeshProUGUI)typeof(ConsistencyCheck).GetField("m_consistencyText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(check);
             EngineLoop.RunFrame();
 
             var room = new Hashtable
