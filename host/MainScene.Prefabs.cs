@@ -151,7 +151,9 @@ public static partial class MainScene
         Set(panel, "m_inputFieldText", PrefabPart<Text>(input, "Field"));
         Set(panel, "m_inputFieldPlaceHolder", PrefabPart<Text>(input, "Placeholder"));
         Resources.Add("NORRINOScenario/QcmPrefab", panel.gameObject);
-        Resources.Add("UserMulti/RaycastPointerPrefab", Prefab("Raycast pointer", typeof(LineRenderer)));
+        var ray = Prefab("Raycast pointer", typeof(MeshFilter), typeof(MeshRenderer));
+        ray.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        Resources.Add("UserMulti/RaycastPointerPrefab", ray);
         Resources.Add("UserMulti/RaycastContactSpherePrefab", Prefab("Raycast contact sphere", typeof(MeshFilter), typeof(MeshRenderer)));
         Resources.Add("UI/FileBrowser/SimpleFileBrowserCanvas WorldVariant", Prefab("File browser world", typeof(RectTransform), typeof(Canvas), typeof(SimpleFileBrowser.FileBrowser), typeof(Script.IHM.SimpleFileBrowser.VsFileBrowser)));
         Resources.Add("UI/FileBrowser/SimpleFileBrowserCanvas WorldVariant ResizableVariant", Prefab("File browser world resizable", typeof(RectTransform), typeof(Canvas), typeof(SimpleFileBrowser.FileBrowser), typeof(Script.IHM.SimpleFileBrowser.VsFileBrowser)));
@@ -162,7 +164,9 @@ public static partial class MainScene
         Resources.Add("ResizeUI/ResizeUI", resize);
         Resources.Add("UI/Force/ForceHoverIndicator", Prefab("Force hover indicator"));
         Resources.Add("SparkleSystemDestroy", Prefab("Sparkles", typeof(ParticleSystem)));
-        Resources.Add("UI/HandEtiquette", Prefab("Hand label", typeof(TextMeshPro)));
+        var handLabel = Prefab("Hand label");
+        PrefabPart<TextMeshProUGUI>(handLabel, "Text");
+        Resources.Add("UI/HandEtiquette", handLabel);
     }
 
     /// <summary> An annotation: grabbable, selectable and saved, with its icon and its text field. </summary>
