@@ -172,7 +172,8 @@ namespace Tests
         {
             string project = Directory.CreateDirectory(Path.Combine(m_folder, "P07 plant")).FullName;
             m_program = StartWithTablet(project);
-            _ = SegmentationManager.Instance;
+            // The session is read on a worker: an envelope made before it is read would be read in again, or dropped.
+            P03ScenarioTests.RunFramesUntil(() => m_program.SessionManager.ModelTableRead);
             EngineLoop.RunFrame();
             SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
             envelope.transform.position = new Vector3(1, 2, 3);

@@ -1137,6 +1137,7 @@ namespace Script.General.Managers
         
         private void InitializeModelsLocalDatabase()
         {
+            ModelTableRead = false; // a new read: what an earlier one read is no longer the table
             m_modelTableInitProcess = Task.Run(() =>
             {
                 var resourcesFiles = new VsResourcesFile[m_resPack.GetAllResFiles().Count];
