@@ -31,16 +31,14 @@ namespace Tests
         {
             // Four offices on the shown floor; the project's dosimetry gives three of them a mean dose, and one to a room
             // that the project has not, which is left out of the scale.
-            m_global = P06RoomTests.StartWithAnOffice(m_project, "Bureau 102", "Bureau 103", "Bureau 104");
+            P06RoomTests.WriteOffices(m_project, "Bureau 102", "Bureau 103", "Bureau 104");
+            m_global = P11KeyPlanTests.Start(m_project);
+            P03ScenarioTests.RunFramesUntil(() => m_global.RoomManager.RoomFlatList.Count == 4);
             m_global.EventAppInitialized.Invoke();
             string dose = Directory.CreateDirectory(Path.Combine(m_project, "Dose")).FullName;
-            File.WriteAllText(Path.Combine(m_project, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose}\n");
+            File.AppendAllText(Path.Combine(m_project, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose}\n");
             File.WriteAllText(Path.Combine(dose, "meanDosePerRoom.csv"), "Local;Dose\nBureau 101;4\nBureau 102;8\nBureau 103;0\nLocal 999;50\n");
             m_global.ProjectReader = new ProjectReader(new DirectoryInfo(m_project));
-            var dosimetry = new GameObject("Dosimetry");
-            foreach (string holder in new[] { "Hotspot", "AlaraZone" }) new GameObject(holder).transform.SetParent(dosimetry.transform, false);
-            typeof(GlobalManager).GetProperty(nameof(GlobalManager.DosimetryMainGo)).SetValue(m_global, dosimetry);
-            Set(m_global.DosimetryModuleManager, "m_mat2DFill", new Material(Shader.Find("Standard")));
 
             // Past the gate the dosimetry module waits for the rooms, then reads the project's dosimetry.
             m_global.DosimetryModuleManager.Initialize();
