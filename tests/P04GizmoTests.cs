@@ -19,37 +19,19 @@ namespace Tests
     /// <summary>The move/rotate/scale gizmos behind the licence gate, gripped by a VR hand.</summary>
     public class P04GizmoTests
     {
-        private readonly SteamVR_Action_Boolean m_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
-
-        /// <summary>The VR player (its head camera at <paramref name="head"/>), its input manager and a right hand.</summary>
-        private Hand Scene(Vector3 head)
+        /// <summary>The main scene's standing VR player (its head camera at <paramref name="head"/>) and its right hand, put away until the test brings it.</summary>
+        private static Hand Scene(Vector3 head)
         {
-            EngineLoop.Reset();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            Make<InputManager>("InputManager", input =>
-            {
-                input.gameObject.AddComponent<VirtualMouseInput>();
-                input.Teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-            });
-            var player = Make<VSPlayer>("Player");
-            Set(player, "m_currentCameraMode", 0);
-            var camera = new GameObject("VR camera").AddComponent<Camera>();
-            camera.transform.position = head;
-            Set(player, "m_vrMainCamera", camera);
-            var handGo = new GameObject("right hand");
-            handGo.AddComponent<SteamVR_Behaviour_Pose>();
-            var hand = handGo.AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabGripAction = m_grip;
-            handGo.SetActive(false);
+            VSPlayer player = P09AvatarTests.StandingPlayer();
+            player.GetMainVrCamera().transform.position = head;
+            Hand hand = player.rightHand;
+            hand.gameObject.SetActive(false);
             return hand;
         }
 
-        private void Grip(Hand hand, bool pressed)
+        private static void Grip(Hand hand, bool pressed)
         {
-            m_grip.SetStatePowerwall(hand.handType, pressed);
+            InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
             EngineLoop.RunFrames(2);
         }
 

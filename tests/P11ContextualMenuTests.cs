@@ -15,18 +15,18 @@ namespace Tests
     /// <summary>Menus opened by holding a grab on an object, after a progress bar fills.</summary>
     public class P11ContextualMenuTests
     {
-        private readonly SteamVR_Action_Boolean m_grip = new SteamVR_Action_Boolean("/actions/default/in/GrabGrip");
+        private static SteamVR_Action_Boolean m_grip => InputManager.Instance.GrabGrip;
         private ContactContextualMenu m_contact;
         private Hand m_hand;
         private int m_actions;
 
         /// <summary>
-        /// An object carrying a contact menu (grip held for 1 s, then a bar filling in 0.5 s) and a
-        /// hand touching it; the bar and menu prefabs are assets, kept under an inactive root.
+        /// An object carrying a contact menu (grip held for 1 s, then a bar filling in 0.5 s) and the main
+        /// scene's right hand touching it; the bar and menu prefabs are assets, kept under an inactive root.
         /// </summary>
         private void Build(bool openOnClick = false)
         {
-            EngineLoop.Reset();
+            P09AvatarTests.StandingPlayer();
             var assets = new GameObject("Prefabs");
             assets.SetActive(false);
             var bar = new GameObject("Radial bar", typeof(RectTransform));
@@ -54,13 +54,9 @@ namespace Tests
                 c.Action = new UnityEngine.Events.UnityEvent();
                 c.Action.AddListener(() => m_actions++);
             });
-            var hand = new GameObject("right hand");
-            hand.transform.position = new Vector3(0.4f, 0f, 0f);
-            hand.AddComponent<SteamVR_Behaviour_Pose>();
-            m_hand = hand.AddComponent<Hand>();
-            m_hand.handType = SteamVR_Input_Sources.RightHand;
-            m_hand.grabGripAction = m_grip;
-            EngineLoop.RunFrames(3);
+            m_hand = VSPlayer.Instance.rightHand;
+            m_hand.transform.position = new Vector3(0.4f, 0f, 0f);
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
         }
 
         private static int Menus() => System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Valve menu")).Length;
@@ -80,7 +76,7 @@ namespace Tests
             Assert.Equal(1, Menus());
             Assert.Equal(1, m_actions);
             Assert.False(m_contact.IsLoading);
-            Assert.Null(Object.FindObjectOfType<RadialProgressBarBehaviour>());
+            Assert.DoesNotContain(Object.FindObjectsOfType<RadialProgressBarBehaviour>(), bar => bar.name.StartsWith("Radial bar")); // the loading screen's stays
         }
 
         [Fact]

@@ -205,10 +205,8 @@ namespace Tests
                 Set(s, "m_tooltipCanvas", new GameObject("Tooltips").AddComponent<Canvas>());
                 Set(s, "m_menuTooltipPrefab", P11ContextualMenuTests.MenuPrefab(assets).gameObject);
             });
-            var pinch = new SteamVR_Action_Boolean("/actions/default/in/GrabPinch");
-            var hand = new GameObject("right hand").AddComponent<Hand>();
-            hand.handType = SteamVR_Input_Sources.RightHand;
-            hand.grabPinchAction = pinch;
+            SteamVR_Action_Boolean pinch = InputManager.Instance.Grab;
+            Hand hand = player.rightHand;
             EngineLoop.RunFrame();
 
             // The ray hits the screen at three quarters across and a quarter up: the plan camera's
