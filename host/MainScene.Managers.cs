@@ -81,7 +81,7 @@ public static partial class MainScene
     }
 
     /// <summary> The network's spawnable prefabs, in the order their indices name them; an imported model's networked
-    /// part is the 18th. </summary>
+    /// part is the 18th, a formation's the 19th. </summary>
     private static SpawnablePrefab SpawnableList()
     {
         var list = ScriptableObject.CreateInstance<SpawnablePrefab>();
@@ -91,6 +91,9 @@ public static partial class MainScene
         var model = Prefab("Networked model", typeof(Model3dNetworkedBehaviour)).AddComponent<Model3dSerializableObjectBehaviour>();
         Set(model, "m_prefabToSpawnIndex", 17);
         list.allowedPrefabs.Add(model.gameObject);
+        var formation = Prefab("Networked formation").AddComponent<FormationUnitSerializableObjectBehaviour>();
+        Set(formation, "m_prefabToSpawnIndex", SerializableObjectTypes.Formation);
+        list.allowedPrefabs.Add(formation.gameObject);
         return list;
     }
 

@@ -36,11 +36,7 @@ namespace Tests
             // The code's awaits go on in the frame loop, as in the engine.
             EngineLoop.Init();
             m_global = MainScene.Build();
-            // The networked formation object, entry 18 of the resources' spawnable list.
-            var spawnable = ScriptableObject.CreateInstance<SpawnablePrefab>();
-            spawnable.allowedPrefabs = Enumerable.Range(0, 19).Select(i => new GameObject("Spawnable " + i)).ToList();
-            spawnable.allowedPrefabs[18].AddComponent<Script.Serialization.Objects.FormationUnitSerializableObjectBehaviour>();
-            Set(m_global.PhotonNetworkManager, "m_spawnablePrefab", spawnable);
+            m_global.PhotonNetworkManager.Initialize(); // its spawnable list, whose 19th entry is a formation's networked object
             m_global.SessionManager.Initialize();
             m_global.FormationManager.Initialize();
             string name = "Formation " + Guid.NewGuid().ToString("N");

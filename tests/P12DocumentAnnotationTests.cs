@@ -51,22 +51,6 @@ namespace Tests
             FileLoaderManager.ImportListUpdated = null;
             program.FileLoaderManager.Initialize();
 
-            // The vignettes' prefabs: a document of the import list, and an annotation of the management list.
-            GameObject Icons<T>(string name, params string[] icons) where T : Component
-            {
-                var vignette = Make<T>(name, v =>
-                {
-                    foreach (string icon in icons) Set(v, icon, new GameObject(icon));
-                    Set(v, "m_labelVignetteNameToDisplay", Make<TextMeshProUGUI>("Name", null, v.transform));
-                    Set(v, "m_listButtonsToBlockOnConfirmationWindowPresent", new List<Button>());
-                }, P12InfoBubbleTests.Assets);
-                return vignette.gameObject;
-            }
-            GameObject document = Icons<ImportedDocumentVignette>("Document", "m_pdfIcon", "m_imageIcon", "m_videoIcon", "m_soundIcon");
-            Set(document.GetComponent<ImportedDocumentVignette>(), "m_selectButton", document.AddComponent<VRButton>());
-            Set(program.VignetteGestionManager, "m_prefabVignetteImportDocument", document);
-            Set(program.VignetteGestionManager, "m_prefabVignetteAnnotationImportedDocument",
-                Icons<AnnotationImportedDocumentVignette>("Annotation", "m_pdfIcon", "m_imageIcon", "m_videoIcon", "m_eyeVisibleIcon", "m_eyeHiddenIcon"));
             program.VignetteGestionManager.Initialize();
 
             // The import menu: its tabs (files, preview, management), its lists, the path field and the viewers.

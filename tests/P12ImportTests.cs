@@ -36,14 +36,6 @@ namespace Tests
             GlobalManager global = GlobalManager.Instance;
             FileLoaderManager.Instance = global.FileLoaderManager;
             FileLoaderManager.ImportListUpdated = null; // no earlier program's manager listens any more
-            var vignette = Make<ImportedDocumentVignette>("Document", v =>
-            {
-                foreach (string icon in new[] { "m_pdfIcon", "m_imageIcon", "m_videoIcon", "m_soundIcon" })
-                    Set(v, icon, new GameObject(icon));
-                Set(v, "m_selectButton", v.gameObject.AddComponent<VRButton>());
-                Set(v, "m_labelVignetteNameToDisplay", Make<TextMeshProUGUI>("Name", null, v.transform));
-            }, P12InfoBubbleTests.Assets);
-            Set(global.VignetteGestionManager, "m_prefabVignetteImportDocument", vignette.gameObject);
             global.VignetteGestionManager.Initialize();
 
             var menuGo = new GameObject("Import menu");
