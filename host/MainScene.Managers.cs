@@ -37,6 +37,7 @@ public static partial class MainScene
         manager.RoomManager.m_originalReelMaterial = new Material(Shader.Find("Standard")) { name = "Room" };
         manager.PointcloudManager.LineMaterial = new Material(Shader.Find("Standard")) { name = "Scoring line" };
         Set(manager.AvatarManager, "m_vrRuntimeAnimatorController", new RuntimeAnimatorController { name = "VR avatar" });
+        Set(manager.AvatarManager, "m_mainReadyPlayerMeUiPrefab", Prefab("Avatar picker", typeof(RectTransform)));
 
         // The tablet's tiles, one prefab a kind of tile, each with its vignette's parts.
         foreach (var (field, vignette) in new (string, Type)[]
