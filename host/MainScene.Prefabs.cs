@@ -84,7 +84,6 @@ public static partial class MainScene
         resources.notification3D = notice.gameObject;
         // The title shown beside a model reached through the wheel, and the desktop's tooltip.
         var highlight = Prefab("Highlight tooltip", typeof(TextBlock), typeof(LineRenderer)).AddComponent<Tooltip3DHighlight>();
-        highlight.GetComponent<LineRenderer>().positionCount = 2;
         Set(highlight, "m_title", highlight.GetComponent<TextBlock>());
         Set(highlight, "m_lineRenderer", highlight.GetComponent<LineRenderer>());
         resources.tooltipHighlight = highlight.gameObject;

@@ -102,7 +102,6 @@ public static partial class MainScene
         foreach (VSHand hand in player.hands)
             Set(hand, "m_infoBubbleDisplayer", bubbles);
         var laser = Part("Laser", desktopHand.transform).AddComponent<LaserPointerDesktop>();
-        laser.GetComponent<LineRenderer>().positionCount = 2;
         Set(laser, "m_infoBubbleDisplayer", bubbles);
         // The user's icon on the key plan, following the camera in use.
         var hint = Part("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
@@ -136,7 +135,6 @@ public static partial class MainScene
     private static GameObject InfoBubblePrefab()
     {
         var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
-        tooltip.GetComponent<LineRenderer>().positionCount = 2;
         T Part<T>(string name) where T : Component
         {
             var go = new GameObject(name);
