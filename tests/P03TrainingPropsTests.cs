@@ -71,20 +71,8 @@ namespace Tests
         [Fact]
         public void ThePushingButtonLightsUnderTheHandAndADesktopClickPushesIt()
         {
-            EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            Make<VSPlayer>("Player", p =>
-            {
-                var mode = typeof(VSPlayer).GetField("m_currentCameraMode", BindingFlags.Instance | BindingFlags.NonPublic);
-                mode.SetValue(p, Enum.ToObject(mode.FieldType, 1)); // desktop
-            });
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            Make<InputManager>("InputManager", input =>
-            {
-                input.gameObject.AddComponent<UnityEngine.InputSystem.UI.VirtualMouseInput>();
-                input.Teleport = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-                input.Cancel = new Valve.VR.SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-            });
+            VSPlayer player = P09AvatarTests.StandingPlayer(vr: false);
+            GlobalManager global = GlobalManager.Instance;
             var pushes = 0;
             var button = Make<PushingButtonBehaviour>("Screenshot button", b =>
             {
@@ -94,7 +82,7 @@ namespace Tests
                 b._push.AddListener(() => pushes++);
             });
             var material = button.GetComponent<MeshRenderer>().materials[0];
-            var hand = Make<Hand>("Desktop hand");
+            Hand hand = player.leftHand; // the desktop hand
             try
             {
                 EngineLoop.RunFrame();

@@ -110,11 +110,7 @@ namespace Tests
             var orb = GameObject.Find("ST01").GetComponent<EatablePovBehaviour>();
             var changes = 0;
             tour.OnPOVChanged.AddListener(() => changes++);
-            var hand = P03EquipmentTests.Make<VSHand>("Right hand", h =>
-            {
-                h.handType = Valve.VR.SteamVR_Input_Sources.RightHand;
-                P03EquipmentTests.Make<Script.Nova.NovaHandMenuController>("Watch menu", null, h.transform);
-            }, Script.VSPlayer.Instance.transform);
+            var hand = (VSHand)Script.VSPlayer.Instance.rightHand;
             hand.enabled = false; // its own tracking and rays are not the tour's
             hand.grabPinchAction.SetStatePowerwall(Valve.VR.SteamVR_Input_Sources.RightHand, true);
             EngineLoop.RunFrame();

@@ -25,14 +25,15 @@ namespace Tests
         public P08TutorialRulesTests()
         {
             EngineLoop.Reset();
-            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            P13PlayerTests.ForgetSingletons();
+            m_global = MainScene.Build();
             // The notification overlay without its scene canvases.
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
                 .SetValue(null, new NotificationManager(false, null));
-            Camera head = new GameObject("Head").AddComponent<Camera>();
-            Make<VSPlayer>("Player", p => { Set(p, "m_vrMainCamera", head); p.hands = new Hand[0]; });
-            m_head = head.transform;
-            m_head.SetParent(VSPlayer.Instance.transform, false);
+            // The start parks the player away until a project is loaded: the user stands at the origin here.
+            EngineLoop.RunFrame();
+            VSPlayer.Instance.transform.position = Vector3.zero;
+            m_head = VSPlayer.Instance.GetMainVrCamera().transform;
             m_head.localPosition = new Vector3(0f, 1.7f, 0f);
             m_menu = Make<NORRINOTutorialMenu>("Tutorial menu", m =>
             {

@@ -79,7 +79,7 @@ namespace Tests
         [Fact]
         public void TheFullBodyAvatarIsScaledToTheUsersHeightWithItsFeetOnTheFloor()
         {
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            MainScene.Build();
             // Toes to head 1.6, head to eye 0.1 (twice, for the top of the skull): the avatar measures 1.8.
             var avatar = new GameObject("Avatar", typeof(Animator));
             Transform Bone(string name, Transform parent, float y)
@@ -92,11 +92,9 @@ namespace Tests
             Bone("LeftLeg", avatar.transform, 0.9f);
             Bone("LeftToes", avatar.transform, 0f);
             Bone("LeftEye", Bone("Head", avatar.transform, 1.6f), 0.1f);
-            VSPlayer player = P03EquipmentTests.Make<VSPlayer>("Player", p =>
-            {
-                P03EquipmentTests.Set(p, "m_currentAvatar", avatar);
-                P03EquipmentTests.Set(p, "m_avatarAnimator", avatar.GetComponent<Animator>());
-            });
+            VSPlayer player = VSPlayer.Instance;
+            P03EquipmentTests.Set(player, "m_currentAvatar", avatar);
+            P03EquipmentTests.Set(player, "m_avatarAnimator", avatar.GetComponent<Animator>());
             avatar.transform.SetParent(player.transform, false);
             avatar.transform.localPosition = new Vector3(0f, 0.3f, 0f);
             int described = 0;
