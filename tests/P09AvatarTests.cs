@@ -161,6 +161,9 @@ namespace Tests
             // The hands go to the player's hand targets.
             Assert.Equal(Vector3.zero, VSPlayer.Instance.VrIkRightArmTarget.Find("RightHand").localPosition);
             Assert.Null(loaded.transform.FindDeepChild("RightHand"));
+            // The player's VR hands are drawn by the avatar's: each hand's render model is on its arm.
+            foreach (VSHand hand in new[] { VSPlayer.Instance.leftHand, VSPlayer.Instance.rightHand })
+                Assert.NotNull(hand.RenderModelInstance.GetComponent<Script.Avatars.SteamVrOverride.VsRenderModel>());
 
             // The head is turned (as its aim constraint does, every frame): by 20 degrees the body stays, by 90 it follows.
             void TurnHead(float yaw, int frames)
