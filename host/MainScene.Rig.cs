@@ -10,6 +10,7 @@ using Nova;
 using Script.Detection;
 using Script.IHM;
 using Script.IHM.Plan;
+using Script.Interaction;
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.Interaction.UI;
 using Script.Nova;
@@ -17,6 +18,7 @@ using Script.Tools.InfobulleNova;
 using Script.UserMovement;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
@@ -163,11 +165,11 @@ public static partial class MainScene
         return tooltip.gameObject;
     }
 
-    /// <summary> A VR hand: its pose, its UI ray (switched on when UI is in reach), its navigation holder, its force
-    /// debug line and its watch (the hand menu, whose categories are the menu's own). </summary>
+    /// <summary> A VR hand: its pose and its hover poser, its UI ray (switched on when UI is in reach), its navigation holder, its force
+    /// debug line, its watch (the hand menu, whose categories are the menu's own) and its tooltip. </summary>
     private static VSHand VrHand(Transform vrRig, SteamVR_Input_Sources type)
     {
-        var go = new GameObject(type.ToString(), typeof(SteamVR_Behaviour_Pose), typeof(NavigationHolder));
+        var go = new GameObject(type.ToString(), typeof(SteamVR_Behaviour_Pose), typeof(SteamVR_Skeleton_Poser), typeof(NavigationHolder));
         go.transform.SetParent(vrRig, false);
         var hand = go.AddComponent<VSHand>();
         hand.handType = type;
@@ -184,6 +186,25 @@ public static partial class MainScene
         Set(hand, "m_forceDebugGO", go.transform.Find("Force debug").gameObject.AddComponent<LineRenderer>().gameObject);
         Set(hand, "m_novaHandMenuController", go.transform.Find("Watch").gameObject.AddComponent<NovaHandMenuController>());
         hand.applicationLostFocusObject = go.transform.Find("Lost focus").gameObject;
+        // Its tooltip: the localized text of the world object hovered, and a line from the hand to it, shown while one is.
+        var tooltip = new GameObject("Hand tooltip", typeof(LineRenderer)).AddComponent<HandTooltipDisplayer>();
+        tooltip.transform.SetParent(go.transform, false);
+        tooltip.GetComponent<LineRenderer>().positionCount = 2;
+        GameObject TooltipPart(string name, params System.Type[] components)
+        {
+            var part = new GameObject(name, components);
+            part.transform.SetParent(tooltip.transform, false);
+            return part;
+        }
+        var text = TooltipPart("Tooltip", typeof(TextMeshPro), typeof(LocalizeStringEvent));
+        text.GetComponent<LocalizeStringEvent>().OnUpdateString.AddListener(value => text.GetComponent<TextMeshPro>().text = value);
+        text.SetActive(false);
+        Set(tooltip, "m_instanceOfHandTooltip", text);
+        Set(tooltip, "m_localizeStringEvent", text.GetComponent<LocalizeStringEvent>());
+        Set(tooltip, "m_lineRenderer", tooltip.GetComponent<LineRenderer>());
+        Set(tooltip, "m_startPoint", TooltipPart("Start"));
+        Set(tooltip, "m_endPoint", TooltipPart("End"));
+        Set(hand, "m_tooltipDisplayer", tooltip);
         return hand;
     }
 }

@@ -215,5 +215,27 @@ namespace Tests
             EngineLoop.RunFrames(2);
             Assert.False(dropdown.IsExpanded);
         }
+
+        [Fact]
+        public void AWorldTooltipUnderTheHandShowsItsTextOnTheHandUntilTheHandLeaves()
+        {
+            InVr();
+            var tooltip = P03EquipmentTests.Make<Script.IHM.Vr.WorldTooltip>("Watch button", t =>
+            {
+                t.gameObject.AddComponent<BoxCollider>();
+                t.gameObject.AddComponent<Interactable>();
+                P03EquipmentTests.Set(t, "m_tableName", "Tooltips");
+                P03EquipmentTests.Set(t, "m_tableKey", "OpenMenu");
+            });
+            var hand = (VS.Interaction.VSHand)HandAt(tooltip.transform.position);
+            // The string tables are not here: the text is the key.
+            GameObject text = hand.TooltipDisplayer.transform.Find("Tooltip").gameObject;
+            Assert.True(text.activeSelf);
+            Assert.Equal("OpenMenu", text.GetComponent<TMPro.TextMeshPro>().text);
+
+            hand.transform.position = new Vector3(0f, 0f, 5f);
+            EngineLoop.RunFrames(10);
+            Assert.False(text.activeSelf);
+        }
     }
 }
