@@ -133,7 +133,8 @@ public static partial class MainScene
     /// <summary> The human-height tool that the input manager's action activates. </summary>
     private static VSHumainHeightBehaviour HumanHeightTool() => new GameObject("Human height tool").AddComponent<VSHumainHeightBehaviour>();
 
-    /// <summary> A model's info bubble: its name, its waiting spinner, its arrows and state buttons, its cross section and colour panels. </summary>
+    /// <summary> A model's info bubble: its name, its waiting spinner, its arrows and state buttons, its cross section and colour
+    /// panels, and the bounding box and chapeau it makes. </summary>
     private static GameObject InfoBubblePrefab()
     {
         var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
@@ -162,6 +163,11 @@ public static partial class MainScene
             Set(state, "m_button", state.GetComponent<Button>());
             Set(tooltip, button, state.GetComponent<Button>());
         }
+        // The prefabs it makes: the transparent box around its models (with their sizes) and the chapeau that moves them.
+        var box = Prefab("Transparent bounding box").AddComponent<AxisHelpers>();
+        new GameObject("Box", typeof(BoxCollider)).transform.SetParent(box.transform, false);
+        Set(tooltip, "m_transparentBoundingBoxPrefab", box.gameObject);
+        Set(tooltip, "m_objectControllerPrefab", Prefab("Chapeau", typeof(ObjectController)));
         return tooltip.gameObject;
     }
 
