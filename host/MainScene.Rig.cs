@@ -1,9 +1,9 @@
 // The player rig's parts that the player prefab holds in the scene file (not here), laid out as the code reads
-// them: the VR hands (their pose, UI ray, navigation holder and watch) and the desktop hand, the avatars' fallback
-// hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the VR
-// camera, the player's detection and headset action, the info bubbles and the desktop laser, the key plan's user
-// icon, the desktop camera's third-person camera, the underworld cameras, the photo mode's fader, the teleport and the human-height tool. The art is not here: each part is a blank placeholder
-// carrying the components the code reads.
+// them: the VR hands (their pose, UI ray, navigation holder, watch and tooltip) and the desktop hand, the avatars'
+// fallback hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the
+// VR camera, the player's detection and headset action, the info bubbles and the desktop laser, the key plan's
+// user icon, the desktop camera's third-person camera, the photo mode's fader, the teleport and the human-height
+// tool. The art is not here: each part is a blank placeholder carrying the components the code reads.
 using System.Collections.Generic;
 using Script;
 using Nova;
@@ -111,13 +111,7 @@ public static partial class MainScene
         hint.m_vrCamera = vrCamera.GetComponent<Camera>();
         hint.m_desktopCamera = desktopCamera.GetComponent<Camera>();
         Set(player, "m_keyplanHint", hint);
-        // The underworld cameras (off until the underworld shows) and the desktop photo mode's fader over the overlay canvas.
-        foreach ((string field, Transform camera) in new[] { ("m_underworldCameraVR", vrCamera), ("m_underworldCameraDesktop", desktopCamera) })
-        {
-            var underworld = Part("Underworld camera", camera, typeof(Camera)).GetComponent<Camera>();
-            underworld.enabled = false;
-            Set(player, field, underworld);
-        }
+        // The desktop photo mode's fader over the overlay canvas.
         var fader = Part("Photo mode fader camera", desktopCamera, typeof(Camera)).AddComponent<CameraToRawImage>();
         fader.RawImage = Part("Photo mode fader", player.GetOverlayCameraDesktopCanvas().transform, typeof(RectTransform)).AddComponent<RawImage>();
         fader.gameObject.SetActive(false);
