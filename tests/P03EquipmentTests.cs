@@ -211,7 +211,7 @@ namespace Tests
         [Fact]
         public void TheContaminationExerciseHandsAClothThatTheRoomMarksTheDetectorShowsAndTheTrashTakes()
         {
-            EngineLoop.Reset();
+            Hand hand = P09AvatarTests.StandingPlayer().rightHand;
             var prefab = new GameObject("Cloth");
             prefab.AddComponent<Rigidbody>();
             prefab.AddComponent<Cloth>();
@@ -227,7 +227,6 @@ namespace Tests
                 c.ClothTaken = new UnityEngine.Events.UnityEvent();
                 c.ClothTaken.AddListener(() => taken++);
             });
-            var hand = Make<Hand>("Right hand", h => { h.handType = SteamVR_Input_Sources.RightHand; h.grabGripAction = new SteamVR_Action_Boolean(); });
             var trash = Make<ClothTrash>("Trash");
             var area = Make<ContaminationArea>("Contaminated room");
             var alarm = new GameObject("Alarm").AddComponent<AudioSource>();
