@@ -71,6 +71,8 @@ public static partial class MainScene
             Set(player, target, Part(target.Substring(2), target.Contains("Head") ? vrCamera : vrRig).transform);
         foreach (string target in new[] { "m_riggingLeftArmDesktopTarget", "m_riggingRightArmDesktopTarget", "m_riggingHeadDesktopTarget" })
             Set(player, target, Part(target.Substring(2), target.Contains("Head") ? desktopCamera : desktopRig).transform);
+        Set(player, "m_leftRpmFallbackPoser", Part("Left fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
+        Set(player, "m_rightRpmFallbackPoser", Part("Right fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
         // The desktop camera controller's third-person camera, 2 m behind the head, off until the user switches to it.
         var controller = desktopCamera.GetComponent<VSFallBackCameraController>();
         desktopCamera.gameObject.AddComponent<CameraViewLayerBehaviour>();
@@ -80,8 +82,6 @@ public static partial class MainScene
         Set(controller, "m_thirdViewCamera", third.GetComponent<Camera>());
         Set(controller, "m_firstPersonViewCamera", desktopCamera.GetComponent<Camera>());
         Set(controller, "m_desktopHeadTarget", player.RiggingHeadDesktopTarget);
-        Set(player, "m_leftRpmFallbackPoser", Part("Left fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
-        Set(player, "m_rightRpmFallbackPoser", Part("Right fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
 
         player.headsetOnHead = new SteamVR_Action_Boolean("/actions/default/in/HeadsetOnHead");
         // The detection around the player: hover-only models near the head, small models near the hands, measures in reach.
