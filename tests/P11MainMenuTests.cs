@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Script.General.Project;
+using Script.Pov.IO;
 using TMPro;
 using UnityEngine.Localization.Components;
 using Script;
@@ -22,19 +24,27 @@ namespace Tests
         private GameObject m_shared, m_info, m_config, m_quit, m_training;
         private Button m_infoButton, m_configButton, m_quitButton, m_desktopButton, m_vrButton;
 
-        /// <summary>The main scene's player (started, in VR) and the top menu with its four panels.</summary>
-        private void Build(bool withLicence)
+        /// <summary>The main scene's player (started, in VR) and the top menu with its four panels; or, for the menu's
+        /// branch without a licence manager (the main scene always has one), a GlobalManager, InputManager and player of the test's own.</summary>
+        private void Build(bool mainScene = true)
         {
-            EngineLoop.Reset();
-            if (withLicence) new GameObject("LicenseGlobalManager").AddComponent<LicenseGlobalManager>();
-            new GameObject("GlobalManager").AddComponent<GlobalManager>();
-            Make<InputManager>("InputManager");
-            Make<VSPlayer>("Player", p =>
+            object started = Enum.Parse(typeof(VSPlayer).GetField("m_initializationState", BindingFlags.Instance | BindingFlags.NonPublic).FieldType, "HasInitialized");
+            if (mainScene)
             {
-                p.trackingOriginTransform = p.transform;
-                Set(p, "m_initializationState", Enum.Parse(p.GetType().GetField("m_initializationState",
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).FieldType, "HasInitialized"));
-            });
+                P12InfoBubbleTests.Scene(vr: true);
+                Set(VSPlayer.Instance, "m_initializationState", started);
+            }
+            else
+            {
+                EngineLoop.Reset();
+                new GameObject("GlobalManager").AddComponent<GlobalManager>();
+                Make<InputManager>("InputManager");
+                Make<VSPlayer>("Player", p =>
+                {
+                    p.trackingOriginTransform = p.transform;
+                    Set(p, "m_initializationState", started);
+                });
+            }
             EngineLoop.RunFrame();
 
             m_shared = new GameObject("Parameters and info");
@@ -66,7 +76,7 @@ namespace Tests
         [Fact]
         public void InfoConfigAndQuitOpenOnePanelAtATimeAndTheHKeyTogglesTheConfiguration()
         {
-            Build(withLicence: false);
+            Build();
 
             m_infoButton.OnPointerClick(s_leftClick);
             Assert.True(m_info.activeInHierarchy);
@@ -93,14 +103,15 @@ namespace Tests
         [Fact]
         public void InVrOnlyTheDesktopSwitchShowsAndTheRefusedLicenceBlocksIt()
         {
-            Build(withLicence: true);
+            Build();
             Assert.True(m_desktopButton.gameObject.activeSelf);
             Assert.False(m_vrButton.gameObject.activeSelf);
             // The licence stand-in refuses: no desktop feature, so neither switch can be pressed.
             Assert.False(LicenseGlobalManager.Instance.FeaturesManager.DesktopFlag);
             Assert.False(m_desktopButton.interactable || m_vrButton.interactable);
 
-            Build(withLicence: false);
+            // Without a licence manager, a branch that the main scene (which always has one) does not reach, both can be pressed.
+            Build(mainScene: false);
             Assert.True(m_desktopButton.interactable && m_vrButton.interactable);
         }
 
@@ -114,7 +125,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(project, "ViSu.vyp"), "<NorbeLor VYPversion=\"5\"><Project><name>Projet B</name></Project></NorbeLor>");
                 File.WriteAllText(Path.Combine(project, "DATA", "Site_Structure.xml"), "<SiteStructure><origin>0 0 0</origin></SiteStructure>");
                 File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "FileVersion::1\n");
-                Build(withLicence: false);
+                Build();
                 TMP_Text Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
                 TMP_Text version = Text("version"), name = Text("name"), location = Text("location");
                 var localized = name.gameObject.AddComponent<LocalizeStringEvent>();
@@ -131,6 +142,8 @@ namespace Tests
 
                 GlobalManager global = GlobalManager.Instance;
                 global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
+                // The window-title hook calls Windows (user32/Kernel32) when a project is read: no such window here.
+                typeof(ProjectRoot).GetField(nameof(ProjectRoot.OnProjectRootCreated), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 Assert.True(global.TourManager.ReadProject(project));
                 m_infoButton.OnPointerClick(s_leftClick);
                 m_infoButton.OnPointerClick(s_leftClick);

@@ -14,7 +14,7 @@ namespace Tests
         public void ThePointCloudToggleHidesTheCloudAndFollowsChangesMadeElsewhere()
         {
             EngineLoop.Reset();
-            var global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            GlobalManager global = MainScene.Build();
             var toggle = P03EquipmentTests.Make<CustomButtonBoolean>("point clouds", t =>
                 P03EquipmentTests.Set(t, "m_button", t.gameObject.AddComponent<Button>()));
             P03EquipmentTests.Make<DisplayLinkerMenu>("visibility menu", m =>
