@@ -28,8 +28,11 @@ namespace Tests
 
         public P08TrainingTests()
         {
+            // The main scene: the licence stand-in refuses, so GlobalManager does its light start
+            // (it finds the scene's holders) and waits behind the gate.
             EngineLoop.Reset();
-            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            P13PlayerTests.ForgetSingletons();
+            m_global = MainScene.Build();
         }
 
         public void Dispose() => m_root.Delete(true);
@@ -208,10 +211,6 @@ namespace Tests
         [Fact]
         public void TheRadiationManagerReadsTheProjectsDoseMapHotspotsAndProtectionZones()
         {
-            // The main scene: the licence stand-in refuses, so GlobalManager does its light start
-            // (it finds the scene's holders) and waits behind the gate.
-            EngineLoop.Reset();
-            GlobalManager global = MainScene.Build();
             DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
             DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
             project.CreateSubdirectory("DATA");
@@ -219,27 +218,26 @@ namespace Tests
             File.WriteAllText(Path.Combine(dose.FullName, "cartoDose.txt"), "0;0;0;12.5\n0.5;0;0;3\n1;0;0;0.25\n");
             File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), "Name;X;Y;Z\nValve A;1;2;3\n");
             File.WriteAllText(Path.Combine(dose.FullName, "alaraZones.csv"), "Name;X;Y;Z\nZone 1;4;5;6\n");
-            global.ProjectReader = new ProjectReader(project);
+            m_global.ProjectReader = new ProjectReader(project);
 
-            RadiationManager radiations = global.DosimetryModuleManager.RadiationManager;
+            RadiationManager radiations = m_global.DosimetryModuleManager.RadiationManager;
             radiations.Initialize();
 
             Assert.True(radiations.CartoDoseDataHasLoaded);
-            DoseEmitter[] cells = global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
+            DoseEmitter[] cells = m_global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
             Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
             Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
             Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
 
-            HotspotBehaviour hotspot = Assert.Single(global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
+            HotspotBehaviour hotspot = Assert.Single(m_global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
             Assert.Equal(("Valve A", new Vector3(1f, 2f, 3f)), (hotspot.name, hotspot.transform.position));
-            AlaraZoneBehaviour zone = Assert.Single(global.DosimetryMainGo.transform.Find("AlaraZone").GetComponentsInChildren<AlaraZoneBehaviour>(true));
+            AlaraZoneBehaviour zone = Assert.Single(m_global.DosimetryMainGo.transform.Find("AlaraZone").GetComponentsInChildren<AlaraZoneBehaviour>(true));
             Assert.Equal(("Zone 1", new Vector3(4f, 5f, 6f), false), (zone.name, zone.transform.position, zone.gameObject.activeSelf));
         }
     
         [Fact]
         public void TheMediaPlayerRecordsATimelineThenPlaysItToItsEnd()
         {
-            new GameObject("InputManager").AddComponent<Script.InputManager>();
             var playerGo = new GameObject("Media player");
             var slider = new GameObject("Slider").AddComponent<UnityEngine.UI.Slider>();
             MediaPlayerBehaviour player = playerGo.AddComponent<MediaPlayerBehaviour>();

@@ -30,9 +30,9 @@ namespace Tests
         public P08VideoTests()
         {
             EngineLoop.Reset();
-            m_global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            P13PlayerTests.ForgetSingletons();
+            m_global = MainScene.Build();
             FileLoaderManager.Instance = m_global.FileLoaderManager;
-            new GameObject("InputManager").AddComponent<Script.InputManager>();
             var assets = new GameObject("Assets");
             assets.SetActive(false);
             NameGroupVideo entry = Make<NameGroupVideo>("Name group", n => Set(n, "m_label", Make<TextMeshProUGUI>("Label", null, n.transform)), assets.transform);
