@@ -343,7 +343,8 @@ namespace Tests
         [Fact]
         public void ASharedFolderIsAddedLockedAndLetGoWhenUnsubscribed()
         {
-            GlobalManager program = StartWithoutProject();
+            GlobalManager program = StartWithoutProject(onTheMainScene: true);
+            program.VignetteGestionManager.Initialize();
             string shared = Path.Combine(m_folder, "Shared models");
             new VsResourcesFile(shared, true).WriteFile();
             VsProjectResourcesReader pack = program.SessionManager.GetResPackFile();
@@ -354,9 +355,8 @@ namespace Tests
             Assert.True(folder.IsWriteable());
             Assert.Contains(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
 
-            // Its tile, as the shared folders menu lists it, unsubscribes from it.
-            var tile = new GameObject("Shared folder").AddComponent<Script.IHM.SharedFolders.SharedFoldersVignette>();
-            tile.TargetObject = new Script.IHM.SharedFolders.SharedFoldersAdapter(folder, true, folder.GetName(), true);
+            // Its tile, cloned from the scene's prefab as the shared folders menu lists it, unsubscribes from it.
+            var tile = program.VignetteGestionManager.GetListSharedFoldersVignettesPartagesPersonnalises().Single(t => t.RefSharedFolders.GetResFile() == folder);
             tile.UnSubscribe();
             Assert.False(File.Exists(Path.Combine(shared, "resources.lock")));
             Assert.DoesNotContain(folder, pack.GetAllResFiles());
@@ -366,7 +366,7 @@ namespace Tests
         [Fact]
         public void ImportedPdfsAreListedOnTheTabletAndTheChosenOneIsShown()
         {
-            GlobalManager program = StartWithoutProject();
+            GlobalManager program = StartWithoutProject(onTheMainScene: true);
             string imported = program.SessionManager.GetImportedDocumentsFolder();
             string report = Path.Combine(imported, "p07 inspection report.pdf");
             string plan = Path.Combine(imported, "p07 plan.pdf");
@@ -374,7 +374,7 @@ namespace Tests
             File.WriteAllText(plan, "%PDF-1.4\n");
             m_libraryFiles.Add(report);
             m_libraryFiles.Add(plan);
-            program.FileLoaderManager.Initialize();
+            StartWithoutProject(onTheMainScene: true); // the next start's file loader reads them
 
             // The tablet as its prefab holds it, with the prefab of its name rows.
             var prefabs = new GameObject("Prefabs");

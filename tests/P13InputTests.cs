@@ -1,9 +1,7 @@
 using Script;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
-using Valve.VR;
 using Xunit;
 
 namespace Tests
@@ -11,18 +9,6 @@ namespace Tests
     /// <summary>The input manager of the scene: the input system's desktop and gamepad actions it turns into movement and mouse buttons.</summary>
     public class P13InputTests
     {
-        internal static InputManager Input()
-        {
-            EngineLoop.Reset();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            return P03EquipmentTests.Make<InputManager>("InputManager", input =>
-            {
-                input.gameObject.AddComponent<VirtualMouseInput>();
-                input.Teleport = new SteamVR_Action_Boolean("/actions/VS_Movements/in/Teleport");
-                input.Cancel = new SteamVR_Action_Boolean("/actions/VS_ObjectsInteractions/in/Cancel");
-            });
-        }
-
         private static InputAction.CallbackContext Context(InputActionPhase phase, object value = null) => new InputAction.CallbackContext(phase, value);
 
         [Fact]
@@ -63,7 +49,10 @@ namespace Tests
         [Fact]
         public void WithTheVirtualMouseOffThePinchIsNoButtonAndThePanFollowsOnlyWhileTheMiddleButtonIsHeld()
         {
-            InputManager input = Input();
+            EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
+            MainScene.Build();
+            InputManager input = InputManager.Instance;
             input.GetComponent<VirtualMouseInput>().enabled = false;
             input.OnPinch(Context(InputActionPhase.Started));
             Assert.False(input.GetMouseButton(0));

@@ -30,7 +30,7 @@ namespace Tests
         [Fact]
         public void TheTabletOpensTheHomePageAndItsUrlBarLoadsAnAddressOrSearchesForTheWordsTyped()
         {
-            GlobalManager global = new GameObject("GlobalManager").AddComponent<GlobalManager>();
+            GlobalManager global = MainScene.Build();
             var main = new GameObject("Main web view", typeof(RectTransform)).AddComponent<CanvasWebViewPrefab>();
             var urlBar = new GameObject("Url bar", typeof(RectTransform));
             WebTabletController tablet = P03EquipmentTests.Make<WebTabletController>("Web tablet", t =>
