@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Script.General.Managers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,13 +25,11 @@ namespace Tests
         public void ImportedVideosAreListedOnTheTabletAndTheChosenOneIsPlayed()
         {
             GlobalManager program = m_program = StartWithoutProject();
-            // The scene's input manager, whose media keys the player's controls follow.
-            typeof(MainScene).GetMethod("BuildInputManager", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             string imported = program.SessionManager.GetImportedDocumentsFolder();
             string tour = Path.Combine(imported, "p07 site tour.mp4"), valve = Path.Combine(imported, "p07 valve.avi");
             File.WriteAllBytes(tour, new byte[0]);
             File.WriteAllBytes(valve, new byte[0]);
-            program.FileLoaderManager.Initialize();
+            m_program = StartWithoutProject(); // the next start's file loader reads them; the scene's input manager has the media keys
 
             // The video tablet as its prefab holds it, with its player's controls and the prefab of its name rows.
             NameGroupVideo row = Prefab<NameGroupVideo>("Name");

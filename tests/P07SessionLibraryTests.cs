@@ -39,19 +39,6 @@ namespace Tests
             FileLoaderManager.Instance = null;
         }
 
-        // The managers as GlobalManager's constructor creates them. Its Awake stops at the missing
-        // licence manager, so nothing passes the gate: each test starts what the program would
-        // start behind it.
-        // The scene's notification overlay is not built: notifications wait in a bare manager.
-        internal static GlobalManager StartBehindTheGate()
-        {
-            EngineLoop.Reset();
-            FileLoaderManager.Instance = null;
-            typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, new NotificationManager(false, null));
-            return new GameObject("GlobalManager").AddComponent<GlobalManager>();
-        }
-
         // The main scene as the host lays it out (its resources hold the ticket prefab), behind the gate.
         internal static GlobalManager StartOnTheMainScene()
         {
@@ -65,9 +52,9 @@ namespace Tests
         }
 
         // Without a project the session manager still starts, with its session kept in memory.
-        internal static GlobalManager StartWithoutProject(bool onTheMainScene = false)
+        internal static GlobalManager StartWithoutProject()
         {
-            GlobalManager program = onTheMainScene ? StartOnTheMainScene() : StartBehindTheGate();
+            GlobalManager program = StartOnTheMainScene();
             program.DisplayManager.Initialize();
             program.SessionManager.Initialize();
             return program;
@@ -147,7 +134,7 @@ namespace Tests
         [Fact]
         public void DrawnStrokesAreConfirmedIntoTheDrawingErasedAndUndone()
         {
-            GlobalManager program = StartWithoutProject(onTheMainScene: true);
+            GlobalManager program = StartWithoutProject();
             var drawing = new RvDEStrokeItem();
             drawing.CreateRoot();
             GameObject prefab = program.GetResources().Stroke;
@@ -216,7 +203,7 @@ namespace Tests
         [Fact]
         public void TheTicketListFollowsTheSessionsTicketsAndExportsThemToCsv()
         {
-            GlobalManager program = StartWithoutProject(onTheMainScene: true);
+            GlobalManager program = StartWithoutProject();
             TicketMenuBehaviour menu = TicketMenu();
             TicketBehaviour leak = Ticket();
             TicketBehaviour note = Ticket();
@@ -246,7 +233,7 @@ namespace Tests
         [Fact]
         public void ATicketsTextIsStoredEncodedAndReadBackAsWritten()
         {
-            StartWithoutProject(onTheMainScene: true);
+            StartWithoutProject();
             TicketBehaviour written = Ticket();
             EngineLoop.RunFrame();
             written.InitializeTicket("Medium", "Two\nlines", "A;B\n\"C\"");
@@ -343,7 +330,7 @@ namespace Tests
         [Fact]
         public void ASharedFolderIsAddedLockedAndLetGoWhenUnsubscribed()
         {
-            GlobalManager program = StartWithoutProject(onTheMainScene: true);
+            GlobalManager program = StartWithoutProject();
             program.VignetteGestionManager.Initialize();
             string shared = Path.Combine(m_folder, "Shared models");
             new VsResourcesFile(shared, true).WriteFile();
@@ -366,7 +353,7 @@ namespace Tests
         [Fact]
         public void ImportedPdfsAreListedOnTheTabletAndTheChosenOneIsShown()
         {
-            GlobalManager program = StartWithoutProject(onTheMainScene: true);
+            GlobalManager program = StartWithoutProject();
             string imported = program.SessionManager.GetImportedDocumentsFolder();
             string report = Path.Combine(imported, "p07 inspection report.pdf");
             string plan = Path.Combine(imported, "p07 plan.pdf");
@@ -374,7 +361,7 @@ namespace Tests
             File.WriteAllText(plan, "%PDF-1.4\n");
             m_libraryFiles.Add(report);
             m_libraryFiles.Add(plan);
-            StartWithoutProject(onTheMainScene: true); // the next start's file loader reads them
+            StartWithoutProject(); // the next start's file loader reads them
 
             // The tablet as its prefab holds it, with the prefab of its name rows.
             var prefabs = new GameObject("Prefabs");

@@ -14,7 +14,7 @@ namespace Tests
         [Fact]
         public void TheFormCreatesNumberedNotesAndTicketsInFrontOfTheUserAndEditsThemFromTheList()
         {
-            Script.General.Managers.GlobalManager program = P07SessionLibraryTests.StartWithoutProject(onTheMainScene: true);
+            Script.General.Managers.GlobalManager program = P07SessionLibraryTests.StartWithoutProject();
             VSPlayer player = VSPlayer.Instance;
             player.trackingOriginTransform = player.transform;
             player.transform.position = Vector3.zero; // the user stands at the origin, his head 1.7 up
