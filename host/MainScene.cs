@@ -246,10 +246,13 @@ public static partial class MainScene
         player.hmdTransforms = new[] { player.transform.Find("SteamVRObjects/VR Camera"), player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera") };
         Set(player, "m_vrGameObjectsOtherThanMain", new List<GameObject>());
         Set(player, "m_desktopGameObjectsOtherThanMain", new List<GameObject>());
+        // The desktop overlay camera stands in the fallback rig's objects, where the learning path finder finds it.
+        var fallbackObjects = new GameObject("FallbackObjects").transform;
+        fallbackObjects.SetParent(player.rig2DFallback.transform, false);
         foreach (string mode in new[] { "Desktop", "VR" })
         {
-            var overlayCamera = new GameObject("Overlay Camera " + mode, typeof(Camera));
-            overlayCamera.transform.SetParent(player.transform, false);
+            var overlayCamera = new GameObject(mode == "VR" ? "Overlay Camera VR" : "OverlayCameraDesktop(ScreenSpace)", typeof(Camera));
+            overlayCamera.transform.SetParent(mode == "VR" ? player.transform : fallbackObjects, false);
             var audioMenu = new GameObject("Audio menu " + mode, typeof(RectTransform), typeof(AudioMenuBehaviour));
             audioMenu.transform.SetParent(overlayCamera.transform, false);
             var canvas = new GameObject("Overlay canvas " + mode, typeof(RectTransform), typeof(Canvas));
@@ -306,7 +309,7 @@ public static partial class MainScene
         Set(launching, "m_desktopCamera", PlayerCamera("NoSteamVRFallbackObjects/Desktop Camera"));
         Set(launching, "m_configurationIhmCamera", PlayerCamera("Configuration Camera"));
         Set(launching, "m_vrOverlayCamera", PlayerCamera("Overlay Camera VR"));
-        Set(launching, "m_desktopOverlayCamera", PlayerCamera("Overlay Camera Desktop"));
+        Set(launching, "m_desktopOverlayCamera", PlayerCamera("NoSteamVRFallbackObjects/FallbackObjects/OverlayCameraDesktop(ScreenSpace)"));
         Set(loading.AddComponent<LoadingRoomBehaviour>(), "m_launchingBehaviour", launching);
     }
 

@@ -187,9 +187,6 @@ namespace Tests
         /// <summary> The tablet's focus menu on the pack, and its step edition menu (with the media player) opened on a step from it. </summary>
         private static StepEditionMenu OpenStep(LearningPack pack, int step)
         {
-            var overlay = new GameObject("OverlayCameraDesktop(ScreenSpace)").transform;
-            overlay.SetParent(new GameObject("FallbackObjects").transform, false);
-            overlay.parent.SetParent(VSPlayer.Instance.rig2DFallback.transform, false);
             GameObject pathFinder = Asset("Path finder");
             new GameObject("ImageAnchor").transform.SetParent(pathFinder.transform, false);
             new GameObject("Distance", typeof(TextMeshPro)).transform.SetParent(pathFinder.transform, false);

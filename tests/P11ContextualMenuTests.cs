@@ -152,6 +152,7 @@ namespace Tests
         {
             EngineLoop.Reset();
             MainScene.Build();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false); // started on desktop, whose overlay canvas holds the menu
             EngineLoop.RunFrame();
             var assets = new GameObject("Prefabs").transform;
             assets.gameObject.SetActive(false);

@@ -82,6 +82,7 @@ namespace Tests
         [Fact]
         public void TheToolBoxButtonHoveredShowsItsLocalizedNameInTheSharedTooltipUntilTheMouseLeavesIt()
         {
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false); // started on desktop, whose overlay canvas holds the button
             var button = new GameObject("Tool box button", typeof(RectTransform));
             button.transform.SetParent(VSPlayer.Instance.GetOverlayCameraDesktopCanvas().transform, false);
             button.SetActive(false);
