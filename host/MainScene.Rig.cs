@@ -31,7 +31,7 @@ public static partial class MainScene
     private static void BuildRig(VSPlayer player)
     {
         Transform vrRig = player.rigSteamVR.transform, desktopRig = player.rig2DFallback.transform;
-        Transform vrCamera = vrRig.Find("VR Camera"), desktopCamera = desktopRig.Find("Desktop Camera");
+        Transform vrCamera = vrRig.Find("VRCamera"), desktopCamera = desktopRig.Find("Desktop Camera");
         GameObject Part(string name, Transform parent, params System.Type[] components)
         {
             var go = new GameObject(name, components);

@@ -225,7 +225,7 @@ public static partial class MainScene
         player.rigSteamVR = player.transform.Find("SteamVRObjects").gameObject;
         player.rig2DFallback = player.transform.Find("NoSteamVRFallbackObjects").gameObject;
         player.rig2DFallback.SetActive(false);
-        new GameObject("VR Camera", typeof(Camera)).transform.SetParent(player.rigSteamVR.transform, false);
+        new GameObject("VRCamera", typeof(Camera)).transform.SetParent(player.rigSteamVR.transform, false);
         new GameObject("Desktop Camera", typeof(Camera), typeof(VSFallBackCameraController)).transform.SetParent(player.rig2DFallback.transform, false);
         new GameObject("Configuration Camera", typeof(Camera)).transform.SetParent(player.transform, false);
         var body = new GameObject("Desktop body", typeof(CapsuleCollider));
@@ -239,21 +239,22 @@ public static partial class MainScene
         floor.transform.SetParent(player.transform, false);
         Set(player, "m_vrMainGameObject", player.rigSteamVR);
         Set(player, "m_desktopMainGameObject", player.rig2DFallback);
-        Set(player, "m_vrMainCamera", player.transform.Find("SteamVRObjects/VR Camera").GetComponent<Camera>());
+        Set(player, "m_vrMainCamera", player.transform.Find("SteamVRObjects/VRCamera").GetComponent<Camera>());
         Set(player, "m_desktopMainCamera", player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera").GetComponent<Camera>());
         Set(player, "m_desktopBodyCollider", body.GetComponent<CapsuleCollider>());
         Set(player, "m_floorTeleport", floor);
-        player.hmdTransforms = new[] { player.transform.Find("SteamVRObjects/VR Camera"), player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera") };
+        player.hmdTransforms = new[] { player.transform.Find("SteamVRObjects/VRCamera"), player.transform.Find("NoSteamVRFallbackObjects/Desktop Camera") };
         Set(player, "m_vrGameObjectsOtherThanMain", new List<GameObject>());
         Set(player, "m_desktopGameObjectsOtherThanMain", new List<GameObject>());
-        // The desktop overlay camera stands in the fallback rig's objects, where the learning path finder finds it.
+        // The overlay cameras stand under the VR camera and in the fallback rig's objects, where the learning path
+        // finder and the dosimetry tutorial find them (the VR one's audio menu by name).
         var fallbackObjects = new GameObject("FallbackObjects").transform;
         fallbackObjects.SetParent(player.rig2DFallback.transform, false);
         foreach (string mode in new[] { "Desktop", "VR" })
         {
-            var overlayCamera = new GameObject(mode == "VR" ? "Overlay Camera VR" : "OverlayCameraDesktop(ScreenSpace)", typeof(Camera));
-            overlayCamera.transform.SetParent(mode == "VR" ? player.transform : fallbackObjects, false);
-            var audioMenu = new GameObject("Audio menu " + mode, typeof(RectTransform), typeof(AudioMenuBehaviour));
+            var overlayCamera = new GameObject(mode == "VR" ? "OverlayCameraVR(WorldSpace)" : "OverlayCameraDesktop(ScreenSpace)", typeof(Camera));
+            overlayCamera.transform.SetParent(mode == "VR" ? player.rigSteamVR.transform.Find("VRCamera") : fallbackObjects, false);
+            var audioMenu = new GameObject(mode == "VR" ? "AudioHUDMenuPrefab" : "Audio menu " + mode, typeof(RectTransform), typeof(AudioMenuBehaviour));
             audioMenu.transform.SetParent(overlayCamera.transform, false);
             var canvas = new GameObject("Overlay canvas " + mode, typeof(RectTransform), typeof(Canvas));
             canvas.transform.SetParent(audioMenu.transform, false);
@@ -305,10 +306,10 @@ public static partial class MainScene
         Set(launching, "m_loadingImage", loading);
         Set(launching, "m_initializationCamera", initializationCamera.GetComponent<Camera>());
         Camera PlayerCamera(string name) => player.transform.Find(name).GetComponent<Camera>();
-        Set(launching, "m_vrCamera", PlayerCamera("SteamVRObjects/VR Camera"));
+        Set(launching, "m_vrCamera", PlayerCamera("SteamVRObjects/VRCamera"));
         Set(launching, "m_desktopCamera", PlayerCamera("NoSteamVRFallbackObjects/Desktop Camera"));
         Set(launching, "m_configurationIhmCamera", PlayerCamera("Configuration Camera"));
-        Set(launching, "m_vrOverlayCamera", PlayerCamera("Overlay Camera VR"));
+        Set(launching, "m_vrOverlayCamera", PlayerCamera("SteamVRObjects/VRCamera/OverlayCameraVR(WorldSpace)"));
         Set(launching, "m_desktopOverlayCamera", PlayerCamera("NoSteamVRFallbackObjects/FallbackObjects/OverlayCameraDesktop(ScreenSpace)"));
         Set(loading.AddComponent<LoadingRoomBehaviour>(), "m_launchingBehaviour", launching);
     }
