@@ -19,9 +19,9 @@ namespace Tests
         public void TheVideoPlayerPlaysPausesShowsItsTimeAndStepsBackHalfASecondOfFramesEachHalfSecondInReverse()
         {
             EngineLoop.Reset();
+            P13PlayerTests.ForgetSingletons();
             Script.General.Managers.GlobalManager global = MainScene.Build();
             global.FileLoaderManager.Initialize();
-            new GameObject("InputManager").AddComponent<Script.InputManager>();
 
             // The scene's video panel: the media player's controls, the screen and the decoder.
             var panel = new GameObject("Video panel");
