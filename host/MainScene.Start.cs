@@ -114,6 +114,7 @@ public static partial class MainScene
         Set(launcher, "m_consistencyCheck", check);
         var networkManager = Prefab("Network manager").AddComponent<PhotonNetworkInstanceBehaviour>();
         Set(networkManager, "m_playerPrefab", Photon.Pun.PhotonNetwork.PrefabPool.ResourceCache[NetworkUserPrefabName]);
+        Set(networkManager, "m_photonVoicePrefabSelfHosted", VoicePrefab());
         Set(launcher, "m_networkManagerPrefab", networkManager.gameObject);
 
         var menu = new GameObject("Network menu", typeof(RectTransform), typeof(Canvas), typeof(MenuGenerator)).AddComponent<PhotonNetworkMainMenuBehaviour>();

@@ -256,6 +256,7 @@ public static partial class MainScene
             overlayCamera.transform.SetParent(mode == "VR" ? player.rigSteamVR.transform.Find("VRCamera") : fallbackObjects, false);
             var audioMenu = new GameObject(mode == "VR" ? "AudioHUDMenuPrefab" : "Audio menu " + mode, typeof(RectTransform), typeof(AudioMenuBehaviour));
             audioMenu.transform.SetParent(overlayCamera.transform, false);
+            Child(audioMenu.GetComponent<AudioMenuBehaviour>(), "hideOrDisplayButton").gameObject.SetActive(false); // shown once a room has users
             var canvas = new GameObject("Overlay canvas " + mode, typeof(RectTransform), typeof(Canvas));
             canvas.transform.SetParent(audioMenu.transform, false);
             Set(player, mode == "VR" ? "m_overlayCameraVr" : "m_overlayCameraDesktop", overlayCamera.GetComponent<Camera>());
@@ -335,9 +336,9 @@ public static partial class MainScene
         prefabs.allowedPrefabs = new List<GameObject>
         {
             Notification("Notification"),
-            Prefab("Audio HUD", typeof(RectTransform)),
+            AudioHud("Audio HUD"),
             Prefab("Audio HUD menu", typeof(RectTransform)),
-            Prefab("Desktop audio HUD", typeof(RectTransform)),
+            AudioHud("Desktop audio HUD"),
             Notification("Desktop notification"),
             Notification("Tutorial command")
         };

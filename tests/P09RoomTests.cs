@@ -29,8 +29,8 @@ namespace Tests
         public P09RoomTests()
         {
             P13PlayerTests.ForgetSingletons(inputManager: false);
+            PhotonNetwork.Disconnect(); // before the new scene, which its late callback would disconnect from the lobby
             EngineLoop.Reset();
-            PhotonNetwork.Disconnect();
         }
 
         public void Dispose() => PhotonNetwork.Disconnect();
@@ -64,9 +64,10 @@ namespace Tests
             Assert.Equal("Revue", PhotonNetwork.CurrentRoom.Name);
             Assert.Equal("Alice", PhotonNetwork.NickName);
             Assert.Equal("Alice", GlobalManager.Instance.ConfigManager.NetworkUserName);
-            // The password goes into the room's properties, listed in the lobby, beside the host's data entries.
+            // The password goes into the room's properties, listed in the lobby, beside the host's data entries (and the
+            // users' colours and the session's contents that the room's network manager adds).
             Assert.Equal("1234", PhotonNetwork.CurrentRoom.CustomProperties["pw"]);
-            Assert.Equal(new[] { "pw", "cad", "pc", "rm", "loc" }.OrderBy(k => k), PhotonNetwork.CurrentRoom.CustomProperties.Keys.Select(k => k.ToString()).OrderBy(k => k));
+            Assert.Subset(PhotonNetwork.CurrentRoom.CustomProperties.Keys.Select(k => k.ToString()).ToHashSet(), new HashSet<string> { "pw", "cad", "pc", "rm", "loc" });
             Assert.StartsWith("[PointCloud Data]: OK", Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.name == "consistencyText").text);
             Assert.Equal("Revue", launcher.RoomName);
         }

@@ -153,6 +153,7 @@ namespace Tests
         {
             VrScene();
             PhotonNetwork.Disconnect();
+            EngineLoop.RunFrame(); // the lobby's menu hears of it before the new connection
             PhotonNetwork.ConnectUsingSettings();
             PhotonNetwork.CreateRoom("Review");
             // A networked valve, last moved by another user.

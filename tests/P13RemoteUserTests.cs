@@ -4,6 +4,7 @@ using Photon.Pun;
 using Script;
 using Script.Avatars;
 using Script.IHM.Desktop.Toolbar;
+using Script.Network.Voice;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -29,6 +30,7 @@ namespace Tests
             // manager spawns this user's own copy of the scene's user prefab.
             MainScene.Build().PhotonNetworkManager.Initialize();
             PhotonNetwork.Disconnect();
+            EngineLoop.RunFrame(); // the lobby's menu hears of it before the new connection
             PhotonNetwork.ConnectUsingSettings();
             PhotonNetwork.CreateRoom("Review");
             EngineLoop.RunFrame();
@@ -137,6 +139,17 @@ namespace Tests
             Assert.True(speaker && speaker.gameObject.activeSelf && speaker.GetBool("play"));
             m_user.SetStateOfSpeakerInWorld(false, false);
             Assert.False(speaker.gameObject.activeSelf);
+
+            // Joining the room gave this user their row on the VR overlay, whose microphone button mutes the voice
+            // that the room's voice object plays under the player; leaving the room takes the row away.
+            AudioHUDBehaviour hud = Assert.Single(VSPlayer.Instance.GetOverlayCameraVRCanvas().GetComponentsInChildren<AudioHUDBehaviour>());
+            Assert.Equal(PhotonNetwork.LocalPlayer.ActorNumber, hud.UserId);
+            AudioSource voice = VSPlayer.Instance.GetComponentInChildren<PhotonNetworkLinkBetweenAudioSourceAndDistantUser>().GetComponent<AudioSource>();
+            hud.MuteOrUnmute(hud.image);
+            Assert.True(hud.IsUserMute && voice.mute);
+            PhotonNetwork.Disconnect();
+            EngineLoop.RunFrame();
+            Assert.False(hud);
         }
 
         [Fact]
