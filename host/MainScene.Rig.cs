@@ -162,6 +162,29 @@ public static partial class MainScene
         new GameObject("Box", typeof(BoxCollider)).transform.SetParent(box.transform, false);
         Set(tooltip, "m_transparentBoundingBoxPrefab", box.gameObject);
         Set(tooltip, "m_objectControllerPrefab", Prefab("Chapeau", typeof(ObjectController)));
+        // The row of its information list: a title, or a key and value whose holder the size fitter widens to both texts.
+        var row = Prefab("Information row", typeof(RectTransform)).AddComponent<TooltipListItem>();
+        GameObject RowPart(string name, Transform parent, params System.Type[] components)
+        {
+            var go = new GameObject(name, components);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+        var holder = RowPart("Key value", row.transform, typeof(RectTransform)).AddComponent<SizeFitterThroughChildren>();
+        Set(row, "m_mainText", RowPart("Text", row.transform).AddComponent<TextMeshProUGUI>());
+        Set(row, "m_keyValueHolder", holder.gameObject);
+        foreach ((string field, string fitted) in new[] { ("m_keyText", "m_children1"), ("m_valueText", "m_children2") })
+        {
+            var text = RowPart(field.Substring(2), holder.transform).AddComponent<TextMeshProUGUI>();
+            Set(row, field, text);
+            Set(holder, fitted, text);
+        }
+        Set(holder, "m_transform", holder.GetComponent<RectTransform>());
+        holder.gameObject.SetActive(false); // shown by a key and value in place of the title
+        Set(row, "m_expandButton", RowPart("Expand", row.transform));
+        Set(row, "m_reduceButton", RowPart("Reduce", row.transform));
+        Set(row, "m_sizeFitterThroughChildren", holder);
+        Set(tooltip, "m_informationListItem", row.gameObject);
         return tooltip.gameObject;
     }
 
