@@ -83,16 +83,6 @@ namespace Tests
             return component;
         }
 
-        /// <summary> Frames until the code's own background reads have handed back. </summary>
-        private static void RunFramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                EngineLoop.RunFrame();
-                System.Threading.Thread.Sleep(2);
-            }
-        }
-
         [Fact]
         public void AnEpisodeSavesItsHazardAndPlaysFromItsStartingPointWithEveryHazardReset()
         {
@@ -107,7 +97,7 @@ namespace Tests
 
             // Opened again from its folder, the episode holds the formation's hazard.
             var reloaded = new FormationStep(episode.GetDir(), m_unit);
-            RunFramesUntil(() => reloaded.GetAleasItems().Count > 0);
+            P03ScenarioTests.RunFramesUntil(() => reloaded.GetAleasItems().Count > 0);
             Assert.Same(fire, reloaded.GetAleasItems().Single());
 
             m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, fire);
@@ -274,7 +264,7 @@ namespace Tests
             {
                 var sharedFolder = new Script.IHM.SharedFolders.SharedFoldersAdapter(new Script._3DModelDisplay.VsImportItem.VsResourcesFile(shared.FullName, true), true, "Shared", true);
                 var copying = m_global.FormationManager.CopyFormation(m_unit, sharedFolder);
-                RunFramesUntil(() => copying.IsCompleted);
+                P03ScenarioTests.RunFramesUntil(() => copying.IsCompleted);
                 copying.GetAwaiter().GetResult();
 
                 var copy = new DirectoryInfo(Path.Combine(shared.FullName, "Formations", m_unit.DirPath.Name));
@@ -287,7 +277,7 @@ namespace Tests
                 // A formation of the same name is there now: nothing is copied over it.
                 Directory.Delete(Path.Combine(copy.FullName, "Episode 1"), true);
                 var again = m_global.FormationManager.CopyFormation(m_unit, sharedFolder);
-                RunFramesUntil(() => again.IsCompleted);
+                P03ScenarioTests.RunFramesUntil(() => again.IsCompleted);
                 Assert.False(Directory.Exists(Path.Combine(copy.FullName, "Episode 1")));
 
                 // Cut into another folder, it is there and no more here.
@@ -295,7 +285,7 @@ namespace Tests
                 var otherFolder = new Script.IHM.SharedFolders.SharedFoldersAdapter(new Script._3DModelDisplay.VsImportItem.VsResourcesFile(other.FullName, true), true, "Other", true);
                 string source = m_unit.DirPath.FullName;
                 var cutting = m_global.FormationManager.CutFormation(m_unit, otherFolder);
-                RunFramesUntil(() => cutting.IsCompleted);
+                P03ScenarioTests.RunFramesUntil(() => cutting.IsCompleted);
                 cutting.GetAwaiter().GetResult();
                 EngineLoop.RunFrame();
                 Assert.True(Directory.Exists(Path.Combine(other.FullName, "Formations", m_unit.DirPath.Name, "Episode 1")));
