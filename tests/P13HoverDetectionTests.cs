@@ -63,23 +63,13 @@ namespace Tests
             return renderer;
         }
 
-        /// <summary>Frames until the detection has made the change, its passes being spaced in real time.</summary>
-        private static void FramesUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                EngineLoop.RunFrame();
-                System.Threading.Thread.Sleep(5);
-            }
-        }
-
         [Fact]
         public void HoveredOnlyModelsNearTheHeadsetAreShownInTheirBandsTransparencyAndHiddenWhenItLeaves()
         {
             Renderer near = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
             Renderer far = HoveredOnly("Valve", new Vector3(0f, 0f, 3.5f));
             Renderer outside = HoveredOnly("Tank", new Vector3(9f, 0f, 0f));
-            FramesUntil(() => near.enabled && far.enabled);
+            P03ScenarioTests.RunFramesUntil(() => near.enabled && far.enabled);
 
             Assert.True(near.enabled && far.enabled);
             Assert.False(outside.enabled);
@@ -87,7 +77,7 @@ namespace Tests
             Assert.Equal(0.3f, far.sharedMaterial.GetColor(s_outline).a);
 
             m_camera.transform.position = new Vector3(9f, 0f, 0f);
-            FramesUntil(() => outside.enabled && !near.enabled);
+            P03ScenarioTests.RunFramesUntil(() => outside.enabled && !near.enabled);
             Assert.False(near.enabled || far.enabled);
             Assert.True(outside.enabled);
             Assert.Equal(0.8f, outside.sharedMaterial.GetColor(s_outline).a);
@@ -97,11 +87,11 @@ namespace Tests
         public void AModelStayingInRangeTakesTheTransparencyOfTheBandItMovesTo()
         {
             Renderer pipe = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
-            FramesUntil(() => pipe.enabled);
+            P03ScenarioTests.RunFramesUntil(() => pipe.enabled);
             Assert.Equal(0.8f, pipe.sharedMaterial.GetColor(s_outline).a);
 
             pipe.transform.position = new Vector3(4f, 0f, 0f);
-            FramesUntil(() => pipe.sharedMaterial.GetColor(s_outline).a != 0.8f);
+            P03ScenarioTests.RunFramesUntil(() => pipe.sharedMaterial.GetColor(s_outline).a != 0.8f);
             Assert.True(pipe.enabled);
             Assert.Equal(0.3f, pipe.sharedMaterial.GetColor(s_outline).a);
         }
