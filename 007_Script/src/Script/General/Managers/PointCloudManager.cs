@@ -800,11 +800,14 @@ namespace Script.General.Managers
             m_cachedParams = nextParams;
 
             var workers = (int) nextParams.workers;
-            m_workers.Clear();
-            for (var i = 0; i < workers; i++)
+            lock (m_workers) // the workers read the list while it is refilled
             {
-                var worker = MakeWorker(i, workers);
-                m_workers.Add(worker);
+                m_workers.Clear();
+                for (var i = 0; i < workers; i++)
+                {
+                    var worker = MakeWorker(i, workers);
+                    m_workers.Add(worker);
+                }
             }
 
             m_frozenFrustum = m_frozenFrustum?.WithBackup(nextParams.backupFrustumMeters);
@@ -881,12 +884,17 @@ namespace Script.General.Managers
             }
         }
         
+        private bool IsListedWorker()
+        {
+            lock (m_workers) return m_workers.Contains(Thread.CurrentThread);
+        }
+
         private void WorkLoop(int index)
         {
             var profiler = new ProfileHelper($"Worker {index}");
             var nextOrigin = 0;
             var limitGrace = AsyncUtil.Now;
-            while (AppRunning && m_workers.Contains(Thread.CurrentThread))
+            while (AppRunning && IsListedWorker())
             {
                 if (!Paused)
                 {
