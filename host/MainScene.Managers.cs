@@ -104,26 +104,20 @@ public static partial class MainScene
     private static GameObject NetworkUser(GlobalResources resources)
     {
         var user = Prefab(NetworkUserPrefabName, typeof(PhotonView)).AddComponent<NetworkOtherUserBehaviour>();
-        Transform Part(string name, Transform parent, params Type[] components)
-        {
-            var part = new GameObject(name, components).transform;
-            part.SetParent(parent, false);
-            return part;
-        }
-        Transform localFrame = Part("Local frame", user.transform);
-        Transform headFrame = Part("Head frame", localFrame);
+        Transform localFrame = NewChild("Local frame", user.transform).transform;
+        Transform headFrame = NewChild("Head frame", localFrame).transform;
         Set(user, "m_localFrame", localFrame);
         Set(user, "m_headRotationLocalFrame", headFrame);
         foreach (var (field, part) in new[] { ("m_realHead", "Real head"), ("m_realLeftHand", "Real left hand"), ("m_realRightHand", "Real right hand"),
                      ("m_riggingLeftHandTarget", "Left hand target"), ("m_riggingRightHandTarget", "Right hand target") })
-            Set(user, field, Part(part, user.transform));
-        Set(user, "m_riggingHeadTarget", Part("Head target", headFrame));
-        Set(user, "m_nameTextMesh", Part("Name", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>());
-        Set(user, "m_companyNameTextMesh", Part("Company", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>());
-        FloorInteraction hint = Part("Key plan hint", headFrame, typeof(FloorInteraction)).GetComponent<FloorInteraction>();
-        Set(hint, "m_keyPlanHintSpriteRenderer", Part("Icon", hint.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
+            Set(user, field, NewChild(part, user.transform).transform);
+        Set(user, "m_riggingHeadTarget", NewChild("Head target", headFrame).transform);
+        Set(user, "m_nameTextMesh", NewChild("Name", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>());
+        Set(user, "m_companyNameTextMesh", NewChild("Company", headFrame, typeof(TextMeshPro)).GetComponent<TextMeshPro>());
+        FloorInteraction hint = NewChild("Key plan hint", headFrame, typeof(FloorInteraction)).GetComponent<FloorInteraction>();
+        Set(hint, "m_keyPlanHintSpriteRenderer", NewChild("Icon", hint.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
         Set(user, "m_keyplanHint", hint);
-        Animator speaker = Part("Speaker", localFrame, typeof(Animator)).GetComponent<Animator>();
+        Animator speaker = NewChild("Speaker", localFrame, typeof(Animator)).GetComponent<Animator>();
         speaker.gameObject.SetActive(false);
         Set(user, "m_speakerInWorldAnimator", speaker);
         var pointer = Prefab("Raycast pointer", typeof(MeshRenderer));
@@ -131,7 +125,7 @@ public static partial class MainScene
         foreach (var (hand, field, holder) in new[] { ("Left hand", "m_photonNetworkLeftHand", "m_leftHandHolder"),
                      ("Right hand", "m_photonNetworkRightHand", "m_rightHandHolder"), ("Desktop hand", "m_photonNetworkDesktopHand", null) })
         {
-            var networked = Part(hand, user.transform, typeof(PhotonNetworkHand)).GetComponent<PhotonNetworkHand>();
+            var networked = NewChild(hand, user.transform, typeof(PhotonNetworkHand)).GetComponent<PhotonNetworkHand>();
             Set(networked, "m_raycastForUiPrefab", pointer);
             Set(networked, "m_contactSpherePrefab", Prefab("Raycast contact sphere", typeof(MeshRenderer)));
             Set(user, field, networked);

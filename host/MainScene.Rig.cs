@@ -32,18 +32,12 @@ public static partial class MainScene
     {
         Transform vrRig = player.rigSteamVR.transform, desktopRig = player.rig2DFallback.transform;
         Transform vrCamera = vrRig.Find("VRCamera"), desktopCamera = desktopRig.Find("Desktop Camera");
-        GameObject Part(string name, Transform parent, params System.Type[] components)
-        {
-            var go = new GameObject(name, components);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
 
         VSHand left = VrHand(vrRig, SteamVR_Input_Sources.LeftHand), right = VrHand(vrRig, SteamVR_Input_Sources.RightHand);
         left.otherHand = right;
         right.otherHand = left;
         // The desktop hand follows the mouse from the desktop camera, with its UI ray.
-        var desktopHand = Part("FallbackHand", desktopRig, typeof(SteamVR_Behaviour_Pose), typeof(Rigidbody)).AddComponent<VSHand>();
+        var desktopHand = NewChild("FallbackHand", desktopRig, typeof(SteamVR_Behaviour_Pose), typeof(Rigidbody)).AddComponent<VSHand>();
         desktopHand.GetComponent<Rigidbody>().isKinematic = true;
         desktopHand.noSteamVRFallbackCamera = desktopCamera.GetComponent<Camera>();
         Set(desktopHand, "m_isForDesktopUse", true);
@@ -56,10 +50,10 @@ public static partial class MainScene
         Set(player, "m_vsRightHand", right);
 
         // The head and body colliders of the VR rig, which follow the VR camera.
-        var head = Part("HeadCollider", vrCamera, typeof(SphereCollider));
+        var head = NewChild("HeadCollider", vrCamera, typeof(SphereCollider));
         head.layer = LayerMask.NameToLayer("Player");
         player.headCollider = head.GetComponent<SphereCollider>();
-        var body = Part("BodyCollider", vrRig, typeof(CapsuleCollider), typeof(BodyCollider));
+        var body = NewChild("BodyCollider", vrRig, typeof(CapsuleCollider), typeof(BodyCollider));
         body.layer = LayerMask.NameToLayer("Player");
         body.GetComponent<BodyCollider>().head = vrCamera;
         Set(player, "m_vrBodyCollider", body.GetComponent<CapsuleCollider>());
@@ -68,15 +62,15 @@ public static partial class MainScene
 
         // The avatars' arm and head targets (VR and desktop) and the poser of a hand that has no skeleton pose.
         foreach (string target in new[] { "m_vrIkLeftArmTarget", "m_vrIkRightArmTarget", "m_vrIkHeadTarget", "m_vrHalfBodyHeadTarget" })
-            Set(player, target, Part(target.Substring(2), target.Contains("Head") ? vrCamera : vrRig).transform);
+            Set(player, target, NewChild(target.Substring(2), target.Contains("Head") ? vrCamera : vrRig).transform);
         foreach (string target in new[] { "m_riggingLeftArmDesktopTarget", "m_riggingRightArmDesktopTarget", "m_riggingHeadDesktopTarget" })
-            Set(player, target, Part(target.Substring(2), target.Contains("Head") ? desktopCamera : desktopRig).transform);
-        Set(player, "m_leftRpmFallbackPoser", Part("Left fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
-        Set(player, "m_rightRpmFallbackPoser", Part("Right fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
+            Set(player, target, NewChild(target.Substring(2), target.Contains("Head") ? desktopCamera : desktopRig).transform);
+        Set(player, "m_leftRpmFallbackPoser", NewChild("Left fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
+        Set(player, "m_rightRpmFallbackPoser", NewChild("Right fallback poser", player.transform, typeof(SteamVR_Skeleton_Poser)).GetComponent<SteamVR_Skeleton_Poser>());
         // The desktop camera controller's third-person camera, 2 m behind the head, off until the user switches to it.
         var controller = desktopCamera.GetComponent<VSFallBackCameraController>();
         desktopCamera.gameObject.AddComponent<CameraViewLayerBehaviour>();
-        var third = Part("Third person camera", desktopCamera, typeof(Camera));
+        var third = NewChild("Third person camera", desktopCamera, typeof(Camera));
         third.transform.localPosition = new Vector3(0f, 0f, -2f);
         third.SetActive(false);
         Set(controller, "m_thirdViewCamera", third.GetComponent<Camera>());
@@ -85,7 +79,7 @@ public static partial class MainScene
 
         player.headsetOnHead = new SteamVR_Action_Boolean("/actions/default/in/HeadsetOnHead");
         // The detection around the player: hover-only models near the head, small models near the hands, measures in reach.
-        var detection = Part("Player detection", player.transform).AddComponent<PlayerDetection>();
+        var detection = NewChild("Player detection", player.transform).AddComponent<PlayerDetection>();
         void Detect(string prefix, string layer, float radius, float frequency)
         {
             Set(detection, $"m_{prefix}LayerToDetect", (LayerMask)LayerMask.GetMask(layer));
@@ -99,29 +93,29 @@ public static partial class MainScene
         Set(player, "m_playerDetection", detection);
 
         // The info bubbles that the hands and the desktop laser open on the models they pick.
-        var bubbles = Part("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
+        var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
         Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
         foreach (VSHand hand in player.hands)
             Set(hand, "m_infoBubbleDisplayer", bubbles);
-        var laser = Part("Laser", desktopHand.transform).AddComponent<LaserPointerDesktop>();
+        var laser = NewChild("Laser", desktopHand.transform).AddComponent<LaserPointerDesktop>();
         Set(laser, "m_infoBubbleDisplayer", bubbles);
         // The user's icon on the key plan, following the camera in use.
-        var hint = Part("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
+        var hint = NewChild("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
         Set(hint, "m_userIcon", hint.GetComponent<SpriteRenderer>());
         hint.m_vrCamera = vrCamera.GetComponent<Camera>();
         hint.m_desktopCamera = desktopCamera.GetComponent<Camera>();
         Set(player, "m_keyplanHint", hint);
         // The desktop photo mode's fader over the overlay canvas.
-        var fader = Part("Photo mode fader camera", desktopCamera, typeof(Camera)).AddComponent<CameraToRawImage>();
-        fader.RawImage = Part("Photo mode fader", player.GetOverlayCameraDesktopCanvas().transform, typeof(RectTransform)).AddComponent<RawImage>();
+        var fader = NewChild("Photo mode fader camera", desktopCamera, typeof(Camera)).AddComponent<CameraToRawImage>();
+        fader.RawImage = NewChild("Photo mode fader", player.GetOverlayCameraDesktopCanvas().transform, typeof(RectTransform)).AddComponent<RawImage>();
         fader.gameObject.SetActive(false);
         Set(player, "m_PhotoModeFaderCameraDesktop", fader.gameObject);
 
         // The teleport, which the hands point with, and its pointer's on/off feedback.
         var teleport = new GameObject("Teleporting").AddComponent<VSTeleport>();
         teleport.traceLayerMask = ~LayerMask.GetMask("Player"); // the pointer passes through the player's own colliders
-        teleport.onActivateObjectTransform = Part("On activate", teleport.transform).transform;
-        teleport.onDeactivateObjectTransform = Part("On deactivate", teleport.transform).transform;
+        teleport.onActivateObjectTransform = NewChild("On activate", teleport.transform).transform;
+        teleport.onDeactivateObjectTransform = NewChild("On deactivate", teleport.transform).transform;
     }
 
     /// <summary> The human-height tool that the input manager's action activates. </summary>
@@ -164,25 +158,19 @@ public static partial class MainScene
         Set(tooltip, "m_objectControllerPrefab", Prefab("Chapeau", typeof(ObjectController)));
         // The row of its information list: a title, or a key and value whose holder the size fitter widens to both texts.
         var row = Prefab("Information row", typeof(RectTransform)).AddComponent<TooltipListItem>();
-        GameObject RowPart(string name, Transform parent, params System.Type[] components)
-        {
-            var go = new GameObject(name, components);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-        var holder = RowPart("Key value", row.transform, typeof(RectTransform)).AddComponent<SizeFitterThroughChildren>();
-        Set(row, "m_mainText", RowPart("Text", row.transform).AddComponent<TextMeshProUGUI>());
+        var holder = NewChild("Key value", row.transform, typeof(RectTransform)).AddComponent<SizeFitterThroughChildren>();
+        Set(row, "m_mainText", NewChild("Text", row.transform).AddComponent<TextMeshProUGUI>());
         Set(row, "m_keyValueHolder", holder.gameObject);
         foreach ((string field, string fitted) in new[] { ("m_keyText", "m_children1"), ("m_valueText", "m_children2") })
         {
-            var text = RowPart(field.Substring(2), holder.transform).AddComponent<TextMeshProUGUI>();
+            var text = NewChild(field.Substring(2), holder.transform).AddComponent<TextMeshProUGUI>();
             Set(row, field, text);
             Set(holder, fitted, text);
         }
         Set(holder, "m_transform", holder.GetComponent<RectTransform>());
         holder.gameObject.SetActive(false); // shown by a key and value in place of the title
-        Set(row, "m_expandButton", RowPart("Expand", row.transform));
-        Set(row, "m_reduceButton", RowPart("Reduce", row.transform));
+        Set(row, "m_expandButton", NewChild("Expand", row.transform));
+        Set(row, "m_reduceButton", NewChild("Reduce", row.transform));
         Set(row, "m_sizeFitterThroughChildren", holder);
         Set(tooltip, "m_informationListItem", row.gameObject);
         return tooltip.gameObject;
@@ -212,21 +200,14 @@ public static partial class MainScene
         // Its tooltip: the localized text of the world object hovered, and a line from the hand to it, shown while one is.
         var tooltip = new GameObject("Hand tooltip", typeof(LineRenderer)).AddComponent<HandTooltipDisplayer>();
         tooltip.transform.SetParent(go.transform, false);
-        tooltip.GetComponent<LineRenderer>().positionCount = 2;
-        GameObject TooltipPart(string name, params System.Type[] components)
-        {
-            var part = new GameObject(name, components);
-            part.transform.SetParent(tooltip.transform, false);
-            return part;
-        }
-        var text = TooltipPart("Tooltip", typeof(TextMeshPro), typeof(LocalizeStringEvent));
+        var text = NewChild("Tooltip", tooltip.transform, typeof(TextMeshPro), typeof(LocalizeStringEvent));
         text.GetComponent<LocalizeStringEvent>().OnUpdateString.AddListener(value => text.GetComponent<TextMeshPro>().text = value);
         text.SetActive(false);
         Set(tooltip, "m_instanceOfHandTooltip", text);
         Set(tooltip, "m_localizeStringEvent", text.GetComponent<LocalizeStringEvent>());
         Set(tooltip, "m_lineRenderer", tooltip.GetComponent<LineRenderer>());
-        Set(tooltip, "m_startPoint", TooltipPart("Start"));
-        Set(tooltip, "m_endPoint", TooltipPart("End"));
+        Set(tooltip, "m_startPoint", NewChild("Start", tooltip.transform));
+        Set(tooltip, "m_endPoint", NewChild("End", tooltip.transform));
         Set(hand, "m_tooltipDisplayer", tooltip);
         return hand;
     }

@@ -373,6 +373,14 @@ public static partial class MainScene
         return go;
     }
 
+    /// <summary> A new object with its components, under its parent. </summary>
+    private static GameObject NewChild(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
     private static T WithPlaceholders<T>(T asset)
     {
         foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
