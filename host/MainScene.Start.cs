@@ -84,6 +84,8 @@ public static partial class MainScene
             if (text.FieldType == typeof(TMP_Text))
                 Child(menu, text.Name);
         WithParts(menu);
+        foreach (string speed in new[] { "m_speedSlider", "m_speedSliderVertical" })
+            menu.transform.Find(speed).GetComponent<Slider>().maxValue = 10; // metres a second, unbounded in the code (step height, pressure and vibration stay 0..1)
         foreach (Button button in menu.GetComponentsInChildren<Button>(true))
             button.image = button.gameObject.AddComponent<Image>(); // each button's own picture
         foreach (TMP_Dropdown dropdown in menu.GetComponentsInChildren<TMP_Dropdown>(true))

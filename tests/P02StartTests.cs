@@ -217,13 +217,18 @@ namespace Tests
             Assert.Equal(100000000L, configuration.MaxPointsNumber);
             Assert.Equal("127.0.0.1", configuration.LocalServerIpAddress);
 
-            // The user opens the configuration panel's menu, picks the medium quality and applies.
+            // The user opens the configuration panel's menu, picks the medium quality, a speed above 1 and English, and
+            // applies them together.
             ConfigurationMenu menu = configuration.VSConfigurationIhmManager.GetConfigurationMenu();
             menu.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
             ((TMP_Dropdown)Field(menu, "m_qualityIndexDropDown")).value = (int)ConfigurationMenu.QualityIndexValuesOrder.Moyenne;
+            ((Slider)Field(menu, "m_speedSlider")).value = 1.8f;
+            ((TMP_Dropdown)Field(menu, "m_localeOptionDropDown")).value = (int)Language.English;
             menu.ApplyAllChangesConf();
             Assert.Equal((int)ConfigurationMenu.QualityIndexValuesFrustumValues.Moyenne, configuration.FrustumCoefficient);
+            Assert.Equal(1.8f, configuration.ExportedSpeed);
+            Assert.Equal("ENGLISH", configuration.Langue);
         }
 
         [Fact]

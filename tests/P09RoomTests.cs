@@ -41,7 +41,7 @@ namespace Tests
             MainScene.Build();
             EngineLoop.RunFrames(3);
             var launcher = Object.FindObjectOfType<PhotonNetworkLauncherBehaviour>();
-            foreach (string field in new[] { "m_createRoomNameIf", "m_joinRoomNameIf", "m_createPasswordIf", "m_joinPasswordIf", "m_playerNameIf" })
+            foreach (string field in new[] { "m_createRoomNameIf", "m_joinRoomNameIf", "m_createPasswordIf", "m_joinPasswordIf", "m_playerNameIf", "m_playerCompanyNameIf" })
                 m_fields[field] = (TMP_InputField)typeof(PhotonNetworkLauncherBehaviour).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(launcher);
             Assert.True(launcher.m_hasJoinedLobby);
             Assert.True(PhotonNetwork.InLobby);
@@ -55,6 +55,7 @@ namespace Tests
         {
             PhotonNetworkLauncherBehaviour launcher = Launcher();
             m_fields["m_playerNameIf"].text = "Alice";
+            m_fields["m_playerCompanyNameIf"].text = "Atelier Nord";
             m_fields["m_createRoomNameIf"].text = "Revue";
             m_fields["m_createPasswordIf"].text = "1234";
             launcher.CreateRoom();
@@ -64,6 +65,7 @@ namespace Tests
             Assert.Equal("Revue", PhotonNetwork.CurrentRoom.Name);
             Assert.Equal("Alice", PhotonNetwork.NickName);
             Assert.Equal("Alice", GlobalManager.Instance.ConfigManager.NetworkUserName);
+            Assert.Equal("Atelier Nord", GlobalManager.Instance.ConfigManager.NetworkUserCompanyName); // typed with the new name
             // The password goes into the room's properties, listed in the lobby, beside the host's data entries (and the
             // users' colours and the session's contents that the room's network manager adds).
             Assert.Equal("1234", PhotonNetwork.CurrentRoom.CustomProperties["pw"]);
@@ -77,6 +79,7 @@ namespace Tests
         {
             PhotonNetworkLauncherBehaviour launcher = Launcher();
             m_fields["m_playerNameIf"].text = "Bob";
+            m_fields["m_playerCompanyNameIf"].text = "Atelier Sud";
             // The rooms of other users, as the lobby lists them.
             launcher.OnRoomListUpdate(new List<RoomInfo>
             {
@@ -95,6 +98,8 @@ namespace Tests
             }
 
             Join("Chantier", "abce", "Invalid password");
+            // The user's new name and company, typed together, are kept before the room is checked.
+            Assert.Equal(("Bob", "Atelier Sud"), (GlobalManager.Instance.ConfigManager.NetworkUserName, GlobalManager.Instance.ConfigManager.NetworkUserCompanyName));
             Join("Pleine", "", "nombre de clients connectés maximum");
             Join("Atelier", "", "No room 'Atelier' exists");
 

@@ -387,6 +387,8 @@ namespace Script.General.Managers
 		public UnityAction<ConfigurationManager> OnNetworkConfigurationUpdated;
 		public UnityAction OnNavigationChange;
 		public UnityAction<ConfigurationManager> OnAssetsConfigurationUpdated;
+		// The setters' updates wait while ExecuteActionThenUpdate's action runs.
+		private bool m_updatesWait;
 		
 		#endregion
 
@@ -967,7 +969,8 @@ namespace Script.General.Managers
 		public void ExecuteActionThenUpdate(UnityAction action, bool updateUserConfig = true, bool updateGraphicsConfig = true, 
 			bool updateAllConfigs = false, bool updateNetworkConfig = false, bool updateAssetsConfig = false)
 		{
-			action?.Invoke();
+			this.m_updatesWait = true;
+			try { action?.Invoke(); } finally { this.m_updatesWait = false; }
 			
 			// Asking for all four groups individually is treated like updateAllConfigs. By default
 			// only the graphics and user groups update.
@@ -1015,7 +1018,7 @@ namespace Script.General.Managers
 
 		private void UpdateUserConfiguration()
 		{
-			if (!base.Initialized)
+			if (!base.Initialized || this.m_updatesWait)
 			{
 				return;
 			}
@@ -1024,7 +1027,7 @@ namespace Script.General.Managers
 
 		private void UpdateGraphicsConfiguration()
 		{
-			if (!base.Initialized)
+			if (!base.Initialized || this.m_updatesWait)
 			{
 				return;
 			}
@@ -1033,7 +1036,7 @@ namespace Script.General.Managers
 
 		private void UpdateNetworkConfiguration()
         {
-			if (!base.Initialized)
+			if (!base.Initialized || this.m_updatesWait)
 			{
 				return;
 			}
@@ -1042,7 +1045,7 @@ namespace Script.General.Managers
 
 		private void UpdateAssetsConfiguration()
 		{
-			if (!base.Initialized)
+			if (!base.Initialized || this.m_updatesWait)
 			{
 				return;
 			}

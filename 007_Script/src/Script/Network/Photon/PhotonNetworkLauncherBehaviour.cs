@@ -472,8 +472,7 @@ namespace Script.Network.Photon
             m_roomName = m_joinRoomNameIf.text;
             if(m_playerNameIf.text != "" && m_roomName != "")
             {
-                OnUserNameChanged();
-                OnUserCompanyNameChanged();
+                GlobalManager.Instance.ConfigManager.ExecuteActionThenUpdate(() => { OnUserNameChanged(); OnUserCompanyNameChanged(); }, false, false, updateNetworkConfig: true);
                 PhotonNetwork.NickName = GlobalManager.Instance.ConfigManager.NetworkUserName;
                 if(m_rooms.Find(info => info.Name == m_roomName) is { } roomInfo)
                 {
@@ -557,8 +556,7 @@ namespace Script.Network.Photon
                 return false;
             }
                 
-            OnUserNameChanged();
-            OnUserCompanyNameChanged();
+            GlobalManager.Instance.ConfigManager.ExecuteActionThenUpdate(() => { OnUserNameChanged(); OnUserCompanyNameChanged(); }, false, false, updateNetworkConfig: true);
 
             return true;
         }
