@@ -235,14 +235,14 @@ namespace Tests
             return cloud;
         }
 
-        // A sphere put on a part of the cloud in view, and large enough to hold the heart of the
-        // cloud: its radius.
+        // A small sphere put on the point nearest the heart of the lowest part of the cloud in view:
+        // it holds three of that part's points and none of the other parts'. Its radius.
         private static float OnAPartInView(PointCloudManager cloud, Transform envelope, SphereCollider sphere)
         {
-            VSOctreeNodeBehaviour part = Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).First(node => !node.IsRoot);
-            envelope.position = part.Collider.bounds.center;
-            Vector3 heart = cloud.MainOctreeContext.GetOctree().GetRoot().GetBoundingBox().center();
-            float radius = Vector3.Distance(envelope.position, heart) + 2.5f;
+            RvBox part = Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Where(node => !node.IsRoot)
+                .Select(node => node.NodeContext.GetNode().GetBoundingBox()).OrderBy(box => box.min().y).First();
+            envelope.position = TaggedPoints(cloud.MainOctreeContext.GetOctree().GetRoot()).Values.OrderBy(point => Vector3.Distance(point, part.center())).First();
+            const float radius = 0.5f;
             sphere.transform.localScale = Vector3.one * radius / sphere.radius;
             return radius;
         }
@@ -294,7 +294,7 @@ namespace Tests
                 Assert.All(shown, tag => Assert.True(points.ContainsKey(tag), "an untagged point " + tag));
                 var parts = shown.Select(tag => tag.b == 255 ? tag.r : -1).ToHashSet();
                 var expected = points.Keys.Where(tag => parts.Contains(tag.b == 255 ? tag.r : -1) && Vector3.Distance(points[tag], centre) < radius == inside);
-                Assert.True(expected.ToHashSet().SetEquals(shown), (inside ? "cut: " : "rest: ") + string.Join(" ", shown));
+                Assert.True(shown.Length > 0 && expected.ToHashSet().SetEquals(shown), (inside ? "cut: " : "rest: ") + string.Join(" ", shown));
             }
 
             // Excluded, the cut points are hidden; isolated, the rest of the cloud is.

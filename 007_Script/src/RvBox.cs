@@ -145,14 +145,14 @@ public class RvBox
     }
 
     /// <summary>
-    /// The box as engine Bounds. With fixBounds, a flat side gets a small thickness so that
-    /// intersection and culling tests still see the box.
+    /// The box as engine Bounds: in the world, or with fixBounds in its own space (centred on the
+    /// origin, as a mesh placed at the box's centre holds it), where a flat side gets a small
+    /// thickness so that intersection and culling tests still see the box.
     /// </summary>
-    public Bounds ToBounds(bool fixBounds = true)
+    public Bounds ToBounds(bool fixBounds = false)
     {
         Vector3 size = m_max - m_min;
-        if (fixBounds)
-            size = Vector3.Max(size, new Vector3(MinThickness, MinThickness, MinThickness));
-        return new Bounds(center(), size);
+        if (!fixBounds) return new Bounds(center(), size);
+        return new Bounds(Vector3.zero, Vector3.Max(size, new Vector3(MinThickness, MinThickness, MinThickness)));
     }
 }
