@@ -177,7 +177,7 @@ public static partial class MainScene
     }
 
     /// <summary> A VR hand: its pose and its hover poser, its UI ray (switched on when UI is in reach), its navigation holder, its force
-    /// debug line, its watch (the hand menu, whose categories are the menu's own) and its tooltip. </summary>
+    /// debug line, its watch (the hand menu, whose categories are the menu's own), its tooltip and its pilotable objects' selecter. </summary>
     private static VSHand VrHand(Transform vrRig, SteamVR_Input_Sources type)
     {
         var go = new GameObject(type.ToString(), typeof(SteamVR_Behaviour_Pose), typeof(SteamVR_Skeleton_Poser), typeof(NavigationHolder));
@@ -209,6 +209,7 @@ public static partial class MainScene
         Set(tooltip, "m_startPoint", NewChild("Start", tooltip.transform));
         Set(tooltip, "m_endPoint", NewChild("End", tooltip.transform));
         Set(hand, "m_tooltipDisplayer", tooltip);
+        go.AddComponent<HandObjectSelecter>(); // hovers, selects and drags the pilotable objects
         return hand;
     }
 }

@@ -1,4 +1,6 @@
+using Script;
 using UnityEngine;
+using Valve.VR.InteractionSystem;
 using Xunit;
 
 namespace Tests
@@ -6,12 +8,19 @@ namespace Tests
     public class P04PilotageTests
     {
         [Fact]
-        public void HandHoversSelectsAndDragsAPilotableObjectWhichShowsItsStateAndAxes()
+        public void TheHostsHandHoversSelectsAndDragsAPilotableObjectWhichShowsItsStateAndAxes()
         {
-            EngineLoop.Reset();
-            MainScene.Build(); // the build's Resources hold the label, the axis arrow and its materials
+            // The main scene's right hand and its selecter; the build's Resources hold the label, the axis arrow and its materials.
+            Hand hand = P09AvatarTests.StandingPlayer().rightHand;
+            var selecter = hand.GetComponent<HandObjectSelecter>();
+            void Trigger(bool pressed)
+            {
+                InputManager.Instance.Grab.SetStatePowerwall(hand.handType, pressed);
+                EngineLoop.RunFrames(2);
+            }
 
             var cube = new GameObject("Cube", typeof(BoxCollider), typeof(MeshRenderer));
+            cube.transform.position = new Vector3(0, 0, 20);
             var renderer = cube.GetComponent<MeshRenderer>();
             renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = "default" };
             var pilotable = cube.AddComponent<PilotageObjectBehaviour>();
@@ -19,28 +28,34 @@ namespace Tests
             pilotable.hoveredMaterial = new Material(Shader.Find("Standard")) { name = "hovered" };
             pilotable.selectedMaterial = new Material(Shader.Find("Standard")) { name = "selected" };
 
-            var hand = new GameObject("Hand").AddComponent<HandObjectSelecter>();
-            hand.transform.position = new Vector3(0, 0, -5);
-
+            hand.transform.SetPositionAndRotation(new Vector3(0, 0, 15), Quaternion.identity);
             EngineLoop.RunFrames(2);
-            Assert.Equal(cube, hand.hoveredGameObject);
+            Assert.Equal(cube, selecter.hoveredGameObject);
             Assert.Same(pilotable.hoveredMaterial, renderer.sharedMaterial);
             Assert.NotNull(cube.transform.Find("Etiquette(Clone)"));
 
-            hand.selectedGameObject = cube;
-            EngineLoop.RunFrames(2);
+            // The trigger selects it, and drags it by the hand's moves while held.
+            Trigger(true);
+            Assert.Equal(cube, selecter.selectedGameObject);
             Assert.Same(pilotable.selectedMaterial, renderer.sharedMaterial);
             Assert.NotNull(cube.GetComponent<DrawAxis>());
             Assert.Equal("AxisX", cube.transform.Find("xAxis").GetComponent<MeshRenderer>().sharedMaterial.name.Replace(" (Instance)", ""));
+            hand.transform.position += new Vector3(1, 2, 3);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(1, 2, 23), cube.transform.position);
+            Trigger(false);
+            Assert.Null(selecter.m_draggedObject);
+            hand.transform.position += new Vector3(1, 0, 0);
+            EngineLoop.RunFrame();
+            Assert.Equal(new Vector3(1, 2, 23), cube.transform.position);
+            Assert.NotNull(cube.GetComponent<DrawAxis>());
 
-            pilotable.OnDrag(new Vector3(1, 2, 3));
-            Assert.Equal(new Vector3(1, 2, 3), cube.transform.position);
-
-            // Nothing under the ray and nothing selected: back to the default look, label and axes gone.
-            hand.selectedGameObject = null;
-            hand.transform.position = new Vector3(50, 0, -5);
-            EngineLoop.RunFrames(2);
-            Assert.Null(hand.hoveredGameObject);
+            // The trigger with nothing under the ray: back to the default look, label and axes gone.
+            hand.transform.position = new Vector3(50, 0, 15);
+            Trigger(true);
+            Trigger(false);
+            Assert.Null(selecter.hoveredGameObject);
+            Assert.Null(selecter.selectedGameObject);
             Assert.Equal("default", renderer.sharedMaterial.name.Replace(" (Instance)", ""));
             Assert.Null(cube.GetComponent<DrawAxis>());
             Assert.Null(cube.transform.Find("Etiquette(Clone)"));

@@ -1,8 +1,11 @@
+using Script;
 using UnityEngine;
+using Valve.VR.InteractionSystem;
 
 /// <summary>
 /// The hand's object selecter that the pilotable objects (IPilotable) read: the object under the
-/// hand's ray is the hovered one, and the selected and dragged ones are set by the hand's input.
+/// hand's ray is the hovered one; the hand's trigger action (the input manager's Grab, as the hand's
+/// other selections) selects it, and keeps it as the dragged one while held, handing it the drag.
 /// Each pilotable it hovers is handed this selecter (SetPilotageHandManager), as the pilotables
 /// read their state from it.
 /// </summary>
@@ -14,15 +17,36 @@ public class HandObjectSelecter : MonoBehaviour
     public GameObject selectedGameObject;
     public GameObject m_draggedObject;
 
+    private Vector3 m_lastPosition;
+
     void Update()
     {
         hoveredGameObject = null;
-        if (!Physics.Raycast(transform.position, transform.forward, out RaycastHit hit, maxDistance))
+        if (Physics.Raycast(transform.position, transform.forward, out RaycastHit hit, maxDistance))
+        {
+            var pilotable = hit.collider.GetComponentInParent<IPilotable>();
+            if (pilotable != null)
+            {
+                hoveredGameObject = ((MonoBehaviour)pilotable).gameObject;
+                pilotable.SetPilotageHandManager(this);
+            }
+        }
+
+        var trigger = InputManager.Instance.Grab;
+        var handType = GetComponent<Hand>().handType;
+        if (trigger.GetStateDown(handType))
+        {
+            selectedGameObject = hoveredGameObject;
+            m_lastPosition = transform.position;
+        }
+        m_draggedObject = selectedGameObject && trigger.GetState(handType) ? selectedGameObject : null;
+        if (!m_draggedObject)
             return;
-        var pilotable = hit.collider.GetComponentInParent<IPilotable>();
-        if (pilotable == null)
-            return;
-        hoveredGameObject = ((MonoBehaviour)pilotable).gameObject;
-        pilotable.SetPilotageHandManager(this);
+
+        // A constrained pilotable moves by the hand's displacement, any other goes to its position plus it.
+        Vector3 displacement = transform.position - m_lastPosition;
+        m_lastPosition = transform.position;
+        var dragged = m_draggedObject.GetComponent<IPilotable>();
+        dragged.OnDrag(dragged is ConstrainedPilotable ? displacement : m_draggedObject.transform.position + displacement);
     }
 }
