@@ -31,20 +31,24 @@ namespace Tests
         }
 
         [Fact]
-        public void AnObjIsReadWithItsMaterialLibraryIntoGroupsFacesAndAMeshPerMaterial()
+        public void AnObjIsReadWithItsMaterialLibraryIntoGroupsFacesAndAPartPerMaterialEachAtItsPlace()
         {
             CreateGlobalManager();
-            File.WriteAllText(Path.Combine(m_folder, "panel.mtl"), "newmtl red\nKd 1 0 0\n");
+            File.WriteAllText(Path.Combine(m_folder, "panel.mtl"), "newmtl red\nKd 1 0 0\nnewmtl blue\nKd 0 0 1\n");
             string obj = Path.Combine(m_folder, "panel.obj");
-            File.WriteAllText(obj, "mtllib panel.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\ng panel\nusemtl red\nf 1 2 3\nf 1 3 4\n");
+            File.WriteAllText(obj, "mtllib panel.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\nv 10 0 0\nv 10 2 0\nv 10 2 4\n" +
+                                   "g panel\nusemtl red\nf 1 2 3\nf 1 3 4\ng post\nusemtl blue\nf 5 6 7\n");
 
             var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
 
             Assert.Equal(2, loader.getGroups()["panel"].faces.Count);
             Assert.All(loader.getGroups()["panel"].faces, face => Assert.Equal("red", face.material));
-            MeshFilter mesh = Assert.Single(loader.getGameObjectRoot().GetComponentsInChildren<MeshFilter>());
-            Assert.Equal(6, mesh.mesh.vertices.Length); // one mesh per material, three corners a face
-            Assert.Equal("red", mesh.GetComponent<MeshRenderer>().sharedMaterial.name);
+            MeshFilter[] parts = loader.getGameObjectRoot().GetComponentsInChildren<MeshFilter>();
+            Assert.Equal(new[] { "red", "blue" }, parts.Select(part => part.GetComponent<MeshRenderer>().sharedMaterial.name));
+            // One mesh per material, three corners a face (turned), each corner where the file puts it (x mirrored).
+            Assert.Equal(new[] { new Vector3(-2, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(-2, 0, 1), new Vector3(0, 0, 0) },
+                parts[0].mesh.vertices.Select(parts[0].transform.TransformPoint));
+            Assert.Equal(new[] { new Vector3(-10, 2, 4), new Vector3(-10, 2, 0), new Vector3(-10, 0, 0) }, parts[1].mesh.vertices.Select(parts[1].transform.TransformPoint));
         }
     }
 }

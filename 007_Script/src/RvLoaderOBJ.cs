@@ -435,9 +435,6 @@ public class RvLoaderOBJ
         }
 
         GameObject meshBuilder = GameObject.Instantiate(m_default3DModelPrefab, boxCenter, Quaternion.identity);
-        // The root is moved to each mesh's centre in turn, so it ends at the centre of the last
-        // mesh built.
-        m_gameobjRoot.transform.position = boxCenter;
         meshBuilder.GetComponent<MeshFilter>().mesh = new Mesh();
         // 32-bit indices let a mesh exceed 65,535 vertices.
         meshBuilder.GetComponent<MeshFilter>().mesh.indexFormat = IndexFormat.UInt32;
