@@ -55,7 +55,14 @@ public static partial class MainScene
         Set(ticket, "m_priority", PrefabPart<TextMeshProTextBlock>(ticket.gameObject, "Priority"));
         Set(ticket, "m_background", PrefabPart<UIBlock2D>(ticket.gameObject, "Background"));
         resources.ticketPrefab = ticket.gameObject;
-        resources.annotationPrefab = Annotation<AnnotationWithOptionalTextBehaviour>("Annotation").gameObject;
+        // An icon annotation: it faces the user; its menu (the lock and unlock buttons of its facing and verticality) and its confirmation, each on its canvas.
+        var annotation = Annotation<AnnotationWithOptionalTextBehaviour>("Annotation", typeof(AlwaysFacePlayer));
+        var menu = PrefabPart<Canvas>(annotation.gameObject, "Menu");
+        Set(annotation, "m_menuCanvas", menu);
+        Set(annotation, "m_confirmationCanvas", PrefabPart<Canvas>(annotation.gameObject, "Confirmation"));
+        foreach (string field in new[] { "m_lockVerticalityButton", "m_unlockVerticalityButton", "m_lockRotationButton", "m_unlockRotationButton" })
+            Set(annotation, field, PrefabPart<Transform>(menu.gameObject, field).gameObject);
+        resources.annotationPrefab = annotation.gameObject;
         var document = Annotation<Script.Tools.Annotation.AnnotationImportedDocument>("Imported document annotation", typeof(AlwaysFacePlayer), typeof(RescalableWithoutUI));
         GameObject Holder(string field, Transform parent = null)
         {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Nova;
 using Nova.TMP;
+using Script;
 using Script._3DModelDisplay.VsImportItem;
 using Script.Creation;
 using Script.General.Managers;
@@ -22,6 +23,7 @@ namespace Tests
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p07-" + Guid.NewGuid());
         private readonly List<string> m_libraryFiles = new List<string>();
+        private string m_madeFolder;
 
         public P07SessionLibraryTests() => Directory.CreateDirectory(m_folder);
 
@@ -29,6 +31,7 @@ namespace Tests
         {
             Directory.Delete(m_folder, true);
             m_libraryFiles.ForEach(File.Delete);
+            if (m_madeFolder != null) Directory.Delete(m_madeFolder, true);
             LeaveNoManagers();
         }
 
@@ -256,7 +259,7 @@ namespace Tests
             program.DisplayManager.Initialize();
             program.TourManager.ReadProject(projectFolder);
             program.SessionManager.Initialize();
-            Assert.True(program.SessionManager.InitProcess.Wait(20000));
+            P03ScenarioTests.RunFramesUntil(() => program.SessionManager.InitProcess.IsCompleted); // the annotation images are made into sprites on the frames
             return program;
         }
 
@@ -272,11 +275,37 @@ namespace Tests
             }
         }
 
+        /// <summary>The annotation tool's icon panel (the tool is the palette's, behind the licence) with the program's annotation
+        /// images: the picked miniature creates the scene's annotation from its resources.</summary>
+        private static AnnotationWithOptionalTextBehaviour PickIcon(string image)
+        {
+            var miniature = new GameObject("Icon miniature", typeof(RectTransform), typeof(SpriteRenderer), typeof(AlwaysFacePlayer), typeof(Rigidbody),
+                typeof(Valve.VR.InteractionSystem.Interactable), typeof(DefaultSelectionnable));
+            miniature.transform.SetParent(P12InfoBubbleTests.Assets, false);
+            miniature.GetComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            Serialize(miniature.AddComponent<SelectAnnotationThroughPanel>(), "m_image", Child<Image>(miniature, "Highlight"));
+            Serialize(miniature.AddComponent<AnnotationWithOptionalTextBehaviour>(), "m_prefab", GlobalManager.Instance.GetResources().annotationPrefab);
+            var panel = P03EquipmentTests.Make<AnnotationImagePanelBehaviour>("Icons", p =>
+            {
+                p.gameObject.AddComponent<HideSpriteOutsideRect>();
+                Serialize(p, "m_annotationChooser", P03EquipmentTests.Make<AnnotationChooserBehaviour>("Annotations", c => Serialize(c, "m_images", AnnotationImages.APPLICATIONIMAGES)));
+                Serialize(p, "m_annotationPrefab", miniature);
+            });
+            SpriteRenderer Icon() => panel.GetComponentsInChildren<SpriteRenderer>().FirstOrDefault(icon => icon.sprite && icon.sprite.name == image);
+            P03ScenarioTests.RunFramesUntil(() => Icon());
+            Icon().GetComponent<SelectAnnotationThroughPanel>().OnPointerClick();
+            panel.InstantiateSelectedAnnotation();
+            return UnityEngine.Object.FindObjectsOfType<AnnotationWithOptionalTextBehaviour>().Single(annotation => !annotation.IsMiniature);
+        }
+
         [Fact]
         public void AnEditIsSavedInTodaysSessionAndIsBackAtTheNextStart()
         {
             string project = Path.Combine(m_folder, "P07 plant " + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(project);
+            string arrowImage = Path.Combine(P08LearningTests.AnnotationImagesFolder(out m_madeFolder), "p07 arrow.png"); // an image the program offers for annotations
+            File.WriteAllBytes(arrowImage, new Texture2D(4, 2).EncodeToPNG());
+            m_libraryFiles.Add(arrowImage);
             GlobalManager program = StartOnProject(project);
             DirectoryInfo projectData = program.SessionManager.GetCurrentDE();
             try
@@ -296,6 +325,14 @@ namespace Tests
                 leak.transform.position = new Vector3(1, 1.2f, 4); // in front of the user, as the note form puts it
                 EngineLoop.RunFrame();
                 leak.InitializeTicket("High", "Leak", "Valve V12");
+                // An icon picked in the annotation tool's panel is placed half a metre before the user, turned to him,
+                // and its verticality locked from its menu.
+                VSPlayer.Instance.hmdTransform.SetPositionAndRotation(new Vector3(2, 1.5f, 0), Quaternion.Euler(0, 90, 0));
+                AnnotationWithOptionalTextBehaviour arrow = PickIcon("p07 arrow.png");
+                EngineLoop.RunFrame();
+                Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrow.transform.position) < 1e-5f);
+                Assert.True(Vector3.Distance(Vector3.right, arrow.transform.forward) < 1e-4f, arrow.transform.forward.ToString());
+                arrow.ToggleVerticality();
                 string saved = Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(), string.Format(SessionManager.FILENAME_FORMAT, today));
                 Assert.True(File.Exists(saved));
 
@@ -309,7 +346,14 @@ namespace Tests
                     reloaded = UnityEngine.Object.FindObjectsOfType<TicketBehaviour>().SingleOrDefault(ticket => ticket.GetTitle() == "Leak");
                 }
                 Assert.NotNull(reloaded);
+                P03ScenarioTests.RunFramesUntil(() => UnityEngine.Object.FindObjectOfType<AnnotationWithOptionalTextBehaviour>());
                 EngineLoop.RunFrame();
+                AnnotationWithOptionalTextBehaviour arrowBack = UnityEngine.Object.FindObjectOfType<AnnotationWithOptionalTextBehaviour>();
+                Assert.Equal("p07 arrow.png", arrowBack.GetIcon.GetComponent<SpriteRenderer>().sprite.name);
+                Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrowBack.transform.position) < 1e-5f);
+                Assert.Contains(arrowBack, program.SessionManager.GetAnnotationList());
+                Assert.True(arrowBack.transform.Find("Menu/m_unlockVerticalityButton").gameObject.activeSelf); // locked: its menu offers to unlock it
+                Assert.False(arrowBack.transform.Find("Menu/m_lockVerticalityButton").gameObject.activeSelf);
                 Assert.Equal("Valve V12", reloaded.GetContent());
                 Assert.Equal(3, reloaded.GetPriority());
                 Assert.Contains(reloaded, program.SessionManager.GetAnnotationList());

@@ -34,6 +34,17 @@ namespace Tests
         }
 
 
+        /// <summary> The annotation images folder, which ships with the program (the class keeps the one of the first program
+        /// this run started); made if missing, and then the topmost folder made is given, to delete. </summary>
+        internal static string AnnotationImagesFolder(out string made)
+        {
+            made = null;
+            string images = (string)typeof(AnnotationImages).GetField("ANNOTATION_IMAGE_PATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            for (string missing = images; !Directory.Exists(missing); missing = Path.GetDirectoryName(missing)) made = missing;
+            Directory.CreateDirectory(images);
+            return images;
+        }
+
         private static T Field<T>(object target, string field) =>
             (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
@@ -170,10 +181,7 @@ namespace Tests
             StepEditionMenu.OnStartRecording = null;
             StepEditionMenu.OnEndRecording = null;
             m_global.FileLoaderManager.Initialize();
-            // The annotation images folder ships with the program; the class keeps the one of the first program this run started.
-            string images = (string)typeof(AnnotationImages).GetField("ANNOTATION_IMAGE_PATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            for (string missing = images; !Directory.Exists(missing); missing = Path.GetDirectoryName(missing)) m_madeFolder = missing;
-            Directory.CreateDirectory(images);
+            AnnotationImagesFolder(out m_madeFolder);
             P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
             EngineLoop.RunFrames(2);
             AvatarManager avatars = m_global.AvatarManager;
