@@ -10,6 +10,7 @@ using Nova;
 using Script.Detection;
 using Script.IHM;
 using Script.IHM.Plan;
+using Script.IHM.Scroll;
 using Script.Interaction;
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.Interaction.UI;
@@ -24,6 +25,7 @@ using Valve.VR;
 using Valve.VR.InteractionSystem;
 using VS.Interaction;
 using VS.Interaction.Nav;
+using WorldSpaceTransitions;
 
 public static partial class MainScene
 {
@@ -121,36 +123,88 @@ public static partial class MainScene
     /// <summary> The human-height tool that the input manager's action activates. </summary>
     private static VSHumainHeightBehaviour HumanHeightTool() => new GameObject("Human height tool").AddComponent<VSHumainHeightBehaviour>();
 
-    /// <summary> A model's info bubble: its name, its waiting spinner, its arrows and state buttons, its cross section and colour
-    /// panels, and the bounding box and chapeau it makes. </summary>
+    /// <summary> A model's info bubble: its name, its waiting spinner, its body with the model's information and attributes, its
+    /// more-information panel, its buttons (toggles), the mask over its edit buttons, its panels (advanced options and
+    /// transform, cross section, colour, saved states) with their controllers, and the bounding box and chapeau it makes. </summary>
     private static GameObject InfoBubblePrefab()
     {
         var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
-        T Part<T>(string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(tooltip.transform, false);
-            return go.AddComponent<T>();
-        }
-        foreach ((string field, System.Type controller) in new[] { ("m_crossSection", typeof(CrossSectionController)), ("m_colorSelection", typeof(ColorSelectionController)) })
-        {
-            var panel = Part<UIBlock2D>(field.Substring(2));
-            panel.gameObject.SetActive(false);
-            panel.gameObject.AddComponent(controller);
-            Set(tooltip, field, panel);
-        }
+        tooltip.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard")); // its line's colour blinks when it is binned
+        tooltip.OnSelectedItemsChanged = new UnityEngine.Events.UnityEvent<IVSBrowsingElement>();
+        T Part<T>(string name) where T : Component => NewChild(name, tooltip.transform).AddComponent<T>();
         Set(tooltip, "m_name", Part<TextMeshPro>("Name"));
-        var waiting = new GameObject("Waiting");
-        waiting.transform.SetParent(tooltip.transform, false);
-        Set(tooltip, "m_rotateWhileWaitingGo", waiting);
-        foreach (string button in new[] { "m_arrowUpButton", "m_arrowDownButton" })
-            Set(tooltip, button, Part<Button>(button));
-        foreach (string button in new[] { "m_editButton", "m_hideOrShowButton", "m_collisionButton", "m_gravityButton" })
+        Set(tooltip, "m_rotateWhileWaitingGo", NewChild("Waiting", tooltip.transform));
+        Set(tooltip, "m_mask", NewChild("Mask", tooltip.transform));
+        // Its body lists the model's information and attributes; its more-information panel the advanced ones.
+        var body = Part<UIBlock2D>("Body");
+        Set(tooltip, "m_body", body);
+        Set(tooltip, "m_standardInformationContent", NewChild("Standard information", body.transform).transform);
+        Set(tooltip, "m_standardAttributeContent", NewChild("Standard attributes", body.transform).transform);
+        GameObject Hidden(string field, bool asBlock, params System.Type[] components)
         {
-            var state = Part<CustomButtonBoolean>(button);
-            Set(state, "m_button", state.GetComponent<Button>());
-            Set(tooltip, button, state.GetComponent<Button>());
+            var go = NewChild(field.Substring(2), tooltip.transform, components);
+            go.SetActive(false);
+            Set(tooltip, field, asBlock ? go.AddComponent<UIBlock2D>() : go);
+            return go;
         }
+        var more = Hidden("m_moreInformations", true);
+        Set(tooltip, "m_advancedInformationContent", NewChild("Advanced information", more.transform).transform);
+        Hidden("m_footer", true);
+        Hidden("m_keyboardGo", false);
+        Hidden("m_messageOpenState", false, typeof(UIBlock2D));
+        Hidden("m_messageBuildState", false, typeof(UIBlock2D));
+        // Its buttons, each a toggle; the colour button shows the model's colour on its block.
+        foreach (string button in new[] { "m_arrowUpButton", "m_arrowDownButton", "m_editButton", "m_hideOrShowButton", "m_collisionButton", "m_gravityButton",
+                     "m_translationButton", "m_rotationButton", "m_rescaleButton", "m_transparencyButton", "m_transparencyOAButton", "m_advancedOptionsButton",
+                     "m_freeButton", "m_freeAdvancedOptionsButton", "m_undoButton", "m_colorButton" })
+            Set(tooltip, button, Part<CustomButtonBoolean>(button).GetComponent<Button>());
+        tooltip.transform.Find("m_colorButton").gameObject.AddComponent<UIBlock2D>();
+        // Its panels, closed until opened, each with its controller (the panel's parts built under it) and the interface's
+        // controller on the bubble, which they share.
+        T Panel<T>(string field, string bubble) where T : MonoBehaviour
+        {
+            var controller = Hidden(field, field != "m_statePanel").AddComponent<T>();
+            Set(controller, bubble, tooltip);
+            return controller;
+        }
+        var ui = tooltip.gameObject.AddComponent<InterfaceController>();
+        Set(tooltip, "m_interfaceController", ui);
+        // The cross section: the plane it lays (its controller, the capped section plane as its first child), its advanced options.
+        var section = Panel<CrossSectionController>("m_crossSection", "m_tooltip3D");
+        Set(section, "m_interfaceController", ui);
+        var plane = Prefab("Cross section plane").AddComponent<CrossSectionObjectController>();
+        NewChild("Section", plane.transform, typeof(SectionPlaneCapped), typeof(SectionSetup));
+        Set(section, "m_objectControllerPrefab", plane.gameObject);
+        WithParts(section).transform.Find("m_optionsAvanceesGO").gameObject.SetActive(false);
+        var advancedTransform = WithParts(Panel<AdvancedTransformController>("m_advancedTransform", "m_tooltip3D"));
+        var sectionOptions = NewChild("Cross section options", section.transform).AddComponent<CrossSectionAdvancedOptions>();
+        Set(sectionOptions, "m_crossSectionController", section);
+        Set(sectionOptions, "m_advancedTransformController", advancedTransform);
+        // The saved states: their row, their scrolled list, the keyboard that names one, the same-name warning.
+        var states = Panel<ItemStatesDisplayer>("m_statePanel", "m_tooltip3d");
+        Set(states, "m_itemStatePrefab", WithParts(Prefab("State row", typeof(RectTransform), typeof(ScrollDisabler)).AddComponent<ItemStateInstance>()).gameObject);
+        var list = NewChild("List", states.transform, typeof(RectTransform)).AddComponent<ScrollRect>();
+        list.content = NewChild("Content", list.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        list.viewport = NewChild("Viewport", list.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        Set(states, "m_scrollRect", list);
+        Set(states, "m_keyboardController", WithParts(NewChild("Keyboard", states.transform).AddComponent<KeyboardController>()));
+        WithParts(states).transform.Find("m_warningSameNameGo").gameObject.SetActive(false);
+        var options = Panel<AdvancedOptionsController>("m_advancedOptions", "m_tooltip3D");
+        foreach (string label in new[] { "m_labelXPosValue", "m_labelYPosValue", "m_labelZPosValue" })
+            Set(options, label, NewChild(label.Substring(2), options.transform).AddComponent<TextMeshProUGUI>());
+        Set(options, "m_crossSection", section);
+        Set(options, "m_statesInterface", states);
+        // The colour panel: its body holds the picker's canvas two levels down.
+        var colour = Panel<ColorSelectionController>("m_colorSelection", "m_tooltip3D");
+        Set(colour, "m_interfaceController", ui);
+        Set(colour, "m_colorPickerCanvas", NewChild("Picker canvas", NewChild("Picker", NewChild("Body", colour.transform).transform).transform));
+        WithParts(colour);
+        Set(ui, "m_advancedOptionsController", WithParts(options));
+        Set(ui, "m_advancedTransformController", advancedTransform);
+        Set(ui, "m_crossSectionAdvancedOptions", WithParts(sectionOptions));
+        WithParts(ui);
+        foreach (var toggle in tooltip.GetComponentsInChildren<CustomButtonBoolean>(true))
+            Set(toggle, "m_button", toggle.GetComponent<Button>());
         // The prefabs it makes: the transparent box around its models (with their sizes) and the chapeau that moves them.
         var box = Prefab("Transparent bounding box").AddComponent<AxisHelpers>();
         new GameObject("Box", typeof(BoxCollider)).transform.SetParent(box.transform, false);

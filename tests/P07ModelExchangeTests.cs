@@ -30,12 +30,13 @@ namespace Tests
             LeaveNoManagers();
         }
 
-        // A model as the converter leaves it in the program's own format: a box, in the light
-        // layout that geometry is written in, zipped as a .vsz.
-        internal static string BoxModel(string folder, string name)
+        // A model as the converter leaves it in the program's own format: a box, in the light layout that
+        // geometry is written in (or the complete one, with the attributes its bubble shows), zipped as a .vsz.
+        internal static string BoxModel(string folder, string name, string attributes = null)
         {
             var group = new RvDEItemGroup { Name = name };
             var box = new RvGenericBoxItem(1, 2, 3) { Name = name + " box" };
+            if (attributes != null) box.setMetadata("RULES_BUBBLES", attributes);
             group.addChild(box);
             var msb = new MemoryStream();
             var w = new ViSuSerializing.RvBinaryWriterToJava(msb);
@@ -43,12 +44,13 @@ namespace Tests
             w.Write(group.getId());
             w.Write(name);
             w.Write(ExtendingColor.ToSystem(group.color()));
-            foreach (string field in new[] { "", "", "2026-01-01", "internal format=light" }) w.Write(field);
+            string format = attributes == null ? "light" : "complete"; // the light layout holds no attributes
+            foreach (string field in new[] { "", "", "2026-01-01", "internal format=" + format }) w.Write(field);
             w.Write(1);
-            group.WriteBinary(w, "v1.1", "light");
+            group.WriteBinary(w, "v1.1", format);
             w.Write(true);
             w.Write(1);
-            box.writeBinary(w, "v1.1", "light");
+            box.writeBinary(w, "v1.1", format);
             string path = Path.Combine(folder, name + ".vsz");
             using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
             using (Stream entry = archive.CreateEntry(name + ".msb").Open())
