@@ -55,13 +55,14 @@ public static partial class MainScene
         Set(manager.VignetteGestionManager, "m_prefabVignetteAnnotationImportedDocument", Tile("AnnotationImportedDocument", typeof(Script.Tools.Import.AnnotationImportedDocumentVignette)));
         Set(manager.VignetteGestionManager, "m_prefabVignetteOfCreationObjectVignette", Tile("CreationObject", typeof(Script.Creation.CreationObjectVignette)));
 
-        manager.GetResources().SegmentationItemPrefab = SegmentationItem();
+        manager.GetResources().SegmentationItemPrefab = SegmentationItem(manager.GetResources().m_primitivesTab);
         Resources.Add("SpawnableList", SpawnableList());
         PhotonNetwork.PrefabPool.ResourceCache[NetworkUserPrefabName] = NetworkUser(manager.GetResources());
     }
 
-    /// <summary> The segmentation item: its three envelopes, its holders, and the prefab of a model's cut (a group of pieces). </summary>
-    private static GameObject SegmentationItem()
+    /// <summary> The segmentation item: its three envelopes (each with its primitive's mesh), its holders, and the prefab
+    /// of a model's cut (a group of pieces). </summary>
+    private static GameObject SegmentationItem(List<Mesh> primitives)
     {
         var piece = Prefab("Segmented piece", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<SegmentationChildItemBehaviour>();
         piece.m_meshFilter = piece.GetComponent<MeshFilter>();
@@ -71,10 +72,12 @@ public static partial class MainScene
         group.m_subItemPrefab = piece.gameObject;
         var item = Prefab("Segmentation item").AddComponent<SegmentationItemBehaviour>();
         Set(item, "m_duplicatedMeshPrefab", group.gameObject);
-        foreach (var (field, collider) in new[] { ("m_sphereEnvelope", typeof(SphereCollider)), ("m_cubeEnvelope", typeof(BoxCollider)), ("m_cylinderEnvelope", typeof(BoxCollider)) })
+        foreach (var (field, collider, shape) in new[] { ("m_sphereEnvelope", typeof(SphereCollider), PrimitiveType.Sphere),
+                     ("m_cubeEnvelope", typeof(BoxCollider), PrimitiveType.Cube), ("m_cylinderEnvelope", typeof(BoxCollider), PrimitiveType.Cylinder) })
         {
             var envelope = new GameObject(field.Substring(2), collider, typeof(MeshFilter), typeof(MeshRenderer));
             envelope.transform.SetParent(item.transform, false);
+            envelope.GetComponent<MeshFilter>().sharedMesh = primitives[(int)shape];
             envelope.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             Set(item, field, envelope.GetComponent(collider));
         }

@@ -76,19 +76,9 @@ namespace Tests
             return collider;
         }
 
-        // The shapes menu of the tablet, with the segmentation item prefab it makes envelopes from.
+        // The shapes menu of the tablet, with the host's segmentation item prefab that it makes envelopes from.
         private static SegmentationShapesMenuBehaviour ShapesMenu()
         {
-            SegmentationChildItemBehaviour piece = Prefab<SegmentationChildItemBehaviour>("Piece");
-            piece.m_meshFilter = piece.gameObject.AddComponent<MeshFilter>();
-            piece.m_meshRenderer = piece.gameObject.AddComponent<MeshRenderer>();
-            SegmentationGroupItemBehaviour group = Prefab<SegmentationGroupItemBehaviour>("Segmented model", ("m_subItemPrefab", piece.gameObject));
-            SegmentationItemBehaviour item = Prefab<SegmentationItemBehaviour>("Segmentation item",
-                ("m_duplicatedMeshPrefab", group.gameObject));
-            Serialize(item, "m_sphereEnvelope", Envelope<SphereCollider>(item.gameObject, "Sphere"));
-            Serialize(item, "m_cubeEnvelope", Envelope<BoxCollider>(item.gameObject, "Cube"));
-            Serialize(item, "m_cylinderEnvelope", Envelope<BoxCollider>(item.gameObject, "Cylinder"));
-
             var holder = new GameObject("Shapes");
             // The segmentation tablet: its edition tab, where a created envelope is handed.
             Button tab = Prefab<Button>("Edition tab", ("m_TargetGraphic", new GameObject("Tab image").AddComponent<Image>()));
@@ -98,7 +88,7 @@ namespace Tests
             Serialize(tablet, "m_listOfMenu", new System.Collections.Generic.List<IMenu> { edition.gameObject.AddComponent<AutoMenu>() });
             edition.transform.SetParent(tablet.transform);
             SegmentationShapesMenuBehaviour menu = Prefab<SegmentationShapesMenuBehaviour>("Shapes menu", ("m_tabsMenu", tablet),
-                ("m_prefabSegmentationItem", item.gameObject), ("m_buttonsHolder", holder.transform), ("m_editionMenu", edition),
+                ("m_prefabSegmentationItem", GlobalManager.Instance.GetResources().SegmentationItemPrefab), ("m_buttonsHolder", holder.transform), ("m_editionMenu", edition),
                 ("m_cubeToggleBtn", Child<Toggle>(holder, "Cube")), ("m_sphereToggleBtn", Child<Toggle>(holder, "Sphere")),
                 ("m_cylinderToggleBtn", Child<Toggle>(holder, "Cylinder")));
             holder.transform.SetParent(menu.transform);
@@ -175,18 +165,33 @@ namespace Tests
             // The session is read on a worker: an envelope made before it is read would be read in again, or dropped.
             P03ScenarioTests.RunFramesUntil(() => m_program.SessionManager.ModelTableRead);
             EngineLoop.RunFrame();
+            m_program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
+            VsImportItem tank = m_program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(m_program, () => tank.IsModelCreated());
+            // A box envelope on one corner of the tank cuts its model out, and is saved.
             SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
-            envelope.transform.position = new Vector3(1, 2, 3);
+            envelope.transform.position = tank.Holder.GetComponentInChildren<Renderer>(true).bounds.max;
+            envelope.CurrentEnvelope.transform.localScale = Vector3.one * 0.5f;
+            envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Model3D;
+            Assert.True(envelope.Model3DSegmentation());
             envelope.SaveTransform();
+            int kept = envelope.Models3dGroups.Single().GetComponentInChildren<SegmentationChildItemBehaviour>().m_meshFilter.mesh.triangles.Length;
 
-            // The next start's segmentation manager makes the session's envelopes from the scene's segmentation item.
+            // The next start's segmentation manager makes the session's envelopes from the scene's segmentation item,
+            // and the envelope cuts the same piece out of the tank read again.
             m_program = StartWithTablet(project);
+            EngineLoop.RunFrame();
+            m_program.Library3dManager.Initialize(); // it shows the session's models again
             SegmentationManager segmentation = SegmentationManager.Instance;
             P03ScenarioTests.RunFramesUntil(() => segmentation.SegmentationItems.Count > 0);
+            Frames(m_program, () => segmentation.SegmentationItems.Single().Models3dGroups.Count > 0);
             SegmentationItemBehaviour restored = segmentation.SegmentationItems.Single();
             Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cube, restored.EnvelopeType);
-            Assert.Equal(new Vector3(1, 2, 3), restored.transform.position);
+            Assert.Equal(envelope.transform.position, restored.transform.position);
             Assert.True(restored.CurrentEnvelope.activeInHierarchy && restored.CurrentEnvelope.GetComponent<BoxCollider>());
+            SegmentationGroupItemBehaviour cut = restored.Models3dGroups.Single();
+            Assert.Equal(tank.GetUuid(), cut.ImportItem.GetUuid());
+            Assert.Equal(kept, cut.GetComponentInChildren<SegmentationChildItemBehaviour>().m_meshFilter.mesh.triangles.Length);
         }
 
         // The parts of the cloud that a context shows.
