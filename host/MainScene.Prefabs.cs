@@ -25,7 +25,7 @@ public static partial class MainScene
     {
         resources.m_primitivesTab = Enum.GetValues(typeof(PrimitiveType)).Cast<PrimitiveType>().Select(PrimitiveMesh).ToList();
         // An imported model's part (its mesh, renderer and collider, its info and the older wheel's item), and a group.
-        resources.default3DModelPrefab = Prefab("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(Model3DInfo), typeof(VSItemBehaviour));
+        resources.default3DModelPrefab = Prefab("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(Model3DInfo), typeof(VSItemBehaviour));
         resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
         resources.default3DModelPrefab.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         resources.defaultGroup3DModelPrefab = Prefab("Group", typeof(GroupModel3dInfo));

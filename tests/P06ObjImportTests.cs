@@ -49,6 +49,13 @@ namespace Tests
             Assert.Equal(new[] { new Vector3(-2, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(-2, 0, 1), new Vector3(0, 0, 0) },
                 parts[0].mesh.vertices.Select(parts[0].transform.TransformPoint));
             Assert.Equal(new[] { new Vector3(-10, 2, 4), new Vector3(-10, 2, 0), new Vector3(-10, 0, 0) }, parts[1].mesh.vertices.Select(parts[1].transform.TransformPoint));
+            // The parts, clones of the main scene's model prefab, start without an error.
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try { EngineLoop.RunFrame(); }
+            finally { Console.SetOut(console); }
+            Assert.DoesNotContain("[Exception]", log.ToString());
         }
     }
 }
