@@ -96,6 +96,7 @@ public static partial class MainScene
             ManagerPrefabs(manager);
             BuildFinds(manager);
             BuildStart(manager, player);
+            DesktopTools(player);
         });
         return manager;
     }

@@ -19,13 +19,9 @@ namespace Tests
         public void AThirdConstraintIsRefusedAndItsToggleStaysOff()
         {
             P12InfoBubbleTests.Scene();
-            Toggle x = new GameObject("X").AddComponent<Toggle>(), y = new GameObject("Y").AddComponent<Toggle>(), z = new GameObject("Z").AddComponent<Toggle>();
-            var measure = P03EquipmentTests.Make<MeasureCreationBehaviour>("Measure", m =>
-            {
-                P03EquipmentTests.Set(m, "m_toggleX", x);
-                P03EquipmentTests.Set(m, "m_toggleY", y);
-                P03EquipmentTests.Set(m, "m_toggleZ", z);
-            });
+            var measure = P13ToolBoxTests.OpenTool<MeasureCreationBehaviour>("Mesureur");
+            Toggle Toggle(string axis) => measure.transform.Find("toggle" + axis).GetComponent<Toggle>();
+            Toggle x = Toggle("X"), y = Toggle("Y"), z = Toggle("Z");
             var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
             var manager = new NotificationManager(false, null);
             notifications.SetValue(null, manager);

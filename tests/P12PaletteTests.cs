@@ -108,31 +108,22 @@ namespace Tests
             P12InfoBubbleTests.NotificationsOff();
         }
             [Fact]
-        public void TheDesktopToolbarGreysTheUnlicensedToolsCellAndRefusesToOpenIt()
+        public void TheDesktopToolbarGreysTheUnlicensedToolsCellsAndRefusesToOpenThem()
         {
             P12InfoBubbleTests.Scene(vr: false);
             var toolbar = VSPlayer.Instance.GetDesktopToolbar();
-            var panel = new GameObject("MeasureToolPanel");
-            panel.SetActive(false);
-            var cell = Make<Script.DesktopToolBarCell>("Measure cell", c =>
-            {
-                for (int i = 0; i < 4; i++)
-                    new GameObject("Part " + i, typeof(Image)).transform.SetParent(c.transform, false);
-                c.m_cellImage = c.transform.GetChild(0).GetComponent<Image>();
-                c.m_cellImage.sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-                c.m_subCellPrefab = new GameObject("Sub cell");
-                c.m_subMenu = new GameObject("Sub menu");
-                c.m_instanceOfCell = panel;
-            }, toolbar.transform);
+            toolbar.GetComponentInChildren<ToolBox>().OnClicked(); // its category of cells unfolded
             EngineLoop.RunFrame();
-            Assert.Equal(Color.grey, cell.m_cellImage.color);
+            Assert.All(toolbar.GetComponentsInChildren<DesktopToolBarCell>(), c => Assert.Equal(Color.grey, c.m_cellImage.color));
 
+            var cell = toolbar.GetToolbarElementByName("Mesureur").m_toolGameObject.GetComponent<DesktopToolBarCell>();
             var pile = P12InfoBubbleTests.Notifications();
             cell.OnClick();
             Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
-            Assert.False(panel.activeSelf);
+            Assert.False(cell.m_instanceOfCell.activeSelf);
             Assert.False(cell.m_subMenu.activeSelf);
             Assert.Equal(Color.black, cell.m_borderImage.color);
+            Assert.Null(toolbar.m_cellInstancied);
             P12InfoBubbleTests.NotificationsOff();
         }
     }
