@@ -101,8 +101,8 @@ public static partial class MainScene
         return manager;
     }
 
-    /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens and
-    /// preview, the light with its bulb and labels, the text label, the gauge with its handle, and the sound source with its speaker. </summary>
+    /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens,
+    /// preview and gizmo controller, the light with its bulb and labels, the text label, the gauge with its handle, and the sound source with its speaker. </summary>
     private static void ApiPrefabs(GlobalResources resources)
     {
         T Part<T>(GameObject prefab, string name) where T : Component
@@ -117,6 +117,7 @@ public static partial class MainScene
         Set(camera, "m_imagePreview", Part<RawImage>(camera.gameObject, "Preview"));
         Set(camera, "m_canvas", Part<Canvas>(camera.gameObject, "Canvas").gameObject);
         Set(camera, "m_defaultSelectionnable", camera.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        Set(camera, "m_apiObjectController", camera.gameObject.AddComponent<Script.Tools.InfobulleNova.ObjectController>()); // its gizmo's, dropped with it
         resources.APICamera = camera.gameObject;
         var light = Prefab("API light").AddComponent<Script.ViSuAPI.APILight>();
         Set(light, "m_light", Part<Light>(light.gameObject, "Bulb"));

@@ -6,6 +6,7 @@ using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
 using Script;
+using Script.Formation.Data;
 using Script.General.Managers;
 using Script.Licensing.Cryptlex;
 using Script.Network.Photon;
@@ -58,8 +59,11 @@ namespace Tests
             m_fields["m_playerCompanyNameIf"].text = "Atelier Nord";
             m_fields["m_createRoomNameIf"].text = "Revue";
             m_fields["m_createPasswordIf"].text = "1234";
+            int episodeListeners = FormationUnit.OnFormationEpisodeLaunched?.GetInvocationList().Length ?? 0;
             launcher.CreateRoom();
             EngineLoop.RunFrames(2);
+            // The room's own user drops its API camera, which leaves the formation episodes it followed from its start.
+            Assert.Equal(episodeListeners, FormationUnit.OnFormationEpisodeLaunched?.GetInvocationList().Length ?? 0);
 
             Assert.True(PhotonNetwork.IsMasterClient);
             Assert.Equal("Revue", PhotonNetwork.CurrentRoom.Name);
