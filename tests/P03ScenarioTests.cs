@@ -101,6 +101,29 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TheShippedScenariosFolderGivesNoScenarioAndBackspaceThenStartsNone()
+        {
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets"); // the program's own
+            P13PlayerTests.ForgetSingletons();
+            var manager = MainScene.Build().InteractivityManager; // initialised by the start's light pass
+            try
+            {
+                Assert.Empty(manager.AllScenarios);
+                Input.SetKey(KeyCode.Backspace, true);
+                EngineLoop.RunFrame();
+                Input.SetKey(KeyCode.Backspace, false);
+                EngineLoop.RunFrame();
+                manager.Update(); // as GlobalManager does each frame behind the gate
+                Assert.Null(manager.currentScenario);
+            }
+            finally
+            {
+                P13PlayerTests.ForgetSingletons();
+            }
+        }
+
         /// <summary>The row of the 4D scenarios menu: its label and its toggle.</summary>
         private static ScenarioUI ScenarioRowPrefab()
         {
