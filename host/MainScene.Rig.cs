@@ -47,6 +47,8 @@ public static partial class MainScene
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);
         Set(desktopHand, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
+        desktopHand.applicationLostFocusObject = NewChild("Lost focus", desktopHand.transform); // hidden on each switch of mode
+        desktopHand.applicationLostFocusObject.SetActive(false);
         player.hands = new Hand[] { left, right, desktopHand };
         Set(player, "m_vsLeftHand", left);
         Set(player, "m_vsRightHand", right);

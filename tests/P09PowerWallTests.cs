@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using DTrack;
 using Script;
+using Script.CONFIGURATION;
 using Script.General.Managers;
 using Script.Licensing.Cryptlex;
 using UnityEngine;
@@ -13,8 +14,8 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
     /// <summary>
-    /// The PowerWall behind the licence gate: the main scene's player in VR, the PowerWall switched on as
-    /// the configuration menu does it, and the DTrack glasses and flystick (a device stand-in driven here)
+    /// The PowerWall behind the licence gate: the main scene's player on desktop, the PowerWall switched on (and off) by
+    /// the configuration menu's PowerWall button, and the DTrack glasses and flystick (a device stand-in driven here)
     /// routed by the DTrack source's hub that the manager puts in the scene.
     /// </summary>
     public class P09PowerWallTests : IDisposable
@@ -32,21 +33,25 @@ namespace Tests
         }
 
         [Fact]
-        public void ThePowerWallStreamsTheVrCameraAndFollowsTheTrackedGlassesAndFlystick()
+        public void ThePowerWallButtonSwitchesToVrAndStreamsTheVrCameraAndFollowsTheTrackedGlassesAndFlystick()
         {
             GlobalManager global = MainScene.Build();
             VSPlayer player = VSPlayer.Instance;
-            P09AvatarTests.PlayerRig(player, vr: true);
+            P09AvatarTests.PlayerRig(player, vr: false);
             Camera vrCamera = player.GetMainVrCamera();
             SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
             PowerWallManager powerWall = global.PowerWallManager;
             powerWall.Initialize();
+            ConfigurationMenu menu = global.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
+            var label = menu.transform.Find("textButtonPowerWall").GetComponent<TMPro.TMP_Text>();
 
-            // As the configuration menu switches the PowerWall on, once in VR.
-            InputManager.SetPowerWallMode(true);
-            powerWall.AddPowerWallScriptsToVRCamera();
-            powerWall.TurnOnPowerWallStreaming();
+            // On desktop, the configuration menu's PowerWall button switches the player to VR, then the PowerWall on.
+            menu.SwitchDesktopVrPowerWall();
+            EngineLoop.RunFrames(70);
+            Assert.True(player.IsVRMode() && InputManager.IsPowerWallMode());
+            Assert.Equal("PowerWall : ON", label.text);
 
             var stereo = vrCamera.GetComponent<Stereo3D>();
             Assert.True(stereo.enabled && stereo.S3DEnabled && stereo.SecondScreenActive);
@@ -86,6 +91,12 @@ namespace Tests
             powerWall.AddPowerWallScriptsToVRCamera();
             powerWall.TurnOnPowerWallStreaming();
             Assert.True(stereo.enabled && stereo.CallingPluginAtEndOfFrames);
+
+            // Clicked again, it switches back to desktop, which turns the PowerWall off.
+            menu.SwitchDesktopVrPowerWall();
+            EngineLoop.RunFrames(70);
+            Assert.False(player.IsVRMode() || InputManager.IsPowerWallMode() || stereo.enabled);
+            Assert.Equal("PowerWall : OFF", label.text);
         }
     }
 }

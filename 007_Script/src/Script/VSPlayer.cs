@@ -978,8 +978,6 @@ namespace Script
 
         public void SwitchBetweenVrAndDesktop()
         {
-            // Only a switch from VR to desktop is supported; calling this in desktop mode does
-            // nothing.
             switch(m_currentCameraMode)
             {
                 case CameraMode.Vr:
@@ -997,6 +995,13 @@ namespace Script
                     break;
 
                 case CameraMode.Desktop:
+
+                    BeforeSwitchingToVr?.Invoke();
+
+                    m_currentCameraMode = CameraMode.Vr;
+                    OnSwitchingToVr();
+
+                    OnAfterSwitchingToVr?.Invoke();
                     break;
 
                 default:
