@@ -23,13 +23,15 @@ namespace Tests
         public P09PowerWallTests()
         {
             P13PlayerTests.ForgetSingletons(inputManager: false);
+            P13PlayerTests.ForgetPlayerEvents(); // the switches' events, which earlier tests' objects subscribed to
             EngineLoop.Reset();
         }
 
-        // The PowerWall mode is the input manager's static state: it is switched off again.
+        // The PowerWall mode is the input manager's static state: it is switched off again, and the player's events forgotten.
         public void Dispose()
         {
             if (InputManager.IsPowerWallMode()) InputManager.SetPowerWallMode(false);
+            P13PlayerTests.ForgetPlayerEvents();
         }
 
         [Fact]
