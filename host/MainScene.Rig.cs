@@ -1,7 +1,7 @@
 // The player rig's parts that the player prefab holds in the scene file (not here), laid out as the code reads
 // them: the VR hands (their pose, UI ray, navigation holder, watch and tooltip) and the desktop hand, the avatars'
 // fallback hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the
-// VR camera, the player's detection and headset action, the info bubbles and the desktop laser, the key plan's
+// VR camera, the player's detection and headset action, the info bubbles, the key plan's
 // user icon, the desktop camera's third-person camera, the photo mode's fader, the teleport and the human-height
 // tool. The art is not here: each part is a blank placeholder carrying the components the code reads.
 using System.Collections.Generic;
@@ -35,6 +35,9 @@ public static partial class MainScene
         Transform vrRig = player.rigSteamVR.transform, desktopRig = player.rig2DFallback.transform;
         Transform vrCamera = vrRig.Find("VRCamera"), desktopCamera = desktopRig.Find("Desktop Camera");
 
+        // The info bubbles, updated before the hands: on the mouse's release they judge the click that the desktop hand reads.
+        var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
+        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
         VSHand left = VrHand(vrRig, SteamVR_Input_Sources.LeftHand), right = VrHand(vrRig, SteamVR_Input_Sources.RightHand);
         left.otherHand = right;
         right.otherHand = left;
@@ -47,6 +50,9 @@ public static partial class MainScene
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);
         Set(desktopHand, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
+        // It hovers the model under the mouse (its hover sampled and voted), which a click opens the bubble of.
+        Set(desktopHand, "m_overrideHoveringUpdateMethod", true);
+        Set(desktopHand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World"));
         desktopHand.applicationLostFocusObject = NewChild("Lost focus", desktopHand.transform); // hidden on each switch of mode
         desktopHand.applicationLostFocusObject.SetActive(false);
         player.hands = new Hand[] { left, right, desktopHand };
@@ -96,13 +102,9 @@ public static partial class MainScene
         Detect("ui", "UI", 5f, 0.5f);
         Set(player, "m_playerDetection", detection);
 
-        // The info bubbles that the hands and the desktop laser open on the models they pick.
-        var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
-        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
+        // The info bubbles that the hands open on the models they pick.
         foreach (VSHand hand in player.hands)
             Set(hand, "m_infoBubbleDisplayer", bubbles);
-        var laser = NewChild("Laser", desktopHand.transform).AddComponent<LaserPointerDesktop>();
-        Set(laser, "m_infoBubbleDisplayer", bubbles);
         // The user's icon on the key plan, following the camera in use.
         var hint = NewChild("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
         Set(hint, "m_userIcon", hint.GetComponent<SpriteRenderer>());

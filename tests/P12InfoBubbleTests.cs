@@ -1,4 +1,7 @@
+using System;
+using Object = UnityEngine.Object;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Script.IHM;
@@ -10,6 +13,7 @@ using Script.IHM.Desktop.Toolbar;
 using Script.Licensing.Cryptlex;
 using Script.Interaction.UI;
 using Script.Tools.InfobulleNova;
+using Script._3DModelDisplay.VsImportItem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -18,12 +22,26 @@ using UnityEngine.UI;
 using Valve.VR;
 using Xunit;
 using static Tests.P03EquipmentTests;
+using static Tests.P07ModelExchangeTests;
 
 namespace Tests
 {
-    /// <summary>The info bubble of a 3D model, on the desktop: the laser's pick opens it, behind the licence gate.</summary>
-    public class P12InfoBubbleTests
+    /// <summary>The info bubble of a 3D model, on the desktop: a click on the model that the desktop hand hovers under the mouse
+    /// opens it, behind the licence gate.</summary>
+    public class P12InfoBubbleTests : IDisposable
     {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p12-bubble-" + Guid.NewGuid());
+        private GlobalManager m_program;
+
+        public P12InfoBubbleTests() => Directory.CreateDirectory(m_folder);
+
+        public void Dispose()
+        {
+            Directory.Delete(m_folder, true);
+            if (m_program != null) P07SessionLibraryTests.DeleteSessionFolder(m_program, m_program.SessionManager.GetCurrentDE());
+            P07SessionLibraryTests.LeaveNoManagers();
+        }
+
         /// <summary>The prefabs, under an inactive holder as assets that never wake.</summary>
         internal static Transform Assets
         {
@@ -70,22 +88,25 @@ namespace Tests
 
         internal static void NotificationsOff() => s_notifications.SetValue(null, null);
 
-        /// <summary>The desktop hand's laser over the player's info bubbles, aimed at a model 5 m ahead.</summary>
-        private static Model3DInfo DesktopLaserOnAModel()
+        /// <summary>A model imported into the session from the library, the player started on desktop 5 m before it, and the
+        /// mouse moved over it: the desktop hand follows the mouse onto it and hovers it.</summary>
+        private Model3DInfo MouseOnAnImportedModel()
         {
-            Scene();
-            var model = Model("Pump", new Vector3(0, 0, 5));
-            var laser = VSPlayer.Instance.leftHand.GetComponentInChildren<LaserPointerDesktop>();
-            laser.SetOrigin(Vector3.zero);
-            laser.SetDirection(Vector3.forward);
-            EngineLoop.RunFrame();
-            return model;
+            GlobalManager program = m_program = StartWithTablet();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p12 pump", "Material|=Steel"), "Pump", TypeImportTo.Scene, null);
+            VsImportItem pump = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => pump.IsModelCreated());
+            VSPlayer.Instance.transform.position = new Vector3(0, 0, -5); // the start parks the player away until a project is loaded
+            Model3DInfo box = pump.Holder.GetComponentInChildren<Model3DInfo>();
+            Input.mousePosition = VSPlayer.Instance.GetCurrentDesktopCamera().WorldToScreenPoint(box.transform.position);
+            EngineLoop.RunFrames(10); // the hover is looked for every tenth of a second
+            return box;
         }
 
         /// <summary>The left button pressed, held the given time while the mouse moves, and released.</summary>
         private static void Click(float held = 1f / 60f, float moved = 0f)
         {
-            Input.mousePosition = new Vector3(100, 100, 0);
             Input.SetKey(KeyCode.Mouse0, true);
             EngineLoop.RunFrame();
             Input.mousePosition += new Vector3(moved, 0, 0);
@@ -94,15 +115,24 @@ namespace Tests
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>The texts of the rows in one of the bubble's lists.</summary>
+        private static string[] Rows(Tooltip3D bubble, string content) =>
+            ((Transform)typeof(Tooltip3D).GetField(content, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bubble))
+            .GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
+
         [Fact]
-        public void AShortClickOfTheDesktopLaserOnAModelOpensItsBubbleWithItsName()
+        public void AClickOnTheModelUnderTheMouseOpensItsBubbleWithItsNameAndRows()
         {
-            var model = DesktopLaserOnAModel();
+            var box = MouseOnAnImportedModel();
             Click();
 
             var bubble = Object.FindObjectOfType<Tooltip3D>();
             Assert.NotNull(bubble);
-            Assert.EndsWith(">Pump", bubble.GetName());
+            Assert.EndsWith(">\np12 pump box", bubble.GetName());
+            // Its body lists the model's information and its attribute (once the selection's list is made).
+            Frames(m_program, () => Rows(bubble, "m_standardAttributeContent").Contains("<color=\"grey\"><i>Steel</i></color>"));
+            Assert.Contains("<color=\"grey\"><b>Material</b></color>", Rows(bubble, "m_standardAttributeContent"));
+            Assert.Contains("<color=\"grey\"><b>API ID</b></color>", Rows(bubble, "m_standardInformationContent"));
 
             // The stand-in licence has no Gestion3DModels flag: hiding the model is refused with its notification.
             var pile = Notifications();
@@ -111,24 +141,27 @@ namespace Tests
             hide.SetState(true); // the click flips the button before its handler runs
             bubble.SwitchVisibilityMode();
             Assert.False(hide.State);
-            Assert.True(model.GetComponent<Renderer>().enabled);
+            Assert.True(box.Renderer.enabled);
             Assert.Equal(LocalizationUtil.GetLocalizedString("Infobulle Nova", "NoGestion3DModelsLicense"), pile.Single().Text);
             typeof(LaunchingBehaviour).GetProperty("InitialLoadingEnded").SetValue(null, false);
-            NotificationsOff();
         }
-            [Fact]
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
-            DesktopLaserOnAModel();
+            MouseOnAnImportedModel();
             Click(held: 0.3f);
             Click(moved: 20f);
             VSPlayer.Instance.GetDesktopToolbar().IsHovering = true;
+            EngineLoop.RunFrames(10);
             Click();
             Assert.Null(Object.FindObjectOfType<Tooltip3D>());
 
             VSPlayer.Instance.GetDesktopToolbar().IsHovering = false;
+            EngineLoop.RunFrames(10);
             Click();
             var first = Object.FindObjectOfType<Tooltip3D>();
+            Assert.NotNull(first);
             Click();
             Tooltip3D second = Assert.Single(Object.FindObjectsOfType<Tooltip3D>());
             Assert.NotSame(first, second);
