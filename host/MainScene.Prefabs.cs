@@ -48,6 +48,13 @@ public static partial class MainScene
         resources.VSPointPrefab.GetComponent<MeshFilter>().sharedMesh = resources.m_primitivesTab[(int)PrimitiveType.Sphere];
         resources.VSPointPrefab.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         resources.VSPointPrefab.transform.localScale = Vector3.one * 0.05f;
+        // Its visuals (first child, which the measures' overlay moves to its layer), and the point as the key plan's
+        // camera sees it, shown while its line lies on the floor shown there.
+        NewChild("Visuals", resources.VSPointPrefab.transform);
+        var keyPlanPoint = NewChild("Key plan point", resources.VSPointPrefab.transform, typeof(MeshFilter), typeof(MeshRenderer));
+        keyPlanPoint.layer = LayerMask.NameToLayer("Keyplan");
+        keyPlanPoint.GetComponent<MeshFilter>().sharedMesh = resources.m_primitivesTab[(int)PrimitiveType.Sphere];
+        Set(resources.VSPointPrefab.GetComponent<VSPointBehaviour>(), "m_keyPlanVisual", keyPlanPoint);
         // A ticket: a grabbable note with its title, text, priority and background.
         var ticket = Prefab("Ticket", typeof(BoxCollider), typeof(Rigidbody), typeof(DefaultSelectionnable)).AddComponent<Script.IHM.TicketBehaviour>();
         Set(ticket, "m_title", PrefabPart<TextMeshProTextBlock>(ticket.gameObject, "Title"));

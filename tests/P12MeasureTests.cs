@@ -312,13 +312,17 @@ namespace Tests
             }
         }
 
-        /// <summary>Today's session of a project, started behind the gate in the main scene.</summary>
+        /// <summary>Today's session of a project, started behind the gate in the main scene with its key plan, as the program starts its managers.</summary>
         private static GlobalManager SessionOn(string project)
         {
             var program = GlobalManager.Instance;
+            // The window-title hook calls Windows (user32/Kernel32) when a project is read: no such window here.
+            typeof(Script.Pov.IO.ProjectRoot).GetField(nameof(Script.Pov.IO.ProjectRoot.OnProjectRootCreated), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            program.ProjectReader = new Script.General.Project.ProjectReader(new System.IO.DirectoryInfo(project));
             program.DisplayManager.Initialize();
-            program.TourManager.ReadProject(project);
+            program.TourManager.Initialize();
             program.SessionManager.Initialize();
+            program.RoomManager.Initialize();
             Assert.True(program.SessionManager.InitProcess.Wait(20000));
             return program;
         }
@@ -328,6 +332,7 @@ namespace Tests
         {
             string project = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P12 measures " + System.Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(project);
+            P11KeyPlanTests.WriteFloors(project);
             var hand = TapeInHand(MeasureCreationBehaviour.LineStyle.Simple, out var measure);
             var program = SessionOn(project);
             var projectData = program.SessionManager.GetCurrentDE();
@@ -356,6 +361,8 @@ namespace Tests
                 Assert.Equal(new[] { new Vector3(0, 1, 1), new Vector3(0, 1, 2.5f) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
                 Assert.Equal(new[] { new Vector3(0, 1, 1), new Vector3(0, 1, 2.5f) }, line.GetComponentsInChildren<VSPointBehaviour>().Select(p => p.transform.position));
                 Assert.Single(line.GetComponentsInChildren<LineCollider>());
+                // The key plan shows the middle floor, from altitude 3 up: the line lies below it, and its points are not shown there.
+                Assert.All(line.GetComponentsInChildren<VSPointBehaviour>(), p => Assert.False(p.transform.Find("Key plan point").gameObject.activeSelf));
             }
             finally
             {
