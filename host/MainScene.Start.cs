@@ -138,7 +138,8 @@ public static partial class MainScene
             Child(menu, text, menu.transform.Find("connectedToRoomMenu"));
     }
 
-    /// <summary> The VR tool palette that UserManager spawns under the player: its body and one category, with no tool. </summary>
+    /// <summary> The VR tool palette that UserManager spawns under the player: its body and one category, with the tools of
+    /// MainScene.Tools. </summary>
     private static GameObject PalettePrefab()
     {
         var palette = Prefab("Palette", typeof(Rigidbody), typeof(PaletteUtility)).AddComponent<Palette>();
@@ -149,9 +150,9 @@ public static partial class MainScene
         Set(category, "m_paletteUtility", palette.GetComponent<PaletteUtility>());
         Child(category, "m_slotRoot", category.transform);
         Set(palette, "m_categories", new[] { category });
-        Set(palette, "m_toolBehaviours", new ToolBehaviour[0]);
         Set(palette, "m_rigidBody", palette.GetComponent<Rigidbody>());
         Set(palette, "m_paletteUtility", palette.GetComponent<PaletteUtility>());
+        PaletteTools(palette, category);
         return palette.gameObject;
     }
 

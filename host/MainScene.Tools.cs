@@ -1,28 +1,55 @@
-// The tools the user takes, as the scene file and the build's prefabs hold them (not here): the desktop tool bar's
-// items, each a cell of the tool box's category opening its tool's instance on the desktop overlay, found by their
-// names ("Mesureur", "InfoActions", "Segmentation"...). Blank placeholders carrying the tools' components and the
-// references the code reads, as the rest of MainScene.
+// The tools the user takes, as the scene file and the build's prefabs hold them (not here): the VR palette's tools,
+// which its category lays out as miniatures and clones whole once gripped, and the desktop tool bar's items, each a
+// cell of the tool box's category opening its tool's instance on the desktop overlay, some found by their names
+// ("Mesureur", "InfoActions", "Segmentation"). Blank placeholders carrying the tools' components and the references
+// the code reads, as the rest of MainScene.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using CYLARIA.Interaction;
 using Script;
 using Script.IHM.Desktop.Toolbar;
 using Script.InfoActions;
+using Script.Interaction.SelectionSystem;
 using Script.Segmentation;
+using Script.Tools.Measures;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using VS.Interaction;
 
 public static partial class MainScene
 {
-    /// <summary> The tools: the desktop tool bar's item name, its instance's name, and what lays out the tool's parts. </summary>
-    private static readonly (string item, string panel, Action<GameObject> parts)[] s_tools =
+    /// <summary> The tools: the desktop tool bar's item name and its instance's name, the palette's prefab name (none for a
+    /// tablet that only a bubble's button opens in VR), and what lays out the tool's parts (held in the hand, or on the
+    /// desktop). </summary>
+    private static readonly (string item, string panel, string prefab, Action<GameObject, bool> parts)[] s_tools =
     {
-        ("Mesureur", "MeasureToolPanel", MeasureTool),
-        ("InfoActions", "InfoActionsTablet", InfoActionsTablet),
-        ("Segmentation", "SegmentationTablet", tablet => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
+        ("Mesureur", "MeasureToolPanel", "MeasureToolPrefab", MeasureTool),
+        ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
+        ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
+
+    /// <summary> The palette's tools, each a prefab of its category, on a slot of its own (a mesh 0.1 m across): its body
+    /// (rigid body, selection, collider, a mesh 0.3 m across), its ToolBehaviour and the tool's parts. </summary>
+    private static void PaletteTools(Palette palette, Category category)
+    {
+        var tools = new List<GameObject>();
+        foreach (var (_, _, prefab, parts) in s_tools.Where(t => t.prefab != null))
+        {
+            var tool = Prefab(prefab, typeof(Rigidbody), typeof(DefaultSelectionnable), typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+            tool.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = prefab, bounds = new Bounds(Vector3.zero, Vector3.one * 0.3f) };
+            tool.AddComponent<ToolBehaviour>().DisplayableName = prefab;
+            parts(tool, true);
+            tools.Add(tool);
+            var slot = NewChild("Slot " + tools.Count, category.transform.Find("slotRoot"), typeof(MeshFilter));
+            slot.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = slot.name, bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f) };
+        }
+        Set(category, "m_tools", tools);
+        Set(palette, "m_toolBehaviours", new ToolBehaviour[tools.Count]);
+    }
 
     /// <summary> The desktop tool bar's tool box, its one category folded until the box's button unfolds it, holding a cell
     /// for each tool; the cells' instances, closed, in the overlay tools' holder on the desktop overlay, which the bar
@@ -52,11 +79,11 @@ public static partial class MainScene
         Set(category, "m_inactiveColor", Color.grey);
 
         var items = new List<DesktopToolBarItem>();
-        foreach (var (item, panel, parts) in s_tools)
+        foreach (var (item, panel, _, parts) in s_tools)
         {
             var instance = NewChild(panel, holder.transform, typeof(RectTransform));
             instance.SetActive(false);
-            parts(instance);
+            parts(instance, false);
             var cell = NewChild(item, category.transform, typeof(RectTransform)).AddComponent<DesktopToolBarCell>();
             cell.m_toolName = item;
             cell.m_parentToolBar = bar;
@@ -76,8 +103,9 @@ public static partial class MainScene
 
     /// <summary> The measuring tool: its mode and line style lists (in their enums' order), its X/Y/Z constraint toggles, the
     /// text showing the measure, and the menu of a picked line's point (its header, button panel and button, and its
-    /// confirmation), opened at the tool. </summary>
-    private static void MeasureTool(GameObject tool)
+    /// confirmation), opened at the tool; held, its sensor (its end sphere, and the tape's end 0.25 m ahead, which finds
+    /// the measures' points), the screen showing what it captures, and its X/Y/Z constraint buttons. </summary>
+    private static void MeasureTool(GameObject tool, bool held)
     {
         var measure = tool.AddComponent<MeasureCreationBehaviour>();
         ((TMP_Dropdown)Child(measure, "m_measureDropdown")).AddOptions(new List<string> { "Tape", "Telemeter", "Angle" });
@@ -92,6 +120,35 @@ public static partial class MainScene
         Child(menu, "m_acceptConfirmationButton", Child(menu, "m_confirmationGameObject").transform);
         Set(measure, "m_selectedLineMenuPrefab", menu.gameObject);
         Set(measure, "m_anchorForSelectionMenu", tool.transform);
+        if (!held) return;
+
+        var sensor = NewChild("Sensor", tool.transform).AddComponent<MeasureSensor>();
+        Set(sensor, "m_measureCreationBehaviour", measure);
+        Set(sensor, "m_endPickSphere", NewChild("End sphere", sensor.transform));
+        var tapeEnd = NewChild("Tape end", sensor.transform).AddComponent<PickingSphereBehaviour>();
+        tapeEnd.transform.localPosition = new Vector3(0, 0, 0.25f);
+        Set(tapeEnd, "m_measureDetectionLayerMask", (LayerMask)LayerMask.GetMask("Measures"));
+        Set(sensor, "m_tapePickSphereBehaviour", tapeEnd);
+        var screen = NewChild("Screen", tool.transform).AddComponent<ScreenPickingDisplay>();
+        Child(screen, "text");
+        Set(screen, "measureSensor", sensor);
+        Set(measure, "m_screenDisplayer", screen);
+        var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor).GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
+        captured.AddPersistentListener(measure.ReceiveMeasure);
+        captured.AddPersistentListener(screen.OnMeasureCaptured);
+
+        var options = NewChild("Options", tool.transform).AddComponent<Script.Tools.Measures.InteractionOptionsMeter>();
+        var buttons = new List<GameObject>();
+        foreach (MeasureCreationBehaviour.AXIS axis in new[] { MeasureCreationBehaviour.AXIS.X, MeasureCreationBehaviour.AXIS.Y, MeasureCreationBehaviour.AXIS.Z })
+        {
+            var button = NewChild(axis.ToString(), options.transform, typeof(Button), typeof(Image), typeof(AudioSource)).AddComponent<MesureButtonMeter>();
+            button.axis = axis;
+            button.m_OnActivation = new MesureButtonMeter.ButtonAction();
+            button.m_OnActivation.AddPersistentListener(options.SetAction);
+            buttons.Add(button.gameObject);
+        }
+        Set(options, "m_buttonsList", buttons);
+        Set(measure, "m_interactionOptions", options);
     }
 
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and

@@ -45,43 +45,23 @@ namespace Tests
             Assert.True(z.isOn && !x.isOn);
             notifications.SetValue(null, null);
         }
-            /// <summary>The measuring tool held in VR, with its screen, as its prefab lays them out.</summary>
-        private static MeasureCreationBehaviour HeldTool(ScreenPickingDisplay screen = null, Script.Tools.Measures.InteractionOptionsMeter options = null)
+        /// <summary>The host's measuring tool, held in the right hand at the origin, looking ahead, by the player standing there (a
+        /// tool farther than 5 m from the user's head is put away).</summary>
+        private static MeasureCreationBehaviour HeldTool()
         {
-            return P03EquipmentTests.Make<MeasureCreationBehaviour>("Measure", m =>
-            {
-                TMPro.TMP_Dropdown Dropdown(params string[] choices)
-                {
-                    var dropdown = new GameObject("Dropdown").AddComponent<TMPro.TMP_Dropdown>();
-                    dropdown.AddOptions(choices.ToList());
-                    return dropdown;
-                }
-                P03EquipmentTests.Set(m, "m_measureDropdown", Dropdown("Tape", "Telemeter", "Angle"));
-                P03EquipmentTests.Set(m, "m_lineStyleDropdown", Dropdown("Simple", "Multiple"));
-                P03EquipmentTests.Set(m, "m_screenDisplayer", screen);
-                P03EquipmentTests.Set(m, "m_interactionOptions", options);
-            });
+            VSPlayer.Instance.transform.position = Vector3.zero;
+            var hand = VSPlayer.Instance.rightHand;
+            hand.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
+            return P12PaletteTests.TakeTool("MeasureToolPrefab", hand).GetComponent<MeasureCreationBehaviour>();
         }
 
         [Fact]
         public void TheTelemeterSensorShowsTheDistanceToTheModelItsLaserPicksAndTheTapeItsLength()
         {
             P12InfoBubbleTests.Scene(vr: true);
-            var sensorGo = new GameObject("Sensor");
-            sensorGo.SetActive(false);
-            var text = new GameObject("Screen text").AddComponent<TMPro.TextMeshProUGUI>();
-            var screen = P03EquipmentTests.Make<ScreenPickingDisplay>("Screen", s => P03EquipmentTests.Set(s, "text", text));
-            var measure = HeldTool(screen);
-            var sensor = sensorGo.AddComponent<MeasureSensor>();
-            P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", measure);
-            P03EquipmentTests.Set(sensor, "m_endPickSphere", new GameObject("End sphere"));
-            P03EquipmentTests.Set(sensor, "m_tapePickSphereBehaviour", new GameObject("Tape end").AddComponent<PickingSphereBehaviour>());
-            P03EquipmentTests.Set(screen, "measureSensor", sensor);
-            var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor)
-                .GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
-            captured.AddListener(measure.ReceiveMeasure);
-            captured.AddListener(screen.OnMeasureCaptured);
-            sensorGo.SetActive(true);
+            var measure = HeldTool();
+            var text = measure.transform.Find("Screen/text").GetComponent<TMPro.TextMeshProUGUI>();
+            Transform sensor = measure.transform.Find("Sensor");
             P12InfoBubbleTests.Model("Wall", new Vector3(0, 0, 3));
             EngineLoop.RunFrames(2);
 
@@ -89,15 +69,15 @@ namespace Tests
             Assert.Equal("2.5", text.text);
 
             // Nothing in front: the screen says so.
-            sensorGo.transform.rotation = Quaternion.Euler(0, 180, 0);
+            sensor.rotation = Quaternion.Euler(0, 180, 0);
             EngineLoop.RunFrame();
             Assert.Equal("Aucun point trouvé.", text.text);
 
             // The tape measure reads its own length, whatever is in front.
-            var modes = (TMPro.TMP_Dropdown)typeof(MeasureCreationBehaviour).GetField("m_measureDropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(measure);
+            var modes = Dropdown(measure, "m_measureDropdown");
             modes.value = 0;
             measure.ToggleMeasureMode();
-            sensorGo.transform.rotation = Quaternion.identity;
+            sensor.rotation = Quaternion.identity;
             EngineLoop.RunFrame();
             Assert.Equal(MeasureCreationBehaviour.MeasureMode.TapeMeasure, measure.m_measureMode);
             Assert.Equal("0.25", text.text);
@@ -109,27 +89,11 @@ namespace Tests
         public void TheMetersAxisButtonsSetTheConstraintsAndLockTheThirdAxis()
         {
             P12InfoBubbleTests.Scene(vr: true);
-            var panel = new GameObject("Options");
-            panel.SetActive(false);
-            var buttons = new List<MesureButtonMeter>();
-            foreach (AXIS axis in new[] { AXIS.X, AXIS.Y, AXIS.Z })
-            {
-                var button = new GameObject(axis.ToString(), typeof(Button), typeof(Image), typeof(AudioSource)).AddComponent<MesureButtonMeter>();
-                button.transform.SetParent(panel.transform, false);
-                button.axis = axis;
-                button.m_OnActivation = new MesureButtonMeter.ButtonAction();
-                buttons.Add(button);
-            }
-            var options = panel.AddComponent<Script.Tools.Measures.InteractionOptionsMeter>();
-            P03EquipmentTests.Set(options, "m_buttonsList", buttons.Select(b => b.gameObject).ToList());
-            buttons.ForEach(b => b.m_OnActivation.AddListener(options.SetAction));
-            var measure = HeldTool(null, options);
-            panel.transform.SetParent(measure.transform, false);
-            panel.SetActive(true);
+            var measure = HeldTool();
+            List<MesureButtonMeter> buttons = measure.GetComponentsInChildren<MesureButtonMeter>().ToList();
             AXIS seen = AXIS.Default;
             measure.OnConstraintsChange += a => seen = a;
             EngineLoop.RunFrame();
-
             buttons[0].ExecuteAction();
             buttons[1].ExecuteAction();
             Assert.Equal(AXIS.X | AXIS.Y, seen);
@@ -154,55 +118,17 @@ namespace Tests
             global::MainScene.Build();
         }
 
-        /// <summary>The selection menu prefab: its header, button panel and button, and its confirmation panel.</summary>
-        private static GameObject SelectionMenuPrefab()
-        {
-            var menu = new GameObject("Selection menu", typeof(RectTransform));
-            menu.transform.SetParent(P12InfoBubbleTests.Assets, false);
-            var button = new GameObject("Button", typeof(RectTransform), typeof(BoxCollider), typeof(Button));
-            button.transform.SetParent(P12InfoBubbleTests.Assets, false);
-            var panel = new GameObject("Buttons", typeof(RectTransform));
-            panel.transform.SetParent(menu.transform, false);
-            var confirmation = new GameObject("Confirmation");
-            confirmation.transform.SetParent(menu.transform, false);
-            var sub = menu.AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
-            P03EquipmentTests.Set(sub, "m_buttonPrefab", button);
-            P03EquipmentTests.Set(sub, "m_buttonPanelRectTransform", panel.GetComponent<RectTransform>());
-            P03EquipmentTests.Set(sub, "m_header", P03EquipmentTests.Make<TMPro.TextMeshProUGUI>("Header", null, menu.transform));
-            P03EquipmentTests.Set(sub, "m_confirmationGameObject", confirmation);
-            P03EquipmentTests.Set(sub, "m_acceptConfirmationButton", P03EquipmentTests.Make<Button>("Accept", null, confirmation.transform));
-            return menu;
-        }
-
-        /// <summary>The measuring tool held in the right hand, its tape (whose end, 0.25 m before the hand, finds the points it touches) measuring lines of the given style.</summary>
+        /// <summary>The host's measuring tool held in the right hand, its tape (whose end, 0.25 m before the hand, finds the points it touches) measuring lines of the given style.</summary>
         private static Valve.VR.InteractionSystem.Hand TapeInHand(MeasureCreationBehaviour.LineStyle style, out MeasureCreationBehaviour measure)
         {
             MainScene();
-            var sensorGo = new GameObject("Sensor");
-            sensorGo.SetActive(false);
-            var tapeEnd = P03EquipmentTests.Make<PickingSphereBehaviour>("Tape end", t => P03EquipmentTests.Set(t, "m_measureDetectionLayerMask", (LayerMask)LayerMask.GetMask("Measures")));
             var tool = measure = HeldTool();
-            P03EquipmentTests.Set(tool, "m_selectedLineMenuPrefab", SelectionMenuPrefab());
-            P03EquipmentTests.Set(tool, "m_anchorForSelectionMenu", tool.transform);
-            var sensor = sensorGo.AddComponent<MeasureSensor>();
-            P03EquipmentTests.Set(sensor, "m_measureCreationBehaviour", tool);
-            P03EquipmentTests.Set(sensor, "m_endPickSphere", new GameObject("End sphere"));
-            P03EquipmentTests.Set(sensor, "m_tapePickSphereBehaviour", tapeEnd);
-            var captured = (UnityEngine.Events.UnityEvent<(Vector3?, Vector3?, Collider)>)typeof(MeasureSensor)
-                .GetField("m_onMeasureCaptured", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sensor);
-            captured.AddListener(tool.ReceiveMeasure);
-            sensorGo.transform.SetParent(tool.transform, false);
-            tapeEnd.transform.SetParent(sensorGo.transform, false);
-            tapeEnd.transform.localPosition = new Vector3(0, 0, 0.25f);
-            sensorGo.SetActive(true);
-            var hand = VSPlayer.Instance.rightHand;
-            hand.AttachObject(tool.gameObject, Valve.VR.InteractionSystem.GrabTypes.Grip);
             EngineLoop.RunFrame();
             Dropdown(tool, "m_measureDropdown").value = 0;
             tool.ToggleMeasureMode();
             Dropdown(tool, "m_lineStyleDropdown").value = (int)style;
             tool.ToggleLineStyle();
-            return hand;
+            return VSPlayer.Instance.rightHand;
         }
 
         private static TMPro.TMP_Dropdown Dropdown(MeasureCreationBehaviour measure, string field) =>
@@ -262,7 +188,7 @@ namespace Tests
                 // Deleted (once confirmed), the first point goes with its segment.
                 PressAt(hand, new Vector3(0, 1, 1));
                 Click("Supprimer le point");
-                Click("Accept");
+                Click("acceptConfirmationButton");
                 EngineLoop.RunFrames(2);
                 Assert.Equal(new[] { new Vector3(0, 1, 4), new Vector3(1, 1, 3) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
                 Assert.Equal(new[] { "1.41m" }, Lengths());
@@ -300,7 +226,7 @@ namespace Tests
                 // A point deleted from a line of two takes the whole line, and it is no longer saved.
                 PressAt(hand, new Vector3(0, 1, 2));
                 Click("Supprimer le point");
-                Click("Accept");
+                Click("acceptConfirmationButton");
                 EngineLoop.RunFrame();
                 Assert.False(lines[1]);
                 Assert.Empty(saved);
@@ -345,7 +271,7 @@ namespace Tests
                 PressAt(hand, new Vector3(3, 1, 1));
                 PressAt(hand, new Vector3(2.5f, 1, 1));
                 Click("Supprimer la polyligne");
-                Click("Accept");
+                Click("acceptConfirmationButton");
                 EngineLoop.RunFrame();
                 Assert.Single(Object.FindObjectsOfType<LineDrawer>());
                 string saved = System.IO.Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(),

@@ -14,53 +14,57 @@ namespace Tests
     /// <summary>The VR tool palette: its category lays out the tools' miniatures; the licence decides what a grip on one makes.</summary>
     public class P12PaletteTests
     {
-        /// <summary>A shape with a mesh of the given size, as the art would give it.</summary>
-        private static GameObject Shape(string name, float size, Transform parent)
+        /// <summary>The host's palette tool of the given name, as a grip on its miniature makes it once the licence grants the tool's
+        /// permit (the licence stand-in refuses it): a copy of the category's prefab under the player, held in the hand (its grip kept pressed).</summary>
+        internal static GameObject TakeTool(string name, Valve.VR.InteractionSystem.Hand hand)
         {
-            var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            go.name = name;
-            go.GetComponent<MeshFilter>().sharedMesh.bounds = new Bounds(Vector3.zero, Vector3.one * size);
-            go.transform.SetParent(parent, false);
-            return go;
-        }
-
-        /// <summary>The palette UserManager spawned under the player from the scene's prefab, its one category given the
-        /// measuring tool's prefab and a slot for it, as the art would.</summary>
-        private static Palette Palette(GameObject palette, out GameObject tool)
-        {
-            var prefab = tool = Shape("MeasureToolPrefab", 0.3f, P12InfoBubbleTests.Assets);
-            prefab.AddComponent<Rigidbody>();
-            prefab.AddComponent<DefaultSelectionnable>();
-            prefab.AddComponent<ToolBehaviour>().DisplayableName = "Mètre";
-
-            var category = palette.GetComponentInChildren<Category>(true);
-            Set(category, "m_tools", new List<GameObject> { prefab });
-            Shape("Slot", 0.1f, category.transform.Find("slotRoot"));
-            Set(palette.GetComponent<Palette>(), "m_toolBehaviours", new ToolBehaviour[1]);
-            return palette.GetComponent<Palette>();
+            GameObject prefab = UserManager.GetInstanceOfPalette().GetComponentInChildren<Category>(true).GetTools().Single(t => t.name == name);
+            GameObject tool = Object.Instantiate(prefab, hand.transform.position, prefab.transform.rotation, VSPlayer.Instance.transform);
+            tool.name = prefab.name;
+            tool.GetComponent<Rigidbody>().useGravity = false;
+            var behaviour = tool.GetComponent<ToolBehaviour>();
+            behaviour.AddToListOfCurrentTools();
+            hand.grabGripAction.SetStatePowerwall(hand.handType, true);
+            hand.AttachObject(tool, Valve.VR.InteractionSystem.GrabTypes.Grip, behaviour.attachmentFlags);
+            return tool;
         }
 
         [Fact]
-        public void TheCategoryLaysOutAMiniatureAndAGripOnItIsRefusedWithoutTheLearningLicence()
+        public void TheCategoryLaysOutTheToolsMiniaturesAndTheLicenceRefusesTheToolsFromThePaletteAndTheToolbar()
         {
             P12InfoBubbleTests.Scene(vr: true);
             var hand = (VSHand)VSPlayer.Instance.rightHand;
-            var palette = Palette(UserManager.GetInstanceOfPalette().gameObject, out var tool);
+            Palette palette = UserManager.GetInstanceOfPalette();
+            List<GameObject> tools = palette.GetComponentInChildren<Category>(true).GetTools();
             palette.gameObject.SetActive(true);
-            EngineLoop.RunFrames(3);
+            P03ScenarioTests.RunFramesUntil(() => palette.GetCurrentToolBehaviours().All(t => t));
 
-            ToolBehaviour miniature = palette.GetCurrentToolBehaviours()[0];
-            Assert.True(miniature && miniature.m_isMiniature);
-            Assert.Same(tool, miniature.m_currentToolPrefab);
-            Assert.Equal("Slot", miniature.transform.parent.name);
-            Assert.Equal(0.1f / 0.3f, miniature.transform.localScale.x, 3); // shrunk to fit its slot
-            Assert.All(miniature.GetComponentsInChildren<Collider>(), c => Assert.False(c.enabled));
+            ToolBehaviour[] miniatures = palette.GetCurrentToolBehaviours();
+            Assert.Equal(tools, miniatures.Select(m => m.m_currentToolPrefab));
+            Assert.All(miniatures, m => Assert.True(m.m_isMiniature));
+            Assert.Equal(tools.Select((_, i) => "Slot " + (i + 1)), miniatures.Select(m => m.transform.parent.name));
+            Assert.Equal(0.1f / 0.3f, miniatures[0].transform.localScale.x, 3); // shrunk to fit its slot
+            Assert.All(miniatures.SelectMany(m => m.GetComponentsInChildren<Collider>()), c => Assert.False(c.enabled));
 
             var pile = P12InfoBubbleTests.Notifications();
-            miniature.OnGrip(hand);
+            miniatures[0].OnGrip(hand);
             Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
             Assert.DoesNotContain(VSPlayer.Instance.GetComponentsInChildren<ToolBehaviour>(), t => !t.m_isMiniature);
             Assert.Null(hand.currentAttachedObject);
+
+            // The desktop tool bar's cells, unfolded, are greyed; a click on one leaves its tool closed and tells why.
+            var toolbar = VSPlayer.Instance.GetDesktopToolbar();
+            toolbar.GetComponentInChildren<ToolBox>().OnClicked();
+            EngineLoop.RunFrame();
+            Assert.All(toolbar.GetComponentsInChildren<DesktopToolBarCell>(), c => Assert.Equal(Color.grey, c.m_cellImage.color));
+            var cell = toolbar.GetToolbarElementByName("Mesureur").m_toolGameObject.GetComponent<DesktopToolBarCell>();
+            pile.Clear();
+            cell.OnClick();
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
+            Assert.False(cell.m_instanceOfCell.activeSelf);
+            Assert.False(cell.m_subMenu.activeSelf);
+            Assert.Equal(Color.black, cell.m_borderImage.color);
+            Assert.Null(toolbar.m_cellInstancied);
             P12InfoBubbleTests.NotificationsOff();
         }
             [Fact]
@@ -69,7 +73,7 @@ namespace Tests
             P12InfoBubbleTests.Scene(vr: true);
             var palettePrefab = (GameObject)typeof(UserManager).GetField("m_palettePrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(Script.General.Managers.GlobalManager.Instance.UserManager);
-            Palette(UserManager.GetInstanceOfPalette().gameObject, out var tool);
+            GameObject tool = UserManager.GetInstanceOfPalette().GetComponentInChildren<Category>(true).GetTools().First();
             var sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
             sprite.name = "MeasureToolPrefab";
             var panel = new GameObject("Virtual palette");
@@ -105,25 +109,6 @@ namespace Tests
             button.Create();
             Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
             Assert.DoesNotContain(Object.FindObjectsOfType<ToolBehaviour>(), t => t.name == "MeasureToolPrefab");
-            P12InfoBubbleTests.NotificationsOff();
-        }
-            [Fact]
-        public void TheDesktopToolbarGreysTheUnlicensedToolsCellsAndRefusesToOpenThem()
-        {
-            P12InfoBubbleTests.Scene(vr: false);
-            var toolbar = VSPlayer.Instance.GetDesktopToolbar();
-            toolbar.GetComponentInChildren<ToolBox>().OnClicked(); // its category of cells unfolded
-            EngineLoop.RunFrame();
-            Assert.All(toolbar.GetComponentsInChildren<DesktopToolBarCell>(), c => Assert.Equal(Color.grey, c.m_cellImage.color));
-
-            var cell = toolbar.GetToolbarElementByName("Mesureur").m_toolGameObject.GetComponent<DesktopToolBarCell>();
-            var pile = P12InfoBubbleTests.Notifications();
-            cell.OnClick();
-            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
-            Assert.False(cell.m_instanceOfCell.activeSelf);
-            Assert.False(cell.m_subMenu.activeSelf);
-            Assert.Equal(Color.black, cell.m_borderImage.color);
-            Assert.Null(toolbar.m_cellInstancied);
             P12InfoBubbleTests.NotificationsOff();
         }
     }

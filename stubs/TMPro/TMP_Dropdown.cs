@@ -24,7 +24,7 @@ namespace TMPro
 
         [SerializeField] private TMP_Text m_CaptionText;
         [SerializeField] private int m_Value;
-        private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 
         public DropdownEvent onValueChanged { get; } = new DropdownEvent();
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }

@@ -149,7 +149,7 @@ namespace UnityEngine
 
         /// <summary>Copies what the engine serializes: public fields and [SerializeField] ones (of the
         /// scripts and of the UI stand-ins), with
-        /// references into the cloned hierarchy pointed at their copies.</summary>
+        /// references into the cloned hierarchy pointed at their copies; lists and events are the clone's own.</summary>
         private static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
         {
             for (Type type = from.GetType(); type != null && type != typeof(Object) && (type.Assembly != typeof(Object).Assembly || type.IsSubclassOf(typeof(EventSystems.UIBehaviour))); type = type.BaseType)
@@ -181,11 +181,12 @@ namespace UnityEngine
             switch (value)
             {
                 case Object o when map.TryGetValue(o, out var mapped): return mapped;
+                case Events.UnityEventBase unityEvent: return unityEvent.CopyFor(o => map.TryGetValue(o, out var copied) ? copied : o);
                 case Array array when typeof(Object).IsAssignableFrom(array.GetType().GetElementType()):
                     var newArray = (Array)array.Clone();
                     for (int i = 0; i < newArray.Length; i++) newArray.SetValue(Remap(newArray.GetValue(i), map), i);
                     return newArray;
-                case IList list when value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]):
+                case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
                     var newList = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in list) newList.Add(Remap(item, map));
                     return newList;

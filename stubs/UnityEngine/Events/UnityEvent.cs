@@ -18,6 +18,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
+        public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> listener in Listeners) listener(arg0); }
     }
 
@@ -26,6 +27,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
+        public void AddPersistentListener(UnityAction<T0, T1> call) => AddPersistent(call);
         public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> listener in Listeners) listener(arg0, arg1); }
     }
 
