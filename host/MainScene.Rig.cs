@@ -38,6 +38,10 @@ public static partial class MainScene
         // The info bubbles, updated before the hands: on the mouse's release they judge the click that the desktop hand reads.
         var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
         Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
+        // The label with its name that a hovered model shows in the hover and manipulation modes, until a click opens its bubble.
+        var label = Prefab("Hover label", typeof(LineRenderer)).AddComponent<Tooltip3DSurvol>();
+        Set(label, "m_name", NewChild("Name", label.transform).AddComponent<TextMeshPro>());
+        Set(bubbles, "m_infoBubblePrefabSurvol", label.gameObject);
         VSHand left = VrHand(vrRig, SteamVR_Input_Sources.LeftHand), right = VrHand(vrRig, SteamVR_Input_Sources.RightHand);
         left.otherHand = right;
         right.otherHand = left;

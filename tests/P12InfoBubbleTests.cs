@@ -147,6 +147,20 @@ namespace Tests
         }
 
         [Fact]
+        public void InTheHoverModeTheModelUnderTheMouseShowsItsNamedLabelWhichAClickTurnsIntoItsBubble()
+        {
+            MouseOnAnImportedModel();
+            m_program.UserManager.CurrentInteractionMode = UserManager.InteractionMode.Hover; // as the tool bar's mode button sets it
+            EngineLoop.RunFrame();
+            var label = Object.FindObjectOfType<Tooltip3DSurvol>();
+            Assert.EndsWith(">\np12 pump box", label.GetName());
+
+            Click();
+            Assert.False(label);
+            Assert.Single(Object.FindObjectsOfType<Tooltip3D>());
+        }
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
             MouseOnAnImportedModel();
