@@ -28,6 +28,7 @@ public static partial class MainScene
     private static readonly (string item, string panel, string prefab, Action<GameObject, bool> parts)[] s_tools =
     {
         ("Mesureur", "MeasureToolPanel", "MeasureToolPrefab", MeasureTool),
+        ("Camera", "CameraToolPanel", "CameraToolPrefab", CameraTool),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
@@ -149,6 +150,20 @@ public static partial class MainScene
         }
         Set(options, "m_buttonsList", buttons);
         Set(measure, "m_interactionOptions", options);
+    }
+
+    /// <summary> The camera: its lens ("ToolCamera", which the panoramas' pass knows by name) rendering to its screen's
+    /// texture, the message asking to open the shots' folder (hidden until the first shot) and the shot's notice shown in VR. </summary>
+    private static void CameraTool(GameObject tool, bool held)
+    {
+        var camera = tool.AddComponent<ScreenshotBehaviour>();
+        var lens = NewChild("ToolCamera", tool.transform, typeof(Camera)).GetComponent<Camera>();
+        lens.targetTexture = new RenderTexture(200, 100, 24);
+        Set(camera, "m_mainCamera", lens);
+        Child(camera, "m_openFolderMsg").gameObject.SetActive(false);
+        Child(camera, "m_vrTextNotification", Child(camera, "m_vrTextNotificationHolder").transform);
+        tool.transform.Find("vrTextNotificationHolder").gameObject.SetActive(false);
+        if (held) Set(camera, "m_toolBehaviour", tool.GetComponent<ToolBehaviour>());
     }
 
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and

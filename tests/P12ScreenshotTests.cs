@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Script;
 using Script.General.Managers;
 using Script.POI;
 using UnityEngine;
@@ -29,15 +30,8 @@ namespace Tests
         {
             P12InfoBubbleTests.Scene();
             Set(GlobalManager.Instance.SessionManager, "CurrentDE", new DirectoryInfo(m_folder));
-            var camera = new GameObject("Tool camera").AddComponent<Camera>();
-            camera.targetTexture = new RenderTexture(200, 100, 24);
-            var message = new GameObject("Open the folder");
-            message.SetActive(false);
-            var tool = Make<ScreenshotBehaviour>("Camera tool", s =>
-            {
-                Set(s, "m_mainCamera", camera);
-                Set(s, "m_openFolderMsg", message);
-            });
+            var tool = P13ToolBoxTests.OpenTool<ScreenshotBehaviour>("Camera"); // its lens renders 200 x 100 pixels
+            GameObject message = tool.transform.Find("openFolderMsg").gameObject;
             var pile = P12InfoBubbleTests.Notifications(temporary: false);
 
             tool.Screenshot();
@@ -58,11 +52,10 @@ namespace Tests
             string project = Directory.CreateDirectory(Path.Combine(m_folder, "project")).FullName;
             GlobalManager global = P11KeyPlanTests.Start(project);
             Assert.True(global.TourManager.InitProcess.Wait(5000)); // as the start waits for it
-            var camera = new GameObject("Tool camera").AddComponent<Camera>();
-            camera.fieldOfView = 40;
-            camera.transform.position = new Vector3(1, 2, 3);
-            camera.transform.rotation = Quaternion.Euler(0, 90, 0);
-            var tool = camera.gameObject.AddComponent<ScreenshotBehaviour>();
+            VSPlayer.Instance.transform.position = Vector3.zero;
+            var hand = VSPlayer.Instance.rightHand;
+            hand.transform.SetPositionAndRotation(new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0));
+            var tool = P12PaletteTests.TakeTool("CameraToolPrefab", hand).GetComponent<ScreenshotBehaviour>();
             Assert.DoesNotContain(global.TourManager.AllPointsOfInterest, p => p is UserDefinedPOI);
 
             tool.CreateNewPoI();
