@@ -1,14 +1,25 @@
 using System.Reflection;
 using Script;
+using Script.General.Managers;
+using Script.Segmentation;
 using UnityEngine;
 using Valve.VR;
 using Valve.VR.InteractionSystem;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    public class P10GrabTests
+    public class P10GrabTests : System.IDisposable
     {
+        private GlobalManager m_program;
+
+        // The envelope is kept in today's session of the program's project: the session goes with the test.
+        public void Dispose()
+        {
+            if (m_program != null) P07SessionLibraryTests.DeleteSessionFolder(m_program, m_program.SessionManager.GetCurrentDE());
+        }
+
         // A serialized field, set as the scene's prefab would have it.
         private static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
@@ -84,6 +95,36 @@ namespace Tests
             EngineLoop.RunFrames(2);
             Assert.Equal(1.25f, rotable.transform.localScale.x, 3);
             Assert.Equal(1.25f, rotable.transform.localScale.z, 3);
+        }
+
+        [Fact]
+        public void ACutEnvelopeGrippedWithBothHandsShowsItsSizeWhileResized()
+        {
+            P09AvatarTests.StandingPlayer();
+            m_program = GlobalManager.Instance;
+            // A segmentation envelope from the host's prefab, made grabbable and resizable as its cut completes.
+            var envelope = Object.Instantiate(m_program.GetResources().SegmentationItemPrefab).GetComponent<SegmentationItemBehaviour>();
+            envelope.Initialize(new VsDeSegmentationItem { Name = "envelope", EnvelopeType = SegmentationItemBehaviour.SegmentationEnvelopeType.Cube });
+            envelope.Interactable = true;
+            var right = PlaceHand(VSPlayer.Instance.rightHand, new Vector3(0.2f, 0.1f, 0f));
+            EngineLoop.RunFrames(10);
+            Grip(right, true);
+            var left = PlaceHand(VSPlayer.Instance.leftHand, new Vector3(-0.2f, 0.1f, 0f));
+            EngineLoop.RunFrames(10);
+            Grip(left, true);
+
+            // 0.4 m apart at the start, 0.8 m now: the envelope is 1.5 times its size, and its readout says so.
+            left.transform.position = new Vector3(-0.6f, 0.1f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1.5f, envelope.CurrentEnvelope.transform.localScale.x, 3);
+            GameObject readout = GameObject.Find("ResizeUI (envelope)");
+            Assert.True(readout.activeSelf);
+            Assert.Equal("x1.5", readout.GetComponentInChildren<TMPro.TextMeshPro>().text);
+
+            // Released, the readout goes.
+            Grip(left, false);
+            Grip(right, false);
+            Assert.False(readout.activeSelf);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Script.Interaction.SelectionSystem
             m_prefab = Instantiate(Resources.Load<GameObject>("ResizeUI/ResizeUI"),transform.root);
             m_prefab.SetActive(false);
             m_prefab.name = "ResizeUI (" + name + ")";
-            m_label = m_prefab.GetComponentInChildren<TextMeshPro>();
+            m_label = m_prefab.GetComponentInChildren<TextMeshPro>(true);
             m_line = m_prefab.transform.Find("Line").GetComponent<UIBlock2D>();
             var grabbable = GetComponent<Throwable>();
             if (grabbable)
