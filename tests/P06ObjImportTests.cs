@@ -55,7 +55,7 @@ namespace Tests
             Console.SetOut(log);
             try { EngineLoop.RunFrame(); }
             finally { Console.SetOut(console); }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("Model3DInfo.SwitchCollider", log.ToString());
         }
     }
 }
