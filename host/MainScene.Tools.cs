@@ -29,6 +29,8 @@ public static partial class MainScene
     {
         ("Mesureur", "MeasureToolPanel", "MeasureToolPrefab", MeasureTool),
         ("Camera", "CameraToolPanel", "CameraToolPrefab", CameraTool),
+        ("PDF", "PDFTablet", "PDFTabletPrefab", (tablet, _) => PdfTablet(tablet)),
+        ("Tickets", "TicketsTablet", "TicketsTabletPrefab", (tablet, _) => TicketsTablet(tablet)),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
@@ -164,6 +166,36 @@ public static partial class MainScene
         Child(camera, "m_vrTextNotification", Child(camera, "m_vrTextNotificationHolder").transform);
         tool.transform.Find("vrTextNotificationHolder").gameObject.SetActive(false);
         if (held) Set(camera, "m_toolBehaviour", tool.GetComponent<ToolBehaviour>());
+    }
+
+    /// <summary> The PDF tablet: its list's panel with the list of the imported documents (the prefab of a document's row,
+    /// its label), and its viewer's panel (closed until a document is chosen) with the viewer and the document's title. </summary>
+    private static void PdfTablet(GameObject tablet)
+    {
+        var pdf = tablet.AddComponent<TabletPDFBehaviour>();
+        var row = Prefab("PDF row", typeof(RectTransform)).AddComponent<NameGroupPdf>();
+        Child(row, "m_label");
+        pdf.m_nameGroupPrefab = row.gameObject;
+        Child(pdf, "m_contentTransform", Child(pdf, "m_listViewerPanel").transform);
+        Transform viewer = Child(pdf, "m_pdfViewerPanel").transform;
+        viewer.gameObject.SetActive(false);
+        Child(pdf, "m_pdfViewer", viewer);
+        Child(pdf, "m_pdfTitle", viewer);
+    }
+
+    /// <summary> The ticket list: the prefab of its rows (icon, buttons, title) and the list they go in, the tickets',
+    /// annotations' and audio notes' visibility toggles, and the delete (with its buttons) and export confirmations, closed. </summary>
+    private static void TicketsTablet(GameObject tablet)
+    {
+        var list = tablet.AddComponent<TicketMenuBehaviour>();
+        Set(list, "m_listItem", WithParts(Prefab("Ticket row", typeof(RectTransform)).AddComponent<Script.IHM.NoteItemListBehaviour>()).gameObject);
+        foreach (string field in new[] { "m_contentTransform", "m_toggleTicket", "m_toggleAnnotation", "m_toggleAudio" })
+            Child(list, field);
+        Transform delete = Child(list, "m_deleteConfirmationPrefab").transform;
+        Child(list, "m_deleteConfirmationPrefabAcceptButton", delete);
+        Child(list, "m_deleteConfirmationPrefabCancelButton", delete);
+        delete.gameObject.SetActive(false);
+        Child(list, "m_exportConfirmationPrefab").gameObject.SetActive(false);
     }
 
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and

@@ -171,33 +171,12 @@ namespace Tests
         internal static TicketBehaviour Ticket() =>
             UnityEngine.Object.Instantiate(GlobalManager.Instance.GetResources().ticketPrefab).GetComponent<TicketBehaviour>();
 
-        // The ticket list as the tablet holds it, with the prefab of its rows.
-        internal static TicketMenuBehaviour TicketMenu()
-        {
-            var row = new GameObject("Row");
-            NoteItemListBehaviour rowBehaviour = row.AddComponent<NoteItemListBehaviour>();
-            Serialize(rowBehaviour, "m_icon", Child<Image>(row, "Icon"));
-            Serialize(rowBehaviour, "m_editButton", Child<VRButton>(row, "Edit"));
-            Serialize(rowBehaviour, "m_teleportButton", Child<VRButton>(row, "Teleport"));
-            Serialize(rowBehaviour, "m_title", Child<TextMeshProUGUI>(row, "Title"));
-            row.SetActive(false);
-
-            var go = new GameObject("Tickets");
-            go.SetActive(false);
-            TicketMenuBehaviour menu = go.AddComponent<TicketMenuBehaviour>();
-            Serialize(menu, "m_listItem", row);
-            Serialize(menu, "m_contentTransform", new GameObject("Content").transform);
-            Serialize(menu, "m_toggleTicket", Child<Toggle>(go, "Tickets"));
-            Serialize(menu, "m_toggleAnnotation", Child<Toggle>(go, "Annotations"));
-            Serialize(menu, "m_toggleAudio", Child<Toggle>(go, "Audio"));
-            Serialize(menu, "m_exportConfirmationPrefab", new GameObject("Exported"));
-            go.SetActive(true);
-            return menu;
-        }
+        // The host's ticket list, opened on the desktop.
+        internal static TicketMenuBehaviour TicketMenu() => P13ToolBoxTests.OpenTool<TicketMenuBehaviour>("Tickets");
 
         internal static List<string> RowTitles(TicketMenuBehaviour menu)
         {
-            Transform content = GameObject.Find("Content").transform;
+            Transform content = menu.transform.Find("contentTransform");
             return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i))
                 .Where(row => row != null).Select(row => row.GetComponent<NoteItemListBehaviour>())
                 .Select(row => row.GetComponentsInChildren<TextMeshProUGUI>(true).First().text).ToList();
@@ -407,21 +386,8 @@ namespace Tests
             m_libraryFiles.Add(plan);
             StartWithoutProject(); // the next start's file loader reads them
 
-            // The tablet as its prefab holds it, with the prefab of its name rows.
-            var prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            NameGroupPdf row = Child<NameGroupPdf>(prefabs, "Name");
-            row.m_label = Child<TextMeshProUGUI>(row.gameObject, "Label");
-            var go = new GameObject("PDF tablet");
-            go.SetActive(false);
-            TabletPDFBehaviour tablet = go.AddComponent<TabletPDFBehaviour>();
-            tablet.m_nameGroupPrefab = row.gameObject;
-            Serialize(tablet, "m_contentTransform", new GameObject("Documents").transform);
-            GameObject list = new GameObject("List"), viewer = new GameObject("Viewer");
-            tablet.SetListViewerPanelsTest(list, viewer);
-            tablet.m_pdfTitle = Child<TextMeshPro>(go, "Title");
-            tablet.m_pdfViewer = Child<Paroxe.PdfRenderer.PDFViewer>(go, "PDF");
-            go.SetActive(true);
+            TabletPDFBehaviour tablet = P13ToolBoxTests.OpenTool<TabletPDFBehaviour>("PDF");
+            GameObject list = tablet.transform.Find("listViewerPanel").gameObject, viewer = tablet.transform.Find("pdfViewerPanel").gameObject;
             EngineLoop.RunFrame();
 
             List<NameGroupPdf> rows = tablet.m_instanciedGroups.Select(group => group.GetComponent<NameGroupPdf>()).ToList();

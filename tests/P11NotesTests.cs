@@ -74,7 +74,7 @@ namespace Tests
             Assert.Equal(3, ticket.GetPriority());
 
             // The row's edit button fills the form; saving renames the ticket and its row.
-            NoteItemListBehaviour row = System.Array.Find(GameObject.Find("Content").GetComponentsInChildren<NoteItemListBehaviour>(true), r => r.GetComponentInChildren<TextMeshProUGUI>(true).text == "Fuite");
+            NoteItemListBehaviour row = System.Array.Find(list.transform.Find("contentTransform").GetComponentsInChildren<NoteItemListBehaviour>(true), r => r.GetComponentInChildren<TextMeshProUGUI>(true).text == "Fuite");
             row.EditAnnotation();
             Assert.Equal(("Fuite", "Editer une annotation", true), (titleInput.text, menuTitle.text, save.activeSelf));
             Assert.Equal((int)TypeOfExaminationTicket.Ticket, type.value);

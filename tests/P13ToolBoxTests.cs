@@ -29,9 +29,11 @@ namespace Tests
         public void Dispose() => P13PlayerTests.ForgetPlayerEvents();
 
         /// <summary>The host's tool of a desktop tool bar item, opened as its cell opens it once the licence grants the tool's
-        /// permit (the licence stand-in refuses it): the overlay tools' holder shown, the tool's instance open.</summary>
+        /// permit (the licence stand-in refuses it): the overlay tools' holder shown, the tool's instance open, on the
+        /// desktop (the player started there if he was not).</summary>
         internal static T OpenTool<T>(string item) where T : Component
         {
+            if (!VSPlayer.Instance.rig2DFallback.activeSelf) P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
             DesktopToolBar bar = VSPlayer.Instance.GetDesktopToolbar();
             var cell = bar.GetToolbarElementByName(item).m_toolGameObject.GetComponent<DesktopToolBarCell>();
             bar.ActivateOverlayToolsHolder();
