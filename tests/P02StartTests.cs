@@ -39,8 +39,10 @@ namespace Tests
             // them (the player, the notification overlay) find this start's scene.
             DestroyRoots();
             P13PlayerTests.ForgetSingletons(inputManager: false);
+            // The network client of an earlier test's program, disconnected before the new scene so that its late
+            // callback goes with the earlier scene's frames.
+            Photon.Pun.PhotonNetwork.Disconnect();
             EngineLoop.Reset();
-            Photon.Pun.PhotonNetwork.Disconnect(); // the network client of an earlier test's program
             Console.SetOut(m_log);
         }
 
@@ -267,6 +269,33 @@ namespace Tests
             manager.LevelDesignManager.Initialize();
             EngineLoop.RunFrames(3);
             Assert.Contains(AssetBundle.GetAllLoadedAssetBundles(), bundle => bundle.name == "hall");
+        }
+
+        [Fact]
+        public void TheProjectsModelsAreReadBehindTheGateAndShownUnderTheProjectModelsHolder()
+        {
+            string cad = Directory.CreateDirectory(ProjectPath("CAD")).FullName;
+            P07ModelExchangeTests.BoxModel(cad, "pump");
+            P07ModelExchangeTests.BoxModel(cad, "tank");
+            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD::BEHAVIOR_HOVERED_ONLY\n");
+            // The heavy pass, as GlobalInitialization runs it once the licence is accepted.
+            manager.DisplayManager.Initialize();
+            manager.Manager3D.Run();
+            manager.Manager3D.Initialize();
+            P07ModelExchangeTests.Frames(manager, () => manager.Manager3D.InitProcess.IsCompleted);
+            Assert.True(manager.Manager3D.InitProcess.Result && manager.Manager3D.IsDoneLoadingProjectModelsData);
+
+            var items = manager.Manager3D.GetProjectImportItems();
+            Assert.Equal(new[] { "pump.vsz", "tank.vsz" }, items.Select(i => Path.GetFileName(i.OriginPath)).OrderBy(n => n));
+            P07ModelExchangeTests.Frames(manager, () => items.All(i => i.IsModelCreated()));
+            Assert.All(items, item =>
+            {
+                Assert.Equal(Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.Project, item.ItemDataType);
+                Assert.Same(manager.Manager3D.VisibleWorldProjectModelsMainGo.transform, item.Holder.transform.parent);
+                // The folder's tag reaches the parts read.
+                Assert.Contains(ProjectReader.ProjectFileTags.BehaviorHoveredOnly, item.Holder.GetComponentInChildren<Script.Interaction.UI.Model3DInfo>(true).ItemAsRvDeItem.GetTags());
+            });
+            Assert.Equal(new[] { "pump box", "tank box" }, manager.Manager3D.VisibleWorldProjectModelsMainGo.GetComponentsInChildren<BoxCollider>(true).Select(c => c.name).OrderBy(n => n));
         }
 
         [Fact]

@@ -152,19 +152,18 @@ namespace Tests
         {
             string project = Path.Combine(Path.GetTempPath(), "p03-4d-" + Guid.NewGuid());
             var global = P06Manager4DTests.Project(project);
-            P06Manager4DTests.WriteScenario(Path.Combine(project, "DATA", "Animated Objects", "crane.scnvr"), "Pump",
+            P06Manager4DTests.WriteScenario(Path.Combine(project, "DATA", "Animated Objects", "crane.scnvr"), "Pump box",
                 Vector3.zero, new Vector3(1, 0, 0), new Vector3(2, 0, 0));
             File.WriteAllBytes(Path.Combine(project, "DATA", "Animated Objects", "broken.scnvr"), new byte[] { 0, 1 });
-            // The project's models, as the 3D model manager has read them: a group holding the pump (a box).
-            var site = new RvDEItemGroup { Name = "Site" };
-            site.addChild(new RvGenericBoxItem(1, 1, 1) { Name = "Pump" });
-            var file = new FileInfo(Path.Combine(project, "site.msz"));
-            new VSExportMSZ(site).SaveToFile(file);
-            var model = new Script._3DModelDisplay.VsImportItem.VsImportItem();
-            model.SetGroup(new VSImportMSZ().LoadSynchronously(file));
-            global.Manager3D.GetProjectImportItems().Add(model);
+            // The project's models (its default folder holds the pump, a box), read as the heavy pass starts the 3D model manager.
+            P07ModelExchangeTests.BoxModel(Directory.CreateDirectory(Path.Combine(project, "DATA", "Maquettes 3D projet")).FullName, "Pump");
+            global.DisplayManager.Initialize();
+            global.Manager3D.Run();
+            global.Manager3D.Initialize();
             try
             {
+                var model = Assert.Single(global.Manager3D.GetProjectImportItems());
+                P07ModelExchangeTests.Frames(global, () => model.IsModelCreated());
                 global.Manager4D.Initialize();
                 Make<AllScenariosMenu>("4D menu", m =>
                 {
@@ -185,26 +184,26 @@ namespace Tests
 
                 // The crane is read, loaded, and its pump shown, moved to where it is at each date.
                 crane.isOn = true;
-                RunFramesUntil(() => GameObject.Find("Pump Dyn") != null);
+                RunFramesUntil(() => GameObject.Find("Pump box Dyn") != null);
                 // Some frames later the pump is still shown once, by the object that the scenario moves.
                 for (int i = 0; i < 20; i++)
                 {
                     System.Threading.Thread.Sleep(5);
                     EngineLoop.RunFrame();
                 }
-                Assert.Equal("Pump Dyn", Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Pump")).name);
+                Assert.Equal("Pump box Dyn", Assert.Single(GameObject.Find("4D crane").GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Pump")).name);
                 var scenario = rows[1].Scenario;
                 Assert.True(scenario.IsValid && scenario.IsLoaded);
                 Assert.Equal(20, scenario.EndTimeMillisec);
                 scenario.UpdateState(10);
-                Assert.Equal(new Vector3(1, 0, 0), GameObject.Find("Pump Dyn").transform.localPosition);
+                Assert.Equal(new Vector3(1, 0, 0), GameObject.Find("Pump box Dyn").transform.localPosition);
                 scenario.UpdateState(500);
-                Assert.Equal(new Vector3(2, 0, 0), GameObject.Find("Pump Dyn").transform.localPosition);
+                Assert.Equal(new Vector3(2, 0, 0), GameObject.Find("Pump box Dyn").transform.localPosition);
 
                 crane.isOn = false;
                 EngineLoop.RunFrame();
                 Assert.False(scenario.IsLoaded);
-                Assert.Null(GameObject.Find("Pump Dyn"));
+                Assert.Null(GameObject.Find("Pump box Dyn"));
             }
             finally
             {

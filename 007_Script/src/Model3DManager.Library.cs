@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Script._3DModelDisplay;
 using Script._3DModelDisplay.VsImportItem;
 using Script.General.Managers;
+using Script.General.Project;
 using Script.Library3d;
 using UnityEngine;
 
@@ -26,10 +28,48 @@ public partial class Model3DManager
     /// <summary>True once the project's models have been read (at once when there are none).</summary>
     public bool IsDoneLoadingProjectModelsData { get; set; } = true;
 
+    /// <summary>Ends, true, once the project's models are read; null when the project has none to read.</summary>
+    private Task<bool> m_projectModelsRead;
+
     /// <summary>The root groups of every model shown: the project's, the imported ones, the sessions.</summary>
     public List<RvDEItemGroup> get3DModelsTree() => m_3dModelsTree;
 
     public List<VsImportItem> GetProjectImportItems() => m_projectImportItems;
+
+    /// <summary>
+    /// Reads every model of the project's autoload folders (and files), with their tags, as project
+    /// items, then keeps them and shows them under the project models' holder.
+    /// </summary>
+    private void ImportProjectModels()
+    {
+        GlobalManager global = GlobalManager.Instance;
+        List<ProjectReader.ProjectFileInfo> projectInfos = global.GetProjectInfos(ProjectReader.ProjectFileNames.Autoload3D);
+        if (projectInfos == null || projectInfos.Count == 0)
+            return;
+        IsDoneLoadingProjectModelsData = false;
+        m_projectModelsRead = ReadProjectModels(global.GetProjectPathName(projectInfos), projectInfos.Select(info => info.GetTags()).ToList());
+    }
+
+    private async Task<bool> ReadProjectModels(List<string> paths, List<List<ProjectReader.ProjectFileTags>> tags)
+    {
+        try
+        {
+            List<VsImportItem> items = await VSImporter.MultiImportItems(paths.ToArray(), true, true, VsImportItem.VSItemDataType.Project,
+                allowConversion: true, canAddToModelDB: true, progress: new Progress<(string, float)>(), tags: tags, loaderAnalyzer: Model3dLoaderAnalyzer);
+            m_projectImportItems.AddRange(items);
+            DisplayImportItems(items);
+            return true;
+        }
+        catch (Exception e)
+        {
+            Debug.LogError($"[3D] The project's models in {string.Join(", ", paths)} could not be read: {e}");
+            return false;
+        }
+        finally
+        {
+            IsDoneLoadingProjectModelsData = true;
+        }
+    }
 
 
     /// <summary>Reads a model chosen in the library, as a user model of the session.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using UnityEngine;
 
 [Serializable]
@@ -8,8 +9,12 @@ public partial class Model3DManager : VSGenericManager
     {
         CreateModelHolders();
         InitializeProjectPart();
+        ImportProjectModels();
         Initialized = true;
     }
+
+    /// <summary>Ends once the project's models are read.</summary>
+    public override Task<bool> InitProcess => m_projectModelsRead ?? base.InitProcess;
 
     public override void Update()
     {
