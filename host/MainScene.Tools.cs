@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using CYLARIA.Interaction;
 using Script;
+using Script.IHM;
 using Script.IHM.Desktop.Toolbar;
 using Script.InfoActions;
 using Script.Interaction.SelectionSystem;
@@ -31,6 +32,7 @@ public static partial class MainScene
         ("Camera", "CameraToolPanel", "CameraToolPrefab", CameraTool),
         ("PDF", "PDFTablet", "PDFTabletPrefab", (tablet, _) => PdfTablet(tablet)),
         ("Tickets", "TicketsTablet", "TicketsTabletPrefab", (tablet, _) => TicketsTablet(tablet)),
+        ("Import", "ImportTablet", "ImportTabletPrefab", (tablet, _) => ImportTablet(tablet)),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
@@ -198,6 +200,47 @@ public static partial class MainScene
         Child(list, "m_exportConfirmationPrefab").gameObject.SetActive(false);
     }
 
+    /// <summary> A tablet's tabs: the strip of their buttons (the prefab of a button added later: its picture and label) and
+    /// the panel of their pages, each an AutoMenu, the first one opened first. </summary>
+    private static Transform[] Tabs(MenuWithTabsGenerator tabs, params string[] pages)
+    {
+        Transform strip = Child(tabs, "m_tabsRectTransform").transform, panel = Child(tabs, "m_menuRectTransform").transform;
+        Button TabButton(GameObject go)
+        {
+            var button = go.AddComponent<Button>();
+            button.targetGraphic = go.AddComponent<Image>();
+            NewChild("Label", go.transform, typeof(RectTransform), typeof(TextMeshProUGUI));
+            return button;
+        }
+        Set(tabs, "m_buttonPrefab", TabButton(Prefab("Tab", typeof(RectTransform))).gameObject);
+        Set(tabs, "m_listOfTabs", pages.Select(page => TabButton(NewChild(page + " tab", strip, typeof(RectTransform)))).ToList());
+        Transform[] menus = pages.Select(page => NewChild(page, panel, typeof(RectTransform), typeof(AutoMenu)).transform).ToArray();
+        Set(tabs, "m_firstOpenedTab", menus[0].GetComponent<AutoMenu>());
+        return menus;
+    }
+
+    /// <summary> The import menu: its tabs, the file browser (the imported documents' list, the path field, the documents'
+    /// type filters, all on), the preview (the image, PDF and video viewers) and the placed documents' list. </summary>
+    private static void ImportTablet(GameObject tablet)
+    {
+        var menu = tablet.AddComponent<Script.Tools.Import.ImportMenuBehaviour>();
+        Transform[] pages = Tabs((MenuWithTabsGenerator)Child(menu, "m_menuWithTabsGenerator"), "Files", "Visualisation", "Gestion");
+        Set(menu, "m_fileBrowserParent", pages[0]);
+        Set(menu, "m_visualisationUI", pages[1].gameObject);
+        Set(menu, "m_gestionUI", pages[2].gameObject);
+        Child(menu, "m_contentParentTransform", pages[0]);
+        Child(menu, "m_inputField", pages[0]);
+        foreach (string filter in new[] { "m_toggleAllFiles", "m_toggleAllImages", "m_toggleAllVideos", "m_toggleAllSounds" })
+            ((Toggle)Child(menu, filter, pages[0])).isOn = true;
+        var image = Child(menu, "m_imageViewerVR", pages[1]).gameObject.AddComponent<ImagePanelBehaviour>();
+        Child(image, "m_imageName");
+        Child(image, "m_rawImage");
+        Child(menu, "m_pdfViewerVR", pages[1]);
+        Child(menu, "m_videoViewerVR", pages[1]);
+        Child(menu, "m_gestionTransform", pages[2]);
+        Set(menu, "m_worldImageItem", Tile("Placed document", typeof(Script.Tools.Import.AnnotationImportedDocumentVignette)));
+    }
+
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and
     /// its empty message, the preview image and its empty message, and the camera that films a bubble for the preview. </summary>
     private static void InfoActionsTablet(GameObject tablet)
@@ -206,7 +249,7 @@ public static partial class MainScene
         foreach (string field in new[] { "m_gestionMenuGo", "m_gestionSublet", "m_contentParentTransformOfGestionListe", "m_messageWhenListEmpty",
                      "m_actionsMenuGo", "m_actionsSublet", "m_rawImageToProjectInto", "m_messageVisualizationEmpty" })
             Child(menu, field);
-        Set(menu, "m_menuWithTabsGenerator", WithParts(tablet.AddComponent<Script.IHM.MenuWithTabsGenerator>()));
+        Set(menu, "m_menuWithTabsGenerator", WithParts(tablet.AddComponent<MenuWithTabsGenerator>()));
         Set(menu, "m_prefabCameraInfobulleDesktop", Prefab("Info bubble camera", typeof(Camera), typeof(AttachableCameraDrone)));
     }
 }

@@ -53,38 +53,8 @@ namespace Tests
 
             program.VignetteGestionManager.Initialize();
 
-            // The import menu: its tabs (files, preview, management), its lists, the path field and the viewers.
-            var menuGo = new GameObject("Import menu");
-            menuGo.SetActive(false);
-            var tabs = Make<MenuWithTabsGenerator>("Tabs", g =>
-            {
-                foreach (string field in new[] { "m_tabsRectTransform", "m_menuRectTransform" })
-                    Set(g, field, Make<RectTransform>(field, null, g.transform));
-                Set(g, "m_buttonPrefab", Make<Button>("Tab", b => b.targetGraphic = b.gameObject.AddComponent<Image>(), P12InfoBubbleTests.Assets).gameObject);
-            }, menuGo.transform);
-            var menu = menuGo.AddComponent<ImportMenuBehaviour>();
-            foreach (string tab in new[] { "m_gestionUI", "m_visualisationUI", "m_fileBrowserParent" })
-            {
-                var panel = new GameObject(tab, typeof(RectTransform));
-                tabs.AddTabRuntime(panel, null); // the prefab's label kept
-                Set(menu, tab, tab == "m_fileBrowserParent" ? panel.transform : panel);
-                tabs.Navigate(panel);
-            }
-            foreach (string field in new[] { "m_contentParentTransform", "m_gestionTransform" })
-                Set(menu, field, Make<RectTransform>(field, null, menuGo.transform));
-            var input = Make<TMP_InputField>("Path", null, menuGo.transform);
-            Set(menu, "m_inputField", input);
-            Set(menu, "m_menuWithTabsGenerator", tabs);
-            foreach (string filter in new[] { "m_toggleAllFiles", "m_toggleAllImages", "m_toggleAllVideos", "m_toggleAllSounds" })
-                Set(menu, filter, Make<Toggle>(filter, t => t.isOn = true, menuGo.transform));
-            Set(menu, "m_imageViewerVR", Make<ImagePanelBehaviour>("Image viewer", v =>
-            {
-                Set(v, "m_imageName", Make<TextMeshProUGUI>("Name", null, v.transform));
-                Set(v, "m_rawImage", Make<RawImage>("Image", null, v.transform));
-            }, menuGo.transform).gameObject);
-            Set(menu, "m_pdfViewerVR", new GameObject("PDF viewer"));
-            Set(menu, "m_videoViewerVR", new GameObject("Video viewer"));
-            menuGo.SetActive(true);
+            var menu = P13ToolBoxTests.OpenTool<ImportMenuBehaviour>("Import");
+            var input = menu.transform.Find("menuWithTabsGenerator/menuRectTransform/Files/inputField").GetComponent<TMP_InputField>();
 
             // A plan is imported, and the imported images are loaded as the annotations' sprites.
             string plan = Path.Combine(m_folder, "plan.png");
@@ -94,7 +64,7 @@ namespace Tests
             P03ScenarioTests.RunFramesUntil(() => AnnotationImages.GetByNameAndFolder("plan.png", AnnotationImages.ImageFolder.Personal));
 
             // Chosen in the list, it is previewed; "place as annotation" puts it 1 m before the user.
-            var listed = Assert.Single(menuGo.GetComponentsInChildren<ImportedDocumentVignette>());
+            var listed = Assert.Single(menu.GetComponentsInChildren<ImportedDocumentVignette>());
             listed.DisplayOnDesktop();
             Assert.Equal(4, menu.GetComponentInChildren<ImagePanelBehaviour>().Image.texture.width);
             VSPlayer.Instance.hmdTransform.SetPositionAndRotation(new Vector3(2, 1.5f, 0), Quaternion.Euler(0, 90, 0));
@@ -112,11 +82,11 @@ namespace Tests
             RvDEItemGroup table = new VSImportMSZ().LoadSynchronously(new FileInfo(program.SessionManager.GetResPackFile().GetDefaultRes().GetModelDbPath()));
             var saved = Assert.IsType<RvAnnotation3DItem>(Assert.Single(table.GetItems()));
             Assert.Equal("True", saved.getMetadata("importedImage"));
-            var managed = Assert.Single(menuGo.transform.Find("m_gestionTransform").GetComponentsInChildren<AnnotationImportedDocumentVignette>());
+            var managed = Assert.Single(menu.transform.Find("menuWithTabsGenerator/menuRectTransform/Gestion/gestionTransform").GetComponentsInChildren<AnnotationImportedDocumentVignette>());
             Assert.Same(placed, managed.TargetObject);
 
             UnityEngine.Object.DestroyImmediate(placed.gameObject); // its handlers leave the players' events
-            UnityEngine.Object.DestroyImmediate(menuGo);
+            UnityEngine.Object.DestroyImmediate(menu.gameObject);
             program.VignetteGestionManager.Destroy();
         }
     }

@@ -38,55 +38,12 @@ namespace Tests
             FileLoaderManager.ImportListUpdated = null; // no earlier program's manager listens any more
             global.VignetteGestionManager.Initialize();
 
-            var menuGo = new GameObject("Import menu");
-            menuGo.SetActive(false);
-            var tabs = Make<MenuWithTabsGenerator>("Tabs", g =>
-            {
-                var strip = new GameObject("Strip").AddComponent<RectTransform>();
-                strip.SetParent(g.transform, false);
-                var menus = new GameObject("Menus").AddComponent<RectTransform>();
-                menus.SetParent(g.transform, false);
-                Set(g, "m_tabsRectTransform", strip);
-                Set(g, "m_menuRectTransform", menus);
-                var tab = new GameObject("Tab", typeof(RectTransform)).AddComponent<Button>();
-                tab.targetGraphic = tab.gameObject.AddComponent<Image>();
-                tab.transform.SetParent(P12InfoBubbleTests.Assets, false);
-                new GameObject("Label", typeof(RectTransform)).AddComponent<TextMeshProUGUI>().transform.SetParent(tab.transform, false);
-                Set(g, "m_buttonPrefab", tab.gameObject);
-            }, menuGo.transform);
-            var browserTab = new GameObject("Browser tab", typeof(RectTransform));
-            tabs.AddTabRuntime(browserTab, "Fichiers");
-            var viewingTab = new GameObject("Viewing tab", typeof(RectTransform));
-            tabs.AddTabRuntime(viewingTab, "Visualisation");
-            tabs.Navigate(browserTab);
-            var viewer = Make<ImagePanelBehaviour>("Image viewer", p =>
-            {
-                Set(p, "m_imageName", Make<TextMeshProUGUI>("Name", null, p.transform));
-                Set(p, "m_rawImage", Make<RawImage>("Image", null, p.transform));
-            }, menuGo.transform);
-            var list = new GameObject("List").transform;
-            list.SetParent(menuGo.transform, false);
-            var input = Make<TMP_InputField>("Path", null, menuGo.transform);
-            Toggle Filter(string name)
-            {
-                var toggle = Make<Toggle>(name, null, menuGo.transform);
-                toggle.isOn = true;
-                return toggle;
-            }
-            var menu = menuGo.AddComponent<ImportMenuBehaviour>();
-            Set(menu, "m_contentParentTransform", list);
-            Set(menu, "m_inputField", input);
-            Set(menu, "m_menuWithTabsGenerator", tabs);
-            Set(menu, "m_toggleAllFiles", Filter("Files"));
-            var images = Filter("Images");
-            Set(menu, "m_toggleAllImages", images);
-            Set(menu, "m_toggleAllVideos", Filter("Videos"));
-            Set(menu, "m_toggleAllSounds", Filter("Sounds"));
-            Set(menu, "m_visualisationUI", viewingTab);
-            Set(menu, "m_imageViewerVR", viewer.gameObject);
-            Set(menu, "m_pdfViewerVR", new GameObject("PDF viewer"));
-            Set(menu, "m_videoViewerVR", new GameObject("Video viewer"));
-            menuGo.SetActive(true);
+            var menu = P13ToolBoxTests.OpenTool<ImportMenuBehaviour>("Import");
+            Transform Part(string path) => menu.transform.Find("menuWithTabsGenerator/menuRectTransform/" + path);
+            var list = Part("Files/contentParentTransform");
+            var input = Part("Files/inputField").GetComponent<TMP_InputField>();
+            var images = Part("Files/toggleAllImages").GetComponent<Toggle>();
+            var viewer = Part("Visualisation/imageViewerVR").GetComponent<ImagePanelBehaviour>();
 
             string source = Directory.CreateDirectory(Path.Combine(m_folder, "source")).FullName;
             string[] files = new[] { "plan.png", "notice.pdf", "alarm.wav", "visit.mp4", "notes.txt" }
@@ -120,7 +77,7 @@ namespace Tests
             Assert.Equal(LocalizationUtil.GetLocalizedString("ImportMenu", "FileAlreadyExists"), pile.Single().Text);
             Assert.Equal(4, list.GetComponentsInChildren<ImportedDocumentVignette>(true).Length);
             P12InfoBubbleTests.NotificationsOff();
-            UnityEngine.Object.DestroyImmediate(menuGo); // its handlers leave the managers' events
+            UnityEngine.Object.DestroyImmediate(menu.gameObject); // its handlers leave the managers' events
             global.VignetteGestionManager.Destroy();
         }
     }
