@@ -16,6 +16,7 @@ using Script.Serialization.Objects;
 using Script.Tools.Measures;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class MainScene
@@ -44,7 +45,7 @@ public static partial class MainScene
         Set(line, "m_lineLabelPrefab", label);
         Set(line, "m_axisRendererPrefab", Prefab("Axes", typeof(AxisRendererBehaviour)));
         resources.linePrefab = line.gameObject;
-        resources.VSPointPrefab = Prefab("Point", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(VSDottedLine), typeof(VSPointBehaviour));
+        resources.VSPointPrefab = Prefab("Point", typeof(MeshFilter), typeof(MeshRenderer), typeof(SphereCollider), typeof(VSDottedLine), typeof(VSPointBehaviour), typeof(ActionMenuGenerator));
         resources.VSPointPrefab.GetComponent<MeshFilter>().sharedMesh = resources.m_primitivesTab[(int)PrimitiveType.Sphere];
         resources.VSPointPrefab.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         resources.VSPointPrefab.transform.localScale = Vector3.one * 0.05f;
@@ -55,6 +56,14 @@ public static partial class MainScene
         keyPlanPoint.layer = LayerMask.NameToLayer("Keyplan");
         keyPlanPoint.GetComponent<MeshFilter>().sharedMesh = resources.m_primitivesTab[(int)PrimitiveType.Sphere];
         Set(resources.VSPointPrefab.GetComponent<VSPointBehaviour>(), "m_keyPlanVisual", keyPlanPoint);
+        // The desktop menus of a segment and of a point, which their generators make on the desktop overlay.
+        var collider = segment.GetComponent<LineCollider>();
+        ActionMenu(segment.GetComponent<ActionMenuGenerator>(), "Sélection d'une polyligne", "Êtes-vous sûr de vouloir supprimer la polyligne entière ?",
+            ("Commencer une mesure", collider.ForceCreatePoint, false), ("Subdiviser le segment (BETA)", collider.SubdivideSegment, false),
+            ("Extrusion de la polyligne (BETA)", collider.Extrude, false), ("Supprimer la polyligne", collider.DeleteCompleteLine, true));
+        var point = resources.VSPointPrefab.GetComponent<VSPointBehaviour>();
+        ActionMenu(resources.VSPointPrefab.GetComponent<ActionMenuGenerator>(), "Sélection d'un point", "Êtes-vous sûr de vouloir supprimer le point sélectionné ?",
+            ("Modification du point", point.ModifyPoint, false), ("Supprimer le point", point.DeletePoint, true));
         // A ticket: a grabbable note with its title, text, priority and background.
         var ticket = Prefab("Ticket", typeof(BoxCollider), typeof(Rigidbody), typeof(DefaultSelectionnable)).AddComponent<Script.IHM.TicketBehaviour>();
         Set(ticket, "m_title", PrefabPart<TextMeshProTextBlock>(ticket.gameObject, "Title"));
@@ -195,6 +204,38 @@ public static partial class MainScene
         Set(annotation, "m_textGameObject", text.gameObject);
         Set(annotation, "m_tmpInputField", PrefabPart<TMP_InputField>(text.gameObject, "Text"));
         return annotation;
+    }
+
+    /// <summary> An action menu generator's menu (its header, its buttons' panel and closing button, its buttons sized with their collider, its confirmation
+    /// with its question and accept button, hidden) and its actions, each calling the prefab's own method, as the scene
+    /// file holds them; an action asked for first has the generator's ControlledByConfirmationMenu as second listener. </summary>
+    private static void ActionMenu(ActionMenuGenerator generator, string header, string confirmation, params (string name, UnityAction action, bool confirmed)[] actions)
+    {
+        var menu = Prefab(generator.name + " menu", typeof(RectTransform)).AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
+        var button = Prefab(generator.name + " menu button", typeof(RectTransform), typeof(Image), typeof(BoxCollider), typeof(Button));
+        PrefabPart<TextMeshProUGUI>(button, "Label");
+        Set(menu, "m_buttonPrefab", button);
+        Set(menu, "m_header", PrefabPart<TextMeshProUGUI>(menu.gameObject, "Header"));
+        var main = PrefabPart<RectTransform>(menu.gameObject, "Main");
+        Set(menu, "m_mainPanelGameObject", main.gameObject);
+        Set(menu, "m_buttonPanelRectTransform", PrefabPart<RectTransform>(main.gameObject, "Buttons"));
+        Set(menu, "m_closeButton", PrefabPart<Button>(menu.gameObject, "Close"));
+        var question = PrefabPart<RectTransform>(menu.gameObject, "Confirmation").gameObject;
+        question.SetActive(false);
+        Set(menu, "m_confirmationGameObject", question);
+        Set(menu, "m_confirmationText", PrefabPart<TextMeshProUGUI>(question, "Question"));
+        Set(menu, "m_acceptConfirmationButton", PrefabPart<Button>(question, "Accept"));
+        Set(generator, "m_contextMenuHolder", menu.gameObject);
+        Set(generator, "m_buttonPrefab", button);
+        Set(generator, "m_menuHeader", header);
+        Set(generator, "m_confirmationText", confirmation);
+        Set(generator, "m_ListActions", actions.Select(a =>
+        {
+            var onClick = new Button.ButtonClickedEvent();
+            onClick.AddPersistentListener(a.action);
+            if (a.confirmed) onClick.AddPersistentListener(generator.ControlledByConfirmationMenu);
+            return new ContextMenuButton { actionName = a.name, actionEvent = onClick };
+        }).ToList());
     }
 
     /// <summary> A part of a prefab: a child of that name carrying the component. </summary>

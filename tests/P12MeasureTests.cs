@@ -254,7 +254,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AMeasuredLineIsBackWithItsLengthAtTheNextStartButNotOneDeletedWhole()
+        public void AMeasuredLineIsBackAtTheNextStartNotOneDeletedWholeAndItsDesktopMenusMoveAPointOrDeleteIt()
         {
             string project = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "P12 measures " + System.Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(project);
@@ -289,6 +289,29 @@ namespace Tests
                 Assert.Single(line.GetComponentsInChildren<LineCollider>());
                 // The key plan shows the middle floor, from altitude 3 up: the line lies below it, and its points are not shown there.
                 Assert.All(line.GetComponentsInChildren<VSPointBehaviour>(), p => Assert.False(p.transform.Find("Key plan point").gameObject.activeSelf));
+
+                // On the desktop, the tool bar's measuring tool open as a tape: the second point's menu, which its generator makes,
+                // moves it where the mouse clicks next (the tape's end, 25 cm before the camera under the mouse).
+                measure = P13ToolBoxTests.OpenTool<MeasureCreationBehaviour>("Mesureur");
+                Dropdown(measure, "m_measureDropdown").value = 0;
+                measure.ToggleMeasureMode();
+                line.GetComponentsInChildren<VSPointBehaviour>()[1].GetComponent<ActionMenuGenerator>().GetContextualMenu();
+                Click("Modification du point");
+                Input.mousePosition = new Vector3(400, 300, 0);
+                Vector3 end = VSPlayer.Instance.GetCurrentDesktopCamera().ScreenPointToRay(Input.mousePosition).GetPoint(0.25f);
+                Input.SetKey(KeyCode.Mouse0, true);
+                EngineLoop.RunFrame();
+                Input.SetKey(KeyCode.Mouse0, false);
+                EngineLoop.RunFrames(2);
+                Assert.Equal(end, line.m_line.GetPoints()[1].GetUsedPoint());
+                Assert.Equal(end, line.GetComponentsInChildren<VSPointBehaviour>()[1].transform.position);
+
+                // The segment's menu deletes the whole line, once confirmed.
+                line.GetComponentInChildren<LineCollider>().GetComponent<ActionMenuGenerator>().GetContextualMenu();
+                Click("Supprimer la polyligne");
+                Click("Accept");
+                EngineLoop.RunFrame();
+                Assert.False(line);
             }
             finally
             {

@@ -149,7 +149,7 @@ namespace UnityEngine
 
         /// <summary>Copies what the engine serializes: public fields and [SerializeField] ones (of the
         /// scripts and of the UI stand-ins), with
-        /// references into the cloned hierarchy pointed at their copies; lists and events are the clone's own.</summary>
+        /// references into the cloned hierarchy pointed at their copies; lists, events and the scripts' serializable values are the clone's own.</summary>
         private static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
         {
             for (Type type = from.GetType(); type != null && type != typeof(Object) && (type.Assembly != typeof(Object).Assembly || type.IsSubclassOf(typeof(EventSystems.UIBehaviour))); type = type.BaseType)
@@ -190,6 +190,14 @@ namespace UnityEngine
                     var newList = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in list) newList.Add(Remap(item, map));
                     return newList;
+                case not null when value.GetType().IsSerializable && !value.GetType().IsPrimitive && !value.GetType().IsEnum && !(value is Delegate)
+                                   && value.GetType().Assembly != typeof(Object).Assembly && value.GetType().Assembly != typeof(object).Assembly:
+                    // A script's [Serializable] class or struct is serialized by value: the clone's is its own copy.
+                    object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+                    foreach (var f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+                            f.SetValue(copy, Remap(f.GetValue(value), map));
+                    return copy;
                 default: return value;
             }
         }
