@@ -33,6 +33,9 @@ public static partial class MainScene
         ("PDF", "PDFTablet", "PDFTabletPrefab", (tablet, _) => PdfTablet(tablet)),
         ("Tickets", "TicketsTablet", "TicketsTabletPrefab", (tablet, _) => TicketsTablet(tablet)),
         ("Import", "ImportTablet", "ImportTabletPrefab", (tablet, _) => ImportTablet(tablet)),
+        ("Ecrans", "ScreensTablet", "ScreensTabletPrefab", (tablet, _) => ScreensTablet(tablet)),
+        ("Dosimetre", "DosimeterToolPanel", "AdvancedDosimeterToolPrefab", DosimeterTool),
+        ("Video", "VideoTablet", "VideoTabletPrefab", VideoTablet),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
@@ -239,6 +242,63 @@ public static partial class MainScene
         Child(menu, "m_videoViewerVR", pages[1]);
         Child(menu, "m_gestionTransform", pages[2]);
         Set(menu, "m_worldImageItem", Tile("Placed document", typeof(Script.Tools.Import.AnnotationImportedDocumentVignette)));
+    }
+
+    /// <summary> The screens menu: the number of screens (1, 4 or 9), their grid, and the prefab of a screen (its preview, its
+    /// list of cameras, its field of view's label and slider, up to 180°, and its full screen and windowed buttons). </summary>
+    private static void ScreensTablet(GameObject tablet)
+    {
+        var menu = tablet.AddComponent<Script.Tools.Ecrans.EcransMenu>();
+        var screen = Prefab("Screen", typeof(RectTransform)).AddComponent<Script.Tools.Ecrans.PanelEcranPrefabBehaviour>();
+        foreach (string field in new[] { "m_imagePreview", "m_dropDownSelectedCamera", "m_labelFovValue", "m_btnFullScreenGO", "m_btnWindowedScreenGO" })
+            Child(screen, field);
+        ((Slider)Child(screen, "m_fovSlider")).maxValue = 180;
+        Set(menu, "m_panelEcranPrefab", screen.gameObject);
+        ((TMP_Dropdown)Child(menu, "m_dropDownSelectionQuantityEcrans")).AddOptions(new List<string> { "1", "4", "9" });
+        Child(menu, "m_GridLayoutGroup");
+    }
+
+    /// <summary> The dosimeter: its panel and the dosimeter it registers (a box on the player's layer, with its alarm), which
+    /// the desktop's panel switches on and off with itself. </summary>
+    private static void DosimeterTool(GameObject tool, bool held)
+    {
+        var panel = tool.AddComponent<Script.Dosimetry.UI.DosimeterToolPanel>();
+        var dosimeter = NewChild("Dosimeter", tool.transform, typeof(BoxCollider), typeof(AudioSource)).AddComponent<Script.Dosimetry.Devices.DosimeterBehaviour>();
+        dosimeter.gameObject.layer = LayerMask.NameToLayer("Player");
+        Set(panel, "m_dosimeterBehaviour", dosimeter);
+        if (held) Set(panel, "m_toolBehaviour", tool.GetComponent<ToolBehaviour>());
+    }
+
+    /// <summary> The video tablet: its decoder, the screen (160 x 90) that shows it through its texture (1920 x 1080), the list
+    /// of the imported videos (the prefab of a video's row, its label), the mute buttons, the title, the timeline's slider
+    /// (its time and length shown) and the media player's controls (their buttons, and the events that the tablet hooks). </summary>
+    private static void VideoTablet(GameObject tablet, bool held)
+    {
+        var viewer = tablet.AddComponent<VideoPlayerBehaviour>();
+        Set(viewer, "m_videoPlayer", tablet.AddComponent<UnityEngine.Video.VideoPlayer>());
+        var screen = (RectTransform)Child(viewer, "m_screen");
+        screen.gameObject.AddComponent<RawImage>();
+        screen.sizeDelta = new Vector2(160f, 90f);
+        Set(viewer, "m_screenGameObject", screen.gameObject);
+        Child(viewer, "m_contentTransform", Child(viewer, "m_secondaryScreenGameObject").transform);
+        var row = Prefab("Video row", typeof(RectTransform)).AddComponent<NameGroupVideo>();
+        Child(row, "m_label");
+        Set(viewer, "m_nameGroupPrefab", row.gameObject);
+        Set(viewer, "m_renderTexture", new RenderTexture(1920, 1080, 0));
+        foreach (string field in new[] { "m_muteVideoButton", "m_unmuteVideoButton", "m_videoTitle" })
+            Child(viewer, field);
+        var slider = (Slider)Child(viewer, "m_slider");
+        var timeline = slider.gameObject.AddComponent<TimelineBehaviour>();
+        Child(timeline, "m_timeStampTextUGUI");
+        Child(timeline, "m_timeMaximumTextUGUI");
+
+        var media = (MediaPlayerBehaviour)Child(viewer, "m_mediaPlayer");
+        Set(viewer, "m_controlGameObject", media.gameObject);
+        Set(media, "m_slider", slider);
+        foreach (FieldInfo field in typeof(MediaPlayerBehaviour).GetFields())
+            if (field.FieldType == typeof(GameObject)) Child(media, field.Name);
+            else if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(field.FieldType)) field.SetValue(media, Activator.CreateInstance(field.FieldType));
+        if (held) Set(media, "m_toolBehaviour", tablet.GetComponent<ToolBehaviour>());
     }
 
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and

@@ -23,31 +23,13 @@ namespace Tests
             Script.General.Managers.GlobalManager global = MainScene.Build();
             global.FileLoaderManager.Initialize();
 
-            // The scene's video panel: the media player's controls, the screen and the decoder.
-            var panel = new GameObject("Video panel");
-            panel.SetActive(false);
-            VideoPlayer decoder = panel.AddComponent<VideoPlayer>();
-            MediaPlayerBehaviour controls = panel.AddComponent<MediaPlayerBehaviour>();
-            var slider = new GameObject("Slider").AddComponent<Slider>();
-            // The timeline under the slider shows its time and length.
-            TimelineBehaviour timeline = slider.gameObject.AddComponent<TimelineBehaviour>();
-            var shownTime = new GameObject("Time").AddComponent<TextMeshProUGUI>();
-            var shownLength = new GameObject("Length").AddComponent<TextMeshProUGUI>();
-            Set(timeline, "m_timeStampTextUGUI", shownTime);
-            Set(timeline, "m_timeMaximumTextUGUI", shownLength);
-            Set(controls, "m_slider", slider);
-            foreach (string button in new[] { "m_pausePlayingButton", "m_stopPlayingButton", "m_unpausePlayingButton", "m_playingChangesButton", "m_playButton", "m_overrideRecordingButton", "m_recordButton", "m_stopRecordingButton" })
-                typeof(MediaPlayerBehaviour).GetField(button).SetValue(controls, new GameObject(button));
-            foreach (string controlEvent in new[] { "Play", "Record", "Stop", "End", "Pause", "AskingToRecord", "AskingToOverrideRecording", "Unpause", "Forward", "Reverse", "FastForward", "FastReverse" })
-                typeof(MediaPlayerBehaviour).GetField(controlEvent).SetValue(controls, new UnityEngine.Events.UnityEvent());
-            VideoPlayerBehaviour video = panel.AddComponent<VideoPlayerBehaviour>();
-            video.SetVideoPlayer(decoder);
-            Set(video, "m_mediaPlayer", controls);
-            Set(video, "m_slider", slider);
-            Set(video, "m_screen", new GameObject("Screen", typeof(RectTransform), typeof(RawImage)));
-            Set(video, "m_renderTexture", new RenderTexture(256, 256, 0));
-            Set(video, "m_videoTitle", new GameObject("Title").AddComponent<TextMeshPro>());
-            panel.SetActive(true);
+            // The video tablet: the media player's controls, the screen and the decoder.
+            VideoPlayerBehaviour video = P13ToolBoxTests.OpenTool<VideoPlayerBehaviour>("Video");
+            VideoPlayer decoder = video.GetComponent<VideoPlayer>();
+            MediaPlayerBehaviour controls = video.GetMediaPlayer();
+            Slider slider = video.transform.Find("slider").GetComponent<Slider>();
+            TextMeshProUGUI shownTime = slider.transform.Find("timeStampTextUGUI").GetComponent<TextMeshProUGUI>();
+            TextMeshProUGUI shownLength = slider.transform.Find("timeMaximumTextUGUI").GetComponent<TextMeshProUGUI>();
             EngineLoop.RunFrame();
 
             // A 10-second clip at 24 frames a second, as the decoder reads it once prepared.

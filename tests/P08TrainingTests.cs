@@ -166,15 +166,9 @@ namespace Tests
         public void AMissionRecordsTheDosimeterEachSecondAndItsReportWritesTheCsv()
         {
             Emitter(new Vector3(10f, 0f, 0f), 36f);
-            var tool = new GameObject("AdvancedDosimeterTool");
-            var dosimeterGo = new GameObject("Dosimeter") { layer = LayerMask.NameToLayer("Player") };
-            dosimeterGo.transform.SetParent(tool.transform);
-            dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
-            dosimeterGo.AddComponent<BoxCollider>();
-            dosimeterGo.AddComponent<AudioSource>();
-            DosimeterBehaviour dosimeter = dosimeterGo.AddComponent<DosimeterBehaviour>();
-            DosimeterToolPanel panel = tool.AddComponent<DosimeterToolPanel>();
-            typeof(DosimeterToolPanel).GetField("m_dosimeterBehaviour", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, dosimeter);
+            DosimeterToolPanel panel = P13ToolBoxTests.OpenTool<DosimeterToolPanel>("Dosimetre");
+            DosimeterBehaviour dosimeter = panel.DosimeterBehaviour;
+            dosimeter.transform.position = new Vector3(10.2f, 0f, 0f);
 
             var dosimetry = m_global.DosimetryModuleManager;
             dosimetry.PathToMissions = m_root.CreateSubdirectory("Missions");

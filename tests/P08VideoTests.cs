@@ -33,44 +33,13 @@ namespace Tests
             P13PlayerTests.ForgetSingletons();
             m_global = MainScene.Build();
             FileLoaderManager.Instance = m_global.FileLoaderManager;
-            var assets = new GameObject("Assets");
-            assets.SetActive(false);
-            NameGroupVideo entry = Make<NameGroupVideo>("Name group", n => Set(n, "m_label", Make<TextMeshProUGUI>("Label", null, n.transform)), assets.transform);
-            m_viewer = Make<VideoPlayerBehaviour>("Video viewer", v =>
-            {
-                m_video = v.gameObject.AddComponent<VideoPlayer>();
-                m_screen = new GameObject("Screen");
-                m_screen.transform.SetParent(v.transform, false);
-                m_screen.AddComponent<RectTransform>().sizeDelta = new Vector2(160f, 90f);
-                m_screen.AddComponent<RawImage>();
-                m_list = new GameObject("List");
-                m_list.transform.SetParent(v.transform, false);
-                m_content = new GameObject("Content").transform;
-                m_content.SetParent(m_list.transform, false);
-                m_slider = Make<Slider>("Slider", null, v.transform);
-                m_title = Make<TextMeshPro>("Title", null, v.transform);
-                MediaPlayerBehaviour media = Make<MediaPlayerBehaviour>("Controls", m =>
-                {
-                    Set(m, "m_slider", m_slider);
-                    foreach (FieldInfo field in typeof(MediaPlayerBehaviour).GetFields())
-                    {
-                        if (field.FieldType == typeof(GameObject)) field.SetValue(m, new GameObject(field.Name));
-                        // The scene's serialized events.
-                        if (field.FieldType == typeof(UnityEvent)) field.SetValue(m, new UnityEvent());
-                    }
-                }, v.transform);
-                Set(v, "m_videoPlayer", m_video);
-                Set(v, "m_mediaPlayer", media);
-                Set(v, "m_screen", m_screen);
-                Set(v, "m_screenGameObject", m_screen);
-                Set(v, "m_controlGameObject", media.gameObject);
-                Set(v, "m_secondaryScreenGameObject", m_list);
-                Set(v, "m_contentTransform", m_content);
-                Set(v, "m_nameGroupPrefab", entry.gameObject);
-                Set(v, "m_renderTexture", new RenderTexture(1920, 1080, 0));
-                Set(v, "m_slider", m_slider);
-                Set(v, "m_videoTitle", m_title);
-            });
+            m_viewer = P13ToolBoxTests.OpenTool<VideoPlayerBehaviour>("Video");
+            m_video = m_viewer.GetComponent<VideoPlayer>();
+            m_screen = m_viewer.transform.Find("screen").gameObject;
+            m_list = m_viewer.transform.Find("secondaryScreenGameObject").gameObject;
+            m_content = m_list.transform.Find("contentTransform");
+            m_slider = m_viewer.transform.Find("slider").GetComponent<Slider>();
+            m_title = m_viewer.transform.Find("videoTitle").GetComponent<TextMeshPro>();
             m_media = m_viewer.GetMediaPlayer();
             // The clip as the decoder reads it.
             m_video.frameRate = 25f;

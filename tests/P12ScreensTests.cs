@@ -13,14 +13,6 @@ namespace Tests
     /// <summary>The screens tool: a grid of screen panels, each showing the API camera chosen in its list.</summary>
     public class P12ScreensTests
     {
-        private static TMP_Dropdown Dropdown(string name, Transform parent, params string[] options)
-        {
-            var dropdown = new GameObject(name).AddComponent<TMP_Dropdown>();
-            dropdown.transform.SetParent(parent, false);
-            dropdown.AddOptions(options.ToList());
-            return dropdown;
-        }
-
         [Fact]
         public void TheScreensShowTheChosenQuantityAndAPanelStreamsTheApiCameraChosenInItsList()
         {
@@ -40,25 +32,9 @@ namespace Tests
             long id = api.RegisterNewObject(apiCamera, workspace);
             EngineLoop.RunFrame();
 
-            var panelPrefab = Make<PanelEcranPrefabBehaviour>("Screen", p =>
-            {
-                Set(p, "m_imagePreview", Make<RawImage>("Preview", null, p.transform));
-                Set(p, "m_dropDownSelectedCamera", Dropdown("Cameras", p.transform));
-                Set(p, "m_labelFovValue", Make<TextMeshProUGUI>("Fov", null, p.transform));
-                Set(p, "m_fovSlider", Make<Slider>("Fov slider", s => s.maxValue = 180, p.transform));
-                Set(p, "m_btnFullScreenGO", new GameObject("Full screen"));
-                Set(p, "m_btnWindowedScreenGO", new GameObject("Windowed"));
-            }, P12InfoBubbleTests.Assets);
-            var menuGo = new GameObject("Screens menu");
-            menuGo.SetActive(false);
-            var grid = new GameObject("Grid").AddComponent<GridLayoutGroup>();
-            grid.transform.SetParent(menuGo.transform, false);
-            var quantity = Dropdown("Quantity", menuGo.transform, "1", "4", "9");
-            var menu = menuGo.AddComponent<EcransMenu>();
-            Set(menu, "m_panelEcranPrefab", panelPrefab.gameObject);
-            Set(menu, "m_dropDownSelectionQuantityEcrans", quantity);
-            Set(menu, "m_GridLayoutGroup", grid);
-            menuGo.SetActive(true);
+            var menu = P13ToolBoxTests.OpenTool<EcransMenu>("Ecrans");
+            var grid = menu.GetComponentInChildren<GridLayoutGroup>();
+            var quantity = menu.transform.Find("dropDownSelectionQuantityEcrans").GetComponent<TMP_Dropdown>();
 
             var screens = grid.GetComponentsInChildren<PanelEcranPrefabBehaviour>(true);
             Assert.Equal(9, screens.Length);
@@ -74,7 +50,7 @@ namespace Tests
             Assert.Equal(new[] { "NA", "User", id + " : Porte" }, cameras.options.Select(o => o.text));
             cameras.value = 2;
             screens[0].OnDropDownCameraChange();
-            var preview = screens[0].transform.Find("Preview").GetComponent<RawImage>();
+            var preview = screens[0].transform.Find("imagePreview").GetComponent<RawImage>();
             Assert.True(preview.gameObject.activeSelf);
             Assert.Same(apiCamera.GetMaterialImagePreview(), preview.material);
             screens[0].OnSliderCameraFov(30);
