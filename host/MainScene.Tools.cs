@@ -36,6 +36,7 @@ public static partial class MainScene
         ("Ecrans", "ScreensTablet", "ScreensTabletPrefab", (tablet, _) => ScreensTablet(tablet)),
         ("Dosimetre", "DosimeterToolPanel", "AdvancedDosimeterToolPrefab", DosimeterTool),
         ("Video", "VideoTablet", "VideoTabletPrefab", VideoTablet),
+        ("Formation", "FormationTablet", "FormationTabletPrefab", (tablet, _) => FormationTablet(tablet)),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
     };
@@ -299,6 +300,20 @@ public static partial class MainScene
             if (field.FieldType == typeof(GameObject)) Child(media, field.Name);
             else if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(field.FieldType)) field.SetValue(media, Activator.CreateInstance(field.FieldType));
         if (held) Set(media, "m_toolBehaviour", tablet.GetComponent<ToolBehaviour>());
+    }
+
+    /// <summary> The formation tablet: its menu, and the navigator of its panels (home, formations, a formation's edition,
+    /// episodes, an episode's edition and launch, the elements' grid and list, the elements to add), with the formations',
+    /// episodes' and elements' lists in theirs. </summary>
+    private static void FormationTablet(GameObject tablet)
+    {
+        var menu = tablet.AddComponent<Script.Formation.IHM.FormationMenu>();
+        var navigator = tablet.AddComponent<Script.Formation.IHM.FormationPanelsNavigator>();
+        Set(navigator, "m_formationMenu", menu);
+        Set(menu, "m_panelsNavigator", WithParts(navigator));
+        Child(menu, "m_formationsListContent", tablet.transform.Find("m_panelFormationsList"));
+        Child(menu, "m_episodesListContent", tablet.transform.Find("m_panelEpisodesList"));
+        Child(menu, "m_gestionElementsListContent", Child(menu, "m_gestionElementList", tablet.transform.Find("m_panelGestionElementsList")).transform);
     }
 
     /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and

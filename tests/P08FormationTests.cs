@@ -42,7 +42,7 @@ namespace Tests
             string name = "Formation " + Guid.NewGuid().ToString("N");
             m_global.FormationManager.CreateFormation(name);
             m_unit = m_global.FormationManager.FormationUnits.Single(f => f.DirPath.Name == name);
-            m_menu = new GameObject("Tablet").AddComponent<FormationMenu>();
+            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
             m_menu.OpenFormation(m_unit);
         }
 
@@ -108,7 +108,7 @@ namespace Tests
             EngineLoop.RunFrame();
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<Script.Fx.SpreadingFire>());
             Assert.False(episode.CanBeSaved);
-            Assert.Equal(new Vector3(1f, 0f, 2f), Script.VSPlayer.Instance.transform.position);
+            Assert.True(Vector3.Distance(new Vector3(1f, 0f, 2f), Script.VSPlayer.Instance.hmdTransform.position) < 1e-4f); // the desktop user's eyes
 
             m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.Stop);
             Assert.True(episode.CanBeSaved);
