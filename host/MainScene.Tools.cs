@@ -38,7 +38,7 @@ public static partial class MainScene
         ("Video", "VideoTablet", "VideoTabletPrefab", VideoTablet),
         ("Formation", "FormationTablet", "FormationTabletPrefab", (tablet, _) => FormationTablet(tablet)),
         ("InfoActions", "InfoActionsTablet", null, (tablet, _) => InfoActionsTablet(tablet)),
-        ("Segmentation", "SegmentationTablet", null, (tablet, _) => WithParts(tablet.AddComponent<PanelSegmentationBehaviour>())),
+        ("Segmentation", "SegmentationTablet", null, (tablet, _) => SegmentationTablet(tablet)),
     };
 
     /// <summary> The palette's tools, each a prefab of its category, on a slot of its own (a mesh 0.1 m across): its body
@@ -206,7 +206,7 @@ public static partial class MainScene
 
     /// <summary> A tablet's tabs: the strip of their buttons (the prefab of a button added later: its picture and label) and
     /// the panel of their pages, each an AutoMenu, the first one opened first. </summary>
-    private static Transform[] Tabs(MenuWithTabsGenerator tabs, params string[] pages)
+    private static (Button tab, Transform page)[] Tabs(MenuWithTabsGenerator tabs, params string[] pages)
     {
         Transform strip = Child(tabs, "m_tabsRectTransform").transform, panel = Child(tabs, "m_menuRectTransform").transform;
         Button TabButton(GameObject go)
@@ -217,10 +217,10 @@ public static partial class MainScene
             return button;
         }
         Set(tabs, "m_buttonPrefab", TabButton(Prefab("Tab", typeof(RectTransform))).gameObject);
-        Set(tabs, "m_listOfTabs", pages.Select(page => TabButton(NewChild(page + " tab", strip, typeof(RectTransform)))).ToList());
-        Transform[] menus = pages.Select(page => NewChild(page, panel, typeof(RectTransform), typeof(AutoMenu)).transform).ToArray();
-        Set(tabs, "m_firstOpenedTab", menus[0].GetComponent<AutoMenu>());
-        return menus;
+        var result = pages.Select(page => (TabButton(NewChild(page + " tab", strip, typeof(RectTransform))), NewChild(page, panel, typeof(RectTransform), typeof(AutoMenu)).transform)).ToArray();
+        Set(tabs, "m_listOfTabs", result.Select(r => r.Item1).ToList());
+        Set(tabs, "m_firstOpenedTab", result[0].Item2.GetComponent<AutoMenu>());
+        return result;
     }
 
     /// <summary> The import menu: its tabs, the file browser (the imported documents' list, the path field, the documents'
@@ -228,7 +228,7 @@ public static partial class MainScene
     private static void ImportTablet(GameObject tablet)
     {
         var menu = tablet.AddComponent<Script.Tools.Import.ImportMenuBehaviour>();
-        Transform[] pages = Tabs((MenuWithTabsGenerator)Child(menu, "m_menuWithTabsGenerator"), "Files", "Visualisation", "Gestion");
+        Transform[] pages = Tabs((MenuWithTabsGenerator)Child(menu, "m_menuWithTabsGenerator"), "Files", "Visualisation", "Gestion").Select(t => t.page).ToArray();
         Set(menu, "m_fileBrowserParent", pages[0]);
         Set(menu, "m_visualisationUI", pages[1].gameObject);
         Set(menu, "m_gestionUI", pages[2].gameObject);
@@ -316,15 +316,36 @@ public static partial class MainScene
         Child(menu, "m_gestionElementsListContent", Child(menu, "m_gestionElementList", tablet.transform.Find("m_panelGestionElementsList")).transform);
     }
 
-    /// <summary> The info-action tiles' tablet: its management and actions tabs with their pages, the management list and
-    /// its empty message, the preview image and its empty message, and the camera that films a bubble for the preview. </summary>
+    /// <summary> The info-action tiles' tablet: its tabs, the management (the tiles' list and its empty message) and the
+    /// actions (the preview image and its empty message), and the camera that films a bubble for the preview. </summary>
     private static void InfoActionsTablet(GameObject tablet)
     {
         var menu = tablet.AddComponent<InfoActionsMenu>();
-        foreach (string field in new[] { "m_gestionMenuGo", "m_gestionSublet", "m_contentParentTransformOfGestionListe", "m_messageWhenListEmpty",
-                     "m_actionsMenuGo", "m_actionsSublet", "m_rawImageToProjectInto", "m_messageVisualizationEmpty" })
-            Child(menu, field);
-        Set(menu, "m_menuWithTabsGenerator", WithParts(tablet.AddComponent<MenuWithTabsGenerator>()));
+        var tabs = Tabs((MenuWithTabsGenerator)Child(menu, "m_menuWithTabsGenerator"), "Gestion", "Actions");
+        Set(menu, "m_gestionSublet", tabs[0].tab);
+        Set(menu, "m_gestionMenuGo", tabs[0].page.gameObject);
+        Set(menu, "m_actionsSublet", tabs[1].tab);
+        Set(menu, "m_actionsMenuGo", tabs[1].page.gameObject);
+        Transform gestion = tabs[0].page, actions = tabs[1].page;
+        Child(menu, "m_contentParentTransformOfGestionListe", gestion);
+        Child(menu, "m_messageWhenListEmpty", gestion);
+        Child(menu, "m_rawImageToProjectInto", actions);
+        Child(menu, "m_messageVisualizationEmpty", actions);
         Set(menu, "m_prefabCameraInfobulleDesktop", Prefab("Info bubble camera", typeof(Camera), typeof(AttachableCameraDrone)));
+    }
+
+    /// <summary> The segmentation tablet: its tabs (the start, the shapes, the edition with its menu, the management and the
+    /// predefined shapes), the panel telling that the licence lacks segmentation, and the cut's loading icon and cancel button. </summary>
+    private static void SegmentationTablet(GameObject tablet)
+    {
+        var panel = tablet.AddComponent<PanelSegmentationBehaviour>();
+        var tabs = Tabs((MenuWithTabsGenerator)Child(panel, "m_menuWithTabsGenerator"), "Start", "Shape", "Edition", "Management", "Predefined");
+        Set(panel, "m_startMenu", tabs[0].page.gameObject);
+        foreach (var (field, i) in new[] { ("m_shapeTab", 1), ("m_editionTab", 2), ("m_managementTab", 3), ("m_predefinedTab", 4) })
+            Set(panel, field, tabs[i].tab);
+        Set(panel, "m_editionMenu", tabs[2].page.gameObject.AddComponent<SegmentationEditionMenuBehaviour>());
+        Child(panel, "m_noLicensePanel");
+        Child(panel, "m_loadingIcon", Child(panel, "m_loading").transform);
+        Child(panel, "m_cancelBtn", tablet.transform.Find("loading"));
     }
 }

@@ -144,6 +144,12 @@ namespace Tests
             Assert.True(box.Renderer.enabled);
             Assert.Equal(LocalizationUtil.GetLocalizedString("Infobulle Nova", "NoGestion3DModelsLicense"), pile.Single().Text);
             typeof(LaunchingBehaviour).GetProperty("InitialLoadingEnded").SetValue(null, false);
+
+            // Its info-actions button opens the tool bar's info-action tiles, which the licence leaves closed.
+            pile.Clear();
+            bubble.OpenInfoActionsTablet();
+            Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
+            Assert.False(VSPlayer.Instance.GetDesktopToolbar().GetToolbarElementByName("InfoActions").m_toolGameObject.GetComponent<DesktopToolBarCell>().m_instanceOfCell.activeSelf);
         }
 
         [Fact]
