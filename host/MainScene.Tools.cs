@@ -87,6 +87,7 @@ public static partial class MainScene
         Set(category, "m_activeColor", Color.black);
         Set(category, "m_inactiveColor", Color.grey);
 
+        var subCell = Prefab("Sub cell", typeof(RectTransform), typeof(EventTrigger), typeof(DesktopSubCellBehavior));
         var items = new List<DesktopToolBarItem>();
         foreach (var (item, panel, _, parts) in s_tools)
         {
@@ -101,7 +102,7 @@ public static partial class MainScene
             cell.m_borderImage = NewChild("Border", cell.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
             cell.m_subMenu = NewChild("Sub menu", cell.transform, typeof(RectTransform));
             cell.m_subMenu.SetActive(false);
-            cell.m_subCellPrefab = Prefab("Sub cell", typeof(RectTransform), typeof(EventTrigger), typeof(DesktopSubCellBehavior));
+            cell.m_subCellPrefab = subCell;
             var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             sprite.name = item;
             items.Add(new DesktopToolBarItem { m_toolName = item, m_toolGameObject = cell.gameObject, m_toolMiniature = sprite });
