@@ -25,7 +25,7 @@ public static partial class MainScene
     private static void ResourcesPrefabs(GlobalResources resources)
     {
         resources.m_primitivesTab = Enum.GetValues(typeof(PrimitiveType)).Cast<PrimitiveType>().Select(PrimitiveMesh).ToList();
-        // An imported model's part (its mesh, renderer and collider, its info and the older wheel's item), and a group.
+        // An imported model's part (its mesh and renderer, its info and the older wheel's item; the model builders add its colliders), and a group.
         resources.default3DModelPrefab = Prefab("Model", typeof(MeshFilter), typeof(MeshRenderer), typeof(Model3DInfo), typeof(VSItemBehaviour));
         resources.default3DModelPrefab.layer = LayerMask.NameToLayer("3D_Models_World");
         resources.default3DModelPrefab.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
@@ -206,13 +206,30 @@ public static partial class MainScene
         return annotation;
     }
 
-    /// <summary> An action menu generator's menu (its header, its buttons' panel and closing button, its buttons sized with their collider, its confirmation
-    /// with its question and accept button, hidden) and its actions, each calling the prefab's own method, as the scene
+    /// <summary> An action menu generator's menu and its actions, each calling the prefab's own method, as the scene
     /// file holds them; an action asked for first has the generator's ControlledByConfirmationMenu as second listener. </summary>
     private static void ActionMenu(ActionMenuGenerator generator, string header, string confirmation, params (string name, UnityAction action, bool confirmed)[] actions)
     {
-        var menu = Prefab(generator.name + " menu", typeof(RectTransform)).AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
-        var button = Prefab(generator.name + " menu button", typeof(RectTransform), typeof(Image), typeof(BoxCollider), typeof(Button));
+        var (menu, button) = SelectionMenu(generator.name + " menu");
+        Set(generator, "m_contextMenuHolder", menu.gameObject);
+        Set(generator, "m_buttonPrefab", button);
+        Set(generator, "m_menuHeader", header);
+        Set(generator, "m_confirmationText", confirmation);
+        Set(generator, "m_ListActions", actions.Select(a =>
+        {
+            var onClick = new Button.ButtonClickedEvent();
+            onClick.AddPersistentListener(a.action);
+            if (a.confirmed) onClick.AddPersistentListener(generator.ControlledByConfirmationMenu);
+            return new ContextMenuButton { actionName = a.name, actionEvent = onClick };
+        }).ToList());
+    }
+
+    /// <summary> A selection menu (its header, its buttons' panel and closing button, its buttons sized with their collider, its
+    /// confirmation with its question and accept button, hidden), and the prefab of its buttons. </summary>
+    private static (Script.IHM.SelectionSubMenuBehaviour menu, GameObject button) SelectionMenu(string name)
+    {
+        var menu = Prefab(name, typeof(RectTransform)).AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
+        var button = Prefab(name + " button", typeof(RectTransform), typeof(Image), typeof(BoxCollider), typeof(Button));
         PrefabPart<TextMeshProUGUI>(button, "Label");
         Set(menu, "m_buttonPrefab", button);
         Set(menu, "m_header", PrefabPart<TextMeshProUGUI>(menu.gameObject, "Header"));
@@ -225,17 +242,7 @@ public static partial class MainScene
         Set(menu, "m_confirmationGameObject", question);
         Set(menu, "m_confirmationText", PrefabPart<TextMeshProUGUI>(question, "Question"));
         Set(menu, "m_acceptConfirmationButton", PrefabPart<Button>(question, "Accept"));
-        Set(generator, "m_contextMenuHolder", menu.gameObject);
-        Set(generator, "m_buttonPrefab", button);
-        Set(generator, "m_menuHeader", header);
-        Set(generator, "m_confirmationText", confirmation);
-        Set(generator, "m_ListActions", actions.Select(a =>
-        {
-            var onClick = new Button.ButtonClickedEvent();
-            onClick.AddPersistentListener(a.action);
-            if (a.confirmed) onClick.AddPersistentListener(generator.ControlledByConfirmationMenu);
-            return new ContextMenuButton { actionName = a.name, actionEvent = onClick };
-        }).ToList());
+        return (menu, button);
     }
 
     /// <summary> A part of a prefab: a child of that name carrying the component. </summary>

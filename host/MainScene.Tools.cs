@@ -112,8 +112,7 @@ public static partial class MainScene
     }
 
     /// <summary> The measuring tool: its mode and line style lists (in their enums' order), its X/Y/Z constraint toggles, the
-    /// text showing the measure, and the menu of a picked line's point (its header, button panel and button, and its
-    /// confirmation), opened at the tool; held, its sensor (its end sphere, and the tape's end 0.25 m ahead, which finds
+    /// text showing the measure, and the menu of a picked line's point, opened at the tool; held, its sensor (its end sphere, and the tape's end 0.25 m ahead, which finds
     /// the measures' points), the screen showing what it captures, and its X/Y/Z constraint buttons. </summary>
     private static void MeasureTool(GameObject tool, bool held)
     {
@@ -123,12 +122,7 @@ public static partial class MainScene
         foreach (string toggle in new[] { "m_toggleX", "m_toggleY", "m_toggleZ" })
             Child(measure, toggle);
         Child(measure, "m_desktopScreenDisplayer");
-        var menu = Prefab("Selection menu", typeof(RectTransform)).AddComponent<Script.IHM.SelectionSubMenuBehaviour>();
-        Set(menu, "m_buttonPrefab", Prefab("Selection menu button", typeof(RectTransform), typeof(BoxCollider), typeof(Button)));
-        Child(menu, "m_buttonPanelRectTransform");
-        Child(menu, "m_header");
-        Child(menu, "m_acceptConfirmationButton", Child(menu, "m_confirmationGameObject").transform);
-        Set(measure, "m_selectedLineMenuPrefab", menu.gameObject);
+        Set(measure, "m_selectedLineMenuPrefab", SelectionMenu("Selection menu").menu.gameObject);
         Set(measure, "m_anchorForSelectionMenu", tool.transform);
         if (!held) return;
 

@@ -188,7 +188,7 @@ namespace Tests
                 // Deleted (once confirmed), the first point goes with its segment.
                 PressAt(hand, new Vector3(0, 1, 1));
                 Click("Supprimer le point");
-                Click("acceptConfirmationButton");
+                Click("Accept");
                 EngineLoop.RunFrames(2);
                 Assert.Equal(new[] { new Vector3(0, 1, 4), new Vector3(1, 1, 3) }, line.m_line.GetPoints().Select(p => p.GetUsedPoint()));
                 Assert.Equal(new[] { "1.41m" }, Lengths());
@@ -226,7 +226,7 @@ namespace Tests
                 // A point deleted from a line of two takes the whole line, and it is no longer saved.
                 PressAt(hand, new Vector3(0, 1, 2));
                 Click("Supprimer le point");
-                Click("acceptConfirmationButton");
+                Click("Accept");
                 EngineLoop.RunFrame();
                 Assert.False(lines[1]);
                 Assert.Empty(saved);
@@ -271,7 +271,7 @@ namespace Tests
                 PressAt(hand, new Vector3(3, 1, 1));
                 PressAt(hand, new Vector3(2.5f, 1, 1));
                 Click("Supprimer la polyligne");
-                Click("acceptConfirmationButton");
+                Click("Accept");
                 EngineLoop.RunFrame();
                 Assert.Single(Object.FindObjectsOfType<LineDrawer>());
                 string saved = System.IO.Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(),
