@@ -81,7 +81,9 @@ public static partial class MainScene
             envelope.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             Set(item, field, envelope.GetComponent(collider));
         }
-        return WithParts(item).gameObject;
+        UnityEngine.Object.DestroyImmediate(WithParts(item).CloudVignette.gameObject); // the tile of its cloud's cut, linked when the cut makes one
+        item.CloudVignette = null;
+        return item.gameObject;
     }
 
     /// <summary> The network's spawnable prefabs, in the order their indices name them; an imported model's networked

@@ -471,6 +471,13 @@ namespace Tests
             Assert.False(envelope.CloudSegmentation(envelope.GetVolume()));
             Assert.False(envelope.IsSegmented);
             Assert.Equal(0, envelope.VsDeSegmentationItem.Segmented);
+
+            // Deleted with its tile: it has no cut of the cloud, whose tile would go with it.
+            EngineLoop.RunFrame();
+            m_program.VignetteGestionManager.DeleteSegmentationItemVignette(m_program.VignetteGestionManager.GetListSegmentationItemsVignettes().Single());
+            EngineLoop.RunFrame();
+            Assert.False(envelope);
+            Assert.Empty(SegmentationManager.Instance.SegmentationItems);
         }
     }
 }
