@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using CYLARIA.Interaction;
 using Script;
+using Script.General.Managers;
 using Script.IHM;
 using Script.IHM.Desktop.Toolbar;
 using Script.InfoActions;
@@ -32,6 +33,7 @@ public static partial class MainScene
         ("Camera", "CameraToolPanel", "CameraToolPrefab", CameraTool),
         ("PDF", "PDFTablet", "PDFTabletPrefab", (tablet, _) => PdfTablet(tablet)),
         ("Tickets", "TicketsTablet", "TicketsTabletPrefab", (tablet, _) => TicketsTablet(tablet)),
+        ("Annotations", "AnnotationsTablet", "AnnotationsTabletPrefab", (tablet, _) => AnnotationsTablet(tablet)),
         ("Import", "ImportTablet", "ImportTabletPrefab", (tablet, _) => ImportTablet(tablet)),
         ("Ecrans", "ScreensTablet", "ScreensTabletPrefab", (tablet, _) => ScreensTablet(tablet)),
         ("Dosimetre", "DosimeterToolPanel", "AdvancedDosimeterToolPrefab", DosimeterTool),
@@ -197,6 +199,41 @@ public static partial class MainScene
         Child(list, "m_deleteConfirmationPrefabCancelButton", delete);
         delete.gameObject.SetActive(false);
         Child(list, "m_exportConfirmationPrefab").gameObject.SetActive(false);
+    }
+
+    /// <summary> The annotation tablet: its chooser, which the ticket list (laid out before it, beside it) and it point at
+    /// each other; the panel of the program's annotation images, each a miniature (its sprite, highlight and background) that
+    /// places the scene's annotation; the note form (its texts and fields, its type and urgency lists, its buttons, the ticket
+    /// it places) and its edit tab, closed. </summary>
+    private static void AnnotationsTablet(GameObject tablet)
+    {
+        var chooser = tablet.AddComponent<AnnotationChooserBehaviour>();
+        var list = tablet.transform.parent.GetComponentInChildren<TicketMenuBehaviour>(true);
+        Set(chooser, "m_ticketMenuBehaviour", list);
+        Set(list, "m_annotationChooserBehaviour", chooser);
+        var panel = NewChild("Images", tablet.transform, typeof(RectTransform), typeof(HideSpriteOutsideRect)).AddComponent<AnnotationImagePanelBehaviour>();
+        Set(panel, "m_annotationChooser", chooser);
+        var miniature = Prefab("Annotation miniature", typeof(RectTransform), typeof(SpriteRenderer), typeof(AlwaysFacePlayer), typeof(Rigidbody),
+            typeof(Valve.VR.InteractionSystem.Interactable), typeof(DefaultSelectionnable));
+        miniature.GetComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        Child(miniature.AddComponent<SelectAnnotationThroughPanel>(), "m_image");
+        var annotation = miniature.AddComponent<AnnotationWithOptionalTextBehaviour>();
+        Set(annotation, "m_prefab", GlobalManager.Instance.GetResources().annotationPrefab);
+        Set(annotation, "m_icon", miniature.GetComponent<SpriteRenderer>());
+        Child(annotation, "m_backgroundImage");
+        Set(panel, "m_annotationPrefab", miniature);
+
+        var form = (NoteCreation)Child(chooser, "m_noteCreation");
+        Set(form, "m_notePrefab", GlobalManager.Instance.GetResources().ticketPrefab);
+        Set(form, "m_annotationChooserBehaviour", chooser);
+        foreach (var (field, options) in new[] { ("m_typeOfTicket", new List<string> { "Ticket", "Note" }), ("m_urgencyOfTicket", new List<string> { "Faible", "Moyenne", "Elevée" }) })
+        {
+            var dropdown = (VrDropDown)Child(form, field);
+            dropdown.captionText = NewChild("Caption", dropdown.transform, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            dropdown.AddOptions(options);
+        }
+        WithParts(form);
+        Child(chooser, "m_editTab").gameObject.SetActive(false);
     }
 
     /// <summary> A tablet's tabs: the strip of their buttons (the prefab of a button added later: its picture and label) and

@@ -254,22 +254,10 @@ namespace Tests
             }
         }
 
-        /// <summary>The annotation tool's icon panel (the tool is the palette's, behind the licence) with the program's annotation
-        /// images: the picked miniature creates the scene's annotation from its resources.</summary>
-        private static AnnotationWithOptionalTextBehaviour PickIcon(string image)
+        /// <summary>The host's annotation tablet's panel of the program's annotation images: the picked miniature places the
+        /// scene's annotation.</summary>
+        private static AnnotationWithOptionalTextBehaviour PickIcon(AnnotationImagePanelBehaviour panel, string image)
         {
-            var miniature = new GameObject("Icon miniature", typeof(RectTransform), typeof(SpriteRenderer), typeof(AlwaysFacePlayer), typeof(Rigidbody),
-                typeof(Valve.VR.InteractionSystem.Interactable), typeof(DefaultSelectionnable));
-            miniature.transform.SetParent(P12InfoBubbleTests.Assets, false);
-            miniature.GetComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
-            Serialize(miniature.AddComponent<SelectAnnotationThroughPanel>(), "m_image", Child<Image>(miniature, "Highlight"));
-            Serialize(miniature.AddComponent<AnnotationWithOptionalTextBehaviour>(), "m_prefab", GlobalManager.Instance.GetResources().annotationPrefab);
-            var panel = P03EquipmentTests.Make<AnnotationImagePanelBehaviour>("Icons", p =>
-            {
-                p.gameObject.AddComponent<HideSpriteOutsideRect>();
-                Serialize(p, "m_annotationChooser", P03EquipmentTests.Make<AnnotationChooserBehaviour>("Annotations", c => Serialize(c, "m_images", AnnotationImages.APPLICATIONIMAGES)));
-                Serialize(p, "m_annotationPrefab", miniature);
-            });
             SpriteRenderer Icon() => panel.GetComponentsInChildren<SpriteRenderer>().FirstOrDefault(icon => icon.sprite && icon.sprite.name == image);
             P03ScenarioTests.RunFramesUntil(() => Icon());
             Icon().GetComponent<SelectAnnotationThroughPanel>().OnPointerClick();
@@ -304,10 +292,11 @@ namespace Tests
                 leak.transform.position = new Vector3(1, 1.2f, 4); // in front of the user, as the note form puts it
                 EngineLoop.RunFrame();
                 leak.InitializeTicket("High", "Leak", "Valve V12");
-                // An icon picked in the annotation tool's panel is placed half a metre before the user, turned to him,
-                // and its verticality locked from its menu.
+                // An icon picked in the host's annotation tablet, opened on the desktop, is placed half a metre before the
+                // user, turned to him, and its verticality locked from its menu.
+                var panel = P13ToolBoxTests.OpenTool<AnnotationImagePanelBehaviour>("Annotations");
                 VSPlayer.Instance.hmdTransform.SetPositionAndRotation(new Vector3(2, 1.5f, 0), Quaternion.Euler(0, 90, 0));
-                AnnotationWithOptionalTextBehaviour arrow = PickIcon("p07 arrow.png");
+                AnnotationWithOptionalTextBehaviour arrow = PickIcon(panel, "p07 arrow.png");
                 EngineLoop.RunFrame();
                 Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrow.transform.position) < 1e-5f);
                 Assert.True(Vector3.Distance(Vector3.right, arrow.transform.forward) < 1e-4f, arrow.transform.forward.ToString());

@@ -1,10 +1,9 @@
-using System.Collections.Generic;
+using System.Reflection;
 using Script;
 using Script.IHM;
 using TMPro;
 using UnityEngine;
 using Xunit;
-using static Tests.P03EquipmentTests;
 
 namespace Tests
 {
@@ -12,41 +11,22 @@ namespace Tests
     public class P11NotesTests
     {
         [Fact]
-        public void TheFormCreatesNumberedNotesAndTicketsInFrontOfTheUserAndEditsThemFromTheList()
+        public void TheFormCreatesNumberedNotesAndTicketsInFrontOfTheUserAndEditsAndDeletesThemFromTheList()
         {
-            Script.General.Managers.GlobalManager program = P07SessionLibraryTests.StartWithoutProject();
+            P07SessionLibraryTests.StartWithoutProject();
             VSPlayer player = VSPlayer.Instance;
             player.trackingOriginTransform = player.transform;
             player.transform.position = Vector3.zero; // the user stands at the origin, his head 1.7 up
             player.GetMainVrCamera().transform.localPosition = new Vector3(0f, 1.7f, 0f);
             TicketMenuBehaviour list = P07SessionLibraryTests.TicketMenu();
-            GameObject notePrefab = program.GetResources().ticketPrefab;
 
-            T Field<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-            VrDropDown Dropdown(string name, params string[] options) => Make<VrDropDown>(name, d =>
-            {
-                d.captionText = Field<TextMeshProUGUI>(name + " caption");
-                d.AddOptions(new List<string>(options));
-            });
-            VrDropDown type = Dropdown("type", "Ticket", "Note"), urgency = Dropdown("urgency", "Low", "Medium", "High");
-            TextMeshProUGUI title = Field<TextMeshProUGUI>("title"), menuTitle = Field<TextMeshProUGUI>("menu title");
-            TMP_InputField titleInput = Field<TMP_InputField>("title input");
-            GameObject save = new GameObject("save"), editTab = new GameObject("edit tab");
-            var chooser = Make<AnnotationChooserBehaviour>("Annotations", c =>
-            {
-                Set(c, "m_ticketMenuBehaviour", list);
-                Set(c, "m_editTab", editTab);
-            });
-            var form = Make<NoteCreation>("Note form", f =>
-            {
-                Set(f, "m_menuTitle", menuTitle); Set(f, "m_title", title); Set(f, "m_content", Field<TextMeshProUGUI>("content"));
-                Set(f, "m_titleInputField", titleInput); Set(f, "m_contentInputField", Field<TMP_InputField>("content input"));
-                Set(f, "m_typeOfTicket", type); Set(f, "m_urgencyOfTicket", urgency); Set(f, "m_notePrefab", notePrefab);
-                Set(f, "m_createButton", new GameObject("create")); Set(f, "m_saveButton", save); Set(f, "m_cancelButton", new GameObject("cancel"));
-                Set(f, "m_annotationChooserBehaviour", chooser);
-            });
-            Set(chooser, "m_noteCreation", form);
-            Set(list, "m_annotationChooserBehaviour", chooser);
+            // The host's annotation tablet, opened beside the list: its note form.
+            var form = P13ToolBoxTests.OpenTool<NoteCreation>("Annotations");
+            T Field<T>(string name) => (T)typeof(NoteCreation).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            VrDropDown type = Field<VrDropDown>("m_typeOfTicket"), urgency = Field<VrDropDown>("m_urgencyOfTicket");
+            TextMeshProUGUI title = Field<TextMeshProUGUI>("m_title"), menuTitle = Field<TextMeshProUGUI>("m_menuTitle");
+            TMP_InputField titleInput = Field<TMP_InputField>("m_titleInputField");
+            GameObject save = Field<GameObject>("m_saveButton"), editTab = form.transform.parent.Find("editTab").gameObject;
             EngineLoop.RunFrame();
 
             // An untitled note gets the next note number and no urgency.
@@ -85,6 +65,16 @@ namespace Tests
             Assert.Equal(new[] { "Note 0", "Note 1", "Fuite V12" }, P07SessionLibraryTests.RowTitles(list));
             Assert.False(save.activeSelf || editTab.activeSelf);
             Assert.Equal("Créer une note", menuTitle.text);
+
+            // The row's delete button asks first; accepting deletes the ticket and its row.
+            row.OpenConfirmationPrefab();
+            Transform confirmation = list.transform.Find("deleteConfirmationPrefab");
+            Assert.True(confirmation.gameObject.activeSelf);
+            confirmation.Find("deleteConfirmationPrefabAcceptButton").GetComponent<VRButton>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.True(ticket == null);
+            Assert.Equal(new[] { "Note 0", "Note 1" }, P07SessionLibraryTests.RowTitles(list));
+            Assert.False(confirmation.gameObject.activeSelf);
         }
     }
 }

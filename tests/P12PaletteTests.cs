@@ -44,7 +44,8 @@ namespace Tests
             Assert.All(miniatures, m => Assert.True(m.m_isMiniature));
             Assert.Equal(tools.Select((_, i) => "Slot " + (i + 1)), miniatures.Select(m => m.transform.parent.name));
             Assert.Equal(0.1f / 0.3f, miniatures[0].transform.localScale.x, 3); // shrunk to fit its slot
-            Assert.All(miniatures.SelectMany(m => m.GetComponentsInChildren<Collider>()), c => Assert.False(c.enabled));
+            // (the annotation tablet's scripts add their own to its lists and images afterwards)
+            Assert.All(miniatures.Where(m => !m.GetComponent<AnnotationChooserBehaviour>()).SelectMany(m => m.GetComponentsInChildren<Collider>()), c => Assert.False(c.enabled));
 
             var pile = P12InfoBubbleTests.Notifications();
             miniatures[0].OnGrip(hand);

@@ -2,19 +2,19 @@ using Script.IHM;
 using UnityEngine;
 
 /// <summary>
-/// The annotation tab of the tablet: holds the images offered for new annotations, the ticket
-/// list and the note form, and opens or closes that form for a ticket to edit.
+/// The annotation tab of the tablet: offers the program's annotation images (none until they are
+/// loaded) for new annotations, holds the ticket list and the note form, and opens or closes that
+/// form for a ticket to edit.
 /// </summary>
 public class AnnotationChooserBehaviour : MonoBehaviour
 {
-    [SerializeField] private Sprite[] m_images = new Sprite[0];
     [SerializeField] private TicketMenuBehaviour m_ticketMenuBehaviour;
     [SerializeField] private NoteCreation m_noteCreation;
     [SerializeField] private GameObject m_editTab;
 
     public Sprite[] GetImages()
     {
-        return m_images;
+        return AnnotationImages.APPLICATIONIMAGES ?? new Sprite[0];
     }
 
     public TicketMenuBehaviour GetTicketMenuBehaviour()
