@@ -29,8 +29,8 @@ namespace Tests
         private FormationUnit m_unit;
         private FormationMenu m_menu;
 
-        /// <summary> The scene behind the gate, and a new formation opened on a tablet. </summary>
-        private void OpenNewFormation()
+        /// <summary> The scene behind the gate, with its formations. </summary>
+        private void StartBehindTheGate()
         {
             EngineLoop.Reset();
             // The code's awaits go on in the frame loop, as in the engine.
@@ -39,6 +39,12 @@ namespace Tests
             m_global.PhotonNetworkManager.Initialize(); // its spawnable list, whose 19th entry is a formation's networked object
             m_global.SessionManager.Initialize();
             m_global.FormationManager.Initialize();
+        }
+
+        /// <summary> The scene behind the gate, and a new formation opened on a tablet. </summary>
+        private void OpenNewFormation()
+        {
+            StartBehindTheGate();
             string name = "Formation " + Guid.NewGuid().ToString("N");
             m_global.FormationManager.CreateFormation(name);
             m_unit = m_global.FormationManager.FormationUnits.Single(f => f.DirPath.Name == name);
@@ -81,6 +87,32 @@ namespace Tests
                 Set(component, field, value);
             go.SetActive(true);
             return component;
+        }
+
+        [Fact]
+        public void TwoNewFormationsAreListedOnTheTabletAndOneOpensFromItsTile()
+        {
+            StartBehindTheGate();
+            m_global.VignetteGestionManager.Initialize();
+            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
+            var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
+            navigator.BtnGoToGestionListOfFormations();
+            navigator.BtnCreateNewFormation();
+            navigator.BtnCreateNewFormation();
+            List<FormationUnit> created = m_global.FormationManager.FormationUnits.ToList();
+            try
+            {
+                Assert.Equal(2, created.Count(unit => unit.DirPath != null));
+                FormationVignette[] tiles = Field<Transform>(m_menu, "m_formationsListContent").GetComponentsInChildren<FormationVignette>();
+                Assert.Equal(created, tiles.Select(tile => tile.RefFormation));
+
+                tiles[1].BtnAccederFormation();
+                Assert.Same(created[1], m_menu.GetCurrentFormation());
+            }
+            finally
+            {
+                created.ForEach(unit => unit.DirPath?.Delete(true));
+            }
         }
 
         [Fact]

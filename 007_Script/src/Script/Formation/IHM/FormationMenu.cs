@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Script.AbstractClasses;
 using Script.Formation.Data;
@@ -84,11 +85,14 @@ namespace Script.Formation.IHM
         private void Awake()
         {
             s_tablets.Add(this);
+            VignetteGestionManager.OnChangeToListFormation += LoadFormationsList;
+            LoadFormationsList();
         }
 
         private void OnDestroy()
         {
             s_tablets.Remove(this);
+            VignetteGestionManager.OnChangeToListFormation -= LoadFormationsList;
         }
 
         public FormationMode GetFormationMode() => m_formationMode;
@@ -109,9 +113,15 @@ namespace Script.Formation.IHM
 
         #region Formations and episodes
 
+        /// <summary>
+        /// A new formation is numbered as episodes are, with the first number whose folder is free.
+        /// </summary>
         public void CreateNewFormation()
         {
-            GlobalManager.Instance.FormationManager.CreateFormation(FormationManager.FORMATION_DEFAULT_NAME);
+            string formations = GlobalManager.Instance.SessionManager.GetFolderPath("Formations");
+            int number = 1;
+            while (Directory.Exists(Path.Combine(formations, FormationManager.FORMATION_DEFAULT_NAME + " " + number))) number++;
+            GlobalManager.Instance.FormationManager.CreateFormation(FormationManager.FORMATION_DEFAULT_NAME + " " + number);
             GlobalManager.Instance.VignetteGestionManager?.RefreshListFormation();
         }
 
@@ -196,6 +206,16 @@ namespace Script.Formation.IHM
             m_currentEpisode = null;
             m_currentFormation?.SetCurrentEpisode(null, false);
             SetFormationMode(openInEditMode ? FormationMode.Edit : FormationMode.Play);
+        }
+
+        /// <summary>
+        /// The formations' tiles that the vignette manager makes are this menu's, in its list.
+        /// </summary>
+        private void LoadFormationsList()
+        {
+            var vignettes = GlobalManager.Instance.VignetteGestionManager?.GetListFormationVignettes();
+            vignettes?.ForEach(vignette => vignette.Menu = this);
+            ShowVignettes(vignettes, m_formationsListContent);
         }
 
         public void LoadEpisodesList()

@@ -231,11 +231,12 @@ namespace Script._3DModelDisplay.VsImportItem
 
         private string LockFilePath => Path.Combine(m_directory.FullName, LOCK_FILE_NAME);
 
+        /// <summary>A folder that uses no lock (the project's own) is this user's while it may be written.</summary>
         public bool IsLockedByMe()
         {
             try
             {
-                return File.Exists(LockFilePath) && File.ReadAllText(LockFilePath) == s_lockOwner;
+                return File.Exists(LockFilePath) ? File.ReadAllText(LockFilePath) == s_lockOwner : m_authToWrite && m_lockWatcher == null;
             }
             catch (IOException)
             {
@@ -282,7 +283,7 @@ namespace Script._3DModelDisplay.VsImportItem
 
         public void DestroyLockFile()
         {
-            if (!IsLockedByMe()) return;
+            if (!File.Exists(LockFilePath) || !IsLockedByMe()) return;
             File.Delete(LockFilePath);
             OnLockChange?.Invoke();
         }
