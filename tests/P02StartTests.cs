@@ -299,6 +299,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AnObjAmongTheProjectsModelsIsConvertedAndBuiltUnderTheProjectModelsHolder()
+        {
+            P07ModelExchangeTests.TwoGroupObj(Directory.CreateDirectory(ProjectPath("CAD")).FullName, "frame");
+            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD\n");
+            manager.DisplayManager.Initialize();
+            manager.Manager3D.Run();
+            manager.Manager3D.Initialize();
+            P07ModelExchangeTests.Frames(manager, () => manager.Manager3D.InitProcess.IsCompleted);
+
+            try
+            {
+                var item = Assert.Single(manager.Manager3D.GetProjectImportItems());
+                Assert.Equal("frame.obj", Path.GetFileName(item.OriginPath));
+                P07ModelExchangeTests.Frames(manager, () => item.IsModelCreated());
+                Assert.Same(manager.Manager3D.VisibleWorldProjectModelsMainGo.transform, item.Holder.transform.parent);
+                Assert.Equal(new[] { "panel", "post" }, item.Holder.GetComponentsInChildren<MeshFilter>(true).Select(part => part.name));
+            }
+            finally
+            {
+                // The converted file, kept in the project's session beside the program, goes with it.
+                P07SessionLibraryTests.DeleteSessionFolder(manager, manager.SessionManager.GetCurrentDE());
+            }
+        }
+
+        [Fact]
         public void TheLegacyLauncherRefusesToStartTheApplication()
         {
             typeof(LicenseManager).GetField("licenseManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(null, null);

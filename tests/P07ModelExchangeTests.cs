@@ -58,6 +58,15 @@ namespace Tests
             return path;
         }
 
+        // An OBJ of two groups, a tetrahedron each, the second one's first face by indices counted back from its last vertex.
+        internal static string TwoGroupObj(string folder, string name)
+        {
+            string path = Path.Combine(folder, name + ".obj");
+            File.WriteAllText(path, "v 0 0 0\nv 2 0 0\nv 0 1 0\nv 0 0 3\nv 10 0 0\nv 12 0 0\nv 10 2 0\nv 10 0 1\n" +
+                                    "g panel\nf 1 2 3\nf 1 3 4\nf 1 4 2\nf 2 4 3\ng post\nf -4 -2 -3\nf 5 8 7\nf 5 6 8\nf 6 7 8\n");
+            return path;
+        }
+
         // A unit cube centred on its origin: eight corners, twelve triangles.
         internal static Mesh UnitCube()
         {
@@ -117,6 +126,52 @@ namespace Tests
             Assert.Equal("p07 chair box", item.Holder.GetComponentInChildren<BoxCollider>(true).name);
             Library3dModelVignette tile = UnityEngine.Object.FindObjectsOfType<Library3dModelVignette>(true).Single(t => t.GetVsImportItem() == item);
             Assert.True(tile.GetComponentsInChildren<Transform>(true).Single(t => t.name == "m_userDataTypeIcon").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AnObjFromTheLibraryIsConvertedAndShownPartByPartAtItsPlaces()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            string obj = TwoGroupObj(m_folder, "p07 frame");
+
+            program.Library3dManager.AddToGestionImportedModels(obj, "Frame", TypeImportTo.Scene, null);
+            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
+            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => item.IsModelCreated());
+
+            // The session keeps the converter's file in the program's own format, from the user's OBJ.
+            Assert.True(item.IsModelCreated());
+            Assert.Equal(obj, item.OriginPath);
+            Assert.True(File.Exists(Path.Combine(program.SessionManager.GetInternalObjectsFolderPath(), item.ModelPath)));
+            Assert.Equal(program.Manager3D.VisibleWorldImportedModelsMainGo.transform, item.Holder.transform.parent);
+            // A part per group, with its four faces.
+            MeshFilter[] parts = item.Holder.GetComponentsInChildren<MeshFilter>(true);
+            Assert.Equal(new[] { "panel", "post" }, parts.Select(part => part.name));
+            Assert.All(parts, part => Assert.Equal(12, part.sharedMesh.triangles.Length));
+        }
+
+        [Fact]
+        public void AModelInAFormatTheConverterDoesNotTakeIsNotImported()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            string step = Path.Combine(m_folder, "p07 valve.step");
+            File.WriteAllText(step, "ISO-10303-21;\nEND-ISO-10303-21;\n");
+            var progress = new List<float>();
+            UnityEngine.Events.UnityAction<float, Library3dManager> follow = (percent, _) => progress.Add(percent);
+            Library3dManager.OnMainImportProgressInPercentageChanged += follow;
+            try
+            {
+                program.Library3dManager.AddToGestionImportedModels(step, "Valve", TypeImportTo.Scene, null);
+                Frames(program, () => progress.Count > 1);
+            }
+            finally
+            {
+                Library3dManager.OnMainImportProgressInPercentageChanged -= follow;
+            }
+            // The converter wrote nothing: the progress opened is closed (past 100), and nothing joins the session.
+            Assert.Equal(new[] { 0f, 101f }, progress);
+            Assert.Empty(program.Library3dManager.AllImportedFilesInSession);
+            Assert.Empty(Directory.GetFiles(program.SessionManager.GetInternalObjectsFolderPath(), "*valve*"));
         }
 
         [Fact]
