@@ -366,16 +366,47 @@ public static partial class MainScene
         Set(menu, "m_prefabCameraInfobulleDesktop", Prefab("Info bubble camera", typeof(Camera), typeof(AttachableCameraDrone)));
     }
 
-    /// <summary> The segmentation tablet: its tabs (the start, the shapes, the edition with its menu, the management and the
-    /// predefined shapes), the panel telling that the licence lacks segmentation, and the cut's loading icon and cancel button. </summary>
+    /// <summary> The segmentation tablet: its tabs (the start, the shapes, the edition, the management and the predefined shapes)
+    /// with their menus, the confirmation they ask (closed), the panel telling that the licence lacks segmentation, and the
+    /// cut's loading icon and cancel button. </summary>
     private static void SegmentationTablet(GameObject tablet)
     {
         var panel = tablet.AddComponent<PanelSegmentationBehaviour>();
-        var tabs = Tabs((MenuWithTabsGenerator)Child(panel, "m_menuWithTabsGenerator"), "Start", "Shape", "Edition", "Management", "Predefined");
+        var generator = (MenuWithTabsGenerator)Child(panel, "m_menuWithTabsGenerator");
+        var tabs = Tabs(generator, "Start", "Shape", "Edition", "Management", "Predefined");
         Set(panel, "m_startMenu", tabs[0].page.gameObject);
         foreach (var (field, i) in new[] { ("m_shapeTab", 1), ("m_editionTab", 2), ("m_managementTab", 3), ("m_predefinedTab", 4) })
             Set(panel, field, tabs[i].tab);
-        Set(panel, "m_editionMenu", tabs[2].page.gameObject.AddComponent<SegmentationEditionMenuBehaviour>());
+        // The edition of an envelope: its name and rename button, the data it cuts, how its cut shows, its envelope's and
+        // content's switches, the cut's button and label, and the warning that another envelope isolates.
+        var edition = tabs[2].page.gameObject.AddComponent<SegmentationEditionMenuBehaviour>();
+        foreach (string field in new[] { "m_renameInputField", "m_renameBtn", "m_models3dToggleBtn", "m_cloudToggleBtn", "m_isolationToggleBtn", "m_exclusionToggleBtn",
+                     "m_segmentationBtn", "m_segmentationBtnText", "m_warningText", "m_shapeDisplayToggleBtn", "m_contentDisplayToggleBtn" })
+            Child(edition, field);
+        var confirmation = (ConfirmationWindowBehaviour)Child(edition, "m_confirmationWindowBehaviour", tablet.transform);
+        foreach (string field in new[] { "m_messageToShow", "m_btnAccept", "m_btnCancel" })
+            Child(confirmation, field);
+        confirmation.gameObject.SetActive(false);
+        Set(panel, "m_editionMenu", edition);
+        // The shapes: their toggles in their holder, the create button, the envelopes' prefab and the preview's material.
+        var shapes = tabs[1].page.gameObject.AddComponent<SegmentationShapesMenuBehaviour>();
+        Transform holder = Child(shapes, "m_buttonsHolder").transform;
+        foreach (string toggle in new[] { "m_cubeToggleBtn", "m_sphereToggleBtn", "m_cylinderToggleBtn" })
+            Child(shapes, toggle, holder);
+        Child(shapes, "m_createButton");
+        Set(shapes, "m_prefabSegmentationItem", Script.General.Managers.GlobalManager.Instance.GetResources().SegmentationItemPrefab);
+        Set(shapes, "m_temporaryMaterial", new Material(Shader.Find("Standard")) { name = "Envelope preview" });
+        // The management: the envelopes' and their cuts' list, its display filter.
+        var management = tabs[3].page.gameObject.AddComponent<SegmentationGestionMenuBehaviour>();
+        Child(management, "m_gestionTransform");
+        Child(management, "m_filterDropDown");
+        Set(management, "m_confirmationWindowBehaviour", confirmation);
+        Set(edition, "m_menuTabs", generator);
+        foreach (MonoBehaviour menu in new MonoBehaviour[] { shapes, management })
+        {
+            Set(menu, "m_tabsMenu", generator);
+            Set(menu, "m_editionMenu", edition);
+        }
         Child(panel, "m_noLicensePanel");
         Child(panel, "m_loadingIcon", Child(panel, "m_loading").transform);
         Child(panel, "m_cancelBtn", tablet.transform.Find("loading"));
