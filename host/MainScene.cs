@@ -28,6 +28,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Script.UserMovement;
 using Valve.VR.InteractionSystem;
+using AxisType = Script.Tools.InfobulleNova.GizmoPart.AxisType;
 
 public static partial class MainScene
 {
@@ -101,8 +102,9 @@ public static partial class MainScene
         return manager;
     }
 
-    /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens,
-    /// preview and gizmo controller, the light with its bulb and labels, the text label, the gauge with its handle, and the sound source with its speaker. </summary>
+    /// <summary> The API objects' prefabs that the panels and the client's messages create: the camera with its lens and
+    /// preview, the light with its bulb and labels, the text label, the gauge with its handle, and the sound source with its speaker;
+    /// the camera, light and sound source each a body a hand grips, with its gizmo's controller and show and hide buttons. </summary>
     private static void ApiPrefabs(GlobalResources resources)
     {
         T Part<T>(GameObject prefab, string name) where T : Component
@@ -111,13 +113,33 @@ public static partial class MainScene
             go.transform.SetParent(prefab.transform, false);
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
+        GameObject gizmo = ApiGizmo();
+        // Gripped, it stays where let go; its gizmo shows at it from the buttons of its canvas.
+        void Grippable(APISavableObject api, UnityEngine.Events.UnityAction toggleGizmo)
+        {
+            var body = api.gameObject.AddComponent<Script.Interaction.Tools.VSThrowable>();
+            api.GetComponent<Rigidbody>().isKinematic = true;
+            api.gameObject.AddComponent<BoxCollider>();
+            Set(body, "m_defaultSelectionnable", api.GetComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+            var controller = api.gameObject.AddComponent<Script.ViSuAPI.APIObjectController>();
+            Set(controller, "m_gizmoPrefab", gizmo);
+            Set(controller, "m_chapeau", api.gameObject);
+            Set(api, "m_apiObjectController", controller);
+            foreach (string field in new[] { "m_btnShowGizmo", "m_btnHideGizmo" })
+            {
+                var button = Part<Button>(api.transform.Find("Canvas").gameObject, field.Substring(2));
+                button.onClick.AddPersistentListener(toggleGizmo);
+                button.gameObject.SetActive(field == "m_btnShowGizmo");
+                Set(api, field, button.gameObject);
+            }
+        }
         var camera = Prefab("API camera").AddComponent<Script.ViSuAPI.APICamera>();
         Set(camera, "m_camera", Part<Camera>(camera.gameObject, "Lens"));
         Set(camera, "m_originalMaterial", new Material(Shader.Find("Unlit/Texture")));
         Set(camera, "m_imagePreview", Part<RawImage>(camera.gameObject, "Preview"));
         Set(camera, "m_canvas", Part<Canvas>(camera.gameObject, "Canvas").gameObject);
         Set(camera, "m_defaultSelectionnable", camera.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
-        Set(camera, "m_apiObjectController", camera.gameObject.AddComponent<Script.Tools.InfobulleNova.ObjectController>()); // its gizmo's, dropped with it
+        Grippable(camera, camera.OnToggleShowGizmo);
         resources.APICamera = camera.gameObject;
         var light = Prefab("API light").AddComponent<Script.ViSuAPI.APILight>();
         Set(light, "m_light", Part<Light>(light.gameObject, "Bulb"));
@@ -129,6 +151,7 @@ public static partial class MainScene
         Set(light, "m_canvas", Part<Canvas>(light.gameObject, "Canvas").gameObject);
         Set(light, "m_uiOffsetGo", Part<RectTransform>(light.gameObject, "UI offset").gameObject);
         Set(light, "m_defaultSelectionnable", light.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        Grippable(light, light.OnToggleShowGizmo);
         resources.APILight = light.gameObject;
         var text = Prefab("API text", typeof(RectTransform), typeof(BoxCollider)).AddComponent<Script.ViSuAPI.APITextObject>();
         Set(text, "m_tmpText", Part<TextMeshProUGUI>(text.gameObject, "Text"));
@@ -147,7 +170,41 @@ public static partial class MainScene
         Set(sound, "m_audioSource", Part<AudioSource>(sound.gameObject, "Speaker"));
         Set(sound, "m_canvas", Part<Canvas>(sound.gameObject, "Canvas").gameObject);
         Set(sound, "m_defaultSelectionnable", sound.gameObject.AddComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>());
+        Grippable(sound, sound.OnToggleShowGizmo);
         resources.AudioSource = sound.gameObject;
+    }
+
+    /// <summary> The gizmo that an API object's controller shows: the tri-function gizmo's handles, each (and its copy on the
+    /// other side) a part a hand grips, and the local frame shown while one is held. </summary>
+    private static GameObject ApiGizmo()
+    {
+        var gizmo = Prefab("Tri-function gizmo").AddComponent<Script.Tools.InfobulleNova.TriFuntionGizmoController>();
+        void Part(string field, AxisType axis, Vector3 place)
+        {
+            var part = NewChild(field, gizmo.transform, typeof(BoxCollider), typeof(Interactable)).AddComponent<Script.Tools.InfobulleNova.GizmoPart>();
+            part.transform.localPosition = place;
+            part.GetComponent<BoxCollider>().size = Vector3.one * 0.1f;
+            Set(part, "m_axisType", axis);
+            Set(part, "m_GizmoController", gizmo);
+            Set(gizmo, field, part);
+        }
+        foreach (var (x, arrow, scale, plane, slide, turn, along) in new[] { ("x", AxisType.X, AxisType.XS, "yz", AxisType.YZ, AxisType.XR, Vector3.right),
+                     ("y", AxisType.Y, AxisType.YS, "xz", AxisType.XZ, AxisType.YR, Vector3.up), ("z", AxisType.Z, AxisType.ZS, "xy", AxisType.XY, AxisType.ZR, Vector3.forward) })
+        {
+            string name = x.ToUpper();
+            Part($"m_{x}Axe", arrow, along);
+            Part($"m_arrow{name}_2", arrow, -along);
+            Part($"m_{x}Rescale", scale, along * 0.7f);
+            Part($"m_scale{name}_2", scale, -along * 0.7f);
+            Part($"m_{plane}Plane", slide, (Vector3.one - along) * 0.3f);
+            Part($"m_{plane}Plane_2", slide, (along - Vector3.one) * 0.3f);
+            Part($"m_{plane}Torus", turn, Vector3.zero);
+        }
+        Part("m_uniformeRescale", AxisType.Uniform, Vector3.zero);
+        var frame = NewChild("Local frame", gizmo.transform);
+        frame.SetActive(false);
+        Set(gizmo, "m_localReferenceFrameGO", frame);
+        return gizmo.gameObject;
     }
 
     /// <summary> The avatars' leg and arm stretch curves, as the build packs them in its Resources. </summary>

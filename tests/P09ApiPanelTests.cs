@@ -173,6 +173,38 @@ namespace Tests
         }
 
         [Fact]
+        public void ALightsGizmoShowsAndHidesFromItsButtonsAndFollowsTheLightAVrHandCarries()
+        {
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, true);
+            m_global.APIManager.CreateLight(LightType.Point, "Lamp", "", 1, 30, 10, Color.white);
+            EngineLoop.RunFrame();
+            APILight light = Assert.Single(m_global.APIManager.GetAllAPILights());
+            var controller = light.GetComponent<APIObjectController>();
+            GameObject Button(string name) => light.transform.Find("Canvas/" + name).gameObject;
+
+            Button("btnShowGizmo").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.True(controller.Gizmo && controller.Gizmo.transform.position == light.transform.position);
+            Assert.False(Button("btnShowGizmo").activeSelf);
+
+            // Gripped by the right hand, the light goes with it, its gizmo too.
+            Valve.VR.InteractionSystem.Hand hand = VSPlayer.Instance.rightHand;
+            hand.transform.position = light.transform.position;
+            EngineLoop.RunFrames(10);
+            P10GrabTests.Grip(hand, true);
+            Assert.True(hand.ObjectIsAttached(light.gameObject));
+            hand.transform.position += new Vector3(0.5f, 0, 0);
+            EngineLoop.RunFrames(2);
+            P10GrabTests.Grip(hand, false);
+            Assert.True(controller.Gizmo.transform.position == light.transform.position && light.transform.position == hand.transform.position);
+
+            Button("btnHideGizmo").GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.False(controller.Gizmo);
+            Assert.True(Button("btnShowGizmo").activeSelf);
+        }
+
+        [Fact]
         public void TheSoundPanelCreatesASourcePlayingACopyOfTheImportedSoundChosen()
         {
             // A sound imported into the session's documents, as the import menu lists it.

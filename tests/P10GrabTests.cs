@@ -31,7 +31,7 @@ namespace Tests
             return hand;
         }
 
-        private static void Grip(Hand hand, bool pressed)
+        internal static void Grip(Hand hand, bool pressed)
         {
             InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
             EngineLoop.RunFrames(2);

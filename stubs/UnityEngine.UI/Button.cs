@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Button (the Unity UI package is not here): a left click on an
-// interactable button raises onClick.
+// interactable button raises onClick, whose listeners a clone keeps (the engine serializes them).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -11,7 +11,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        private readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick => m_OnClick;
 
         private void Press()
