@@ -191,7 +191,7 @@ public static partial class MainScene
         Resources.Add("UI/HandEtiquette", handLabel);
     }
 
-    /// <summary> An annotation: grabbable, selectable and saved, with its icon and its text field. </summary>
+    /// <summary> An annotation: grabbable, selectable and saved, with its icon and its text field and background. </summary>
     private static T Annotation<T>(string name, params Type[] components) where T : AnnotationWithOptionalTextBehaviour
     {
         var annotation = Prefab(name, new[] { typeof(Rigidbody), typeof(Valve.VR.InteractionSystem.Interactable), typeof(DefaultSelectionnable), typeof(SerializableObjectBehaviour) }
@@ -203,6 +203,7 @@ public static partial class MainScene
         var text = PrefabPart<Transform>(annotation.gameObject, "m_textGameObject");
         Set(annotation, "m_textGameObject", text.gameObject);
         Set(annotation, "m_tmpInputField", PrefabPart<TMP_InputField>(text.gameObject, "Text"));
+        Set(annotation, "m_textBackground", PrefabPart<Image>(text.gameObject, "Background"));
         return annotation;
     }
 

@@ -301,6 +301,10 @@ namespace Tests
                 Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrow.transform.position) < 1e-5f);
                 Assert.True(Vector3.Distance(Vector3.right, arrow.transform.forward) < 1e-4f, arrow.transform.forward.ToString());
                 arrow.ToggleVerticality();
+                // Its text, written while it is being edited, is saved as the editing closes.
+                arrow.Click();
+                arrow.GetText.GetComponent<TMP_InputField>().text = "Vanne V12";
+                arrow.Click();
                 string saved = Path.Combine(program.SessionManager.GetExternalObjectsFolderPath(), string.Format(SessionManager.FILENAME_FORMAT, today));
                 Assert.True(File.Exists(saved));
 
@@ -318,6 +322,7 @@ namespace Tests
                 EngineLoop.RunFrame();
                 AnnotationWithOptionalTextBehaviour arrowBack = UnityEngine.Object.FindObjectOfType<AnnotationWithOptionalTextBehaviour>();
                 Assert.Equal("p07 arrow.png", arrowBack.GetIcon.GetComponent<SpriteRenderer>().sprite.name);
+                Assert.Equal("Vanne V12", arrowBack.GetText.GetComponent<TMP_InputField>().text);
                 Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrowBack.transform.position) < 1e-5f);
                 Assert.Contains(arrowBack, program.SessionManager.GetAnnotationList());
                 Assert.True(arrowBack.transform.Find("Menu/m_unlockVerticalityButton").gameObject.activeSelf); // locked: its menu offers to unlock it
