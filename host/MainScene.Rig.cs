@@ -54,9 +54,10 @@ public static partial class MainScene
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);
         Set(desktopHand, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
-        // It hovers the model under the mouse (its hover sampled and voted), which a click opens the bubble of.
+        // It hovers the model under the mouse (its hover sampled and voted), which a click opens the bubble of: a model of
+        // the world, of the floor shown on the key plan or copied by the API.
         Set(desktopHand, "m_overrideHoveringUpdateMethod", true);
-        Set(desktopHand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World"));
+        Set(desktopHand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World", "3D_Models_Keyplan", "3D_Models_Api"));
         desktopHand.applicationLostFocusObject = NewChild("Lost focus", desktopHand.transform); // hidden on each switch of mode
         desktopHand.applicationLostFocusObject.SetActive(false);
         player.hands = new Hand[] { left, right, desktopHand };

@@ -58,6 +58,8 @@ namespace Tests
             foreach (var (root, property) in new[] { ("Stations", "PanoMainGo"), ("Stations On Keyplan", "PanoOnKeyPlanMainGo"), ("Planchers", "FloorMainGo"), ("Locaux", "RoomMainGo") })
                 typeof(GlobalManager).GetProperty(property).SetValue(global, GameObject.Find("Data/" + root));
             global.DisplayManager.Initialize();
+            // The window-title hook calls Windows (user32/Kernel32) when a project is read: no such window here.
+            typeof(ProjectRoot).GetField(nameof(ProjectRoot.OnProjectRootCreated), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             global.ProjectReader = new ProjectReader(new DirectoryInfo(project));
             TourManager tour = global.TourManager;
             tour.EnableLocatorLoading(false); // the stations' images are read when a station is entered

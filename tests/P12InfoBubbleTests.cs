@@ -167,6 +167,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AClickOnAModelImportedOnTheKeyPlansFloorWhileStandingOnThatFloorOpensItsBubble()
+        {
+            // A project whose premises put the floor Level 1 (shown on the key plan) round the user, in its box.
+            GlobalManager program = m_program = P06RoomTests.StartWithAnOffice(m_folder);
+            program.EventAppInitialized.Invoke();
+            program.Manager3D.Initialize();
+            program.PhotonNetworkManager.Initialize();
+            program.VignetteGestionManager.Initialize();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
+            VSPlayer.Instance.transform.position = new Vector3(0, 0, -5);
+            Assert.True(program.RoomManager.RealFloorList.Single().Box.bounds.Contains(VSPlayer.Instance.GetCurrentDesktopCamera().transform.position));
+
+            // A model imported on it goes on the key plan with its floor.
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p12 valve"), "Valve", TypeImportTo.Scene, null);
+            VsImportItem valve = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => valve.IsModelCreated());
+            Model3DInfo box = valve.Holder.GetComponentInChildren<Model3DInfo>();
+            Assert.Equal(LayerMask.NameToLayer("3D_Models_Keyplan"), box.gameObject.layer);
+            Input.mousePosition = VSPlayer.Instance.GetCurrentDesktopCamera().WorldToScreenPoint(box.transform.position);
+            EngineLoop.RunFrames(10);
+            Click();
+            Assert.EndsWith(">\np12 valve box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
+        }
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
             MouseOnAnImportedModel();

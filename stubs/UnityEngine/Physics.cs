@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Physics (the Unity engine is not here): no simulation runs. The scene
 // queries test rays, spheres, boxes and capsules against the world bounds of the enabled colliders
-// of active objects in the layer mask, which is enough for picking and proximity jobs.
+// of active objects in the layer mask, which is enough for picking and proximity jobs. As the engine's,
+// a ray doesn't hit a collider it starts inside.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -26,7 +27,7 @@ namespace UnityEngine
             {
                 Bounds box = collider.bounds;
                 if (radius > 0f) box.Expand(radius * 2f);
-                if (!box.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
+                if (!box.IntersectRay(ray, out float distance) || distance > maxDistance || (radius == 0f && distance < 0f)) continue;
                 RaycastHit hit = RaycastHit.On(collider, ray, distance, box);
                 // A swept sphere touches the collider at the collider's point nearest the sphere's centre.
                 if (radius > 0f && distance > 0f) hit.point = collider.bounds.ClosestPoint(hit.point);
