@@ -277,7 +277,8 @@ namespace Tests
             string cad = Directory.CreateDirectory(ProjectPath("CAD")).FullName;
             P07ModelExchangeTests.BoxModel(cad, "pump");
             P07ModelExchangeTests.BoxModel(cad, "tank");
-            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD::BEHAVIOR_HOVERED_ONLY\n");
+            // A CADPATH naming a file that is not there is left out: the folder's models are still read.
+            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD::BEHAVIOR_HOVERED_ONLY\nCADPATH::absolute|<PROJECT_PATH>/valve.vsz\n");
             // The heavy pass, as GlobalInitialization runs it once the licence is accepted.
             manager.DisplayManager.Initialize();
             manager.Manager3D.Run();

@@ -234,8 +234,8 @@ public class VSImporter
         int filesNumber = supportedFiles.Count;
         // Each file's progress is weighted by its size in bytes. For example, files of 100 and 300
         // bytes at 50% and 0% give 50 / 400 = 0.125 overall. When all files are empty, totalLength
-        // is 0 and the reported ratio is NaN.
-        double[] lengths = supportedFiles.Select(file => 1.0 * file.path.Length).ToArray();
+        // is 0 and the reported ratio is NaN. A missing file weighs 0 and is left to SingleImportItem's check.
+        double[] lengths = supportedFiles.Select(file => file.path.Exists ? 1.0 * file.path.Length : 0).ToArray();
         double totalLength = lengths.Sum();
         double[] totalProgress = new double[filesNumber];
         loaderAnalyzer?.EndCounting(Analyzable.OtherThanParsingBinaryImportTime);
