@@ -297,6 +297,13 @@ namespace Tests
                 Assert.Contains(ProjectReader.ProjectFileTags.BehaviorHoveredOnly, item.Holder.GetComponentInChildren<Script.Interaction.UI.Model3DInfo>(true).ItemAsRvDeItem.GetTags());
             });
             Assert.Equal(new[] { "pump box", "tank box" }, manager.Manager3D.VisibleWorldProjectModelsMainGo.GetComponentsInChildren<BoxCollider>(true).Select(c => c.name).OrderBy(n => n));
+
+            // Each gets a tile of the host's prefab on the tablet, not marked failed.
+            manager.VignetteGestionManager.Initialize();
+            manager.Library3dManager.Initialize();
+            var tiles = manager.VignetteGestionManager.GetListLibrary3dModelVignettesFromProject();
+            P07ModelExchangeTests.Frames(manager, () => tiles.Count == 2);
+            Assert.All(tiles, tile => Assert.False(tile.transform.Find("m_failedImportGo").gameObject.activeSelf));
         }
 
         [Fact]
