@@ -148,6 +148,9 @@ namespace Tests
             MeshFilter[] parts = item.Holder.GetComponentsInChildren<MeshFilter>(true);
             Assert.Equal(new[] { "panel", "post" }, parts.Select(part => part.name));
             Assert.All(parts, part => Assert.Equal(12, part.sharedMesh.triangles.Length));
+            // Each where the OBJ puts it (x mirrored, as the program's own OBJ reader shows it), not one holder's place away.
+            Assert.Equal(new[] { new Bounds(new Vector3(-1, 0.5f, 1.5f), new Vector3(2, 1, 3)), new Bounds(new Vector3(-11, 1, 0.5f), new Vector3(2, 2, 1)) },
+                parts.Select(part => part.GetComponent<Renderer>().bounds));
         }
 
         [Fact]

@@ -64,11 +64,11 @@ public static class MatrixUtil
         return matrix;
     }
 
-    /// <summary> Gives the Transform the local position, rotation and scale the matrix holds. </summary>
+    /// <summary> Gives the Transform the world position and rotation the matrix holds, and its scale. </summary>
     public static void FromMatrix(Transform transform, Matrix4x4 matrix)
     {
-        transform.localPosition = matrix.GetPosition();
-        transform.localRotation = matrix.rotation;
+        transform.position = matrix.GetPosition();
+        transform.rotation = matrix.rotation;
         transform.localScale = matrix.lossyScale;
     }
 
