@@ -1,6 +1,6 @@
 // The player rig's parts that the player prefab holds in the scene file (not here), laid out as the code reads
 // them: the VR hands (their pose, UI ray, navigation holder, watch and tooltip) and the desktop hand, the avatars'
-// fallback hand posers and rigging targets, the VR rig's head and body colliders, the PowerWall's Stereo3D on the
+// fallback hand posers and rigging targets, the VR rig's head and body colliders, the audio listener, the PowerWall's Stereo3D on the
 // VR camera, the player's detection and headset action, the info bubbles, the key plan's
 // user icon, the desktop camera's third-person camera, the photo mode's fader, the teleport and the human-height
 // tool. The art is not here: each part is a blank placeholder carrying the components the code reads.
@@ -64,6 +64,8 @@ public static partial class MainScene
         Set(player, "m_vsLeftHand", left);
         Set(player, "m_vsRightHand", right);
 
+        // The audio listener, which the start and each switch of mode put under the camera in use.
+        player.audioListener = NewChild("Audio listener", vrCamera).transform;
         // The head and body colliders of the VR rig, which follow the VR camera.
         var head = NewChild("HeadCollider", vrCamera, typeof(SphereCollider));
         head.layer = LayerMask.NameToLayer("Player");

@@ -63,6 +63,7 @@ namespace Tests
             Assert.True(player.rig2DFallback.activeSelf);
             Assert.False(player.rigSteamVR.activeSelf);
             Assert.Same(player.GetMainDesktopCamera().transform, player.hmdTransform);
+            Assert.Same(player.GetMainDesktopCamera().transform, player.audioListener.parent); // the sounds are heard from the desktop camera
             // No headset: the user is told (the notification waits in the queue of the GlobalManager, switched
             // off since), then the desktop is refused by the licence.
             NotificationManager.Get().TryEmptyQueue();
