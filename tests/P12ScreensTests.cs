@@ -64,6 +64,12 @@ namespace Tests
             screens[0].BtnFocus();
             Assert.Equal(4, screens.Count(s => s.gameObject.activeSelf));
 
+            // 'User': the user's own view, at the user's camera as the manager runs behind the gate.
+            P09ApiTests.RunFramesUntil(api, () => api.PlayerApiCamera && api.PlayerApiCamera.transform.position == Script.VSPlayer.Instance.GetCurrentCameraTransform().position);
+            cameras.value = 1;
+            screens[0].OnDropDownCameraChange();
+            Assert.Same(api.PlayerApiCamera.GetMaterialImagePreview(), preview.material);
+
             cameras.value = 0;
             screens[0].OnDropDownCameraChange();
             Assert.False(preview.gameObject.activeSelf);

@@ -93,6 +93,15 @@ public class APIManager : VSGenericManager
     public override void Initialize()
     {
         ReadSignals(m_globalManager.ConfigManager?.ApiSignalsPath);
+        // The user's own view, which a screen shows as 'User': hidden and out of the hands' reach, as the other users'
+        // cameras are hidden (NetworkOtherUserBehaviour); Update keeps it on the user's current camera.
+        if (!PlayerApiCamera && m_globalManager.GetResources().APICamera)
+        {
+            PlayerApiCamera = Object.Instantiate(m_globalManager.GetResources().APICamera).GetComponent<APICamera>();
+            PlayerApiCamera.HideRepresentation();
+            PlayerApiCamera.LockRepresentation();
+            PlayerApiCamera.GetComponent<Collider>().enabled = false;
+        }
         Initialized = true;
         OnInitialized?.Invoke();
     }
@@ -287,6 +296,12 @@ public class APIManager : VSGenericManager
     public override void Update()
     {
         FireConnectionChange();
+        Camera view = VSPlayer.Instance ? VSPlayer.Instance.GetCurrentCamera() : null;
+        if (PlayerApiCamera && view && PlayerApiCamera.transform.parent != view.transform)
+        {
+            PlayerApiCamera.transform.SetParent(view.transform, false);
+            PlayerApiCamera.Fov = view.fieldOfView;
+        }
         while (m_receivedMessages.TryDequeue(out Message message))
         {
             ExecuteMessage(message, -1);
