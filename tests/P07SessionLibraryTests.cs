@@ -301,6 +301,8 @@ namespace Tests
                 Assert.True(Vector3.Distance(new Vector3(2.5f, 1.5f, 0), arrow.transform.position) < 1e-5f);
                 Assert.True(Vector3.Distance(Vector3.right, arrow.transform.forward) < 1e-4f, arrow.transform.forward.ToString());
                 arrow.ToggleVerticality();
+                arrow.ToggleFacingToPlayer(); // its facing locked, then unlocked
+                arrow.ToggleFacingToPlayer();
                 // Its text, written while it is being edited, is saved as the editing closes.
                 arrow.Click();
                 arrow.GetText.GetComponent<TMP_InputField>().text = "Vanne V12";
@@ -327,6 +329,7 @@ namespace Tests
                 Assert.Contains(arrowBack, program.SessionManager.GetAnnotationList());
                 Assert.True(arrowBack.transform.Find("Menu/m_unlockVerticalityButton").gameObject.activeSelf); // locked: its menu offers to unlock it
                 Assert.False(arrowBack.transform.Find("Menu/m_lockVerticalityButton").gameObject.activeSelf);
+                Assert.True(arrowBack.transform.Find("Menu/m_lockRotationButton").gameObject.activeSelf); // unlocked: its menu offers to lock it
                 Assert.Equal("Valve V12", reloaded.GetContent());
                 Assert.Equal(3, reloaded.GetPriority());
                 Assert.Contains(reloaded, program.SessionManager.GetAnnotationList());

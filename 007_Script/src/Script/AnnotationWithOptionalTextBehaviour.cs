@@ -591,7 +591,7 @@ namespace Script
 
         /// <summary>
         /// The first call creates the item. Later calls refresh it. The lock entries are written
-        /// only while each lock is on, and they are not removed when a lock is released.
+        /// only while each lock is on, and removed once it is released.
         /// </summary>
         public virtual RvDEItem ToItem()
         {
@@ -611,10 +611,18 @@ namespace Script
                     // on every locale. For example, 90.5 becomes "90.50".
                     Item.setMetadata("lockedVerticality", euler.ToString("F", CultureInfo.InvariantCulture));
                 }
+                else
+                {
+                    Item.getMetadataSet().removeMetadata("lockedVerticality");
+                }
                 if(alwaysFacePlayer.StopFollowUser)
                 {
                     var rotation = new SerializableQuaternion(transform.rotation);
                     Item.setMetadata("lockedRotation", rotation.ToString());
+                }
+                else
+                {
+                    Item.getMetadataSet().removeMetadata("lockedRotation");
                 }
 
             }
