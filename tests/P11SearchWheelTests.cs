@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Nova;
 using Script;
 using Script.General;
@@ -10,6 +11,7 @@ using Script.IHM.WheelBrowser.NewWheel;
 using Script.Interaction.UI;
 using Script.Interaction.VrUI;
 using Script.Library3d;
+using Script.Pov.IO;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,6 +94,29 @@ namespace Tests
             // Its line runs from the model to the label.
             var line = Tooltip3DHighlight.Instance.GetComponent<LineRenderer>();
             Assert.Equal((box.center, Tooltip3DHighlight.Instance.transform.position), (line.GetPosition(0), line.GetPosition(1)));
+        }
+
+        [Fact]
+        public void ASearchedProjectModelNotYetShownOnTheWheelIsReachedBesideItWhereTheProjectsOriginPutsIt()
+        {
+            // The project's models (a box 1 wide, 3 high and 2 deep, centred on its file's origin) and its origin.
+            string project = Path.Combine(m_folder, "project");
+            P07ModelExchangeTests.BoxModel(Directory.CreateDirectory(Path.Combine(project, "DATA", "Maquettes 3D projet")).FullName, "p11 pump");
+            File.WriteAllText(Path.Combine(project, "DATA", "Site_Structure.xml"), "<SiteStructure><origin>120 160 2</origin><path>STRUCTURE</path></SiteStructure>");
+            m_premisesProgram = P06Manager4DTests.Project(project);
+            // The window-title hook calls Windows (user32/Kernel32) when a project is read: no such window here.
+            typeof(ProjectRoot).GetField(nameof(ProjectRoot.OnProjectRootCreated), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            m_premisesProgram.TourManager.ReadProject(project);
+            m_premisesProgram.DisplayManager.Initialize();
+            m_premisesProgram.Manager3D.Run();
+            m_premisesProgram.Manager3D.Initialize();
+            P07ModelExchangeTests.Frames(m_premisesProgram, () => m_premisesProgram.Manager3D.InitProcess.IsCompleted);
+            var model = Assert.Single(m_premisesProgram.Manager3D.GetProjectImportItems());
+            P07ModelExchangeTests.Frames(m_premisesProgram, () => model.IsModelCreated());
+            Renderer box = model.Holder.GetComponentInChildren<Renderer>();
+            Assert.True(new Bounds(new Vector3(120, 2, 160), new Vector3(1, 3, 2)) == box.bounds, box.bounds.ToString());
+            // Its stored box, which the wheels read, is the box as drawn, in the file's place.
+            Assert.Equal(new Bounds(Vector3.zero, new Vector3(1, 3, 2)), box.GetComponent<Model3DInfo>().ItemAsRvDeItem.BB.ToBounds());
         }
 
         [Fact]

@@ -111,7 +111,8 @@ public class RvGenericBoxItem : RvDEItem {
 		//define bb
 		var box = new RvBox();
 		BB = new RvBox();
-		var vec = new Vector3(m_Lu, m_Lv, m_height);
+		// Half sizes, on the matrix's axes as FillGameObjectFor draws the box: its height on column 1, Lv on column 2.
+		var vec = new Vector3(m_Lu, m_height, m_Lv) * 0.5f;
 		box.add(vec);
 		box.add(-vec);
 		var auxVect = new Vector3();
