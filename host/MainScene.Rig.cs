@@ -136,7 +136,8 @@ public static partial class MainScene
 
     /// <summary> A model's info bubble: its name, its waiting spinner, its body with the model's information and attributes, its
     /// more-information panel, its buttons (toggles), the mask over its edit buttons, its panels (advanced options and
-    /// transform, cross section, colour, saved states) with their controllers, and the bounding box and chapeau it makes. </summary>
+    /// transform, cross section, colour, saved states) with their controllers, the bounding box and chapeau it makes, and the
+    /// info-action tiles' tablet that its button spawns in VR. </summary>
     private static GameObject InfoBubblePrefab()
     {
         var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
@@ -238,6 +239,9 @@ public static partial class MainScene
         Set(row, "m_reduceButton", NewChild("Reduce", row.transform));
         Set(row, "m_sizeFitterThroughChildren", holder);
         Set(tooltip, "m_informationListItem", row.gameObject);
+        var infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
+        InfoActionsTablet(infoActions);
+        Set(tooltip, "m_prefabTabletInfoActions", infoActions);
         return tooltip.gameObject;
     }
 

@@ -349,7 +349,8 @@ public static partial class MainScene
     }
 
     /// <summary> The info-action tiles' tablet: its tabs, the management (the tiles' list and its empty message) and the
-    /// actions (the preview image and its empty message), and the camera that films a bubble for the preview. </summary>
+    /// actions (the preview image, which the camera's view reaches, and its empty message), and the camera that films a bubble
+    /// for the preview, sized to the bubble. </summary>
     private static void InfoActionsTablet(GameObject tablet)
     {
         var menu = tablet.AddComponent<InfoActionsMenu>();
@@ -361,9 +362,9 @@ public static partial class MainScene
         Transform gestion = tabs[0].page, actions = tabs[1].page;
         Child(menu, "m_contentParentTransformOfGestionListe", gestion);
         Child(menu, "m_messageWhenListEmpty", gestion);
-        Child(menu, "m_rawImageToProjectInto", actions);
+        Child(menu, "m_rawImageToProjectInto", actions).gameObject.AddComponent<RawImageCameraRaycasterEvents>();
         Child(menu, "m_messageVisualizationEmpty", actions);
-        Set(menu, "m_prefabCameraInfobulleDesktop", Prefab("Info bubble camera", typeof(Camera), typeof(AttachableCameraDrone)));
+        Set(menu, "m_prefabCameraInfobulleDesktop", Prefab("Info bubble camera", typeof(Camera), typeof(AttachableCameraDrone), typeof(CameraToRawImage), typeof(ResizeCameraViewToFitObjectSize)));
     }
 
     /// <summary> The segmentation tablet: its tabs (the start, the shapes, the edition, the management and the predefined shapes)

@@ -153,6 +153,34 @@ namespace Tests
         }
 
         [Fact]
+        public void TheBubblesInfoActionsButtonShowsItsPreviewOnTheVrTabletAndLeavesTheRefusedDesktopTabletWithoutAnError()
+        {
+            MouseOnAnImportedModel();
+            Click();
+            var bubble = Object.FindObjectOfType<Tooltip3D>();
+            // On the desktop the licence refuses the tool bar's tablet; the bubble's coroutine hands the closed tablet its
+            // bubble all the same, through its camera.
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try { bubble.OpenInfoActionsTablet(); EngineLoop.RunFrames(2); }
+            finally { Console.SetOut(console); }
+            Assert.DoesNotContain("ForceVignetteVisualizationAfterOneFrame", log.ToString());
+
+            // In VR the button spawns the bubble's tablet, open on its actions page with the preview that its camera films
+            // over the bubble.
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, true);
+            bubble.OpenInfoActionsTablet();
+            EngineLoop.RunFrames(2);
+            var menu = VSPlayer.Instance.GetComponentInChildren<Script.InfoActions.InfoActionsMenu>();
+            Assert.True(menu.GetMenuPanel(Script.InfoActions.InfoActionsMenu.Sublets.Actions).activeSelf);
+            Assert.False(menu.GetMenuPanel(Script.InfoActions.InfoActionsMenu.Sublets.Gestion).activeSelf);
+            Texture preview = menu.GetComponentInChildren<RawImage>().texture;
+            Assert.NotNull(preview);
+            Assert.Contains(bubble.GetComponentsInChildren<Camera>(), camera => camera.targetTexture == preview);
+        }
+
+        [Fact]
         public void InTheHoverModeTheModelUnderTheMouseShowsItsNamedLabelWhichAClickTurnsIntoItsBubble()
         {
             MouseOnAnImportedModel();
