@@ -32,7 +32,10 @@ public static partial class MainScene
         RadiationManager radiations = manager.DosimetryModuleManager.RadiationManager;
         Set(radiations, "m_hotSpotPrefab", WithParts(Prefab("Hotspot").AddComponent<HotspotBehaviour>()).gameObject);
         Set(radiations, "m_alaraZonePrefab", Prefab("ALARA zone", typeof(AlaraZoneBehaviour)));
-        Set(radiations, "m_punctualDosePrefab", Prefab("Punctual dose", typeof(MeshRenderer)));
+        var doseCell = Prefab("Punctual dose", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider)); // a cube the dosimeter walks into
+        doseCell.GetComponent<MeshFilter>().sharedMesh = manager.GetResources().m_primitivesTab[(int)PrimitiveType.Cube];
+        doseCell.GetComponent<BoxCollider>().isTrigger = true;
+        Set(radiations, "m_punctualDosePrefab", doseCell);
         Set(manager.DosimetryModuleManager, "m_mat2DFill", new Material(Shader.Find("Standard")) { name = "2D fill" });
         manager.RoomManager.m_originalReelMaterial = new Material(Shader.Find("Standard")) { name = "Room" };
         manager.PointcloudManager.LineMaterial = new Material(Shader.Find("Standard")) { name = "Scoring line" };

@@ -298,6 +298,7 @@ public static partial class MainScene
         var panel = tool.AddComponent<Script.Dosimetry.UI.DosimeterToolPanel>();
         var dosimeter = NewChild("Dosimeter", tool.transform, typeof(BoxCollider), typeof(AudioSource)).AddComponent<Script.Dosimetry.Devices.DosimeterBehaviour>();
         dosimeter.gameObject.layer = LayerMask.NameToLayer("Player");
+        dosimeter.GetComponent<AudioSource>().clip = AudioClip.Create("Alarm", 1, 1, 44100, false);
         Set(panel, "m_dosimeterBehaviour", dosimeter);
         if (held) Set(panel, "m_toolBehaviour", tool.GetComponent<ToolBehaviour>());
     }

@@ -203,7 +203,7 @@ namespace Tests
     
 
         [Fact]
-        public void TheRadiationManagerReadsTheProjectsDoseMapHotspotsAndProtectionZones()
+        public void TheRadiationManagerReadsTheProjectsDoseMapWhoseCellsDoseTheDosimeterHotspotsAndProtectionZones()
         {
             DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
             DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
@@ -222,6 +222,11 @@ namespace Tests
             Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
             Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
             Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+            // The host's dosimeter, walked into the first cell (past the alarm's 5 µSv/h), reads its rate and sounds its alarm.
+            DosimeterBehaviour dosimeter = P13ToolBoxTests.OpenTool<DosimeterToolPanel>("Dosimetre").DosimeterBehaviour;
+            dosimeter.transform.position = new Vector3(-0.6f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.Equal((12.5f, true), (dosimeter.DoseRateValue, dosimeter.GetComponent<AudioSource>().isPlaying));
 
             HotspotBehaviour hotspot = Assert.Single(m_global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
             Assert.Equal(("Valve A", new Vector3(1f, 2f, 3f)), (hotspot.name, hotspot.transform.position));
