@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Script.General.Managers;
+using Script.General.Project;
 using Script.ViSuAPI;
 using TMPro;
 using UnityEngine;
@@ -112,6 +114,42 @@ namespace Tests
             Assert.True(copy == null);
             Assert.False(m_api.CurrentApiWorkspace.NonModelApiDictionary.ContainsKey(id));
             Assert.True(pump != null);
+        }
+
+        [Fact]
+        public void ClientCopiesAProjectModelWhoseCopyStartsAndShowsNearTheUserAsTheModelDoes()
+        {
+            // A project whose models folder holds a pump shown only near the user, read as the program does behind the gate.
+            string project = Directory.CreateTempSubdirectory("p09-").FullName;
+            Directory.CreateDirectory(Path.Combine(project, "DATA"));
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "CADPATH::absolute|<PROJECT_PATH>/CAD::BEHAVIOR_HOVERED_ONLY\n");
+            P07ModelExchangeTests.BoxModel(Directory.CreateDirectory(Path.Combine(project, "CAD")).FullName, "pump");
+            GlobalManager program = GlobalManager.Instance;
+            program.ProjectReader = new ProjectReader(new DirectoryInfo(project));
+            program.DisplayManager.Initialize();
+            program.Manager3D.Run();
+            program.Manager3D.Initialize();
+            P07ModelExchangeTests.Frames(program, () => program.Manager3D.IsDoneLoadingProjectModelsData && program.Manager3D.GetProjectImportItems()[0].IsModelCreated());
+            GameObject pump = program.Manager3D.GetProjectImportItems()[0].Holder;
+            EngineLoop.RunFrames(3); // its gravity set, off
+
+            // The client names the model by its path in the scene; the user comes near the copy.
+            string path = pump.name;
+            for (Transform t = pump.transform.parent; t; t = t.parent) path = t.name + "/" + path;
+            long id = Send<AnswerCreateObjectMessage>(new CreateObjectMessage(path)).ObjectsCreatedList[0].Item2;
+            GameObject copy = m_api.CurrentApiWorkspace.NonModelApiDictionary[id].GetGameObject();
+            Script.VSPlayer.Instance.transform.position = copy.transform.position;
+            Renderer part = copy.GetComponentInChildren<Renderer>(true);
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                for (int i = 0; i < 150 && !part.enabled; i++) { EngineLoop.RunFrame(); Thread.Sleep(10); } // the detection looks twice a second
+            }
+            finally { Console.SetOut(console); Directory.Delete(project, true); }
+            Assert.True(part.enabled);
+            Assert.DoesNotContain("GravityObject", log.ToString());
         }
 
         [Fact]

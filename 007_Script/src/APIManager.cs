@@ -10,6 +10,8 @@ using Script.GalmeNoAPI;
 using Script.General;
 using Script;
 using Script.General.Managers;
+using Script.Interaction.PhysicsScripts;
+using Script.Interaction.UI;
 using Script.ViSuAPI;
 using Script.Tools.Ecrans;
 using Script.Util;
@@ -422,6 +424,15 @@ public class APIManager : VSGenericManager
 
         GameObject copy = Object.Instantiate(source, CurrentApiWorkspace.ApiObjectHolder ? CurrentApiWorkspace.ApiObjectHolder.transform : null);
         copy.name = source.name;
+        // A model's parts keep their import item in the copy, not their item: each reads its original's, as its gravity does.
+        ModelInfo[] originals = source.GetComponentsInChildren<ModelInfo>(true);
+        ModelInfo[] parts = copy.GetComponentsInChildren<ModelInfo>(true);
+        for (int i = 0; i < parts.Length; i++)
+        {
+            parts[i].Item = originals[i].Item;
+            if (parts[i].TryGetComponent(out GravityObject gravity))
+                gravity.SetImportItem(parts[i].ImportItem);
+        }
         copy.SetActive(true);
         var created = new List<Tuple<string, long>>();
         foreach (Transform t in copy.GetComponentsInChildren<Transform>(true))
