@@ -54,10 +54,6 @@ public static partial class MainScene
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);
         Set(desktopHand, "m_raycastHoverMask", (LayerMask)LayerMask.GetMask("UI"));
-        // It hovers the model under the mouse (its hover sampled and voted), which a click opens the bubble of: a model of
-        // the world, of the floor shown on the key plan or copied by the API.
-        Set(desktopHand, "m_overrideHoveringUpdateMethod", true);
-        Set(desktopHand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World", "3D_Models_Keyplan", "3D_Models_Api"));
         desktopHand.applicationLostFocusObject = NewChild("Lost focus", desktopHand.transform); // hidden on each switch of mode
         desktopHand.applicationLostFocusObject.SetActive(false);
         player.hands = new Hand[] { left, right, desktopHand };
@@ -109,9 +105,14 @@ public static partial class MainScene
         Detect("ui", "UI", 5f, 0.5f);
         Set(player, "m_playerDetection", detection);
 
-        // The info bubbles that the hands open on the models they pick.
+        // The info bubbles that the hands open on the models they hover (the hover sampled and voted: under the mouse, at a VR
+        // hand's finger tip), a model of the world, of the floor shown on the key plan or copied by the API.
         foreach (VSHand hand in player.hands)
+        {
             Set(hand, "m_infoBubbleDisplayer", bubbles);
+            Set(hand, "m_overrideHoveringUpdateMethod", true);
+            Set(hand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World", "3D_Models_Keyplan", "3D_Models_Api"));
+        }
         // The user's icon on the key plan, following the camera in use.
         var hint = NewChild("Keyplan user hint", player.transform, typeof(SpriteRenderer)).AddComponent<KeyplanFOVBehaviour>();
         Set(hint, "m_userIcon", hint.GetComponent<SpriteRenderer>());
@@ -246,7 +247,8 @@ public static partial class MainScene
     }
 
     /// <summary> A VR hand: its pose and its hover poser, its UI ray (switched on when UI is in reach), its navigation holder, its force
-    /// debug line, its watch (the hand menu, whose categories are the menu's own), its tooltip and its pilotable objects' selecter. </summary>
+    /// debug line, its watch (the hand menu, whose categories are the menu's own), its tooltip, its pilotable objects' selecter and
+    /// its render model. </summary>
     private static VSHand VrHand(Transform vrRig, SteamVR_Input_Sources type)
     {
         var go = new GameObject(type.ToString(), typeof(SteamVR_Behaviour_Pose), typeof(SteamVR_Skeleton_Poser), typeof(NavigationHolder));
@@ -279,6 +281,10 @@ public static partial class MainScene
         Set(tooltip, "m_endPoint", NewChild("End", tooltip.transform));
         Set(hand, "m_tooltipDisplayer", tooltip);
         go.AddComponent<HandObjectSelecter>(); // hovers, selects and drags the pilotable objects
+        // Its render model, which the hand spawns as its controller connects: the hand's model, visible.
+        var model = Prefab(type + " render model").AddComponent<RenderModel>();
+        model.handPrefab = Prefab(type + " hand model", typeof(MeshRenderer));
+        hand.renderModelPrefab = model.gameObject;
         return hand;
     }
 }

@@ -27,7 +27,7 @@ using static Tests.P07ModelExchangeTests;
 namespace Tests
 {
     /// <summary>The info bubble of a 3D model, on the desktop: a click on the model that the desktop hand hovers under the mouse
-    /// opens it, behind the licence gate.</summary>
+    /// opens it (in VR, a grip of the hand at it), behind the licence gate.</summary>
     public class P12InfoBubbleTests : IDisposable
     {
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "p12-bubble-" + Guid.NewGuid());
@@ -88,17 +88,22 @@ namespace Tests
 
         internal static void NotificationsOff() => s_notifications.SetValue(null, null);
 
-        /// <summary>A model imported into the session from the library, the player started on desktop 5 m before it, and the
-        /// mouse moved over it: the desktop hand follows the mouse onto it and hovers it.</summary>
-        private Model3DInfo MouseOnAnImportedModel()
+        /// <summary>A model imported into the session from the library, the player started on desktop (or in VR) 5 m before it.</summary>
+        private Model3DInfo AnImportedModel(bool vr = false)
         {
             GlobalManager program = m_program = StartWithTablet();
-            P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, vr);
             program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p12 pump", "Material|=Steel"), "Pump", TypeImportTo.Scene, null);
             VsImportItem pump = program.Library3dManager.AllImportedFilesInSession.Single();
             Frames(program, () => pump.IsModelCreated());
             VSPlayer.Instance.transform.position = new Vector3(0, 0, -5); // the start parks the player away until a project is loaded
-            Model3DInfo box = pump.Holder.GetComponentInChildren<Model3DInfo>();
+            return pump.Holder.GetComponentInChildren<Model3DInfo>();
+        }
+
+        /// <summary>A model imported, and the mouse moved over it: the desktop hand follows the mouse onto it and hovers it.</summary>
+        private Model3DInfo MouseOnAnImportedModel()
+        {
+            Model3DInfo box = AnImportedModel();
             Input.mousePosition = VSPlayer.Instance.GetCurrentDesktopCamera().WorldToScreenPoint(box.transform.position);
             EngineLoop.RunFrames(10); // the hover is looked for every tenth of a second
             return box;
@@ -217,6 +222,25 @@ namespace Tests
             EngineLoop.RunFrames(10);
             Click();
             Assert.EndsWith(">\np12 valve box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
+        }
+
+        [Fact]
+        public void InVrAHandWhoseControllerConnectedShowsTheLabelOfTheModelAtItsFingerTipAndAGripOpensItsBubble()
+        {
+            Model3DInfo box = AnImportedModel(vr: true);
+            m_program.UserManager.CurrentInteractionMode = UserManager.InteractionMode.Hover; // the label shows in the hover mode
+            var hand = VSPlayer.Instance.rightHand;
+            hand.trackedObject.poseAction[hand.handType].deviceIsConnected = true; // its controller connects
+            hand.transform.position = box.transform.position;
+            EngineLoop.RunFrames(10); // the hover is looked for every tenth of a second
+            Assert.EndsWith(">\np12 pump box", Object.FindObjectOfType<Tooltip3DSurvol>()?.GetName());
+
+            foreach (bool pressed in new[] { true, false })
+            {
+                InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
+                EngineLoop.RunFrames(2);
+            }
+            Assert.EndsWith(">\np12 pump box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
         }
 
         [Fact]

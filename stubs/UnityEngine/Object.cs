@@ -148,11 +148,11 @@ namespace UnityEngine
         }
 
         /// <summary>Copies what the engine serializes: public fields and [SerializeField] ones (of the
-        /// scripts and of the UI stand-ins), with
+        /// scripts, and of the stand-ins' scripts: UI, libraries), with
         /// references into the cloned hierarchy pointed at their copies; lists, events and the scripts' serializable values are the clone's own.</summary>
         private static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
         {
-            for (Type type = from.GetType(); type != null && type != typeof(Object) && (type.Assembly != typeof(Object).Assembly || type.IsSubclassOf(typeof(EventSystems.UIBehaviour))); type = type.BaseType)
+            for (Type type = from.GetType(); type != null && type != typeof(Object) && (type.Assembly != typeof(Object).Assembly || type.IsSubclassOf(typeof(MonoBehaviour))); type = type.BaseType)
             {
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

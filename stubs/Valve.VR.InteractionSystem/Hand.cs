@@ -4,7 +4,8 @@
 // and DetachObject really parent/unparent the object and send it OnAttachedToHand/OnDetachedFromHand;
 // each frame (Update) the held object gets HandAttachedUpdate and the hovered one HandHoverUpdate;
 // hovering changes send OnHandHoverEnd/OnHandHoverBegin. Hover is found by sphere queries against the
-// colliders (UpdateHovering, every hoverUpdateInterval while enabled). No controller or skeleton is tracked.
+// colliders (UpdateHovering, every hoverUpdateInterval while enabled). A controller that connects (its pose's
+// device told so) gets its render model (InitController); no controller or skeleton is tracked.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -155,14 +156,19 @@ namespace Valve.VR.InteractionSystem
             if (trackedObject != null) trackedObject.inputSource = handType;
         }
 
-        /// <summary>No controller ever connects, so the controller model is set up only when InitController is called.</summary>
         protected virtual IEnumerator Start()
         {
             yield break;
         }
 
+        private bool m_controllerConnected;
+
         protected virtual void Update()
         {
+            // A controller that connects to the hand's pose gets its render model.
+            bool connected = trackedObject != null && trackedObject.poseAction[handType].deviceIsConnected;
+            if (connected && !m_controllerConnected) InitController();
+            m_controllerConnected = connected;
             UpdateNoSteamVRFallback();
 
             GameObject attached = currentAttachedObject;
