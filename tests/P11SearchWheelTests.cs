@@ -117,6 +117,18 @@ namespace Tests
             Assert.True(new Bounds(new Vector3(120, 2, 160), new Vector3(1, 3, 2)) == box.bounds, box.bounds.ToString());
             // Its stored box, which the wheels read, is the box as drawn, in the file's place.
             Assert.Equal(new Bounds(Vector3.zero, new Vector3(1, 3, 2)), box.GetComponent<Model3DInfo>().ItemAsRvDeItem.BB.ToBounds());
+
+            // Found by a search, the box is reached before the wheel has shown it: the user stands on its bottom's
+            // level, in front of it, half again its larger horizontal half size away.
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            manager.ItemSearchingByKeyboard("PUMP BOX");
+            EngineLoop.RunFrames(4);
+            Assert.Equal("p11 pump box", wheel.CurrentShownItem.BrowsableName);
+            manager.TeleportToHighlightedObject();
+            Assert.True(Vector3.Distance(new Vector3(120, 0.5f, 158.5f), VSPlayer.Instance.transform.position) < 1e-3f, VSPlayer.Instance.transform.position.ToString());
         }
 
         [Fact]

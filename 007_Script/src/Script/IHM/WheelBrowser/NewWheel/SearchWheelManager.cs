@@ -1563,13 +1563,16 @@ namespace Script.IHM.WheelBrowser.NewWheel
             else
             {
                 // Without a world object, the item's stored bounding box is used with the default
-                // padding.
-                var boundingBox = item3d.GetBoundingBox();
-                var globalCenter = boundingBox.center();
+                // padding, where its model is shown: moved by the project's origin, as
+                // VsImportItem.ApplyOriginShift moves every model but the user's.
+                var boundingBox = item3d.GetBoundingBox().ToBounds();
+                if ((item3d.BrowsableParent as BrowsableGroup3dItem)?.VsImportItem?.ItemDataType != VsImportItem.VSItemDataType.User)
+                    boundingBox.center += GlobalManager.ProjectOrigin;
+                var globalCenter = boundingBox.center;
 
-                finalPos = Model3DManager.CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(boundingBox.ToBounds(), globalCenter);
+                finalPos = Model3DManager.CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(boundingBox, globalCenter);
                 pointToLookAt = globalCenter;
-                boundsPoi = boundingBox.ToBounds(false);
+                boundsPoi = boundingBox;
             }
 
             var model3dInfo =
