@@ -88,6 +88,12 @@ public static partial class MainScene
             menu.transform.Find(speed).GetComponent<Slider>().maxValue = 10; // metres a second, unbounded in the code (step height, pressure and vibration stay 0..1)
         foreach (Button button in menu.GetComponentsInChildren<Button>(true))
             button.image = button.gameObject.AddComponent<Image>(); // each button's own picture
+        foreach (Selectable control in menu.GetComponentsInChildren<Selectable>(true))
+            if (control is Slider || control is Toggle)
+                control.targetGraphic = control.gameObject.AddComponent<Image>(); // a slider's handle, a toggle's box
+        // The code's defaults: a pressure tolerance of 0.6 (VSHand, InputManager), a vibration of 0.2 through the menu's curve.
+        menu.transform.Find("m_toleranceSlider").GetComponent<Slider>().value = 0.6f;
+        menu.transform.Find("m_vibrationSlider").GetComponent<Slider>().value = 0.4705f;
         foreach (TMP_Dropdown dropdown in menu.GetComponentsInChildren<TMP_Dropdown>(true))
         {
             var caption = new GameObject("Caption", typeof(RectTransform)).AddComponent<TextMeshProUGUI>(); // the chosen option's label

@@ -234,6 +234,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TheConfigurationMenuOpenedOnTheDesktopKeepsTheCodesPressureToleranceAndVibration()
+        {
+            P12InfoBubbleTests.Scene(vr: false);
+            SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
+            // On the desktop, the menu turns its pressure and vibration sliders off, at the code's tolerance and vibration.
+            ConfigurationMenu menu = GlobalManager.Instance.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            var (tolerance, vibration) = ((Slider)Field(menu, "m_toleranceSlider"), (Slider)Field(menu, "m_vibrationSlider"));
+            Assert.False(tolerance.interactable || vibration.interactable);
+            Assert.Equal(0.6f, tolerance.value);
+            Assert.Equal(0.2f, ConfigurationMenu.HandInteractionHapticsAmplitude, 3);
+        }
+
+        [Fact]
         public void MalformedConfigurationLinesKeepTheDefaultsAndTheFirstTagWins()
         {
             Start();
