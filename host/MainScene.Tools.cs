@@ -43,8 +43,10 @@ public static partial class MainScene
         ("Segmentation", "SegmentationTablet", null, (tablet, _) => SegmentationTablet(tablet)),
     };
 
-    /// <summary> The palette's tools, each a prefab of its category, on a slot of its own (a mesh 0.1 m across): its body
-    /// (rigid body, selection, collider, a mesh 0.3 m across), its ToolBehaviour and the tool's parts. </summary>
+    /// <summary> The palette's tools, each a prefab of its category, on a slot of its own (a mesh 0.1 m across, in a row 0.12 m
+    /// apart, with the collider that a hand grips its miniature by, which hands its hover on to the miniature beside it, whose
+    /// own colliders the category turns off): its body (rigid body, selection, collider, a mesh 0.3 m across with its material),
+    /// its ToolBehaviour and the tool's parts. </summary>
     private static void PaletteTools(Palette palette, Category category)
     {
         var tools = new List<GameObject>();
@@ -52,11 +54,16 @@ public static partial class MainScene
         {
             var tool = Prefab(prefab, typeof(Rigidbody), typeof(DefaultSelectionnable), typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
             tool.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = prefab, bounds = new Bounds(Vector3.zero, Vector3.one * 0.3f) };
+            tool.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = prefab };
             tool.AddComponent<ToolBehaviour>().DisplayableName = prefab;
             parts(tool, true);
             tools.Add(tool);
             var slot = NewChild("Slot " + tools.Count, category.transform.Find("slotRoot"), typeof(MeshFilter));
+            slot.transform.localPosition = new Vector3(0.12f * (tools.Count - 1), 0, 0);
             slot.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = slot.name, bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f) };
+            var grip = NewChild("Selection collider", slot.transform, typeof(Valve.VR.InteractionSystem.Interactable), typeof(ToolSelectionColliderBehaviour)).AddComponent<BoxCollider>();
+            grip.center = new Vector3(0, 0.05f, 0);
+            grip.size = Vector3.one * 0.1f;
         }
         Set(category, "m_tools", tools);
         Set(palette, "m_toolBehaviours", new ToolBehaviour[tools.Count]);

@@ -37,7 +37,12 @@ namespace Tests
             Palette palette = UserManager.GetInstanceOfPalette();
             List<GameObject> tools = palette.GetComponentInChildren<Category>(true).GetTools();
             palette.gameObject.SetActive(true);
-            P03ScenarioTests.RunFramesUntil(() => palette.GetCurrentToolBehaviours().All(t => t));
+            var console = System.Console.Out;
+            var log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try { P03ScenarioTests.RunFramesUntil(() => palette.GetCurrentToolBehaviours().All(t => t)); }
+            finally { System.Console.SetOut(console); }
+            Assert.DoesNotContain("[Exception]", log.ToString());
 
             ToolBehaviour[] miniatures = palette.GetCurrentToolBehaviours();
             Assert.Equal(tools, miniatures.Select(m => m.m_currentToolPrefab));
@@ -47,8 +52,12 @@ namespace Tests
             // (the annotation tablet's scripts add their own to its lists and images afterwards)
             Assert.All(miniatures.Where(m => !m.GetComponent<AnnotationChooserBehaviour>()).SelectMany(m => m.GetComponentsInChildren<Collider>()), c => Assert.False(c.enabled));
 
+            // A hand on the camera's miniature hovers its slot's collider; its grip reaches the tool's licence check, which refuses it.
             var pile = P12InfoBubbleTests.Notifications();
-            miniatures[0].OnGrip(hand);
+            hand.transform.position = miniatures[1].transform.position;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
+            Assert.Same(miniatures[1].transform.parent, hand.hoveringInteractable.transform.parent);
+            P10GrabTests.Grip(hand, true);
             Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
             Assert.DoesNotContain(VSPlayer.Instance.GetComponentsInChildren<ToolBehaviour>(), t => !t.m_isMiniature);
             Assert.Null(hand.currentAttachedObject);
