@@ -60,5 +60,35 @@ namespace Tests
             Assert.Null(cube.GetComponent<DrawAxis>());
             Assert.Null(cube.transform.Find("Etiquette(Clone)"));
         }
+
+        [Fact]
+        public void AConstrainedPilotableShowsItsAxesOnSelectionThenMovesItsTurnedCarriageAlongTheHandsMove()
+        {
+            Hand hand = P09AvatarTests.StandingPlayer().rightHand;
+            var selecter = hand.GetComponent<HandObjectSelecter>();
+
+            // A handle on a carriage turned a quarter round: it moves the carriage, and shows its state and axes.
+            var carriage = new GameObject("Carriage");
+            carriage.transform.SetPositionAndRotation(new Vector3(0, 0, 20), Quaternion.Euler(0, 90, 0));
+            var handle = new GameObject("Handle", typeof(BoxCollider), typeof(MeshRenderer));
+            handle.transform.SetParent(carriage.transform, false);
+            var constrained = handle.AddComponent<ConstrainedPilotable>();
+            var pilotable = handle.AddComponent<PilotageObjectBehaviour>();
+            pilotable.isHoverable = pilotable.isSelectable = pilotable.isConstrained = true;
+            pilotable.SetPilotageHandManager(selecter); // its serialized hand manager
+
+            hand.transform.SetPositionAndRotation(new Vector3(0, 0, 15), Quaternion.identity);
+            EngineLoop.RunFrames(2);
+            InputManager.Instance.Grab.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(handle, selecter.m_draggedObject);
+            Assert.NotNull(handle.GetComponent<DrawAxis>());
+
+            hand.transform.position += new Vector3(0.3f, 0, 0);
+            EngineLoop.RunFrame();
+            Vector3 moved = carriage.transform.position - new Vector3(0, 0, 20);
+            Assert.True(Vector3.Distance(new Vector3(0.3f * constrained.speed * Time.deltaTime, 0, 0), moved) < 1e-5f, moved.ToString("F4"));
+            Assert.NotNull(handle.GetComponent<DrawAxis>());
+        }
     }
 }

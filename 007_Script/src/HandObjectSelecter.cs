@@ -5,7 +5,8 @@ using Valve.VR.InteractionSystem;
 /// <summary>
 /// The hand's object selecter that the pilotable objects (IPilotable) read: the object under the
 /// hand's ray is the hovered one; the hand's trigger action (the input manager's Grab, as the hand's
-/// other selections) selects it, and keeps it as the dragged one while held, handing it the drag.
+/// other selections) selects it on its press, and keeps it as the dragged one from the next frame while held,
+/// handing it the drag.
 /// Each pilotable it hovers is handed this selecter (SetPilotageHandManager), as the pilotables
 /// read their state from it.
 /// </summary>
@@ -34,19 +35,23 @@ public class HandObjectSelecter : MonoBehaviour
 
         var trigger = InputManager.Instance.Grab;
         var handType = GetComponent<Hand>().handType;
-        if (trigger.GetStateDown(handType))
+        bool pressed = trigger.GetStateDown(handType);
+        if (pressed)
         {
             selectedGameObject = hoveredGameObject;
             m_lastPosition = transform.position;
         }
-        m_draggedObject = selectedGameObject && trigger.GetState(handType) ? selectedGameObject : null;
+        m_draggedObject = !pressed && selectedGameObject && trigger.GetState(handType) ? selectedGameObject : null;
         if (!m_draggedObject)
             return;
 
-        // A constrained pilotable moves by the hand's displacement, any other goes to its position plus it.
+        // A constrained pilotable moves its parent by the hand's displacement in the parent's own axes,
+        // as it translates it; any other goes to its position plus it.
         Vector3 displacement = transform.position - m_lastPosition;
         m_lastPosition = transform.position;
         var dragged = m_draggedObject.GetComponent<IPilotable>();
-        dragged.OnDrag(dragged is ConstrainedPilotable ? displacement : m_draggedObject.transform.position + displacement);
+        dragged.OnDrag(dragged is ConstrainedPilotable
+            ? m_draggedObject.transform.parent.InverseTransformDirection(displacement)
+            : m_draggedObject.transform.position + displacement);
     }
 }
