@@ -292,6 +292,7 @@ namespace Tests
             string cad = Directory.CreateDirectory(ProjectPath("CAD")).FullName;
             P07ModelExchangeTests.BoxModel(cad, "pump");
             P07ModelExchangeTests.BoxModel(cad, "tank");
+            File.WriteAllText(Path.Combine(cad, "damaged.vsz"), "no zip");
             // A CADPATH naming a file that is not there is left out: the folder's models are still read.
             GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD::BEHAVIOR_HOVERED_ONLY\nCADPATH::absolute|<PROJECT_PATH>/valve.vsz\n");
             // The heavy pass, as GlobalInitialization runs it once the licence is accepted.
@@ -301,9 +302,13 @@ namespace Tests
             P07ModelExchangeTests.Frames(manager, () => manager.Manager3D.InitProcess.IsCompleted);
             Assert.True(manager.Manager3D.InitProcess.Result && manager.Manager3D.IsDoneLoadingProjectModelsData);
 
-            var items = manager.Manager3D.GetProjectImportItems();
-            Assert.Equal(new[] { "pump.vsz", "tank.vsz" }, items.Select(i => Path.GetFileName(i.OriginPath)).OrderBy(n => n));
-            P07ModelExchangeTests.Frames(manager, () => items.All(i => i.IsModelCreated()));
+            var items = manager.Manager3D.GetProjectImportItems().OrderBy(i => i.OriginPath).ToList();
+            Assert.Equal(new[] { "damaged.vsz", "pump.vsz", "tank.vsz" }, items.Select(i => Path.GetFileName(i.OriginPath)));
+            // The damaged model fails alone; the others are shown.
+            var damaged = items[0];
+            items.RemoveAt(0);
+            P07ModelExchangeTests.Frames(manager, () => items.All(i => i.IsModelCreated()) && damaged.IsModelFailed());
+            Assert.True(damaged.IsModelFailed());
             Assert.All(items, item =>
             {
                 Assert.Equal(Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.Project, item.ItemDataType);
@@ -313,12 +318,21 @@ namespace Tests
             });
             Assert.Equal(new[] { "pump box", "tank box" }, manager.Manager3D.VisibleWorldProjectModelsMainGo.GetComponentsInChildren<BoxCollider>(true).Select(c => c.name).OrderBy(n => n));
 
-            // Each gets a tile of the host's prefab on the tablet, not marked failed.
+            // Each gets a tile of the host's prefab on the tablet, only the damaged one's marked failed.
             manager.VignetteGestionManager.Initialize();
             manager.Library3dManager.Initialize();
             var tiles = manager.VignetteGestionManager.GetListLibrary3dModelVignettesFromProject();
-            P07ModelExchangeTests.Frames(manager, () => tiles.Count == 2);
-            Assert.All(tiles, tile => Assert.False(tile.transform.Find("m_failedImportGo").gameObject.activeSelf));
+            P07ModelExchangeTests.Frames(manager, () => tiles.Count == 3);
+            Assert.Same(damaged, tiles.Single(tile => tile.transform.Find("m_failedImportGo").gameObject.activeSelf).GetVsImportItem());
+
+            // The wheel's search, with the damaged model among the project's, finds the others.
+            Script.IHM.WheelBrowser.NewWheel.SearchWheelManager search = P11SearchWheelTests.OpenWheel(out var wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(search.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            search.ItemSearchingByKeyboard("BOX");
+            EngineLoop.RunFrames(4);
+            Assert.Equal(new[] { "pump box", "tank box" }, P11SearchWheelTests.Labels(wheel).OrderBy(n => n));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Tests
         }
 
         /// <summary>The main scene's search wheel, opened as its menu opens it: its manager, and the wheel it drives.</summary>
-        private static SearchWheelManager OpenWheel(out SearchWheelBehaviour wheel)
+        internal static SearchWheelManager OpenWheel(out SearchWheelBehaviour wheel)
         {
             SearchWheelManager manager = SearchWheelManager.Instance;
             manager.gameObject.SetActive(true);
@@ -47,7 +47,7 @@ namespace Tests
             return manager;
         }
 
-        private static string[] Labels(SearchWheelBehaviour wheel) => wheel.GetAllPanels().Skip(1)
+        internal static string[] Labels(SearchWheelBehaviour wheel) => wheel.GetAllPanels().Skip(1)
             .Where(p => p.activeSelf).Select(p => p.GetComponentInChildren<Text>().text).ToArray();
 
         [Fact]

@@ -42,7 +42,8 @@ public partial class Model3DManager
 
     /// <summary>
     /// Reads the import item's model file (converted first when it isn't a native one) away from
-    /// the main thread, then links the group read to the item, which then ends or fails loading.
+    /// the main thread, then links the group read to the item, which then ends or fails loading
+    /// (a file that can't be read, such as a damaged archive, fails it too).
     /// </summary>
     public Task Import3dModelsForVsItemImport((string path, VsImportItem item) toImport, VsImportItem.VSItemDataType dataType,
         IProgress<(string, float)> progress, bool keepOpen, CancellationToken cancellationToken,
@@ -50,8 +51,16 @@ public partial class Model3DManager
     {
         return Task.Run(async () =>
         {
-            RvDEItemGroup group = await VSImporter.singleImport(toImport.path, false, keepOpen, dataType, true, false,
-                progress, tags, cancellationToken, loaderAnalyzer);
+            RvDEItemGroup group = null;
+            try
+            {
+                group = await VSImporter.singleImport(toImport.path, false, keepOpen, dataType, true, false,
+                    progress, tags, cancellationToken, loaderAnalyzer);
+            }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                Debug.LogError($"[3D] {toImport.path} could not be read: {e.Message}");
+            }
             if (cancellationToken.IsCancellationRequested) return;
             if (group == null)
             {

@@ -1331,7 +1331,9 @@ namespace Script.IHM.WheelBrowser.NewWheel
         private static void ItemSearchingByKeyboardRecursive(IBrowsableItem element, string stringSearched, List<IBrowsableItem> keyboardSearchingResultList)
         {
             // Children are created on demand while walking, so searching expands the whole tree. A
-            // group and its children can both match and both be listed.
+            // group and its children can both match and both be listed. A model not loaded (still
+            // loading, or failed) has no name nor children yet, and is passed over.
+            if (element.BrowsableName == null) return;
             if (element.BrowsableName.ToLower().Contains(stringSearched.ToLower()))
             {
                 keyboardSearchingResultList.Add(element);
