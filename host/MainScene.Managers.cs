@@ -81,6 +81,7 @@ public static partial class MainScene
         {
             var envelope = new GameObject(field.Substring(2), collider, typeof(MeshFilter), typeof(MeshRenderer));
             envelope.transform.SetParent(item.transform, false);
+            envelope.layer = LayerMask.NameToLayer("3D_Models_World"); // with the models, where the hands hover them
             envelope.GetComponent<MeshFilter>().sharedMesh = primitives[(int)shape];
             envelope.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             Set(item, field, envelope.GetComponent(collider));

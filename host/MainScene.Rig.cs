@@ -38,6 +38,7 @@ public static partial class MainScene
         // The info bubbles, updated before the hands: on the mouse's release they judge the click that the desktop hand reads.
         var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
         Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
+        Set(bubbles, "m_infoBubbleSegmentationPrefab", SegmentationBubblePrefab());
         // The label with its name that a hovered model shows in the hover and manipulation modes, until a click opens its bubble.
         var label = Prefab("Hover label", typeof(LineRenderer)).AddComponent<Tooltip3DSurvol>();
         Set(label, "m_name", NewChild("Name", label.transform).AddComponent<TextMeshPro>());
@@ -223,7 +224,16 @@ public static partial class MainScene
         new GameObject("Box", typeof(BoxCollider)).transform.SetParent(box.transform, false);
         Set(tooltip, "m_transparentBoundingBoxPrefab", box.gameObject);
         Set(tooltip, "m_objectControllerPrefab", Prefab("Chapeau", typeof(ObjectController)));
-        // The row of its information list: a title, or a key and value whose holder the size fitter widens to both texts.
+        Set(tooltip, "m_informationListItem", InformationRow());
+        var infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
+        InfoActionsTablet(infoActions);
+        Set(tooltip, "m_prefabTabletInfoActions", infoActions);
+        return tooltip.gameObject;
+    }
+
+    /// <summary> The row of a bubble's information list: a title, or a key and value whose holder the size fitter widens to both texts. </summary>
+    private static GameObject InformationRow()
+    {
         var row = Prefab("Information row", typeof(RectTransform)).AddComponent<TooltipListItem>();
         var holder = NewChild("Key value", row.transform, typeof(RectTransform)).AddComponent<SizeFitterThroughChildren>();
         Set(row, "m_mainText", NewChild("Text", row.transform).AddComponent<TextMeshProUGUI>());
@@ -239,11 +249,61 @@ public static partial class MainScene
         Set(row, "m_expandButton", NewChild("Expand", row.transform));
         Set(row, "m_reduceButton", NewChild("Reduce", row.transform));
         Set(row, "m_sizeFitterThroughChildren", holder);
-        Set(tooltip, "m_informationListItem", row.gameObject);
+        return row.gameObject;
+    }
+
+    /// <summary> An envelope's info bubble: its name, its body with the envelope's information (texts, group, comments, lists),
+    /// its more-information panel, its buttons (toggles on blocks), the mask over its edit buttons, the keyboard, its advanced
+    /// options and transform panels (closed) with their controllers and the interface's controller, which share them, the
+    /// chapeau that moves the envelope, the row of its lists and the info-action tiles' tablet that its button spawns in VR. </summary>
+    private static GameObject SegmentationBubblePrefab()
+    {
+        var bubble = Prefab("Segmentation bubble", typeof(LineRenderer)).AddComponent<SegmentationTooltip3D>();
+        bubble.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard")); // its line's colour blinks when it is binned
+        Button Toggle(MonoBehaviour owner, string field)
+        {
+            var button = (Button)Child(owner, field);
+            button.gameObject.AddComponent<UIBlock2D>();
+            Set(button.gameObject.AddComponent<CustomButtonBoolean>(), "m_button", button);
+            return button;
+        }
+        foreach (string field in new[] { "m_name", "m_mask", "m_groupe" })
+            Child(bubble, field);
+        Transform body = Child(bubble, "m_body").transform;
+        foreach (string field in new[] { "m_standardInformations", "m_standardInformationsAttributes", "m_comments", "m_standardInformationContent", "m_standardAttributeContent" })
+            Child(bubble, field, body);
+        foreach (string field in new[] { "m_moreInformations", "m_advancedOptions", "m_advancedTransform", "m_keyboardGo" })
+            Child(bubble, field).gameObject.SetActive(false);
+        Child(bubble, "m_advancedInformationContent", bubble.transform.Find("moreInformations"));
+        foreach (string field in new[] { "m_editButton", "m_hideOrShowButton", "m_translationButton", "m_rotationButton", "m_rescaleButton", "m_advancedOptionsButton",
+                     "m_freeButton", "m_segmentationButton", "m_freeAdvancedOptionsButton" })
+            Toggle(bubble, field);
+        var ui = bubble.gameObject.AddComponent<InterfaceController>();
+        Set(bubble, "m_interfaceController", ui);
+        // The advanced options: the position's labels, the rescale and reference frame's toggles, and the saved states and cross
+        // section, closed (an envelope has neither).
+        var options = bubble.transform.Find("advancedOptions").gameObject.AddComponent<AdvancedOptionsController>();
+        foreach (string field in new[] { "m_labelXPosValue", "m_labelYPosValue", "m_labelZPosValue" })
+            Child(options, field);
+        Toggle(options, "m_rescaleButton");
+        Set(options, "m_changeReferenceFrameBoolean", Toggle(options, "m_changeReferenceFrameButton").GetComponent<CustomButtonBoolean>());
+        Child(options, "m_statesInterface").gameObject.SetActive(false);
+        Child(options, "m_crossSection").gameObject.SetActive(false);
+        var advancedTransform = bubble.transform.Find("advancedTransform").gameObject.AddComponent<AdvancedTransformController>();
+        foreach (var (field, controller) in new (string, MonoBehaviour)[] { ("m_advancedOptionsController", options), ("m_advancedTransformController", advancedTransform) })
+        {
+            Set(controller, "m_tooltip3D", bubble);
+            Set(bubble, field, WithParts(controller));
+            Set(ui, field, controller);
+        }
+        UnityEngine.Object.DestroyImmediate(WithParts(ui).GetCrossSectionAdvancedOptions.gameObject); // an envelope has no cross section
+        Set(ui, "m_crossSectionAdvancedOptions", null);
+        Set(bubble, "m_objectControllerPrefab", Prefab("Envelope chapeau", typeof(ObjectController)));
+        Set(bubble, "m_informationListItem", InformationRow());
         var infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
         InfoActionsTablet(infoActions);
-        Set(tooltip, "m_prefabTabletInfoActions", infoActions);
-        return tooltip.gameObject;
+        Set(bubble, "m_prefabTabletInfoActions", infoActions);
+        return bubble.gameObject;
     }
 
     /// <summary> A VR hand: its pose and its hover poser, its UI ray (switched on when UI is in reach), its navigation holder, its force

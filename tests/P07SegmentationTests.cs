@@ -458,49 +458,53 @@ namespace Tests
             Assert.False(program.DisplayManager.ModelsVisibility);
         }
 
+        // A page of the tool bar's segmentation tablet, whose tabs the licence stand-in blocks: opened as its tab opens it
+        // once the licence grants segmentation.
+        internal static T TabletPage<T>() where T : Component
+        {
+            var tablet = P13ToolBoxTests.OpenTool<PanelSegmentationBehaviour>("Segmentation");
+            foreach (AutoMenu page in tablet.GetComponentsInChildren<AutoMenu>(true)) page.gameObject.SetActive(false);
+            T menu = tablet.GetComponentInChildren<T>(true);
+            menu.gameObject.SetActive(true);
+            return menu;
+        }
+
+        // A shape chosen and created on the tablet's shapes page: the new envelope, in front of the user.
+        internal static SegmentationItemBehaviour CreateOnTheTablet(string shape)
+        {
+            var shapes = TabletPage<SegmentationShapesMenuBehaviour>();
+            shapes.GetComponentsInChildren<Toggle>().Single(t => t.name == shape + "ToggleBtn").isOn = true;
+            shapes.SelectShape();
+            shapes.CreateShape();
+            return SegmentationManager.Instance.SegmentationItems.Last();
+        }
+
         [Fact]
         public void AnEnvelopeIsChosenCutListedAndDeletedFromTheHostsTablet()
         {
             GlobalManager program = m_program = StartWithTablet();
             EngineLoop.RunFrame();
+            var tablet = P13ToolBoxTests.OpenTool<PanelSegmentationBehaviour>("Segmentation");
+            EngineLoop.RunFrame();
+
+            // A cube chosen on the shapes page, put on a corner of a tank imported since, and cut out of it from the edition page.
+            SegmentationItemBehaviour cube = CreateOnTheTablet("cube");
             program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
             VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
             Frames(program, () => tank.IsModelCreated());
-            // The tool bar's segmentation tablet, whose tabs the licence stand-in blocks: each page opened as its tab opens it
-            // once the licence grants segmentation.
-            var tablet = P13ToolBoxTests.OpenTool<PanelSegmentationBehaviour>("Segmentation");
-            EngineLoop.RunFrame();
-            T Page<T>() where T : Component
-            {
-                foreach (AutoMenu page in tablet.GetComponentsInChildren<AutoMenu>(true)) page.gameObject.SetActive(false);
-                T menu = tablet.GetComponentInChildren<T>(true);
-                menu.gameObject.SetActive(true);
-                return menu;
-            }
-            SegmentationItemBehaviour Create(string shape)
-            {
-                var shapes = Page<SegmentationShapesMenuBehaviour>();
-                shapes.GetComponentsInChildren<Toggle>().Single(t => t.name == shape + "ToggleBtn").isOn = true;
-                shapes.SelectShape();
-                shapes.CreateShape();
-                return SegmentationManager.Instance.SegmentationItems.Last();
-            }
-
-            // A cube chosen on the shapes page, put on a corner of the tank and cut out of it from the edition page.
-            SegmentationItemBehaviour cube = Create("cube");
             cube.transform.position = tank.Holder.GetComponentInChildren<Renderer>(true).bounds.max;
             cube.CurrentEnvelope.transform.localScale = Vector3.one * 0.5f;
-            var edition = Page<SegmentationEditionMenuBehaviour>();
+            var edition = TabletPage<SegmentationEditionMenuBehaviour>();
             Assert.Same(cube, edition.CurrentSegmentationItem);
             edition.GetComponentsInChildren<Toggle>().Single(t => t.name == "models3dToggleBtn").isOn = true;
             edition.OnDataTypeChange();
             edition.Segmentation();
             EngineLoop.RunFrames(3);
             Assert.Equal(tank, cube.Models3dGroups.Single().ImportItem);
-            SegmentationItemBehaviour sphere = Create("sphere"); // not cut
+            SegmentationItemBehaviour sphere = CreateOnTheTablet("sphere"); // not cut
 
             // The management page lists both envelopes and the cube's cut; a row deletes its envelope once confirmed.
-            var management = Page<SegmentationGestionMenuBehaviour>();
+            var management = TabletPage<SegmentationGestionMenuBehaviour>();
             EngineLoop.RunFrame();
             Script.AbstractClasses.ViewportVignettes[] Rows() => management.GetComponentsInChildren<Script.AbstractClasses.ViewportVignettes>();
             Assert.Equal(new[] { "Cube0", "p07 tank", "Sphere1" }, Rows().Select(row => row.GetLabelDisplayedName()));

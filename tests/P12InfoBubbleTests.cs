@@ -244,6 +244,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AClickOnAnEnvelopeUnderTheMouseOpensItsSegmentationBubble()
+        {
+            m_program = StartWithTablet();
+            P09AvatarTests.PlayerRig(VSPlayer.Instance, false);
+            EngineLoop.RunFrame();
+            // A cube made on the host's segmentation tablet, 3 m before the desktop camera; the tablet closed and the mouse moved over the cube.
+            var envelope = P07SegmentationTests.CreateOnTheTablet("cube");
+            VSPlayer.Instance.GetDesktopToolbar().GetToolbarElementByName("Segmentation").m_toolGameObject.GetComponent<DesktopToolBarCell>().DeactivateToolInstance();
+            Input.mousePosition = VSPlayer.Instance.GetCurrentDesktopCamera().WorldToScreenPoint(envelope.transform.position);
+            EngineLoop.RunFrames(10);
+            Click();
+
+            var bubble = Object.FindObjectOfType<SegmentationTooltip3D>();
+            Assert.NotNull(bubble);
+            Assert.Same(envelope, bubble.SegmentationItem);
+            Assert.EndsWith("Cube0", bubble.GetName());
+        }
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
             MouseOnAnImportedModel();

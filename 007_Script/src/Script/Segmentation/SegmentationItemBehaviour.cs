@@ -797,9 +797,10 @@ namespace Script.Segmentation {
                 default: throw new ArgumentOutOfRangeException();
             }
 
-            // Removes the envelope's own collider from the count if the query returned it, so an
-            // empty area gives zero.
-            if (overlappingGoBuffer.Contains(myEnvelope)) countHit--;
+            // Removes the envelope's own collider from the hits if the query returned it (the last
+            // hit takes its place), so an empty area gives zero.
+            int ownHit = Array.IndexOf(overlappingGoBuffer, myEnvelope, 0, countHit);
+            if (ownHit >= 0) overlappingGoBuffer[ownHit] = overlappingGoBuffer[--countHit];
 
             // m_center is the sphere centre used later by IsPointIn.
             m_center = transform.position;
