@@ -141,6 +141,9 @@ namespace Tests
         private static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
+        private static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
         [Fact]
         public void TheEnvironmentMiniaturisedGoesToTheMiniatureHolderAndComesBackToWhereItStood()
         {
@@ -354,6 +357,49 @@ namespace Tests
             {
                 manager.Quit();
             }
+        }
+
+        [Fact]
+        public void ReloadWhileTheCloudIsScoredLetsTheScoringThreadEnd()
+        {
+            var manager = StartManager(out var camera);
+            System.Threading.Thread thread = null;
+            try
+            {
+                string project = Folder();
+                P05Octree.WriteEightChildren(Path.Combine(project, "DATA", "Nuage de points"));
+                File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
+                GlobalManager.Instance.ProjectReader = new Script.General.Project.ProjectReader(new DirectoryInfo(project));
+                var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
+                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
+                AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+                camera.transform.position = new Vector3(100, 100, 100); // far, looking away: every node is rejected
+                camera.transform.LookAt(new Vector3(200, 200, 200));
+                manager.Initialize();
+                manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+                thread = (System.Threading.Thread)Field(manager, "m_scoringThread");
+                PointCloudScoring scoring = manager.MainOctreeContext.ScoringContext.Scoring;
+                Assert.True(RunUntil(manager, () => scoring.Ready), "not built");
+                // then a cut around the first of the 8 scored children: the others are left out before they are scored
+                var cut = new RvSphere(manager.MainOctreeContext.GetOctree().GetRoot().GetChild(0).GetBoundingBox().center(), 0.5f);
+                manager.MainOctreeContext.SetRegion(cut);
+                Assert.True(RunUntil(manager, () => Field(scoring, "m_lastRegion") == cut), "not cut");
+
+                // The first child is now the only node whose display a pass looks up: the pass is held
+                // there, its 8 nodes counted, while the configuration menu reloads the point cloud.
+                lock (Field(scoring, "displayedNodes"))
+                {
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => (bool)Field(scoring, "m_scoring")
+                        && thread.ThreadState.HasFlag(System.Threading.ThreadState.WaitSleepJoin), 5000), "not held in a pass");
+                    GlobalManager.Instance.ReloadPointCloud();
+                }
+            }
+            finally
+            {
+                manager.Quit();
+            }
+            Assert.True(thread.Join(TimeSpan.FromSeconds(5)), "the scoring thread still runs");
         }
 
         [Fact]

@@ -406,6 +406,7 @@ namespace Script.PointCloudDisplay
           while (i < num)
           {
             (skip, add, score) = ScoreAndMaybeSkip(frustum, i, nextSort, visitor, cornerBuffer);
+            if (skip == 0) return; // the nodes were cleared (Clear) during this pass: it is dropped
             i += skip;
             if (add)
             {
@@ -449,6 +450,7 @@ namespace Script.PointCloudDisplay
           while (i < num)
           {
             (skip, add, score) = ScoreAndMaybeSkip(frustum, i, nextSort, visitor, cornerBuffer);
+            if (skip == 0) return;
             i += skip;
             if (add)
               nextSort.Add(score);
