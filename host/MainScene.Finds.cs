@@ -36,7 +36,7 @@ public static partial class MainScene
 
     /// <summary> The search wheel, closed: its manager with the miniature holder, the teleport button and the items'
     /// sprites, and the wheel of seven panels round a centred one (each with its label and miniature), the parent
-    /// panel, and the animator whose select and back states hand over the lists. </summary>
+    /// panel, the torus that turns it, and the animator whose select and back states hand over the lists. </summary>
     private static void SearchWheel()
     {
         var root = new GameObject("SearchWheel");
@@ -79,6 +79,15 @@ public static partial class MainScene
         var information = new GameObject("Information", typeof(TextMeshPro));
         information.transform.SetParent(wheel.transform, false);
         Set(behaviour, "m_informationTextMeshPro", information.GetComponent<TextMeshPro>());
+        // The torus turned by the hand or a click on a panel: a knob about its Z axis, a full turn, that turns the
+        // wheel a panel every 15 degrees.
+        var torus = new GameObject("Torus", typeof(VSCircularDrive)).AddComponent<TorusWheelInteractionBehaviour>();
+        torus.transform.SetParent(wheel.transform, false);
+        var drive = torus.GetComponent<VSCircularDrive>();
+        (drive.axisOfRotation, drive.minAngle, drive.maxAngle) = (Valve.VR.InteractionSystem.CircularDrive.Axis_t.ZAxis, 0, 360);
+        Set(torus, "m_searchWheelBehaviour", behaviour);
+        Set(torus, "m_vsCircularDrive", drive);
+        Set(behaviour, "m_torusWheelInteractionBehaviour", torus);
 
         var manager = root.AddComponent<SearchWheelManager>();
         Set(manager, "m_searchWheelBehaviour", behaviour);

@@ -97,6 +97,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AClickOnAPanelOffTheCentreTurnsTheWheelUntilItsItemIsCentred()
+        {
+            m_program = P07ModelExchangeTests.StartWithTablet();
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            Assert.Equal(SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT, wheel.CurrentShownItem.BrowsableName);
+
+            // A click on the panel after the centre's (as its button calls) turns the wheel's torus by one panel, over 2 s.
+            Transform torus = wheel.transform.Find("Torus");
+            float start = torus.localEulerAngles.z;
+            wheel.CenterPanel(4);
+            EngineLoop.RunFrames(20, 0.05f);
+            Assert.InRange(torus.localEulerAngles.z - start, 1f, 15f);
+            EngineLoop.RunFrames(30, 0.05f);
+            Assert.Equal(new[] { SearchWheelManager.MAIN_IMPORTED_WHEEL_PARENT, SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT }, Labels(wheel));
+            Assert.Equal(SearchWheelManager.MAIN_IMPORTED_WHEEL_PARENT, wheel.CurrentShownItem.BrowsableName);
+        }
+
+        [Fact]
         public void ASearchedProjectModelNotYetShownOnTheWheelIsReachedBesideItWhereTheProjectsOriginPutsIt()
         {
             // The project's models (a box 1 wide, 3 high and 2 deep, centred on its file's origin) and its origin.
