@@ -37,8 +37,11 @@ public static partial class MainScene
 
         // The info bubbles, updated before the hands: on the mouse's release they judge the click that the desktop hand reads.
         var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
-        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab());
-        Set(bubbles, "m_infoBubbleSegmentationPrefab", SegmentationBubblePrefab());
+        // The row of their information lists, and the info-action tiles' tablet that their button spawns in VR.
+        GameObject row = InformationRow(), infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
+        InfoActionsTablet(infoActions);
+        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab(row, infoActions));
+        Set(bubbles, "m_infoBubbleSegmentationPrefab", SegmentationBubblePrefab(row, infoActions));
         // The label with its name that a hovered model shows in the hover and manipulation modes, until a click opens its bubble.
         var label = Prefab("Hover label", typeof(LineRenderer)).AddComponent<Tooltip3DSurvol>();
         Set(label, "m_name", NewChild("Name", label.transform).AddComponent<TextMeshPro>());
@@ -140,7 +143,7 @@ public static partial class MainScene
     /// more-information panel, its buttons (toggles), the mask over its edit buttons, its panels (advanced options and
     /// transform, cross section, colour, saved states) with their controllers, the bounding box and chapeau it makes, and the
     /// info-action tiles' tablet that its button spawns in VR. </summary>
-    private static GameObject InfoBubblePrefab()
+    private static GameObject InfoBubblePrefab(GameObject row, GameObject infoActions)
     {
         var tooltip = Prefab("Info bubble", typeof(LineRenderer)).AddComponent<Tooltip3D>();
         tooltip.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard")); // its line's colour blinks when it is binned
@@ -224,9 +227,7 @@ public static partial class MainScene
         new GameObject("Box", typeof(BoxCollider)).transform.SetParent(box.transform, false);
         Set(tooltip, "m_transparentBoundingBoxPrefab", box.gameObject);
         Set(tooltip, "m_objectControllerPrefab", Prefab("Chapeau", typeof(ObjectController)));
-        Set(tooltip, "m_informationListItem", InformationRow());
-        var infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
-        InfoActionsTablet(infoActions);
+        Set(tooltip, "m_informationListItem", row);
         Set(tooltip, "m_prefabTabletInfoActions", infoActions);
         return tooltip.gameObject;
     }
@@ -256,7 +257,7 @@ public static partial class MainScene
     /// its more-information panel, its buttons (toggles on blocks), the mask over its edit buttons, the keyboard, its advanced
     /// options and transform panels (closed) with their controllers and the interface's controller, which share them, the
     /// chapeau that moves the envelope, the row of its lists and the info-action tiles' tablet that its button spawns in VR. </summary>
-    private static GameObject SegmentationBubblePrefab()
+    private static GameObject SegmentationBubblePrefab(GameObject row, GameObject infoActions)
     {
         var bubble = Prefab("Segmentation bubble", typeof(LineRenderer)).AddComponent<SegmentationTooltip3D>();
         bubble.GetComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard")); // its line's colour blinks when it is binned
@@ -299,9 +300,7 @@ public static partial class MainScene
         UnityEngine.Object.DestroyImmediate(WithParts(ui).GetCrossSectionAdvancedOptions.gameObject); // an envelope has no cross section
         Set(ui, "m_crossSectionAdvancedOptions", null);
         Set(bubble, "m_objectControllerPrefab", Prefab("Envelope chapeau", typeof(ObjectController)));
-        Set(bubble, "m_informationListItem", InformationRow());
-        var infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
-        InfoActionsTablet(infoActions);
+        Set(bubble, "m_informationListItem", row);
         Set(bubble, "m_prefabTabletInfoActions", infoActions);
         return bubble.gameObject;
     }
