@@ -262,12 +262,15 @@ public static partial class MainScene
         return result;
     }
 
-    /// <summary> The import menu: its tabs, the file browser (the imported documents' list, the path field, the documents'
-    /// type filters, all on), the preview (the image, PDF and video viewers) and the placed documents' list. </summary>
+    /// <summary> The import menu: its tabs (on its own object, ahead of it, so awake when its first opening lists the documents),
+    /// the file browser (the imported documents' list, the path field, the documents' type filters, all on), the preview (the
+    /// image, PDF and video viewers) and the placed documents' list. </summary>
     private static void ImportTablet(GameObject tablet)
     {
+        var tabs = tablet.AddComponent<MenuWithTabsGenerator>();
         var menu = tablet.AddComponent<Script.Tools.Import.ImportMenuBehaviour>();
-        Transform[] pages = Tabs((MenuWithTabsGenerator)Child(menu, "m_menuWithTabsGenerator"), "Files", "Visualisation", "Gestion").Select(t => t.page).ToArray();
+        Set(menu, "m_menuWithTabsGenerator", tabs);
+        Transform[] pages = Tabs(tabs, "Files", "Visualisation", "Gestion").Select(t => t.page).ToArray();
         Set(menu, "m_fileBrowserParent", pages[0]);
         Set(menu, "m_visualisationUI", pages[1].gameObject);
         Set(menu, "m_gestionUI", pages[2].gameObject);

@@ -54,7 +54,7 @@ namespace Tests
             program.VignetteGestionManager.Initialize();
 
             var menu = P13ToolBoxTests.OpenTool<ImportMenuBehaviour>("Import");
-            var input = menu.transform.Find("menuWithTabsGenerator/menuRectTransform/Files/inputField").GetComponent<TMP_InputField>();
+            var input = menu.transform.Find("menuRectTransform/Files/inputField").GetComponent<TMP_InputField>();
 
             // A plan is imported, and the imported images are loaded as the annotations' sprites.
             string plan = Path.Combine(m_folder, "plan.png");
@@ -82,7 +82,7 @@ namespace Tests
             RvDEItemGroup table = new VSImportMSZ().LoadSynchronously(new FileInfo(program.SessionManager.GetResPackFile().GetDefaultRes().GetModelDbPath()));
             var saved = Assert.IsType<RvAnnotation3DItem>(Assert.Single(table.GetItems()));
             Assert.Equal("True", saved.getMetadata("importedImage"));
-            var managed = Assert.Single(menu.transform.Find("menuWithTabsGenerator/menuRectTransform/Gestion/gestionTransform").GetComponentsInChildren<AnnotationImportedDocumentVignette>());
+            var managed = Assert.Single(menu.transform.Find("menuRectTransform/Gestion/gestionTransform").GetComponentsInChildren<AnnotationImportedDocumentVignette>());
             Assert.Same(placed, managed.TargetObject);
 
             UnityEngine.Object.DestroyImmediate(placed.gameObject); // its handlers leave the players' events

@@ -37,10 +37,16 @@ namespace Tests
             FileLoaderManager.Instance = global.FileLoaderManager;
             FileLoaderManager.ImportListUpdated = null; // no earlier program's manager listens any more
             global.VignetteGestionManager.Initialize();
+            // A document already in the session, as the file loader's start asks its tile: the first opening lists it once.
+            string earlier = Path.Combine(global.SessionManager.GetImportedDocumentsFolder(), "earlier.pdf");
+            File.WriteAllText(earlier, "x");
+            global.VignetteGestionManager.RequestVignetteCreation(VignetteGestionManager.TypeVignette.ImportDocument, null, new DocumentStruct { FilePath = earlier, Type = DocumentType.Pdf });
 
             var menu = P13ToolBoxTests.OpenTool<ImportMenuBehaviour>("Import");
-            Transform Part(string path) => menu.transform.Find("menuWithTabsGenerator/menuRectTransform/" + path);
+            Transform Part(string path) => menu.transform.Find("menuRectTransform/" + path);
             var list = Part("Files/contentParentTransform");
+            EngineLoop.RunFrame();
+            Assert.Equal(earlier, Assert.Single(list.GetComponentsInChildren<ImportedDocumentVignette>(true)).Document.FilePath);
             var input = Part("Files/inputField").GetComponent<TMP_InputField>();
             var images = Part("Files/toggleAllImages").GetComponent<Toggle>();
             var viewer = Part("Visualisation/imageViewerVR").GetComponent<ImagePanelBehaviour>();
@@ -55,9 +61,9 @@ namespace Tests
 
             Assert.Equal("", input.text);
             string imported = Path.Combine(session, "ImportedDocuments");
-            Assert.Equal(files.Select(Path.GetFileName).OrderBy(n => n), Directory.GetFiles(imported).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(files.Append(earlier).Select(Path.GetFileName).OrderBy(n => n), Directory.GetFiles(imported).Select(Path.GetFileName).OrderBy(n => n));
             var listed = list.GetComponentsInChildren<ImportedDocumentVignette>(true);
-            Assert.Equal(new[] { DocumentType.Pdf, DocumentType.Image, DocumentType.Video, DocumentType.Sound }, listed.Select(v => v.Document.Type).OrderBy(t => t));
+            Assert.Equal(new[] { DocumentType.Pdf, DocumentType.Pdf, DocumentType.Image, DocumentType.Video, DocumentType.Sound }, listed.Select(v => v.Document.Type).OrderBy(t => t));
             Assert.Equal(Path.Combine(imported, "plan.png"), listed.Single(v => v.Document.Type == DocumentType.Image).Document.FilePath);
 
             // The .png, which is no image, opens in the image viewer under its name, blank.
@@ -75,7 +81,7 @@ namespace Tests
             menu.ImportDocument();
             EngineLoop.RunFrame();
             Assert.Equal(LocalizationUtil.GetLocalizedString("ImportMenu", "FileAlreadyExists"), pile.Single().Text);
-            Assert.Equal(4, list.GetComponentsInChildren<ImportedDocumentVignette>(true).Length);
+            Assert.Equal(5, list.GetComponentsInChildren<ImportedDocumentVignette>(true).Length);
             P12InfoBubbleTests.NotificationsOff();
             UnityEngine.Object.DestroyImmediate(menu.gameObject); // its handlers leave the managers' events
             global.VignetteGestionManager.Destroy();
