@@ -35,17 +35,23 @@ public static partial class MainScene
         Transform vrRig = player.rigSteamVR.transform, desktopRig = player.rig2DFallback.transform;
         Transform vrCamera = vrRig.Find("VRCamera"), desktopCamera = desktopRig.Find("Desktop Camera");
 
-        // The info bubbles, updated before the hands: on the mouse's release they judge the click that the desktop hand reads.
-        var bubbles = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
+        // The info bubbles, a displayer for each hand (each keeps the model its hand hovers), updated before the hands: on the
+        // mouse's release they judge the click that the desktop hand reads.
         // The row of their information lists, and the info-action tiles' tablet that their button spawns in VR.
         GameObject row = InformationRow(), infoActions = Prefab("InfoActionsTabletPrefab", typeof(RectTransform));
         InfoActionsTablet(infoActions);
-        Set(bubbles, "m_infoBubblePrefab", InfoBubblePrefab(row, infoActions));
-        Set(bubbles, "m_infoBubbleSegmentationPrefab", SegmentationBubblePrefab(row, infoActions));
+        GameObject bubble = InfoBubblePrefab(row, infoActions), segmentationBubble = SegmentationBubblePrefab(row, infoActions);
         // The label with its name that a hovered model shows in the hover and manipulation modes, until a click opens its bubble.
         var label = Prefab("Hover label", typeof(LineRenderer)).AddComponent<Tooltip3DSurvol>();
         Set(label, "m_name", NewChild("Name", label.transform).AddComponent<TextMeshPro>());
-        Set(bubbles, "m_infoBubblePrefabSurvol", label.gameObject);
+        var bubbles = new InfoBubbleDisplayer[3];
+        for (int i = 0; i < bubbles.Length; i++)
+        {
+            bubbles[i] = NewChild("Info bubbles", player.transform).AddComponent<InfoBubbleDisplayer>();
+            Set(bubbles[i], "m_infoBubblePrefab", bubble);
+            Set(bubbles[i], "m_infoBubbleSegmentationPrefab", segmentationBubble);
+            Set(bubbles[i], "m_infoBubblePrefabSurvol", label.gameObject);
+        }
         VSHand left = VrHand(vrRig, SteamVR_Input_Sources.LeftHand), right = VrHand(vrRig, SteamVR_Input_Sources.RightHand);
         left.otherHand = right;
         right.otherHand = left;
@@ -113,7 +119,7 @@ public static partial class MainScene
         // hand's finger tip), a model of the world, of the floor shown on the key plan or copied by the API.
         foreach (VSHand hand in player.hands)
         {
-            Set(hand, "m_infoBubbleDisplayer", bubbles);
+            Set(hand, "m_infoBubbleDisplayer", bubbles[System.Array.IndexOf(player.hands, hand)]);
             Set(hand, "m_overrideHoveringUpdateMethod", true);
             Set(hand, "m_modelLayerMask", (LayerMask)LayerMask.GetMask("3D_Models_World", "3D_Models_Keyplan", "3D_Models_Api"));
         }

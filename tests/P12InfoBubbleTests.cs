@@ -225,7 +225,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InVrAHandWhoseControllerConnectedShowsTheLabelOfTheModelAtItsFingerTipAndAGripOpensItsBubble()
+        public void InVrAHandWhoseControllerConnectedShowsTheLabelOfTheModelAtItsFingerTipAndAGripOpensItsBubbleAsTheLeftHandsDoesWhileTheRightHoversNothing()
         {
             Model3DInfo box = AnImportedModel(vr: true);
             m_program.UserManager.CurrentInteractionMode = UserManager.InteractionMode.Hover; // the label shows in the hover mode
@@ -240,7 +240,21 @@ namespace Tests
                 InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
                 EngineLoop.RunFrames(2);
             }
-            Assert.EndsWith(">\np12 pump box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
+            var first = Object.FindObjectOfType<Tooltip3D>();
+            Assert.EndsWith(">\np12 pump box", first?.GetName());
+
+            // The right hand moves off the model and hovers nothing; the left hand, at the model, opens a new bubble with its grip.
+            hand.transform.position = box.transform.position + new Vector3(0, 5, 0);
+            hand = VSPlayer.Instance.leftHand;
+            hand.trackedObject.poseAction[hand.handType].deviceIsConnected = true;
+            hand.transform.position = box.transform.position;
+            EngineLoop.RunFrames(10);
+            foreach (bool pressed in new[] { true, false })
+            {
+                InputManager.Instance.GrabGrip.SetStatePowerwall(hand.handType, pressed);
+                EngineLoop.RunFrames(2);
+            }
+            Assert.NotSame(first, Assert.Single(Object.FindObjectsOfType<Tooltip3D>()));
         }
 
         [Fact]
