@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TwoNewFormationsAreListedOnTheTabletAndOneOpensFromItsTile()
+        public void TwoNewFormationsAreListedOnTheTabletAndOneOpensFromItsTileAsDoesItsNewEpisode()
         {
             StartBehindTheGate();
             m_global.VignetteGestionManager.Initialize();
@@ -108,6 +108,11 @@ namespace Tests
 
                 tiles[1].BtnAccederFormation();
                 Assert.Same(created[1], m_menu.GetCurrentFormation());
+
+                navigator.BtnGoToEpisodesList();
+                navigator.BtnCreateNewEpisode();
+                Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
+                Assert.Same(created[1].m_steps.Single(), m_menu.GetCurrentEpisode());
             }
             finally
             {

@@ -221,7 +221,9 @@ namespace Script.Formation.IHM
         public void LoadEpisodesList()
         {
             if (m_currentFormation == null) return;
-            ShowVignettes(GlobalManager.Instance.VignetteGestionManager?.GetListEpisodeVignettesByFormation(m_currentFormation), m_episodesListContent);
+            var vignettes = GlobalManager.Instance.VignetteGestionManager?.GetListEpisodeVignettesByFormation(m_currentFormation);
+            vignettes?.ForEach(vignette => vignette.Menu = this);
+            ShowVignettes(vignettes, m_episodesListContent);
         }
 
         public void LoadEpisodeData(bool openInEditMode)
