@@ -82,8 +82,15 @@ namespace Tests
             Assert.Equal(new[] { "p11 chair box" }, Labels(wheel));
             Assert.Equal("p11 chair box", wheel.CurrentShownItem.BrowsableName);
 
+            // The configuration menu, opened once, labels its teleport button by mode; the player's description still goes out.
+            Script.CONFIGURATION.ConfigurationMenu menu = m_program.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            int described = 0;
+            VSPlayer.Instance.OnUserDescriptionChanged += () => described++;
             manager.TeleportToHighlightedObject();
             Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            Assert.Equal((1, "Retour Accueil"), (described, menu.transform.Find("m_teleportBackAndForthText").GetComponent<TextMeshProUGUI>().text));
             Transform head = VSPlayer.Instance.hmdTransform;
             Bounds box = item.Holder.GetComponentInChildren<Renderer>().bounds;
             Assert.NotEqual(Vector3.zero, head.position);
