@@ -58,11 +58,12 @@ namespace Tests
             return path;
         }
 
-        // An OBJ of two groups, a tetrahedron each, the second one's first face by indices counted back from its last vertex.
+        // An OBJ of two groups, a tetrahedron each, the second one's first face by indices counted back from its last vertex;
+        // as exporters write it, its vertices stand in a group of no face.
         internal static string TwoGroupObj(string folder, string name)
         {
             string path = Path.Combine(folder, name + ".obj");
-            File.WriteAllText(path, "v 0 0 0\nv 2 0 0\nv 0 1 0\nv 0 0 3\nv 10 0 0\nv 12 0 0\nv 10 2 0\nv 10 0 1\n" +
+            File.WriteAllText(path, "g default\nv 0 0 0\nv 2 0 0\nv 0 1 0\nv 0 0 3\nv 10 0 0\nv 12 0 0\nv 10 2 0\nv 10 0 1\n" +
                                     "g panel\nf 1 2 3\nf 1 3 4\nf 1 4 2\nf 2 4 3\ng post\nf -4 -2 -3\nf 5 8 7\nf 5 6 8\nf 6 7 8\n");
             return path;
         }

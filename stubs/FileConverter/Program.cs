@@ -2,7 +2,7 @@
 // which is not here. It takes the converter's arguments (-s <source> -d <destination>; the others are left) and
 // converts an OBJ source into the destination in the program's own file layout, written by the program's own
 // writer (VSExportMSZ): one group named after the file, holding a mesh part per object or group of the OBJ ('o'
-// or 'g'; faces before either make a part named after the file), with its faces. Any other format is not taken:
+// or 'g') that has faces (faces before either make a part named after the file). Any other format is not taken:
 // nothing is written, so the program's check of the conversion finds no destination.
 using System;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ public static class Program
         var vertices = new List<System.Numerics.Vector3>();
         var parts = new Dictionary<string, ObjMeshItem>();
         ObjMeshItem part = null;
+        string name = group.Name;
         foreach (string line in File.ReadLines(source))
         {
             string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -37,9 +38,9 @@ public static class Program
             if (words[0] == "v")
                 vertices.Add(new System.Numerics.Vector3(Number(words[1]), Number(words[2]), Number(words[3])));
             else if (words[0] == "o" || words[0] == "g")
-                part = Part(group, parts, string.Join(" ", words.Skip(1)));
+                (part, name) = (null, string.Join(" ", words.Skip(1)));
             else if (words[0] == "f")
-                (part ??= Part(group, parts, group.Name)).AddFace(words.Skip(1).Select(corner => Index(corner, vertices.Count)), vertices);
+                (part ??= Part(group, parts, name)).AddFace(words.Skip(1).Select(corner => Index(corner, vertices.Count)), vertices);
         }
         return new VSExportMSZ(group).SaveToFile(new FileInfo(destination)) ? 0 : 1;
     }
