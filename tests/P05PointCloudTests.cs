@@ -359,6 +359,60 @@ namespace Tests
             }
         }
 
+        /// <summary>The 8-children cloud as the project's point cloud, initialised as GlobalInitialization
+        /// does with the saved parameters (30 points at most, the children scored, one worker).</summary>
+        private static void InitializeProjectCloud(PointCloudManager manager)
+        {
+            string project = Folder();
+            P05Octree.WriteEightChildren(Path.Combine(project, "DATA", "Nuage de points"));
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
+            GlobalManager.Instance.ProjectReader = new Script.General.Project.ProjectReader(new DirectoryInfo(project));
+            var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
+            Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
+            AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+            manager.Initialize();
+            manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+        }
+
+        [Fact]
+        public void ReloadWithTheSameParametersEndsTheWorkerWaitingOnItsListAndDisplaysTheCloudAgain()
+        {
+            var manager = StartManager(out var camera);
+            try
+            {
+                camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+                camera.transform.LookAt(new Vector3(-2, 2, 2));
+                InitializeProjectCloud(manager);
+                Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+                var workers = (List<System.Threading.Thread>)Field(manager, "m_workers");
+                var worker = workers.Single();
+
+                // The worker held where it checks that it is still listed (a while, not a passing wait)
+                // while the configuration menu reloads the point cloud, which interrupts it there.
+                lock (workers)
+                {
+                    for (int held = 0; held < 5; held++)
+                    {
+                        Assert.True(System.Threading.SpinWait.SpinUntil(() => worker.ThreadState.HasFlag(System.Threading.ThreadState.WaitSleepJoin), 5000), "not held");
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    GlobalManager.Instance.ReloadPointCloud();
+                }
+                Assert.True(worker.Join(TimeSpan.FromSeconds(5)), "the interrupted worker still runs");
+                Camera eyes = VSPlayer.Instance.GetCurrentCamera(); // the reload's camera, looking as the first did
+                eyes.stereoTargetEye = StereoTargetEyeMask.None;
+                eyes.transform.SetPositionAndRotation(camera.transform.position, camera.transform.rotation);
+                var context = manager.MainOctreeContext;
+                Assert.True(RunUntil(manager, () => Displayed().Count(b => b.NodeContext.GetOctreeContext() == context) == 4),
+                    "displayed after the reload " + Displayed().Count(b => b.NodeContext.GetOctreeContext() == context));
+            }
+            finally
+            {
+                manager.Quit();
+            }
+        }
+
         [Fact]
         public void ReloadWhileTheCloudIsScoredLetsTheScoringThreadEnd()
         {
@@ -366,18 +420,9 @@ namespace Tests
             System.Threading.Thread thread = null;
             try
             {
-                string project = Folder();
-                P05Octree.WriteEightChildren(Path.Combine(project, "DATA", "Nuage de points"));
-                File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
-                GlobalManager.Instance.ProjectReader = new Script.General.Project.ProjectReader(new DirectoryInfo(project));
-                var parameters = new PointCloudManager.Parameters(budget: 30, minNodeSize: 0, staticLevels: 1, threshold: 0, workers: 1);
-                Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
-                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
-                AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
                 camera.transform.position = new Vector3(100, 100, 100); // far, looking away: every node is rejected
                 camera.transform.LookAt(new Vector3(200, 200, 200));
-                manager.Initialize();
-                manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
+                InitializeProjectCloud(manager);
                 thread = (System.Threading.Thread)Field(manager, "m_scoringThread");
                 PointCloudScoring scoring = manager.MainOctreeContext.ScoringContext.Scoring;
                 Assert.True(RunUntil(manager, () => scoring.Ready), "not built");

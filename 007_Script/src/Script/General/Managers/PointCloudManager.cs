@@ -312,6 +312,7 @@ namespace Script.General.Managers
         {
             ReleaseOctrees();
             MainOctreeContext = null;
+            FinishedWork = null; // the next Initialize builds the top level again, as on the first start
             IsLoaded = false;
             m_loadingRatio = 0;
 
@@ -886,7 +887,14 @@ namespace Script.General.Managers
         
         private bool IsListedWorker()
         {
-            lock (m_workers) return m_workers.Contains(Thread.CurrentThread);
+            try
+            {
+                lock (m_workers) return m_workers.Contains(Thread.CurrentThread);
+            }
+            catch (ThreadInterruptedException)
+            {
+                return false; // interrupted by Destroy while it waited for the list: it ends
+            }
         }
 
         private void WorkLoop(int index)
