@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using RootMotion.FinalIK;
@@ -18,8 +19,17 @@ namespace Tests
     /// <summary>The player rig of the main scene: its start in desktop or VR, the licence's desktop flag and the headset.</summary>
     public class P13PlayerTests : IDisposable
     {
+        // The user's avatar history, which earlier tests' avatars fill: each test here is a first connection (no last avatar).
+        private readonly string m_avatarHistory = Path.Combine(SessionManager.MyDocuments, "Visu", "Avatars", "AvatarTraceability.txt");
+        private readonly string[] m_previousHistory;
+
         public P13PlayerTests()
         {
+            if (File.Exists(m_avatarHistory))
+            {
+                m_previousHistory = File.ReadAllLines(m_avatarHistory);
+                File.Delete(m_avatarHistory);
+            }
             EngineLoop.Reset();
             // Singletons and static events of the players and managers an earlier test built.
             ForgetSingletons();
@@ -43,6 +53,8 @@ namespace Tests
 
         public void Dispose()
         {
+            if (m_previousHistory != null) File.WriteAllLines(m_avatarHistory, m_previousHistory);
+            else File.Delete(m_avatarHistory);
             InputManager.ActivateAllDesktopInput(true);
             SteamVR.initializedState = SteamVR.InitializedStates.None;
             ForgetPlayerEvents();
@@ -75,6 +87,11 @@ namespace Tests
             Assert.True(noDesktop.activeSelf);
             Assert.Equal("NoDesktopModeChangeToVRMode", noDesktop.GetComponentInChildren<TextMeshProUGUI>(true).text);
             Assert.False(global.gameObject.activeSelf);
+            // A first connection: the player wears the stock avatar (full-bodied), the avatar picker before it, and its start ends.
+            Assert.Equal("https://api.readyplayer.me/v1/avatars/stock.glb", global.AvatarManager.LastAvatarLoaderInstance.LastAvatarPath);
+            Assert.Same(GameObject.Find("UsersAvatar"), player.AvatarAnimator.gameObject);
+            Assert.NotNull(GameObject.Find("Avatar picker(Clone)"));
+            Assert.True(player.IsInitialized);
         }
 
         [Fact]
