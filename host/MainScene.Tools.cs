@@ -210,8 +210,8 @@ public static partial class MainScene
 
     /// <summary> The annotation tablet: its chooser, which the ticket list (laid out before it, beside it) and it point at
     /// each other; the panel of the program's annotation images, each a miniature (its sprite, highlight and background) that
-    /// places the scene's annotation; the note form (its texts and fields, its type and urgency lists, its buttons, the ticket
-    /// it places) and its edit tab, closed. </summary>
+    /// places the scene's annotation; the note form (its texts and fields, its type and urgency lists with their colliders, its
+    /// buttons, the ticket it places) and its edit tab, closed. </summary>
     private static void AnnotationsTablet(GameObject tablet)
     {
         var chooser = tablet.AddComponent<AnnotationChooserBehaviour>();
@@ -236,6 +236,7 @@ public static partial class MainScene
         foreach (var (field, options) in new[] { ("m_typeOfTicket", new List<string> { "Ticket", "Note" }), ("m_urgencyOfTicket", new List<string> { "Faible", "Moyenne", "Elevée" }) })
         {
             var dropdown = (VrDropDown)Child(form, field);
+            dropdown.gameObject.AddComponent<BoxCollider>(); // its own, which the palette turns off on the miniature
             dropdown.captionText = NewChild("Caption", dropdown.transform, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
             dropdown.AddOptions(options);
         }

@@ -49,14 +49,15 @@ namespace Tests
             Assert.All(miniatures, m => Assert.True(m.m_isMiniature));
             Assert.Equal(tools.Select((_, i) => "Slot " + (i + 1)), miniatures.Select(m => m.transform.parent.name));
             Assert.Equal(0.1f / 0.3f, miniatures[0].transform.localScale.x, 3); // shrunk to fit its slot
-            // (the annotation tablet's scripts add their own to its lists and images afterwards)
-            Assert.All(miniatures.Where(m => !m.GetComponent<AnnotationChooserBehaviour>()).SelectMany(m => m.GetComponentsInChildren<Collider>()), c => Assert.False(c.enabled));
+            // (the annotation tablet's image panel adds their own to its images afterwards)
+            Assert.All(miniatures.SelectMany(m => m.GetComponentsInChildren<Collider>()).Where(c => !c.GetComponent<SelectAnnotationThroughPanel>()), c => Assert.False(c.enabled));
 
-            // A hand on the camera's miniature hovers its slot's collider; its grip reaches the tool's licence check, which refuses it.
+            // A hand on the camera's miniature hovers its slot's collider (not the annotation tablet's lists beside it); its grip reaches the tool's licence check, which refuses it.
             var pile = P12InfoBubbleTests.Notifications();
             hand.transform.position = miniatures[1].transform.position;
             EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
-            Assert.Same(miniatures[1].transform.parent, hand.hoveringInteractable.transform.parent);
+            for (int i = 0; i < 12; i++, EngineLoop.RunFrame())
+                Assert.Same(miniatures[1].transform.parent, hand.hoveringInteractable.transform.parent);
             P10GrabTests.Grip(hand, true);
             Assert.Equal(LocalizationUtil.GetLocalizedString("Tablette", "NoVRLearningLicense"), pile.Single().Text);
             Assert.DoesNotContain(VSPlayer.Instance.GetComponentsInChildren<ToolBehaviour>(), t => !t.m_isMiniature);
