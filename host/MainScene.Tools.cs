@@ -210,8 +210,8 @@ public static partial class MainScene
 
     /// <summary> The annotation tablet: its chooser, which the ticket list (laid out before it, beside it) and it point at
     /// each other; the panel of the program's annotation images, each a miniature (its sprite, highlight and background) that
-    /// places the scene's annotation; the note form (its texts and fields, its type and urgency lists with their colliders, its
-    /// buttons, the ticket it places) and its edit tab, closed. </summary>
+    /// places the scene's annotation; the note form (its title and content fields with the texts they display, its texts, its
+    /// type and urgency lists with their colliders, its buttons, the ticket it places) and its edit tab, closed. </summary>
     private static void AnnotationsTablet(GameObject tablet)
     {
         var chooser = tablet.AddComponent<AnnotationChooserBehaviour>();
@@ -239,6 +239,11 @@ public static partial class MainScene
             dropdown.gameObject.AddComponent<BoxCollider>(); // its own, which the palette turns off on the miniature
             dropdown.captionText = NewChild("Caption", dropdown.transform, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
             dropdown.AddOptions(options);
+        }
+        foreach (var (field, text) in new[] { ("m_titleInputField", "m_title"), ("m_contentInputField", "m_content") })
+        {
+            var input = (TMP_InputField)Child(form, field);
+            input.textComponent = (TMP_Text)Child(form, text, input.transform); // the form reads what its fields display
         }
         WithParts(form);
         Child(chooser, "m_editTab").gameObject.SetActive(false);

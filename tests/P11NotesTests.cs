@@ -24,8 +24,8 @@ namespace Tests
             var form = P13ToolBoxTests.OpenTool<NoteCreation>("Annotations");
             T Field<T>(string name) => (T)typeof(NoteCreation).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
             VrDropDown type = Field<VrDropDown>("m_typeOfTicket"), urgency = Field<VrDropDown>("m_urgencyOfTicket");
-            TextMeshProUGUI title = Field<TextMeshProUGUI>("m_title"), menuTitle = Field<TextMeshProUGUI>("m_menuTitle");
-            TMP_InputField titleInput = Field<TMP_InputField>("m_titleInputField");
+            TextMeshProUGUI menuTitle = Field<TextMeshProUGUI>("m_menuTitle");
+            TMP_InputField titleInput = Field<TMP_InputField>("m_titleInputField"), contentInput = Field<TMP_InputField>("m_contentInputField");
             GameObject save = Field<GameObject>("m_saveButton"), editTab = form.transform.parent.Find("editTab").gameObject;
             EngineLoop.RunFrame();
 
@@ -40,28 +40,28 @@ namespace Tests
             Assert.All(notes, n => Assert.Equal(0, n.GetPriority()));
             Assert.True(Vector3.Distance(new Vector3(0f, 1.7f, 0.5f), notes[0].transform.position) < 1e-4f);
 
-            // A titled ticket keeps its title and the chosen urgency.
+            // A ticket typed in the fields keeps its title, its content and the chosen urgency.
             type.value = (int)TypeOfExaminationTicket.Ticket;
             form.SetUrgency();
             urgency.value = 2;
-            title.text = "Fuite";
             titleInput.text = "Fuite";
+            contentInput.text = "Goutte sous la bride";
             form.CreateItem();
-            Assert.Equal("", titleInput.text);
+            Assert.Equal(("", ""), (titleInput.text, contentInput.text));
             EngineLoop.RunFrame();
             Assert.Equal(new[] { "Note 0", "Note 1", "Fuite" }, P07SessionLibraryTests.RowTitles(list));
             TicketBehaviour ticket = System.Array.Find(Object.FindObjectsOfType<TicketBehaviour>(), t => t.GetTitle() == "Fuite");
-            Assert.Equal(3, ticket.GetPriority());
+            Assert.Equal((3, "Goutte sous la bride"), (ticket.GetPriority(), ticket.GetContent()));
 
-            // The row's edit button fills the form; saving renames the ticket and its row.
+            // The row's edit button fills the form; saving what is typed renames the ticket and its row.
             NoteItemListBehaviour row = System.Array.Find(list.transform.Find("contentTransform").GetComponentsInChildren<NoteItemListBehaviour>(true), r => r.GetComponentInChildren<TextMeshProUGUI>(true).text == "Fuite");
             row.EditAnnotation();
             Assert.Equal(("Fuite", "Editer une annotation", true), (titleInput.text, menuTitle.text, save.activeSelf));
             Assert.Equal((int)TypeOfExaminationTicket.Ticket, type.value);
             Assert.Equal(2, urgency.value);
-            title.text = "Fuite V12";
+            titleInput.text = "Fuite V12";
             form.SaveEdit();
-            Assert.Equal("Fuite V12", ticket.GetTitle());
+            Assert.Equal(("Fuite V12", "Goutte sous la bride"), (ticket.GetTitle(), ticket.GetContent()));
             Assert.Equal(new[] { "Note 0", "Note 1", "Fuite V12" }, P07SessionLibraryTests.RowTitles(list));
             Assert.False(save.activeSelf || editTab.activeSelf);
             Assert.Equal("Créer une note", menuTitle.text);
