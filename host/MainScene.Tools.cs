@@ -401,6 +401,8 @@ public static partial class MainScene
         foreach (string field in new[] { "m_renameInputField", "m_renameBtn", "m_models3dToggleBtn", "m_cloudToggleBtn", "m_isolationToggleBtn", "m_exclusionToggleBtn",
                      "m_segmentationBtn", "m_segmentationBtnText", "m_warningText", "m_shapeDisplayToggleBtn", "m_contentDisplayToggleBtn" })
             Child(edition, field);
+        foreach (var (field, key) in new[] { ("m_labelApplySegmentation", "EditionSegmentationApply"), ("m_labelCancelSegmentation", "EditionSegmentationCancel"), ("m_labelCancelConfirmation", "EditionSegmentationCancelConfirmation") })
+            Set(edition, field, key); // the cut button's labels and the cancel's question, keys of the "TabletteSegmentation" table
         var confirmation = (ConfirmationWindowBehaviour)Child(edition, "m_confirmationWindowBehaviour", tablet.transform);
         foreach (string field in new[] { "m_messageToShow", "m_btnAccept", "m_btnCancel" })
             Child(confirmation, field);

@@ -9,7 +9,9 @@ using Script.General.Managers;
 using Script.IHM;
 using Script.PointCloudDisplay;
 using Script.Segmentation;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using Xunit;
 using static Tests.P07ModelExchangeTests;
@@ -498,9 +500,18 @@ namespace Tests
             Assert.Same(cube, edition.CurrentSegmentationItem);
             edition.GetComponentsInChildren<Toggle>().Single(t => t.name == "models3dToggleBtn").isOn = true;
             edition.OnDataTypeChange();
+            string Label() => edition.transform.Find("segmentationBtnText").GetComponent<LocalizeStringEvent>().StringReference.GetLocalizedString();
+            Assert.Equal("EditionSegmentationApply", Label());
             edition.Segmentation();
             EngineLoop.RunFrames(3);
             Assert.Equal(tank, cube.Models3dGroups.Single().ImportItem);
+            // Cut, the button cancels the cut, once the user answers its question (here, no).
+            Assert.Equal("EditionSegmentationCancel", Label());
+            edition.Segmentation();
+            var question = tablet.GetComponentInChildren<ConfirmationWindowBehaviour>();
+            Assert.Equal("EditionSegmentationCancelConfirmation", question.GetComponentInChildren<TextMeshProUGUI>().text);
+            question.BtnCancel();
+            Assert.True(cube.IsSegmented);
             SegmentationItemBehaviour sphere = CreateOnTheTablet("sphere"); // not cut
 
             // The management page lists both envelopes and the cube's cut; a row deletes its envelope once confirmed.
