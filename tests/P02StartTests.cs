@@ -336,10 +336,11 @@ namespace Tests
         }
 
         [Fact]
-        public void AnObjAmongTheProjectsModelsIsConvertedAndBuiltUnderTheProjectModelsHolder()
+        public void AnObjAndAnMsbAmongTheProjectsModelsAreConvertedAndBuiltUnderTheProjectModelsHolder()
         {
             P07ModelExchangeTests.TwoGroupObj(Directory.CreateDirectory(ProjectPath("CAD")).FullName, "frame");
-            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD\n");
+            P07ModelExchangeTests.BoxModel(ProjectPath(), "tank", extension: ".msb");
+            GlobalManager manager = Start(projectConf: "CADPATH::absolute|<PROJECT_PATH>/CAD\nCADPATH::absolute|<PROJECT_PATH>/tank.msb\n");
             manager.DisplayManager.Initialize();
             manager.Manager3D.Run();
             manager.Manager3D.Initialize();
@@ -347,11 +348,13 @@ namespace Tests
 
             try
             {
-                var item = Assert.Single(manager.Manager3D.GetProjectImportItems());
-                Assert.Equal("frame.obj", Path.GetFileName(item.OriginPath));
-                P07ModelExchangeTests.Frames(manager, () => item.IsModelCreated());
-                Assert.Same(manager.Manager3D.VisibleWorldProjectModelsMainGo.transform, item.Holder.transform.parent);
-                Assert.Equal(new[] { "panel", "post" }, item.Holder.GetComponentsInChildren<MeshFilter>(true).Select(part => part.name));
+                var items = manager.Manager3D.GetProjectImportItems().OrderBy(i => i.OriginPath).ToList();
+                Assert.Equal(new[] { "frame.obj", "tank.msb" }, items.Select(i => Path.GetFileName(i.OriginPath)));
+                P07ModelExchangeTests.Frames(manager, () => items.All(i => i.IsModelCreated()));
+                Assert.All(items, item => Assert.Same(manager.Manager3D.VisibleWorldProjectModelsMainGo.transform, item.Holder.transform.parent));
+                Assert.Equal(new[] { "panel", "post" }, items[0].Holder.GetComponentsInChildren<MeshFilter>(true).Select(part => part.name));
+                BoxCollider box = items[1].Holder.GetComponentInChildren<BoxCollider>(true);
+                Assert.True(box.name == "tank box" && Vector3.Distance(new Vector3(1, 3, 2), box.bounds.size) < 1e-4f && box.bounds.center.magnitude < 1e-4f);
             }
             finally
             {

@@ -31,8 +31,9 @@ namespace Tests
         }
 
         // A model as the converter leaves it in the program's own format: a box, in the light layout that
-        // geometry is written in (or the complete one, with the attributes its bubble shows), zipped as a .vsz.
-        internal static string BoxModel(string folder, string name, string attributes = null)
+        // geometry is written in (or the complete one, with the attributes its bubble shows), zipped as a .vsz (or a .msz;
+        // a .msb is the stream unzipped).
+        internal static string BoxModel(string folder, string name, string attributes = null, string extension = ".vsz")
         {
             var group = new RvDEItemGroup { Name = name };
             var box = new RvGenericBoxItem(1, 2, 3) { Name = name + " box" };
@@ -51,8 +52,9 @@ namespace Tests
             w.Write(true);
             w.Write(1);
             box.writeBinary(w, "v1.1", format);
-            string path = Path.Combine(folder, name + ".vsz");
-            using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+            string path = Path.Combine(folder, name + extension);
+            if (extension == ".msb") File.WriteAllBytes(path, msb.ToArray());
+            else using (var archive = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
             using (Stream entry = archive.CreateEntry(name + ".msb").Open())
                 entry.Write(msb.ToArray());
             return path;
@@ -152,6 +154,26 @@ namespace Tests
             // Each where the OBJ puts it (x mirrored, as the program's own OBJ reader shows it), not one holder's place away.
             Assert.Equal(new[] { new Bounds(new Vector3(-1, 0.5f, 1.5f), new Vector3(2, 1, 3)), new Bounds(new Vector3(-11, 1, 0.5f), new Vector3(2, 2, 1)) },
                 parts.Select(part => part.GetComponent<Renderer>().bounds));
+        }
+
+        [Fact]
+        public void AModelOfTheSurveysOwnFormatFromTheLibraryIsConvertedAndShownAtItsPlace()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            string msz = BoxModel(m_folder, "p07 tank", extension: ".msz");
+
+            program.Library3dManager.AddToGestionImportedModels(msz, "Tank", TypeImportTo.Scene, null);
+            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
+            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => item.IsModelCreated());
+
+            Assert.True(item.IsModelCreated());
+            Assert.Equal(msz, item.OriginPath);
+            Assert.EndsWith("_msz.vsz", item.ModelPath);
+            BoxCollider box = item.Holder.GetComponentInChildren<BoxCollider>(true);
+            Assert.Equal("p07 tank box", box.name);
+            // The box (1 by 2 by 3, z up in the file) where the file puts it.
+            Assert.True(box.bounds.center.magnitude < 1e-4f && Vector3.Distance(new Vector3(1, 3, 2), box.bounds.size) < 1e-4f);
         }
 
         [Fact]
