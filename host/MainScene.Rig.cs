@@ -55,11 +55,12 @@ public static partial class MainScene
         VSHand left = VrHand(vrRig, SteamVR_Input_Sources.LeftHand), right = VrHand(vrRig, SteamVR_Input_Sources.RightHand);
         left.otherHand = right;
         right.otherHand = left;
-        // The desktop hand follows the mouse from the desktop camera, with its UI ray.
+        // The desktop hand follows the mouse from the desktop camera, with its UI ray and its navigation holder.
         var desktopHand = NewChild("FallbackHand", desktopRig, typeof(SteamVR_Behaviour_Pose), typeof(Rigidbody)).AddComponent<VSHand>();
         desktopHand.GetComponent<Rigidbody>().isKinematic = true;
         desktopHand.noSteamVRFallbackCamera = desktopCamera.GetComponent<Camera>();
         Set(desktopHand, "m_isForDesktopUse", true);
+        Set(desktopHand, "m_navigationHolder", desktopHand.gameObject.AddComponent<DesktopNavigationHolder>());
         var desktopRay = desktopHand.gameObject.AddComponent<HandRaycastForUiDesktop>();
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);

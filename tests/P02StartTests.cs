@@ -249,6 +249,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TheConfigurationMenuAppliedOnTheDesktopStoresAllItsSettings()
+        {
+            P12InfoBubbleTests.Scene(vr: false);
+            SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
+            ConfigurationManager configuration = GlobalManager.Instance.ConfigManager;
+            ConfigurationMenu menu = configuration.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            // The mode goes to the desktop hand's navigation holder, then the speed, step height, quality and language are stored.
+            ((Slider)Field(menu, "m_speedSlider")).value = 3.2f;
+            ((Slider)Field(menu, "m_stepHeightSlider")).value = 0.25f;
+            ((TMP_Dropdown)Field(menu, "m_qualityIndexDropDown")).value = (int)ConfigurationMenu.QualityIndexValuesOrder.Max;
+            ((TMP_Dropdown)Field(menu, "m_localeOptionDropDown")).value = (int)Language.English;
+            menu.ApplyAllChangesConf();
+            Assert.Equal(3.2f, configuration.ExportedSpeed);
+            Assert.Equal(0.25f, GlobalManager.Instance.MovementsManager.MaxStepHeight);
+            Assert.Equal((int)ConfigurationMenu.QualityIndexValuesFrustumValues.Max, configuration.FrustumCoefficient);
+            Assert.Equal("ENGLISH", configuration.Langue);
+        }
+
+        [Fact]
         public void MalformedConfigurationLinesKeepTheDefaultsAndTheFirstTagWins()
         {
             Start();

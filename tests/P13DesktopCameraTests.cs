@@ -5,6 +5,7 @@ using Script.General.Managers;
 using Script.Licensing.Cryptlex;
 using Script.UserMovement;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Tests
@@ -52,20 +53,21 @@ namespace Tests
             EngineLoop.RunFrame();
             Assert.Equal(90f, m_camera.transform.localEulerAngles.y, 3);
 
-            // Z (forward on an AZERTY keyboard) now walks the player along +x; Q (left) along +z.
-            Input.SetKey(KeyCode.Z, true);
-            EngineLoop.RunFrames(3);
-            Input.SetKey(KeyCode.Z, false);
+            // The desktop hand's navigation holder hands the walk to the move manager: forward now walks the player along +x,
+            // left along +z.
+            Assert.True(m_camera.IsMovementControlledByMoveManager);
+            P03EquipmentTests.Set(m_player, "m_initializationState", 3); // the player started
+            void Walk(Vector2 input, int frames)
+            {
+                InputManager.Instance.SetPlanarMovement(new InputAction.CallbackContext(InputActionPhase.Performed, input));
+                for (int i = 0; i < frames; i++) { GlobalManager.Instance.MovementsManager.Update(); EngineLoop.RunFrame(); }
+            }
+            Walk(new Vector2(0f, 1f), 3);
             Vector3 walked = m_player.transform.position;
             Assert.True(walked.x > 0f);
             Assert.Equal(0f, walked.z, 4);
-            Assert.False(m_camera.IsSprinting);
 
-            Input.SetKey(KeyCode.Q, true);
-            Input.SetKey(KeyCode.LeftShift, true);
-            EngineLoop.RunFrames(2);
-            Assert.True(m_camera.IsSprinting);
-            Assert.Equal(new Vector2(-1f, 0f), m_camera.PlanarInput);
+            Walk(new Vector2(-1f, 0f), 2);
             Assert.True(m_player.transform.position.z > 0f);
             Assert.Equal(walked.x, m_player.transform.position.x, 4);
         }
