@@ -88,12 +88,16 @@ namespace Tests
             EngineLoop.RunFrames(2);
             int described = 0;
             VSPlayer.Instance.OnUserDescriptionChanged += () => described++;
+            // The user's eyes 1.62 above their feet, where the desktop camera controller puts the camera for a standing user.
+            Transform head = VSPlayer.Instance.hmdTransform;
+            head.localPosition = Vector3.up * 1.62f;
             manager.TeleportToHighlightedObject();
             Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
             Assert.Equal((1, "Retour Accueil"), (described, menu.transform.Find("m_teleportBackAndForthText").GetComponent<TextMeshProUGUI>().text));
-            Transform head = VSPlayer.Instance.hmdTransform;
             Bounds box = item.Holder.GetComponentInChildren<Renderer>().bounds;
             Assert.NotEqual(Vector3.zero, head.position);
+            // The user stands on the level of the chair's bottom.
+            Assert.Equal(box.min.y, VSPlayer.Instance.transform.position.y, 3);
             // The user looks at the model, its name beside it.
             Vector3 toBox = box.center - head.position;
             Assert.True(Vector3.Angle(Vector3.ProjectOnPlane(head.forward, Vector3.up), Vector3.ProjectOnPlane(toBox, Vector3.up)) < 1f);

@@ -29,7 +29,8 @@ public partial class Model3DManager : VSGenericManager
     /// <summary>
     /// Where to stand to look at the bounds: back from their centre, horizontally towards the
     /// reference point (or in front of them when the reference is the centre), at the larger
-    /// horizontal extent times the ratio, on the level of the bounds' bottom.
+    /// horizontal extent times the ratio, the head at the user's eye height above the bounds' bottom
+    /// (the callers put the head there, so the user stands on the bottom's level).
     /// </summary>
     public static Vector3 CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(Bounds bounds, Vector3 referencePoint, float teleportationDistanceRatio = 1.5f)
     {
@@ -39,7 +40,7 @@ public partial class Model3DManager : VSGenericManager
             direction = Vector3.back;
         float distance = Mathf.Max(bounds.extents.x, bounds.extents.z) * teleportationDistanceRatio;
         Vector3 position = bounds.center + direction.normalized * distance;
-        position.y = bounds.min.y;
+        position.y = bounds.min.y + Script.VSPlayer.Instance.eyeHeight;
         return position;
     }
 }
