@@ -177,6 +177,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ALargePartIsShownAsItsBoxUntilACameraSeesItThenWithItsRealMesh()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            // A cone of 26 sides (50 triangles), far beyond every camera's far plane.
+            string obj = Path.Combine(m_folder, "p07 cone.obj");
+            File.WriteAllLines(obj, Enumerable.Range(0, 26).Select(i => FormattableString.Invariant($"v {Math.Cos(i * Math.PI / 13)} 0 {5000 + Math.Sin(i * Math.PI / 13)}"))
+                .Append("v 0 2 5000").Append("g cone").Concat(Enumerable.Range(1, 26).Select(i => $"f {i} {i % 26 + 1} 27"))
+                .Concat(Enumerable.Range(2, 24).Select(i => $"f 1 {i + 1} {i}")));
+            program.Library3dManager.AddToGestionImportedModels(obj, "Cone", TypeImportTo.Scene, null);
+            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
+            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => item.IsModelCreated());
+            MeshFilter part = item.Holder.GetComponentsInChildren<MeshFilter>(true).Single();
+            int frames = 0;
+            Frames(program, () => frames++ == 10);
+            Assert.Equal(24, part.sharedMesh.vertexCount);
+
+            // Brought in front of the main camera, it is seen and gets its real mesh.
+            Transform camera = Camera.main.transform;
+            item.Holder.transform.position += camera.position + camera.forward * 5 - part.GetComponent<Renderer>().bounds.center;
+            Frames(program, () => part.sharedMesh.vertexCount != 24);
+            Assert.Equal(150, part.sharedMesh.triangles.Length);
+        }
+
+        [Fact]
         public void AModelInAFormatTheConverterDoesNotTakeIsNotImported()
         {
             GlobalManager program = m_program = StartWithTablet();

@@ -1,6 +1,6 @@
 // The engine's player loop, standing in for what Unity itself does (the Unity engine is not here):
 // it keeps the live objects, sends the script messages, steps coroutines, Invokes and `await`
-// continuations, and carries out Destroy at the end of the frame. The host (host/) and the tests
+// continuations, culls (OnBecameVisible/OnBecameInvisible) and carries out Destroy at the end of the frame. The host (host/) and the tests
 // drive it frame by frame with RunFrame.
 using System;
 using System.Collections;
@@ -18,6 +18,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         private static readonly List<InvokeCall> s_invokes = new List<InvokeCall>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly HashSet<Renderer> s_seen = new HashSet<Renderer>();
         private static UnitySynchronizationContext s_context;
         private static float s_fixedAccumulator;
 
@@ -54,7 +55,7 @@ namespace UnityEngine
                 go.m_destroyed = true;
             }
             s_gameObjects.Clear(); s_behaviours.Clear(); s_destroyQueue.Clear(); s_coroutines.Clear(); s_invokes.Clear();
-            OtherObjects.Clear();
+            OtherObjects.Clear(); s_seen.Clear();
             QuitRequested = false;
             s_fixedAccumulator = 0;
             Time.Reset();
@@ -63,7 +64,7 @@ namespace UnityEngine
         }
 
         /// <summary>One frame: Start, FixedUpdate, Update, coroutines and continuations, animators, LateUpdate,
-        /// end of frame, destroys.</summary>
+        /// culling, end of frame, destroys.</summary>
         public static void RunFrame(float deltaTime = 1f / 60f)
         {
             Init();
@@ -82,6 +83,7 @@ namespace UnityEngine
             StepCoroutines(Coroutine.Wait.NextFrame);
             Animator.UpdateAll();
             SendToAll("LateUpdate");
+            SendVisibility();
             StepCoroutines(Coroutine.Wait.EndOfFrame);
             RunDestroys();
         }
@@ -297,6 +299,34 @@ namespace UnityEngine
             foreach (var behaviour in s_behaviours.ToList())
                 if (!behaviour.m_destroyed && (!onlyActive || (behaviour.m_started && behaviour.isActiveAndEnabled)))
                     Send(behaviour, message);
+        }
+
+        /// <summary>Culls as the engine does before rendering: a renderer is seen while it is enabled on an active object
+        /// and its world bounds meet the view frustum of an enabled camera whose culling mask holds its layer. On a change,
+        /// OnBecameVisible or OnBecameInvisible goes to the behaviours on its object; only objects with a behaviour taking
+        /// one of them are looked at.</summary>
+        private static void SendVisibility()
+        {
+            var objects = s_behaviours.Where(b => !b.m_destroyed && (FindMethod(b.GetType(), "OnBecameVisible") != null || FindMethod(b.GetType(), "OnBecameInvisible") != null))
+                                      .Select(b => b.gameObject).Distinct().ToList();
+            (Camera camera, Plane[] planes)[] cameras = null;
+            foreach (var go in objects)
+            {
+                var renderer = go.GetComponent<Renderer>();
+                if (renderer == null) continue;
+                bool seen = false;
+                if (renderer.enabled && go.activeInHierarchy)
+                {
+                    cameras ??= Object.FindObjectsOfType<Camera>().Where(c => c.enabled)
+                                      .Select(c => (c, GeometryUtility.CalculateFrustumPlanes(c.projectionMatrix * c.worldToCameraMatrix))).ToArray();
+                    Bounds bounds = renderer.bounds;
+                    seen = cameras.Any(c => (c.camera.cullingMask & (1 << go.layer)) != 0 && GeometryUtility.TestPlanesAABB(c.planes, bounds));
+                }
+                if (seen == s_seen.Contains(renderer)) continue;
+                if (seen) s_seen.Add(renderer); else s_seen.Remove(renderer);
+                foreach (var behaviour in go.GetComponents<MonoBehaviour>()) Send(behaviour, seen ? "OnBecameVisible" : "OnBecameInvisible");
+            }
+            s_seen.RemoveWhere(r => r.m_destroyed);
         }
 
         // ---- Invoke ---------------------------------------------------------------------------
