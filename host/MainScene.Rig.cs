@@ -61,6 +61,7 @@ public static partial class MainScene
         desktopHand.noSteamVRFallbackCamera = desktopCamera.GetComponent<Camera>();
         Set(desktopHand, "m_isForDesktopUse", true);
         Set(desktopHand, "m_navigationHolder", desktopHand.gameObject.AddComponent<DesktopNavigationHolder>());
+        desktopHand.hoverLayerMask = ~LayerMask.GetMask("Octree Displayed"); // the mouse ray passes the cloud's node boxes (its points are picked)
         var desktopRay = desktopHand.gameObject.AddComponent<HandRaycastForUiDesktop>();
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);

@@ -277,6 +277,43 @@ namespace Tests
         }
 
         [Fact]
+        public void AClickOnAModelInsideTheDisplayedPointCloudOpensItsBubble()
+        {
+            Model3DInfo box = AnImportedModel();
+            // The project's point cloud (a root and eight parts), loaded and shown as behind the gate, seen by the desktop camera.
+            string project = Path.Combine(m_folder, "project");
+            P05Octree.WriteEightChildren(Path.Combine(project, "DATA", "Nuage de points"));
+            File.WriteAllText(Path.Combine(project, "DATA", "project.conf"), "");
+            m_program.ProjectReader = new Script.General.Project.ProjectReader(new DirectoryInfo(project));
+            Script.General.AppState.SetApplicationMode(Script.General.AppState.PossibleStates.POINT_CLOUD_MODE);
+            PointCloudManager cloud = m_program.PointcloudManager;
+            cloud.Run();
+            try
+            {
+                cloud.Initialize();
+                Camera camera = VSPlayer.Instance.GetCurrentDesktopCamera();
+                BoxCollider node = null;
+                for (int frame = 0; frame < 1000 && !node; frame++, System.Threading.Thread.Sleep(5))
+                {
+                    cloud.Update();
+                    EngineLoop.RunFrame();
+                    node = Object.FindObjectsOfType<Script.PointCloudDisplay.VSOctreeNodeBehaviour>().Where(shown => shown.gameObject.layer == LayerMask.NameToLayer("Octree Displayed"))
+                        .Select(shown => shown.Collider).FirstOrDefault(collider => !collider.bounds.Contains(camera.transform.position));
+                }
+                // The model stands inside a displayed node's box: the mouse over it, the desktop hand hovers it through the box.
+                box.transform.position = node.bounds.center;
+                Input.mousePosition = camera.WorldToScreenPoint(box.transform.position);
+                EngineLoop.RunFrames(10);
+                Click();
+                Assert.EndsWith(">\np12 pump box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
+            }
+            finally
+            {
+                cloud.Quit();
+            }
+        }
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
             MouseOnAnImportedModel();
