@@ -112,6 +112,16 @@ namespace Tests
             }
         }
 
+        // A file imported from the library into the scene, until its model is built (a converted one is listed once converted).
+        private static VsImportItem ImportFromLibrary(GlobalManager program, string path, string name)
+        {
+            program.Library3dManager.AddToGestionImportedModels(path, name, TypeImportTo.Scene, null);
+            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
+            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => item.IsModelCreated());
+            return item;
+        }
+
         [Fact]
         public void ALibraryModelIsImportedIntoTheSceneAndRegistered()
         {
@@ -137,10 +147,7 @@ namespace Tests
             GlobalManager program = m_program = StartWithTablet();
             string obj = TwoGroupObj(m_folder, "p07 frame");
 
-            program.Library3dManager.AddToGestionImportedModels(obj, "Frame", TypeImportTo.Scene, null);
-            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
-            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => item.IsModelCreated());
+            VsImportItem item = ImportFromLibrary(program, obj, "Frame");
 
             // The session keeps the converter's file in the program's own format, from the user's OBJ.
             Assert.True(item.IsModelCreated());
@@ -162,10 +169,7 @@ namespace Tests
             GlobalManager program = m_program = StartWithTablet();
             string msz = BoxModel(m_folder, "p07 tank", extension: ".msz");
 
-            program.Library3dManager.AddToGestionImportedModels(msz, "Tank", TypeImportTo.Scene, null);
-            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
-            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => item.IsModelCreated());
+            VsImportItem item = ImportFromLibrary(program, msz, "Tank");
 
             Assert.True(item.IsModelCreated());
             Assert.Equal(msz, item.OriginPath);
@@ -185,10 +189,7 @@ namespace Tests
             File.WriteAllLines(obj, Enumerable.Range(0, 26).Select(i => FormattableString.Invariant($"v {Math.Cos(i * Math.PI / 13)} 0 {5000 + Math.Sin(i * Math.PI / 13)}"))
                 .Append("v 0 2 5000").Append("g cone").Concat(Enumerable.Range(1, 26).Select(i => $"f {i} {i % 26 + 1} 27"))
                 .Concat(Enumerable.Range(2, 24).Select(i => $"f 1 {i + 1} {i}")));
-            program.Library3dManager.AddToGestionImportedModels(obj, "Cone", TypeImportTo.Scene, null);
-            Frames(program, () => program.Library3dManager.AllImportedFilesInSession.Count > 0);
-            VsImportItem item = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => item.IsModelCreated());
+            VsImportItem item = ImportFromLibrary(program, obj, "Cone");
             MeshFilter part = item.Holder.GetComponentsInChildren<MeshFilter>(true).Single();
             int frames = 0;
             Frames(program, () => frames++ == 10);
