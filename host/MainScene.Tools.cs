@@ -353,7 +353,7 @@ public static partial class MainScene
 
     /// <summary> The formation tablet: its menu, and the navigator of its panels (home, formations, a formation's edition,
     /// episodes, an episode's edition and launch, the elements' grid and list, the elements to add), with the formations',
-    /// episodes' and elements' lists in theirs. </summary>
+    /// episodes' and elements' lists in theirs, and the confirmation a tile's delete asks (closed). </summary>
     private static void FormationTablet(GameObject tablet)
     {
         var menu = tablet.AddComponent<Script.Formation.IHM.FormationMenu>();
@@ -363,6 +363,17 @@ public static partial class MainScene
         Child(menu, "m_formationsListContent", tablet.transform.Find("m_panelFormationsList"));
         Child(menu, "m_episodesListContent", tablet.transform.Find("m_panelEpisodesList"));
         Child(menu, "m_gestionElementsListContent", Child(menu, "m_gestionElementList", tablet.transform.Find("m_panelGestionElementsList")).transform);
+        ConfirmationWindow(menu, tablet.transform);
+    }
+
+    /// <summary> A tablet's confirmation window (closed), set in its menu's field: its message and its two buttons. </summary>
+    private static ConfirmationWindowBehaviour ConfirmationWindow(MonoBehaviour menu, Transform tablet)
+    {
+        var confirmation = (ConfirmationWindowBehaviour)Child(menu, "m_confirmationWindowBehaviour", tablet);
+        foreach (string field in new[] { "m_messageToShow", "m_btnAccept", "m_btnCancel" })
+            Child(confirmation, field);
+        confirmation.gameObject.SetActive(false);
+        return confirmation;
     }
 
     /// <summary> The info-action tiles' tablet: its tabs, the management (the tiles' list and its empty message) and the
@@ -403,10 +414,7 @@ public static partial class MainScene
             Child(edition, field);
         foreach (var (field, key) in new[] { ("m_labelApplySegmentation", "EditionSegmentationApply"), ("m_labelCancelSegmentation", "EditionSegmentationCancel"), ("m_labelCancelConfirmation", "EditionSegmentationCancelConfirmation") })
             Set(edition, field, key); // the cut button's labels and the cancel's question, keys of the "TabletteSegmentation" table
-        var confirmation = (ConfirmationWindowBehaviour)Child(edition, "m_confirmationWindowBehaviour", tablet.transform);
-        foreach (string field in new[] { "m_messageToShow", "m_btnAccept", "m_btnCancel" })
-            Child(confirmation, field);
-        confirmation.gameObject.SetActive(false);
+        var confirmation = ConfirmationWindow(edition, tablet.transform);
         Set(panel, "m_editionMenu", edition);
         // The shapes: their toggles in their holder, the create button, the envelopes' prefab and the preview's material.
         var shapes = tabs[1].page.gameObject.AddComponent<SegmentationShapesMenuBehaviour>();

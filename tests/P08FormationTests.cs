@@ -121,6 +121,30 @@ namespace Tests
         }
 
         [Fact]
+        public void AFormationsTileDeleteAsksThenConfirmedRemovesTheTileAndTheFormation()
+        {
+            StartBehindTheGate();
+            m_global.VignetteGestionManager.Initialize();
+            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
+            var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
+            navigator.BtnGoToGestionListOfFormations();
+            navigator.BtnCreateNewFormation();
+            Transform list = Field<Transform>(m_menu, "m_formationsListContent");
+            FormationVignette tile = list.GetComponentInChildren<FormationVignette>();
+            m_unit = tile.RefFormation;
+
+            m_menu.OnButton3PointsForVignettes(tile);
+            var question = m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>();
+            Assert.Equal("SupprimerItem", question.GetComponentInChildren<TextMeshProUGUI>().text);
+            question.BtnAccept();
+            EngineLoop.RunFrame();
+            Assert.Empty(list.GetComponentsInChildren<FormationVignette>());
+            Assert.False(Directory.Exists(m_unit.DirPath.FullName));
+            Assert.False(question.gameObject.activeSelf);
+            m_unit = null;
+        }
+
+        [Fact]
         public void AnEpisodeSavesItsHazardAndPlaysFromItsStartingPointWithEveryHazardReset()
         {
             OpenNewFormation(); // the scene's fire prefab spreads its flames
