@@ -11,6 +11,7 @@ using Script.UserMovement;
 using TMPro;
 using UnityEngine;
 using Valve.VR;
+using VS.Util;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -92,6 +93,26 @@ namespace Tests
             Assert.Same(GameObject.Find("UsersAvatar"), player.AvatarAnimator.gameObject);
             Assert.NotNull(GameObject.Find("Avatar picker(Clone)"));
             Assert.True(player.IsInitialized);
+        }
+
+        [Fact]
+        public void TheStockAvatarsHandsAreMappedWhenTheUserSwitchesToVr()
+        {
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            EngineLoop.RunFrame();
+            player.Initialize();
+            EngineLoop.RunFrames(7, 1f);
+
+            // The stock avatar that a first connection wears on desktop is rigged again in VR: each hand's skeleton maps the hand and its fingers' bones.
+            player.SwitchBetweenVrAndDesktop();
+            EngineLoop.RunFrames(2);
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                var skeleton = player.AvatarAnimator.transform.FindDeepChild(side + "Hand").GetComponent<Script.Avatars.SteamVrOverride.VsSteamVrBehaviourSkeleton>();
+                Assert.Equal(side + "Hand", skeleton.wrist.name);
+                Assert.Equal(side + "HandPinky4", skeleton.pinkyTip.name);
+            }
         }
 
         [Fact]
