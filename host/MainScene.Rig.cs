@@ -1,6 +1,6 @@
 // The player rig's parts that the player prefab holds in the scene file (not here), laid out as the code reads
 // them: the VR hands (their pose, UI ray, navigation holder, watch and tooltip) and the desktop hand, the avatars'
-// fallback hand posers and rigging targets, the VR rig's head and body colliders, the audio listener, the PowerWall's Stereo3D on the
+// fallback hand posers and rigging targets, the VR rig's head and body colliders, the physical walk, the audio listener, the PowerWall's Stereo3D on the
 // VR camera, the player's detection and headset action, the info bubbles, the key plan's
 // user icon, the desktop camera's third-person camera, the photo mode's fader, the teleport and the human-height
 // tool. The art is not here: each part is a blank placeholder carrying the components the code reads.
@@ -12,6 +12,7 @@ using Script.IHM;
 using Script.IHM.Plan;
 using Script.IHM.Scroll;
 using Script.Interaction;
+using Script.Interaction.Nav;
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.Interaction.UI;
 using Script.Nova;
@@ -82,6 +83,15 @@ public static partial class MainScene
         body.layer = LayerMask.NameToLayer("Player");
         body.GetComponent<BodyCollider>().head = vrCamera;
         Set(player, "m_vrBodyCollider", body.GetComponent<CapsuleCollider>());
+        // The physical walk: the player's rigid body, which the move manager's Realistic mode pushes, the stair climber beside
+        // it and the VR hands' physics that a switch of the physical mode updates.
+        foreach (VSHand hand in new[] { left, right })
+            Set(hand, "m_vsHandPhysics", hand.gameObject.AddComponent<VsHandPhysics>());
+        player.gameObject.AddComponent<StairClimb>();
+        var walk = player.gameObject.AddComponent<PhysicMovingBehaviour>();
+        Set(walk, "m_rigidBody", player.gameObject.AddComponent<Rigidbody>());
+        Set(walk, "m_leftHandPhysics", left.VsHandPhysics);
+        Set(walk, "m_rightHandPhysics", right.VsHandPhysics);
         // The PowerWall's stereo plug-in on the VR camera, off until the PowerWall streams.
         vrCamera.gameObject.AddComponent<Stereo3D>().enabled = false;
 

@@ -168,6 +168,26 @@ namespace Tests
         }
 
         [Fact]
+        public void InRealisticModeInsideTheWhiteRoomTheStickPushesThePlayersRigidBodyForward()
+        {
+            VrHand(MovementMode.HorizontalNavigation);
+            MoveManager moves = m_global.MovementsManager;
+            LocationArea area = P03EquipmentTests.Make<LocationArea>("White room", a => a.Id = PlayerLocationArea.WhiteRoom);
+            EngineLoop.RunFrame();
+            area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
+            EngineLoop.RunFrames(40);
+            moves.PhysicalMode = PhysicalType.Realistic;
+
+            // The physical walk changes the body's velocity (which the engine integrates) where the head looks, on the floor.
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0f, 1f));
+            moves.FixedUpdate();
+            Vector3 velocity = m_player.GetComponent<Rigidbody>().velocity;
+            Assert.True(velocity.z > 0f);
+            Assert.Equal(0f, velocity.x);
+            Assert.Equal(0f, velocity.y);
+        }
+
+        [Fact]
         public void AnAreaOfTheShareableNamespaceTellsTheMoveManagerTheLevelDesignTheBodyIsIn()
         {
             P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
