@@ -1,5 +1,5 @@
 // The main scene's root objects, as the engine would load them from the scene file (not here): the
-// camera, the project's data roots that the code finds by path, the loading screen, the player rig
+// camera, the virtual camera, the project's data roots that the code finds by path, the loading screen, the player rig
 // with its overlay cameras and canvases, the licence gate (LicenseGlobalManager, with its licence
 // screen) and GlobalManager with the components it requires and its resources asset. The values the
 // scene holds are set before anything wakes, as the engine loads a scene; the art (prefabs,
@@ -69,6 +69,9 @@ public static partial class MainScene
             new GameObject("NetworkHelper", typeof(Photon.Pun.PhotonView), typeof(Script.Network.Photon.PhotonNetworkHelperBehaviour));
             manager = new GameObject("GlobalManager").AddComponent<GlobalManager>();
             manager.DefaultHomeSkybox = RenderSettings.skybox; // the home's sky, which the white room puts back
+            // The virtual camera, a camera of the project's world apart from the player: it keeps the user's place in the
+            // project while the user is in the white room (where the first teleport to the project lands) and sees the cloud there.
+            Set(manager, "m_virtualCamera", new GameObject("Virtual Camera").AddComponent<Camera>());
             // The screen shown to a desktop user whose licence has no desktop mode, and the IHM menu button.
             var noDesktop = new GameObject("LoadingImageNoDesktopLicense", typeof(RectTransform), typeof(LoadingScreenNoLicenseDesktop));
             new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(noDesktop.transform, false);

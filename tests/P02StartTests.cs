@@ -270,6 +270,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TheConfigurationMenusTeleportFromTheWhiteRoomBeforeAnyVisitLandsAtTheVirtualCamera()
+        {
+            P12InfoBubbleTests.Scene(vr: false);
+            EngineLoop.RunFrame(); // the user starts in the white room
+            GlobalManager global = GlobalManager.Instance;
+            // The project's bounds put the virtual camera, the user's place in the project, at their centre.
+            global.AddBoundsToProjectBox(new Bounds(new Vector3(10f, 1.7f, 5f), Vector3.one * 4f));
+            try
+            {
+                global.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu().TeleportToProjectOrToHomeViSu();
+                Assert.True(Vector3.Distance(new Vector3(10f, 1.7f, 5f), VSPlayer.Instance.hmdTransform.position) < 1e-4f);
+                Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+            }
+            finally
+            {
+                AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+            }
+        }
+
+        [Fact]
         public void MalformedConfigurationLinesKeepTheDefaultsAndTheFirstTagWins()
         {
             Start();

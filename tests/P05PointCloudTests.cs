@@ -127,8 +127,8 @@ namespace Tests
     /// <summary>
     /// Point clouds behind the licence gate: the main scene (whose licence manager refuses, so the
     /// heavy pass never starts by itself), then GlobalManager's point-cloud manager run and
-    /// initialised on an octree folder as GlobalInitialization does, seen by the scene's camera as
-    /// the virtual camera.
+    /// initialised on an octree folder as GlobalInitialization does, seen by the scene's virtual
+    /// camera.
     /// </summary>
     public class P05PointCloudTests : IDisposable
     {
@@ -170,9 +170,8 @@ namespace Tests
             EngineLoop.Reset();
             Application.streamingAssetsPath = Folder();
             GlobalManager global = MainScene.Build();
-            camera = Camera.main;
+            camera = global.GetCamera(GlobalManager.CameraType.VirtualCamera);
             camera.stereoTargetEye = StereoTargetEyeMask.None;
-            SetField(global, "m_virtualCamera", camera);
             PointCloudManager manager = global.PointcloudManager;
             manager.IsCameraHasToBeInitialized = false;
             manager.Run();
@@ -332,9 +331,9 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "UserSettings"));
                 File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "UserSettings", "point-cloud.json"), JsonUtility.ToJson(parameters));
                 AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
+                manager.Initialize(P05Octree.WriteEightChildren(Folder())); // the cloud puts the virtual camera at its centre
                 camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
                 camera.transform.LookAt(new Vector3(-2, 2, 2));
-                manager.Initialize(P05Octree.WriteEightChildren(Folder()));
                 manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
                 Assert.Equal(parameters, manager.Params);
 
@@ -381,9 +380,9 @@ namespace Tests
             var manager = StartManager(out var camera);
             try
             {
+                InitializeProjectCloud(manager);
                 camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
                 camera.transform.LookAt(new Vector3(-2, 2, 2));
-                InitializeProjectCloud(manager);
                 Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
                 var workers = (List<System.Threading.Thread>)Field(manager, "m_workers");
                 var worker = workers.Single();
@@ -420,9 +419,9 @@ namespace Tests
             System.Threading.Thread thread = null;
             try
             {
+                InitializeProjectCloud(manager);
                 camera.transform.position = new Vector3(100, 100, 100); // far, looking away: every node is rejected
                 camera.transform.LookAt(new Vector3(200, 200, 200));
-                InitializeProjectCloud(manager);
                 thread = (System.Threading.Thread)Field(manager, "m_scoringThread");
                 PointCloudScoring scoring = manager.MainOctreeContext.ScoringContext.Scoring;
                 Assert.True(RunUntil(manager, () => scoring.Ready), "not built");

@@ -220,7 +220,6 @@ namespace Tests
             Application.streamingAssetsPath = Path.Combine(m_folder, "assets");
             typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new NotificationManager(false, null));
             GlobalManager program = m_program = MainScene.Build();
-            Serialize(program, "m_virtualCamera", Camera.main);
             program.DisplayManager.Initialize();
             program.SessionManager.Initialize();
             program.VignetteGestionManager.Initialize();
@@ -233,9 +232,10 @@ namespace Tests
             Serialize(cloud, "m_octreeLayerDisplayed", LayerMask.NameToLayer("Octree Displayed"));
             Serialize(cloud, "m_octreeLayerHidden", LayerMask.NameToLayer("Octree Hidden"));
             AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE);
-            Camera.main.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
-            Camera.main.transform.LookAt(new Vector3(-2, 2, 2));
-            cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud")));
+            cloud.Initialize(P05Octree.WriteEightChildren(Path.Combine(m_folder, "cloud"))); // the virtual camera goes to its centre
+            Transform eye = program.GetCamera(GlobalManager.CameraType.VirtualCamera).transform;
+            eye.position = new Vector3(-3.5f, 0.5f, 0.5f);
+            eye.LookAt(new Vector3(-2, 2, 2));
             cloud.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
             CloudFrames(cloud, () => Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main).Length > 1);
             Assert.Contains(Displayed(cloud.MainOctreeContext.ScoringContext.Holder.Main), node => !node.IsRoot);
