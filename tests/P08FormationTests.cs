@@ -145,6 +145,39 @@ namespace Tests
         }
 
         [Fact]
+        public void AFormationOpenedAfterAnotherListsOnlyItsOwnEpisodesAndItsTileOpensItsOwn()
+        {
+            StartBehindTheGate();
+            m_global.VignetteGestionManager.Initialize();
+            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
+            var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
+            navigator.BtnGoToGestionListOfFormations();
+            navigator.BtnCreateNewFormation();
+            navigator.BtnCreateNewFormation();
+            List<FormationUnit> created = m_global.FormationManager.FormationUnits.ToList();
+            try
+            {
+                var content = Field<Transform>(m_menu, "m_formationsListContent");
+                foreach (int index in new[] { 1, 0 })
+                {
+                    navigator.BtnGoToGestionListOfFormations();
+                    content.GetComponentsInChildren<FormationVignette>()[index].BtnAccederFormation();
+                    navigator.BtnGoToEpisodesList();
+                    for (int i = 0; i <= index; i++) navigator.BtnCreateNewEpisode(); // two in the first opened, one in the next
+                }
+
+                EpisodeVignette[] tiles = Field<Transform>(m_menu, "m_episodesListContent").GetComponentsInChildren<EpisodeVignette>();
+                Assert.Equal(created[0].m_steps, tiles.Select(tile => tile.RefEpisode));
+                tiles.Single().BtnAccedeEpisode();
+                Assert.Same(created[0].m_steps.Single(), m_menu.GetCurrentEpisode());
+            }
+            finally
+            {
+                created.ForEach(unit => unit.DirPath?.Delete(true));
+            }
+        }
+
+        [Fact]
         public void AnEpisodeSavesItsHazardAndPlaysFromItsStartingPointWithEveryHazardReset()
         {
             OpenNewFormation(); // the scene's fire prefab spreads its flames

@@ -312,6 +312,8 @@ namespace Script.Formation.IHM
         private static void ShowVignettes<T>(IEnumerable<T> vignettes, Transform content) where T : Component
         {
             if (vignettes == null || !content) return;
+            // The tiles shown before (another formation's, another type's) leave the list.
+            foreach (var shown in content.GetComponentsInChildren<T>()) shown.gameObject.SetActive(false);
             foreach (var vignette in vignettes)
             {
                 vignette.transform.SetParent(content, false);
