@@ -138,6 +138,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ThePlayersStairClimberClimbsAStepUpToTheConfiguredStepHeight()
+        {
+            // A 0.4 step just ahead of the player's feet, higher than the climber's former fixed 0.3.
+            var climber = m_player.GetComponent<Script.Interaction.Nav.StairClimb>();
+            m_player.transform.SetPositionAndRotation(new Vector3(100f, 0f, 100f), Quaternion.identity);
+            var step = new GameObject("Step").AddComponent<BoxCollider>();
+            step.transform.position = new Vector3(100f, 0.2f, 100.4f);
+            step.size = new Vector3(1f, 0.4f, 0.4f);
+
+            // Set as the configuration menu applies its slider (ConfigurationMenu.cs:1096).
+            m_global.MovementsManager.MaxStepHeight = 0.5f;
+            EngineLoop.RunFrames(2); // a fixed step (0.02 s) at least
+            Assert.True(climber.m_isClimbing);
+            m_global.MovementsManager.MaxStepHeight = 0.2f;
+            EngineLoop.RunFrames(2);
+            Assert.False(climber.m_isClimbing);
+        }
+
+        [Fact]
         public void RealisticWalkingIsAllowedOnlyWhileTheBodyIsInsideAnAreaAndLeavingItDropsIt()
         {
             P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);

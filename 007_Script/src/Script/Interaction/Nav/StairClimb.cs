@@ -4,13 +4,13 @@ namespace Script.Interaction.Nav
 {
     /// <summary>
     /// Sits beside PhysicMovingBehaviour on the player body and tells it when a step stands in the way:
-    /// a ray at the feet hits something close ahead and a ray at step height does not. While climbing,
+    /// a ray at the feet hits something close ahead and a ray at the configured step height
+    /// (MoveManager.MaxStepHeight) does not. While climbing,
     /// PhysicMovingBehaviour lifts the player by m_stepForce.
     /// </summary>
     public class StairClimb : MonoBehaviour
     {
         public float m_stepForce = 2f;
-        [SerializeField] private float m_stepHeight = 0.3f;
         [SerializeField] private float m_lookAhead = 0.4f;
         [SerializeField] private float m_footHeight = 0.05f;
 
@@ -21,7 +21,7 @@ namespace Script.Interaction.Nav
             Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
             Vector3 feet = transform.position + Vector3.up * m_footHeight;
             m_isClimbing = UnityEngine.Physics.Raycast(feet, forward, out _, m_lookAhead)
-                           && !UnityEngine.Physics.Raycast(feet + Vector3.up * m_stepHeight, forward, out _, m_lookAhead);
+                           && !UnityEngine.Physics.Raycast(feet + Vector3.up * Script.General.Managers.GlobalManager.Instance.MovementsManager.MaxStepHeight, forward, out _, m_lookAhead);
         }
     }
 }
