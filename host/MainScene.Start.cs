@@ -1,5 +1,5 @@
 // The main scene's objects that the start reads beside the managers: the loading screen's titles and images, the
-// player's underworld cameras, the white room's player anchor and UserManager's palette, the Photon network object
+// player's underworld cameras, the white room's player anchor and area and UserManager's palette, the Photon network object
 // (its launcher with its fields and data check, and its lobby menu) and the configuration panel that the
 // configuration camera shows, with the scene's lighting optimizer that its menu reads. The art is not here: each is
 // a blank placeholder carrying the components and references the code reads.
@@ -35,6 +35,11 @@ public static partial class MainScene
         var anchor = new GameObject("Player anchor").AddComponent<PlayerAnchorBehaviour>();
         anchor.transform.SetParent(whiteRoom.transform, false);
         anchor.WhiteRoom = whiteRoom;
+        // The white room's area (its trigger skipped by rays), where the move manager allows the physical walk.
+        var area = new GameObject("White room area", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("Ignore Raycast") };
+        area.transform.SetParent(whiteRoom.transform, false);
+        area.GetComponent<BoxCollider>().isTrigger = true;
+        area.AddComponent<Script.UserMovement.LocationArea>().Id = Script.UserMovement.PlayerLocationArea.WhiteRoom;
         // The player's underworld cameras, which show the underground beside the main camera of each mode, and the main
         // cameras' post-processing (its blur).
         foreach (Camera main in new[] { player.GetMainVrCamera(), player.GetMainDesktopCamera() })

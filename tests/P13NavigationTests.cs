@@ -161,7 +161,7 @@ namespace Tests
         {
             P03EquipmentTests.Set(m_player, "m_currentCameraMode", 1);
             MoveManager moves = m_global.MovementsManager;
-            LocationArea area = P03EquipmentTests.Make<LocationArea>("White room", a => a.Id = PlayerLocationArea.WhiteRoom);
+            LocationArea area = GameObject.Find("White room/White room area").GetComponent<LocationArea>();
             EngineLoop.RunFrame();
             int changes = 0;
             moves.OnPlayerLocationChange += () => changes++;
@@ -191,7 +191,7 @@ namespace Tests
         {
             VrHand(MovementMode.HorizontalNavigation);
             MoveManager moves = m_global.MovementsManager;
-            LocationArea area = P03EquipmentTests.Make<LocationArea>("White room", a => a.Id = PlayerLocationArea.WhiteRoom);
+            LocationArea area = GameObject.Find("White room/White room area").GetComponent<LocationArea>();
             EngineLoop.RunFrame();
             area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
             EngineLoop.RunFrames(40);
