@@ -1,3 +1,4 @@
+using Script.General.Managers;
 using UnityEngine;
 
 namespace Script.Interaction.Nav
@@ -5,8 +6,7 @@ namespace Script.Interaction.Nav
     /// <summary>
     /// Sits beside PhysicMovingBehaviour on the player body and tells it when a step stands in the way:
     /// a ray at the feet hits something close ahead and a ray at the configured step height
-    /// (MoveManager.MaxStepHeight) does not. While climbing,
-    /// PhysicMovingBehaviour lifts the player by m_stepForce.
+    /// (MoveManager.MaxStepHeight) does not. While climbing, PhysicMovingBehaviour lifts the player by m_stepForce.
     /// </summary>
     public class StairClimb : MonoBehaviour
     {
@@ -21,7 +21,7 @@ namespace Script.Interaction.Nav
             Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
             Vector3 feet = transform.position + Vector3.up * m_footHeight;
             m_isClimbing = UnityEngine.Physics.Raycast(feet, forward, out _, m_lookAhead)
-                           && !UnityEngine.Physics.Raycast(feet + Vector3.up * Script.General.Managers.GlobalManager.Instance.MovementsManager.MaxStepHeight, forward, out _, m_lookAhead);
+                           && !UnityEngine.Physics.Raycast(feet + Vector3.up * GlobalManager.Instance.MovementsManager.MaxStepHeight, forward, out _, m_lookAhead);
         }
     }
 }
