@@ -89,16 +89,23 @@ namespace Tests
             return component;
         }
 
-        [Fact]
-        public void TwoNewFormationsAreListedOnTheTabletAndOneOpensFromItsTileAsDoesItsNewEpisode()
+        /// <summary> The scene behind the gate, the formation tablet opened on its formations' list, and new formations made there. </summary>
+        private FormationPanelsNavigator FormationsList(int newFormations)
         {
             StartBehindTheGate();
             m_global.VignetteGestionManager.Initialize();
             m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
             var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
             navigator.BtnGoToGestionListOfFormations();
-            navigator.BtnCreateNewFormation();
-            navigator.BtnCreateNewFormation();
+            for (int i = 0; i < newFormations; i++)
+                navigator.BtnCreateNewFormation();
+            return navigator;
+        }
+
+        [Fact]
+        public void TwoNewFormationsAreListedOnTheTabletAndOneOpensFromItsTileAsDoesItsNewEpisode()
+        {
+            var navigator = FormationsList(2);
             List<FormationUnit> created = m_global.FormationManager.FormationUnits.ToList();
             try
             {
@@ -123,12 +130,7 @@ namespace Tests
         [Fact]
         public void AFormationsTileDeleteAsksThenConfirmedRemovesTheTileAndTheFormation()
         {
-            StartBehindTheGate();
-            m_global.VignetteGestionManager.Initialize();
-            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
-            var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
-            navigator.BtnGoToGestionListOfFormations();
-            navigator.BtnCreateNewFormation();
+            FormationsList(1);
             Transform list = Field<Transform>(m_menu, "m_formationsListContent");
             FormationVignette tile = list.GetComponentInChildren<FormationVignette>();
             m_unit = tile.RefFormation;
@@ -147,13 +149,7 @@ namespace Tests
         [Fact]
         public void AFormationOpenedAfterAnotherListsOnlyItsOwnEpisodesAndItsTileOpensItsOwn()
         {
-            StartBehindTheGate();
-            m_global.VignetteGestionManager.Initialize();
-            m_menu = P13ToolBoxTests.OpenTool<FormationMenu>("Formation");
-            var navigator = m_menu.GetComponent<FormationPanelsNavigator>();
-            navigator.BtnGoToGestionListOfFormations();
-            navigator.BtnCreateNewFormation();
-            navigator.BtnCreateNewFormation();
+            var navigator = FormationsList(2);
             List<FormationUnit> created = m_global.FormationManager.FormationUnits.ToList();
             try
             {
