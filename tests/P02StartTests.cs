@@ -270,6 +270,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheTeleportLabelReadsItsWhiteRoomKeyAtStart()
+        {
+            P12InfoBubbleTests.Scene(vr: false);
+            SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
+            ConfigurationMenu menu = GlobalManager.Instance.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
+            menu.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            var label = ((TextMeshProUGUI)Field(menu, "m_teleportBackAndForthText")).GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>();
+            Assert.Equal("Téléportation Projet", label.StringReference.GetLocalizedString());
+        }
+
+        [Fact]
         public void TheConfigurationMenusTeleportFromTheWhiteRoomBeforeAnyVisitLandsAtTheVirtualCamera()
         {
             P12InfoBubbleTests.Scene(vr: false);
