@@ -55,6 +55,7 @@ public static partial class MainScene
                  })
             Set(manager.VignetteGestionManager, "m_prefabVignetteOfGestion" + field, Tile(field, vignette));
         s_prefabs.transform.Find("Library3D tile/m_failedImportGo").gameObject.SetActive(false); // shown when its model's import fails
+        Set(s_prefabs.transform.Find("Episode tile").GetComponent<Script.Formation.IHM.EpisodeVignette>(), "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
         Set(manager.VignetteGestionManager, "m_prefabVignetteImportDocument", Tile("ImportDocument", typeof(Script.Tools.Import.ImportedDocumentVignette)));
         Set(manager.VignetteGestionManager, "m_prefabVignetteAnnotationImportedDocument", Tile("AnnotationImportedDocument", typeof(Script.Tools.Import.AnnotationImportedDocumentVignette)));
         Set(manager.VignetteGestionManager, "m_prefabVignetteOfCreationObjectVignette", Tile("CreationObject", typeof(Script.Creation.CreationObjectVignette)));

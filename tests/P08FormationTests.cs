@@ -147,6 +147,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEpisodesTileDeleteAsksThenConfirmedRemovesTheEpisodeAndItsTile()
+        {
+            var navigator = FormationsList(1);
+            FormationVignette formation = Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>();
+            m_unit = formation.RefFormation;
+            formation.BtnAccederFormation();
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            navigator.BtnCreateNewEpisode();
+            Transform list = Field<Transform>(m_menu, "m_episodesListContent");
+
+            list.GetComponentInChildren<EpisodeVignette>().ButtonDeleteTarget();
+            var question = m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>();
+            Assert.Equal("SupprimerItem", question.GetComponentInChildren<TextMeshProUGUI>().text);
+            question.BtnAccept();
+            EngineLoop.RunFrame();
+            Assert.Single(m_unit.m_steps);
+            Assert.Equal(m_unit.m_steps, list.GetComponentsInChildren<EpisodeVignette>().Select(tile => tile.RefEpisode));
+        }
+
+        [Fact]
         public void AFormationOpenedAfterAnotherListsOnlyItsOwnEpisodesAndItsTileOpensItsOwn()
         {
             var navigator = FormationsList(2);
