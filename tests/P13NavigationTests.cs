@@ -63,6 +63,32 @@ namespace Tests
             }
         }
 
+        /// <summary>The VR player in the realistic mode inside the host's white room, its head turned by the yaw, pushing its stick forward for one fixed step.</summary>
+        private void RealisticWalk(float headYaw)
+        {
+            VrHand(MovementMode.HorizontalNavigation);
+            MoveManager moves = m_global.MovementsManager;
+            LocationArea area = GameObject.Find("White room/White room area").GetComponent<LocationArea>();
+            EngineLoop.RunFrame();
+            area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
+            EngineLoop.RunFrames(40);
+            moves.PhysicalMode = PhysicalType.Realistic;
+            m_player.GetMainVrCamera().transform.localRotation = Quaternion.Euler(0f, headYaw, 0f);
+            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0f, 1f));
+            moves.FixedUpdate();
+        }
+
+        /// <summary>After a realistic walk with the head turned by the yaw, the player's stair climber with its feet at (100, 0, 100) and a 0.4 high step of that size and centre.</summary>
+        private Script.Interaction.Nav.StairClimb StairClimber(float headYaw, Vector3 stepCentre, Vector3 stepSize)
+        {
+            RealisticWalk(headYaw);
+            m_player.transform.SetPositionAndRotation(new Vector3(100f, 0f, 100f), Quaternion.identity);
+            var step = new GameObject("Step").AddComponent<BoxCollider>();
+            step.transform.position = stepCentre;
+            step.size = stepSize;
+            return m_player.GetComponent<Script.Interaction.Nav.StairClimb>();
+        }
+
         [Fact]
         public void TheStickMovesTheVrPlayerOnTheFloorWhereItLooksAtTheConfiguredSpeedAndFasterWhilePinching()
         {
@@ -140,12 +166,8 @@ namespace Tests
         [Fact]
         public void ThePlayersStairClimberClimbsAStepUpToTheConfiguredStepHeight()
         {
-            // A 0.4 step just ahead of the player's feet, higher than the climber's former fixed 0.3.
-            var climber = m_player.GetComponent<Script.Interaction.Nav.StairClimb>();
-            m_player.transform.SetPositionAndRotation(new Vector3(100f, 0f, 100f), Quaternion.identity);
-            var step = new GameObject("Step").AddComponent<BoxCollider>();
-            step.transform.position = new Vector3(100f, 0.2f, 100.4f);
-            step.size = new Vector3(1f, 0.4f, 0.4f);
+            // A 0.4 step just ahead of the walking player's feet, higher than the climber's former fixed 0.3.
+            var climber = StairClimber(0f, new Vector3(100f, 0.2f, 100.4f), new Vector3(1f, 0.4f, 0.4f));
 
             // Set as the configuration menu applies its slider (ConfigurationMenu.cs:1096).
             m_global.MovementsManager.MaxStepHeight = 0.5f;
@@ -187,19 +209,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AStepAheadOfATurnedUsersWalkIsClimbedAndOneBesideItIsNot()
+        {
+            // The head turned 90° walks along +x while the player's root still faces +z.
+            var climber = StairClimber(90f, new Vector3(100.4f, 0.2f, 100f), new Vector3(0.4f, 0.4f, 0.4f));
+            m_global.MovementsManager.MaxStepHeight = 0.5f;
+            EngineLoop.RunFrames(2);
+            Assert.True(climber.m_isClimbing);
+            // The same step along the root's forward is beside the walk.
+            GameObject.Find("Step").transform.position = new Vector3(100f, 0.2f, 100.4f);
+            EngineLoop.RunFrames(2);
+            Assert.False(climber.m_isClimbing);
+        }
+
+        [Fact]
         public void InRealisticModeInsideTheWhiteRoomTheStickPushesThePlayersRigidBodyForward()
         {
-            VrHand(MovementMode.HorizontalNavigation);
-            MoveManager moves = m_global.MovementsManager;
-            LocationArea area = GameObject.Find("White room/White room area").GetComponent<LocationArea>();
-            EngineLoop.RunFrame();
-            area.SendMessage("OnTriggerEnter", m_player.BodyCollider);
-            EngineLoop.RunFrames(40);
-            moves.PhysicalMode = PhysicalType.Realistic;
-
             // The physical walk changes the body's velocity (which the engine integrates) where the head looks, on the floor.
-            m_input.ChooseMoveDirection.SetAxisByPowerWall(SteamVR_Input_Sources.LeftHand, new Vector2(0f, 1f));
-            moves.FixedUpdate();
+            RealisticWalk(0f);
             Vector3 velocity = m_player.GetComponent<Rigidbody>().velocity;
             Assert.True(velocity.z > 0f);
             Assert.Equal(0f, velocity.x);

@@ -5,7 +5,7 @@ namespace Script.Interaction.Nav
 {
     /// <summary>
     /// Sits beside PhysicMovingBehaviour on the player body and tells it when a step stands in the way:
-    /// a ray at the feet hits something close ahead and a ray at the configured step height
+    /// a ray at the feet hits something close ahead of the walk (PhysicMovingBehaviour.Direction) and a ray at the configured step height
     /// (MoveManager.MaxStepHeight) does not. While climbing, PhysicMovingBehaviour lifts the player by m_stepForce.
     /// </summary>
     public class StairClimb : MonoBehaviour
@@ -18,7 +18,7 @@ namespace Script.Interaction.Nav
 
         private void FixedUpdate()
         {
-            Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
+            Vector3 forward = Vector3.ProjectOnPlane(GetComponent<PhysicMovingBehaviour>().Direction, Vector3.up).normalized;
             Vector3 feet = transform.position + Vector3.up * m_footHeight;
             m_isClimbing = UnityEngine.Physics.Raycast(feet, forward, out _, m_lookAhead)
                            && !UnityEngine.Physics.Raycast(feet + Vector3.up * GlobalManager.Instance.MovementsManager.MaxStepHeight, forward, out _, m_lookAhead);
