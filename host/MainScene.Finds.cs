@@ -1,8 +1,8 @@
 // The main scene's objects that the code finds by itself (FindObjectOfType, GameObject.Find by name): the search
 // wheel's manager with its wheel, closed until a menu opens it; the segmentation manager; the environment
 // controller on the data root, with the holder its miniature goes to; the home scene's behaviour; and the key
-// plan's camera, which UserManager switches on. Blank placeholders carrying the components and references the code
-// reads, as the rest of MainScene.
+// plan's camera, looking down, which UserManager switches on. Blank placeholders carrying the components and
+// references the code reads, as the rest of MainScene.
 using Script.General.Managers;
 using Script.IHM.WheelBrowser.NewWheel;
 using Script.Interaction.SelectionSystem;
@@ -24,8 +24,10 @@ public static partial class MainScene
         Set(environment, "m_scaleInfoPrefab", Prefab("Scale info", typeof(TextMeshPro)));
         Set(manager, "m_miniaturePointCloudTr", new GameObject("Miniature point cloud").transform);
         GameObject.Find("PrefabsFromEltefenWithAvatarsNewHome").AddComponent<SceneHomeBehaviour>();
-        // The key plan's camera, on while a key plan screen shows it (UserManager counts them), moved freely.
+        // The key plan's camera, on while a key plan screen shows it (UserManager counts them), moved freely, looking
+        // straight down on the plans below it (nothing in the code turns it).
         var keyPlan = new GameObject("KeyplanCamera", typeof(Camera)).AddComponent<KeyPlanCameraBehaviour>();
+        keyPlan.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
         keyPlan.gameObject.SetActive(false);
         keyPlan.m_keyPlanCamera = keyPlan.GetComponent<Camera>();
         keyPlan.m_keyPlanCamera.orthographic = true;

@@ -190,6 +190,34 @@ namespace Tests
             planCamera.m_keyPlanCamera.aspect = 1f;
             planCamera.transform.SetPositionAndRotation(new Vector3(10f, 50f, 5f), Quaternion.Euler(90f, 0f, 0f));
             planCamera.m_keyPlanCamera.orthographicSize = 10f;
+            // The ray hits the screen at three quarters across and a quarter up: the plan camera's
+            // view there is the floor point (15, 0).
+            UIKeyplanBehaviour screen = PickOnKeyPlanScreen(new Vector2(0.25f, -0.25f));
+
+            SelectionSubMenuBehaviour menu = screen.MenuBehaviour;
+            Assert.Equal("x : 15.00; y : 0.00; z : 4.70", menu.transform.Find("header").GetComponent<TextMeshProUGUI>().text);
+            Button teleport = menu.transform.Find("buttons").GetComponentInChildren<Button>();
+            Assert.Equal("Se téléporter", teleport.GetComponentInChildren<TextMeshProUGUI>().text);
+            try
+            {
+                teleport.onClick.Invoke();
+                // The eyes land on the point, at the floor's altitude plus the user's eye height.
+                Assert.True(Vector3.Distance(new Vector3(15f, 4.7f, 0f), head.position) < 1e-3f);
+                EngineLoop.RunFrame();
+                Assert.True(screen.MenuBehaviour == null);
+            }
+            finally
+            {
+                AppState.SetApplicationMode(AppState.PossibleStates.WHITE_ROOM);
+            }
+        }
+
+        /// <summary>
+        /// A key plan tablet's screen (in the world, 1 x 1, showing the whole plan camera's view) picked with the
+        /// right hand's pinch at the given point of its face, as its ray does; returns it with its menu open.
+        /// </summary>
+        private static UIKeyplanBehaviour PickOnKeyPlanScreen(Vector2 point)
+        {
             var assets = new GameObject("Prefabs").transform;
             assets.gameObject.SetActive(false);
             var screen = Make<UIKeyplanBehaviour>("Key plan Screen", s =>
@@ -206,33 +234,34 @@ namespace Tests
                 Set(s, "m_menuTooltipPrefab", P11ContextualMenuTests.MenuPrefab(assets).gameObject);
             });
             SteamVR_Action_Boolean pinch = InputManager.Instance.Grab;
-            Hand hand = player.rightHand;
+            Hand hand = VSPlayer.Instance.rightHand;
             EngineLoop.RunFrame();
-
-            // The ray hits the screen at three quarters across and a quarter up: the plan camera's
-            // view there is the floor point (15, 0).
             var ray = new HandRaycastForUI.RaycastStruct
             {
                 hand = hand,
-                e = new PointerEventArgs { target = screen.transform, hitPoint = screen.transform.TransformPoint(new Vector3(0.25f, -0.25f, 0f)) },
+                e = new PointerEventArgs { target = screen.transform, hitPoint = screen.transform.TransformPoint(point) },
             };
             pinch.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrame();
             screen.OnRaycastHoverUpdate(ray);
             pinch.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
+            return screen;
+        }
 
-            SelectionSubMenuBehaviour menu = screen.MenuBehaviour;
-            Assert.Equal("x : 15.00; y : 0.00; z : 4.70", menu.transform.Find("header").GetComponent<TextMeshProUGUI>().text);
-            Button teleport = menu.transform.Find("buttons").GetComponentInChildren<Button>();
-            Assert.Equal("Se téléporter", teleport.GetComponentInChildren<TextMeshProUGUI>().text);
+        [Fact]
+        public void AKeyPlanTabletPickOnAPlanPointPutsTheUserAtThatPointsXAndZ()
+        {
+            GlobalManager global = Start(m_project); // the middle floor is shown, its plan 10 below the key plan's origin
+            EngineLoop.RunFrame();
+            global.UserManager.OnKeyPlanCameraEnableOrDisable(true); // the host's key plan camera, as it is posed there
+            Vector2 shown = global.UserManager.KeyPlanCameraBehaviour.m_keyPlanCamera.WorldToViewportPoint(new Vector3(10f, -10f, -3f));
+            UIKeyplanBehaviour screen = PickOnKeyPlanScreen(shown - new Vector2(0.5f, 0.5f)); // where it shows the plan point (10, -3)
             try
             {
-                teleport.onClick.Invoke();
-                // The eyes land on the point, at the floor's altitude plus the user's eye height.
-                Assert.True(Vector3.Distance(new Vector3(15f, 4.7f, 0f), head.position) < 1e-3f);
-                EngineLoop.RunFrame();
-                Assert.True(screen.MenuBehaviour == null);
+                screen.MenuBehaviour.transform.Find("buttons").GetComponentInChildren<Button>().onClick.Invoke();
+                Vector3 head = VSPlayer.Instance.GetMainVrCamera().transform.position;
+                Assert.True(Vector2.Distance(new Vector2(10f, -3f), new Vector2(head.x, head.z)) < 1e-3f);
             }
             finally
             {
