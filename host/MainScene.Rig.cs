@@ -62,7 +62,7 @@ public static partial class MainScene
         desktopHand.noSteamVRFallbackCamera = desktopCamera.GetComponent<Camera>();
         Set(desktopHand, "m_isForDesktopUse", true);
         Set(desktopHand, "m_navigationHolder", desktopHand.gameObject.AddComponent<DesktopNavigationHolder>());
-        desktopHand.hoverLayerMask = ~LayerMask.GetMask("Octree Displayed"); // the mouse ray passes the cloud's node boxes (its points are picked)
+        desktopHand.hoverLayerMask = ~LayerMask.GetMask("Octree Displayed", "Ignore Raycast"); // the mouse ray passes the cloud's node boxes (its points are picked) and what rays skip, as Unity's default raycast layers do
         var desktopRay = desktopHand.gameObject.AddComponent<HandRaycastForUiDesktop>();
         desktopRay.enabled = false;
         Set(desktopHand, "m_raycastForUI", desktopRay);

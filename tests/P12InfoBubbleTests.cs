@@ -314,6 +314,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ADesktopClickAcrossTheWhiteRoomsAreaOpensTheModelsBubble()
+        {
+            Model3DInfo box = AnImportedModel();
+            // The user in the white room (where the start puts them), a step back from its area, looks down at the model beyond it, across it.
+            Camera camera = VSPlayer.Instance.GetCurrentDesktopCamera();
+            Vector3 area = GameObject.Find("White room area").transform.position;
+            VSPlayer.Instance.transform.position = area + new Vector3(0, 0, -2);
+            box.transform.position = area + new Vector3(0, -1, 2.5f);
+            camera.transform.LookAt(box.transform.position);
+            Input.mousePosition = camera.WorldToScreenPoint(box.transform.position);
+            EngineLoop.RunFrames(10);
+            Click();
+            Assert.EndsWith(">\np12 pump box", Object.FindObjectOfType<Tooltip3D>()?.GetName());
+        }
+
+        [Fact]
         public void ALongPressADragOrTheToolbarUnderTheMouseOpenNoBubbleAndASecondClickReplacesTheFirst()
         {
             MouseOnAnImportedModel();
