@@ -147,7 +147,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEpisodesTileDeleteAsksThenConfirmedRemovesTheEpisodeAndItsTile()
+        public void AnEpisodesTileDeleteAsksAndAfterTheFirstOfTwoIsDeletedANewEpisodeAddsOne()
         {
             var navigator = FormationsList(1);
             FormationVignette formation = Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>();
@@ -163,7 +163,8 @@ namespace Tests
             Assert.Equal("SupprimerItem", question.GetComponentInChildren<TextMeshProUGUI>().text);
             question.BtnAccept();
             EngineLoop.RunFrame();
-            Assert.Single(m_unit.m_steps);
+            navigator.BtnCreateNewEpisode();
+            Assert.Equal(2, m_unit.m_steps.Count);
             Assert.Equal(m_unit.m_steps, list.GetComponentsInChildren<EpisodeVignette>().Select(tile => tile.RefEpisode));
         }
 

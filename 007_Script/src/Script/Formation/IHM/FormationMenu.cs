@@ -147,7 +147,9 @@ namespace Script.Formation.IHM
         public void CreateNewEpisode()
         {
             if (m_currentFormation == null) return;
-            m_currentFormation.CreateFormationStep(FormationManager.FORMATION_DEFAULT_NAME + " " + (m_currentFormation.m_steps.Count + 1));
+            int number = 1;
+            while (Directory.Exists(Path.Combine(m_currentFormation.DirPath.FullName, FormationManager.FORMATION_DEFAULT_NAME + " " + number))) number++;
+            m_currentFormation.CreateFormationStep(FormationManager.FORMATION_DEFAULT_NAME + " " + number);
             LoadEpisodesList();
         }
 
