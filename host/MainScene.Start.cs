@@ -89,8 +89,10 @@ public static partial class MainScene
             if (text.FieldType == typeof(TMP_Text))
                 Child(menu, text.Name);
         WithParts(menu);
-        menu.transform.Find("m_teleportBackAndForthText").gameObject.AddComponent<UnityEngine.Localization.Components.LocalizeStringEvent>().StringReference
-            = new UnityEngine.Localization.LocalizedString("AssistanceUI", "Téléportation Projet"); // the teleport button's label at the white room's key, where the program starts (then set by mode)
+        menu.transform.Find("m_undisplayExtraInfoToggle").SetParent(NewChild("Extra info row", menu.transform, typeof(RectTransform)).transform, false); // its row, shown in VR only (ConfigurationMenu.cs:1145)
+        var teleportLabel = menu.transform.Find("m_teleportBackAndForthText").gameObject.AddComponent<UnityEngine.Localization.Components.LocalizeStringEvent>();
+        teleportLabel.StringReference = new UnityEngine.Localization.LocalizedString("AssistanceUI", "Téléportation Projet"); // the teleport button's label at the white room's key, where the program starts (then set by mode)
+        teleportLabel.OnUpdateString.AddListener(value => teleportLabel.GetComponent<TMP_Text>().text = value); // the scene's wiring of the event to its text
         foreach (string speed in new[] { "m_speedSlider", "m_speedSliderVertical" })
             menu.transform.Find(speed).GetComponent<Slider>().maxValue = 10; // metres a second, unbounded in the code (step height, pressure and vibration stay 0..1)
         foreach (Button button in menu.GetComponentsInChildren<Button>(true))

@@ -277,8 +277,7 @@ namespace Tests
             ConfigurationMenu menu = GlobalManager.Instance.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
             menu.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
-            var label = ((TextMeshProUGUI)Field(menu, "m_teleportBackAndForthText")).GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>();
-            Assert.Equal("Téléportation Projet", label.StringReference.GetLocalizedString());
+            Assert.Equal("Téléportation Projet", ((TextMeshProUGUI)Field(menu, "m_teleportBackAndForthText")).text);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Localization.Components.LocalizeStringEvent (Unity Localization package,
 // not here): the component that puts a localized string on its object's text. RefreshString, on the
-// component or on its StringReference, raises OnUpdateString with the string.
+// component or on its StringReference, raises OnUpdateString with the string, as does enabling it
+// while it holds a string.
 using UnityEngine.Events;
 
 namespace UnityEngine.Localization.Components
@@ -30,5 +31,11 @@ namespace UnityEngine.Localization.Components
         }
 
         public void RefreshString() => StringReference.RefreshString();
+
+        private void OnEnable()
+        {
+            if (m_stringReference?.TableEntryReference != null)
+                RefreshString();
+        }
     }
 }
