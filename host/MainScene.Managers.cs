@@ -56,6 +56,13 @@ public static partial class MainScene
             Set(manager.VignetteGestionManager, "m_prefabVignetteOfGestion" + field, Tile(field, vignette));
         s_prefabs.transform.Find("Library3D tile/m_failedImportGo").gameObject.SetActive(false); // shown when its model's import fails
         Set(s_prefabs.transform.Find("Episode tile").GetComponent<Script.Formation.IHM.EpisodeVignette>(), "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
+        // The formation element tile's "in this episode" toggle is its switch, which slides its handle on its background.
+        var element = s_prefabs.transform.Find("FormationElement tile").GetComponent<Script.Formation.IHM.FormationElementVignette>();
+        SwitchToggle inEpisode = element.GetComponentInChildren<SwitchToggle>(true);
+        inEpisode.gameObject.AddComponent<UnityEngine.UI.Image>();
+        Set(inEpisode, "m_uiHandleRectTransform", NewChild("Handle", inEpisode.transform, typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform);
+        Set(element, "m_toggleInEpisode", inEpisode.Toggle);
+        Set(element, "m_toggleInEpisodeGO", inEpisode.gameObject);
         Set(manager.VignetteGestionManager, "m_prefabVignetteImportDocument", Tile("ImportDocument", typeof(Script.Tools.Import.ImportedDocumentVignette)));
         Set(manager.VignetteGestionManager, "m_prefabVignetteAnnotationImportedDocument", Tile("AnnotationImportedDocument", typeof(Script.Tools.Import.AnnotationImportedDocumentVignette)));
         Set(manager.VignetteGestionManager, "m_prefabVignetteOfCreationObjectVignette", Tile("CreationObject", typeof(Script.Creation.CreationObjectVignette)));

@@ -196,6 +196,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEpisodesElementsListShowsItsTileWithItsToggle()
+        {
+            var navigator = FormationsList(1);
+            Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
+            m_unit = m_menu.GetCurrentFormation();
+            var light = new RvDELightItem { Name = "Hall light" };
+            light.CreateNewUuid();
+            m_menu.AddElementsToFormation(new List<RvDEItem> { light }, false);
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
+
+            navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
+            var tile = Field<Transform>(m_menu, "m_gestionElementsListContent").GetComponentInChildren<FormationElementVignette>();
+            Toggle inEpisode = Field<Toggle>(tile, "m_toggleInEpisode");
+            Assert.True(inEpisode.gameObject.activeInHierarchy && !inEpisode.isOn);
+        }
+
+        [Fact]
         public void AnEpisodeSavesItsHazardAndPlaysFromItsStartingPointWithEveryHazardReset()
         {
             OpenNewFormation(); // the scene's fire prefab spreads its flames
