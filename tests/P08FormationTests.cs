@@ -196,7 +196,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEpisodesElementsListShowsItsTileWithItsToggle()
+        public void AnEpisodesElementsListShowsItsTileWhoseToggleAddsItToTheEpisodeAndWhoseDeleteAsks()
         {
             var navigator = FormationsList(1);
             Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
@@ -212,6 +212,12 @@ namespace Tests
             var tile = Field<Transform>(m_menu, "m_gestionElementsListContent").GetComponentInChildren<FormationElementVignette>();
             Toggle inEpisode = Field<Toggle>(tile, "m_toggleInEpisode");
             Assert.True(inEpisode.gameObject.activeInHierarchy && !inEpisode.isOn);
+            inEpisode.isOn = true;
+            tile.ToggleInEpisode();
+            Assert.Equal(light.GetUuid(), m_menu.GetCurrentEpisode().ApiWorkspace.ApiItems.Keys.Single().GetUuid());
+
+            tile.ButtonDeleteTarget();
+            Assert.True(m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>().gameObject.activeInHierarchy);
         }
 
         [Fact]

@@ -251,6 +251,7 @@ namespace Script.Formation.IHM
             vignettes = vignettes.Where(vignette => m_currentTypeGestionElement == GestionElements.Modeles3D
                 ? vignette.TargetObject is VsImportItem
                 : m_currentTypeGestionElement == GestionElements.API && vignette.TargetObject is RvDEItemAPI).ToList();
+            vignettes.ForEach(vignette => vignette.Menu = this);
             ShowVignettes(vignettes, m_gestionElementsListContent);
             foreach (var vignette in vignettes)
             {
