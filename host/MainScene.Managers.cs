@@ -55,7 +55,8 @@ public static partial class MainScene
                  })
             Set(manager.VignetteGestionManager, "m_prefabVignetteOfGestion" + field, Tile(field, vignette));
         s_prefabs.transform.Find("Library3D tile/m_failedImportGo").gameObject.SetActive(false); // shown when its model's import fails
-        Set(s_prefabs.transform.Find("Episode tile").GetComponent<Script.Formation.IHM.EpisodeVignette>(), "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
+        foreach (string tile in new[] { "Episode tile", "FormationElement tile" })
+            Set(s_prefabs.transform.Find(tile).GetComponent<Script.AbstractClasses.ViewportVignettes>(), "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
         // The formation element tile's "in this episode" toggle is its switch, which slides its handle on its background.
         var element = s_prefabs.transform.Find("FormationElement tile").GetComponent<Script.Formation.IHM.FormationElementVignette>();
         SwitchToggle inEpisode = element.GetComponentInChildren<SwitchToggle>(true);

@@ -217,7 +217,7 @@ namespace Tests
             Assert.Equal(light.GetUuid(), m_menu.GetCurrentEpisode().ApiWorkspace.ApiItems.Keys.Single().GetUuid());
 
             tile.ButtonDeleteTarget();
-            Assert.True(m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>().gameObject.activeInHierarchy);
+            Assert.Equal("SupprimerItem", m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>().GetComponentInChildren<TextMeshProUGUI>().text);
         }
 
         [Fact]
