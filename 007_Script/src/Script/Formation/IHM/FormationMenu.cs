@@ -118,11 +118,16 @@ namespace Script.Formation.IHM
         /// </summary>
         public void CreateNewFormation()
         {
-            string formations = GlobalManager.Instance.SessionManager.GetFolderPath("Formations");
-            int number = 1;
-            while (Directory.Exists(Path.Combine(formations, FormationManager.FORMATION_DEFAULT_NAME + " " + number))) number++;
-            GlobalManager.Instance.FormationManager.CreateFormation(FormationManager.FORMATION_DEFAULT_NAME + " " + number);
+            GlobalManager.Instance.FormationManager.CreateFormation(FirstFreeName(GlobalManager.Instance.SessionManager.GetFolderPath("Formations")));
             GlobalManager.Instance.VignetteGestionManager?.RefreshListFormation();
+        }
+
+        /// <summary> The default name with the first number whose folder is free in the given folder. </summary>
+        private static string FirstFreeName(string folder)
+        {
+            int number = 1;
+            while (Directory.Exists(Path.Combine(folder, FormationManager.FORMATION_DEFAULT_NAME + " " + number))) number++;
+            return FormationManager.FORMATION_DEFAULT_NAME + " " + number;
         }
 
         /// <summary>
@@ -147,9 +152,7 @@ namespace Script.Formation.IHM
         public void CreateNewEpisode()
         {
             if (m_currentFormation == null) return;
-            int number = 1;
-            while (Directory.Exists(Path.Combine(m_currentFormation.DirPath.FullName, FormationManager.FORMATION_DEFAULT_NAME + " " + number))) number++;
-            m_currentFormation.CreateFormationStep(FormationManager.FORMATION_DEFAULT_NAME + " " + number);
+            m_currentFormation.CreateFormationStep(FirstFreeName(m_currentFormation.DirPath.FullName));
             LoadEpisodesList();
         }
 
