@@ -1614,11 +1614,6 @@ namespace Script._3DModelDisplay.VsImportItem
                                     token: cancellationToken,
                                     loaderAnalyzer: GlobalManager.Instance.Manager3D.Model3dLoaderAnalyzer);
 
-                    GlobalManager.Instance.Manager3D.EnqueueMainThreadAction(() =>
-                    {
-                        this.OnEndCreatingDisplayCtx?.Invoke();
-                    });
-
                     // Contexts are moved into the dictionary after the walk; until then the
                     // dictionary lookups used by visibility and states find nothing.
                     foreach (var rep in m_loadingItemsDisplayContextsQueue)
@@ -1628,6 +1623,10 @@ namespace Script._3DModelDisplay.VsImportItem
 
                     m_loadingItemsDisplayContextsQueue.Clear();
                     
+                    GlobalManager.Instance.Manager3D.EnqueueMainThreadAction(() =>
+                    {
+                        this.OnEndCreatingDisplayCtx?.Invoke();
+                    });
                 }
                 catch (Exception e)
                 {
