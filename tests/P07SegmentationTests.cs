@@ -186,6 +186,10 @@ namespace Tests
             m_program.Library3dManager.Initialize(); // it shows the session's models again
             SegmentationManager segmentation = SegmentationManager.Instance;
             P03ScenarioTests.RunFramesUntil(() => segmentation.SegmentationItems.Count > 0);
+            // The tank read again as on a loaded machine: its loading thread fills the parts' table slowly.
+            VsImportItem read = m_program.Library3dManager.AllImportedFilesInSession.Single();
+            typeof(VsImportItem).GetField("m_itemsDisplayContextsDictionary", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(read, new System.Collections.Generic.Dictionary<VSDisplayable, VSDisplayContext>(new SlowKeys()));
             Frames(m_program, () => segmentation.SegmentationItems.Single().Models3dGroups.Count > 0);
             SegmentationItemBehaviour restored = segmentation.SegmentationItems.Single();
             Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cube, restored.EnvelopeType);
@@ -194,6 +198,12 @@ namespace Tests
             SegmentationGroupItemBehaviour cut = restored.Models3dGroups.Single();
             Assert.Equal(tank.GetUuid(), cut.ImportItem.GetUuid());
             Assert.Equal(kept, cut.GetComponentInChildren<SegmentationChildItemBehaviour>().m_meshFilter.mesh.triangles.Length);
+        }
+
+        private class SlowKeys : System.Collections.Generic.IEqualityComparer<VSDisplayable>
+        {
+            public bool Equals(VSDisplayable a, VSDisplayable b) => object.Equals(a, b);
+            public int GetHashCode(VSDisplayable key) { System.Threading.Thread.Sleep(50); return key.GetHashCode(); }
         }
 
         // The parts of the cloud that a context shows.
