@@ -233,15 +233,24 @@ namespace Tests
             Assert.Equal("ENGLISH", configuration.Langue);
         }
 
-        [Fact]
-        public void TheConfigurationMenuOpenedOnTheDesktopKeepsTheCodesPressureToleranceAndVibration()
+        /// <summary> The host's configuration menu, opened on the desktop once the player started. </summary>
+        private static ConfigurationMenu DesktopConfigurationMenu()
         {
             P12InfoBubbleTests.Scene(vr: false);
             SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
-            // On the desktop, the menu turns its pressure and vibration sliders off, at the code's tolerance and vibration.
             ConfigurationMenu menu = GlobalManager.Instance.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
             menu.gameObject.SetActive(true);
             EngineLoop.RunFrames(2);
+            return menu;
+        }
+
+        [Fact]
+        public void TheConfigurationMenuOpenedOnTheDesktopKeepsTheCodesPressureToleranceAndVibrationAndReadsItsWhiteRoomTeleport()
+        {
+            ConfigurationMenu menu = DesktopConfigurationMenu();
+            Assert.True(menu.gameObject.activeInHierarchy);
+            Assert.Equal("Téléportation Projet", ((TextMeshProUGUI)Field(menu, "m_teleportBackAndForthText")).text); // the program starts in the white room
+            // On the desktop, the menu turns its pressure and vibration sliders off, at the code's tolerance and vibration.
             var (tolerance, vibration) = ((Slider)Field(menu, "m_toleranceSlider"), (Slider)Field(menu, "m_vibrationSlider"));
             Assert.False(tolerance.interactable || vibration.interactable);
             Assert.Equal(0.6f, tolerance.value);
@@ -251,12 +260,8 @@ namespace Tests
         [Fact]
         public void TheConfigurationMenuAppliedOnTheDesktopStoresAllItsSettings()
         {
-            P12InfoBubbleTests.Scene(vr: false);
-            SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
+            ConfigurationMenu menu = DesktopConfigurationMenu();
             ConfigurationManager configuration = GlobalManager.Instance.ConfigManager;
-            ConfigurationMenu menu = configuration.VSConfigurationIhmManager.GetConfigurationMenu();
-            menu.gameObject.SetActive(true);
-            EngineLoop.RunFrames(2);
             // The mode goes to the desktop hand's navigation holder, then the speed, step height, quality and language are stored.
             ((Slider)Field(menu, "m_speedSlider")).value = 3.2f;
             ((Slider)Field(menu, "m_stepHeightSlider")).value = 0.25f;
@@ -267,17 +272,6 @@ namespace Tests
             Assert.Equal(0.25f, GlobalManager.Instance.MovementsManager.MaxStepHeight);
             Assert.Equal((int)ConfigurationMenu.QualityIndexValuesFrustumValues.Max, configuration.FrustumCoefficient);
             Assert.Equal("ENGLISH", configuration.Langue);
-        }
-
-        [Fact]
-        public void TheTeleportLabelReadsItsWhiteRoomKeyAtStart()
-        {
-            P12InfoBubbleTests.Scene(vr: false);
-            SetField(VSPlayer.Instance, "m_initializationState", 3); // the player started
-            ConfigurationMenu menu = GlobalManager.Instance.ConfigManager.VSConfigurationIhmManager.GetConfigurationMenu();
-            menu.gameObject.SetActive(true);
-            EngineLoop.RunFrames(2);
-            Assert.Equal("Téléportation Projet", ((TextMeshProUGUI)Field(menu, "m_teleportBackAndForthText")).text);
         }
 
         [Fact]
