@@ -42,7 +42,7 @@ public static partial class MainScene
         Set(manager.AvatarManager, "m_vrRuntimeAnimatorController", new RuntimeAnimatorController { name = "VR avatar" });
         Set(manager.AvatarManager, "m_mainReadyPlayerMeUiPrefab", Prefab("Avatar picker", typeof(RectTransform)));
 
-        // The tablet's tiles, one prefab a kind of tile, each with its vignette's parts.
+        // The tablet's tiles, one prefab a kind of tile, each with its vignette's parts and its delete's question.
         foreach (var (field, vignette) in new (string, Type)[]
                  {
                      ("Library3D", typeof(Script.Library3d.Library3dModelVignette)), ("InfoActions", typeof(Script.InfoActions.InfoActionsVignette)),
@@ -55,8 +55,6 @@ public static partial class MainScene
                  })
             Set(manager.VignetteGestionManager, "m_prefabVignetteOfGestion" + field, Tile(field, vignette));
         s_prefabs.transform.Find("Library3D tile/m_failedImportGo").gameObject.SetActive(false); // shown when its model's import fails
-        foreach (string tile in new[] { "Episode tile", "FormationElement tile" })
-            Set(s_prefabs.transform.Find(tile).GetComponent<Script.AbstractClasses.ViewportVignettes>(), "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
         // The formation element tile's "in this episode" toggle is its switch, which slides its handle on its background.
         var element = s_prefabs.transform.Find("FormationElement tile").GetComponent<Script.Formation.IHM.FormationElementVignette>();
         SwitchToggle inEpisode = element.GetComponentInChildren<SwitchToggle>(true);
@@ -158,7 +156,12 @@ public static partial class MainScene
         return user.gameObject;
     }
 
-    private static GameObject Tile(string kind, Type vignette) => WithParts((MonoBehaviour)Prefab(kind + " tile").AddComponent(vignette)).gameObject;
+    private static GameObject Tile(string kind, Type vignette)
+    {
+        var tile = WithParts((Script.AbstractClasses.ViewportVignettes)Prefab(kind + " tile").AddComponent(vignette));
+        Set(tile, "m_deleteLocaleID", "SupprimerItem"); // its delete's question, as the formation tile's
+        return tile.gameObject;
+    }
 
     /// <summary> A prefab's component with the parts its serialized fields name built under it, blank: a child for each
     /// object or component, an empty list, an event, a material (a field already set is kept). </summary>

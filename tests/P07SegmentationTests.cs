@@ -524,13 +524,15 @@ namespace Tests
             Assert.True(cube.IsSegmented);
             SegmentationItemBehaviour sphere = CreateOnTheTablet("sphere"); // not cut
 
-            // The management page lists both envelopes and the cube's cut; a row deletes its envelope once confirmed.
+            // The management page lists both envelopes and the cube's cut; a row deletes its envelope once its question ("SupprimerItem", as the other tiles') is confirmed.
             var management = TabletPage<SegmentationGestionMenuBehaviour>();
             EngineLoop.RunFrame();
             Script.AbstractClasses.ViewportVignettes[] Rows() => management.GetComponentsInChildren<Script.AbstractClasses.ViewportVignettes>();
             Assert.Equal(new[] { "Cube0", "p07 tank", "Sphere1" }, Rows().Select(row => row.GetLabelDisplayedName()));
             Rows().OfType<SegmentationItemVignette>().First().ButtonDeleteTarget();
-            tablet.GetComponentInChildren<ConfirmationWindowBehaviour>().BtnAccept();
+            question = tablet.GetComponentInChildren<ConfirmationWindowBehaviour>();
+            Assert.Equal("SupprimerItem", question.GetComponentInChildren<TextMeshProUGUI>().text);
+            question.BtnAccept();
             EngineLoop.RunFrame();
             Assert.False(cube);
             Assert.Same(sphere, SegmentationManager.Instance.SegmentationItems.Single());
