@@ -196,6 +196,26 @@ namespace Tests
         }
 
         [Fact]
+        public void BackFromAnEpisodeHoldingItsCopyOfALightTheSceneHoldsTheFormationsLightAndCameraAndNotTheCopy()
+        {
+            var navigator = FormationsList(1);
+            Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
+            m_unit = m_menu.GetCurrentFormation();
+            m_menu.AddElementsToFormation(new List<RvDEItem> { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } }, true);
+            RvDEItemAPI[] own = m_unit.ApiWorkspace.ApiItems.Keys.ToArray();
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
+            m_menu.AddElementToEpisodeByToggle(own[0]);
+            RvDEItemAPI copy = m_menu.GetCurrentEpisode().ApiWorkspace.ApiItems.Keys.Single();
+            P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject() && !own.Any(item => item.GetGameObject())); // the episode shows only its copy
+
+            navigator.BtnReturnToPreviousPanel(); // the episodes' list
+            navigator.BtnReturnToPreviousPanel(); // the formation's panel
+            P03ScenarioTests.RunFramesUntil(() => own.All(item => item.GetGameObject()) && !copy.GetGameObject());
+        }
+
+        [Fact]
         public void AnEpisodesElementsListShowsItsTileWhoseToggleAddsItToTheEpisodeAndWhoseDeleteAsks()
         {
             var navigator = FormationsList(1);

@@ -206,10 +206,17 @@ namespace Script.Formation.IHM
 
         #region Panels
 
+        /// <summary>
+        /// Back from an episode, the episode is quit and the formation shows its own elements again.
+        /// </summary>
         public void LoadFormationData(bool openInEditMode)
         {
             m_currentEpisode = null;
-            m_currentFormation?.SetCurrentEpisode(null, false);
+            if (m_currentFormation?.GetCurrentStep() != null)
+            {
+                m_currentFormation.SetCurrentEpisode(null, true);
+                m_currentFormation.ProcessSerializableAction(FormationData.FormationSerializableAction.Open);
+            }
             SetFormationMode(openInEditMode ? FormationMode.Edit : FormationMode.Play);
         }
 
