@@ -216,28 +216,43 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEpisodesElementsListShowsItsTileWhoseToggleAddsItToTheEpisodeAndWhoseDeleteAsks()
+        public void AnEpisodesSwitchesLeaveEveryElementListedInTheEpisodesListAndTheFormationsList()
         {
             var navigator = FormationsList(1);
             Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
             m_unit = m_menu.GetCurrentFormation();
             var light = new RvDELightItem { Name = "Hall light" };
+            var camera = new RvDECameraItem { Name = "Hall camera" };
             light.CreateNewUuid();
-            m_menu.AddElementsToFormation(new List<RvDEItem> { light }, false);
+            camera.CreateNewUuid();
+            m_menu.AddElementsToFormation(new List<RvDEItem> { light, camera }, false);
             navigator.BtnGoToEpisodesList();
             navigator.BtnCreateNewEpisode();
             Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
+            var list = Field<Transform>(m_menu, "m_gestionElementsListContent");
+            // The shown tiles by their element's name: the camera's, the light's.
+            FormationElementVignette[] Tiles() => list.GetComponentsInChildren<FormationElementVignette>().OrderBy(tile => ((RvDEItemAPI)tile.TargetObject).Name).ToArray();
+            IEnumerable<RvDEItemAPI> Items(FormationData data) => data.ApiWorkspace.ApiItems.Keys.OrderBy(item => item.Name);
+            IEnumerable<bool?> Switches() => Tiles().Select(tile => Field<Toggle>(tile, "m_toggleInEpisode")).Select(inEpisode => inEpisode.gameObject.activeInHierarchy ? inEpisode.isOn : (bool?)null); // null: not shown
 
             navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
-            var tile = Field<Transform>(m_menu, "m_gestionElementsListContent").GetComponentInChildren<FormationElementVignette>();
-            Toggle inEpisode = Field<Toggle>(tile, "m_toggleInEpisode");
-            Assert.True(inEpisode.gameObject.activeInHierarchy && !inEpisode.isOn);
-            inEpisode.isOn = true;
-            tile.ToggleInEpisode();
-            Assert.Equal(light.GetUuid(), m_menu.GetCurrentEpisode().ApiWorkspace.ApiItems.Keys.Single().GetUuid());
+            Assert.Equal(new bool?[] { false, false }, Switches());
+            foreach (var (index, isOn) in new[] { (1, true), (0, true), (0, false) }) // the light's switch on, the camera's on then off
+            {
+                Field<Toggle>(Tiles()[index], "m_toggleInEpisode").isOn = isOn;
+                Tiles()[index].ToggleInEpisode();
+            }
+            Assert.Equal(light.GetUuid(), Items(m_menu.GetCurrentEpisode()).Single().GetUuid());
 
-            tile.ButtonDeleteTarget();
-            Assert.Equal("SupprimerItem", m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>().GetComponentInChildren<TextMeshProUGUI>().text);
+            navigator.BtnReturnToPreviousPanel(); // the episode's panel, then its list again
+            navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
+            Assert.Equal(new bool?[] { false, true }, Switches());
+            Assert.Equal(new[] { Items(m_unit).First(), Items(m_menu.GetCurrentEpisode()).Single() }, Tiles().Select(tile => tile.TargetObject)); // the held light's tile acts on the episode's copy
+
+            for (int i = 0; i < 3; i++) navigator.BtnReturnToPreviousPanel(); // the episode's panel, the episodes' list, the formation's panel
+            navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
+            Assert.Equal(Items(m_unit), Tiles().Select(tile => tile.TargetObject));
+            Assert.Equal(new bool?[] { null, null }, Switches());
         }
 
         [Fact]

@@ -61,6 +61,12 @@ namespace Script.Formation.IHM
 
         private static readonly List<FormationMenu> s_tablets = new List<FormationMenu>();
 
+        /// <summary>
+        /// The formation's item each element tile was listed for, whichever episode's copy its switch
+        /// pointed it at since (FormationElementVignette.RefreshTarget).
+        /// </summary>
+        private static readonly Dictionary<FormationElementVignette, IItemVignettable> s_elementTilesItems = new Dictionary<FormationElementVignette, IItemVignettable>();
+
         [SerializeField] private FormationPanelsNavigator m_panelsNavigator;
         [SerializeField] private bool m_isTabletPilotage;
         [SerializeField] private Transform m_formationsListContent;
@@ -250,12 +256,15 @@ namespace Script.Formation.IHM
 
         /// <summary>
         /// Shows the formation's elements of the chosen type (models or API objects); in an episode
-        /// each one tells by its toggle whether the episode holds it.
+        /// each one tells by its toggle whether the episode holds it, and acts on the episode's copy
+        /// if so, else on the formation's item.
         /// </summary>
         public void LoadGestionElementsList()
         {
             if (m_currentFormation == null) return;
             m_gestionElementList?.SetActive(true);
+            // The vignette manager finds a formation's tiles by the formation's items themselves.
+            foreach (var listed in s_elementTilesItems) listed.Key.TargetObject = listed.Value;
             var vignettes = GlobalManager.Instance.VignetteGestionManager?.GetListFormationElementVignettes(m_currentFormation);
             if (vignettes == null) return;
             vignettes = vignettes.Where(vignette => m_currentTypeGestionElement == GestionElements.Modeles3D
@@ -265,10 +274,12 @@ namespace Script.Formation.IHM
             ShowVignettes(vignettes, m_gestionElementsListContent);
             foreach (var vignette in vignettes)
             {
+                s_elementTilesItems[vignette] = vignette.TargetObject;
                 vignette.ShowToggleForEpisodes(m_currentEpisode != null);
                 if (m_currentEpisode != null)
                 {
                     vignette.SetIsElementInCurrentEpisode(GetItemIn(m_currentEpisode, vignette.TargetObject) != null);
+                    vignette.RefreshTarget();
                 }
             }
         }
