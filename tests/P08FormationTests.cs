@@ -216,7 +216,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEpisodesSwitchesLeaveEveryElementListedInTheEpisodesListAndTheFormationsList()
+        public void AnEpisodesSwitchesLeaveEveryElementListedInTheEpisodesListWithoutDeleteAndInTheFormationsListWhoseDeleteRemovesIt()
         {
             var navigator = FormationsList(1);
             Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
@@ -233,6 +233,7 @@ namespace Tests
             // The shown tiles by their element's name: the camera's, the light's.
             FormationElementVignette[] Tiles() => list.GetComponentsInChildren<FormationElementVignette>().OrderBy(tile => ((RvDEItemAPI)tile.TargetObject).Name).ToArray();
             IEnumerable<RvDEItemAPI> Items(FormationData data) => data.ApiWorkspace.ApiItems.Keys.OrderBy(item => item.Name);
+            IEnumerable<bool> Deletes() => Tiles().Select(tile => Field<Button>(tile, "m_btnDelete").gameObject.activeInHierarchy);
             IEnumerable<bool?> Switches() => Tiles().Select(tile => Field<Toggle>(tile, "m_toggleInEpisode")).Select(inEpisode => inEpisode.gameObject.activeInHierarchy ? inEpisode.isOn : (bool?)null); // null: not shown
 
             navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
@@ -248,11 +249,22 @@ namespace Tests
             navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
             Assert.Equal(new bool?[] { false, true }, Switches());
             Assert.Equal(new[] { Items(m_unit).First(), Items(m_menu.GetCurrentEpisode()).Single() }, Tiles().Select(tile => tile.TargetObject)); // the held light's tile acts on the episode's copy
+            Assert.Equal(new[] { false, false }, Deletes());
 
             for (int i = 0; i < 3; i++) navigator.BtnReturnToPreviousPanel(); // the episode's panel, the episodes' list, the formation's panel
             navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API);
             Assert.Equal(Items(m_unit), Tiles().Select(tile => tile.TargetObject));
             Assert.Equal(new bool?[] { null, null }, Switches());
+            Assert.Equal(new[] { true, true }, Deletes());
+
+            Tiles()[1].ButtonDeleteTarget(); // the light's, which the episode holds
+            var question = m_menu.GetComponentInChildren<ConfirmationWindowBehaviour>();
+            Assert.Equal("SupprimerItem", question.GetComponentInChildren<TextMeshProUGUI>().text);
+            question.BtnAccept();
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { "Hall camera" }, Items(m_unit).Select(item => item.Name));
+            Assert.Empty(m_unit.m_steps.Single().ApiWorkspace.ApiItems);
+            Assert.Equal(Items(m_unit), Tiles().Select(tile => tile.TargetObject));
         }
 
         [Fact]

@@ -257,7 +257,7 @@ namespace Script.Formation.IHM
         /// <summary>
         /// Shows the formation's elements of the chosen type (models or API objects); in an episode
         /// each one tells by its toggle whether the episode holds it, and acts on the episode's copy
-        /// if so, else on the formation's item.
+        /// if so, else on the formation's item; only the formation's list offers their delete.
         /// </summary>
         public void LoadGestionElementsList()
         {
@@ -276,6 +276,7 @@ namespace Script.Formation.IHM
             {
                 s_elementTilesItems[vignette] = vignette.TargetObject;
                 vignette.ShowToggleForEpisodes(m_currentEpisode != null);
+                vignette.SetShowDeleteButton(m_currentEpisode == null);
                 if (m_currentEpisode != null)
                 {
                     vignette.SetIsElementInCurrentEpisode(GetItemIn(m_currentEpisode, vignette.TargetObject) != null);
