@@ -216,6 +216,32 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEpisodeOpenedFromItsTileAfterAnotherShowsNoneOfTheOthersCopiesAndTheOtherOpenedAgainShowsItsCopyOnce()
+        {
+            var navigator = FormationsList(1);
+            Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
+            m_unit = m_menu.GetCurrentFormation();
+            m_menu.AddElementsToFormation(new List<RvDEItem> { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } }, true);
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            navigator.BtnCreateNewEpisode();
+            FormationStep e1 = m_unit.m_steps[0], e2 = m_unit.m_steps[1];
+            void Open(FormationStep episode) => Field<Transform>(m_menu, "m_episodesListContent").GetComponentsInChildren<EpisodeVignette>().Single(tile => tile.RefEpisode == episode).BtnAccedeEpisode();
+            Open(e2);
+            m_menu.AddElementToEpisodeByToggle(m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single());
+            RvDEItemAPI copy = e2.ApiWorkspace.ApiItems.Keys.Single();
+            P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
+
+            navigator.BtnReturnToPreviousPanel(); // the episodes' list
+            Open(e1);
+            P03ScenarioTests.RunFramesUntil(() => !copy.GetGameObject());
+            navigator.BtnReturnToPreviousPanel();
+            Open(e2);
+            P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
+            Assert.Same(copy.GetGameObject(), Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).gameObject); // the copy shown once, and no other light
+        }
+
+        [Fact]
         public void AnEpisodesSwitchesLeaveEveryElementListedInTheEpisodesListWithoutDeleteAndInTheFormationsListWhoseDeleteRemovesIt()
         {
             var navigator = FormationsList(1);
