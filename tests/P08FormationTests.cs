@@ -195,13 +195,20 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void BackFromAnEpisodeHoldingItsCopyOfALightTheSceneHoldsTheFormationsLightAndCameraAndNotTheCopy()
+        /// <summary> A new formation opened from its tile on the tablet, given a light and a camera. </summary>
+        private FormationPanelsNavigator FormationWithLightAndCamera()
         {
             var navigator = FormationsList(1);
             Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
             m_unit = m_menu.GetCurrentFormation();
             m_menu.AddElementsToFormation(new List<RvDEItem> { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } }, true);
+            return navigator;
+        }
+
+        [Fact]
+        public void BackFromAnEpisodeHoldingItsCopyOfALightTheSceneHoldsTheFormationsLightAndCameraAndNotTheCopy()
+        {
+            var navigator = FormationWithLightAndCamera();
             RvDEItemAPI[] own = m_unit.ApiWorkspace.ApiItems.Keys.ToArray();
             navigator.BtnGoToEpisodesList();
             navigator.BtnCreateNewEpisode();
@@ -218,10 +225,7 @@ namespace Tests
         [Fact]
         public void AnEpisodeOpenedFromItsTileAfterAnotherShowsNoneOfTheOthersCopiesAndTheOtherOpenedAgainShowsItsCopyOnce()
         {
-            var navigator = FormationsList(1);
-            Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
-            m_unit = m_menu.GetCurrentFormation();
-            m_menu.AddElementsToFormation(new List<RvDEItem> { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } }, true);
+            var navigator = FormationWithLightAndCamera();
             navigator.BtnGoToEpisodesList();
             navigator.BtnCreateNewEpisode();
             navigator.BtnCreateNewEpisode();
