@@ -45,15 +45,16 @@ namespace Script.Formation.Data
 
         /// <summary>
         /// Loads the step from an existing folder. The folder name becomes the step name, and its
-        /// msz file is created if absent.
+        /// msz file is created if absent, once the step has its parent and workspace, which its
+        /// items are read into.
         /// </summary>
         public FormationStep(DirectoryInfo dir, FormationUnit parentFormationUnit)
         {
             SetName(dir.Name);
             DirPath = dir;
-            CreateOrLoadMsz(dir.FullName);
             InternalResourceFile = parentFormationUnit.InternalResourceFile;
             CreateFormationStep(parentFormationUnit);
+            CreateOrLoadMsz(dir.FullName);
         }
 
         /// <summary>
