@@ -170,6 +170,12 @@ namespace Tests
             Assert.Same(session.ApiObjectHolder.transform, light.transform.parent);
             Assert.True(session.ApiItems.ContainsKey(light.Item));
             Assert.Equal(light.ID, Heard<CreateLightMessage>().LightCreatedId);
+
+            // The client destroys the light: the session no longer holds it.
+            new DestroyObjectMessage(light.ID).Write(new RvBinaryWriterToJava(client.GetStream()));
+            P09ApiTests.RunFramesUntil(m_global.APIManager, () => client.Available > 0);
+            Assert.True(Heard<AnswerGeneralMessage>().Result);
+            Assert.False(session.ApiItems.ContainsKey(light.Item));
         }
 
         [Fact]

@@ -532,6 +532,9 @@ public class APIManager : VSGenericManager
         GameObject go = GetApiObject(id)?.GetGameObject();
         if (!go)
             return false;
+        APISavableObject apiSavableObject = go.GetComponent<APISavableObject>();
+        if (apiSavableObject)
+            apiSavableObject.RemoveFromSessionManager();
         Object.Destroy(go);
         return true;
     }
