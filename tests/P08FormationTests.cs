@@ -225,6 +225,29 @@ namespace Tests
         }
 
         [Fact]
+        public void BackFromAnEpisodeToItsFormationALightHazardTurnsTheFormationsLightOffAndOn()
+        {
+            var navigator = FormationWithLightAndCamera();
+            RvDELightItem light = m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single();
+            P03ScenarioTests.RunFramesUntil(() => light.GetGameObject()); // shown, it has its id
+            var hazard = new RvAleaLightItem("Blackout", "", light.GetApiId(), RvAleaLightItem.OverrideLightActivationStatus.Off, RvAleaLightItem.OverrideLightActivationStatus.On);
+            m_menu.AddElementsToFormation(new List<RvDEItem> { hazard }, false);
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
+            P03ScenarioTests.RunFramesUntil(() => !light.GetGameObject()); // the episode shows none of the formation's
+            navigator.BtnReturnToPreviousPanel(); // the episodes' list
+            navigator.BtnReturnToPreviousPanel(); // the formation's panel
+            P03ScenarioTests.RunFramesUntil(() => light.GetGameObject());
+
+            Light shown = light.GetGameObject().GetComponentInChildren<Light>();
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, hazard);
+            Assert.False(shown.enabled);
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardDeactivation, hazard);
+            Assert.True(shown.enabled);
+        }
+
+        [Fact]
         public void AnEpisodeOpenedFromItsTileAfterAnotherShowsNoneOfTheOthersCopiesAndTheOtherOpenedAgainShowsItsCopyOnce()
         {
             var navigator = FormationWithLightAndCamera();

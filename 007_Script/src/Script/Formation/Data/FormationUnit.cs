@@ -724,9 +724,10 @@ namespace Script.Formation.Data
 
         public void OpenFormation()
         {
-            LoadAllElements();
-            // Makes this course's workspace the target of later API actions.
+            // Makes this course's workspace the target of later API actions, and of its elements'
+            // display, which registers each object in the current workspace.
             GlobalManager.Instance.APIManager.CurrentApiWorkspace = ApiWorkspace;
+            LoadAllElements();
 
             foreach (var aleaItem in GetAleasItems())
             {
