@@ -334,10 +334,13 @@ namespace Tests
             m_menu.AddElementToEpisodeByToggle(fire);
             episode.SetPointDeDepartByFlag(new Vector3(1f, 0f, 2f), AppState.PossibleStates.POINT_CLOUD_MODE);
 
-            // Opened again from its folder, the episode holds the formation's hazard.
-            var reloaded = new FormationStep(episode.GetDir(), m_unit);
-            P03ScenarioTests.RunFramesUntil(() => reloaded.GetAleasItems().Count > 0);
-            Assert.Same(fire, reloaded.GetAleasItems().Single());
+            // Read again from its folder as at the next start, the episode holds the formation's hazard.
+            var project = m_global.SessionManager.GetResPackFile().GetDefaultRes();
+            project.ReadAndCreateFormation(new FileInfo(Path.Combine(m_unit.DirPath.FullName, FormationUnit.FORMATION_MSZ_NAME)));
+            FormationUnit reread = Field<List<FormationUnit>>(project, "m_formationUnits").Last();
+            P03ScenarioTests.RunFramesUntil(() => reread.m_steps.Single().GetAleasItems().Count > 0);
+            Assert.Same(reread.GetAleasItems().Single(), reread.m_steps.Single().GetAleasItems().Single());
+            Assert.Equal(fire.Uuid, reread.GetAleasItems().Single().Uuid);
 
             m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, fire);
             EngineLoop.RunFrame();

@@ -510,6 +510,8 @@ namespace Script._3DModelDisplay.VsImportItem
                 FormationUnit unit = item.GetFormationUnit();
                 unit.DirPath = formationMsz.Directory;
                 unit.SetFiles(this);
+                // Each episode reads its own folder once the formation holds the hazards it shares.
+                foreach (FormationStep step in unit.m_steps) step.SetFiles(new DirectoryInfo(Path.Combine(unit.DirPath.FullName, step.GetName())));
             }
         }
 
