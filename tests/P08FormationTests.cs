@@ -203,7 +203,9 @@ namespace Tests
             var navigator = FormationsList(1);
             Field<Transform>(m_menu, "m_formationsListContent").GetComponentInChildren<FormationVignette>().BtnAccederFormation();
             m_unit = m_menu.GetCurrentFormation();
-            m_menu.AddElementsToFormation(new List<RvDEItem> { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } }, true);
+            RvDEItemAPI[] items = { new RvDELightItem { Name = "Hall light" }, new RvDECameraItem { Name = "Hall camera" } };
+            foreach (var item in items) item.CreateNewUuid(); // as the program's own have: an episode's saved copy read again is then not taken for another
+            m_menu.AddElementsToFormation(items.ToList<RvDEItem>(), true);
             return navigator;
         }
 
@@ -251,13 +253,18 @@ namespace Tests
         public void AnEpisodeOpenedFromItsTileAfterAnotherShowsNoneOfTheOthersCopiesAndTheOtherOpenedAgainShowsItsCopyOnce()
         {
             var navigator = FormationWithLightAndCamera();
+            RvDELightItem light = m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single();
+            P03ScenarioTests.RunFramesUntil(() => light.GetGameObject()); // shown, it has its id
+            var blackout = new RvAleaLightItem("Blackout", "", light.GetApiId(), RvAleaLightItem.OverrideLightActivationStatus.Off, RvAleaLightItem.OverrideLightActivationStatus.On);
+            m_menu.AddElementsToFormation(new List<RvDEItem> { blackout }, false);
             navigator.BtnGoToEpisodesList();
             navigator.BtnCreateNewEpisode();
             navigator.BtnCreateNewEpisode();
             FormationStep e1 = m_unit.m_steps[0], e2 = m_unit.m_steps[1];
             void Open(FormationStep episode) => Field<Transform>(m_menu, "m_episodesListContent").GetComponentsInChildren<EpisodeVignette>().Single(tile => tile.RefEpisode == episode).BtnAccedeEpisode();
             Open(e2);
-            m_menu.AddElementToEpisodeByToggle(m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single());
+            m_menu.AddElementToEpisodeByToggle(light);
+            m_menu.AddElementToEpisodeByToggle(blackout);
             RvDEItemAPI copy = e2.ApiWorkspace.ApiItems.Keys.Single();
             P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
 
@@ -268,6 +275,15 @@ namespace Tests
             Open(e2);
             P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
             Assert.Same(copy.GetGameObject(), Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).gameObject); // the copy shown once, and no other light
+
+            navigator.BtnReturnToPreviousPanel(); // E2 stays open, and its tile is clicked again
+            Open(e2);
+            EngineLoop.RunFrame();
+            Light shown = Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).GetComponentInChildren<Light>();
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, blackout);
+            Assert.False(shown.enabled); // the hazard finds the copy in E2's workspace
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardDeactivation, blackout);
+            Assert.True(shown.enabled);
         }
 
         [Fact]

@@ -163,13 +163,16 @@ namespace Script.Formation.IHM
         }
 
         /// <summary>
-        /// The formation loads the episode in place of its own elements, the episode open before quit first.
+        /// The formation loads the episode in place of its own elements, another episode open before quit first.
         /// </summary>
         public void OpenEpisode(FormationStep episode)
         {
             m_currentEpisode = episode;
             episode.SetFormationMenu(this);
-            m_currentFormation.SetCurrentEpisode(null, true);
+            if (m_currentFormation.GetCurrentStep() != episode)
+            {
+                m_currentFormation.SetCurrentEpisode(null, true);
+            }
             m_currentFormation.SetCurrentEpisode(episode, false);
             m_currentFormation.ProcessSerializableAction(FormationData.FormationSerializableAction.Open);
             m_panelsNavigator?.OpenPanel(FormationPanelsNavigator.TabletPanels.EpisodeEditionMainMenu, true, false);
