@@ -37,8 +37,7 @@ namespace Tests
             EngineLoop.Init();
             m_global = MainScene.Build();
             m_global.PhotonNetworkManager.Initialize(); // its spawnable list, whose 19th entry is a formation's networked object
-            m_global.SessionManager.Initialize();
-            // The session's read ends on a worker by displaying the open API workspace's objects: a formation opened before would get a second, uncancelled display of its own.
+            // The session's read, started by the scene's light start (GlobalManager.Awake) as in the program, ends on a worker by displaying the open API workspace's objects: a formation opened before would get a second, uncancelled display of its own.
             P03ScenarioTests.RunFramesUntil(() => m_global.SessionManager.ModelTableRead);
             m_global.FormationManager.Initialize();
         }
