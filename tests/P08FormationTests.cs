@@ -208,6 +208,27 @@ namespace Tests
             return navigator;
         }
 
+        /// <summary> That formation, once its light is shown (and has its id), given a light hazard turning it off and on, and a new episode on its episodes' list. </summary>
+        private FormationPanelsNavigator FormationWithABlackoutAndAnEpisode(out RvDELightItem light, out RvAleaLightItem blackout)
+        {
+            var navigator = FormationWithLightAndCamera();
+            RvDELightItem own = light = m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single();
+            P03ScenarioTests.RunFramesUntil(() => own.GetGameObject());
+            blackout = new RvAleaLightItem("Blackout", "", light.GetApiId(), RvAleaLightItem.OverrideLightActivationStatus.Off, RvAleaLightItem.OverrideLightActivationStatus.On);
+            m_menu.AddElementsToFormation(new List<RvDEItem> { blackout }, false);
+            navigator.BtnGoToEpisodesList();
+            navigator.BtnCreateNewEpisode();
+            return navigator;
+        }
+
+        private void TurnsOffAndOn(RvAleaLightItem blackout, Light shown)
+        {
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, blackout);
+            Assert.False(shown.enabled);
+            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardDeactivation, blackout);
+            Assert.True(shown.enabled);
+        }
+
         [Fact]
         public void BackFromAnEpisodeHoldingItsCopyOfALightTheSceneHoldsTheFormationsLightAndCameraAndNotTheCopy()
         {
@@ -228,36 +249,20 @@ namespace Tests
         [Fact]
         public void BackFromAnEpisodeToItsFormationALightHazardTurnsTheFormationsLightOffAndOn()
         {
-            var navigator = FormationWithLightAndCamera();
-            RvDELightItem light = m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single();
-            P03ScenarioTests.RunFramesUntil(() => light.GetGameObject()); // shown, it has its id
-            var hazard = new RvAleaLightItem("Blackout", "", light.GetApiId(), RvAleaLightItem.OverrideLightActivationStatus.Off, RvAleaLightItem.OverrideLightActivationStatus.On);
-            m_menu.AddElementsToFormation(new List<RvDEItem> { hazard }, false);
-            navigator.BtnGoToEpisodesList();
-            navigator.BtnCreateNewEpisode();
+            var navigator = FormationWithABlackoutAndAnEpisode(out RvDELightItem light, out RvAleaLightItem hazard);
             Field<Transform>(m_menu, "m_episodesListContent").GetComponentInChildren<EpisodeVignette>().BtnAccedeEpisode();
             P03ScenarioTests.RunFramesUntil(() => !light.GetGameObject()); // the episode shows none of the formation's
             navigator.BtnReturnToPreviousPanel(); // the episodes' list
             navigator.BtnReturnToPreviousPanel(); // the formation's panel
             P03ScenarioTests.RunFramesUntil(() => light.GetGameObject());
 
-            Light shown = light.GetGameObject().GetComponentInChildren<Light>();
-            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, hazard);
-            Assert.False(shown.enabled);
-            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardDeactivation, hazard);
-            Assert.True(shown.enabled);
+            TurnsOffAndOn(hazard, light.GetGameObject().GetComponentInChildren<Light>());
         }
 
         [Fact]
         public void AnEpisodeOpenedFromItsTileAfterAnotherShowsNoneOfTheOthersCopiesAndTheOtherOpenedAgainShowsItsCopyOnce()
         {
-            var navigator = FormationWithLightAndCamera();
-            RvDELightItem light = m_unit.ApiWorkspace.ApiItems.Keys.OfType<RvDELightItem>().Single();
-            P03ScenarioTests.RunFramesUntil(() => light.GetGameObject()); // shown, it has its id
-            var blackout = new RvAleaLightItem("Blackout", "", light.GetApiId(), RvAleaLightItem.OverrideLightActivationStatus.Off, RvAleaLightItem.OverrideLightActivationStatus.On);
-            m_menu.AddElementsToFormation(new List<RvDEItem> { blackout }, false);
-            navigator.BtnGoToEpisodesList();
-            navigator.BtnCreateNewEpisode();
+            var navigator = FormationWithABlackoutAndAnEpisode(out RvDELightItem light, out RvAleaLightItem blackout);
             navigator.BtnCreateNewEpisode();
             FormationStep e1 = m_unit.m_steps[0], e2 = m_unit.m_steps[1];
             void Open(FormationStep episode) => Field<Transform>(m_menu, "m_episodesListContent").GetComponentsInChildren<EpisodeVignette>().Single(tile => tile.RefEpisode == episode).BtnAccedeEpisode();
@@ -278,11 +283,7 @@ namespace Tests
             navigator.BtnReturnToPreviousPanel(); // E2 stays open, and its tile is clicked again
             Open(e2);
             EngineLoop.RunFrame();
-            Light shown = Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).GetComponentInChildren<Light>();
-            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardActivation, blackout);
-            Assert.False(shown.enabled); // the hazard finds the copy in E2's workspace
-            m_unit.ProcessSerializableAction(FormationData.FormationSerializableAction.HazardDeactivation, blackout);
-            Assert.True(shown.enabled);
+            TurnsOffAndOn(blackout, Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).GetComponentInChildren<Light>()); // the hazard finds the copy in E2's workspace
         }
 
         [Fact]
