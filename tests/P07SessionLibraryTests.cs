@@ -398,5 +398,23 @@ namespace Tests
             Assert.Equal(plan, tablet.m_pdfViewer.FilePath);
             Assert.True(tablet.m_pdfViewer.IsLoaded);
         }
+
+        [Fact]
+        public void TheNextDocumentAfterTheSecondChosenIsTheFirst()
+        {
+            string imported = StartWithoutProject().SessionManager.GetImportedDocumentsFolder();
+            foreach (string name in new[] { "p07 report.pdf", "p07 plan.pdf" })
+            {
+                File.WriteAllText(Path.Combine(imported, name), "%PDF-1.4\n");
+                m_libraryFiles.Add(Path.Combine(imported, name));
+            }
+            StartWithoutProject(); // the next start's file loader reads them
+            TabletPDFBehaviour tablet = P13ToolBoxTests.OpenTool<TabletPDFBehaviour>("PDF");
+            EngineLoop.RunFrame();
+
+            tablet.m_instanciedGroups[1].GetComponent<NameGroupPdf>().LoadNewDocument();
+            tablet.NextDocument();
+            Assert.Equal(tablet.m_listPDFPaths[0], tablet.m_pdfViewer.FilePath);
+        }
     }
 }

@@ -86,6 +86,7 @@ public class TabletPDFBehaviour : MonoBehaviour
     
     public void LoadDocumentFromPath(string path)
     {
+        m_index = m_listPDFPaths.IndexOf(path);
         m_pdfViewer.FilePath = path;
         SetPdfName(path);
         StartCoroutine(LoadDocument());
