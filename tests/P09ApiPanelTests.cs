@@ -255,6 +255,10 @@ namespace Tests
             Assert.Equal("alarm.wav", Path.GetFileName(source.DefaultAudioGlobalPath));
             Assert.True(File.Exists(source.DefaultAudioGlobalPath));
             Assert.True(m_global.SessionManager.SessionApiWorkspace.ApiItems.ContainsKey(source.Item));
+            // Destroyed as the client's DestroyObject message does: its copy goes with it.
+            string copy = source.DefaultAudioGlobalPath;
+            Assert.True(m_global.APIManager.DestroyObject(source.ID));
+            Assert.False(File.Exists(copy));
         }
     }
 }

@@ -704,7 +704,10 @@ public class APIManager : VSGenericManager
         source.ObjectName = string.IsNullOrEmpty(name) ? $"{LocalizationUtil.GetLocalizedString("Evronex API", "AudioSource")} {source.ID}" : name;
         source.Description = description;
         if (source.Item.TryAddAudioSourceExternalFileFromPath(audioName, out string internalPath))
+        {
             source.DefaultAudioGlobalPath = internalPath;
+            source.Item.UpdateDefaultAudioPath(internalPath);
+        }
         source.Volume = volume;
         source.IsLooping = loop;
         source.Is3D = is3D;
