@@ -267,17 +267,28 @@ namespace Tests
             FormationStep e1 = m_unit.m_steps[0], e2 = m_unit.m_steps[1];
             void Open(FormationStep episode) => Field<Transform>(m_menu, "m_episodesListContent").GetComponentsInChildren<EpisodeVignette>().Single(tile => tile.RefEpisode == episode).BtnAccedeEpisode();
             Open(e2);
-            m_menu.AddElementToEpisodeByToggle(light);
+            navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API); // the light's switch on in E2's elements list
+            var tile = Field<Transform>(m_menu, "m_gestionElementsListContent").GetComponentsInChildren<FormationElementVignette>().Single(t => t.TargetObject == light);
+            Field<Toggle>(tile, "m_toggleInEpisode").isOn = true;
+            tile.ToggleInEpisode();
             m_menu.AddElementToEpisodeByToggle(blackout);
             RvDEItemAPI copy = e2.ApiWorkspace.ApiItems.Keys.Single();
             P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
+            navigator.BtnReturnToPreviousPanel(); // E2's panel
 
             navigator.BtnReturnToPreviousPanel(); // the episodes' list
             Open(e1);
             P03ScenarioTests.RunFramesUntil(() => !copy.GetGameObject());
+            navigator.BtnGoToGestionElementsListClickedElementIsType((int)FormationMenu.GestionElements.API); // the light's tile back on the formation's light
+            navigator.BtnReturnToPreviousPanel(); // E1's panel
             navigator.BtnReturnToPreviousPanel();
-            Open(e2);
-            P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject());
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try { Open(e2); P03ScenarioTests.RunFramesUntil(() => copy.GetGameObject()); }
+            finally { Console.SetOut(console); }
+            Assert.DoesNotContain("Exception", log.ToString());
+            Assert.True(e2.ApiWorkspace.ApiItems[copy].IsDisplayed); // its display ran to its end
             Assert.Same(copy.GetGameObject(), Assert.Single(UnityEngine.Object.FindObjectsOfType<APILight>()).gameObject); // the copy shown once, and no other light
 
             navigator.BtnReturnToPreviousPanel(); // E2 stays open, and its tile is clicked again

@@ -761,7 +761,7 @@ namespace Script.Formation.IHM
         /// One-shot handler: it detaches itself, then sets the eye icons from the target's
         /// visibility once creation ends.
         /// </summary>
-        private void OnEndFullyAPICreated()
+        public void OnEndFullyAPICreated()
         {
 
             // Targets that are neither kind are shown as visible.

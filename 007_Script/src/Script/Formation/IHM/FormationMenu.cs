@@ -267,8 +267,13 @@ namespace Script.Formation.IHM
         {
             if (m_currentFormation == null) return;
             m_gestionElementList?.SetActive(true);
-            // The vignette manager finds a formation's tiles by the formation's items themselves.
-            foreach (var listed in s_elementTilesItems) listed.Key.TargetObject = listed.Value;
+            // The vignette manager finds a formation's tiles by the formation's items themselves; a tile pointed at an
+            // episode's copy (RefreshTarget) first takes its one-shot handler off it, which would else run on the formation's item at the copy's next display.
+            foreach (var listed in s_elementTilesItems)
+            {
+                if (listed.Key.TargetObject is RvDEItemAPI copy) copy.OnEndFullyCreating -= listed.Key.OnEndFullyAPICreated;
+                listed.Key.TargetObject = listed.Value;
+            }
             var vignettes = GlobalManager.Instance.VignetteGestionManager?.GetListFormationElementVignettes(m_currentFormation);
             if (vignettes == null) return;
             vignettes = vignettes.Where(vignette => m_currentTypeGestionElement == GestionElements.Modeles3D
