@@ -181,6 +181,39 @@ namespace Tests
             Assert.False(zone.ReadState());
         }
 
+        [Fact]
+        public void ThePresenceZoneEnteredAgainWhileBlinkingAfterItsStateIsSetBlinksAgainInSight()
+        {
+            EngineLoop.Reset();
+            var zone = Make<AreaActionnable>("Zone", a =>
+            {
+                Renderer(a.gameObject, Color.white);
+                Set(a, "m_blinkingPeriod", 0.005f);
+            });
+            var player = new GameObject("Hand") { layer = LayerMask.NameToLayer("Player") }.AddComponent<SphereCollider>();
+            var renderer = zone.GetComponent<MeshRenderer>();
+            EngineLoop.RunFrame();
+
+            zone.SendMessage("OnTriggerEnter", player);
+            System.Threading.Thread.Sleep(6);
+            EngineLoop.RunFrame();
+            zone.SetState(false);
+            zone.SendMessage("OnTriggerEnter", player);
+
+            // The blink starts over on the zone, which stays shown.
+            Assert.True(zone.ReadState());
+            Assert.True(zone.enabled && renderer.enabled);
+            var colours = new System.Collections.Generic.HashSet<Color>();
+            for (int i = 0; i < 60 && zone.enabled; i++)
+            {
+                System.Threading.Thread.Sleep(6);
+                EngineLoop.RunFrame();
+                colours.Add(renderer.material.color);
+            }
+            Assert.Equal(2, colours.Count);
+            Assert.Equal(Color.white, renderer.material.color);
+        }
+
         /// <summary>One step: the pump is forced on while the trainee opens the inlet and identifies the gauge.</summary>
         private const string StartupScenario = @"{""Name"":""Startup"",""Scene"":2,""m_description"":""Chaudiere"",""Steps"":[{
             ""Name"":""Open the inlet"",""m_description"":""Ouvrez la vanne d'entree"",""m_notificationDestructionTime"":6.0,

@@ -197,7 +197,12 @@ namespace NORRINO.Scripts {
                 // update.
                 if (m_stateUpdated)
                 {
-                    if(m_blinkCoroutine != null) StopBlinking();
+                    if(m_blinkCoroutine != null)
+                    {
+                        StopBlinking();
+                        enabled = true;
+                        m_renderer.enabled = true;
+                    }
 
                     m_stateUpdated = false;
                     IsIn = true;
