@@ -20,8 +20,8 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         // Start is called before the first frame update
         void Start()
         {
-            // Cached once in Start, so changing minValue or realMaxValue later through
-            // DisplayerInitialization does not update the range.
+            // Cached in Start and in DisplayerInitialization, so other later edits to minValue or
+            // realMaxValue do not update the range.
             m_rangeValue = realMaxValue - minValue;
             SetDisplayerUnit(myUnit);
             m_hasDecimals = m_displayer.hasDecimals;
@@ -38,8 +38,8 @@ namespace NORRINO.Scripts.EquipmentBehaviours
             if (value >= 0.0f && value <= 1.0f)
             {
                 // With decimals the reading is sent as an integer scaled by 10^precision, e.g. 0.5
-                // over a range of 10 with 2 decimals gives 500; minValue is added unscaled.
-                int drive = m_hasDecimals ? Mathf.RoundToInt((value * m_rangeValue * Mathf.Pow(10, m_precision)) + minValue) : Mathf.RoundToInt((value * m_rangeValue) + minValue);
+                // over a range of 10 with 2 decimals gives 500; minValue is scaled the same way.
+                int drive = m_hasDecimals ? Mathf.RoundToInt(((value * m_rangeValue) + minValue) * Mathf.Pow(10, m_precision)) : Mathf.RoundToInt((value * m_rangeValue) + minValue);
                 m_displayer.SetValue(drive);
             }
             else
@@ -51,7 +51,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         public float GetValue()
         {
             // A range of zero (min equal to max) divides by zero here.
-            float value = (float) m_displayer.GetValue() / m_rangeValue;
+            float value = ((float) m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
             if (m_hasDecimals)
             {
                 value /= Mathf.Pow(10, m_precision);
@@ -79,6 +79,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             this.minValue = minValue;
             this.realMaxValue = realMaxValue;
+            m_rangeValue = this.realMaxValue - this.minValue;
             m_displayer.Initialization(maxDisplayableValue, unit);
         }
     }    
