@@ -111,6 +111,40 @@ namespace Tests
         }
 
         [Fact]
+        public void MetersWithARangeNotStartingAtZeroShowAndReadTheirOpening()
+        {
+            EngineLoop.Reset();
+            var flowDisplayer = DigitalMeter(2);
+            var flow = Make<FlowMeterBehaviour>("Flow meter", f =>
+            {
+                Set(f, "m_displayer", flowDisplayer);
+                f.minValue = 2; f.realMaxValue = 12; f.myUnit = "m3/h";
+            });
+            var analog = Make<AnalogMeterBehaviour>("Dial", a =>
+            {
+                foreach (var label in new[] { "first", "second", "third", "fourth", "fifth", "unit" })
+                    Set(a, label, Make<TextMeshPro>(label, null, a.transform));
+                a.Pin = new GameObject("Pin");
+                a.randomShivering = false;
+            });
+            var manometer = Make<ManometerBehaviour>("Manometer", m =>
+            {
+                Set(m, "m_displayer", analog);
+                m.minValue = 2; m.realMaxValue = 12; m.maxDisplayableValue = 12; m.myUnit = "bar";
+            });
+            EngineLoop.RunFrame();
+
+            flow.SetValue(0.5f);
+            manometer.SetValue(0.5f);
+
+            // Half of 2..12 m3/h is 7.00, sent with two decimals as 700; both meters read back the opening they were given.
+            Assert.Equal(700, flowDisplayer.GetValue());
+            Assert.Equal(0.5f, flow.GetValue(), 3);
+            Assert.Equal(7f, analog.GetValue(), 3);
+            Assert.Equal(0.5f, manometer.GetValue(), 3);
+        }
+
+        [Fact]
         public void LampsSwitchColourAndSoundAndTheValveGoesIdleFiveSecondsAfterItsLastChange()
         {
             EngineLoop.Reset();

@@ -53,8 +53,8 @@ namespace NORRINO.Scripts.EquipmentBehaviours
 
         public float GetValue()
         {
-            // minValue is not subtracted before dividing.
-            float value = m_displayer.GetValue() / m_rangeValue;
+            // minValue is subtracted before dividing.
+            float value = (m_displayer.GetValue() - minValue) / m_rangeValue;
             if (value < 0 || value > 1)
             {
                 Debug.LogError($"OutOfBounds : expected value between 0 and 1 but was {value}. On gameObject {this.gameObject.name}");
@@ -77,7 +77,8 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             this.minValue = minValue;
             this.realMaxValue = realMaxValue;
-            // m_rangeValue is not recomputed, so new bounds only reach the displayer.
+            // m_rangeValue is recomputed so set values use the new bounds.
+            m_rangeValue = this.realMaxValue - this.minValue;
             m_displayer.Initialize(minValue, maxDisplayableValue, unit);
         }
     }
