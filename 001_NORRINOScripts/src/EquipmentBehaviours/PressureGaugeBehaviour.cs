@@ -19,7 +19,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
 
         private void Awake()
         {
-            // Cached once, so later edits to maxValue are ignored by the conversion.
+            // Cached here and in DisplayerInitialization, so other later edits to maxValue are ignored by the conversion.
             m_rangeValue = maxValue - minValue;
             SetDisplayerUnit(myUnit);
             m_hasDecimals = m_displayer.hasDecimals;
@@ -55,14 +55,14 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             // With decimals the integer holds the value times 10^precision, e.g. 0.25 over a range
             // of 8 with 1 decimal gives 20.
-            int displayedValue = m_hasDecimals ? Mathf.RoundToInt((value * m_rangeValue * Mathf.Pow(10, m_precision)) + minValue) : Mathf.RoundToInt((value * m_rangeValue) + minValue);
+            int displayedValue = m_hasDecimals ? Mathf.RoundToInt(((value * m_rangeValue) + minValue) * Mathf.Pow(10, m_precision)) : Mathf.RoundToInt((value * m_rangeValue) + minValue);
             m_displayer.SetValue(displayedValue);
         }
 
         public float GetValue()
         {
-            // The reverse of the scaling, dividing by the range and then by 10^precision.
-            float value = (float) m_displayer.GetValue() / m_rangeValue;
+            // The reverse of the scaling, removing the scaled minimum, dividing by the range and then by 10^precision.
+            float value = ((float) m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
             if (m_hasDecimals)
             {
                 value /= Mathf.Pow(10, m_precision);
@@ -90,6 +90,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             this.minValue = minValue;
             this.maxValue = maxValue;
+            m_rangeValue = this.maxValue - this.minValue;
             m_displayer.Initialization(maxDisplayedValue, unit);
         }
     }
