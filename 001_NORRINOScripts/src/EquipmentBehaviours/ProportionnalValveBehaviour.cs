@@ -90,7 +90,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
 
         public float GetValue()
         {
-            float value = (float) m_displayer.GetValue() / m_rangeValue;
+            float value = ((float) m_displayer.GetValue() - minValue) / m_rangeValue;
             if (value < 0 || value > 1)
             {
                 Debug.LogError("smthg");
@@ -101,6 +101,10 @@ namespace NORRINO.Scripts.EquipmentBehaviours
 
         private void ChangeColor(bool idle)
         {
+            if (!m_renderer)
+            {
+                return;
+            }
             if (idle)
             {
                 m_renderer.material.color = idleColor;
@@ -120,6 +124,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             this.minValue = minValue;
             this.realMaxValue = realMaxValue;
+            m_rangeValue = this.realMaxValue - this.minValue;
             m_displayer.Initialization(maxDisplayableValue, unit);
         }
 
@@ -127,7 +132,10 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         {
             // Uses real time, so a paused time scale still triggers the reset.
             yield return new WaitForSecondsRealtime(maxTime);
-            m_renderer.material.color = idleColor;
+            if (m_renderer)
+            {
+                m_renderer.material.color = idleColor;
+            }
         }
     }
 }
