@@ -64,7 +64,7 @@ public class TactilePidScreenBehaviour : MonoBehaviour
                     // We reduce the length of the Ray to avoid ignoring the movement if the gameObjet is grabbed and  moved in direction of the user
                     Ray ray = new Ray(m_handInUse.transform.position - vForward * axisLength, vForward);
                     // A shorter back-offset of 0.05 keeps the hit even when the grabbed screen
-                    // moves toward the user. A frame with no hit keeps the last displacement.
+                    // moves toward the user. A frame with no hit gives no displacement.
                     if (GetComponent<MeshCollider>().Raycast(ray, out var hitInfo, axisLength + 1.0f))
                     {
                         m_currentHitPosition = hitInfo.textureCoord;
@@ -72,6 +72,10 @@ public class TactilePidScreenBehaviour : MonoBehaviour
                         // applies each small step once.
                         DisplacementInMeshCoordinates = m_currentHitPosition - m_oldHitPosition;
                         m_oldHitPosition = m_currentHitPosition;
+                    }
+                    else
+                    {
+                        DisplacementInMeshCoordinates = Vector2.zero;
                     }
                 }
                 else
