@@ -149,7 +149,14 @@ namespace ViSuSerializing
         public Span<byte> ReadBytes(int count)
         {
             byte[] buffer = count <= BUFFER_SIZE ? m_readingBuffer : new byte[count];
-            m_in.Read(buffer, 0, count);
+            int total = 0;
+            while (total < count)
+            {
+                int n = m_in.Read(buffer, total, count - total);
+                if (n <= 0)
+                    throw new EndOfStreamException();
+                total += n;
+            }
             return buffer.AsSpan(0, count);
         }
 
