@@ -35,6 +35,10 @@ public class ActivateOnLook : MonoBehaviour
             {
                 go.SetActive(false);
             });
+            if (oldState)
+            {
+                OnDeActivation.Invoke();
+            }
             oldState = false;
             return;
         }
