@@ -172,7 +172,9 @@ namespace CYLARIA.Interaction
 
                 if (newToolBehaviour.m_defaultSelectionnable == null)
                 {
-                    newToolBehaviour.m_defaultSelectionnable = GetComponent<DefaultSelectionnable>();
+                    newToolBehaviour.m_defaultSelectionnable = toolMiniature.GetComponentInChildren<DefaultSelectionnable>();
+                    if (newToolBehaviour.m_defaultSelectionnable == null)
+                        newToolBehaviour.m_defaultSelectionnable = toolMiniature.AddComponent<DefaultSelectionnable>();
                 }
 
                 // Hides the slot and its parent while the preview is highlighted; priority 1 and
