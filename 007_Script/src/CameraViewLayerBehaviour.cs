@@ -133,6 +133,8 @@ public class CameraViewLayerBehaviour : MonoBehaviour, IDontDestroyFromStereo3DC
             // Show point cloud geometry
             PointCloudManager.Show(m_cam, "Octree Displayed");
         }
+        else if (m_displayManager.VisibilityMethodUsed == VisibilityMethod.CameraLayerControl)
+            PointCloudManager.Hide(m_cam, "Octree Displayed");
             
         if (m_displayManager.ModelsVisibility)
         {
