@@ -31,9 +31,13 @@ public class Crochetage : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        // Any collider that enters is taken, and GetComponent throws if it has no MeshRenderer.
+        // Any collider that enters is taken; it is coloured only if it has a MeshRenderer.
         hangedObject = other.gameObject;
-        hangedObject.GetComponent<MeshRenderer>().material.color = Color.green;
+        MeshRenderer meshRenderer = hangedObject.GetComponent<MeshRenderer>();
+        if (meshRenderer != null)
+        {
+            meshRenderer.material.color = Color.green;
+        }
         Debug.Log(other.name);
         other.transform.SetParent(this.gameObject.transform);
         if (other.attachedRigidbody != null)
