@@ -24,10 +24,10 @@ public class CursorDesktopSprite : MonoBehaviour
     /// </summary>
     void Start()
     {
-        // The system cursor is hidden even when no cursor prefab is set, and OnDestroy shows it
+        // The system cursor is hidden only when a cursor prefab is set, and OnDestroy shows it
         // again.
-        Cursor.visible = false;
         if (!m_cursor) return;
+        Cursor.visible = false;
         // The player object must exist under this exact name, or Find returns null and this
         // throws.
         if (!m_rectTransform) m_rectTransform = GameObject.Find("Player ViSu Variant").GetComponent<VSPlayer>().GetOverlayCameraDesktopCanvas().GetComponent<RectTransform>();
@@ -48,6 +48,7 @@ public class CursorDesktopSprite : MonoBehaviour
     /// </summary>
     void Update()
     {
+        if (!m_cursorInstance) return;
         //Placing the cursor object at the mouse position.
         RectTransformUtility.ScreenPointToLocalPointInRectangle(
             m_rectTransform, InputManager.Instance.MousePosition, m_uiCamera, out Vector2 pos);
