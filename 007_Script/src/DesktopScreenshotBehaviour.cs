@@ -69,6 +69,8 @@ public class DesktopScreenshotBehaviour : ScreenshotBehaviour
         RenderTexture.active = rt;
         
         BakeImage(tex, new Rect(0, 0, twidth, theight), originalRt);
+        Destroy(rt);
+        Destroy(tex);
         ToggleToolbars(true);
     }
 }
