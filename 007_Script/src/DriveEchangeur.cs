@@ -20,7 +20,7 @@ public class DriveEchangeur : MonoBehaviour
     // Update is called once per frame
     void Update ()
     {
-        this.timer += Time.deltaTime;
+        this.timer = (this.timer + Time.deltaTime) % 20;
 
         if (toggleMovement)
         {
@@ -37,8 +37,7 @@ public class DriveEchangeur : MonoBehaviour
         }
         else
         {
-            // The timer wraps at 20 only while movement is off, so while it is on the timer grows
-            // past 20 and only the return leg runs.
+            // The timer wraps at 20, so the outward and return legs alternate.
             this.timer = this.timer % 20;
         }
     }
