@@ -30,9 +30,14 @@ public static class FileAsync
             // The whole file is held in one array sized from Length; the cast to int limits it to
             // int.MaxValue bytes.
             byte[] buff = new byte[fs.Length];
-            // A single ReadAsync may return fewer bytes than asked, and the count it returns is
-            // ignored, so the tail of buff can stay zero.
-            await fs.ReadAsync(buff, 0, (int)fs.Length);
+            // A single ReadAsync may return fewer bytes than asked, so reads repeat until buff is
+            // full or the stream ends.
+            int offset = 0;
+            int read;
+            while (offset < buff.Length && (read = await fs.ReadAsync(buff, offset, buff.Length - offset)) > 0)
+            {
+                offset += read;
+            }
             return buff;
         }
     }
