@@ -168,8 +168,11 @@ public class FreeModeShortcut : MonoBehaviour
         {
             return;
         }
-        PhotonNetworkManager.Instance.PhotonNetworkHelper.UnLockModel(m_modelInfo.ImportItem.GetModel3DSerializable());
-        CancelInvoke("TransmitOperation");
+        if (!(hand.otherHand && hand.otherHand.ObjectIsAttached(gameObject)))
+        {
+            PhotonNetworkManager.Instance.PhotonNetworkHelper.UnLockModel(m_modelInfo.ImportItem.GetModel3DSerializable());
+            CancelInvoke("TransmitOperation");
+        }
         VsImportItem.VsItemState state = m_modelInfo.GetCurrentState();
         Transform myTransform = transform;
         state.SetGlobalTransform(myTransform);
