@@ -22,6 +22,7 @@ public class HandPosesAnchorTablets : MonoBehaviour
     bool start;
     private Quaternion m_originalRotation;
     private Vector3 m_originalPosition;
+    private bool m_hasOriginalPose;
     void Start()
     {
         m_poser = GetComponent<SteamVR_Skeleton_Poser>();
@@ -65,6 +66,7 @@ public class HandPosesAnchorTablets : MonoBehaviour
                         m_originalRotation = skeletonTransform.rotation;
 
                         skeletonTransform.rotation = currentAnchor.Value.RightAnchor.transform.rotation;
+                        m_hasOriginalPose = true;
                         skeletonTransform.localPosition = AnchorpositonOnScale;
                         break;
                     case SteamVR_Input_Sources.LeftHand:
@@ -73,6 +75,7 @@ public class HandPosesAnchorTablets : MonoBehaviour
                         m_originalRotation = skeletonTransform.rotation;
 
                         skeletonTransform.rotation = currentAnchor.Value.LeftAnchor.transform.rotation;
+                        m_hasOriginalPose = true;
                         skeletonTransform.localPosition = AnchorpositonOnScale;
                         break;
                 }
@@ -105,8 +108,12 @@ public class HandPosesAnchorTablets : MonoBehaviour
         }
 
         Transform skeletonTransform = hand.skeleton.transform;
-        skeletonTransform.rotation = m_originalRotation;
-        skeletonTransform.localPosition = m_originalPosition;
+        if (m_hasOriginalPose)
+        {
+            skeletonTransform.rotation = m_originalRotation;
+            skeletonTransform.localPosition = m_originalPosition;
+            m_hasOriginalPose = false;
+        }
 
         // Only reparents when the skeleton was moved under another transform.
         if (hand.skeleton.transform.parent != hand.renderModels[0].transform)
