@@ -31,10 +31,10 @@ public class HologrammeMiniatureBehaviour : MonoBehaviour
         // Setting parent keeps the world transform, so local values are reset just below.
         m_dataGo.transform.parent = m_dataMiniatureHolder;
         // Scaling by target / original x gives the x scale m_scaleTarget, e.g. 0.01 / 2 = 0.005
-        // factor on a scale of 2. It multiplies the current scale, so calling twice shrinks it
-        // again.
+        // factor on a scale of 2. It multiplies the stored original scale, so calling twice gives
+        // the same result.
         float scaleFactor= m_scaleTarget / m_dataStandardScale.x;
-        m_dataGo.transform.localScale *= scaleFactor;
+        m_dataGo.transform.localScale = m_dataStandardScale * scaleFactor;
         m_dataGo.transform.localPosition = Vector3.zero;
         m_dataGo.transform.localRotation = Quaternion.identity;
     }
