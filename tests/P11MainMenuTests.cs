@@ -91,13 +91,13 @@ namespace Tests
             Assert.False(m_config.activeSelf);
             Assert.False(m_shared.activeSelf);
 
-            // The quit prompt stands alone: the shared parent stays hidden, the others close.
+            // The quit prompt stands alone: it shows under the shared parent, the others close.
             m_infoButton.OnPointerClick(s_leftClick);
             m_quitButton.OnPointerClick(s_leftClick);
-            Assert.True(m_quit.activeSelf);
-            Assert.False(m_info.activeSelf || m_shared.activeSelf);
+            Assert.True(m_quit.activeInHierarchy);
+            Assert.False(m_info.activeSelf);
             m_quitButton.OnPointerClick(s_leftClick);
-            Assert.False(m_quit.activeSelf);
+            Assert.False(m_quit.activeSelf || m_shared.activeSelf);
         }
 
         [Fact]

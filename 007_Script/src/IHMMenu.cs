@@ -186,13 +186,14 @@ public class IHMMenu : MonoBehaviour
         {
             if (m_applicationQuitTarget.activeSelf)
             {
+                m_parametersAndInfoMainObject.SetActive(false);
                 m_applicationQuitTarget.SetActive(false);
             }
             else
             {
-                // Opening the quit panel hides the shared parent, unlike the other panels, so only
-                // the quit prompt stays visible.
-                m_parametersAndInfoMainObject.SetActive(false);
+                // Opening the quit panel shows the shared parent, like the other panels, and hides
+                // the other panels so only the quit prompt stays visible.
+                m_parametersAndInfoMainObject.SetActive(true);
                 HideAll();
                 m_applicationQuitTarget.SetActive(true);
             }
