@@ -36,7 +36,7 @@ public class KeyPlanBehaviour : MonoBehaviour, IVSPlanEvent
     private void Start()
     {
         // On the first enable Awake has run, so OnEnable already subscribed; calling OnEnable
-        // again here adds PlanChanged to EventChangePlan a second time.
+        // again here replaces that subscription rather than adding a second one.
         if (AnchorPlan)
         {
             AnchorPlan.AddPlanListener(this);
@@ -57,6 +57,7 @@ public class KeyPlanBehaviour : MonoBehaviour, IVSPlanEvent
         if (!AnchorPlan) return;
         // Paired with the unsubscribe in OnDisable so a disabled key plan stops reacting to floor
         // changes.
+        AnchorPlan.EventChangePlan -= PlanChanged;
         AnchorPlan.EventChangePlan += PlanChanged;
         PlanChanged(AnchorPlan.DisplayedPlan);
     }
