@@ -368,7 +368,7 @@ public class KeyboardController : MonoBehaviour
 
 		int curIndex = startIndex;
 		int curPosition = 0;
-		int closestDist = int.MaxValue;
+		int closestDist = System.Math.Abs(m_verticalPositionSaved - curPosition);
 
 		// Scan stops at the end of the text or at the first newline, so the result stays on the
 		// target line. Because the distance is checked after adding each advance, the returned
