@@ -1,3 +1,4 @@
+using System.Globalization;
 using Script.General.Managers;
 using TMPro;
 using UnityEngine;
@@ -54,12 +55,11 @@ public class Library3DParameters : MonoBehaviour
     /// <returns>float equivalent to string given</returns>
     private float GetValidInputValue(string inputToCheck)
     {
-        // Dots become commas before parsing, so "1.5" parses as 1.5 only under a culture that uses
-        // the comma as its decimal separator.
-        inputToCheck = inputToCheck.Replace(".", ",");
+        // Commas become dots before parsing, so "1,5" and "1.5" both parse as 1.5 under any culture.
+        inputToCheck = inputToCheck.Replace(",", ".");
         float value;
         // The TryParse result is ignored, so unparsable or empty text yields 0.
-        float.TryParse(inputToCheck, out value);
+        float.TryParse(inputToCheck, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         return value;
     }
 
