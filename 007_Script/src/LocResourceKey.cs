@@ -11,12 +11,12 @@ public struct LocResourceKey
     private static readonly ImageMode[] MODES = new[]
         { ImageMode.COLOR, ImageMode.GRAY, ImageMode.DEPTH };
 
-    public static CanvasDimension m_dim;
-    private static ImageMode m_mode;
-    private static bool m_mask;
-    private static bool m_patch;
-    private static byte m_col;
-    private static byte m_row;
+    public CanvasDimension m_dim;
+    private ImageMode m_mode;
+    private bool m_mask;
+    private bool m_patch;
+    private byte m_col;
+    private byte m_row;
     internal static LocResourceKey UNKNOWN = new LocResourceKey();
 
     public static bool IsMsl([CanBeNull] FileInfo file)
@@ -91,19 +91,22 @@ public struct LocResourceKey
     /// </summary>
     public static LocResourceKey Read(BinaryReaderFromJava dis)
     {
-        m_mode = LocResourceKey.ReadMode(dis);
-        m_dim = CanvasDimension.Read(dis);
-        m_mask = dis.ReadBoolean();
-        m_patch = dis.ReadBoolean();
-        m_col = dis.ReadByte();
-        m_row = dis.ReadByte();
+        var mode = LocResourceKey.ReadMode(dis);
+        var dim = CanvasDimension.Read(dis);
+        var mask = dis.ReadBoolean();
+        var patch = dis.ReadBoolean();
+        var col = dis.ReadByte();
+        var row = dis.ReadByte();
         var projectionType = dis.ReadByte();
         if (projectionType != 0)
             UnityEngine.Debug.LogError("we only use PANORAMIC projection");
 
-        // The returned key is built from mode, dimension, mask and patch only. The column and row
-        // just read are replaced by 255 in the constructor.
-        return new LocResourceKey(m_mode, m_dim, m_mask, m_patch);
+        // The returned key is built from mode, dimension, mask and patch, then given the column
+        // and row just read.
+        var key = new LocResourceKey(mode, dim, mask, patch);
+        key.m_col = col;
+        key.m_row = row;
+        return key;
     }
 
     public struct CanvasDimension
