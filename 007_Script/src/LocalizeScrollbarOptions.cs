@@ -23,12 +23,17 @@ public class LocalizeScrollbarOptions : MonoBehaviour
     private bool m_setSpecificKey = false;
 
     /// <summary>
-    /// Subscribed once and never removed, so a locale change also reaches this component while it
+    /// Subscribed once and removed only on destroy, so a locale change also reaches this component while it
     /// is disabled.
     /// </summary>
     private void Start()
     {
         LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
+    }
+
+    private void OnDestroy()
+    {
+        LocalizationSettings.SelectedLocaleChanged -= OnLocaleChanged;
     }
 
     private void OnLocaleChanged(Locale obj)
