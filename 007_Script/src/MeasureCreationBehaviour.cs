@@ -607,8 +607,8 @@ public class MeasureCreationBehaviour : MonoBehaviour
                     pointMeasured = await GetLocalPickedPoint(startPos, fromCamVec);
                     break;
                 default:
-                    // AngleMeasure, the other value the dropdown can set, throws here.
-                    throw new ArgumentOutOfRangeException();
+                    // AngleMeasure, the other value the dropdown can set, picks nothing here.
+                    return;
             }
 
             // An invalid pick keeps the previous result, so the ghost stays at the last good
