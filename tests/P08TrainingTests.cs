@@ -266,6 +266,12 @@ namespace Tests
             Assert.True(played > 0);
             Assert.Equal(1, ended);
             Assert.True(player.m_playButton.activeSelf);
+
+            // Played again from its end, it plays the timeline from its start.
+            player.StartPlaying();
+            EngineLoop.RunFrames(60);
+            Assert.Equal(MediaPlayerBehaviour.State.Playing, player.GetCurrentState());
+            Assert.Equal(1, ended);
             MediaPlayerBehaviour.OnVideoEnded -= onEnded;
         }
     }

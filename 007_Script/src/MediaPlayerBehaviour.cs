@@ -362,6 +362,11 @@ public class MediaPlayerBehaviour : MonoBehaviour
         // slider to zero and raises the save event.
         if(m_state == State.Playing)
             StopPlaying();
+        else if(m_state == State.Ended)
+        {
+            m_time = 0;
+            m_slider.value = 0;
+        }
 
         m_overrideRecordingButton.SetActive(false);
         m_recordButton.SetActive(false);
