@@ -89,11 +89,15 @@ public class MultiChoicesWindowBehaviour : MonoBehaviour
         onAction6 = action6;
 
 
-        // A null cancel only makes the button non-interactable and leaves it shown; interactable
-        // is never set back to true here.
+        // A null cancel only makes the button non-interactable and leaves it shown; a non-null
+        // cancel makes it interactable again.
         if (cancelAction == null)
         {
             m_btnCancel.interactable = false;
+        }
+        else
+        {
+            m_btnCancel.interactable = true;
         }
 
 
