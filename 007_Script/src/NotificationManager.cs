@@ -232,9 +232,8 @@ public class NotificationManager
             DisplayTemporaryNotification(m_pileOfNotification.Dequeue());
         }
 
-        // This runs even when the general queue just displayed something, and that earlier
-        // notification is then destroyed straight away.
-        if (m_pileOfTemporaryNotification.Count > 0)
+        // This runs only when the general queue did not just display something.
+        else if (m_pileOfTemporaryNotification.Count > 0)
             DisplayTemporaryNotification(m_pileOfTemporaryNotification.Dequeue());
         if (m_pileOfPermanentNotification.Count > 0)
             DisplayPermanentNotification(m_pileOfPermanentNotification.Dequeue());
