@@ -24,10 +24,9 @@ public class PanoramicPOV : VsPOI
     public override bool IsOnFloor(ProjectFloor floor) => ProjectStation.Father == floor || base.IsOnFloor(floor);
 
     /// <summary>
-    /// The ?? covers the whole sum, so when Root is null the result is Vector3.zero, not
-    /// base.Position.
+    /// The ?? covers only the root origin, so when Root is null the result is base.Position.
     /// </summary>
-    public override Vector3 Position => base.Position + ProjectStation.Root?.Origin ?? Vector3.zero;
+    public override Vector3 Position => base.Position + (ProjectStation.Root?.Origin ?? Vector3.zero);
 
 
     public ProjectStation ProjectStation { get; }
