@@ -54,6 +54,8 @@ public class PointCloud : MonoBehaviour
     /// </summary>
     void CreateMesh()
     {
+        if (m_points.Count > 65535)
+            mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         mesh.vertices = m_points.ToArray();
         mesh.colors = m_colors.ToArray();
         mesh.SetIndices(m_indecies.ToArray(), MeshTopology.Points, 0);
