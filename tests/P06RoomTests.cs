@@ -124,6 +124,30 @@ namespace Tests
         }
 
         [Fact]
+        public void RoomsStandingInThePremisesRootItselfAreBuiltEach()
+        {
+            Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));
+            var premises = new RvDEItemGroup { Name = "Locaux" };
+            foreach (var (name, x) in new[] { ("Hall", 4f), ("Cour", 9f) })
+            {
+                var room = new RvGenericBoxItem(4, 4, 3) { Name = name };
+                room.setTransformationMatrix_DUM(Matrix4x4.Translate(new Vector3(x, 0, 5)));
+                premises.addChild(room);
+            }
+            WritePremises(Path.Combine(m_project, "DATA", "Locaux", "Locaux.VSZ"), premises);
+            m_global = Start(m_project);
+            RoomManager rooms = m_global.RoomManager;
+            rooms.Initialize();
+            for (int i = 0; i < 200 && !rooms.Initialized; i++)
+            {
+                System.Threading.Thread.Sleep(5);
+                EngineLoop.RunFrame();
+            }
+
+            Assert.Equal(new[] { "Hall", "Cour" }, rooms.RoomFlatList.Select(room => room.name));
+        }
+
+        [Fact]
         public void PremisesWithoutAModelGiveNoRoomsAndEveryItemIsInTheRestOfTheWorld()
         {
             Directory.CreateDirectory(Path.Combine(m_project, "DATA", "Locaux"));

@@ -291,9 +291,9 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
                 vsItemDataType: VSItemDataType.Project, allowConversion: true, canAddToModelDB: false).
             ContinueWith((Task<RvDEItemGroup> task2, object o2) =>
             {
-                // Result is read inside an OnlyOnRanToCompletion continuation, so it does not
-                // throw here; a null result still skips room building but the pedestal is shown.
-                RvDEItemGroup bat = task2.Result;
+                // Result is only read when the import ran to completion; otherwise, as with a null
+                // result, room building is skipped but the pedestal is shown.
+                RvDEItemGroup bat = task2.Status == TaskStatus.RanToCompletion ? task2.Result : null;
                 
                 if (bat != null)
                 {
@@ -322,14 +322,10 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
                 {
                     temp_Pedestal.SetActive(true);
                 }
-            },null,CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, mainThread);
+                InitProcessMethod(true);
+            },null,CancellationToken.None, TaskContinuationOptions.None, mainThread);
             
             
-            // This runs right after the import is started, not after it finishes, so Initialized
-            // can become true before the room structure and RoomFlatList are filled. If the import
-            // task faults, the inner continuation is skipped (OnlyOnRanToCompletion) and no rooms
-            // are built at all.
-            InitProcessMethod(true);
         }, null, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, mainThread);
 
     }
@@ -368,7 +364,7 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
                 GameObject realRoom = CreateRealObjects(premiseGo, item);
                 if (!realRoom)
                     continue;
-                realRoom.transform.parent = premiseGo.transform;
+                realRoom.transform.parent = (premiseGo ? premiseGo : m_realRoomRoot).transform;
             }
         }
         else
@@ -549,11 +545,12 @@ public ProjectFloor m_currentFloor {get; private set;}        // Stock le plan a
                     // Lines containing "*" are skipped, as are lines whose key lacks "Plancher".
                     // Example: "Plancher :: P1 == Floor1 ## x" maps P1 to Floor1.
                     string[] splitted = Regex.Split(Regex.Split(line,"##")[0],"::");
-                    if (splitted[0].Trim().Contains("Plancher"))
+                    if (splitted.Length > 1 && splitted[0].Trim().Contains("Plancher"))
                     {
-                        // A "Plancher" line without "::" or "==" throws IndexOutOfRangeException,
-                        // which the IOException catch does not handle.
+                        // A "Plancher" line without "::" or "==" is skipped.
                         string[] splittedSplitted = Regex.Split(splitted[1],"==");
+                        if (splittedSplitted.Length < 2)
+                            continue;
                         string nameOfPlane = splittedSplitted[0].Trim();
                         string nameOfFloor = splittedSplitted[1].Trim();
                         FillFPMDictionnaries(nameOfPlane, nameOfFloor);
