@@ -151,6 +151,7 @@ public class RotableWithFixPlaceInSpaceBehaviour : Throwable
             {
                 initialDistanceForResizing = 0;
                 m_firstGrabPositionForScale = Vector3.zero;
+                localPointOfInterestForResizing = Vector3.zero;
             }
         }
     }
