@@ -340,7 +340,7 @@ public class RvAnnotation3DItem : RvDEItem, IModelDataBaseSaveable
             {
                 Debug.LogWarning("[RvAnnotation3DItem : UpgradeVersionOfAnnotation] The document path : " + m_categoryId + " does not point inside the documents folder, it was not copied.");
             }
-            else if (!File.Exists(newPath))//If a file with same name exist in the new directory, do not copy it.
+            else if (!File.Exists(newPath) && File.Exists(oldPath))//If a file with same name exist in the new directory, do not copy it.
             {
                 File.Copy(oldPath, newPath);
             }
