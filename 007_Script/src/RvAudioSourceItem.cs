@@ -274,9 +274,7 @@ public class RvAudioSourceItem : RvDEItemAPI
 			m_maxDistance = m_audioSource.MaxDistance;
 			m_defaultAudioLocalPath = GetLocalPathForAudioSource(m_audioSource.DefaultAudioGlobalPath);
 			m_audioList = m_audioSource.AudioList;
-			// The 3D flag is written as true whenever a scene object exists, whatever that object
-			// reports.
-			m_is3D = true;
+			m_is3D = m_audioSource.Is3D;
 			m_playOnStart = m_audioSource.PlayOnStart;
 		}
 
