@@ -43,6 +43,7 @@ public class RvDECameraItem : RvDEItemAPI
 		Name = originalCamera.Name;
 		m_description = originalCamera.m_description;
 		m_fov = originalCamera.m_fov;
+		m_isMiniatureIcon = originalCamera.m_isMiniatureIcon;
 
 		m_position = originalCamera.m_position;
 		m_rotation = originalCamera.m_rotation;
