@@ -471,9 +471,9 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
 
             GameObject gPart = item.DisplayImmediate(VSDisplayContext.DisplayType.MODEL_3D, modelObject); //visual
 
-            // index is not advanced here, so every item of the whole walk writes into the same
+            // index advances after each item, so every item of the whole walk gets its own
             // slot of groups.
-            groups[index] = item;
+            groups[index++] = item;
 
             LOD[] lods = new LOD[]
             {
