@@ -128,7 +128,7 @@ public class RvDisplay3DManager
                                             material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                             break;
                                         case "dbf":
-                                            material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusDstAlpha);
+                                            material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
                                             break;
                                         case "t":
                                             // This changes only the alpha channel of the current
@@ -400,7 +400,7 @@ public class RvDisplay3DManager
                                             material.SetInt("_SrcBlend", (int) UnityEngine.Rendering.BlendMode.SrcAlpha);
                                             break;
                                         case "dbf":
-                                            material.SetInt("_DstBlend", (int) UnityEngine.Rendering.BlendMode.OneMinusDstAlpha);
+                                            material.SetInt("_DstBlend", (int) UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
                                             break;
                                         case "t":
                                             var tmpColor = material.color;
