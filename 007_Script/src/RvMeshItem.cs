@@ -147,8 +147,8 @@ public class RvMeshItem : RvDEItem {
 				return false;
 			}
 
-			// Dereferences m_prim, so it must be set before this is called.
-			if (!m_prim.IsValid) {
+			// Reloads m_prim when it is missing or no longer valid.
+			if (m_prim == null || !m_prim.IsValid) {
 				m_prim = ReloadPrimitive();
 
 			}
@@ -193,7 +193,11 @@ public class RvMeshItem : RvDEItem {
 
 	public override void FillGameObjectFor(VSDisplayContext context, GameObject gameobj) {
 
-		var prim = m_prim;
+		var prim = m_prim ?? ReloadPrimitive();
+		if (prim == null) {
+			Debug.LogWarning("couldn't obtain primitive for " + Name + ". Aborting display.");
+			return;
+		}
 		var mat = prim.MtxFromCenteredToWorldInUnitySystem();
 		if (!MatrixUtil.IsValid(mat)) {
 			gameobj.name = Name + "(!invalid matrix!)";
