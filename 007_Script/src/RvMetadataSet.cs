@@ -134,9 +134,9 @@ public class RvMetadataSet
             // of a key wins.
             while ((str = reader.ReadLine()) != null)
             {
-                string[] pair = str.Split("::".ToCharArray());
+                string[] pair = Regex.Split(str, "::");
                 if (pair.Length >= 2)
-                    addMetadata(pair[0].Trim(), String.Join(":", pair).Trim().Replace("||", "\n"));
+                    addMetadata(pair[0].Trim(), String.Join("::", pair, 1, pair.Length - 1).Trim().Replace("||", "\n"));
             }
         }
         catch (System.Exception)
