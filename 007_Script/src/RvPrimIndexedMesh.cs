@@ -171,10 +171,9 @@ public class RvPrimIndexedMesh : RvPrimitive
                             {
                                 ret.appearances = new Dictionary<string, Material>();
                             }
-                            // Dictionary.Add throws if two faces give the same material name with
-                            // an appearance. The outer catch then turns the whole mesh read into
-                            // null.
-                            ret.appearances.Add(materialName, custom);
+                            // Several faces may give the same material name with an appearance;
+                            // the last one read is kept.
+                            ret.appearances[materialName] = custom;
                         }
                     }
 
@@ -287,8 +286,7 @@ public class RvPrimIndexedMesh : RvPrimitive
 			{
 				String material = matPair.Key;
 				// There is one bucket per appearance key. A face whose material has no appearance
-				// entry hits a missing key below when appearances is not empty. The catch logs
-				// that exception and stops the build.
+				// entry gets its own bucket below when appearances is not empty.
 				prim.m_meshInfos.Add(material, new VSMeshParameter());
 			}
 			// Also add default material if material is not custom
@@ -312,7 +310,10 @@ public class RvPrimIndexedMesh : RvPrimitive
 					// Get the mesh info associated with this face
 					VSMeshParameter meshInfo = null;
 					if(prim.appearances.Count > 0) {
-						meshInfo = prim.m_meshInfos[material];
+						if (!prim.m_meshInfos.TryGetValue(material, out meshInfo)) {
+							meshInfo = new VSMeshParameter();
+							prim.m_meshInfos.Add(material, meshInfo);
+						}
 					}else {
 						meshInfo = prim.m_meshInfos["default"];
 					}
@@ -396,6 +397,7 @@ public class RvPrimIndexedMesh : RvPrimitive
         {
             Debug.LogError(e.ToString());
             Debug.LogError(e);
+            throw;
         }
     }
 
