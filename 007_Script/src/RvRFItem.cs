@@ -97,10 +97,12 @@ public class RvRFItem : RvDEItem {
                 }
             } else {
 
-                // The skip path reads the two flags in the reverse order and does not skip a
-                // nested item, so it matches the full path only when no sub-object is present.
-                dis.ReadBoolean();
+                // The skip path reads the same fields in the same order as the full path.
                 var hasSubObj = dis.ReadBoolean();
+                if (hasSubObj) {
+                    RvDEItemHelper.createItemInstanceBinary_rv3d(dis, versionId, format, false);
+                }
+                dis.ReadBoolean();
                 dis.ReadInt32();
                 var workflowStatus = dis.ReadString();
                 var timestampList = dis.ReadString();
