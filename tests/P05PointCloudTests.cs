@@ -31,9 +31,9 @@ namespace Tests
 
         private static byte[] Point(byte x, byte y, byte z, byte r, byte g, byte b) => new[] { x, y, z, r, g, b };
 
-        /// <summary>The root (3 points) with one child in octant 0 (2 points).</summary>
-        public static string Write(string folder, int truncateBy = 0) =>
-            Write(folder, new[] { ((byte)1, RootPoints), ((byte)0, ChildPoints) }, truncateBy);
+        /// <summary>The root (3 points) with one child in octant 0 (2 points), its box raised by up (the file's z).</summary>
+        public static string Write(string folder, int truncateBy = 0, float up = 0) =>
+            Write(folder, new[] { ((byte)1, RootPoints), ((byte)0, ChildPoints) }, truncateBy, up);
 
         /// <summary>The 10 points of each of 8 children, each tagged by its colour: its child, its rank, full blue.</summary>
         public static readonly byte[][][] EightChildrenPoints = Enumerable.Range(0, 8).Select(child => Enumerable.Range(0, 10)
@@ -45,6 +45,9 @@ namespace Tests
 
         /// <summary>The nodes in the order the index lists them (depth first): children mask, points.</summary>
         public static string Write(string folder, IList<(byte mask, byte[][] points)> nodes, int truncateBy,
+            params (AttType type, AttStyle style, int bytes)[] attributes) => Write(folder, nodes, truncateBy, 0, attributes);
+
+        private static string Write(string folder, IList<(byte mask, byte[][] points)> nodes, int truncateBy, float up,
             params (AttType type, AttStyle style, int bytes)[] attributes)
         {
             if (attributes.Length == 0)
@@ -54,7 +57,7 @@ namespace Tests
             {
                 (BlockType.CHECKSUM_BEGIN, new byte[0]),
                 (BlockType.FILE_IND_COUNT, Bytes(w => { w.Write((short)0); w.Write((short)1); })),
-                (BlockType.BB_32F_XYZ, Bytes(w => { w.Write(0f); w.Write(0f); w.Write(0f); w.Write(4f); w.Write(4f); w.Write(4f); })),
+                (BlockType.BB_32F_XYZ, Bytes(w => { w.Write(0f); w.Write(0f); w.Write(up); w.Write(4f); w.Write(4f); w.Write(4f + up); })),
                 (BlockType.GRID_SIZE, Bytes(w => w.Write(128))),
                 (BlockType.MAX_GRANULARITY, Bytes(w => w.Write(1f))),
                 (BlockType.COORD_PRECISION, Bytes(w => w.Write(0.001f))),
@@ -232,6 +235,11 @@ namespace Tests
             Assert.Equal(18, child.getDataIndex() - root.getDataIndex());
             Assert.Equal(new Vector3(-2, 0, 0), child.GetBoundingBox().min());
             Assert.Equal(new Vector3(0, 2, 2), child.GetBoundingBox().max());
+
+            // Raised by 2 in the file, both corners of the box are in the engine's axes (-x, z, y).
+            root = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(P05Octree.Write(Folder(), up: 2))).GetRoot();
+            Assert.Equal(new Vector3(-4, 2, 0), root.GetBoundingBox().min());
+            Assert.Equal(new Vector3(0, 6, 4), root.GetBoundingBox().max());
         }
 
         [Fact]

@@ -230,7 +230,7 @@ public class RvSpatialIndexingGroupInfoV1 //Reading file headers etc
             return foundType;
         }
         catch (Exception) {
-            throw new Exception();
+            throw;
         }
     } //skipToThenReadBlock
 
@@ -310,15 +310,14 @@ public class RvSpatialIndexingGroupInfoV1 //Reading file headers etc
 
         octreeVisitor.m_BB = new RvBox();
        
-        // Min goes through the survey-to-Unity conversion, while max only has its first component
-        // negated, so the two corners are transformed differently.
+        // Min and max both go through the survey-to-Unity conversion.
         Vector3 posMin = RvUtil.converterMysurveyToUnity(new Vector3(buff.ReadSingle(), buff.ReadSingle(), buff.ReadSingle()));
         posMin = posMin + offsetLoc;
         
         octreeVisitor.m_BB.add(posMin);
         // We've read min
         
-        Vector3 posMax = new Vector3(-buff.ReadSingle(), buff.ReadSingle(), buff.ReadSingle());
+        Vector3 posMax = RvUtil.converterMysurveyToUnity(new Vector3(buff.ReadSingle(), buff.ReadSingle(), buff.ReadSingle()));
         posMax = posMax + offsetLoc;
         octreeVisitor.m_BB.add(posMax);
         // We've read max - one could warn if the max appears to be below the min.
