@@ -301,7 +301,15 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
                 // for every point.
                 return rec => ReadAttributeQuality(reader, rec);
             case RvRangedPointRecordAttribute.AttributeType.NORMAL:
-                return rec => ReadAttributeNormalFast(reader, rec);
+                if (att.getStyle() == RvRangedPointRecordAttribute.AttributeStyle.GENERIC)
+                {
+                    return rec => ReadAttributeNormalFast(reader, rec);
+                }
+                return rec =>
+                {
+                    reader.Skip(att.getByteSize());
+                    return true;
+                };
 
             default:
                 // Returns false without reading, so the caller has to skip the attribute's bytes
@@ -354,8 +362,8 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
     }
     private static bool ReadAttributeNormalFast(BinaryReaderFromJava buffIn, IRvMutableSpatialIndexingRecord rec)
     {
-        // The compiled path always skips 4 bytes, whatever the attribute style, and never sets a
-        // normal on the record.
+        // The compiled path skips 4 bytes for the GENERIC style, and never sets a normal on the
+        // record.
         buffIn.Skip(4);
         return true;
     }
