@@ -156,9 +156,11 @@ public class RvSpatialIndexingRecord_legacy : SimpleMutableSpatialIndexingRecord
                     if (begin < 0)
                     System.Console.Write("fdfd");
                     file.Position = begin;
-                    // A single Read call may return fewer than length bytes, and the rest of the
-                    // buffer then stays zero.
-                    file.Read(buffer, 0, length);
+                    // Reads repeat until the range is read; only the end of the file leaves the
+                    // rest of the buffer zero.
+                    int total = 0, read;
+                    while (total < length && (read = file.Read(buffer, total, length - total)) > 0)
+                        total += read;
 
                     return buffer;
                 }
@@ -178,10 +180,25 @@ public class RvSpatialIndexingRecord_legacy : SimpleMutableSpatialIndexingRecord
                 System.IO.Compression.GZipStream stream;
                 using (stream = new System.IO.Compression.GZipStream(file, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    // GZipStream cannot seek, so setting Position here throws.
-                    stream.Position = begin;
+                    // GZipStream cannot seek, so the first begin bytes are read and discarded.
+                    byte[] skip = new byte[4096];
+                    long remaining = begin;
+                    while (remaining > 0)
+                    {
+                        int n = stream.Read(skip, 0, (int)Math.Min(skip.Length, remaining));
+                        if (n <= 0)
+                            break;
+                        remaining -= n;
+                    }
 
-                    stream.Read(buffer, 0, length);
+                    int total = 0;
+                    while (total < length)
+                    {
+                        int n = stream.Read(buffer, total, length - total);
+                        if (n <= 0)
+                            break;
+                        total += n;
+                    }
 
                     return buffer;
                 }
