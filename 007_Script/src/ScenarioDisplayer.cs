@@ -105,14 +105,17 @@ public class ScenarioDisplayer : MonoBehaviour
                     return;
                 }
 
-                // Both zones go under the Chaudière menu; only the load action depends on the
-                // zone.
-                scenarioUi.transform.parent = m_scenarioChaudiere.transform;
-                m_scenarioChaudiere.SetSelectableToCreate(vrButton);
-                if (m_menuGenerator)
+                // Each zone goes under its own menu, and the load action depends on the zone.
+                var zoneMenu = scenario.Scene == Scenario.Zone.Chaudière ? m_scenarioChaudiere : m_scenarioProcede;
+                scenarioUi.transform.parent = zoneMenu.transform;
+                zoneMenu.SetSelectableToCreate(vrButton);
+                vrButton.onClick.AddListener(() =>
                 {
-                    vrButton.onClick.AddListener(() => m_menuGenerator.Navigate(m_loadingScenario.gameObject));
-                }
+                    if (m_menuGenerator)
+                    {
+                        m_menuGenerator.Navigate(m_loadingScenario.gameObject);
+                    }
+                });
 
                 if (m_scenarioSelector)
                 {
