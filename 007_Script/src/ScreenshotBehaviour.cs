@@ -176,6 +176,7 @@ public class ScreenshotBehaviour : MonoBehaviour
         // BakeImage returns the wait before the next shot is allowed; IsTakingAPicture only clears
         // after those m_timeBetweenTwoShots seconds, which is what blocks repeated shots.
         yield return BakeImage(screenShot, screenRect, storedActiveTexture);
+        Destroy(screenShot);
         IsTakingAPicture = false;
     }
 
