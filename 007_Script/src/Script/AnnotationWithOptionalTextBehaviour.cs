@@ -182,12 +182,16 @@ namespace Script
                     else
                     {
                         // A forward step only appends when the index passes the end of the list.
-                        // When the index is still inside the list, the stored entry stays
-                        // unchanged and only the displayed text takes the new value.
+                        // When the index is still inside the list, the stored entry at that index
+                        // takes the new value.
                         m_currentIndexOfChange++;
                         if (m_currentIndexOfChange >= m_listOfOrderedChanges.Count)
                         {
                             m_listOfOrderedChanges.Add(value);
+                        }
+                        else
+                        {
+                            m_listOfOrderedChanges[m_currentIndexOfChange] = value;
                         }
                         SetDeserializedTextValue(value);
                     }
