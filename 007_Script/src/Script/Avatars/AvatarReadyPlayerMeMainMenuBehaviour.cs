@@ -341,8 +341,8 @@ namespace Script.Avatars
             yield return new WaitForEndOfFrame();
 
             // While PhotonNetworkManager.CanUseUrl is false, the list stays empty and only the
-            // offline message is shown, for every category.
-            if (!PhotonNetworkManager.CanUseUrl)
+            // offline message is shown, for the custom lists.
+            if (!PhotonNetworkManager.CanUseUrl && IsCustom)
             {
                 m_customNotUsableOfflineMessage.SetActive(true);
                 yield break;
