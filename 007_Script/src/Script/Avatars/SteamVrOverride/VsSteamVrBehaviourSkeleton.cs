@@ -861,8 +861,10 @@ public class VsSteamVrBehaviourSkeleton : SteamVR_Behaviour_Skeleton
         // the coefficient of the finger.
         
         var newEuler = (localRotation * finalRotation).eulerAngles;
-        // Euler angles come back in the range 0 to 360, so scaling works on that range. Example:
-        // angles (10, 20, 350) scaled by (1, 0.5, 0.5) give (10, 10, 175), not (10, 10, -5). A
+        newEuler = new Vector3(Mathf.DeltaAngle(0f, newEuler.x), Mathf.DeltaAngle(0f, newEuler.y),
+            Mathf.DeltaAngle(0f, newEuler.z));
+        // Euler angles are wrapped to the range -180 to 180 before scaling. Example:
+        // angles (10, 20, 350) scaled by (1, 0.5, 0.5) give (10, 10, -5). A
         // zero coefficient pins that axis to 0.
         newEuler.Scale(rotationCoefforBones);
         finalRotation = Quaternion.Euler(newEuler);
