@@ -128,6 +128,7 @@ namespace Script.CONFIGURATION
             this.m_displayManager.OnModelsVisibilityChanged.RemoveListener(this.SetModelVisibility);
             this.m_displayManager.OnPointCloudChanged.RemoveListener(this.SetPointCloudVisibility);
             this.m_moveManager.OnStepHeightChange.RemoveListener(this.SetStepHeight);
+            GlobalManager.Instance.ConfigManager.OnUserConfigurationUpdated -= UpdateUserConfiguration;
         }
         # endregion Events
     }
