@@ -181,13 +181,17 @@ namespace Script.Creation
             if (Physics.Raycast(ray.origin, ray.direction, out var hit, m_maxDesktopDeleteDistance, m_layerToHit))
             {
                 var stroke = hit.transform.GetComponent<Stroke>();
-                if (!stroke.SerializableObjectBehaviour.WasCreatedByMe)
+                if (!stroke && hit.transform.parent)
+                {
+                    stroke = hit.transform.parent.GetComponent<Stroke>();
+                }
+                if (stroke && !stroke.SerializableObjectBehaviour.WasCreatedByMe)
                 {
                     NotificationManager.Get()?.CreateNotification(
                         LocalizationUtil.GetLocalizedString("Information", "StrokeOwnedByOther")
                     );
                 }
-                else
+                else if (stroke)
                 {
                     // A stroke held by the right hand is released before it is destroyed.
                     VSPlayer.Instance.rightHand.DetachObject(stroke.gameObject);
