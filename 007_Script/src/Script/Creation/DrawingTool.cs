@@ -61,6 +61,8 @@ namespace Script.Creation
         
         protected bool m_isDrawing => m_currentStroke != null;
 
+        protected bool m_canStartStroke = true;
+
         protected Camera m_desktopCamera;
         
         [SerializeField]
@@ -79,7 +81,8 @@ namespace Script.Creation
             {
                 if (!m_isDrawing)
                 {
-                    StartDrawing();
+                    if (m_canStartStroke)
+                        StartDrawing();
                 }
                 else if (hand.handType == SteamVR_Input_Sources.RightHand || hand.handType == SteamVR_Input_Sources.LeftHand)
                     hand.TriggerHapticPulse(m_vibrationDuration, m_vibrationFrequency, ConfigurationMenu.HandInteractionHapticsAmplitude);
@@ -218,7 +221,7 @@ namespace Script.Creation
                     VSPlayer.Instance.EnableDesktopHands();
                 }
             }
-            else if (!VSPlayer.Instance.GetDesktopToolbar().IsHoveringToolPanel  &&InputManager.Instance.GetMouseButton(0))
+            else if (!VSPlayer.Instance.GetDesktopToolbar().IsHoveringToolPanel  &&InputManager.Instance.GetMouseButton(0) && m_canStartStroke)
             {
                 VSPlayer.Instance.DisableDesktopHands();
                 StartDrawing();
@@ -273,12 +276,16 @@ namespace Script.Creation
             {
                 if (Physics.Raycast(it, out RaycastHit hit, m_maxDrawDistance, m_layerToHit) && hit.collider.CompareTag("Whiteboard"))
                 {
+                    m_canStartStroke = true;
                     // The preview sits 0.05 units back along the ray from the hit, so strokes lie
                     // just in front of the board.
                     m_drawPreview.transform.position = hit.point - it.direction * 0.05f;
                 }
                 else
+                {
+                    m_canStartStroke = false;
                     m_drawPreview.transform.localPosition = m_defaultPreviewPosition;
+                }
             }
 
             if (VSPlayer.Instance.IsVRMode())
@@ -314,12 +321,18 @@ namespace Script.Creation
                     else
                     {
                         StopDrawing();
+                        m_canStartStroke = false;
+                        if (!VSPlayer.Instance.IsVRMode())
+                            VSPlayer.Instance.EnableDesktopHands();
                         break;
                     }
                 }
                 else
                 {
                     StopDrawing();
+                    m_canStartStroke = false;
+                    if (!VSPlayer.Instance.IsVRMode())
+                        VSPlayer.Instance.EnableDesktopHands();
                     break;
                 }
                 
