@@ -158,6 +158,11 @@ namespace Tests
             Stroke second = Draw(Vector3.up, Vector3.one);
             Stroke third = Draw(Vector3.forward, Vector3.back);
             Assert.Equal(new[] { first, second, third }, drawing.StrokesInstance);
+            // A stroke stopped before its first point goes, and is not confirmed into the drawing.
+            Stroke empty = Draw();
+            EngineLoop.RunFrame();
+            Assert.True(empty == null);
+            Assert.Equal(new[] { first, second, third }, drawing.StrokesInstance);
 
             DrawingManager.RemoveStrokeFromSession(second);
             UnityEngine.Object.Destroy(second.gameObject);

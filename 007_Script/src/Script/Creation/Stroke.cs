@@ -309,6 +309,7 @@ namespace Script.Creation
                 {
                     Destroy(gameObject);
                     DrawingManager.RemoveStrokeFromSession(this);
+                    return;
                 }            
          
                 // A stroke needs at least two points to render and build a collider, so the last
@@ -482,9 +483,9 @@ namespace Script.Creation
                 Destroy(m_mainCollider);
             }
             m_mainCollider = gameObject.AddComponent<BoxCollider>();
-            // Shrinks the bounds by (1 - width) on each axis; e.g. width 0.02 subtracts 0.98 per
-            // axis.
-            m_mainCollider.size = bounds.size - Vector3.one * (1 - m_data.Width);
+            // Shrinks the bounds by a factor of (1 - width) on each axis; e.g. width 0.02 keeps 98%
+            // per axis.
+            m_mainCollider.size = bounds.size * (1 - m_data.Width);
             m_mainCollider.isTrigger = true;
             
             // The highlight mesh follows the collider box, giving focus feedback with no extra
