@@ -314,7 +314,7 @@ namespace Script.DayCycle
                 RenderSettings.ambientSkyColor = m_defaultSkyColor;
                 RenderSettings.ambientGroundColor = m_defaultGroundColor;
                 
-                m_worldDirectionalLight.enabled = m_wasWorldLightEnabled;
+                m_worldDirectionalLight.enabled = m_wasWorldLightEnabled && !m_lightOptimizationIsOn;
             }
             else // turning the light off
             {
@@ -322,7 +322,7 @@ namespace Script.DayCycle
                 m_defaultEquatorColor = RenderSettings.ambientEquatorColor;
                 m_defaultSkyColor = RenderSettings.ambientSkyColor;
                 m_defaultGroundColor = RenderSettings.ambientGroundColor;
-                m_wasWorldLightEnabled = m_worldDirectionalLight.enabled;
+                m_wasWorldLightEnabled = m_worldDirectionalLight.enabled || m_lightOptimizationIsOn;
                 
                 RenderSettings.ambientLight = Color.black;
                 RenderSettings.ambientEquatorColor = Color.black;
