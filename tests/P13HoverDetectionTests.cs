@@ -63,6 +63,14 @@ namespace Tests
             return renderer;
         }
 
+        /// <summary>The outline's alpha a model is drawn with: its renderer's property block's over its material's.</summary>
+        private static float Alpha(Renderer renderer)
+        {
+            var block = new MaterialPropertyBlock();
+            renderer.GetPropertyBlock(block);
+            return (block.isEmpty ? renderer.sharedMaterial.GetColor(s_outline) : block.GetColor(s_outline)).a;
+        }
+
         [Fact]
         public void HoveredOnlyModelsNearTheHeadsetAreShownInTheirBandsTransparencyAndHiddenWhenItLeaves()
         {
@@ -73,14 +81,14 @@ namespace Tests
 
             Assert.True(near.enabled && far.enabled);
             Assert.False(outside.enabled);
-            Assert.Equal(0.8f, near.sharedMaterial.GetColor(s_outline).a);
-            Assert.Equal(0.3f, far.sharedMaterial.GetColor(s_outline).a);
+            Assert.Equal(0.8f, Alpha(near));
+            Assert.Equal(0.3f, Alpha(far));
 
             m_camera.transform.position = new Vector3(9f, 0f, 0f);
             P03ScenarioTests.RunFramesUntil(() => outside.enabled && !near.enabled);
             Assert.False(near.enabled || far.enabled);
             Assert.True(outside.enabled);
-            Assert.Equal(0.8f, outside.sharedMaterial.GetColor(s_outline).a);
+            Assert.Equal(0.8f, Alpha(outside));
         }
 
         [Fact]
@@ -88,12 +96,24 @@ namespace Tests
         {
             Renderer pipe = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
             P03ScenarioTests.RunFramesUntil(() => pipe.enabled);
-            Assert.Equal(0.8f, pipe.sharedMaterial.GetColor(s_outline).a);
+            Assert.Equal(0.8f, Alpha(pipe));
 
             pipe.transform.position = new Vector3(4f, 0f, 0f);
-            P03ScenarioTests.RunFramesUntil(() => pipe.sharedMaterial.GetColor(s_outline).a != 0.8f);
+            P03ScenarioTests.RunFramesUntil(() => Alpha(pipe) != 0.8f);
             Assert.True(pipe.enabled);
-            Assert.Equal(0.3f, pipe.sharedMaterial.GetColor(s_outline).a);
+            Assert.Equal(0.3f, Alpha(pipe));
+        }
+
+        [Fact]
+        public void HoveredOnlyModelsSharingAMaterialEachTakeTheTransparencyOfTheirOwnBand()
+        {
+            Renderer near = HoveredOnly("Pipe", new Vector3(1f, 0f, 0f));
+            Renderer far = HoveredOnly("Valve", new Vector3(0f, 0f, 3.5f));
+            far.sharedMaterial = near.sharedMaterial;
+            P03ScenarioTests.RunFramesUntil(() => near.enabled && far.enabled);
+
+            Assert.Equal(0.8f, Alpha(near));
+            Assert.Equal(0.3f, Alpha(far));
         }
     }
 }

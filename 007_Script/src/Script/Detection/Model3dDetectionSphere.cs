@@ -35,9 +35,10 @@ namespace Script.Detection
                             // property block.
                             color.a = Mathf.Clamp(detectedObject.Current.TransparencyAlpha, 0, 1);
 
-                            // Setting on sharedMaterial affects every renderer sharing that
-                            // material, so the last object handled sets the color for all of them.
-                            renderer.sharedMaterial.SetColor(_PropertyOutlineColorId, color);
+                            // Set through the renderer's property block so renderers sharing
+                            // the material keep their own color.
+                            materialPropertyBlock.SetColor(_PropertyOutlineColorId, color);
+                            renderer.SetPropertyBlock(materialPropertyBlock);
                         }
                     }
 
