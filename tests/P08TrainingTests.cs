@@ -160,6 +160,16 @@ namespace Tests
             dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
             EngineLoop.RunFrames(60);
             Assert.True(alarm.isPlaying);
+
+            // So it is in a cell with no dose.
+            Emitter(new Vector3(30f, 0f, 0f), 0f);
+            alarm.Stop();
+            dosimeterGo.transform.position = new Vector3(30.2f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.Equal(0f, dosimeter.DoseRateValue);
+            dosimeterGo.transform.position = new Vector3(10.2f, 0f, 0f);
+            EngineLoop.RunFrames(60);
+            Assert.True(alarm.isPlaying);
         }
     
         [Fact]

@@ -198,6 +198,10 @@ namespace Script.Dosimetry.Devices
             {
                 EmitAlert();
             }
+            else if (DoseRateValue == 0)
+            {
+                m_isAlreadyPlayed = false;
+            }
 
             m_previousDoseRateValue = DoseRateValue;
         }
