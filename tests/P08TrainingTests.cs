@@ -210,6 +210,40 @@ namespace Tests
             Assert.Contains("Temps;DoseRate µSv/h;DoseCumulée µSv;Enregistrement\n", report);
             Assert.Contains("3;36;0.03;Live\n", report);
         }
+
+        [Fact]
+        public void AReportsClockGoesOnSecondBySecondPastASimulatedStep()
+        {
+            Emitter(new Vector3(10f, 0f, 0f), 36f);
+            DosimeterToolPanel panel = P13ToolBoxTests.OpenTool<DosimeterToolPanel>("Dosimetre");
+            panel.DosimeterBehaviour.transform.position = new Vector3(10.2f, 0f, 0f);
+            var dosimetry = m_global.DosimetryModuleManager;
+            dosimetry.PathToMissions = m_root.CreateSubdirectory("Missions");
+            dosimetry.PathToReports = m_root.CreateSubdirectory("Reports");
+            dosimetry.MissionManager.LoadMissions(dosimetry.PathToMissions);
+            EngineLoop.RunFrame();
+
+            // Two seconds recorded, a step of one minute simulated, then two seconds more.
+            dosimetry.MissionManager.StartMissionRecord();
+            EngineLoop.RunFrames(60 * 2 + 30);
+            Mission mission = dosimetry.MissionManager.RecordedMission;
+            mission.SimulateStep(new SimulatedStep(1f, 1f, 72f));
+            EngineLoop.RunFrames(60 * 2);
+            dosimetry.MissionManager.StopMissionRecord();
+            try
+            {
+                mission.CreateCsvReport();
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // The report is then shown in the desktop's file explorer, which this machine has not.
+            }
+
+            string[] rows = File.ReadAllLines(Directory.GetFiles(m_root.FullName, "*dosreport_*.csv", SearchOption.AllDirectories).Single())
+                .SkipWhile(row => !row.StartsWith("Temps;")).Skip(1).ToArray();
+            Assert.Contains(rows, row => row.EndsWith(";Simulé"));
+            Assert.Equal(Enumerable.Range(1, rows.Length), rows.Select(row => int.Parse(row.Split(';')[0])));
+        }
     
 
         [Fact]

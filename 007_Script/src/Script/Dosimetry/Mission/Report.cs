@@ -118,17 +118,28 @@ namespace Script.Dosimetry.Mission
 
             // Concaténation des deux fichiers de données
             m_fileStreamReportTemp = new FileStream(m_csvReportDoseTableTempFilePath, FileMode.Create);
-            m_missionTimelineStreamReader = new StreamReader(m_missionFilePath);
-
-            // The columns are time, dose rate, cumulated dose and source (Live or Simulé),
-            // separated by semicolons.
-            StreamUtil.AddText(m_fileStreamReportTemp, "Temps;DoseRate µSv/h;DoseCumulée µSv;Enregistrement\n");
-            while (!m_missionTimelineStreamReader.EndOfStream)
+            try
             {
-                CombineData();
+                m_missionTimelineStreamReader = new StreamReader(m_missionFilePath);
+                try
+                {
+                    // The columns are time, dose rate, cumulated dose and source (Live or Simulé),
+                    // separated by semicolons.
+                    StreamUtil.AddText(m_fileStreamReportTemp, "Temps;DoseRate µSv/h;DoseCumulée µSv;Enregistrement\n");
+                    while (!m_missionTimelineStreamReader.EndOfStream)
+                    {
+                        CombineData();
+                    }
+                }
+                finally
+                {
+                    m_missionTimelineStreamReader.Close();
+                }
             }
-
-            m_fileStreamReportTemp.Close();
+            finally
+            {
+                m_fileStreamReportTemp.Close();
+            }
         }
 
         private void WriteCsvReportHeader()
@@ -168,9 +179,10 @@ namespace Script.Dosimetry.Mission
                     StreamUtil.AddText(m_fileStreamReportTemp, lineToBeWritten);
                 }
 
-                // Together with the increment at the end, the clock moves past the whole step. For
+                // Together with the increment below, the clock moves past the whole step. For
                 // example, 5 + 120 + 1 gives 126.
                 m_durationToBeWritten += exposureDurationInSeconds;
+                m_durationToBeWritten++;
                 return;
             }
             else if (m_lineOfMissionTimelineFile is not null)
