@@ -21,17 +21,17 @@ namespace Script.Dosimetry.Radiations
             // lexicographic order
             var cp = new CiiIndexes
             {
-                C000 = xFloor + yCeil + zFloor
+                C000 = xFloor + yFloor + zFloor
             };
             cp.C100 = cp.C000 + 1;
 
-            cp.C010 = xFloor + yFloor + zFloor;
+            cp.C010 = xFloor + yCeil + zFloor;
             cp.C110 = cp.C010 + 1;
 
-            cp.C001 = xFloor + yCeil + zCeil;
+            cp.C001 = xFloor + yFloor + zCeil;
             cp.C101 = cp.C001 + 1;
 
-            cp.C011 = xFloor + yFloor + zCeil;
+            cp.C011 = xFloor + yCeil + zCeil;
             cp.C111 = cp.C011 + 1;
 
             return cp;
