@@ -277,6 +277,35 @@ namespace Tests
             AlaraZoneBehaviour zone = Assert.Single(m_global.DosimetryMainGo.transform.Find("AlaraZone").GetComponentsInChildren<AlaraZoneBehaviour>(true));
             Assert.Equal(("Zone 1", new Vector3(4f, 5f, 6f), false), (zone.name, zone.transform.position, zone.gameObject.activeSelf));
         }
+
+        [Fact]
+        public void OnAMachineWritingDecimalCommasTheDoseMapsDecimalPointsPlaceItsCellsAndHotspots()
+        {
+            DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
+            DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
+            project.CreateSubdirectory("DATA");
+            File.WriteAllText(Path.Combine(project.FullName, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose.FullName}\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "cartoDose.txt"), "0;0;0;12.5\n0.5;0;0;3\n1;0;0;0.25\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), "Name;X;Y;Z\nValve A;1.5;2;3\n");
+            m_global.ProjectReader = new ProjectReader(project);
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                m_global.DosimetryModuleManager.RadiationManager.Initialize();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            DoseEmitter[] cells = m_global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
+            Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
+            Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
+            Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+            HotspotBehaviour hotspot = Assert.Single(m_global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
+            Assert.Equal(new Vector3(1.5f, 2f, 3f), hotspot.transform.position);
+        }
     
         [Fact]
         public void TheMediaPlayerRecordsATimelineThenPlaysItToItsEnd()

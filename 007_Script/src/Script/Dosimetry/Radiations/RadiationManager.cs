@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Script.General.Managers;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -118,9 +119,9 @@ namespace Script.Dosimetry.Radiations
                     if (inp_ln != null)
                     {
                         cr = inp_ln.Split(";")[0];
-                        // Uses float.Parse with the current culture, so the decimal separator in
-                        // the file must match the machine's culture.
-                        float meanDoseRate = float.Parse(inp_ln.Split(";")[1]);
+                        // A decimal comma is read as a point, so the file reads the same whatever
+                        // the machine's culture.
+                        float meanDoseRate = float.Parse(inp_ln.Split(";")[1].Replace(',', '.'), CultureInfo.InvariantCulture);
 
                         //Get the corresponding Premise with dosimetry computed
                         rp = GlobalManager.Instance.RoomManager.FindPremiseFromPremiseName(cr);
@@ -271,8 +272,8 @@ namespace Script.Dosimetry.Radiations
 
         /// <summary>
         /// Returns (Vector3.negativeInfinity, -1) at end of stream. Fields that fail to parse
-        /// become 0 through TryParse. A row with fewer than four fields throws IndexOutOfRange,
-        /// which is logged and rethrown.
+        /// become 0 through TryParse, and the row is logged. A row with fewer than four fields
+        /// throws IndexOutOfRange, which is logged and rethrown.
         /// </summary>
         private static (Vector3, double) ReadCartoDoseFileLine(StreamReader cartoDoseFileStream)
         {
@@ -285,10 +286,14 @@ namespace Script.Dosimetry.Radiations
 
             try
             {
-                float.TryParse(cartoDoseFileLineRead.Split(';')[0], out float x);
-                float.TryParse(cartoDoseFileLineRead.Split(';')[1], out float y);
-                float.TryParse(cartoDoseFileLineRead.Split(';')[2], out float z);
-                double.TryParse(cartoDoseFileLineRead.Split(';')[3], out double doseRateValue);
+                // A decimal comma is read as a point, so the file reads the same on any machine.
+                cartoDoseFileLineRead = cartoDoseFileLineRead.Replace(',', '.');
+                bool parsed = float.TryParse(cartoDoseFileLineRead.Split(';')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
+                parsed &= float.TryParse(cartoDoseFileLineRead.Split(';')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
+                parsed &= float.TryParse(cartoDoseFileLineRead.Split(';')[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float z);
+                parsed &= double.TryParse(cartoDoseFileLineRead.Split(';')[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double doseRateValue);
+                if (!parsed)
+                    Debug.LogWarning("[DOSIMETRY] Unreadable Carto Dose line: " + cartoDoseFileLineRead);
 
                 return (new Vector3(x, y, z), doseRateValue);
             }
@@ -327,9 +332,9 @@ namespace Script.Dosimetry.Radiations
                     if (inp_ln != null)
                     {
                         string hotspotName = inp_ln.Split(";")[0];
-                        float x = float.Parse(inp_ln.Split(";")[1]);
-                        float y = float.Parse(inp_ln.Split(";")[2]);
-                        float z = float.Parse(inp_ln.Split(";")[3]);
+                        float x = float.Parse(inp_ln.Split(";")[1].Replace(',', '.'), CultureInfo.InvariantCulture);
+                        float y = float.Parse(inp_ln.Split(";")[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+                        float z = float.Parse(inp_ln.Split(";")[3].Replace(',', '.'), CultureInfo.InvariantCulture);
                         Vector3 position = new Vector3(x, y, z);
                         var hotspot = UnityEngine.Object.Instantiate(m_hotSpotPrefab, hotspotParentGo.transform).GetComponent<HotspotBehaviour>();
                         hotspot.Initialize(hotspotName, position);
@@ -371,9 +376,9 @@ namespace Script.Dosimetry.Radiations
                     if (inp_ln != null)
                     {
                         string alaraZoneName = inp_ln.Split(";")[0];
-                        float x = float.Parse(inp_ln.Split(";")[1]);
-                        float y = float.Parse(inp_ln.Split(";")[2]);
-                        float z = float.Parse(inp_ln.Split(";")[3]);
+                        float x = float.Parse(inp_ln.Split(";")[1].Replace(',', '.'), CultureInfo.InvariantCulture);
+                        float y = float.Parse(inp_ln.Split(";")[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+                        float z = float.Parse(inp_ln.Split(";")[3].Replace(',', '.'), CultureInfo.InvariantCulture);
                         Vector3 position = new Vector3(x, y, z);
                         var AlaraZone = UnityEngine.Object.Instantiate(m_alaraZonePrefab, alaraZoneParentGo.transform).GetComponent<AlaraZoneBehaviour>();
                         AlaraZone.Initialize(alaraZoneName, position);
