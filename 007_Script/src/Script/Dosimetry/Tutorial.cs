@@ -107,6 +107,7 @@ namespace Script.Dosimetry
             // this field while it is null.
             m_globalParametersInDebugmode = GlobalManager.Instance;
             InitLearningAndScenarioSelectors();
+            enabled = true;
             SelectControllerDisplay(m_playerVrControllerType);
             TeleportPlayerToTutorialZone();
             DisableDosimeter();
@@ -151,10 +152,11 @@ namespace Script.Dosimetry
             }
             else
             {
-                // Once the index passes the end, EndOfTutorial is called again on every frame.
+                // Once the index passes the end, EndOfTutorial is called once and Update stops.
                 if (m_tutorialContentIndex >= m_tutorialContents.Count)
                 {
                     EndOfTutorial();
+                    enabled = false;
                 }
                 else
                 {
