@@ -126,6 +126,7 @@ namespace Script.Dosimetry.UI.AdvancedDosimeter.Panels
         {
             m_simulatedStepPanel.SetActive(false);
             EnableButtons();
+            m_recordB.interactable = true;
         }
     }
 }
