@@ -6,6 +6,7 @@ using Script.Dosimetry.Devices;
 using Script.Dosimetry.Mission;
 using Script.Dosimetry.Radiations;
 using Script.Dosimetry.UI;
+using Script.Dosimetry.UI.AdvancedDosimeter.Panels;
 using Script.Formation.Data;
 using Script.General.Managers;
 using Script.General.Project;
@@ -243,6 +244,53 @@ namespace Tests
                 .SkipWhile(row => !row.StartsWith("Temps;")).Skip(1).ToArray();
             Assert.Contains(rows, row => row.EndsWith(";Simulé"));
             Assert.Equal(Enumerable.Range(1, rows.Length), rows.Select(row => int.Parse(row.Split(';')[0])));
+        }
+
+        [Fact]
+        public void TheAdvancedDosimetersStepValidatedAgainWithADurationNotInMinutesAddsNoStepAndTheMissionStops()
+        {
+            Emitter(new Vector3(10f, 0f, 0f), 36f);
+            P13ToolBoxTests.OpenTool<DosimeterToolPanel>("Dosimetre").DosimeterBehaviour.transform.position = new Vector3(10.2f, 0f, 0f);
+            var dosimetry = m_global.DosimetryModuleManager;
+            dosimetry.PathToMissions = m_root.CreateSubdirectory("Missions");
+            dosimetry.MissionManager.LoadMissions(dosimetry.PathToMissions);
+            // The advanced dosimeter's mission panel and its simulated step panel, closed.
+            var stepGo = new GameObject("Simulated step panel");
+            stepGo.SetActive(false);
+            var missionPanel = Make<ADMissionPanel>("Mission panel", p =>
+            {
+                foreach (string field in new[] { "m_recordBText", "m_missionIDText" })
+                    Set(p, field, new GameObject(field).AddComponent<TMPro.TextMeshProUGUI>());
+                foreach (string field in new[] { "m_simulateStepB", "m_recordB" })
+                    Set(p, field, new GameObject(field).AddComponent<VRButton>());
+                Set(p, "m_recordImg", new GameObject("Record"));
+                Set(p, "m_stopImg", new GameObject("Stop"));
+                Set(p, "m_simulatedStepPanel", stepGo);
+            });
+            var duration = new GameObject("Duration").AddComponent<TMPro.TMP_InputField>();
+            var stepPanel = stepGo.AddComponent<ADSimulatedStepPanel>();
+            Set(stepPanel, "m_adMissionPanel", missionPanel);
+            Set(stepPanel, "m_durationInputField", duration);
+            Set(stepPanel, "m_accumulatedDose", new GameObject("Dose").AddComponent<TMPro.TextMeshProUGUI>());
+            EngineLoop.RunFrame();
+
+            // In a mission, 2 then 1.5 (no whole number of minutes) typed and validated; the panel opened again and validated.
+            missionPanel.RecordBClick();
+            EngineLoop.RunFrames(60 * 2 + 30);
+            missionPanel.OnSimulateStepBClick();
+            foreach (string typed in new[] { "2", "1.5" })
+            {
+                duration.text = typed;
+                stepPanel.CalculateAccumulatedDose();
+            }
+            stepPanel.OnValidateBClick();
+            missionPanel.OnSimulateStepBClick();
+            stepPanel.OnValidateBClick();
+            Mission mission = dosimetry.MissionManager.RecordedMission;
+            missionPanel.RecordBClick();
+
+            Assert.Single(mission.SimulatedSteps);
+            Assert.False(mission.IsRecorded);
         }
     
 

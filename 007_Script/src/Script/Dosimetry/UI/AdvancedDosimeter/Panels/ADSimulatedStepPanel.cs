@@ -38,7 +38,10 @@ namespace Script.Dosimetry.UI.AdvancedDosimeter.Panels
 
         public void OnValidateBClick()
         {
-            m_dmm.MissionManager.RecordedMission.SimulateStep(m_tempSimulatedStep);
+            if (m_tempSimulatedStep != null)
+            {
+                m_dmm.MissionManager.RecordedMission.SimulateStep(m_tempSimulatedStep);
+            }
             m_tempSimulatedStep = null;
 
             gameObject.SetActive(false);
