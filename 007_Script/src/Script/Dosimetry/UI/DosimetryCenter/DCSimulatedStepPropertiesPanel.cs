@@ -46,7 +46,7 @@ namespace Script.Dosimetry.UI.DosimetryCenter
         {
             // Text that cannot be parsed gives 0. That counts as a change unless the initial
             // duration is 0.
-            float.TryParse(m_durationIF.text, out float expDuration);
+            float.TryParse(m_durationIF.text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out float expDuration);
             if (m_initSimulatedStep.ExposureDuration != expDuration)
             {
                 m_simulatedStepPanel.DisplayValidationPanel();
@@ -55,7 +55,9 @@ namespace Script.Dosimetry.UI.DosimetryCenter
                     expDuration,
                     1,
                     m_initSimulatedStep.DoseRate);
-                SetProperties(m_newSimulatedStep);
+                m_accDoseText.text = m_newSimulatedStep.CumulatedDose.ToString(CultureInfo.InvariantCulture) + " µSv";
+                DateTime dt = new DateTime().AddSeconds(m_newSimulatedStep.TimeWhenExposureStarts);
+                m_timeWhenExposureStarts.text = dt.Minute + " min " + dt.Second + " s ";
             }
             else
             {
