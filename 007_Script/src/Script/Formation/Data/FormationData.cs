@@ -81,7 +81,6 @@ namespace Script.Formation.Data
                     // Ended and one at 40% gives 40.
                     if (item.CurrentLiveState == VsImportItem.LiveState.Ended)
                     {
-                        isFormationEnded = true;
                         continue;
                     }
                     if (item.CurrentLiveState == VsImportItem.LiveState.Failed)
@@ -398,7 +397,7 @@ namespace Script.Formation.Data
             }
 
             importItem.ItemDataType = VsImportItem.VSItemDataType.Formation;
-            importItem.ModelPath = item.ModelPath;
+            importItem.ModelPath = item.ItemDataType == VsImportItem.VSItemDataType.Project ? Path.GetFileName(item.ModelPath) : item.ModelPath;
             importItem.Name = item.Name;
             importItem.SetResFile(InternalResourceFile);
             // The UUID is kept, so the copy and its source still count as the same item when
@@ -542,7 +541,7 @@ namespace Script.Formation.Data
         public void AddReloadedAleaItem(IRvAleaItem aleaItem)
         {
             // A step does not keep its own incident objects: it looks up the instance with the
-            // same UUID in its parent unit, so edits stay shared. If no match exists, null is
+            // same UUID in its parent unit, so edits stay shared. If no match exists, nothing is
             // added.
             switch (this)
             {
@@ -554,6 +553,11 @@ namespace Script.Formation.Data
                         return;
                     }
                     IRvAleaItem currAleaItem            = aleaItemsFromStep.FirstOrDefault(x => x.Uuid == aleaItem.Uuid);
+                    if (currAleaItem == null)
+                    {
+                        Debug.LogError("Error");
+                        return;
+                    }
                     m_aleaItems.Add(currAleaItem);
                     break;
                 default:
@@ -565,7 +569,7 @@ namespace Script.Formation.Data
 
         public void UpdateAleaItem(IRvAleaItem aleaItem)
         {
-            // Null entries are skipped, since step lookups can leave nulls in the list.
+            // Null entries are skipped.
             int itemIndex = m_aleaItems.FindIndex(x => x != null && x.Uuid == aleaItem.Uuid);
             if (itemIndex < 0)
             {
