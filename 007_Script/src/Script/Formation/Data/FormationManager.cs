@@ -284,7 +284,14 @@ namespace Script.Formation.Data
                 return;
             }
             
-            await CopyDirectoryAsync(unit.DirPath, targetDir); 
+            try
+            {
+                await CopyDirectoryAsync(unit.DirPath, targetDir);
+            }
+            catch (Exception)
+            {
+                return;
+            }
             refSharedFolders.GetResFile().ReadAndCreateFormation(targetDir); 
 
             List<FormationVignette> vignettes = GlobalManager.Instance.VignetteGestionManager.GetListFormationVignettes();
@@ -327,7 +334,14 @@ namespace Script.Formation.Data
                 return;
             }
             
-            await CopyDirectoryAsync(unit.DirPath, targetDir); 
+            try
+            {
+                await CopyDirectoryAsync(unit.DirPath, targetDir);
+            }
+            catch (Exception)
+            {
+                return;
+            }
             // A new UUID is written into the copy, unlike in CutFormation. Without it, the copy
             // and the source would share an identifier.
             unit.InternalResourceFile.CreateUuidAndWriteFile(targetDir); 
@@ -346,9 +360,9 @@ namespace Script.Formation.Data
         private async Task CopyDirectoryAsync(DirectoryInfo source, DirectoryInfo destination)
         {
             // Creates the destination before any file is copied. Each recursive call does the same
-            // for its own subfolder. If a copy throws, only the folder at that recursion level is
-            // deleted, and the error is swallowed here. So CutFormation and CopyFormation go on to
-            // register the target folder even after a failed copy.
+            // for its own subfolder. If a copy throws, the folder at each recursion level is
+            // deleted and the error is rethrown, so CutFormation and CopyFormation stop before
+            // registering the target folder.
             destination.Create();
             
             try
@@ -393,6 +407,7 @@ namespace Script.Formation.Data
                 }
 
                 NotificationManager.Get()?.CreateNotification(LocalizationUtil.GetLocalizedString("Tooltips", "ErrorCopyFolder")); 
+                throw;
             }
         }
 
