@@ -145,7 +145,7 @@ namespace Script.Formation.Data
 
         /// <summary>
         /// Without a spawnable prefab, no networked object is created. ProcessSerializableAction
-        /// then reads a null behaviour.
+        /// then relays nothing.
         /// </summary>
         private void InitializeSerializable()
         {
@@ -817,7 +817,8 @@ namespace Script.Formation.Data
         {
             // A pending setup of networked objects from an earlier Open is stopped, so it never
             // runs against a course that was just closed or switched.
-            if (m_serializableObjectsInitialization != null)
+            if (m_serializableObjectsInitialization != null &&
+                (action == FormationSerializableAction.Open || action == FormationSerializableAction.Close))
             {
                 GlobalManager.StopChildCoroutine(m_serializableObjectsInitialization);
             }
@@ -899,7 +900,7 @@ namespace Script.Formation.Data
             CurrentSerializableAction = action;
             CurrentAleaItemProcessed = aleaItemToProcess;
 
-            if (m_formationUnitSerializableObjectBehaviour.IsMine)
+            if (m_formationUnitSerializableObjectBehaviour != null && m_formationUnitSerializableObjectBehaviour.IsMine)
             {
                 m_formationUnitSerializableObjectBehaviour.RaiseEventMessageFlag();
             }
