@@ -59,6 +59,7 @@ namespace Script.Formation.IHM.Alea
 
             // Each case turns exactly one type image on and the others off, so a reused prefab
             // never shows two images.
+            m_teleportButton.interactable = false;
             switch (m_linkedAleaItem)
             {
                 case RvAleaCameraItem:
