@@ -494,6 +494,9 @@ namespace Tests
             var unread = Assert.IsType<RvAleaFireItem>(m_unit.GetAleasItems()[1]);
             Assert.Equal(RvAleaFireItem.CreateNew().Name, unread.Name);
             Assert.True(float.IsNegativeInfinity(unread.StartPoint.x));
+
+            Create("Valve fire", "2.5", "5", "0.5"); // decimals typed with a dot
+            Assert.Equal(new Vector3(2.5f, 0.5f, 5f), Assert.IsType<RvAleaFireItem>(m_unit.GetAleasItems()[2]).StartPoint);
         }
 
         [Fact]

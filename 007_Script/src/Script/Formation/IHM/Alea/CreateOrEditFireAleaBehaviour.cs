@@ -5,6 +5,7 @@ using Script.Formation.Data.Aleas;
 using Script.General;
 using Script.General.Managers;
 using Script.Util;
+using System.Globalization;
 using TMPro;
 using UnityEngine.Serialization;
 using Valve.VR.InteractionSystem;
@@ -220,7 +221,7 @@ namespace Script.Formation.IHM.Alea
         
         public void CancelPositionModifications()
         {
-            // The stored texts are passed as (x, z, y) and have no "." to "," replacement, unlike
+            // The stored texts are passed as (x, z, y) and have no "." replacement, unlike
             // the field parser, so parsing can differ with the culture.
             if(!InputFieldsToVector3(m_xTempValue, m_zTempValue, m_yTempValue, out var originalVector))
                 return;
@@ -238,10 +239,10 @@ namespace Script.Formation.IHM.Alea
         private bool InputFieldsToVector3(out Vector3 valueParsed)
         {
             // Non-short-circuit & makes all three TryParse calls run so every out value is
-            // assigned. Dots become commas for parsing under a comma-decimal culture.
-            var result = float.TryParse(m_xFireStartPos.text.Replace(".", ","), out float x) & 
-                         float.TryParse(m_zFireStartPos.text.Replace(".", ","), out float z) & 
-                         float.TryParse(m_yFireStartPos.text.Replace(".", ","), out float y);
+            // assigned. Dots become the culture's decimal separator for parsing.
+            var result = float.TryParse(m_xFireStartPos.text.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out float x) & 
+                         float.TryParse(m_zFireStartPos.text.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out float z) & 
+                         float.TryParse(m_yFireStartPos.text.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out float y);
 
             if (result)
             {
