@@ -522,6 +522,19 @@ namespace Tests
 
             editor.OpenCreateOrEditMainPanel(hazard);
             Assert.Equal((2, 1), (onActivation.value, onDeactivation.value));
+
+            // Seen in an episode, where it is read-only, then edited again in its formation: its lists can be changed there.
+            signalPanel.Cancel();
+            m_menu.CreateNewEpisode();
+            m_menu.OpenEpisode(m_unit.m_steps.Single());
+            editor.Initialize(m_menu);
+            editor.OpenCreateOrEditMainPanel(hazard);
+            Assert.False(onActivation.interactable);
+            signalPanel.Cancel();
+            m_menu.OpenFormation(m_unit);
+            editor.Initialize(m_menu);
+            editor.OpenCreateOrEditMainPanel(hazard);
+            Assert.True(onActivation.interactable);
         }
 
         [Fact]

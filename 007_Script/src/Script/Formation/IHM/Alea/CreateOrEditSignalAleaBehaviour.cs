@@ -62,12 +62,9 @@ namespace Script.Formation.IHM.Alea
             m_isAnEpisode = isEpisode;
 
             // In an episode the fields are locked for updates (SetModifiableState disables them
-            // when m_isAnUpdate is true) and the edit button is hidden.
-            if (isEpisode)
-            {
-                SetModifiableState();
-                m_editAleaButton.SetActive(false);
-            }
+            // when m_isAnUpdate is true) and the edit button is hidden; elsewhere they are unlocked.
+            SetModifiableState();
+            m_editAleaButton.SetActive(!isEpisode);
         }
 
         #endregion
@@ -195,8 +192,8 @@ namespace Script.Formation.IHM.Alea
 
         private void SetModifiableState()
         {
-            // Fields are editable only when creating; an existing incident is shown read-only.
-            bool state = !m_isAnUpdate;
+            // Fields are editable except in an episode, where an existing incident is shown read-only.
+            bool state = !m_isAnUpdate || !m_isAnEpisode;
 
             m_nameInputField.interactable                 = state;
             m_descriptionInputField.interactable          = state;
