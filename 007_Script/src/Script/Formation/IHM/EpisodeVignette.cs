@@ -24,7 +24,7 @@ namespace Script.Formation.IHM
         /// Null when the owning menu is not a FormationMenu, which disables the mode handling
         /// below.
         /// </summary>
-        FormationMenu m_myMenuImplementationFormationMenu => (FormationMenu)m_menu;
+        FormationMenu m_myMenuImplementationFormationMenu => m_menu as FormationMenu;
 
 
 
