@@ -81,6 +81,13 @@ namespace Script.Formation.IHM
             {
                 VsImportItem vsImportItem = (VsImportItem) TargetObject;
                 vsImportItem.OnFormationElementModelUnload += RefreshInteractableButtonsAfterOneFrame;
+                vsImportItem.OnEndFullyCreating -= RefreshInteractableButtons;
+                vsImportItem.OnEndFullyCreating += RefreshInteractableButtons;
+                if (m_callBack != null)
+                {
+                    vsImportItem.OnEndFullyCreating -= m_callBack;
+                    vsImportItem.OnEndFullyCreating += m_callBack;
+                }
                 
                 RefreshInteractableButtons();
             }
@@ -99,6 +106,7 @@ namespace Script.Formation.IHM
             if (TargetObject is VsImportItem vsImportItem)
             {
                 vsImportItem.OnEndFullyCreating -= OnEndFullyAPICreated;
+                Library3dManager.OnChange3dModelVisibility -= RefreshEyeIcons;
             }
 
             if (TargetObject is RvDEItemAPI rvDeItemApi)
@@ -158,6 +166,7 @@ namespace Script.Formation.IHM
 
                         vsImportItem.OnFormationElementModelUnload += RefreshInteractableButtonsAfterOneFrame;
 
+                        Library3dManager.OnChange3dModelVisibility -= RefreshEyeIcons;
                         Library3dManager.OnChange3dModelVisibility += RefreshEyeIcons;
                     }
 
