@@ -89,7 +89,7 @@ namespace Script.Formation.IHM
 
         /// <summary>
         /// The clone copies the pool reference, target and confirmation state from the source
-        /// vignette. The player ref and info refresh are applied to the source, not to the clone.
+        /// vignette. The player ref and info refresh are applied to the clone.
         /// </summary>
         private void CreateInstancesFormationUserVignettePrefab(FormationUserVignette vignette,
             Transform contentParentTransform)
@@ -102,9 +102,9 @@ namespace Script.Formation.IHM
             FormationUserVignette formationUserVignette = go.GetComponent<FormationUserVignette>();
             formationUserVignette.RefInPool = vignette.RefInPool;
             formationUserVignette.TargetObject = vignette.RefNetworkOtherUserBehaviour;
-            vignette.SetPlayerRef(vignette.PlayerRef);
+            formationUserVignette.SetPlayerRef(vignette.PlayerRef);
             formationUserVignette.Menu = this;
-            vignette.RefreshVignetteInfo();
+            formationUserVignette.RefreshVignetteInfo();
             formationUserVignette.IsConfirmationWindowPresent =
                 vignette.IsConfirmationWindowPresent;
             if (formationUserVignette.IsConfirmationWindowPresent)
