@@ -225,7 +225,7 @@ namespace Script.Fx
             GameObject go2 = null;
             // Growth is keyed on the object name, so instantiated flames must keep the prefab
             // name; a large flame is replaced by another large one.
-            if (name == m_mediumFlames.name)
+            if (name == m_mediumFlames.name || name == m_largeFlames.name)
             {
                 go2 = Instantiate(m_largeFlames, pos, rot, transform);
                 go2.name = m_largeFlames.name;
