@@ -475,7 +475,7 @@ namespace Script.GalmeNoAPI
             if (m_defaultSoundDropdown.value == 0)
             {
                 // This object has the basemodule soundtrack or other
-                if (GetDropdownIndexBasedOnAudioName() == 0)
+                if (CurrentItem != null && GetDropdownIndexBasedOnAudioName() == 0)
                 {
                     PlayClip(CurrentItem.m_clipToPlay);
                 }
