@@ -242,6 +242,9 @@ namespace Script.General.Managers
 
             // The avatar is loaded only after the player has started, and loaded again when
             // switching between VR and desktop, because each mode rigs the avatar differently.
+            VSPlayer.OnAfterStart -= InitializeAvatarAfterStart;
+            VSPlayer.OnAfterSwitchingToVr -= LoadLastUsedAvatar;
+            VSPlayer.OnAfterSwitchingToDesktop -= LoadLastUsedAvatar;
             VSPlayer.OnAfterStart += InitializeAvatarAfterStart;
             VSPlayer.OnAfterSwitchingToVr += LoadLastUsedAvatar;
             VSPlayer.OnAfterSwitchingToDesktop += LoadLastUsedAvatar;
@@ -468,13 +471,14 @@ namespace Script.General.Managers
 
 
         /// <summary>
-        /// A folder counts as stock when its path contains "P" anywhere. Any custom path with a
-        /// capital P, for example in a user name, is treated as stock too.
+        /// A folder counts as stock when its path lies under the stock predefined folder.
         /// </summary>
         private bool IsPredefined(string keyValue)
         {
             return m_avatarFinderDictionary.TryGetValue(keyValue, out var value) &&
-                   value.Contains(PREDEFINED_PATH_COMPLEMENT.Trim('/'));
+                   Path.GetFullPath(value).StartsWith(
+                       Path.GetFullPath(m_mainPredefinedFolderAssetPath + PREDEFINED_PATH_COMPLEMENT + "/"),
+                       StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -557,10 +561,13 @@ namespace Script.General.Managers
                 {
                     if (fs.CanRead)
                     {
-                        // The whole file is read in one buffer, sized by its length cast to int.
+                        // The whole file is read in one buffer, sized by its length cast to int;
+                        // reads repeat until the buffer is full.
                         int int32 = (int) fs.Length;
                         byte[] array = new byte[int32];
-                        fs.Read(array, 0, int32);
+                        int total = 0, read;
+                        while (total < int32 && (read = fs.Read(array, total, int32 - total)) > 0)
+                            total += read;
 
                         int t = 0;
                         url = Message.ReadString(array, 0, out t);
