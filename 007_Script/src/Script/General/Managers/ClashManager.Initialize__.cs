@@ -34,11 +34,11 @@ namespace Script.General.Managers
                 }
             }
             // The fallback runs both when no project info exists and when it yields no path, so
-            // the viewer always tries some clash folder.
+            // clash loading is skipped.
             if (pointcloudPathTest == null)
             {
                 Debug.LogWarning("Warning: No pointCloud Clash Path");
-                pointcloudPathTest = Path.Combine("D:", "NorbeLor", "Projet ViSu", "DRARIREN_VISU", "DATA", "Clashes", "DRARIREN_Clone");
+                pointcloudPathTest = "";
             }
             Initialize(pointcloudPathTest);
         }
