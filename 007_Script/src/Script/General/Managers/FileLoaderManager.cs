@@ -234,9 +234,9 @@ namespace Script.General.Managers
 
         private async Task LoadAudio(FileInfo file)
         {
-            // Only an exact ".mp3" extension is requested as MPEG; every other extension is
+            // An ".mp3" extension, in any letter case, is requested as MPEG; every other extension is
             // requested as WAV.
-            AudioType type = (file.Extension == ".mp3" ? AudioType.MPEG : AudioType.WAV);
+            AudioType type = (file.Extension.ToLower() == ".mp3" ? AudioType.MPEG : AudioType.WAV);
             // AbsoluteUri turns the local path into a file URI, which is the form UnityWebRequest
             // loads from disk.
             UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(new System.Uri(file.FullName).AbsoluteUri, type);
