@@ -421,6 +421,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewStaticDepthFromTheConfigurationRebuildsTheCloudInPlaceOfTheOldOne()
+        {
+            var manager = StartManager(out var camera);
+            try
+            {
+                InitializeProjectCloud(manager);
+                camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+                camera.transform.LookAt(new Vector3(-2, 2, 2));
+                Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+
+                GlobalManager.Instance.ConfigManager.RamDepth = 2; // the configuration menu's static depth: the top level is built again
+                Assert.Equal(2, manager.Params.staticLevels);
+                Transform holder = manager.MainOctreeContext.ScoringContext.Holder.Main;
+                Assert.True(RunUntil(manager, () => Displayed().Any(b => b.transform.IsChildOf(holder))), "the new top level is not displayed");
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Octree_Main"));
+                Assert.All(Displayed(), b => Assert.True(b.transform.IsChildOf(holder)));
+            }
+            finally
+            {
+                manager.Quit();
+            }
+        }
+
+        [Fact]
         public void ReloadWhileTheCloudIsScoredLetsTheScoringThreadEnd()
         {
             var manager = StartManager(out var camera);

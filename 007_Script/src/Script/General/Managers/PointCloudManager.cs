@@ -328,6 +328,7 @@ namespace Script.General.Managers
             {
                 worker.Interrupt();
             }
+            lock (m_workers) m_workers.Clear(); // unlisted, each worker leaves its loop (Interrupt only wakes a waiting one)
         }
 
         private void InitializeCameraBasedOnCurrentCameraType()
@@ -836,6 +837,8 @@ namespace Script.General.Managers
             int threshold
         )
         {
+            if (m_mainScoringContext.OctreeContext == MainOctreeContext) // a change of the loaded cloud's parameters
+                DestroyScoringContext(m_mainScoringContext);
             var nextIdx = GetNextScoringIndex();
             ResetHolders(nextIdx);
             FillPool();
