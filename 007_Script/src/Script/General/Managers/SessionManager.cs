@@ -299,7 +299,7 @@ namespace Script.General.Managers
             var paths = m_resPack.GetDefaultRes()
                 .GetPathsFromDataType(VsResourcesFile.DataType.InternalDocuments);
             
-            string folderName = paths.Count > 1 ? paths[0] : "InternalDocuments";
+            string folderName = paths.Count > 0 ? paths[0] : "InternalDocuments";
 
             return getDefaultPath || folderName == "InternalDocuments" ? GetFolderPath("InternalDocuments") : folderName;
         }
