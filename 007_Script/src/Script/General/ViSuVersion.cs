@@ -126,16 +126,22 @@ namespace Script.General
 		/// <returns></returns>
 		public static ViSuVersion CheckLastVersionInFile()
 		{
-			// The last file in directory listing order is treated as the newest. The last entry
-			// inside it is taken as the latest version, which relies on AddToVersionFile keeping
-			// each file sorted.
+			// Every file is read and the highest version among them is taken as the newest. The
+			// last entry inside each file is taken as its latest version, which relies on
+			// AddToVersionFile keeping each file sorted.
 			var fileDirInfo = GetVersionDir();
 
 			if (fileDirInfo == null || fileDirInfo.Length < 1)
 				return null;
 
-			var allVersionsInFile = ParseVersionFile(fileDirInfo[fileDirInfo.Length - 1]);
-			var version           = allVersionsInFile?[allVersionsInFile.Count - 1];
+			ViSuVersion version = null;
+			foreach (var file in fileDirInfo)
+			{
+				var allVersionsInFile = ParseVersionFile(file);
+				var last              = allVersionsInFile?[allVersionsInFile.Count - 1];
+				if (last != null && (version == null || last.CompareTo(version) > 0))
+					version = last;
+			}
 			return version;
 		}
 
@@ -147,9 +153,19 @@ namespace Script.General
 		{
 			var genericName = version.GenerifyForFileNaming();
 
-			// A missing or unreadable file starts an empty list. In that case the file is
-			// rewritten holding only this version.
-			var versions = ReadVersionFile(genericName) ?? new List<ViSuVersion>();
+			// A missing or empty file starts an empty list. An existing file that cannot be read
+			// is left untouched.
+			var versions = ReadVersionFile(genericName);
+			if (versions == null)
+			{
+				var existing = new FileInfo(Path.Combine(PATH_TO_VERSION_FILE, "ViSu_v" + genericName));
+				if (existing.Exists && existing.Length > 0)
+				{
+					Debug.LogError("[Version] Existing version file could not be read; not overwriting it.");
+					return;
+				}
+				versions = new List<ViSuVersion>();
+			}
 
 			versions.Add(version);
 			// Sorting keeps the newest version last, which CheckLastVersionInFile depends on.
