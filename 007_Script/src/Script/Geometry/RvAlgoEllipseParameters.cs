@@ -57,19 +57,19 @@ namespace Script.Geometry
 
             // Build polygone mesh
             int npoints = points.Count;
+            int baseIndex = m_vertices.Count;
             for (int i = 0; i < npoints; i++)
             {
                 System.Numerics.Vector2 p = points[i];
                 m_vertices.Add(new Vector3(p.X, p.Y, 0f));
             }
 
-            // Triangulates all of m_vertices, so the second pass also includes the first pass's
-            // points and adds a duplicate ring.
-            List<int> tris = new RvAlgoPolygonParameters(m_vertices, false).triangulate();
+            // Triangulates only this pass's ring; indices are offset to its position in m_vertices.
+            List<int> tris = new RvAlgoPolygonParameters(m_vertices.GetRange(baseIndex, npoints), false).triangulate();
             // Reversing the whole index list flips the winding of every triangle, which turns the
             // face the other way.
             if (reverse) tris.Reverse();
-            m_triangles.AddRange(tris);
+            m_triangles.AddRange(tris.Select(t => t + baseIndex));
         }
     }
 }
