@@ -58,6 +58,7 @@ namespace Script.IHM
             
             // m_text is used as a key into the "AssistanceUI" table. When an entry exists, the
             // localized value replaces it.
+            string localizationKey = m_text;
             if (LocalizationUtil.GetLocalizedString("AssistanceUI", m_text) != null)
             {
                 m_text = LocalizationUtil.GetLocalizedString("AssistanceUI", m_text);
@@ -72,7 +73,7 @@ namespace Script.IHM
             }
             
             LocalizeStringEvent localizeStringEvent = m_textMeshPro.gameObject.GetComponent<LocalizeStringEvent>();
-            localizeStringEvent.StringReference.SetReference("AssistanceUI", m_text);
+            localizeStringEvent.StringReference.SetReference("AssistanceUI", localizationKey);
             localizeStringEvent.StringReference.RefreshString();
 
             m_textMeshPro.autoSizeTextContainer = true;
