@@ -39,6 +39,11 @@ namespace Script.IHM
 
         private void Awake()
         {
+            if (!m_button)
+            {
+                m_button = GetComponent<Button>();
+            }
+
             if (!m_dontChangeStateAutomatically)
             {
                 // Registered in Awake so a CustomButtonBoolean can remove this listener in its own
