@@ -75,14 +75,7 @@ namespace Script.IHM.Desktop
 
         protected virtual void Start()
         {
-            m_rectTransform = GetComponent<RectTransform>();
-            // Despite the variable name, this reads anchoredPosition; rescaling multiplies this
-            // initial position by the scale.
-            Vector2 size = m_rectTransform.anchoredPosition;
-            m_initialHeight = size.y;
-            m_initialWidth = size.x;
-            m_initialPosition = size;
-            m_initialScale = m_rectTransform.localScale;
+            CaptureInitialState();
         }
 
         protected virtual void LateUpdate()
@@ -255,6 +248,8 @@ namespace Script.IHM.Desktop
 
         protected virtual void OnEnable()
         {
+            if (m_rectTransform == null)
+                CaptureInitialState();
             var pos = transform.position;
             var cam = VSPlayer.Instance.GetDesktopOverlayCamera();
             if (float.IsNaN(pos.x) || float.IsNaN(pos.y) || float.IsNaN(pos.z))
@@ -274,6 +269,18 @@ namespace Script.IHM.Desktop
             {
                 RecenterPos(cam);
             }
+        }
+
+        private void CaptureInitialState()
+        {
+            m_rectTransform = GetComponent<RectTransform>();
+            // Despite the variable name, this reads anchoredPosition; rescaling multiplies this
+            // initial position by the scale.
+            Vector2 size = m_rectTransform.anchoredPosition;
+            m_initialHeight = size.y;
+            m_initialWidth = size.x;
+            m_initialPosition = size;
+            m_initialScale = m_rectTransform.localScale;
         }
 
         /// <summary>
@@ -317,6 +324,11 @@ namespace Script.IHM.Desktop
         protected virtual void OnDisable()
         {
             VSPlayer.Instance.GetDesktopToolbar().EndToolPanelHovering();
+            InputManager.ActivateMouseMoveInput(true);
+            CursorDesktopBehavior.DesktopCursor.ResetCursorToNormalAndUnlock();
+            m_isDrag = false;
+            m_scaleChanged = false;
+            m_anchorChanged = false;
         }
 
         public virtual void SetMiniature(Sprite sprite)
