@@ -15,7 +15,7 @@ namespace Script.IHM.IHMAvatars
     public class MovableMagnetRestraintToPlaneBehaviour : MonoBehaviour, ICameraRaycastable
     {
         protected Interactable interactable;
-        protected Hand.AttachmentFlags attachmentFlags = Hand.AttachmentFlags.ParentToHand;
+        protected Hand.AttachmentFlags attachmentFlags = Hand.AttachmentFlags.DetachFromOtherHand;
         public GrabTypes m_desiredGrabType;
         [SerializeField] private Transform m_coordinateFrame;
         public bool m_isLinkedToAnImageDimension;
