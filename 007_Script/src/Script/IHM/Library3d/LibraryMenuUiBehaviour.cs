@@ -80,11 +80,12 @@ namespace Script.IHM.Library3d {
         }
 
         private void CreateModelItem(BrowsableFile file) {
+            // Matches by file name without extension, so two models with the same name in
+            // different folders resolve to the first found, and an unmatched file is skipped.
+            Library3dModelItem model = GlobalManager.Instance.Library3dManager.FlatListModel3dItems.Find(item => item.Name == Path.GetFileNameWithoutExtension(file.BrowsableName));
+            if (model == null) return;
             GameObject itemGo = Instantiate(m_libraryModelItemPrefab, m_content.content);
             var itemBehaviour = itemGo.GetComponent<LibraryModelItemUiBehaviour>();
-            // Matches by file name without extension, so two models with the same name in
-            // different folders resolve to the first found, and an unmatched file passes null.
-            Library3dModelItem model = GlobalManager.Instance.Library3dManager.FlatListModel3dItems.Find(item => item.Name == Path.GetFileNameWithoutExtension(file.BrowsableName));
             itemBehaviour.Initialize(model, this);
             m_itemsList.Add(itemGo);
         }
