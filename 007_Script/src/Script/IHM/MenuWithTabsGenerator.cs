@@ -212,9 +212,8 @@ namespace Script.IHM
             {
                 var button = m_listOfTabs[index];
                 m_listOfTabs.RemoveAt(index);
-                // Only the Button component is destroyed here, while its GameObject stays in the
-                // strip.
-                DestroyImmediate(button);
+                // The whole tab object is destroyed so it leaves the strip.
+                DestroyImmediate(button.gameObject);
                 RecalculateTabsDisplay();
             }
             
