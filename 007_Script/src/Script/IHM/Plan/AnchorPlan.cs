@@ -273,7 +273,7 @@ namespace Script.IHM.Plan
 
             var target = new Vector4
             {
-                x = x1 - (x1p * scale), y = y1 - ((y1p + height) * scale), z = scale, w = angle
+                x = x1 - (x1p * scale), y = y1 - ((height - y1p) * scale), z = scale, w = angle
             };
 
             return target;
