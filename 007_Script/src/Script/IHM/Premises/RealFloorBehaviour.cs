@@ -181,6 +181,18 @@ namespace Script.IHM.Premises
 
             if (model3DInfo.ItemAsRvDeItem is RvDEItem mRvDEItem && m_3DModelList.Contains(mRvDEItem))
             {
+                VSBrowsingDelegate browsingDelegate = null;
+                var groupChildren = Group.Children;
+                foreach (var child in groupChildren)
+                {
+                    if (child is VSBrowsingDelegate tmp && tmp.GetDelegate() == mRvDEItem) browsingDelegate = tmp;
+                }
+
+                if (browsingDelegate != null)
+                {
+                    groupChildren.Remove(browsingDelegate);
+                }
+
                 m_3DModelList.Remove(mRvDEItem);
                 mRvDEItem.RemoveFloor(this);
                 return true;
@@ -344,6 +356,7 @@ namespace Script.IHM.Premises
                     children.Remove(deleteOnFloor);
                 }
 
+                m_3DModelList.Remove(mRvDEItem);
                 mRvDEItem.RemoveFloor(this);
                 return true;
             }
