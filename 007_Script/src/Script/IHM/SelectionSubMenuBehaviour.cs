@@ -27,6 +27,7 @@ namespace Script.IHM
         /// </summary>
         [SerializeField] private int m_maxRawsOfButtons = 5;
 
+        private UnityAction m_closeAction;
         private int m_currentLinesOfButtons;
         private int m_currentColumnsOfButtons;
 
@@ -178,9 +179,11 @@ namespace Script.IHM
 
             if (m_acceptConfirmationButton)
             {
-                // Cleared first so accept runs only the latest requested action.
+                // Cleared first so accept runs only the latest requested action, then the close
+                // actions.
                 m_acceptConfirmationButton.onClick.RemoveAllListeners();
                 m_acceptConfirmationButton.onClick.AddListener(actionOnClick);
+                if (m_closeAction != null) m_acceptConfirmationButton.onClick.AddListener(m_closeAction);
             }
         }
         
@@ -382,6 +385,8 @@ namespace Script.IHM
             {
                 m_acceptConfirmationButton.onClick.AddListener(actionOnClose);
             }
+
+            m_closeAction += actionOnClose;
         }
 
         public void Destroy()
