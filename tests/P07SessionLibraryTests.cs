@@ -363,6 +363,9 @@ namespace Tests
 
             pack.AddExistingResources(new FileInfo(Path.Combine(shared, VsResourcesFile.FILE_NAME)), new DirectoryInfo(shared));
             VsResourcesFile folder = pack.GetAllResFiles().Single(res => res.GetDirectory().FullName == shared);
+            string sharedToo = shared + " 2"; // a second folder whose path starts with the first's
+            new VsResourcesFile(sharedToo, true).WriteFile();
+            pack.AddExistingResources(new FileInfo(Path.Combine(sharedToo, VsResourcesFile.FILE_NAME)), new DirectoryInfo(sharedToo));
             Assert.True(folder.IsLockedByMe());
             Assert.True(folder.IsWriteable());
             Assert.Contains(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
@@ -372,7 +375,8 @@ namespace Tests
             tile.UnSubscribe();
             Assert.False(File.Exists(Path.Combine(shared, "resources.lock")));
             Assert.DoesNotContain(folder, pack.GetAllResFiles());
-            Assert.DoesNotContain(shared, File.ReadAllText(pack.GetDefaultRespack().FullName));
+            Assert.DoesNotContain(File.ReadAllLines(pack.GetDefaultRespack().FullName), line => line.Contains(shared) && !line.Contains(sharedToo));
+            Assert.Contains(sharedToo + "::", File.ReadAllText(pack.GetDefaultRespack().FullName));
             Assert.True(File.Exists(Path.Combine(shared, VsResourcesFile.FILE_NAME)));
         }
         [Fact]

@@ -401,9 +401,8 @@ namespace Script.IHM.SharedFolders
         public void UnSubscribe()
         {
             string currentDirectoryName = RefSharedFolders.GetDirectory().FullName;
-            // Contains is a substring test: a session in a subfolder of this one, or in a folder
-            // whose path contains this one as text, also has its tablets reset.
-            if (FormationUnit.ActiveFormation != null && FormationUnit.ActiveFormation.InternalResourceFile.GetDirectory().FullName.Contains(currentDirectoryName))
+            // A session in this folder or in a subfolder of it also has its tablets reset.
+            if (FormationUnit.ActiveFormation != null && LineReferencesDirectory(FormationUnit.ActiveFormation.InternalResourceFile.GetDirectory().FullName, currentDirectoryName))
             {
                 FormationUnit.ActiveFormation.GetFormationMenu().ResetAllTablets();
             }
@@ -414,9 +413,9 @@ namespace Script.IHM.SharedFolders
             try
             {
                 List<string> linesList = File.ReadAllLines(resPackFile.FullName).ToList();
-                // Drops every res-pack line that contains the directory path as text, which
-                // includes subfolders.
-                linesList.RemoveAll(line => line.Contains(currentDirectoryName));
+                // Drops every res-pack line that contains the directory path as a whole path,
+                // which includes subfolders.
+                linesList.RemoveAll(line => LineReferencesDirectory(line, currentDirectoryName));
                 File.WriteAllLines(resPackFile.FullName, linesList);
                 DeleteModelsForDirectory(currentDirectoryName);
             }
@@ -425,6 +424,25 @@ namespace Script.IHM.SharedFolders
                 Debug.LogError(e);
                 throw;
             }
+        }
+
+        private static bool LineReferencesDirectory(string line, string directoryPath)
+        {
+            string trimmedPath = directoryPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            int index = line.IndexOf(trimmedPath, StringComparison.Ordinal);
+            while (index >= 0)
+            {
+                int end = index + trimmedPath.Length;
+                if (end == line.Length
+                    || line[end] == Path.DirectorySeparatorChar
+                    || line[end] == Path.AltDirectorySeparatorChar
+                    || line[end] == ':')
+                {
+                    return true;
+                }
+                index = line.IndexOf(trimmedPath, index + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
 
         public void BtnRefresh()
