@@ -23,7 +23,7 @@ namespace Script.IHM
         [SerializeField] private float m_initialFovValue = 90f;
         [SerializeField] private float m_initialRotationValue = 160f;
 
-        private float m_previousRotationValue;
+        [SerializeField, HideInInspector] private float m_previousRotationValue;
         
         private void Start()
         {
