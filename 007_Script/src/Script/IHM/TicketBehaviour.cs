@@ -303,10 +303,10 @@ namespace Script.IHM
                 {
                     if (isLearningStep)
                     {
-                        // The index must point inside the history before it is decremented. Even
-                        // then, an index of 0 becomes -1 and the reads below throw, so there must
-                        // be at least two entries.
-                        if (m_currentIndexOfChange < 0 || m_currentIndexOfChange >= m_listOfOrderedChanges.Count)
+                        // The index must point inside the history before it is decremented, and
+                        // must be at least 1 so that the decremented index still points inside
+                        // the history.
+                        if (m_currentIndexOfChange < 1 || m_currentIndexOfChange >= m_listOfOrderedChanges.Count)
                         {
                             return;
                         }
