@@ -32,9 +32,9 @@ namespace Script.IHM.Vr
 
             if (InputManager.IsPowerWallMode())
             {
-                // In power-wall mode the pointing hand itself shows the tooltip. The cast yields
-                // null if that hand is not a VSHand.
-                StartDisplayTooltip(hand as VS.Interaction.VSHand);
+                // In power-wall mode the pointing hand itself shows the tooltip. Nothing is
+                // shown if that hand is not a VSHand.
+                if (hand is VS.Interaction.VSHand selfHand) { StartDisplayTooltip(selfHand); }
             }
             else
             {
