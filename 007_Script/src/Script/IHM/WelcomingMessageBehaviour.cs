@@ -72,7 +72,7 @@ namespace Script.IHM
 
                 Vector3 _hmdPosition = m_hmdTransform.position;
 
-                float _currentAngleToTargetedAngle = Vector3.SignedAngle(_currentPosition - _hmdPosition, _newPosition - _hmdPosition, Vector3.up);
+                float _currentAngleToTargetedAngle = Vector3.SignedAngle(Vector3.ProjectOnPlane(_currentPosition - _hmdPosition, Vector3.up), Vector3.ProjectOnPlane(_newPosition - _hmdPosition, Vector3.up), Vector3.up);
 
                 // Dead zone: the message moves only when the gaze has turned 30 degrees or more
                 // away from it, so small head movements leave it in place.
@@ -93,7 +93,7 @@ namespace Script.IHM
             Vector3 _hmdPosition = m_hmdTransform.position;
             Vector3 _direction = currentPos - _hmdPosition;
 
-            float _angle = Vector3.SignedAngle(_direction, targetedPos - _hmdPosition, Vector3.up);
+            float _angle = Vector3.SignedAngle(Vector3.ProjectOnPlane(_direction, Vector3.up), Vector3.ProjectOnPlane(targetedPos - _hmdPosition, Vector3.up), Vector3.up);
 
             float _angleToGo = t * _angle;
             _direction = Quaternion.Euler(0, _angleToGo, 0) * _direction;
