@@ -551,6 +551,8 @@ namespace Script.IHM.WheelBrowser.NewWheel
             {
                 BrowsableChildren.Remove(objectToRemove);
             }
+            AllChildrenAsVsBaseItems = null;
+            TotalNumberOfChildren    = 0;
             // Rebuilds the 3D item list so it no longer holds items from the removed group.
             TryCreateAllBrowsableChildrenRecursive();
         }
