@@ -60,7 +60,9 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
             // Visible world extent of the ortho camera: orthographicSize is half the view height,
             // so a size of 5 gives 10 world units.
-            float screenWidth = m_orthoPlanCamera.orthographicSize * 2;
+            float screenHeight = m_orthoPlanCamera.orthographicSize * 2;
+            float screenWidth = screenHeight * m_orthoPlanCamera.aspect;
+            Vector3 inverseScreenSize = new Vector3(1 / screenWidth, 1 / screenHeight, 1 / screenHeight);
 
             // World Y is dropped so only the X/Z footprint is measured against the camera's ground
             // position.
@@ -70,8 +72,8 @@ namespace Script.IHM.WheelBrowser.NewWheel
             cameraPositionFlatten.y = 0;
             // Offset from camera to bounds centre as a fraction of the view; with a view of 10
             // units, 3 units on X gives 0.3.
-            Vector3 toBoundsCenterInScreenUnit = (boundsCenterFlatten - cameraPositionFlatten) / screenWidth;
-            Vector3 boundsDimensionInScreenUnit = boundsInWorld.size / screenWidth;
+            Vector3 toBoundsCenterInScreenUnit = Vector3.Scale(boundsCenterFlatten - cameraPositionFlatten, inverseScreenSize);
+            Vector3 boundsDimensionInScreenUnit = Vector3.Scale(boundsInWorld.size, inverseScreenSize);
 
             this.m_outlineInstance =
                 Instantiate(this.m_outlinePrefab, this.m_targetCanvasRectTransform);
