@@ -129,6 +129,43 @@ namespace Tests
         }
 
         [Fact]
+        public void AGroupOrModelHighlightedAfterAnotherIsShownAloneInTheMiniature()
+        {
+            m_program = P07ModelExchangeTests.StartWithTablet();
+            foreach (string name in new[] { "p11 chair", "p11 table" })
+                m_program.Library3dManager.AddToGestionImportedModels(P07ModelExchangeTests.BoxModel(m_folder, name), name, TypeImportTo.Scene, null);
+            P07ModelExchangeTests.Frames(m_program, () => m_program.Library3dManager.AllImportedFilesInSession.All(i => i.IsModelCreated()));
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            int Shown() => manager.CurrentDisplayedMiniature.GetComponentsInChildren<Renderer>(true).Length;
+
+            // The imported models' holder opened, each group highlighted in turn shows its box alone, 2 s after. A click
+            // turns the wheel over 2 s, its next item reaching the centre half way: 4 s cover the turn and the wait.
+            wheel.CenterPanel(4);
+            EngineLoop.RunFrames(50, 0.05f);
+            wheel.SelectPanel();
+            EngineLoop.RunFrames(60, 0.05f);
+            Assert.Equal("p11 chair", wheel.CurrentShownItem.BrowsableName);
+            Assert.Equal(1, Shown());
+            wheel.CenterPanel(4);
+            EngineLoop.RunFrames(80, 0.05f);
+            Assert.Equal("p11 table", wheel.CurrentShownItem.BrowsableName);
+            Assert.Equal(1, Shown());
+
+            // So does each model found by a search.
+            manager.ItemSearchingByKeyboard("BOX");
+            EngineLoop.RunFrames(60, 0.05f);
+            Assert.Equal("p11 chair box", wheel.CurrentShownItem.BrowsableName);
+            Assert.Equal(1, Shown());
+            wheel.CenterPanel(4);
+            EngineLoop.RunFrames(80, 0.05f);
+            Assert.Equal("p11 table box", wheel.CurrentShownItem.BrowsableName);
+            Assert.Equal(1, Shown());
+        }
+
+        [Fact]
         public void ASearchedProjectModelNotYetShownOnTheWheelIsReachedBesideItWhereTheProjectsOriginPutsIt()
         {
             // The project's models (a box 1 wide, 3 high and 2 deep, centred on its file's origin) and its origin.

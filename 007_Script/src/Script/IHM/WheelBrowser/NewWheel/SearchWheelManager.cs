@@ -468,6 +468,12 @@ namespace Script.IHM.WheelBrowser.NewWheel
                 StopCoroutine(m_displayingCoroutine);
             }
 
+            if (m_duplicatingGoCoroutine is not null)
+            {
+                StopCoroutine(m_duplicatingGoCoroutine);
+                m_duplicatingGoCoroutine = null;
+            }
+
             if (m_outlineOnPlanBehaviour)
             {
                 m_outlineOnPlanBehaviour.DestroyOutline();
@@ -589,8 +595,8 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
         private void DisplaySingleOnHighlight(Browsable3dItem item)
         {
-            // Only clears previous copies when m_destroyAllModelsInsteadOfKeepingTheOnesInCommon
-            // is set; otherwise earlier copies stay in m_currentListOfDisplayGo.
+            // Clears the previous copies, since a fresh copy of the item is always made for the
+            // new display.
             UnDisplayAllOtherItems(item.Item);
             
             ResetParentHolder();
@@ -733,9 +739,22 @@ namespace Script.IHM.WheelBrowser.NewWheel
             // The property block is copied over by hand, because per-renderer overrides such as
             // highlight colours are carried over to the copy only through this step.
             var renderProperties = new MaterialPropertyBlock();
-            fakeGo.GetComponent<Renderer>().GetPropertyBlock(renderProperties);
+            if (!fakeGo)
+            {
+                return null;
+            }
+
+            var fakeRenderer = fakeGo.GetComponent<Renderer>();
+            if (fakeRenderer)
+            {
+                fakeRenderer.GetPropertyBlock(renderProperties);
+            }
             var instantiatedFakeGo = Instantiate(fakeGo);
-            instantiatedFakeGo.GetComponent<Renderer>().SetPropertyBlock(renderProperties);
+            var instantiatedRenderer = instantiatedFakeGo.GetComponent<Renderer>();
+            if (instantiatedRenderer)
+            {
+                instantiatedRenderer.SetPropertyBlock(renderProperties);
+            }
 
             m_currentListOfDisplayGo.Add(instantiatedFakeGo);
             
@@ -911,15 +930,13 @@ namespace Script.IHM.WheelBrowser.NewWheel
         {
             var _ = GlobalManager.Instance.DisplayManager;
             
-            if (m_destroyAllModelsInsteadOfKeepingTheOnesInCommon)
+            // A single item always gets a fresh copy, so no previous copy is in common with it.
+            for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
             {
-                for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
-                {
-                    m_currentListOfDisplayGo[i].Destroy();
-                }
-
-                m_currentListOfDisplayGo.Clear();
+                m_currentListOfDisplayGo[i].Destroy();
             }
+
+            m_currentListOfDisplayGo.Clear();
         }
 
         private Browsable3dItem FindBrowsable3dForGo(GameObject go, BrowsableGroup3dItem group)
@@ -937,15 +954,14 @@ namespace Script.IHM.WheelBrowser.NewWheel
         private void UnDisplayAllItemsWhichAreNotPartOfTheGroup(BrowsableGroup3dItem group3dItem)
         {
             var _ = GlobalManager.Instance.DisplayManager;
-            if (m_destroyAllModelsInsteadOfKeepingTheOnesInCommon)
+            // Every child of the group gets a fresh copy too, so no previous copy is in common
+            // with it.
+            for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
             {
-                for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
-                {
-                    m_currentListOfDisplayGo[i].Destroy();
-                }
-
-                m_currentListOfDisplayGo.Clear();
+                m_currentListOfDisplayGo[i].Destroy();
             }
+
+            m_currentListOfDisplayGo.Clear();
         }
 
         private void OnModelDisplayed(Browsable3dItem item)
