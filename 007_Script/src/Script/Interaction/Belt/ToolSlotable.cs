@@ -11,6 +11,7 @@ namespace Script.Interaction.Belt
     {
         private GameObject m_slot;
         private float m_scaleFactor;
+        private Transform m_scaledTransform;
 
         private ToolBehaviour m_toolBehaviour;
 
@@ -26,7 +27,11 @@ namespace Script.Interaction.Belt
 
         public GameObject Detach()
         {
-            transform.localScale *= m_scaleFactor;
+            if (m_scaledTransform)
+            {
+                m_scaledTransform.localScale *= m_scaleFactor;
+                m_scaledTransform = null;
+            }
             m_toolBehaviour.m_defaultSelectionnable.SetJediable(true);
             return m_slot = null;
         }
@@ -74,6 +79,7 @@ namespace Script.Interaction.Belt
                                                                      slotMeshSize.z);
             m_scaleFactor = Mathf.Max(ratio.x, ratio.y, ratio.z);
             toolMesh.transform.localScale = 1f / m_scaleFactor * toolMesh.transform.localScale;
+            m_scaledTransform = toolMesh.transform;
 
             return gameObject;
         }
