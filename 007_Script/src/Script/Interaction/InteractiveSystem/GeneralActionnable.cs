@@ -115,10 +115,12 @@ namespace Script.Interaction.InteractiveSystem
                 var standardPose = m_standardHandPosesOnHover[i];
                 var poseOnHover = m_handPosesOnHover[i];
                 
-                // A stored Default pose falls back to the current pose.
-                if (standardPose == HandPosesOnHover.ManualPoseTypes.Default)
+                // A stored Default pose falls back to the current pose, unless it is the identify pose.
+                if (standardPose == HandPosesOnHover.ManualPoseTypes.Default &&
+                    poseOnHover.HandPose != HandPosesOnHover.ManualPoseTypes.CategoriesAndNavigationTools)
                 {
                     standardPose = poseOnHover.HandPose;
+                    m_standardHandPosesOnHover[i] = standardPose;
                 }
                 poseOnHover.ChangeHandPose(m_isIdentifiable
                     ? HandPosesOnHover.ManualPoseTypes.CategoriesAndNavigationTools
