@@ -29,7 +29,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 			{
 				var answer = m_behaviour.GetFinalAnswer();
 				var considerFilled = answer.IsNullOrEmpty() == false;
-				float.TryParse(answer,
+				var isNumber = float.TryParse(answer,
 					System.Globalization.NumberStyles.Any,
 					System.Globalization.CultureInfo.InvariantCulture, out float a);
 
@@ -37,8 +37,8 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 					System.Globalization.NumberStyles.Any,
 					System.Globalization.CultureInfo.InvariantCulture, out float b);
 				// Tolerance is 1% of the target's size: for target 50, answers strictly between
-				// 49.5 and 50.5 pass. When the target is 0 the bound is 0 and no answer can pass.
-				var isTriggered = considerFilled && Mathf.Abs(a - b) < Mathf.Abs(TOLERANCE_TO_EQUAL * b);
+				// 49.5 and 50.5 pass. When the target is 0 the bound is 0 and only an exact number passes.
+				var isTriggered = considerFilled && (isNumber && a == b || Mathf.Abs(a - b) < Mathf.Abs(TOLERANCE_TO_EQUAL * b));
 				// An empty answer is neither right nor wrong; a filled wrong answer triggers
 				// Failed, and a right one destroys the question panel.
 				if (considerFilled)
