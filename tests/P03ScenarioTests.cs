@@ -52,6 +52,7 @@ namespace Tests
             P13PlayerTests.ForgetSingletons();
             var global = MainScene.Build(); // the build's Resources hold the question panel
             SceneManager.SetActiveScene(SceneManager.CreateScene("Zone chaudiere")); // the zone, beside the main scene
+            VSPlayer.Instance.transform.position = new Vector3(4, 0, -3); // where the user starts the scenario
             VSPlayer.Instance.hmdTransform.position = new Vector3(0, 1.7f, 0);
             try
             {
@@ -81,6 +82,8 @@ namespace Tests
                 panel = Panel();
                 Assert.NotNull(panel);
                 Assert.False(ended);
+                // The failed first step puts the user back where it began.
+                Assert.Equal(new Vector3(4, 0, -3), VSPlayer.Instance.transform.position);
 
                 // 50.2 is within 1 % of 50: the next question offers its three choices.
                 Type(panel, "5", "0", ".", "2", "Valider");

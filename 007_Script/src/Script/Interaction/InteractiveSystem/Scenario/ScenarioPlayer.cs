@@ -120,6 +120,10 @@ namespace Script.Interaction.InteractiveSystem.Scenario
         /// </summary>
         public void InitScenario(Scenario scenario)
         {
+            if (VSPlayer.Instance)
+            {
+                m_positionWhenStartingStep = VSPlayer.Instance.transform.position;
+            }
             Index = 0;
             // Only steps with success conditions get a permanent notice; empty steps show a
             // temporary one from HandleEmptyStep.
@@ -188,8 +192,8 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 
         private void RestartCurrentStep()
         {
-            // Returns the user to where the step began; for the first step this is the zero vector
-            // unless NextStep has already run.
+            // Returns the user to where the step began; for the first step this is the position
+            // recorded when the scenario was initialised.
             VSPlayer.Instance.transform.position = m_positionWhenStartingStep;
             CurrentStep.ClearCurrentStep();
             // A failure on the last step ends the scenario rather than restarting it.
@@ -296,11 +300,10 @@ namespace Script.Interaction.InteractiveSystem.Scenario
             notif?.CreateTemporaryNotification(CurrentStep.Description ?? "", waitingTime);
             yield return new WaitForSeconds(waitingTime);
             m_isWaitingOnEmptyStep = false;
-            NextStep();
-
-            // Cleared after NextStep, which may have already begun another empty-step wait and
-            // stored a new enumerator that this line overwrites.
+            // Cleared before NextStep, which may begin another empty-step wait and store a new
+            // enumerator that must be kept.
             m_waitEmptyStepEnumerator = null;
+            NextStep();
         }
 
         public static IList<Scenario> LoadScenarios(string path)
