@@ -202,9 +202,9 @@ namespace Script.Interaction.Nav
                         }
                     }
 
-                    // Caps each component at its unit-vector value, so diagonal input of length
-                    // above one is not faster.
-                    Vector3 minVector = Vector3.Min(targetRightDirection, targetRightDirection.normalized);
+                    // Caps the length at one, so diagonal input of length above one is not
+                    // faster.
+                    Vector3 minVector = Vector3.ClampMagnitude(targetRightDirection, 1f);
                     float mag = m_physicalForceMagnitude;
                     // Uphill movement gets m_physicalIncreaseWhenUp times the force, e.g. 10 × 1.5
                     // = 15.
