@@ -193,6 +193,7 @@ namespace Script.Interaction.Nav.WristBracelet
             // one miniature the divisor is zero, and the float result is infinity rather than an
             // exception.
             var angle = (360f / (m_miniatures.Count - 1)) % 360;
+            StopAllCoroutines();
             StartCoroutine(MoveToCenter(selectedObject));
             int indexOf = 0;
             for (var i = 0; i < m_miniatures.Count; i++) {
@@ -250,6 +251,8 @@ namespace Script.Interaction.Nav.WristBracelet
                 selection.transform.localScale = Vector3.one * m_scaleFactorForSelection * m_scale;
                 yield return new WaitForEndOfFrame();
             }
+
+            IsAnimationPlaying = false;
         }
 
         /**
