@@ -66,7 +66,7 @@ namespace Script.Interaction.PhysicsScripts
         {
             // Forwards the collision to the child collider that was touched, so scripts on that
             // child receive it too.
-            if (other.contactCount > 0)
+            if (other.contactCount > 0 && other.GetContact(0).thisCollider.gameObject != gameObject)
             {
                 other.GetContact(0).thisCollider.gameObject
                     .SendMessage("OnCollisionEnter", other, SendMessageOptions.DontRequireReceiver);
@@ -75,7 +75,7 @@ namespace Script.Interaction.PhysicsScripts
 
         private void OnCollisionStay(Collision other)
         {
-            if (other.contactCount > 0)
+            if (other.contactCount > 0 && other.GetContact(0).thisCollider.gameObject != gameObject)
             {
                 other.GetContact(0).thisCollider.gameObject
                     .SendMessage("OnCollisionStay", other, SendMessageOptions.DontRequireReceiver);
