@@ -346,6 +346,8 @@ namespace Script.Interaction.SelectionSystem
                     tr.localScale=Vector3.one;
                     m_canRotate=true;
                     m_interactableTransform = targetTr;
+                    if (targetTr)
+                        m_targetScale = targetTr.localScale;
                     State=EnvironmentState.Miniature;
                     break;
                 case EnvironmentState.Miniature:
