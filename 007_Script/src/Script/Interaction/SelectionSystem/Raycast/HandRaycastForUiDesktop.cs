@@ -48,7 +48,7 @@ namespace Script.Interaction.SelectionSystem.Raycast
             bool hasHit = UnityEngine.Physics.Raycast(new Ray(transform.position - rayDir.normalized * .05f, rayDir), out hit, m_maxRaylength, m_raycastHitLayer);
 
             // Order matters: the old contact gets its exit before the new one gets its enter.
-            if (previousContact && hit.collider && previousContact != hit.collider.transform)
+            if (previousContact && (!hasHit || previousContact != hit.collider.transform))
             {
                 //On indique qu'il y a le contact pour forcer la sortie d l'élément pressé
                 PointerEventArgs pointerEvent = new PointerEventArgs();
@@ -86,7 +86,7 @@ namespace Script.Interaction.SelectionSystem.Raycast
                 OnPointerUpdate(pointerEvent);
             }
 
-            // Losing all hits clears the contact without sending an exit.
+            // Losing all hits clears the contact; the exit was already sent above.
             if (!hasHit)
             {
                 previousContact = null;
