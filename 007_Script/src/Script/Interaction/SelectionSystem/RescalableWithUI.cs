@@ -35,7 +35,7 @@ namespace Script.Interaction.SelectionSystem
         {
             // A readout is created for each instance under the scene root, so it does not move
             // with the object being scaled; it is destroyed in OnDestroy.
-            m_prefab = Instantiate(Resources.Load<GameObject>("ResizeUI/ResizeUI"),transform.root);
+            m_prefab = Instantiate(Resources.Load<GameObject>("ResizeUI/ResizeUI"));
             m_prefab.SetActive(false);
             m_prefab.name = "ResizeUI (" + name + ")";
             m_label = m_prefab.GetComponentInChildren<TextMeshPro>(true);
