@@ -119,7 +119,7 @@ namespace Script.Interaction.SelectionSystem
 
                 // Offset the anchor moved because of the rescale; moving the tablet back by it
                 // keeps the dragged corner under the hand.
-                worldAnchorPosition = worldAnchorPosition - m_resizeAnchor.transform.position;
+                worldAnchorPosition = m_resizeAnchor.transform.position - worldAnchorPosition;
                 transform.position -= worldAnchorPosition;
 
                 // The target is recomputed every frame because the rescale changes the panel's
