@@ -30,7 +30,7 @@ namespace Script.Interaction.SelectionSystem
         {
             // A single feedback label per object, parented to the scene root so it does not
             // inherit the object's scale. It is named after the object to tell the copies apart.
-            m_prefab = Instantiate(Resources.Load<GameObject>("ResizeUI/ResizeUI"), transform.root);
+            m_prefab = Instantiate(Resources.Load<GameObject>("ResizeUI/ResizeUI"));
             m_prefab.SetActive(false);
             m_prefab.name = "ResizeUI (" + name + ")";
             m_label = m_prefab.GetComponentInChildren<TextMeshPro>();
