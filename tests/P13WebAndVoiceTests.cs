@@ -123,6 +123,45 @@ namespace Tests
         }
 
         [Fact]
+        public void TheVrHandTouchingThePageDragsItWhilePinchedAndNoMoreOnceReleased()
+        {
+            MainScene.Build();
+            VSPlayer player = VSPlayer.Instance;
+            P03EquipmentTests.Set(player, "m_currentCameraMode", 0);
+            P03EquipmentTests.Set(player, "m_initializationState", 3);
+            // The tablet's page, 1 m x 0.6 m (100 x 60 canvas units), 1 m ahead at 1.5 m high; the right hand touches its centre.
+            var main = new GameObject("Main web view", typeof(RectTransform)).AddComponent<CanvasWebViewPrefab>();
+            P03EquipmentTests.Make<PageWebController>("Web page", p =>
+            {
+                p.gameObject.AddComponent<BoxCollider>().size = new Vector3(100f, 60f, 1f);
+                p.transform.SetPositionAndRotation(new Vector3(0f, 1.5f, 1f), Quaternion.identity);
+                p.transform.localScale = Vector3.one * 0.01f;
+                P03EquipmentTests.Set(p, "m_mainWebView", main);
+            });
+            Hand hand = player.rightHand;
+            hand.transform.position = new Vector3(0f, 1.5f, 1f);
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
+
+            // Pinched and held past the first quarter second, the hand drags the page: 10.5 units right and
+            // 5.5 up scroll it by whole units, the horizontal way inverted.
+            InputManager.Instance.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, true);
+            EngineLoop.RunFrames(2);
+            System.Threading.Thread.Sleep(300);
+            EngineLoop.RunFrames(2);
+            hand.transform.position += new Vector3(0.105f, 0.055f, 0f);
+            EngineLoop.RunFrames(2);
+            var page = (CanvasWebViewPrefab.BlankWebView)main.WebView;
+            Assert.Equal(new Vector2Int(-10, 5), page.Scrolled);
+
+            // Released, the drag ends: moving back scrolls no more.
+            InputManager.Instance.Grab.SetStatePowerwall(SteamVR_Input_Sources.RightHand, false);
+            EngineLoop.RunFrame();
+            hand.transform.position -= new Vector3(0.105f, 0.055f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(new Vector2Int(-10, 5), page.Scrolled);
+        }
+
+        [Fact]
         public void ASpokenCommandOfTheGrammarPutsThePlanTabletInFrontOfTheUserAndTakesItAway()
         {
             // The program's StreamingAssets, where the grammar ships (an earlier test may have pointed it elsewhere).

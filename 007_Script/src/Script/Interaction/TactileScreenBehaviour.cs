@@ -30,6 +30,7 @@ namespace Script.Interaction
         private bool m_isLeftClicking;
 
         private bool m_firstRaycastInteractionDone;
+        private bool m_hoverEndedDuringDrag;
 
         #endregion
 
@@ -97,12 +98,14 @@ namespace Script.Interaction
         {
             // Mouse-look is paused while hovering so that clicks can drag the screen instead of
             // turning the camera.
+            m_hoverEndedDuringDrag = false;
             InputManager.ActivateMouseMoveInput(false);
         }
 
         private void OnHandHoverEnd(Hand hand)
         {
             // Mouse-look stays off while a drag is in progress; ExitTactile re-enables it.
+            m_hoverEndedDuringDrag = m_firstTactileInteractionDone;
             if (!m_firstTactileInteractionDone)
                 InputManager.ActivateMouseMoveInput(true);
         }
@@ -145,9 +148,10 @@ namespace Script.Interaction
         {
             CheckForUpdateTactile();
             CheckForUpdatePointing();
-            // Once neither the middle nor the left button is held, the touch drag ends;
-            // ExitTactile returns early when no drag is active.
-            if (!InputManager.Instance.GetMouseButton(2) && !InputManager.Instance.GetMouseButton(0))
+            // On the desktop, once neither the middle nor the left button is held, the touch drag
+            // ends (in VR, releasing the pinch ends it); ExitTactile returns early when no drag is
+            // active.
+            if (!VSPlayer.Instance.IsVRMode() && !InputManager.Instance.GetMouseButton(2) && !InputManager.Instance.GetMouseButton(0))
                 ExitTactile();
         }
 
@@ -200,7 +204,7 @@ namespace Script.Interaction
             bool isMouseLClicked = InputManager.Instance.GetMouseButton(0);
             if (m_firstTactileInteractionDone && m_handInUse)
             {
-                if (isMouseWheelClicked)
+                if (isMouseWheelClicked || VSPlayer.Instance.IsVRMode())
                 {
                     if (VSPlayer.Instance.IsVRMode() ? m_handInUse.GetBestGrabbingType(GrabTypes.Pinch) == GrabTypes.Pinch : InputManager.Instance.GetMouseButton(2))
                         ExecuteTactile();
@@ -253,6 +257,9 @@ namespace Script.Interaction
             }
 
             InputManager.ProcessMouseMoveInput(true);
+            if (m_hoverEndedDuringDrag)
+                InputManager.ActivateMouseMoveInput(true);
+            m_hoverEndedDuringDrag = false;
             m_firstTactileInteractionDone = false;
         }
 
