@@ -323,6 +323,7 @@ namespace Script.Interaction.Tools
 
 				if (m_renderers.IsNullOrEmpty())
 				{
+					IsHighlighted = true;
 					return;
 				}
 
@@ -397,6 +398,7 @@ namespace Script.Interaction.Tools
 
 				if (m_renderers.IsNullOrEmpty())
 				{
+					IsHighlighted = false;
 					return;
 				}
 
