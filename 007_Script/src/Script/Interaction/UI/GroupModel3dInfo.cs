@@ -67,6 +67,7 @@ namespace Script.Interaction.UI
         public Bounds CalculatePivot()
         {
             List<Transform> allInnerItems = new();
+            m_bounds = default;
             int childCountGroup = transform.childCount;
             int i;
             for (i = 0; i < childCountGroup; i++)
