@@ -2248,9 +2248,9 @@ namespace Script.Interaction.UI
 
         private void EnableMeshColliderOnVisible()
         {
-            // Only elements whose chosen collider is the mesh swap colliders with visibility.
-            // Box-only elements are left alone.
-            if (m_mainCollider is MeshCollider)
+            // Only elements tagged "DynamicMeshType" swap colliders with visibility. Elements
+            // with a fixed collider choice are left alone.
+            if (gameObject.CompareTag("DynamicMeshType"))
             {
                 LastTimeRenderedVisibleWasCalled = Time.realtimeSinceStartup;
                 m_meshCollider.enabled = true;
@@ -2260,7 +2260,7 @@ namespace Script.Interaction.UI
 
         private void DisableMeshColliderOnInvisible()
         {
-            if (m_mainCollider is MeshCollider)
+            if (gameObject.CompareTag("DynamicMeshType"))
             {
                 // The box is enabled before the gravity check, so an invisible element always
                 // keeps at least one collider.
