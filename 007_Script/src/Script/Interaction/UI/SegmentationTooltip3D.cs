@@ -662,7 +662,7 @@ namespace Script.Interaction.UI
             m_freeAdvancedOptionsButton.enabled = false;
             m_advancedOptionsController.UndoButton.enabled = false;
             m_advancedOptionsController.TransparencyButton.enabled = false;
-            m_editButton.interactable = false;
+            m_editButton.interactable = m_editButton.enabled;
             // The model and cloud must go back to their parents before the holder is destroyed,
             // otherwise they would be destroyed with it.
             ReturnGOsToOriginalParentinEditMode();
