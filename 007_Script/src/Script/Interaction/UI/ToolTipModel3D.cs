@@ -226,9 +226,9 @@ namespace Script.Interaction.UI
             }
             text += title;
 
-            if (m_browsedElement is IVSBrowsingGroup asGroupeBrowsedElement)
+            if (m_browsedElement is IVSBrowsingGroup asGroupeBrowsedElement && asGroupeBrowsedElement.Children.Any())
             {
-                // First() throws on a group with no children.
+                // Only groups with at least one child show the child line.
                 var newString = asGroupeBrowsedElement.Children.First().Name;
                 if (newString.Length > maxSecondaryTitleCharacters)
                 {
@@ -289,18 +289,25 @@ namespace Script.Interaction.UI
                 return;
             }
             
-            // Restores the widths saved by the last hide; before any hide they are zero.
+            // Restores the widths saved by the last hide; before any hide the widths are kept.
             if (showLineRenderer)
             {
+                if (m_LineRendererInitialWidth == Vector2.zero)
+                {
+                    return;
+                }
                 m_lineRenderer.startWidth = m_LineRendererInitialWidth.x;
                 m_lineRenderer.endWidth = m_LineRendererInitialWidth.y;
                 return;
             }
             
-            // Hiding zeroes the widths instead of disabling the renderer; hiding twice saves the
-            // zero widths.
+            // Hiding zeroes the widths instead of disabling the renderer; zero widths are not
+            // saved.
             var previousWitdh = new Vector2(m_lineRenderer.startWidth, m_lineRenderer.endWidth);
-            m_LineRendererInitialWidth = previousWitdh;
+            if (previousWitdh != Vector2.zero)
+            {
+                m_LineRendererInitialWidth = previousWitdh;
+            }
             m_lineRenderer.startWidth = 0;
             m_lineRenderer.endWidth = 0;
         }
