@@ -107,7 +107,7 @@ namespace Script.Interaction
             {
                 if (m_allowDoubleClicking)
                 {
-                    StopFeedbacks();
+                    StopFeedbacks(hand, rendTarget, audioClip);
                 }
                 else
                 {
@@ -173,7 +173,10 @@ namespace Script.Interaction
             {
                 m_audioSource.Stop();
                 // Restores the default clip after any override passed to OnClickFeedbacks.
-                m_audioSource.clip = m_audioClip;
+                if (m_audioClip)
+                {
+                    m_audioSource.clip = m_audioClip;
+                }
             }
 
             if (m_useVisualFeedback)
