@@ -550,7 +550,7 @@ namespace Script.Learning.Data
                     m_audioClips.Add(DownloadHandlerAudioClip.GetContent(www));
 
                     m_audioClips.Sort(delegate(AudioClip a, AudioClip b)
-                        { return string.CompareOrdinal(a.name, b.name); }
+                        { return a.name.Length != b.name.Length ? a.name.Length.CompareTo(b.name.Length) : string.CompareOrdinal(a.name, b.name); }
                     );
 
                     if (m_audioClips.Count == m_audioClips.Capacity)
