@@ -47,8 +47,9 @@ namespace Script.Learning
                 UnityEngine.Object.Destroy(Representation);
             }
             
+            Vector3 startPoint = StartPoint;
             Representation = representation;
-            Representation.transform.position = StartPoint;
+            Representation.transform.position = startPoint;
         }
 
         /// <summary>
