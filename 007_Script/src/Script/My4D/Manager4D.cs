@@ -35,7 +35,8 @@ namespace Script.My4D
         {
             string animatedFile = null;
             // Only the first path resolved for the animated-objects entry is used.
-            if (!m_globalManager.GetProjectInfos(ProjectFileNames.AnimatedObjects).IsNullOrEmpty())
+            if (!m_globalManager.GetProjectInfos(ProjectFileNames.AnimatedObjects).IsNullOrEmpty() &&
+                !m_globalManager.GetProjectPathName(m_globalManager.GetProjectInfos(ProjectFileNames.AnimatedObjects)).IsNullOrEmpty())
             {
                 animatedFile = m_globalManager.GetProjectPathName(m_globalManager.GetProjectInfos(ProjectFileNames.AnimatedObjects))[0];
             }
