@@ -152,7 +152,8 @@ namespace Script.My4D
                 var manager4D = GlobalManager.Instance.Manager4D;
             }
 
-            // AnimatedObject is set only by TryInitialize, so this throws if that has not run.
+            // AnimatedObject is set only by TryInitialize; until then there is nothing to move.
+            if (AnimatedObject == null) return;
             var curGo = AnimatedObject.Object;
             if (curGo == null) return;
 
