@@ -33,6 +33,7 @@ namespace Script.Network.Photon
 
         IPhotonInteractable m_photonInteractable;
         Rigidbody m_rigidbody;
+        bool m_madeKinematicOnAttach;
 
         Vector3 m_scale;
         #endregion
@@ -280,6 +281,11 @@ namespace Script.Network.Photon
                 m_networkManager = PhotonNetworkManager.Instance;
             }
 
+            if (m_attachmentState == HandAttachments.None && target != HandAttachments.None)
+            {
+                m_originalParent = transform.parent;
+            }
+
             NetworkOtherUserBehaviour player = null;
             foreach (NetworkOtherUserBehaviour item in m_networkManager.PhotonNetworkInstance.m_players)
             {
@@ -315,8 +321,7 @@ namespace Script.Network.Photon
                     m_wasDetached = false;
                     break;
                 case HandAttachments.None:
-                    // m_originalParent is never assigned here, so a release reparents to whatever
-                    // value that field holds.
+                    // The object returns to the parent it had before the remote grab.
                     t.SetParent(m_originalParent);
                     m_wasDetached = true;
                     break;
@@ -327,11 +332,12 @@ namespace Script.Network.Photon
             if (m_attachmentState != HandAttachments.None)
             {
                 // A held object is moved by its parent, so physics must not push it. On release,
-                // only detectCollisions is restored.
+                // detectCollisions and the kinematic mode set here are restored.
                 if (m_rigidbody && !m_rigidbody.isKinematic)
                 {
                     m_rigidbody.isKinematic = true;
                     m_rigidbody.detectCollisions = false;
+                    m_madeKinematicOnAttach = true;
                 }
 
                 ChangeToHeldSynchronization();
@@ -357,6 +363,11 @@ namespace Script.Network.Photon
                 if (m_rigidbody)
                 {
                     m_rigidbody.detectCollisions = true;
+                    if (m_madeKinematicOnAttach)
+                    {
+                        m_rigidbody.isKinematic = false;
+                        m_madeKinematicOnAttach = false;
+                    }
                 }
 
                 ChangeBackToInitialSynchronization();
