@@ -43,9 +43,9 @@ namespace Script.Network.Voice
                     return;
 
                 OtherUserBehaviour ghost = null;
-                // With 3 other users, ids up to 4 pass this bound. Find then matches on Id, not on
-                // list position.
-                if (playerIndex -1 <= OtherUserBehaviour.OtherUsers.Count)
+                // Find matches on Id, not on list position, so any id is looked up while other
+                // users exist.
+                if (OtherUserBehaviour.OtherUsers.Count > 0)
                 {
                     ghost = OtherUserBehaviour.OtherUsers.Find(x => x.Id == playerIndex) ;
                     if (ghost)
