@@ -717,6 +717,9 @@ namespace Script
         {
             foreach (var renderer in m_highlightSkinnedRenderers)
             {
+                if (!renderer)
+                    continue;
+
                 var mats = renderer.materials;
                 foreach (var t in mats)
                     t.SetColor(GvOutlineColor, color);
@@ -1417,6 +1420,8 @@ namespace Script
         
         protected virtual void OnDestroy()
         {
+            OtherUsers.Remove(this);
+
             if (PhotonNetworkLinkBetweenAudioSourceAndDistantUser)
                 Destroy(PhotonNetworkLinkBetweenAudioSourceAndDistantUser.gameObject);
 
