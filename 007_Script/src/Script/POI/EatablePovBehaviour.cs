@@ -398,7 +398,7 @@ namespace Script.POI
             var tremor = magnitude * new Vector3(Mathf.PerlinNoise(frequency * Time.time, 1f),
                 Mathf.PerlinNoise(frequency * Time.time, 2f),
                 Mathf.PerlinNoise(frequency * Time.time, 3f));
-            transform.localPosition = truePosition + tremor;
+            transform.position = truePosition + tremor;
         }
         
         private void OnDestroy()
