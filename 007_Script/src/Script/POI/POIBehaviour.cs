@@ -16,7 +16,7 @@ namespace Script.POI
     {
         public VsPOI poi;
 
-        public string GetName() => poi.Name;
+        public string GetName() => poi == null ? string.Empty : poi.Name;
 
         /// <summary>
         /// Empty when no POI is set. A missing room or floor is shown with a localized placeholder.
