@@ -405,10 +405,12 @@ namespace Script
                 return;
             }
 
-            // Read in the same order it is written: value, then index. Only the animator and
-            // drawers change; m_currentValue and m_currentListIIndex here stay the same.
+            // Read in the same order it is written: value, then index. The local value and index
+            // are kept in step so that later Up and Down continue from the synced state.
             float currentValue = (float)stream.ReceiveNext();
             int currentIndex = (int)stream.ReceiveNext();
+            m_currentValue = currentValue;
+            m_currentListIIndex = currentIndex;
             m_animator.SetFloat(Sliding, currentValue);
             UpdateDrawers(currentIndex);
         }
