@@ -52,9 +52,9 @@ namespace Script.PointCloudDisplay
         }
         protected static int LightPixelWidth(Light light)
         {
-            // The width is the light's custom shadow resolution. It is 0 when none is set, which
-            // would divide by zero in the pixel-angle terms.
-            return light.shadowCustomResolution;
+            // The width is the light's custom shadow resolution. It is 0 when none is set, so the
+            // screen width is used instead to keep the pixel-angle terms valid.
+            return light.shadowCustomResolution > 0 ? light.shadowCustomResolution : Screen.width;
         }
     }
 }
