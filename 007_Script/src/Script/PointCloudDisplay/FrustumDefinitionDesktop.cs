@@ -61,16 +61,14 @@ namespace Script.PointCloudDisplay
         { }
 
         /// <summary>
-        /// The projection spans from the shadow near plane to the light range. It is combined with
-        /// the inverse of the light's world transform at unit scale.
+        /// The projection spans from the shadow near plane to the light range. The light's pose is
+        /// applied later by the constructor.
         /// </summary>
         private static Matrix4x4 GetLightProjectionMatrix(Light light)
         {
             Matrix4x4 projMatrix = Matrix4x4.Perspective(light.spotAngle, 1f, light.shadowNearPlane, light.range);
 
-            var viewMatrix = Matrix4x4.TRS(light.transform.position, light.transform.rotation, Vector3.one).inverse;
-
-            return projMatrix * viewMatrix;
+            return projMatrix;
         }
 
         /// <summary>
@@ -341,7 +339,7 @@ namespace Script.PointCloudDisplay
             var v4 = (Vector4)((projection*viewInverted).MultiplyPoint(point));
 
 
-            return Vector2.one + (Vector2)v4/2;
+            return Vector2.one * 0.5f + (Vector2)v4/2;
         }
 
 
