@@ -181,13 +181,17 @@ namespace Script.PointCloudDisplay
 		{
 			IntersectState result = IntersectState.Included;
             
-			// The first Excluded short-circuits. Unknown results are ignored and do not lower the
-			// Included result.
+			// The first Excluded short-circuits. Unknown results lower the Included result, as
+			// Partially results do.
 			foreach (var region in m_regions)
 			{
 				var state = region.Contains(box);
 				switch (state)
 				{
+					case IntersectState.Unknown :
+						result = state;
+						break;
+
 					case IntersectState.Excluded :
 						return IntersectState.Excluded;
 					
@@ -240,14 +244,18 @@ namespace Script.PointCloudDisplay
 		{
 			IntersectState result = IntersectState.Excluded;
 
-			// The first Included short-circuits. Unknown results are ignored, so the answer stays
-			// Excluded unless some part is Partially.
+			// The first Included short-circuits. The answer stays Excluded unless some part is
+			// Partially or Unknown.
 			foreach (var region in m_regions)
 			{
 				var state = region.Contains(box);
 				
 				switch (state)
 				{
+					case IntersectState.Unknown :
+						result = state;
+						break;
+
 					case IntersectState.Included :
 						return IntersectState.Included;
 					
