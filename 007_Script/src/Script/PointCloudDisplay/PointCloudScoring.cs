@@ -741,7 +741,7 @@ namespace Script.PointCloudDisplay
         {
           smallNodes.Add(n);
           totalPoints += n.GetNode().GetNbEigenPoints();
-          return node.GetNode().GetDepth() < levels;
+          return n.GetNode().GetDepth() < levels;
         });
 
         return false;
@@ -846,7 +846,7 @@ namespace Script.PointCloudDisplay
 
 
     public static bool IsValid(this Bounds a) =>
-      a.max != Vector3.negativeInfinity && a.min != Vector3.positiveInfinity;
+      !a.max.Equals(Vector3.negativeInfinity) && !a.min.Equals(Vector3.positiveInfinity);
 
     public static float Area2D(this Bounds a) => (a.max.x - a.min.x) * (a.max.y - a.min.y);
 
@@ -865,7 +865,10 @@ namespace Script.PointCloudDisplay
         var projected = (Vector3)frustum.WorldToViewportPoint(point);
         // Flattening z keeps points behind the near plane in the 2D overlap.
         projected.z = 0; //taking into account near clip plane
-        bounds.Encapsulate(projected);
+        if (i == 0)
+          bounds = new Bounds(projected, Vector3.zero);
+        else
+          bounds.Encapsulate(projected);
       }
 
       // The result is clamped to the viewport square running from (0, 0) to (1, 1). This method
