@@ -138,12 +138,11 @@ namespace Script.PointCloudDisplay
                 return LoadOp.INVALID;
             }
 
-            var next = nodes[NextNodeIndex];
-            var points = next.points;
+            var points = m_headIndex < m_numToDisplay ? nodes[NextNodeIndex].points : 0;
 
             // A load is allowed only while points pending unload plus the new node still fit, so
             // memory never exceeds the budget before the unloads run.
-            if (m_headIndex < m_numScored && usedBudget + unloadablePoints + points <= budget)
+            if (m_headIndex < m_numToDisplay && usedBudget + unloadablePoints + points <= budget)
             {
                 usedBudget += points;
                 return new LoadOp { type = LoadOp.OP.Load, index = AdvanceHead() };
