@@ -112,7 +112,7 @@ namespace Script.Pov.IO.MslImport
 		public virtual RvUtil.Result AddChild(T payload, int index)
 		{
 			IMslTreeNode<T> child = CreateFrom(payload);
-			if (AddChild(child) != RvUtil.Result.SUCCESS) return RvUtil.Result.FAIL;
+			if (AddChild(child, index) != RvUtil.Result.SUCCESS) return RvUtil.Result.FAIL;
 			// Still reports success when the stored payload differs; the mismatch is only logged.
 			if (child.GetPayload().Equals(payload)) return RvUtil.Result.SUCCESS;
 			Debug.LogError("Payload wasn't set!");
@@ -168,12 +168,14 @@ namespace Script.Pov.IO.MslImport
 				// fails to read is removed again.
 				IMslTreeNode<T> child = CloneBlank();
 				AddChild(child);
-				if (child.SerializeNew(dis) == null)
+				T childPayload = child.SerializeNew(dis);
+				if (childPayload == null)
 				{
 					// Problem so prune it.
 					RemoveChild(child);
 					return false;
 				}
+				child.SetPayload(childPayload);
 				if (! child.SerializeRecursive(dis)) return false;
 			}
 			
