@@ -93,7 +93,7 @@ namespace Script.Pov.IO.MslImport
 
         private int RetrieveLength(BinaryReaderFromJava java, long start)
         {
-            java.Skip((int)start);
+            java.Skip(start);
             return java.ReadInt32();
         }
 
