@@ -12,6 +12,7 @@ namespace Script.Pov.IO.MslImport
     public abstract class ProviderMslPayload<T> : GenericMslPayload
     {
         public ProviderMslPayload<T>.NullProvider NULL_PROVIDER = new NullProvider();
+        private object m_value;
 
         public ProviderMslPayload(RvSpatialIndexingPointGroupFormat.RvBlockType.BlockType eBlock, long iMin, long iMax)
             : base(eBlock, iMin, iMax)
@@ -24,17 +25,18 @@ namespace Script.Pov.IO.MslImport
         public abstract T GetValue();
         public abstract string GetType();
         /// <summary>
-        /// Always returns true without storing anything, so the serialize overrides that call it
+        /// Stores the value and always returns true, so the serialize overrides that call it
         /// succeed once the bytes are read.
         /// </summary>
         public bool SetValue(object value, bool bInformWorld)
         {
+            m_value = value;
             return true;
         }
 
         protected object GetValueDirect()
         {
-            return GetValue();
+            return m_value;
         }
         public override string ToString()
         {
@@ -156,8 +158,7 @@ namespace Script.Pov.IO.MslImport
             /// </summary>
             protected override bool SerializePayload(BinaryReaderFromJava dis)
             {
-                dis.ReadString();
-                return
+                return SetValue(dis.ReadString(), false) &&
                     base.SerializePayload(dis);
             }
 
