@@ -76,6 +76,7 @@ namespace Script.Pov.IO.MslImport
             }
 
             m_pack = key;
+            m_bIsReading = fileMsl != null || fileLoc != null;
         }
 
         /// <summary>
