@@ -324,10 +324,12 @@ namespace Script.Pov.IO
                     totalZ += station.Locator.position.y;
                 }
 
-                // With no stations count is 0, so average is NaN (or infinity), and that value
-                // becomes the centre altitude.
-                average             = totalZ / count;
-                AltitudeRange.Item1 = average;
+                // With no stations the centre altitude keeps its default value.
+                if (count > 0)
+                {
+                    average             = totalZ / count;
+                    AltitudeRange.Item1 = average;
+                }
             }
         }
 
