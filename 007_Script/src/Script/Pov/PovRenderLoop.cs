@@ -78,7 +78,8 @@ namespace Script.Pov
         private void RestartLoadLoop()
         {
             KillLoadLoop();
-            Task.Run(() => { UploadLoop(m_runLoop); });
+            int num = m_runLoop;
+            Task.Run(() => { UploadLoop(num); });
         }
 
         public bool Register(Camera c)
@@ -542,6 +543,8 @@ namespace Script.Pov
                 // The array stays pinned only while LockBits writes into it and is released on
                 // every path.
                 h.Free();
+                if (station.IsUHD && indexInfo.highRes)
+                    bitmap.Dispose();
             }
         }
 
