@@ -31,11 +31,12 @@ namespace Script.Pov
             }
 
             // When no high-res rows exist, a white texture and one row keep the shader inputs
-            // valid; the high-res pass is still switched off below.
+            // valid; the high-res pass is switched off here.
             if (highResRows <= 0)
             {
                 highResIndices = Texture2D.whiteTexture;
                 highResRows = 1;
+                drawHr = false;
             }
 
             var mat = properties.properties;
