@@ -81,6 +81,11 @@ namespace Tests
             var orb = GameObject.Find("ST01").GetComponent<EatablePovBehaviour>();
             Assert.Same(station, orb.Panoramic);
             Assert.Equal(station.Position, orb.transform.position);
+
+            // Deleted (as the key plan's menu does), the station leaves the tour with its orb.
+            tour.DeletePOI(station);
+            Assert.Empty(tour.AllPointsOfInterest);
+            P03ScenarioTests.RunFramesUntil(() => GameObject.Find("ST01") == null);
         }
 
         [Fact]

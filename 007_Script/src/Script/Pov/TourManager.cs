@@ -40,7 +40,7 @@ namespace Script.Pov
             return m_currentSelectedPOV?.panoramic;
         }
 
-        private bool m_flagExecuteChangeLayer = false;
+        private bool m_flagExecuteChangeLayer = true;
         public List<VsPOI> AllPointsOfInterest { get; } = new List<VsPOI>();
         private bool m_isPhotoModeFaderCameraActive = false;
         /// <summary>
@@ -139,7 +139,8 @@ namespace Script.Pov
                 m_roomManager.UnLinkItemWithFloor(poi);
             }
 
-            // Panoramic POVs have no world representation or listener event to clear.
+            UnDisplay(poi, VSDisplayContext.DisplayType.POV_W_TEXTURE);
+            // Panoramic POVs have no listener event to clear.
             if (poi is not UserDefinedPOI userDefinedPoi) return;
 
             UnDisplay(userDefinedPoi, VSDisplayContext.DisplayType.POI_WORLD);
@@ -266,6 +267,7 @@ namespace Script.Pov
         public bool ReadProject(string rootPath)
         {
             AllPointsOfInterest.Clear();
+            m_currentlyDisplayedPOIs.Values.ForEach(rep => UnDisplay(rep));
             m_currentlyDisplayedPOIs.Clear();
           
             if (rootPath == null)
