@@ -53,8 +53,10 @@ namespace Script.PowerWall.NonMonoClasses
 
         public void SetDoubleFlystickMode(bool setDoubleFlystickMode)
         {
-            // Each controller toggles instead of being set, so calling this with the mode it
-            // already has flips the controllers out of step with m_isDoubleFlystickMode.
+            // Each controller toggles instead of being set, so a call with the mode it
+            // already has changes nothing, to keep them in step with m_isDoubleFlystickMode.
+            if (m_isDoubleFlystickMode == setDoubleFlystickMode)
+                return;
             m_isDoubleFlystickMode = setDoubleFlystickMode;
 
             foreach (PowerWallFlystickController powerWallFlystickController in m_listFlystickControllers)
