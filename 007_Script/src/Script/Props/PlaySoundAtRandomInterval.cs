@@ -30,6 +30,7 @@ namespace Script.Props
 
         private void Awake()
         {
+            GetAudioClip();
             // The inspector volume is the base; each play picks 25% to 100% of it.
             m_volume = m_audioSource.volume;
             
