@@ -38,6 +38,8 @@ namespace Script
 
         private string m_selectedAnswer = "";
 
+        private bool m_isShiftedDown = false;
+
         private void Start()
         {
             Initialize();
@@ -201,9 +203,9 @@ namespace Script
                                  $" Only four strings are allowed at the moment");
             }
 
-            // With two or fewer choices the panel is shifted down; this moves it again each time
-            // it is called, and Reposition4Buttons undoes one shift.
-            if (texts.Count <= 2)
+            // With two or fewer choices the panel is shifted down once, and Reposition4Buttons
+            // undoes the shift.
+            if (texts.Count <= 2 && !m_isShiftedDown)
             {
                 Reposition2Buttons();
             }
@@ -223,6 +225,18 @@ namespace Script
                     m_answersNonUI[i].SetText(texts[i]);
                 }
             }
+
+            for (int i = Mathf.Min(texts.Count, 4); i < (isUGUI ? m_answersUI.Count : m_answersNonUI.Count); i++)
+            {
+                if (isUGUI)
+                {
+                    m_answersUI[i].gameObject.SetActive(false);
+                }
+                else
+                {
+                    m_answersNonUI[i].transform.parent.gameObject.SetActive(false);
+                }
+            }
         }
 
         public void Reposition2Buttons()
@@ -231,12 +245,14 @@ namespace Script
             // unit.
             m_qcmAnswersGameObject.transform.localPosition -=
                 m_qcmAnswersGameObject.transform.localScale.y * 100f * Vector3.up;
+            m_isShiftedDown = true;
         }
 
         public void Reposition4Buttons()
         {
             m_qcmAnswersGameObject.transform.localPosition +=
                 m_qcmAnswersGameObject.transform.localScale.y * 100f * Vector3.up;
+            m_isShiftedDown = false;
         }
     }
 }
