@@ -470,6 +470,30 @@ namespace Tests
             Assert.False(program.DisplayManager.ModelsVisibility);
         }
 
+        [Fact]
+        public void ANewerEnvelopeAtTheHeartOfAModelHoldingNoneOfItsCornersTakesItWithBiggerBounds()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            EngineLoop.RunFrame();
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
+            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => tank.IsModelCreated());
+
+            // The envelope at the tank's centre, the world's origin, too small to hold a corner of the tank.
+            SegmentationItem envelope = CreateNewerEnvelope("Cube", out SegmentationEditionMenu edition);
+            MeshFilter tankMesh = tank.Holder.GetComponentInChildren<MeshFilter>(true);
+            Assert.True(tankMesh.GetComponent<Renderer>().bounds.center.magnitude < 1e-4f);
+            envelope.transform.position = Vector3.zero;
+            envelope.Envelope.Transform.localScale = Vector3.one * 0.5f;
+            Flip(edition, "m_models3DToggleBtn", true, () => edition.OnDataTypeChange());
+            edition.Segmentation();
+            EngineLoop.RunFrames(3);
+
+            // Bounds twice as large are tried until they hold corners: here the whole tank is kept.
+            Assert.Equal(tankMesh.mesh.triangles.Length, envelope.Models3DGroups.Single().GetComponentInChildren<MeshFilter>().mesh.triangles.Length);
+            Assert.True(envelope.Interactable); // the cut is complete
+        }
+
         // A page of the tool bar's segmentation tablet, whose tabs the licence stand-in blocks: opened as its tab opens it
         // once the licence grants segmentation.
         internal static T TabletPage<T>() where T : Component

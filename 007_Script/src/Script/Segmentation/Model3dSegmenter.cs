@@ -299,9 +299,9 @@ namespace Script.Segmentation
 			var partOfNewMesh = new int[overlapObjVertices.Length]; //Code to know if the vertex is contained in the segmentation (if 1 = yes, -1 = no, 0 = unknown)
 
 			var newBounds = myBounds;
-			// The enlarged bounds from a retry replace the envelope bounds only when both their
-			// center and their size differ from zero.
-			if (virtualBounds.center != Vector3.zero && virtualBounds.size != Vector3.zero)
+			// The enlarged bounds from a retry replace the envelope bounds when either their
+			// center or their size differs from zero.
+			if (virtualBounds.center != Vector3.zero || virtualBounds.size != Vector3.zero)
 			{
 				newBounds = virtualBounds;
 			}
