@@ -326,8 +326,10 @@ namespace Script.Segmentation
             SegmentationItemBehaviour segItem3d = groupModel.SegmentationItem;
             segItem3d.DeleteSegmentedItem(groupModel);
             
-            // This throws KeyNotFoundException if the item has no registered models.
-            foreach (var model3d in m_segmentationItemDictionary[segItem3d])
+            // An item with no registered models has nothing further to remove.
+            if (!m_segmentationItemDictionary.TryGetValue(segItem3d, out List<SegmentedModel3dBehaviour> registeredModels)) return;
+
+            foreach (var model3d in registeredModels)
             {
                 if (model3d.SegmentationGroupItem == groupModel)
                 {
