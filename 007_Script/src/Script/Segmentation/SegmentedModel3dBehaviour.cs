@@ -65,6 +65,14 @@ namespace Script.Segmentation
             m_userManager.OnVisibilityChanged.AddListener(OnVisibilityChange);
         }
 
+        private void OnDestroy()
+        {
+            if (m_userManager != null)
+            {
+                m_userManager.OnVisibilityChanged.RemoveListener(OnVisibilityChange);
+            }
+        }
+
         private void OnVisibilityChange()
         {
             // Visible models turn green and hidden ones red only in Both mode; in HiddenOnly, only
@@ -83,6 +91,10 @@ namespace Script.Segmentation
                 {
                     material.SetColor(colorId, new Color(0.5f,0,0,1));
                     material.SetFloat(intensityId, 1f);
+                }
+                else
+                {
+                    material.SetFloat(intensityId, 0f);
                 }
             }
             else if (currentVV == UserManager.Visibility.Both)
