@@ -29,7 +29,9 @@ public class RvIOHelper
             if (!bIsCompressed)
             {
                 fileInputStream.Position = begin;
-                fileInputStream.Read(data, 0, length);
+                int total = 0, read;
+                while (total < length && (read = fileInputStream.Read(data, total, length - total)) > 0)
+                    total += read;
             }
             else
             {
@@ -49,7 +51,9 @@ public class RvIOHelper
                                 break;
                             toSkip -= skipped;
                         }
-                        decompressionStream.Read(data, 0, length);
+                        int total = 0, read;
+                        while (total < length && (read = decompressionStream.Read(data, total, length - total)) > 0)
+                            total += read;
                         // Disposing the GZipStream also closes fileInputStream on this path.
                         return data;
                     }
