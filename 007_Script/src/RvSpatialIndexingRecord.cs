@@ -212,7 +212,9 @@ public class RvSpatialIndexingRecord {
                         // This branch seeks directly, while the gzip branch below has to read up
                         // to the same offset instead.
                         RVRawData.Position = begin;
-                        RVRawData.Read(buffer, 0, length);
+                        int total = 0, read;
+                        while (total < length && (read = RVRawData.Read(buffer, total, length - total)) > 0)
+                            total += read;
                         return buffer;
 
                     } catch (IOException e) {
