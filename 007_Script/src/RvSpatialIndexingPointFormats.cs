@@ -134,9 +134,11 @@ public class RvSpatialIndexingPointFormats  {
 
         public override bool readRecord(ViSuSerializing.BinaryReaderFromJava inputStream, IRvMutableSpatialIndexingRecord rec) {
             Byte[] recordInBytes  = new Byte[LEGACY_RECORD_SIZE];
-            // The return value of Read is ignored, so a short read near the end of the stream
-            // leaves trailing zero bytes in the buffer.
-            inputStream.Read(recordInBytes, 0, LEGACY_RECORD_SIZE);
+            // Reads repeat until the record is full; only the end of the stream leaves trailing
+            // zero bytes in the buffer.
+            int total = 0, read;
+            while (total < LEGACY_RECORD_SIZE && (read = inputStream.Read(recordInBytes, total, LEGACY_RECORD_SIZE - total)) > 0)
+                total += read;
             // readBytesRaw returns null for a point at the origin, so such records report false
             // here.
             return RvSpatialIndexingRecord_legacy.readBytesRaw(recordInBytes, 0, rec) != null;
