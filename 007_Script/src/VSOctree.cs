@@ -1226,7 +1226,9 @@ public class VSOctree
             {
                 try
                 {
-                    fileRAF.Read(bytes, 0, bytes.Length);
+                    int total = 0, read;
+                    while (total < bytes.Length && (read = fileRAF.Read(bytes, total, bytes.Length - total)) > 0)
+                        total += read;
                     return true;
                 }
                 catch (Exception e)
