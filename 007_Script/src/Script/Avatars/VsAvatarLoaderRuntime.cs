@@ -341,11 +341,13 @@ namespace Script.Avatars
         {
             using (FileStream modelFile = new FileStream(modelPath, FileMode.Open, FileAccess.Read))
             {
-                // The cast to int limits this to files under 2 GB. A single Read is assumed to
-                // fill the whole buffer.
+                // The cast to int limits this to files under 2 GB. Reads repeat until the whole
+                // buffer is filled.
                 int fileLength = (int) modelFile.Length;
                 byte[] fileData = new byte[modelFile.Length];
-                modelFile.Read(fileData, 0, fileLength);
+                int total = 0, read;
+                while (total < fileLength && (read = modelFile.Read(fileData, total, fileLength - total)) > 0)
+                    total += read;
                 return fileData;
             }
         }
