@@ -64,6 +64,11 @@ namespace Script.Dosimetry.UI.DosimetryCenter
             m_displayedMission = null;
         }
 
+        private void OnDestroy()
+        {
+            LocalizationSettings.SelectedLocaleChanged -= TranslateMissionDisplay;
+        }
+
         private void LoadMissionListScrollViewContent()
         {
             foreach (var mission in m_dmm.MissionManager.AllMissions) 
