@@ -25,8 +25,7 @@ namespace Script.Formation.IHM.Alea
 
         private void Awake()
         {
-            // The handler is added in Awake and never removed here, so it is still subscribed
-            // after the panel is destroyed.
+            // The handler is added in Awake and removed in OnDestroy.
             LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
             InitializeHazardTypeDropdownForApiLights();
             
@@ -89,6 +88,11 @@ namespace Script.Formation.IHM.Alea
         {
             base.OnDisable();
             FlushUi();            
+        }
+
+        private void OnDestroy()
+        {
+            LocalizationSettings.SelectedLocaleChanged -= OnLocaleChanged;
         }
 
         public void Initialize(RvAleaLightItem lightItem, bool isEpisode)
