@@ -200,14 +200,14 @@ namespace Script.Tools.InfobulleNova
         #region Translation/Rotation
 
         /// <summary>
-        /// Dots are turned into commas, so the result depends on the current culture: under a
-        /// culture that uses '.', "1.5" becomes "1,5" and may not parse as 1.5. If the parse fails,
-        /// it returns 0, which makes the apply buttons do nothing.
+        /// Commas are turned into dots and the text is parsed with the invariant culture, so "1,5"
+        /// and "1.5" both give 1.5 under any culture. If the parse fails, it returns 0, which makes
+        /// the apply buttons do nothing.
         /// </summary>
         public float GetInputValue(string inputToCheck)
         {
-            inputToCheck = inputToCheck.Replace(".", ",");
-            float.TryParse(inputToCheck, out float toReturn);
+            inputToCheck = inputToCheck.Replace(",", ".");
+            float.TryParse(inputToCheck, NumberStyles.Float, CultureInfo.InvariantCulture, out float toReturn);
             return toReturn;
         }
 
