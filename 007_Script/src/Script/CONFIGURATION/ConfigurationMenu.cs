@@ -784,6 +784,7 @@ namespace Script.CONFIGURATION
             m_displayManager.OnModelsVisibilityChanged.RemoveListener(SetModelVisibility);
             m_displayManager.OnPointCloudChanged.RemoveListener(SetPointCloudVisibility);
             m_moveManager.OnStepHeightChange.RemoveListener(SetStepHeight);
+            GlobalManager.Instance.ConfigManager.OnUserConfigurationUpdated -= UpdateUserConfiguration;
             GlobalManager.Instance.PowerWallManager.ActionPowerWallManagerIsInitialized -= UnblockPowerWallMenu;
             VSPlayer.OnAfterSwitchingToDesktop -= TryExitPowerWallMode;
         }
