@@ -40,8 +40,8 @@ public class Palette : MonoBehaviour
 
     /// <summary>
     /// Setting this to the open index steps back through the change history. A new index moves
-    /// forward and is recorded only when the cursor passes the list end, so a recorded later entry
-    /// is kept, not overwritten. Values index m_categories and must be in range.
+    /// forward and is recorded at the cursor: appended past the list end, stored over the entry
+    /// there otherwise. Values index m_categories and must be in range.
     /// </summary>
     [SerializableEvent]
     public byte IndexOfOpenedCategory
@@ -65,6 +65,8 @@ public class Palette : MonoBehaviour
 
                 if (m_currentIndexOfChange >= m_listOfOrderedChanges.Count)
                     m_listOfOrderedChanges.Add(value);
+                else
+                    m_listOfOrderedChanges[m_currentIndexOfChange] = value;
 
                 ChangeCategory(m_categories[value]);
             }
