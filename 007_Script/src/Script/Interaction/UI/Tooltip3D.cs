@@ -344,13 +344,16 @@ namespace Script.Interaction.UI
                 }
                 else
                 {
-                    // Going forward only appends when the index passes the end. If the index was
-                    // moved back earlier, the existing entry is kept and the new config is not
-                    // stored over it.
+                    // Going forward appends when the index passes the end. If the index was moved
+                    // back earlier, the new config is stored over the entry at that index.
                     m_currentIndexOfChange++;
                     if (m_currentIndexOfChange >= m_listOfOrderedChanges.Count)
                     {
                         m_listOfOrderedChanges.Add(newConfig);
+                    }
+                    else
+                    {
+                        m_listOfOrderedChanges[m_currentIndexOfChange] = newConfig;
                     }
                 }
 
