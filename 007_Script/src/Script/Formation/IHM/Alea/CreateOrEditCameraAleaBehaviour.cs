@@ -79,10 +79,10 @@ namespace Script.Formation.IHM.Alea
             m_isAnEpisode = isEpisode;
 
             // Episode mode with an existing item locks every field, because SetModifiableState
-            // disables input whenever m_isAnUpdate is true.
+            // disables input for an update in an episode; elsewhere the fields are unlocked.
+            SetModifiableState();
             if (isEpisode)
             {
-                SetModifiableState();
                 m_editAleaButton.SetActive(false);
             }    
         }
@@ -176,7 +176,7 @@ namespace Script.Formation.IHM.Alea
         
         private void SetModifiableState()
         {
-            var predicate = !m_isAnUpdate;
+            var predicate = !m_isAnUpdate || !m_isAnEpisode;
             m_nameInputField.interactable = predicate;
             m_descriptionInputField.interactable = predicate;
             m_overrideCameraDeactivationStatus.interactable = predicate;

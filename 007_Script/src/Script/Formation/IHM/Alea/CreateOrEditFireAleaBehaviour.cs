@@ -59,9 +59,9 @@ namespace Script.Formation.IHM.Alea
             m_tempAleaFireItem = m_isAnUpdate ? (RvAleaFireItem) fireAleaItem.Duplicate() : RvAleaFireItem.CreateNew();
             m_isAnEpisode = isEpisode;
             
+            SetModifiableState();
             if (m_isAnEpisode)
             {
-                SetModifiableState();
                 m_editAleaButton.SetActive(false);
             }    
         }
@@ -139,7 +139,7 @@ namespace Script.Formation.IHM.Alea
 
         private void SetModifiableState()
         {
-            var predicate = !m_isAnUpdate;
+            var predicate = !m_isAnUpdate || !m_isAnEpisode;
             m_nameInputField.interactable = predicate;
             m_descriptionInputField.interactable = predicate;
             m_xFireStartPos.interactable = predicate;

@@ -102,8 +102,7 @@ namespace Script.Formation.IHM.Alea
             m_isAnEpisode = isEpisode;
             
             // Unlike the camera and fire panels, episode mode here leaves the edit button visible.
-            if (isEpisode)
-                SetModifiableState();
+            SetModifiableState();
         }
 
         private void OnLocaleChanged(UnityEngine.Localization.Locale obj)
@@ -232,7 +231,7 @@ namespace Script.Formation.IHM.Alea
         
         private void SetModifiableState()
         {
-            var predicate = !m_isAnUpdate;
+            var predicate = !m_isAnUpdate || !m_isAnEpisode;
             m_nameInputField.interactable = predicate;
             m_descriptionInputField.interactable = predicate;
             m_overrideLightActivationStatus.interactable = predicate;

@@ -82,10 +82,7 @@ namespace Script.Formation.IHM.Alea
             m_tempAleaSoundItem = m_isAnUpdate ? (RvAleaSoundItem)soundItem.Duplicate() : RvAleaSoundItem.CreateNew();
             m_isAnEpisode = isEpisode;
 
-            if (isEpisode)
-            {
-                SetModifiableState();
-            }
+            SetModifiableState();
         }
 
         #endregion
@@ -203,7 +200,7 @@ namespace Script.Formation.IHM.Alea
 
         private void SetModifiableState()
         {
-            bool state = !m_isAnUpdate;
+            bool state = !m_isAnUpdate || !m_isAnEpisode;
 
             m_nameInputField.interactable                = state;
             m_descriptionInputField.interactable         = state;
