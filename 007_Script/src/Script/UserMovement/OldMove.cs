@@ -95,10 +95,8 @@ namespace Script.UserMovement
 
             // Tune the input with user's choice of direction
             var teleportForward = direction.x * vrCamera.transform.right + direction.y * vrCamera.transform.forward;
-            // This is a component-wise minimum with the unit-length vector. Positive components
-            // are capped by the normalized value, and negative components keep the more negative
-            // of the two.
-            var teleportForwardNormalized = Vector3.Min(teleportForward, teleportForward.normalized);
+            // Caps the length at one, so diagonal input of length above one is not faster.
+            var teleportForwardNormalized = Vector3.ClampMagnitude(teleportForward, 1f);
 
             Vector3 tamperedLook = Vector3.zero;
             // Every mode except Teleportation turns the teleport manager off, so only one movement
