@@ -177,7 +177,7 @@ public class VSImageReader
             BinaryReaderFromJava reader = rvFileStream.WrapToJavaBinaryReader();
             // The image occupies the byte range [min, max) of the container file. That length must
             // fit in an int.
-            reader.Skip((int)fi.DataRange.min());
+            reader.Skip(fi.DataRange.min());
             Span<byte> bytes = reader.ReadBytes((int)fi.DataRange.max() - (int)fi.DataRange.min());
             System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(bytes.ToArray()));
             return img;
@@ -650,11 +650,10 @@ public class VSImageReader
             using (Stream rvFileStream = msSourceFile.OpenRead())
             {
                 BinaryReaderFromJava reader = rvFileStream.WrapToJavaBinaryReader();
-                // The container slice is [min, max). Its length must fit in an int for Skip and
-                // ReadBytes.
+                // The container slice is [min, max). Its length must fit in an int for ReadBytes.
                 long imgLength = msData.DataRange.max() - msData.DataRange.min();
 
-                reader.Skip((int)msData.DataRange.min());
+                reader.Skip(msData.DataRange.min());
                 Span<byte> bytes = reader.ReadBytes((int)imgLength);
 
                 System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ReadImage(bytes.ToArray()));
