@@ -160,6 +160,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ABoxEnvelopeAtTheHeartOfAModelHoldingNoneOfItsCornersTakesItWithBiggerBounds()
+        {
+            GlobalManager program = m_program = StartWithTablet();
+            EngineLoop.RunFrame();
+            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
+            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
+            Frames(program, () => tank.IsModelCreated());
+
+            // The envelope at the tank's centre, the world's origin, too small to hold a corner of the tank.
+            SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
+            MeshFilter tankMesh = tank.Holder.GetComponentInChildren<MeshFilter>(true);
+            Assert.True(tankMesh.GetComponent<Renderer>().bounds.center.magnitude < 1e-4f);
+            envelope.transform.position = Vector3.zero;
+            envelope.CurrentEnvelope.transform.localScale = Vector3.one * 0.5f;
+            envelope.DataType = SegmentationItemBehaviour.SegmentationDataType.Model3D;
+            Assert.True(envelope.Model3DSegmentation());
+            EngineLoop.RunFrames(3);
+
+            // Bounds twice as large are tried until they hold corners: here the whole tank is kept.
+            Mesh piece = envelope.Models3dGroups.Single().GetComponentInChildren<SegmentationChildItemBehaviour>().m_meshFilter.mesh;
+            Assert.Equal(tankMesh.mesh.triangles.Length, piece.triangles.Length);
+        }
+
+        [Fact]
         public void AnEnvelopeSavedInTodaysSessionIsBackFromTheScenesSegmentationItemAtTheNextStart()
         {
             string project = Directory.CreateDirectory(Path.Combine(m_folder, "P07 plant")).FullName;

@@ -988,7 +988,7 @@ namespace Script.Segmentation {
 
             int preAllocNumbers = 0;
             Bounds boundsToUse = myBounds;
-            if (virtualBounds.center != Vector3.zero && virtualBounds.size != Vector3.zero) boundsToUse = virtualBounds;
+            if (virtualBounds.center != Vector3.zero || virtualBounds.size != Vector3.zero) boundsToUse = virtualBounds;
 
             List<Vector3> newVertices = new List<Vector3>(preAllocNumbers);
             List<Vector3> newNormals = new List<Vector3>(preAllocNumbers);
