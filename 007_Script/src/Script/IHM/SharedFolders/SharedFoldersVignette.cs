@@ -88,7 +88,7 @@ namespace Script.IHM.SharedFolders
         /// Null when the owning menu is not a SharedFoldersMenu; the Btn handlers test this and
         /// then do nothing.
         /// </summary>
-        private SharedFoldersMenu m_myMenuImplementationSharedFoldersMenu => (SharedFoldersMenu)m_menu;
+        private SharedFoldersMenu m_myMenuImplementationSharedFoldersMenu => m_menu as SharedFoldersMenu;
 
         #endregion
 
