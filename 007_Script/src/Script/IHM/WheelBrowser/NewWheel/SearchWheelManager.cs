@@ -112,7 +112,6 @@ namespace Script.IHM.WheelBrowser.NewWheel
         [SerializeField] private DesktopAnchorageBehaviour m_desktopAnchorage;
         [SerializeField] private OutlineOnPlan m_outlineOnPlanBehaviour;
         [SerializeField] private bool m_centerModelOnPlan;
-        [SerializeField] private bool m_destroyAllModelsInsteadOfKeepingTheOnesInCommon = false;
         
         [SerializeField] private UnityEngine.Color m_colorForSelectedModels = UnityEngine.Color.cyan;
       
@@ -931,6 +930,11 @@ namespace Script.IHM.WheelBrowser.NewWheel
             var _ = GlobalManager.Instance.DisplayManager;
             
             // A single item always gets a fresh copy, so no previous copy is in common with it.
+            DestroyDisplayedCopies();
+        }
+
+        private void DestroyDisplayedCopies()
+        {
             for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
             {
                 m_currentListOfDisplayGo[i].Destroy();
@@ -956,12 +960,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             var _ = GlobalManager.Instance.DisplayManager;
             // Every child of the group gets a fresh copy too, so no previous copy is in common
             // with it.
-            for (var i = 0; i < m_currentListOfDisplayGo.Count; i++)
-            {
-                m_currentListOfDisplayGo[i].Destroy();
-            }
-
-            m_currentListOfDisplayGo.Clear();
+            DestroyDisplayedCopies();
         }
 
         private void OnModelDisplayed(Browsable3dItem item)
