@@ -31,6 +31,14 @@ namespace Script.Dosimetry.UI.DosimetryCenter
         {
             m_IDText.text = "ID : " + simulatedStep.ID;
             m_durationIF.text = simulatedStep.ExposureDuration.ToString(CultureInfo.InvariantCulture);
+            SetDoseAndStartTexts(simulatedStep);
+        }
+
+        /// <summary>
+        /// The dose and start texts only, so an edit of the duration field keeps what is typed.
+        /// </summary>
+        private void SetDoseAndStartTexts(SimulatedStep simulatedStep)
+        {
             m_accDoseText.text = simulatedStep.CumulatedDose.ToString(CultureInfo.InvariantCulture) + " µSv";
             // Only minutes and seconds are shown, so hours are dropped. For example, 3700 s shows
             // 1 min 40 s.
@@ -55,9 +63,7 @@ namespace Script.Dosimetry.UI.DosimetryCenter
                     expDuration,
                     1,
                     m_initSimulatedStep.DoseRate);
-                m_accDoseText.text = m_newSimulatedStep.CumulatedDose.ToString(CultureInfo.InvariantCulture) + " µSv";
-                DateTime dt = new DateTime().AddSeconds(m_newSimulatedStep.TimeWhenExposureStarts);
-                m_timeWhenExposureStarts.text = dt.Minute + " min " + dt.Second + " s ";
+                SetDoseAndStartTexts(m_newSimulatedStep);
             }
             else
             {
