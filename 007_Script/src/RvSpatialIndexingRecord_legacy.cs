@@ -135,83 +135,8 @@ public class RvSpatialIndexingRecord_legacy : SimpleMutableSpatialIndexingRecord
     /// </summary>
     public static byte[] binaryFile2byteBuffer(String completeFN, long begin, int length, bool bIsCompressed)
     {
-
-        System.IO.FileStream file;
-
-
-        try
-        {
-
-
-            file = new System.IO.FileStream(completeFN, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-
-
-            byte[] buffer = null;
-
-            buffer = new byte[length];
-            if (!bIsCompressed)
-            {
-                try
-                {
-                    if (begin < 0)
-                    System.Console.Write("fdfd");
-                    file.Position = begin;
-                    // Reads repeat until the range is read; only the end of the file leaves the
-                    // rest of the buffer zero.
-                    int total = 0, read;
-                    while (total < length && (read = file.Read(buffer, total, length - total)) > 0)
-                        total += read;
-
-                    return buffer;
-                }
-                catch (System.IO.IOException e)
-                {
-
-                    UnityEngine.Debug.LogError(e.ToString());
-                    return null;
-                }
-                finally
-                {
-                    file.Close();
-                }
-            }
-            else
-            {
-                System.IO.Compression.GZipStream stream;
-                using (stream = new System.IO.Compression.GZipStream(file, System.IO.Compression.CompressionMode.Decompress))
-                {
-                    // GZipStream cannot seek, so the first begin bytes are read and discarded.
-                    byte[] skip = new byte[4096];
-                    long remaining = begin;
-                    while (remaining > 0)
-                    {
-                        int n = stream.Read(skip, 0, (int)Math.Min(skip.Length, remaining));
-                        if (n <= 0)
-                            break;
-                        remaining -= n;
-                    }
-
-                    int total = 0;
-                    while (total < length)
-                    {
-                        int n = stream.Read(buffer, total, length - total);
-                        if (n <= 0)
-                            break;
-                        total += n;
-                    }
-
-                    return buffer;
-                }
-            }
-
-        }
-        catch (System.IO.IOException e)
-        {
-
-            UnityEngine.Debug.LogError(e.ToString());
-        }
-        return null;
-
+        // The same read as the newer record's: a seek, or for a compressed file a read up to begin.
+        return RvSpatialIndexingRecord.binaryFile2byteBuffer(completeFN, begin, length, bIsCompressed);
     }
     public static RvSpatialIndexingRecord_legacy fromBytesRaw(byte[] recordInBytes, int startByte)
     {
