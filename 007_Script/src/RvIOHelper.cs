@@ -29,9 +29,7 @@ public class RvIOHelper
             if (!bIsCompressed)
             {
                 fileInputStream.Position = begin;
-                int total = 0, read;
-                while (total < length && (read = fileInputStream.Read(data, total, length - total)) > 0)
-                    total += read;
+                Script.Util.StreamUtil.ReadFully(fileInputStream, data, length);
             }
             else
             {
@@ -51,9 +49,7 @@ public class RvIOHelper
                                 break;
                             toSkip -= skipped;
                         }
-                        int total = 0, read;
-                        while (total < length && (read = decompressionStream.Read(data, total, length - total)) > 0)
-                            total += read;
+                        Script.Util.StreamUtil.ReadFully(decompressionStream, data, length);
                         // Disposing the GZipStream also closes fileInputStream on this path.
                         return data;
                     }

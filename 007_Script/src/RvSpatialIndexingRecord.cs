@@ -212,9 +212,7 @@ public class RvSpatialIndexingRecord {
                         // This branch seeks directly, while the gzip branch below has to read up
                         // to the same offset instead.
                         RVRawData.Position = begin;
-                        int total = 0, read;
-                        while (total < length && (read = RVRawData.Read(buffer, total, length - total)) > 0)
-                            total += read;
+                        Script.Util.StreamUtil.ReadFully(RVRawData, buffer, length);
                         return buffer;
 
                     } catch (IOException e) {
@@ -232,14 +230,9 @@ public class RvSpatialIndexingRecord {
                             if (skipped <= 0) break;
                             toSkip -= skipped;
                         }
-                        int total = 0;
-                        while (total < length) {
-                            int read = sr.Read(buffer, total, length - total);
-                            // An early end of data leaves the rest of the buffer zero but still
-                            // returns it instead of null.
-                            if (read <= 0) break;
-                            total += read;
-                        }
+                        // An early end of data leaves the rest of the buffer zero but still
+                        // returns it instead of null.
+                        Script.Util.StreamUtil.ReadFully(sr, buffer, length);
                         return buffer;
                     }
                 }

@@ -1226,9 +1226,7 @@ public class VSOctree
             {
                 try
                 {
-                    int total = 0, read;
-                    while (total < bytes.Length && (read = fileRAF.Read(bytes, total, bytes.Length - total)) > 0)
-                        total += read;
+                    Script.Util.StreamUtil.ReadFully(fileRAF, bytes, bytes.Length);
                     return true;
                 }
                 catch (Exception e)

@@ -345,9 +345,7 @@ namespace Script.Avatars
                 // buffer is filled.
                 int fileLength = (int) modelFile.Length;
                 byte[] fileData = new byte[modelFile.Length];
-                int total = 0, read;
-                while (total < fileLength && (read = modelFile.Read(fileData, total, fileLength - total)) > 0)
-                    total += read;
+                Script.Util.StreamUtil.ReadFully(modelFile, fileData, fileLength);
                 return fileData;
             }
         }

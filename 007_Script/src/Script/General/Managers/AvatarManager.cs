@@ -565,9 +565,7 @@ namespace Script.General.Managers
                         // reads repeat until the buffer is full.
                         int int32 = (int) fs.Length;
                         byte[] array = new byte[int32];
-                        int total = 0, read;
-                        while (total < int32 && (read = fs.Read(array, total, int32 - total)) > 0)
-                            total += read;
+                        StreamUtil.ReadFully(fs, array, int32);
 
                         int t = 0;
                         url = Message.ReadString(array, 0, out t);
