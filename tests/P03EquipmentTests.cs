@@ -68,15 +68,15 @@ namespace Tests
             ((List<GameObject>)typeof(DigitalNumberBehaviour).GetField("m_parts", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(number)).Select(s => s.activeSelf).ToArray();
 
-        [Fact]
-        public void MetersShowTheirOpeningOnTheirDisplayers()
+        // A flow meter on a two-decimal digital display and a manometer on a dial, both over min..max.
+        private static (FlowMeterBehaviour, DigitalMeterBehaviour, ManometerBehaviour, AnalogMeterBehaviour) Meters(float min, float max)
         {
             EngineLoop.Reset();
             var flowDisplayer = DigitalMeter(2);
             var flow = Make<FlowMeterBehaviour>("Flow meter", f =>
             {
                 Set(f, "m_displayer", flowDisplayer);
-                f.realMaxValue = 10; f.myUnit = "m3/h";
+                f.minValue = min; f.realMaxValue = max; f.myUnit = "m3/h";
             });
             var analog = Make<AnalogMeterBehaviour>("Dial", a =>
             {
@@ -88,9 +88,16 @@ namespace Tests
             var manometer = Make<ManometerBehaviour>("Manometer", m =>
             {
                 Set(m, "m_displayer", analog);
-                m.realMaxValue = 10; m.maxDisplayableValue = 10; m.myUnit = "bar";
+                m.minValue = min; m.realMaxValue = max; m.maxDisplayableValue = max; m.myUnit = "bar";
             });
             EngineLoop.RunFrame();
+            return (flow, flowDisplayer, manometer, analog);
+        }
+
+        [Fact]
+        public void MetersShowTheirOpeningOnTheirDisplayers()
+        {
+            var (flow, flowDisplayer, manometer, analog) = Meters(0, 10);
 
             flow.SetValue(0.5f);
             manometer.SetValue(0.3f);
@@ -113,26 +120,7 @@ namespace Tests
         [Fact]
         public void MetersWithARangeNotStartingAtZeroShowAndReadTheirOpening()
         {
-            EngineLoop.Reset();
-            var flowDisplayer = DigitalMeter(2);
-            var flow = Make<FlowMeterBehaviour>("Flow meter", f =>
-            {
-                Set(f, "m_displayer", flowDisplayer);
-                f.minValue = 2; f.realMaxValue = 12; f.myUnit = "m3/h";
-            });
-            var analog = Make<AnalogMeterBehaviour>("Dial", a =>
-            {
-                foreach (var label in new[] { "first", "second", "third", "fourth", "fifth", "unit" })
-                    Set(a, label, Make<TextMeshPro>(label, null, a.transform));
-                a.Pin = new GameObject("Pin");
-                a.randomShivering = false;
-            });
-            var manometer = Make<ManometerBehaviour>("Manometer", m =>
-            {
-                Set(m, "m_displayer", analog);
-                m.minValue = 2; m.realMaxValue = 12; m.maxDisplayableValue = 12; m.myUnit = "bar";
-            });
-            EngineLoop.RunFrame();
+            var (flow, flowDisplayer, manometer, analog) = Meters(2, 12);
 
             flow.SetValue(0.5f);
             manometer.SetValue(0.5f);

@@ -382,16 +382,22 @@ namespace Tests
             manager.InitializeCamera(GlobalManager.CameraType.VirtualCamera);
         }
 
+        /// <summary>The project's cloud, seen from its corner until the root and its 3 best children are shown.</summary>
+        private static void ShowProjectCloudFromItsCorner(PointCloudManager manager, Camera camera)
+        {
+            InitializeProjectCloud(manager);
+            camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
+            camera.transform.LookAt(new Vector3(-2, 2, 2));
+            Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+        }
+
         [Fact]
         public void ReloadWithTheSameParametersEndsTheWorkerWaitingOnItsListAndDisplaysTheCloudAgain()
         {
             var manager = StartManager(out var camera);
             try
             {
-                InitializeProjectCloud(manager);
-                camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
-                camera.transform.LookAt(new Vector3(-2, 2, 2));
-                Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+                ShowProjectCloudFromItsCorner(manager, camera);
                 var workers = (List<System.Threading.Thread>)Field(manager, "m_workers");
                 var worker = workers.Single();
 
@@ -426,10 +432,7 @@ namespace Tests
             var manager = StartManager(out var camera);
             try
             {
-                InitializeProjectCloud(manager);
-                camera.transform.position = new Vector3(-3.5f, 0.5f, 0.5f);
-                camera.transform.LookAt(new Vector3(-2, 2, 2));
-                Assert.True(RunUntil(manager, () => Displayed().Length == 4), "displayed " + Displayed().Length);
+                ShowProjectCloudFromItsCorner(manager, camera);
 
                 GlobalManager.Instance.ConfigManager.RamDepth = 2; // the configuration menu's static depth: the top level is built again
                 Assert.Equal(2, manager.Params.staticLevels);

@@ -110,17 +110,24 @@ namespace Tests
             return SegmentationManager.Instance.SegmentationItems.Last();
         }
 
-        private static System.Collections.Generic.IEnumerable<Vector3[]> Triangles(Mesh mesh) =>
-            Enumerable.Range(0, mesh.triangles.Length / 3).Select(t => Enumerable.Range(3 * t, 3).Select(i => mesh.vertices[mesh.triangles[i]]).ToArray());
-
-        [Fact]
-        public void ABoxEnvelopeCutsTheTrianglesOfAModelThatItHolds()
+        // The tablet's scene with a box model, "p07 tank", imported and built.
+        private VsImportItem StartWithATank()
         {
             GlobalManager program = m_program = StartWithTablet();
             EngineLoop.RunFrame();
             program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
             VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
             Frames(program, () => tank.IsModelCreated());
+            return tank;
+        }
+
+        private static System.Collections.Generic.IEnumerable<Vector3[]> Triangles(Mesh mesh) =>
+            Enumerable.Range(0, mesh.triangles.Length / 3).Select(t => Enumerable.Range(3 * t, 3).Select(i => mesh.vertices[mesh.triangles[i]]).ToArray());
+
+        [Fact]
+        public void ABoxEnvelopeCutsTheTrianglesOfAModelThatItHolds()
+        {
+            VsImportItem tank = StartWithATank();
 
             SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
             Assert.Equal(SegmentationItemBehaviour.SegmentationEnvelopeType.Cube, envelope.EnvelopeType);
@@ -151,22 +158,18 @@ namespace Tests
             // Excluded, the cut is hidden; isolated, it is shown alone.
             envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Exclusion;
             Assert.Equal(envelope.HiddenHolder, cut.transform.parent);
-            Assert.True(program.DisplayManager.ModelsVisibility);
+            Assert.True(m_program.DisplayManager.ModelsVisibility);
             envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.Isolation;
             Assert.Equal(envelope.VisibleHolder, cut.transform.parent);
-            Assert.False(program.DisplayManager.ModelsVisibility);
+            Assert.False(m_program.DisplayManager.ModelsVisibility);
             envelope.DisplayType = SegmentationItemBehaviour.SegmentationDisplayType.None;
-            Assert.True(program.DisplayManager.ModelsVisibility);
+            Assert.True(m_program.DisplayManager.ModelsVisibility);
         }
 
         [Fact]
         public void ABoxEnvelopeAtTheHeartOfAModelHoldingNoneOfItsCornersTakesItWithBiggerBounds()
         {
-            GlobalManager program = m_program = StartWithTablet();
-            EngineLoop.RunFrame();
-            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
-            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => tank.IsModelCreated());
+            VsImportItem tank = StartWithATank();
 
             // The envelope at the tank's centre, the world's origin, too small to hold a corner of the tank.
             SegmentationItemBehaviour envelope = CreateEnvelope("Cube");
@@ -457,11 +460,7 @@ namespace Tests
         [Fact]
         public void ANewerEnvelopeFromTheShapesMenuCutsTheTrianglesItHoldsOutOfAModel()
         {
-            GlobalManager program = m_program = StartWithTablet();
-            EngineLoop.RunFrame();
-            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
-            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => tank.IsModelCreated());
+            VsImportItem tank = StartWithATank();
 
             SegmentationItem envelope = CreateNewerEnvelope("Cube", out SegmentationEditionMenu edition);
             Assert.Equal(SegmentationItem.SegmentationEnvelopeType.Cube, envelope.EnvelopeType);
@@ -487,21 +486,17 @@ namespace Tests
             // Excluded, the cut is hidden; isolated, it is shown alone.
             Flip(edition, "m_exclusionToggleBtn", true, edition.OnDisplayTypeChange);
             Assert.Equal(envelope.HiddenHolder, cut.transform.parent);
-            Assert.True(program.DisplayManager.ModelsVisibility);
+            Assert.True(m_program.DisplayManager.ModelsVisibility);
             Flip(edition, "m_exclusionToggleBtn", false, () => { });
             Flip(edition, "m_isolationToggleBtn", true, edition.OnDisplayTypeChange);
             Assert.Equal(envelope.VisibleHolder, cut.transform.parent);
-            Assert.False(program.DisplayManager.ModelsVisibility);
+            Assert.False(m_program.DisplayManager.ModelsVisibility);
         }
 
         [Fact]
         public void ANewerEnvelopeAtTheHeartOfAModelHoldingNoneOfItsCornersTakesItWithBiggerBounds()
         {
-            GlobalManager program = m_program = StartWithTablet();
-            EngineLoop.RunFrame();
-            program.Library3dManager.AddToGestionImportedModels(BoxModel(m_folder, "p07 tank"), "Tank", TypeImportTo.Scene, null);
-            VsImportItem tank = program.Library3dManager.AllImportedFilesInSession.Single();
-            Frames(program, () => tank.IsModelCreated());
+            VsImportItem tank = StartWithATank();
 
             // The envelope at the tank's centre, the world's origin, too small to hold a corner of the tank.
             SegmentationItem envelope = CreateNewerEnvelope("Cube", out SegmentationEditionMenu edition);

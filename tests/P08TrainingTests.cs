@@ -294,26 +294,38 @@ namespace Tests
         }
     
 
-        [Fact]
-        public void TheRadiationManagerReadsTheProjectsDoseMapWhoseCellsDoseTheDosimeterHotspotsAndProtectionZones()
+        // A project whose dose folder holds a map of three cells along x, and these hotspots and protection zones.
+        private void DoseProject(string hotspots, string alaraZones = null)
         {
             DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
             DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
             project.CreateSubdirectory("DATA");
             File.WriteAllText(Path.Combine(project.FullName, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose.FullName}\n");
             File.WriteAllText(Path.Combine(dose.FullName, "cartoDose.txt"), "0;0;0;12.5\n0.5;0;0;3\n1;0;0;0.25\n");
-            File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), "Name;X;Y;Z\nValve A;1;2;3\n");
-            File.WriteAllText(Path.Combine(dose.FullName, "alaraZones.csv"), "Name;X;Y;Z\nZone 1;4;5;6\n");
+            File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), hotspots);
+            if (alaraZones != null) File.WriteAllText(Path.Combine(dose.FullName, "alaraZones.csv"), alaraZones);
             m_global.ProjectReader = new ProjectReader(project);
+        }
+
+        // The map's cells as read: their rates, the second one's place and their size.
+        private void AssertTheDoseMapsThreeCells()
+        {
+            DoseEmitter[] cells = m_global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
+            Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
+            Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
+            Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+        }
+
+        [Fact]
+        public void TheRadiationManagerReadsTheProjectsDoseMapWhoseCellsDoseTheDosimeterHotspotsAndProtectionZones()
+        {
+            DoseProject("Name;X;Y;Z\nValve A;1;2;3\n", "Name;X;Y;Z\nZone 1;4;5;6\n");
 
             RadiationManager radiations = m_global.DosimetryModuleManager.RadiationManager;
             radiations.Initialize();
 
             Assert.True(radiations.CartoDoseDataHasLoaded);
-            DoseEmitter[] cells = m_global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
-            Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
-            Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
-            Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+            AssertTheDoseMapsThreeCells();
             // The host's dosimeter, walked into the first cell (past the alarm's 5 µSv/h), reads its rate and sounds its alarm.
             DosimeterBehaviour dosimeter = P13ToolBoxTests.OpenTool<DosimeterToolPanel>("Dosimetre").DosimeterBehaviour;
             dosimeter.transform.position = new Vector3(-0.6f, 0f, 0f);
@@ -329,13 +341,7 @@ namespace Tests
         [Fact]
         public void OnAMachineWritingDecimalCommasTheDoseMapsDecimalPointsPlaceItsCellsAndHotspots()
         {
-            DirectoryInfo project = m_root.CreateSubdirectory("DoseProject");
-            DirectoryInfo dose = m_root.CreateSubdirectory("Dose");
-            project.CreateSubdirectory("DATA");
-            File.WriteAllText(Path.Combine(project.FullName, "DATA", "project.conf"), $"DOSIMETRYPATH::absolute|{dose.FullName}\n");
-            File.WriteAllText(Path.Combine(dose.FullName, "cartoDose.txt"), "0;0;0;12.5\n0.5;0;0;3\n1;0;0;0.25\n");
-            File.WriteAllText(Path.Combine(dose.FullName, "hotspots.csv"), "Name;X;Y;Z\nValve A;1.5;2;3\n");
-            m_global.ProjectReader = new ProjectReader(project);
+            DoseProject("Name;X;Y;Z\nValve A;1.5;2;3\n");
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
             try
@@ -347,10 +353,7 @@ namespace Tests
                 System.Globalization.CultureInfo.CurrentCulture = culture;
             }
 
-            DoseEmitter[] cells = m_global.DosimetryMainGo.GetComponentsInChildren<DoseEmitter>();
-            Assert.Equal(new[] { 12.5f, 3f, 0.25f }, cells.Select(c => c.DoseRate));
-            Assert.Equal(new Vector3(0.5f, 0f, 0f), cells[1].transform.position);
-            Assert.All(cells, c => Assert.Equal(Vector3.one * 0.5f, c.transform.localScale));
+            AssertTheDoseMapsThreeCells();
             HotspotBehaviour hotspot = Assert.Single(m_global.DosimetryMainGo.transform.Find("Hotspot").GetComponentsInChildren<HotspotBehaviour>());
             Assert.Equal(new Vector3(1.5f, 2f, 3f), hotspot.transform.position);
         }

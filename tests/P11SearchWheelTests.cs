@@ -139,30 +139,32 @@ namespace Tests
             EngineLoop.RunFrames(4);
             Assert.True(manager.InitializeWheel().Result);
             EngineLoop.RunFrames(6);
-            int Shown() => manager.CurrentDisplayedMiniature.GetComponentsInChildren<Renderer>(true).Length;
+            void ShownAlone(string name)
+            {
+                Assert.Equal(name, wheel.CurrentShownItem.BrowsableName);
+                Assert.Equal(1, manager.CurrentDisplayedMiniature.GetComponentsInChildren<Renderer>(true).Length);
+            }
+            // A click turns the wheel over 2 s, its next item reaching the centre half way: 4 s cover the turn and the wait.
+            void NextShownAlone(string name)
+            {
+                wheel.CenterPanel(4);
+                EngineLoop.RunFrames(80, 0.05f);
+                ShownAlone(name);
+            }
 
-            // The imported models' holder opened, each group highlighted in turn shows its box alone, 2 s after. A click
-            // turns the wheel over 2 s, its next item reaching the centre half way: 4 s cover the turn and the wait.
+            // The imported models' holder opened, each group highlighted in turn shows its box alone, 2 s after.
             wheel.CenterPanel(4);
             EngineLoop.RunFrames(50, 0.05f);
             wheel.SelectPanel();
             EngineLoop.RunFrames(60, 0.05f);
-            Assert.Equal("p11 chair", wheel.CurrentShownItem.BrowsableName);
-            Assert.Equal(1, Shown());
-            wheel.CenterPanel(4);
-            EngineLoop.RunFrames(80, 0.05f);
-            Assert.Equal("p11 table", wheel.CurrentShownItem.BrowsableName);
-            Assert.Equal(1, Shown());
+            ShownAlone("p11 chair");
+            NextShownAlone("p11 table");
 
             // So does each model found by a search.
             manager.ItemSearchingByKeyboard("BOX");
             EngineLoop.RunFrames(60, 0.05f);
-            Assert.Equal("p11 chair box", wheel.CurrentShownItem.BrowsableName);
-            Assert.Equal(1, Shown());
-            wheel.CenterPanel(4);
-            EngineLoop.RunFrames(80, 0.05f);
-            Assert.Equal("p11 table box", wheel.CurrentShownItem.BrowsableName);
-            Assert.Equal(1, Shown());
+            ShownAlone("p11 chair box");
+            NextShownAlone("p11 table box");
         }
 
         [Fact]
