@@ -99,7 +99,7 @@ namespace Script.Serialization.Objects {
 
       // Without an id yet, waits 2 seconds once before signalling readiness; the id may still be 0
       // after that.
-      if (PhotonView.ViewID == 0)
+      if (PhotonView && PhotonView.ViewID == 0)
         yield return new WaitForSeconds(2.0f);
 
       OnReadyToTransmit?.Invoke();
