@@ -11,6 +11,7 @@ using Script.General.Managers;
 using Script.Licensing.Cryptlex;
 using Script.Network.Photon;
 using Script.Network.Voice;
+using Script.Serialization.Objects;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -76,6 +77,13 @@ namespace Tests
             Assert.Subset(PhotonNetwork.CurrentRoom.CustomProperties.Keys.Select(k => k.ToString()).ToHashSet(), new HashSet<string> { "pw", "cad", "pc", "rm", "loc" });
             Assert.StartsWith("[PointCloud Data]: OK", Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.name == "consistencyText").text);
             Assert.Equal("Revue", launcher.RoomName);
+
+            // A formation's networked part made in the room, with no view of its own to wait for, is ready to transmit at once.
+            var formation = GlobalManager.Instance.PhotonNetworkManager.GetSpawnablePrefab().Instantiate(SerializableObjectTypes.Formation).GetComponent<FormationUnitSerializableObjectBehaviour>();
+            bool ready = false;
+            formation.OnReadyToTransmit += () => ready = true;
+            EngineLoop.RunFrame();
+            Assert.True(ready);
         }
 
         [Fact]

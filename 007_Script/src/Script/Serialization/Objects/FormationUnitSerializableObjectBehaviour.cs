@@ -140,7 +140,7 @@ namespace Script.Serialization.Objects
         {
             PhotonView = this.gameObject.GetPhotonView();
             // Either a fresh PhotonView replaces any existing one, or the existing one is
-            // configured; with neither, ViewID below is read from a null view.
+            // configured; with neither, the ViewID wait below is skipped.
             if (m_addPhotonView || PhotonView)
             {
                 if (m_addPhotonView)
@@ -175,7 +175,7 @@ namespace Script.Serialization.Objects
 
             // An unassigned ViewID gets one 2-second grace wait before transmitting; the ID is not
             // checked again.
-            if (PhotonView.ViewID == 0)
+            if (PhotonView && PhotonView.ViewID == 0)
             {
                 yield return new WaitForSeconds(2f);
             }
