@@ -153,7 +153,7 @@ namespace Script.Serialization.Objects
                 PhotonView.FindObservables(true);
             }
 
-            if (PhotonView.ViewID == 0)
+            if (PhotonView && PhotonView.ViewID == 0)
             {
                 yield return new WaitForSeconds(2f);
             }
