@@ -422,7 +422,7 @@ namespace Script.Serialization.Objects
         {
             if (IsControlledByUser) return;
             if (!m_rigidbody) return;
-            m_rigidbody.isKinematic = false;
+            m_rigidbody.isKinematic = true;
         }
 
         #endregion
