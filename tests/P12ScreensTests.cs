@@ -73,6 +73,18 @@ namespace Tests
             cameras.value = 0;
             screens[0].OnDropDownCameraChange();
             Assert.False(preview.gameObject.activeSelf);
+
+            // Another user's camera whose player the room does not list keeps its place, so the scene's camera is still
+            // the one chosen at its own place.
+            var otherUser = Make<APICamera>("Other user's camera");
+            Script.NetworkOtherUserBehaviour.AllNetworkOtherUsersApiCameras.Add(otherUser);
+            api.OnChangeToListSavableObject();
+            string[] listed = cameras.options.Select(o => o.text).ToArray();
+            cameras.value = 3;
+            screens[0].OnDropDownCameraChange();
+            Script.NetworkOtherUserBehaviour.AllNetworkOtherUsersApiCameras.Remove(otherUser);
+            Assert.Equal(new[] { "NA", "User", "?", id + " : Porte" }, listed);
+            Assert.Same(apiCamera.GetMaterialImagePreview(), preview.material);
         }
     }
 }

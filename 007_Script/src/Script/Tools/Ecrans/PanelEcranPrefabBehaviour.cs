@@ -98,17 +98,14 @@ namespace Script.Tools.Ecrans
             foreach (APICamera otherApiCamera in NetworkOtherUserBehaviour.AllNetworkOtherUsersApiCameras)
             {
                 Player otherPlayer = GetOtherPlayerByLinkedApiCamera(otherApiCamera);
-                // Other-user cameras with no matching Photon player get no option. The index stops
-                // matching the position that OnDropDownCameraChange and
+                // Other-user cameras with no matching Photon player still get an option, so the index
+                // keeps matching the position that OnDropDownCameraChange and
                 // SetDropDownSelectedCameraByNetworkOtherUserBehaviour work out (list index + 2).
-                if (otherPlayer != null)
+                i++;
+                options.Add(otherPlayer != null ? otherPlayer.NickName : "?");
+                if (m_currentSelectedCamera != null && m_currentSelectedCamera == otherApiCamera)
                 {
-                    i++;
-                    options.Add(otherPlayer.NickName);
-                    if (m_currentSelectedCamera != null && m_currentSelectedCamera == otherApiCamera)
-                    {
-                        indiceNewSelectedValue = i;
-                    }
+                    indiceNewSelectedValue = i;
                 }
             }
 
