@@ -64,6 +64,7 @@ namespace Script.Tools.Import
             m_imageIcon.SetActive(false);
             m_videoIcon.SetActive(false);
             m_soundIcon.SetActive(false);
+            m_selectButton.interactable = true;
             
             switch (Document.Type)
             {
