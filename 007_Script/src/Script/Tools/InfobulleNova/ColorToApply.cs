@@ -17,6 +17,7 @@ namespace Script.Tools.InfobulleNova
         {
             // Overwrites the serialized renderer with the one on the object controller.
             m_renderer = m_objectController.GetComponent<Renderer>();
+            m_interfacecontroller = FindObjectOfType<InterfaceController>();
             m_fcp = m_interfacecontroller.GetComponentInChildren<FlexibleColorPicker>();
         }
 
