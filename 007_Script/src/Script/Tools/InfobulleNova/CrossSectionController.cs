@@ -234,6 +234,11 @@ namespace Script.Tools.InfobulleNova
         /// </summary>
         private Task ChangeBackMaterial()
         {
+            if (m_replacedMaterials == null)
+            {
+                return Task.CompletedTask;
+            }
+
             foreach (var keyValuePair in m_replacedMaterials)
             {
                 // Restores every renderer recorded in ChangeMaterial and re-enables its collider.
@@ -355,6 +360,7 @@ namespace Script.Tools.InfobulleNova
 
         private async void OnDisable()
         {
+            CancelInvoke(nameof(Initialize));
             // Materials and the bounding box are restored before the holder is destroyed.
             await ChangeBackMaterial();
 
@@ -369,8 +375,11 @@ namespace Script.Tools.InfobulleNova
             m_holderGo = null;
             // Unsubscribing dereferences the holder controller, which is only set once Initialize
             // has run.
-            m_holderObjectController.OnGizmoInteractionEnd -= OnGizmoInteractionEnd;
-            m_holderObjectController.m_throwable.OnHandHoverInteractionEnd -= OnGizmoInteractionEnd;
+            if (m_holderObjectController)
+            {
+                m_holderObjectController.OnGizmoInteractionEnd -= OnGizmoInteractionEnd;
+                m_holderObjectController.m_throwable.OnHandHoverInteractionEnd -= OnGizmoInteractionEnd;
+            }
             m_holderObjectController = null;
             m_sectionPlaneCapped = null;
             m_sectionSetup = null;
