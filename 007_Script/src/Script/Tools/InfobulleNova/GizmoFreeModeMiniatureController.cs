@@ -158,9 +158,9 @@ namespace Script.Tools.InfobulleNova
         public void OnAttachToHand()
         {
             m_calculatedThalesTranslateFactor = GizmoUtils.CalculateThalesFactor(m_objectController, gameObject);
-            // This uses the orientation kept from the previous grab, because ShowGizmoGhost copies
+            // This reads the object's current orientation directly, because ShowGizmoGhost copies
             // the current one only after this line.
-            m_CubeToManipulate.rotation = m_chapeauGlobalOrientationBeforeManipulation;
+            m_CubeToManipulate.rotation = m_objectController.transform.rotation;
             
             m_manipulatingGizmoFree = true;
             m_objectController.FreeModeAttach();
