@@ -114,8 +114,8 @@ namespace Script.Tools.InfobulleNova
         private void GizmoFollowsHand()
         {
             // The whole replication runs only while the object controller reports that a drag is
-            // under way.
-            if (!m_objectController.IsFollowingHand)
+            // under way and the miniature itself is held.
+            if (!m_objectController.IsFollowingHand || !m_attachedHand)
             {
                 return;
             }
@@ -355,6 +355,7 @@ namespace Script.Tools.InfobulleNova
                     break;    
                 }
                 case GizmoPart.AxisType.RescaleX:
+                case GizmoPart.AxisType.RescaleXBis:
                 {
                     m_yRescaleGhost.SetActive(false);
                     m_zRescaleGhost.SetActive(false);
@@ -362,6 +363,7 @@ namespace Script.Tools.InfobulleNova
                     break;    
                 }    
                 case GizmoPart.AxisType.RescaleY:
+                case GizmoPart.AxisType.RescaleYBis:
                 {
                     m_xRescaleGhost.SetActive(false);
                     m_zRescaleGhost.SetActive(false);
@@ -369,6 +371,7 @@ namespace Script.Tools.InfobulleNova
                     break;    
                 }    
                 case GizmoPart.AxisType.RescaleZ:
+                case GizmoPart.AxisType.RescaleZBis:
                 {
                     m_xRescaleGhost.SetActive(false);
                     m_yRescaleGhost.SetActive(false);
@@ -383,8 +386,7 @@ namespace Script.Tools.InfobulleNova
                     break;    
                 }
                 default:
-                    // RescaleXBis, RescaleYBis and RescaleZBis have no case here, so grabbing one
-                    // of them throws.
+                    // Any other axis type has no case here, so grabbing one of them throws.
                     throw new System.ArgumentOutOfRangeException(nameof(axisType), axisType, null);
             }
         }
@@ -403,7 +405,7 @@ namespace Script.Tools.InfobulleNova
             if (VSPlayer.Instance.IsVRMode())
             {
                 // Assumes a hand is attached. That holds here because this runs only while the
-                // object is following a hand.
+                // miniature is held.
                 currentHandPoint = m_attachedHand.transform.position;
             }
             else
