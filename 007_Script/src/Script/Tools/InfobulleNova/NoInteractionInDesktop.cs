@@ -13,6 +13,8 @@ namespace Script.Tools.InfobulleNova
         private UIBlock2D m_uiBlock2D;
         private ColorBlock m_colorBlock;
         private Color m_normalColor;
+        private Color m_blockColor;
+        private bool m_gradientEnabled;
     
         void Awake()
         {
@@ -23,6 +25,8 @@ namespace Script.Tools.InfobulleNova
             // The original colour is kept once in Awake so the VR branch can restore it after
             // greying out.
             m_normalColor = m_colorBlock.normalColor;
+            m_blockColor = m_uiBlock2D.Color;
+            m_gradientEnabled = m_uiBlock2D.Gradient.Enabled;
             // Both mode switches call the same handler, which reads the current mode itself.
             VSPlayer.OnAfterSwitchingToVr += NoInteractionWithUIInDesktop;
             VSPlayer.OnAfterSwitchingToDesktop += NoInteractionWithUIInDesktop;
@@ -52,8 +56,8 @@ namespace Script.Tools.InfobulleNova
                 m_button.interactable = true;
                 m_colorBlock.normalColor = m_normalColor;
                 m_button.colors = m_colorBlock;
-                m_uiBlock2D.Color = m_colorBlock.normalColor;
-                m_uiBlock2D.Gradient.Enabled = true;
+                m_uiBlock2D.Color = m_blockColor;
+                m_uiBlock2D.Gradient.Enabled = m_gradientEnabled;
             }
 
         }
