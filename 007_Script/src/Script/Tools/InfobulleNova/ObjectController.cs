@@ -636,7 +636,10 @@ namespace Script.Tools.InfobulleNova
             
             for (int i = 0; i < m_renderers.Count; i++)
             {
-                m_renderers[i].GetComponent<Model3DInfo>().UndisplayHighlightGizmo();
+                if (m_renderers[i] != null)
+                {
+                    m_renderers[i].GetComponent<Model3DInfo>().UndisplayHighlightGizmo();
+                }
             }
 
             m_layerInts.Clear();
