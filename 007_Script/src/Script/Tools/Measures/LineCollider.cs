@@ -154,9 +154,9 @@ namespace Script.Tools.Measures
 			FirstPoint = firstPoint;
 			SecondPoint = secondPoint;
 			
-			// Initial placement from the first point's representation; later SetPoints calls
+			// Initial placement from both points' representations; later SetPoints calls
 			// recompute from both points.
-			SetPoints(FirstPoint.GetUsedRepresentation().transform.position,FirstPoint.GetUsedRepresentation().transform.position);
+			SetPoints(FirstPoint.GetUsedRepresentation().transform.position,SecondPoint.GetUsedRepresentation().transform.position);
 		
 			m_parentLineRenderer = ParentLineDrawer.GetComponent<LineRenderer>();
 		}
