@@ -216,6 +216,12 @@ namespace Tests
                 var lines = Object.FindObjectsOfType<LineDrawer>().OrderBy(l => l.m_line.GetNbPoints()).ToArray();
                 Assert.Equal(new[] { 1, 2 }, lines.Select(l => l.m_line.GetNbPoints()));
                 Assert.Equal(new[] { lines[1].m_line }, saved);
+                // The new line's lone point, picked with the tape end, is moved where the tape is next pressed.
+                PressAt(hand, new Vector3(2, 1, 2));
+                Click("Modification du point");
+                PressAt(hand, new Vector3(3, 1, 2));
+                EngineLoop.RunFrame();
+                Assert.Equal(new[] { new Vector3(3, 1, 2) }, lines[0].m_line.GetPoints().Select(p => p.GetUsedPoint()));
 
                 // Given up with its one point, the new line is not kept.
                 measure.FinishMeasurement();

@@ -88,7 +88,7 @@ namespace Script.Tools.Measures
 
         private void RemoveMeasureText(int id)
         {
-            if (m_measures.Count > id)
+            if (id >= 0 && m_measures.Count > id)
             {
                 GameObject measureToBeRemoved = m_measures[id];
                 // List.Remove drops the first matching entry, which is this same object, so later
@@ -100,7 +100,7 @@ namespace Script.Tools.Measures
         
         private void RemoveLineCollider(int id)
         {
-            if (m_lineColliders.Count > id)
+            if (id >= 0 && m_lineColliders.Count > id)
             {
                 LineCollider lineColliderToBeRemoved = m_lineColliders[id];
                 m_lineColliders.Remove(lineColliderToBeRemoved);
@@ -456,7 +456,7 @@ namespace Script.Tools.Measures
 
             // With a single placed point the renderer has two positions: the point at 0 and the
             // ghost at 1.
-            var lastPointUsedPoint = pointsInLine[pointsInLine.Count - 1].GetPosition();
+            var lastPointUsedPoint = pointsInLine[pointsInLine.Count - 1].GetUsedPoint();
 
             // If the Ghost Line has not been displayed already, display it from the last point Transform to the Ghost Point
             if (pointsInLine.Count == 1)
@@ -594,8 +594,7 @@ namespace Script.Tools.Measures
             if (m_serializable && !m_serializable.Initialized)
                 m_serializable.Initialize();
 
-            if (indexOfNewPoint != -1)
-                m_indexOfChangedPoint = indexOfNewPoint;
+            m_indexOfChangedPoint = indexOfNewPoint;
 
             m_command = lineDrawerState.adding;
             m_newPoint = newPoint.GetUsedPoint();
@@ -630,7 +629,7 @@ namespace Script.Tools.Measures
         //Removes the last text (so the ghost one) and measure text / line collider
         public void RemoveLastTextAndLineCollider()
         {
-            // On an empty list the index is -1, and the Count > id check makes this a no-op.
+            // On an empty list the index is -1, and the range check makes this a no-op.
             RemoveMeasureText(m_measures.Count - 1);
             RemoveLineCollider(m_lineColliders.Count - 1);
         }
@@ -657,10 +656,11 @@ namespace Script.Tools.Measures
             }
             // The last point touches only the segment before it, since no collider starts at the
             // final point.
-            if (pointId == m_lineColliders.Count && pointId>0)
+            if (pointId == m_lineColliders.Count)
             {
                 //If last point, we only need to take the previous lineCollider, as there are 1 less linecollider than there are points
-                m_lineColliders[pointId - 1].SetCollisionState(state);
+                if (pointId > 0)
+                    m_lineColliders[pointId - 1].SetCollisionState(state);
                 return;
             }
             m_lineColliders[pointId].SetCollisionState(state);
