@@ -79,7 +79,7 @@ namespace Script.Tools.NovaHand
                 {
                     var currentHandMenuDisplay = currentSubButton.GetComponent<HandMenuDisplay>();
 
-                    if (currentHandMenuDisplay.GetVisibility() == m_userManager.CurrentVisibility)
+                    if (currentHandMenuDisplay && currentHandMenuDisplay.GetVisibility() == m_userManager.CurrentVisibility)
                     {
                         var newTexture = currentSubButton.GetComponent<HandMenuButton>().GetIconBlock().Texture;
 
