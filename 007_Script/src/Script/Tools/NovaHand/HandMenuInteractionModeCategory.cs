@@ -77,7 +77,7 @@ namespace Script.Tools.NovaHand
                 {
                     var currentHandMenuInteractionMode = currentSubButton.GetComponent<HandMenuInteractionMode>();
 
-                    if (currentHandMenuInteractionMode.GetInteractionMode() == m_userManager.CurrentInteractionMode)
+                    if (currentHandMenuInteractionMode && currentHandMenuInteractionMode.GetInteractionMode() == m_userManager.CurrentInteractionMode)
                     {
                         var newTexture = currentSubButton.GetComponent<HandMenuButton>().GetIconBlock().Texture;
 
