@@ -76,7 +76,7 @@ namespace Script.Tools.NovaHand
                 {
                     var currentHandMenuDisplay = currentSubButton.GetComponent<HandMenuPhysicalMove>();
 
-                    if (currentHandMenuDisplay.GetPhysicalMode() == m_moveManager.PhysicalMode)
+                    if (currentHandMenuDisplay && currentHandMenuDisplay.GetPhysicalMode() == m_moveManager.PhysicalMode)
                     {
                         var newTexture = currentSubButton.GetComponent<HandMenuButton>().GetIconBlock().Texture;
 
