@@ -60,7 +60,8 @@ namespace Script.Tools.Zoom
             // loads a fresh copy.
             var mat = m_myRenderer.material;
             m_myRenderer.material = m_mat;
-            Destroy(mat);
+            if (mat != m_mat)
+                Destroy(mat);
         }
 
         private async Task LoadImage(CancellationToken stopToken)
