@@ -85,6 +85,7 @@ namespace Script.UserMovement {
         private void OnDestroy() {
             VSPlayer.OnAfterSwitchingToDesktop -= OnSwitchToDesktop;
             VSPlayer.OnAfterSwitchingToVr -= OnSwitchToVr;
+            m_movementsManager?.RemoveHolder(this);
         }
         
         #endregion
