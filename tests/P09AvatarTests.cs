@@ -230,6 +230,12 @@ namespace Tests
             EngineLoop.RunFrame(0.5f);
             item.PlayAnimation();
             Assert.Same(wave, animator.GetCurrentAnimatorClipInfo(0)[0].clip);
+
+            // The desktop rig switched off and on again (as on a trip to VR and back): the desktop camera keeps the avatar.
+            VSPlayer.Instance.rig2DFallback.SetActive(false);
+            VSPlayer.Instance.rig2DFallback.SetActive(true);
+            EngineLoop.RunFrame();
+            Assert.True(animator);
         }
 
     }

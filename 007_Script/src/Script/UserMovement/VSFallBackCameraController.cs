@@ -106,7 +106,7 @@ namespace Script.UserMovement
                 return;
             }
 
-            if (m_desktopAvatarAnimator)
+            if (m_desktopAvatarAnimator && m_desktopAvatarAnimator != VSPlayer.Instance.AvatarAnimator)
             {
                 // Any avatar already assigned on this component is destroyed and replaced by the
                 // player's current avatar.
@@ -126,6 +126,7 @@ namespace Script.UserMovement
             if (m_desktopAvatarTransform.parent != transform.parent)
             {
                 m_avatarHeadTransform = null;
+                m_centerOfRotation = transform;
                 return;
             }
 
