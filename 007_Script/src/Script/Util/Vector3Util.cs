@@ -18,7 +18,7 @@ namespace Script.Util
         }
 
         public static string WriteVector3(Vector3 v, string sep = ",") {
-            return $"{v.x}{sep}{v.y}{sep}{v.z}";
+            return $"{v.x.ToString(CultureInfo.InvariantCulture)}{sep}{v.y.ToString(CultureInfo.InvariantCulture)}{sep}{v.z.ToString(CultureInfo.InvariantCulture)}";
         }
 
         /// <summary>
