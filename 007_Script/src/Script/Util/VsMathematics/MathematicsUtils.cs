@@ -23,10 +23,10 @@ namespace Script.Util.VsMathematics
                 positionToGetDistanceToPlayerFrom), xDistanceMin, xDistanceMax);
 
             var factor = ((yScaleMax - yScaleMin) / (xDistanceMax - xDistanceMin));
-            // Returns the clamped distance times the slope. With distance bounds 1..11 and scale
-            // 0..2, the slope is 0.2: a distance of 5 gives 1.0, and 20 clamps to 11 and gives
-            // 2.2.
-            return distX * factor;
+            // Returns the minimum scale plus the clamped distance offset times the slope. With
+            // distance bounds 1..11 and scale 0..2, the slope is 0.2: a distance of 5 gives 0.8,
+            // and 20 clamps to 11 and gives 2.0.
+            return yScaleMin + (distX - xDistanceMin) * factor;
         }
         
         public static float SlopeCalc(Vector2 from, Vector2 to) {
