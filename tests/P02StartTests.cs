@@ -82,6 +82,7 @@ namespace Tests
             string settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "launch.settings"))
                 .Replace("CHEMINDUPROJET ::", "CHEMINDUPROJET :: " + project);
             File.WriteAllText(Path.Combine(app, "launch.settings"), editLaunchSettings?.Invoke(settings) ?? settings);
+            EngineLoop.Init(); // the main thread's context is the frame loop's, as the host installs it before the scene
             return MainScene.Build();
         }
 
@@ -330,6 +331,21 @@ namespace Tests
             manager.LevelDesignManager.Initialize();
             EngineLoop.RunFrames(3);
             Assert.Contains(AssetBundle.GetAllLoadedAssetBundles(), bundle => bundle.name == "hall");
+        }
+
+        [Fact]
+        public void LevelDesignShowsTheFoldersModelsBesideABundleOfNoScene()
+        {
+            string decor = Directory.CreateDirectory(ProjectPath("DATA", "Decor")).FullName;
+            File.WriteAllBytes(Path.Combine(decor, "hall.scene"), new byte[] { 1, 2, 3 });
+            P07ModelExchangeTests.BoxModel(decor, "stair");
+            GlobalManager manager = Start();
+            manager.DisplayManager.Initialize();
+            manager.Manager3D.Initialize();
+            manager.LevelDesignManager.Initialize();
+            GameObject holder = manager.Manager3D.LevelDesignImportedModelsMainGo;
+            P07ModelExchangeTests.Frames(manager, () => holder.GetComponentsInChildren<BoxCollider>(true).Any(c => c.name == "stair box"));
+            Assert.Contains(holder.GetComponentsInChildren<BoxCollider>(true), c => c.name == "stair box");
         }
 
         [Fact]

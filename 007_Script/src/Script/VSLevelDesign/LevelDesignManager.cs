@@ -108,8 +108,8 @@ namespace Script.VSLevelDesign
                 {
                     importTask.TimedTask("autoload import").ContinueWith(imports =>
                     {
-                        // On failure the error is logged but Result is still read, which rethrows
-                        // the task's exception.
+                        // On failure the error is logged and the import counts as done with no
+                        // models, so the completion still fires.
                         if (imports.Status != TaskStatus.RanToCompletion)
                         {
                               DebugUtil.Log(LogType.Error, $"[Level Design] There was an error loading files in {levelDesignPaths}.");
@@ -119,7 +119,7 @@ namespace Script.VSLevelDesign
                         Debug.Log(AsyncUtil.LogTimeString($"[Level Design] Import has finished", startOfInit, ""));
 
 
-                        List<Script._3DModelDisplay.VsImportItem.VsImportItem> importItems = imports.Result;
+                        List<Script._3DModelDisplay.VsImportItem.VsImportItem> importItems = imports.Status == TaskStatus.RanToCompletion ? imports.Result : new List<Script._3DModelDisplay.VsImportItem.VsImportItem>();
                         m_otherModelsReady = true;
                         OnItemsImportComplete(importItems);
                     }, TaskContinuationOptions.ExecuteSynchronously);
@@ -134,8 +134,9 @@ namespace Script.VSLevelDesign
         }
         
         /// <summary>
-        /// Called once for the model import and once per loaded bundle scene. Items wait in the
-        /// to-display list until both flags are set; Initialized and the event fire on every call.
+        /// Called once for the model import, once per loaded bundle scene, and once when the bundle
+        /// side ends with no scene shown. Items wait in the to-display list until both flags are
+        /// set; Initialized and the event fire on every call.
         /// </summary>
         private void OnItemsImportComplete(List<Script._3DModelDisplay.VsImportItem.VsImportItem> groups)
         {
@@ -182,6 +183,7 @@ namespace Script.VSLevelDesign
             // remaining files in that folder.
             if (assetBundles.Count > 0)
             {
+                bool sceneStarted = false;
                 foreach (string scene in assetBundles)
                 {
                     Script._3DModelDisplay.VsImportItem.VsImportItem item = new Script._3DModelDisplay.VsImportItem.VsImportItem(scene, Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType.LevelDesignAssetBundle);
@@ -197,8 +199,15 @@ namespace Script.VSLevelDesign
 
                     foreach (string scenePath in myLoadedAssetBundle.GetAllScenePaths())
                     {
+                        sceneStarted = true;
                         GlobalManager.Instance.StartCoroutine(LoadYourAsyncScene(scenePath, item));
                     }
+                }
+                if (!sceneStarted)
+                {
+                    m_assetBundlesReady = true;
+                    if (m_otherModelsReady)
+                        OnItemsImportComplete(new List<Script._3DModelDisplay.VsImportItem.VsImportItem>());
                 }
             }
             else
@@ -242,6 +251,9 @@ namespace Script.VSLevelDesign
             {
                 Debug.LogWarning($"[ASSET BUNDLE] Failed to find a bounding box in root gameObject of the loaded scene. Scene is unloaded.");
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
+                m_assetBundlesReady = true;
+                OnItemsImportComplete(new List<Script._3DModelDisplay.VsImportItem.VsImportItem>());
+                return;
             }
             
             m_globalManager.StartCoroutine(PrepareMaterials(root));
