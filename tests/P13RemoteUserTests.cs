@@ -127,6 +127,14 @@ namespace Tests
             Assert.Equal("Alice", tags[0].text);
             Assert.False(tags[1].gameObject.activeSelf);
             Assert.Equal(Color.red, m_user.UserColor);
+            // A description with a long company name and an avatar's address comes through the network's codec whole.
+            var sent = new VSPlayer.PlayerDescriptionStateMessage
+            {
+                UserName = "Marie-Hélène Dubois", UserCompanyName = "Électricité de France, Centre d'Ingénierie Déconstruction et Environnement",
+                AvatarUrl = "https://models.readyplayer.me/64f0c3b2a1b2c3d4e5f60718.glb", UserColor = new SerializableColor(Color.red),
+            };
+            var received = (VSPlayer.PlayerDescriptionStateMessage)VSPlayer.PlayerDescriptionStateMessage.Deserialize(VSPlayer.PlayerDescriptionStateMessage.Serialize(sent));
+            Assert.Equal((sent.UserName, sent.UserCompanyName, sent.AvatarUrl), (received.UserName, received.UserCompanyName, received.AvatarUrl));
 
             m_user.SetUserColor(Color.blue);
             Assert.Equal(Color.blue, m_user.GetKeyPlanUserColor());

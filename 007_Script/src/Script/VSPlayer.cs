@@ -2007,8 +2007,8 @@ namespace Script
 
             public const int MAX_SIZE_NAME = 50;
             /// <summary>
-            /// The fixed buffer is 156 bytes plus the colour size and holds three strings, two
-            /// bytes and a float; long names or a long avatar URL can go past it.
+            /// The base buffer is 156 bytes plus the colour size; room for the content of the
+            /// three strings is added to it when serializing.
             /// </summary>
             private static readonly int MAX_ARRAY_SIZE = 156 + SerializableColor.SIZE_OF;
 
@@ -2069,9 +2069,12 @@ namespace Script
             {
                 PlayerDescriptionStateMessage playerUpdateState = (PlayerDescriptionStateMessage)playerUpdate;
 
-                // The description is written into the largest buffer and then copied into an array
-                // of the exact written size.
-                byte[] buffer = new byte[MAX_ARRAY_SIZE];
+                // The description is written into a buffer sized for its strings and then copied
+                // into an array of the exact written size.
+                int stringsLength = (playerUpdateState.UserName?.Length ?? 0)
+                                    + (playerUpdateState.UserCompanyName?.Length ?? 0)
+                                    + (playerUpdateState.AvatarUrl?.Length ?? 0);
+                byte[] buffer = new byte[MAX_ARRAY_SIZE + System.Text.Encoding.UTF8.GetMaxByteCount(stringsLength)];
                 int realSize = Write(playerUpdateState, buffer, 0);
 
                 byte[] data = new byte[realSize];
