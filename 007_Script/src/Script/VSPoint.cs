@@ -148,7 +148,7 @@ namespace Script
                 Renderer rendererPickedPoint = PickedPointRepresentation.GetComponent<Renderer>();
                 // The material is copied so each point's colour change does not affect the shared
                 // prefab material.
-                rendererPickedPoint.material =  new Material(rendererPickedPoint.material) {color = !projectedPosition.HasValue ? m_color : projectedColor};
+                rendererPickedPoint.material.color = !projectedPosition.HasValue ? m_color : projectedColor;
 
                 VSDottedLine pickedPointDottedLine = PickedPointRepresentation.GetComponent<VSDottedLine>();
                 if (projectedPosition.HasValue)
@@ -178,9 +178,9 @@ namespace Script
                 }
                 
                 Renderer rendererProjectedPoint = ProjectedPointRepresentation.GetComponent<Renderer>();
-                // The copy is made from sharedMaterial, unlike the picked marker, which copies the
-                // instanced material.
-                rendererProjectedPoint.material = new Material(rendererProjectedPoint.sharedMaterial) {color = m_color};
+                // The renderer's own material instance is reused, as for the picked marker, so the
+                // shared prefab material is not changed.
+                rendererProjectedPoint.material.color = m_color;
 
                 ProjectedPointRepresentation.gameObject.GetComponent<VSPointBehaviour>().Point = this;
             }
