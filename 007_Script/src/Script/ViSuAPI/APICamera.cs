@@ -377,6 +377,7 @@ namespace Script.ViSuAPI
         {
             if (m_isRepresentationLocked) return;
             m_isRepresentationHidden = false;
+            Camera.onPostRender -= DrawFov;
             Camera.onPostRender += DrawFov;
             m_canvas.SetActive(true);
             // The cone comes back only if the component is active and enabled.
