@@ -42,6 +42,7 @@ namespace Script.ViSuAPI
         [SerializeField] private ObjectController m_apiObjectController;
 
         private FrustumDefinition m_frustumDef;
+        private Material m_frustumMatInstance;
         public RvDELightItem Item;
         private LightType m_lightType;
         private float m_intensity;
@@ -103,12 +104,12 @@ namespace Script.ViSuAPI
 
         private void DrawFov()
         {
-            // A new frustum definition and a new material are built every rendered frame; heavy
+            // A new frustum definition is built every rendered frame; heavy
             // edits here cost per frame.
             m_frustumDef = new FrustumDefinitionDesktop(m_light, 0f);
             if (m_lightType == LightType.Spot)
             {
-                Material frustumMat = new Material(m_frustumMaterial);
+                Material frustumMat = m_frustumMatInstance ??= new Material(m_frustumMaterial);
                 m_frustumDef.DrawInGame(frustumMat, 0.1f, m_maxDistance);
                 m_frustumDef.Draw(Color.white, Color.gray);
             }
@@ -342,6 +343,11 @@ namespace Script.ViSuAPI
 
             FormationUnit.OnFormationEpisodeLaunched -= HideRepresentation;
             FormationUnit.OnFormationEpisodeStopped -= ShowRepresentation;
+
+            if (m_frustumMatInstance != null)
+            {
+                Destroy(m_frustumMatInstance);
+            }
         }
 
         public override APIObjectType GetAPIType()
