@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -114,6 +115,19 @@ namespace Tests
             Assert.True(copy == null);
             Assert.False(m_api.CurrentApiWorkspace.NonModelApiDictionary.ContainsKey(id));
             Assert.True(pump != null);
+        }
+
+        [Fact]
+        public void AnObjectTheRoomsMasterMadeKeepsItsIdAndTheClientsNextObjectGetsANewOne()
+        {
+            new GameObject("Pump");
+            long first = Send<AnswerCreateObjectMessage>(new CreateObjectMessage("Pump")).ObjectsCreatedList[0].Item2;
+            // The master's copy comes under the id the master gave it, the one after the client's.
+            m_api.ExecuteReceivedNetworkMessage(new CreateObjectMessage("Pump"), first + 1);
+
+            long next = Send<AnswerCreateObjectMessage>(new CreateObjectMessage("Pump")).ObjectsCreatedList[0].Item2;
+            Assert.Equal(first + 2, next);
+            Assert.Equal(3, m_api.CurrentApiWorkspace.NonModelApiDictionary.Values.Distinct().Count());
         }
 
         [Fact]

@@ -61,6 +61,9 @@ namespace Script.ViSuAPI
             // Reserves the item's id in both maps with null, to be filled by AddPreviousApiObject.
             NonModelApiDictionary.TryAdd(item.GetApiId(), null);
             SavableApiSubDictionary.TryAdd(item.GetApiId(), null);
+            // Only this workspace's counter rescans: a parent's keys hold none of its children's
+            // ids, so a parent rescan could give out one of them again.
+            IsDictionaryDirty = true;
         }
         
         public void RemoveApiItem(RvDEItemAPI item, bool removeObjectKey)
@@ -111,6 +114,7 @@ namespace Script.ViSuAPI
         {
             obj.ApiWorkspaceV2 = this;
             obj.SetId(id);
+            IsDictionaryDirty = true;
             if (NonModelApiDictionary.ContainsKey(id))
             {
                 // Fills a reserved null slot; a slot already holding an object is left as is and
