@@ -198,6 +198,10 @@ namespace Tests
             Assert.Equal(2.5f, gauge.CurrentValue);
             // The handle a quarter along the gauge, less its own width: (200 - 20) / 4.
             Assert.Equal(45f, gauge.transform.Find("Handle").GetComponent<RectTransform>().anchoredPosition.x);
+            // A gauge whose limits are equal keeps its handle at the start.
+            long flat = Send<AnswerCreateObjectMessage>(new CreatePhysicalColorGradientMessage(tank, 5, 5, 5, "Flat")).ObjectsCreatedList[0].Item2;
+            var flatGauge = (GradientDataBehaviour)m_api.CurrentApiWorkspace.NonModelApiDictionary[flat];
+            Assert.Equal(0f, flatGauge.transform.Find("Handle").GetComponent<RectTransform>().anchoredPosition.x);
             Assert.False(Send<AnswerGeneralMessage>(new CreatePhysicalColorGradientMessage(42, 0, 1, 0, "Nowhere")).Result);
         }
 

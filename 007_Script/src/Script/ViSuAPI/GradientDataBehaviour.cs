@@ -73,8 +73,8 @@ namespace Script.ViSuAPI
                     m_currentValue = value;
 
                 // This is the fraction along the range. For example, min 0, max 10 and value 2.5
-                // give 0.25. When min equals max the division is 0/0, which yields NaN.
-                float position = (m_currentValue - m_minValue) / (m_maxValue - m_minValue);
+                // give 0.25. When min equals max the handle stays at the start.
+                float position = m_maxValue == m_minValue ? 0f : (m_currentValue - m_minValue) / (m_maxValue - m_minValue);
                 // The handle's own width is subtracted so that at a fraction of 1 it ends flush
                 // with the right edge. For example, a root width of 200 and a handle width of 20
                 // at 0.25 give x = 45.
