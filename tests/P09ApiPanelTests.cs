@@ -211,6 +211,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ALightSavedWithItsMiniatureIconIsShownWithItWhenItsSessionIsReadAgain()
+        {
+            m_global.APIManager.CreateLight(LightType.Point, "Lamp", "", 1, 30, 10, Color.white);
+            APILight light = Assert.Single(m_global.APIManager.GetAllAPILights());
+            light.SetMiniature(true);
+            var saved = new MemoryStream();
+            light.Item.writeBinary(new RvBinaryWriterToJava(saved), "v1.3", VSImportMSZ.FORMAT_COMPLETE); // as the session is saved
+            UnityEngine.Object.Destroy(light.gameObject);
+            EngineLoop.RunFrame();
+
+            // Read again as at the next start, and shown: the light, which the next save reads, has the icon.
+            var read = (RvDELightItem)RvDEItemHelper.createItemInstanceBinary_rv3d(new BinaryReaderFromJava(saved.ToArray()), "v1.3", VSImportMSZ.FORMAT_COMPLETE);
+            m_global.SessionManager.SessionApiWorkspace.Display(read);
+            P03ScenarioTests.RunFramesUntil(() => read.GetGameObject());
+            Assert.True(read.GetGameObject().GetComponent<APILight>().IsMiniatureIcon);
+        }
+
+        [Fact]
         public void TheSoundPanelCreatesASourcePlayingACopyOfTheImportedSoundChosen()
         {
             // A sound imported into the session's documents, as the import menu lists it.

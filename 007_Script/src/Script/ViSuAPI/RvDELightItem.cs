@@ -104,6 +104,7 @@ namespace Script.ViSuAPI
             apiComponent.SetId(m_apiOriginalId);
             apiComponent.SetAppState(m_appState);
             apiComponent.Description = m_description;
+            apiComponent.IsMiniatureIcon = m_isMiniatureIcon;
             apiComponent.Color = m_lightColor;
             apiComponent.LightType = m_lightType;
             apiComponent.Intensity = m_lightIntensity;
