@@ -127,7 +127,7 @@ namespace Script
                 <body>
                     <div class='controls'>
                         <div class='url-display'>
-                            <form id='url2' onsubmit='vuplex.postMessage(document.getElementById(""url"").value)'>
+                            <form id='url2' onsubmit='vuplex.postMessage(document.getElementById(""url"").value); return false;'>
                                 <input id='url' type='text' enabled='true' placeholder='www.google.fr'>
                                 </input>
                             </form>
