@@ -55,6 +55,39 @@ namespace Tests
             Assert.True(Vector3.Distance(new Vector3(1, 2, 3), readBox.InnerScale) < 1e-4f);
         }
 
+        // A square of two triangles of one material, laid out as RvMeshItem reads a mesh (the converter's ObjMeshItem).
+        private class RedSquareItem : RvMeshItem
+        {
+            protected override int writeBinarySpecificData(RvBinaryWriterToJava w, string version, string format)
+            {
+                int bytes = RvMatrixTransformation.writeBinary(Matrix4x4.identity, w, version, format) + w.Write("c") + w.Write(4);
+                foreach (var corner in new System.Numerics.Vector3[] { new(0, 0, 0), new(1, 0, 0), new(1, 1, 0), new(0, 1, 0) })
+                    bytes += RvIoBinaryRV3D.writeCoordinatesBinary(w, corner);
+                bytes += w.Write(0) + w.Write(0) + w.Write(1) + w.Write(2);
+                foreach (int[] face in new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 } })
+                {
+                    bytes += w.Write(face.Length) + w.Write("red::[app]m: a=1 0 0");
+                    foreach (int index in face) bytes += w.Write(index);
+                }
+                return bytes;
+            }
+        }
+
+        [Fact]
+        public void AMeshWhoseFacesShareAMaterialIsReadWhole()
+        {
+            EngineLoop.Reset();
+            MainScene.Build(); // the program's resources give the material its shader
+            var bytes = new MemoryStream();
+            new RedSquareItem { Name = "Plate" }.writeBinary(new RvBinaryWriterToJava(bytes), "v1.1", VSImportMSZ.FORMAT_LIGHT);
+
+            RvDEItem read = RvDEItemHelper.createItemInstanceBinary_rv3d(new BinaryReaderFromJava(bytes.ToArray()), "v1.1", VSImportMSZ.FORMAT_LIGHT, bKeepMeshes: true);
+
+            var mesh = Assert.IsType<RvMeshItem>(read);
+            Assert.Equal("Plate", mesh.Name);
+            Assert.True(mesh.isFullyCreated());
+        }
+
         [Fact]
         public void AFileOfAnUnknownFormatIsNotRead()
         {

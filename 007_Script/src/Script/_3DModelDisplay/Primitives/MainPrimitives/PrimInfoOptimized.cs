@@ -285,7 +285,9 @@ pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, pxmypz, mxmypzz, mxmymz, mxmypzz, mxpyq
                 if (materialString?.Contains("::") == true)
                 {
                     Regex.Split(materialString, "::").Deconstruct(out string name, out string appearance, out IList<string> _);
-                    if (RvDisplay3DManager.CreateAppearanceInstanceFromRawString(appearance, "#", out Material appearanceInstance))
+                    if (meshInfos.TryGetValue(name, out SubMeshInfo existing))
+                        result = existing;
+                    else if (RvDisplay3DManager.CreateAppearanceInstanceFromRawString(appearance, "#", out Material appearanceInstance))
                     {
                         SubMeshInfo subMeshInfo = new SubMeshInfo(tabVerticesLocalInitial.Length * 3, appearanceInstance);
                         meshInfos.Add(name, subMeshInfo);
