@@ -618,10 +618,7 @@ namespace Script._3DModelDisplay
                                 bool flag = dis.ReadBoolean();
                                 flag = dis.ReadBoolean();
 
-                                if (dis.ReadBoolean())
-                                {
-                                    dis.ReadSingle();
-                                }
+                                flag = dis.ReadBoolean();
 
                                 var commentsHandler = new RvOverlayCommentHandler();
                                 commentsHandler.readBinary(dis, versionId, bSkipGeneric);
