@@ -1631,9 +1631,12 @@ namespace Script._3DModelDisplay.VsImportItem
                 catch (Exception e)
                 {
                     Debug.LogError(e);
-                    // This runs on a worker thread, so FailedLoading, which touches game objects,
-                    // is called off the main thread here.
-                    OnFailedLoading?.Invoke();
+                    // This runs on a worker thread, so the failure is handed to the main thread,
+                    // since FailedLoading touches game objects.
+                    GlobalManager.Instance.Manager3D.EnqueueMainThreadAction(() =>
+                    {
+                        OnFailedLoading?.Invoke();
+                    });
                 }
             }, cancellationToken);
         }
@@ -1884,6 +1887,12 @@ namespace Script._3DModelDisplay.VsImportItem
             }
 
             while (m_creatingTask is { IsCompleted: false }) yield return null; // the walk ends on its worker after its last part is linked
+            if (m_liveState == LiveState.Failed)
+            {
+                OnFailedLoading?.Invoke();
+                yield break;
+            }
+
             m_cancellationTokenSource.Dispose();
             m_creatingTask.Dispose();
 
@@ -3387,8 +3396,7 @@ namespace Script._3DModelDisplay.VsImportItem
                 m_mainDisplayContext.IsVisible = setVisible;
                 if (m_itemDataType == VSItemDataType.LevelDesign)
                 {
-                    ChangeLevelDesignAssetBundleObjectsVisibility(setVisible,
-                        setVisible ? m_mainHolderHidden : m_mainHolderVisible);
+                    ChangeLevelDesignObjectsVisibility(setVisible, m_mainHolderVisible);
                     return;
                 }
 
@@ -3437,7 +3445,13 @@ namespace Script._3DModelDisplay.VsImportItem
 
         public void SetMainGroupVisible(bool isVisible)
         {
-            if (m_itemDataType is VSItemDataType.LevelDesign or VSItemDataType.LevelDesignAssetBundle)
+            if (m_itemDataType == VSItemDataType.LevelDesign)
+            {
+                ChangeLevelDesignObjectsVisibility(isVisible, m_mainHolderVisible);
+                return;
+            }
+
+            if (m_itemDataType == VSItemDataType.LevelDesignAssetBundle)
             {
                 ChangeLevelDesignAssetBundleObjectsVisibility(isVisible,
                     isVisible ? m_mainHolderHidden : m_mainHolderVisible);
