@@ -120,7 +120,14 @@ namespace Script._3DModelDisplay.VsImportItem
 
             if (!directory.Exists)
             {
-                directory.Create();
+                try
+                {
+                    directory.Create();
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogError(e);
+                }
                 return;
             }
 
