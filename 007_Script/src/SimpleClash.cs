@@ -31,4 +31,12 @@ public class SimpleClash : MonoBehaviour
             m_material.SetFloat("_IsClashing", 0);
         }
     }
+
+    private void OnCollisionExit(Collision other)
+    {
+        if (other.gameObject.layer == LayerMask.NameToLayer("3D_Models_World"))
+        {
+            m_material.SetFloat("_IsClashing", 0);
+        }
+    }
 }
