@@ -125,27 +125,45 @@ namespace Tests
                 Set(z, "m_col", tool.GetComponent<Collider>());
                 Set(z, "m_slider", slider);
             });
-            mapping.value = 0.25f;
-            EngineLoop.RunFrame();
-            Assert.Equal(97.5f, camera.fieldOfView, 3);
-            Assert.True(camera.enabled);
+            Script.General.AppState.SetApplicationMode(Script.General.AppState.PossibleStates.POINT_CLOUD_MODE); // the zoom starts in the cloud
+            try
+            {
+                mapping.value = 0.25f;
+                EngineLoop.RunFrame();
+                Assert.Equal(97.5f, camera.fieldOfView, 3);
+                Assert.True(camera.enabled);
+                mapping.value = 1f; // the slider's end: the zoom stops at 130 less its delta of 60
+                EngineLoop.RunFrame();
+                Assert.Equal(70f, camera.fieldOfView, 3);
 
-            slider.value = 9.5f;
-            zoom.ZoomPlus();
-            zoom.ZoomPlus();
-            Assert.Equal(10f, slider.value); // the zoom stops at 10 whatever the slider allows
-            zoom.ZoomMinus();
-            Assert.Equal(9f, slider.value);
+                slider.value = 9.5f;
+                zoom.ZoomPlus();
+                zoom.ZoomPlus();
+                Assert.Equal(10f, slider.value); // the zoom stops at 10 whatever the slider allows
+                zoom.ZoomMinus();
+                Assert.Equal(9f, slider.value);
 
-            int poiLayer = 1 << LayerMask.NameToLayer("Pano_World");
-            Assert.NotEqual(0, camera.cullingMask & poiLayer);
-            zoom.TogglePOIDisplay();
-            Assert.Equal(0, camera.cullingMask & poiLayer);
+                int poiLayer = 1 << LayerMask.NameToLayer("Pano_World");
+                Assert.NotEqual(0, camera.cullingMask & poiLayer);
+                zoom.TogglePOIDisplay();
+                Assert.Equal(0, camera.cullingMask & poiLayer);
 
-            tool.m_isMiniature = true;
-            EngineLoop.RunFrame();
-            Assert.False(camera.enabled);
-            Assert.False(tool.GetComponent<Collider>().enabled);
+                tool.m_isMiniature = true;
+                EngineLoop.RunFrame();
+                Assert.False(camera.enabled);
+                Assert.False(tool.GetComponent<Collider>().enabled);
+
+                // Into a panorama and back to the cloud: the zoom shows the models there again.
+                Script.General.AppState.SetApplicationMode(Script.General.AppState.PossibleStates.PANORAMIC_VIEW_MODE);
+                EngineLoop.RunFrame();
+                Script.General.AppState.SetApplicationMode(Script.General.AppState.PossibleStates.POINT_CLOUD_MODE);
+                EngineLoop.RunFrame();
+                Assert.NotEqual(0, camera.cullingMask & 1 << LayerMask.NameToLayer("3D_Models_World"));
+            }
+            finally
+            {
+                Script.General.AppState.SetApplicationMode(Script.General.AppState.PossibleStates.WHITE_ROOM);
+            }
         }
             [Fact]
         public void TheMagnifierBuildsItsCubeOfTwelveByTwelveTilesAFaceAndHidesItOutOfThePanoramas()

@@ -69,6 +69,7 @@ public class SlideCameraFov : MonoBehaviour
                 default:
                     break;
             }
+            m_currentMode = AppState.GetApplicationMode();
         }
 
         // As a miniature, both the collider and the camera are off, so the tool can't be hit and
@@ -83,9 +84,10 @@ public class SlideCameraFov : MonoBehaviour
             m_col.enabled = true;
             m_camera.enabled = true;
         }
-        // Example: default 130 and mapping 0.25 give 130 - 32.5 = 97.5; mapping 0 gives 130 and
-        // mapping 1 gives 0.
-        m_camera.fieldOfView = m_defaultFieldOfView - (m_defaultFieldOfView * m_linearMapping.value);
+        // Example: default 130 and mapping 0.25 give 130 - 32.5 = 97.5; mapping 0 gives 130. The
+        // zoom stops at default minus delta, so with delta 60 mapping 1 gives 70.
+        m_camera.fieldOfView = Mathf.Max(m_defaultFieldOfView - (m_defaultFieldOfView * m_linearMapping.value),
+            m_defaultFieldOfView - m_deltaFieldOfView);
     }
 
     public void ZoomMinus()
