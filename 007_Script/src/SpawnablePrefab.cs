@@ -19,7 +19,7 @@ public class SpawnablePrefab : ScriptableObject
             {
                 Debug.Log("found better prefab !");
             }
-            if (go.name == g.name)
+            if (g != null && go.name == g.name)
             {
                 Debug.Log("found stupid prefab !");
             }
