@@ -32,10 +32,10 @@ public class TabletSelectionInfo : MonoBehaviour
     void Update()
     {
         ISelectionnable selectionned = m_userManager.GetLastSelected();
-        if (selectionned == null)
+        // Unity's overloaded check also catches a destroyed object still held as last selected.
+        if (selectionned == null || (selectionned is UnityEngine.Object selectedObject && selectedObject == null))
             return;
 
-        // Unity's overloaded check also catches a destroyed object still held as last selected.
         if (selectionned.gameObject)
         {
             IInfoable infoable = selectionned?.gameObject.GetComponent<IInfoable>();
