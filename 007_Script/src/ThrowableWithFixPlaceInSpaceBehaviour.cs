@@ -62,7 +62,7 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
     void Update()
     {
         //Si l'objet n'est pas attaché et pas à sa position originale
-        if(m_originalParent)
+        if(m_originalParent && !attached)
         {   
             // To move the tool bar by holding it by the handle. 
 		    Vector3 globalPlaceToMoveBack = m_originalParent.TransformPoint(m_originLocalPosition);
@@ -72,8 +72,8 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
             //For VR: This script is used for the toolbar (independant object) containing all the buttons in VR when sitting/not moving and pals that client VR have.
             if (attached || !(distancePosition > 0f))
             {
-                // Returning here while held also skips the resize re-centring below whenever an
-                // original parent exists.
+                // Held objects skip this block, so the resize re-centring below still runs while
+                // held.
                 return;
             }
             
