@@ -192,7 +192,8 @@ public class TicketManager : MonoBehaviour
     public void OpenConfirmationPrefab(NoteItemListBehaviour noteItem)
     {
         m_deleteConfirmationPrefab.SetActive(true);
-        // Both listeners are added on each call; this class never removes them.
+        // Listeners from earlier calls are cleared before both listeners are added for this item.
+        m_deleteButton.onClick.RemoveAllListeners();
         m_deleteButton.onClick.AddListener(noteItem.DestroyAnnotation);
         m_deleteButton.onClick.AddListener(CloseDeleteConfirmationPrefab);
     }
