@@ -215,6 +215,11 @@ namespace Tests
             program.SessionManager.RemoveAnnotation(note);
             EngineLoop.RunFrame();
             Assert.Equal(new[] { "Leak" }, RowTitles(menu));
+
+            // Once the list is destroyed, a ticket's change no longer reaches it.
+            UnityEngine.Object.Destroy(menu.gameObject);
+            EngineLoop.RunFrame();
+            program.SessionManager.AnnotationChanged.Invoke(leak);
         }
 
         [Fact]

@@ -311,10 +311,13 @@ public class TicketMenuBehaviour : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Only the added and removed listeners are detached; the other session-manager listeners
-        // stay registered.
+        // Detaches every session-manager listener registered in Start.
         m_sessionManager.AnnotationAdded.RemoveListener(OnAnnotationAdded);
         m_sessionManager.AnnotationRemoved.RemoveListener(OnAnnotationRemoved);
+        m_sessionManager.AnnotationChanged.RemoveListener(OnAnnotationChanged);
+        m_sessionManager.OnHideAnnotation.RemoveListener(OnAnnotationHidden);
+        m_sessionManager.OnShowAnnotation.RemoveListener(OnAnnotationShow);
+        m_sessionManager.OnRefreshItemListEye.RemoveListener(RefreshEye);
     }
 
     public void OpenConfirmationPrefab(NoteItemListBehaviour noteItem)
