@@ -51,6 +51,13 @@ namespace Tests
             Assert.Equal(120, video.GetVideoCurrentFrame());
             EngineLoop.RunFrame();
             Assert.Equal(("0:05", "0:10"), (shownTime.text, shownLength.text));
+            // A timeline on the video with only its slider assigned, as the script's header asks, shows that time too.
+            var timeline = video.gameObject.AddComponent<TimelineBehaviour>();
+            var timelineTime = new GameObject("Time", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            Set(timeline, "m_slider", slider);
+            Set(timeline, "m_timeStampTextUGUI", timelineTime);
+            EngineLoop.RunFrame();
+            Assert.Equal("0:05", timelineTime.text);
             controls.UnPausePlaying();
             controls.SetBackward();
             Assert.True(video.Reverse);

@@ -15,9 +15,11 @@ public class TimelineBehaviour : MonoBehaviour
 // Start is called before the first frame update
 void Start()
     {
-        // This overwrites any slider assigned in the Inspector with the Slider on the same object,
-        // so the component must sit on the slider.
-        m_slider = GetComponent<Slider>();
+        // When no slider is assigned in the Inspector, the Slider on the same object is used.
+        if (!m_slider)
+        {
+            m_slider = GetComponent<Slider>();
+        }
     }
 
     // Fetch the slider's value
