@@ -27,7 +27,7 @@ public class TishLogger : MonoBehaviour
 
     private void Start()
     {
-        if (m_instance == null)
+        if (m_instance == null || m_instance == this)
         {
             m_instance = this;
             DontDestroyOnLoad(this.gameObject);
