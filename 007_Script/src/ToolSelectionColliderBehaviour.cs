@@ -8,32 +8,22 @@ using VS.Interaction;
 public class ToolSelectionColliderBehaviour : MonoBehaviour
 {
     /// <summary>
+    /// Set while a hover message is forwarded, so a sibling carrying this component does not send
+    /// it back.
+    /// </summary>
+    private static bool s_forwarding;
+
+    /// <summary>
     /// Called when a Hand starts hovering over this object
     /// </summary>
     private void OnHandHoverBegin(Hand hand)
     {
-        foreach (Transform child in transform.parent)
-        {
-            // Skipping itself stops SendMessage from calling this same method again in a loop.
-            if (child != transform)
-            {
-                // The as-cast passes null when the hand is not a VSHand. A parent transform is
-                // required.
-                child.SendMessage("OnHandHoverBegin", hand as VSHand, SendMessageOptions.DontRequireReceiver);
-            }
-        }
+        ForwardToSiblings("OnHandHoverBegin", hand);
     }
 
     private void HandHoverUpdate(Hand hand)
     {
-        //Loop on sibling and send to them the HandHoverUpdate
-        foreach (Transform child in transform.parent)
-        {
-            if (child != transform)
-            {
-                child.SendMessage("HandHoverUpdate", hand as VSHand, SendMessageOptions.DontRequireReceiver);
-            }
-        }
+        ForwardToSiblings("HandHoverUpdate", hand);
     }
 
     /// <summary>
@@ -41,12 +31,32 @@ public class ToolSelectionColliderBehaviour : MonoBehaviour
     /// </summary>
     private void OnHandHoverEnd(Hand hand)
     {
-        foreach (Transform child in transform.parent)
+        ForwardToSiblings("OnHandHoverEnd", hand);
+    }
+
+    private void ForwardToSiblings(string message, Hand hand)
+    {
+        if (s_forwarding)
         {
-            if (child != transform)
+            return;
+        }
+        s_forwarding = true;
+        try
+        {
+            foreach (Transform child in transform.parent)
             {
-                child.SendMessage("OnHandHoverEnd", hand as VSHand, SendMessageOptions.DontRequireReceiver);
+                // Skipping itself stops SendMessage from calling this same method again in a loop.
+                if (child != transform)
+                {
+                    // The as-cast passes null when the hand is not a VSHand. A parent transform is
+                    // required.
+                    child.SendMessage(message, hand as VSHand, SendMessageOptions.DontRequireReceiver);
+                }
             }
+        }
+        finally
+        {
+            s_forwarding = false;
         }
     }
 }
