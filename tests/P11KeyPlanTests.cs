@@ -214,9 +214,10 @@ namespace Tests
 
         /// <summary>
         /// A key plan tablet's screen (in the world, 1 x 1, showing the whole plan camera's view) picked with the
-        /// right hand's pinch at the given point of its face, as its ray does; returns it with its menu open.
+        /// right hand's pinch at the given point of its face, as its ray does (after a pinch that the screen's
+        /// hiding cut short, when asked); returns it with its menu open.
         /// </summary>
-        private static UIKeyplanBehaviour PickOnKeyPlanScreen(Vector2 point)
+        private static UIKeyplanBehaviour PickOnKeyPlanScreen(Vector2 point, bool hiddenDuringAPress = false)
         {
             var assets = new GameObject("Prefabs").transform;
             assets.gameObject.SetActive(false);
@@ -241,12 +242,31 @@ namespace Tests
                 hand = hand,
                 e = new PointerEventArgs { target = screen.transform, hitPoint = screen.transform.TransformPoint(point) },
             };
+            if (hiddenDuringAPress)
+            {
+                pinch.SetStatePowerwall(hand.handType, true);
+                EngineLoop.RunFrame();
+                screen.OnRaycastHoverUpdate(ray);
+                screen.gameObject.SetActive(false);
+                pinch.SetStatePowerwall(hand.handType, false);
+                EngineLoop.RunFrames(2);
+                screen.gameObject.SetActive(true);
+            }
             pinch.SetStatePowerwall(hand.handType, true);
             EngineLoop.RunFrame();
             screen.OnRaycastHoverUpdate(ray);
             pinch.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             return screen;
+        }
+
+        [Fact]
+        public void AKeyPlanScreenHiddenDuringAPressTakesTheNextPickOnceShownAgain()
+        {
+            Start(m_project);
+            EngineLoop.RunFrame();
+            UIKeyplanBehaviour screen = PickOnKeyPlanScreen(Vector2.zero, hiddenDuringAPress: true);
+            Assert.True(screen.MenuBehaviour != null);
         }
 
         [Fact]

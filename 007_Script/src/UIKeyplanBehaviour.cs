@@ -220,6 +220,12 @@ public class UIKeyplanBehaviour : MonoBehaviour, IMenuable, IRaycastable
     {
         ResetHovering(false);
 
+        if (m_clickCoroutine != null)
+        {
+            StopCoroutine(m_clickCoroutine);
+            m_clickCoroutine = null;
+        }
+
         if (MenuBehaviour)
             Destroy(MenuBehaviour.gameObject);
 
