@@ -92,6 +92,18 @@ namespace Tests
             Pinching.SetStatePowerwall(hand.handType, false);
             EngineLoop.RunFrames(2);
             Assert.Equal(1, clicks);
+
+            // A pinch begun beside the button and released on it, then a long pinch on it: no click either.
+            HandAt(button.transform.position + new Vector3(0f, 0f, 5f));
+            Pinching.SetStatePowerwall(hand.handType, true);
+            HandAt(button.transform.position);
+            Pinching.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+            Pinching.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(60);
+            Pinching.SetStatePowerwall(hand.handType, false);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1, clicks);
         }
 
         private static T Drive<T>(string name, Transform start, Transform end, System.Action<T> fields) where T : VSLinearDrive =>

@@ -65,7 +65,7 @@ public class VRButton : Button, Script.Interfaces.ICameraRaycastable
         {
             m_grabStarted = startingClick != GrabTypes.None; 
         }
-        if (!m_grabEnded)
+        if (m_grabStarted && !m_grabEnded)
         {
             m_grabEnded = endingClick != GrabTypes.None; 
         }
