@@ -17,7 +17,7 @@ namespace VS.Interaction
             {
                 GameObject instance = Instantiate(gameObject);
 
-                Destroy(instance.GetComponent<ToolInstanciator>());
+                DestroyImmediate(instance.GetComponent<ToolInstanciator>());
                 instance.AddComponent<ToolBehaviour>();
 
                 instance.SendMessage("OnHandHoverBegin", hand);
