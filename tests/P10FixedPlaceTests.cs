@@ -60,6 +60,39 @@ namespace Tests
         }
 
         [Fact]
+        public void AHandWithoutAnAvatarCarriesAPosedObjectThatFollowsItsMoves()
+        {
+            VSPlayer player = P09AvatarTests.StandingPlayer();
+            Hand hand = player.rightHand;
+            // A toolbar with a hand pose, which the hand moves by its speed.
+            var toolbar = P03EquipmentTests.Make<ThrowableWithFixPlaceInSpaceBehaviour>("toolbar", t =>
+            {
+                t.gameObject.AddComponent<BoxCollider>();
+                t.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                t.gameObject.AddComponent<SteamVR_Skeleton_Poser>();
+                t.gameObject.AddComponent<Interactable>();
+                t.attachmentFlags = Hand.AttachmentFlags.VelocityMovement;
+            }, new GameObject("table").transform);
+            SteamVR_Action_Boolean grip = InputManager.Instance.GrabGrip;
+            hand.transform.position = toolbar.transform.position;
+            EngineLoop.RunFrames(10); // a hand looks for what it hovers every tenth of a second
+            // The hand's model, a skeleton, spawned as its controller connects.
+            hand.renderModelPrefab.GetComponent<RenderModel>().handPrefab.AddComponent<SteamVR_Behaviour_Skeleton>();
+            hand.trackedObject.poseAction[hand.handType].deviceIsConnected = true;
+            EngineLoop.RunFrame();
+            Assert.True(hand.HasSkeleton());
+
+            grip.SetStatePowerwall(hand.handType, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(hand.ObjectIsAttached(toolbar.gameObject));
+            hand.transform.position += new Vector3(0.5f, 0f, 0f);
+            hand.transform.rotation = Quaternion.Euler(0f, 40f, 0f);
+            EngineLoop.RunFrames(3);
+            Assert.True(Vector3.Distance(hand.transform.position, toolbar.transform.position) < 1e-4f);
+            Assert.Equal(0f, Quaternion.Angle(hand.transform.rotation, toolbar.transform.rotation), 2);
+        }
+
+        [Fact]
         public void WithAttachOnClickAGripClickTakesTheObjectAndTheNextClickLetsItGo()
         {
             VSPlayer player = P09AvatarTests.StandingPlayer();

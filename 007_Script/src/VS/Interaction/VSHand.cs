@@ -2137,7 +2137,7 @@ namespace VS.Interaction
 				// The pose is moved from the anchor space into attachment point space, then back
 				// out through the current attachment point.
 				Vector3 position = attachedObject.handAttachmentPointTransform.InverseTransformPoint(
-					m_refHandAnchorTr.TransformPoint(
+					(m_refHandAnchorTr ? m_refHandAnchorTr : transform).TransformPoint(
 						attachedObject.interactable.skeletonPoser.GetBlendedPose(skeleton).position));
 				return currentAttachedObjectInfo.Value.handAttachmentPointTransform.TransformPoint(position);
 			}
@@ -2155,7 +2155,7 @@ namespace VS.Interaction
 			    HasSkeleton() && BlendToPoserOnAttach)
 			{
 				Quaternion quaternion = Quaternion.Inverse(attachedObject.handAttachmentPointTransform.rotation) *
-				                        (transform.rotation *
+				                        ((m_refHandAnchorTr ? m_refHandAnchorTr : transform).rotation *
 				                         attachedObject.interactable.skeletonPoser.GetBlendedPose(skeleton).rotation);
 				return currentAttachedObjectInfo.Value.handAttachmentPointTransform.rotation * quaternion;
 			}
