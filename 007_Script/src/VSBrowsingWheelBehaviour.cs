@@ -351,8 +351,8 @@ public class VSBrowsingWheelBehaviour : MonoBehaviour
         // default), they are off.
         joint.useLimits = !m_debugDontUseLimits;
         var limits = joint.limits;
-        limits.max = endAngleInDegreeForLabel;
-        limits.min = startAngleInDegree;
+        limits.max = startAngleInDegree;
+        limits.min = endAngleInDegreeForLabel;
         joint.limits = limits;
         return labelCount;
     }
