@@ -305,6 +305,7 @@ namespace Tests
             Assert.Same(chair, manager.SelectedItem());
             Assert.Equal("Chair", zone.transform.GetChild(0).name);
             Assert.Equal(chair.BB.center().ToString(), info[3].text);
+            Assert.Equal("0.5 mètres", info[2].text);
             var jump = Make<JumpToWheelSelectedItemBehaviour>("Jump", j =>
             {
                 Renderer(j.gameObject, Color.white);
@@ -318,6 +319,13 @@ namespace Tests
             var rooms = Make<VrToggleForSearchWheel>("Rooms", t => t.m_TreeType = VSBrowsingWheelManager.WheelTreeType.FLOOR_ROOM_TREE);
             rooms.SwitchToAnotherBrowsingTree();
             Assert.Equal(new[] { "floorsRoomsTree" }, Labels(wheels[0]));
+
+            // Started again, it shows its new wheels in place of the old ones.
+            manager.Initialize(new List<RvDEItemGroup> { furniture }, null);
+            EngineLoop.RunFrame();
+            wheels = manager.GetComponentsInChildren<VSBrowsingWheelBehaviour>();
+            Assert.Equal(2, wheels.Length);
+            Assert.Equal(new[] { "Furniture" }, Labels(wheels[0]));
         }
     }
 }

@@ -250,6 +250,22 @@ public class VSBrowsingWheelManager : MonoBehaviour
 	/// </summary>
 	private void CreateWheels()
 	{
+		foreach (VSBrowsingWheelBehaviour oldWheel in m_wheelList)
+		{
+			if (oldWheel == null)
+			{
+				continue;
+			}
+			if (oldWheel.gameObject == FirstWheel)
+			{
+				FirstWheel.SetActive(false);
+			}
+			else
+			{
+				UnityEngine.Object.Destroy(oldWheel.gameObject);
+			}
+		}
+		m_wheelList.Clear();
 		VSBrowsingWheelBehaviour previousWheel = null;
 		for (int i = 0; i < m_nbWheels; i++)
 		{
@@ -364,6 +380,7 @@ public class VSBrowsingWheelManager : MonoBehaviour
 				Bounds bounds = m_ObjectDisplayZone.GetComponent<MeshRenderer>().bounds;
 				RvBox boundingBox = rvDEItem.BB;
 				sizeOfTheItem = Math.Max(boundingBox.getExtant().x, Math.Max(boundingBox.getExtant().y, boundingBox.getExtant().z));
+				m_infoInputList[2].text = sizeOfTheItem + " mètres";
 				// Fits the item into the display zone. Example: smallest zone side 0.4 and largest
 				// item extent 2 give scale 0.2.
 				float scale = Math.Min(bounds.size.x, Math.Min(bounds.size.y, bounds.size.z)) / sizeOfTheItem;
@@ -371,6 +388,8 @@ public class VSBrowsingWheelManager : MonoBehaviour
 				go.transform.parent = m_ObjectDisplayZone.transform;
 			});
 			m_currentRepresentation = displayContext;
+			// The size waits for the display callback, which may run at once, before the lines below.
+			m_infoInputList[2].text = "...";
 			m_displayManager.DisplayAsync(displayContext, true);
 			StartLoadAnimation();
 			if ((bool)m_virtualCam)
@@ -382,7 +401,6 @@ public class VSBrowsingWheelManager : MonoBehaviour
 			// when the item has no room.
 			m_infoInputList[0].text = "...";
 			m_infoInputList[1].text = "...";
-			m_infoInputList[2].text = "...";
 			m_infoInputList[3].text = "...";
 			m_infoInputList[4].text = "...";
 			string filePath = rvDEItem.ParentGroup.getFilePath();
@@ -398,7 +416,6 @@ public class VSBrowsingWheelManager : MonoBehaviour
 					m_infoInputList[1].text += " / ";
 				}
 			}
-			m_infoInputList[2].text = sizeOfTheItem + " mètres";
 			m_infoInputList[3].text = rvDEItem.BB.center().ToString();
 			PremiseBehaviour premise = null;
 			// Only the first room of the item is shown.
