@@ -24,14 +24,14 @@ using Script.Util;
 public class VSImportMSZ
 {
 	/// <summary>
-	/// Closes every stream kept for reuse, but leaves the entries in the list, so a later lookup
-	/// can still return a closed stream.
+	/// Closes every stream kept for reuse and removes the entries from the list.
 	/// </summary>
 	public static void CloseAllStreams()
 	{
 		s_openFiles.ForEach(file => {
 			file.stream?.Close();
 		});
+		s_openFiles.Clear();
 	}
 
 	protected RvDEItemGroup m_highestLevelGroup = new RvDEItemGroup();
@@ -141,12 +141,10 @@ public class VSImportMSZ
 			return null;
 		}
 
-		// Header version and internal format are copied in here before parsing, so they hold the
-		// values left by any earlier parse on this instance, not this file's.
+		// Header version and internal format are copied in after parsing, once this file's
+		// header has been read.
 		RvTransiantData transiantData = new RvTransiantData();
 		transiantData.filename = file.FullName;
-		transiantData.internalFormat = m_inputFileInternalFormat;
-		transiantData.versionId = m_inputFileVersionId;
 		transiantData.format = file.Extension;
 		transiantData.setTransformationMatrixToApplyToSourceData(Matrix4x4.identity);
 
@@ -156,6 +154,8 @@ public class VSImportMSZ
 		}
 
 		var res = ParseObjectStreamBinary(s, transiantData, tags: tags, cancellationToken: cancellationToken, loaderAnalyzer: loaderAnalyzer);
+		transiantData.internalFormat = m_inputFileInternalFormat;
+		transiantData.versionId = m_inputFileVersionId;
 		SessionManager sessionManager = GlobalManager.Instance?.SessionManager;
 		
 		if (sessionManager?.GetResPackFile() != null)
@@ -722,9 +722,11 @@ public class VSImportMSZ
 		}
 		UnityEngine.Debug.Log("MSZ Loading Done ");
 
-        // The stream is closed even when the caller asked to keep it open, and a cached entry then
-        // points to a closed stream.
-        stream.Close();
+        // The stream is closed unless the caller asked to keep it open for reuse through the cache.
+        if (!m_keepOpen)
+        {
+            stream.Close();
+        }
         
 		m_highestLevelGroup.ComputeBoundingBox();
         m_progess.Report((filename, 1.0f));
