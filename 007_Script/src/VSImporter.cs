@@ -473,8 +473,8 @@ public class VSImporter
         }
 
         // The legacy path only creates database entries for non-user types, after the data has
-        // been loaded. A null group here would throw.
-        if (canAddToModelDB & needToDuplicateFile && vsItemDataType != VsImportItem.VSItemDataType.User) 
+        // been loaded. A null group creates no entry.
+        if (canAddToModelDB & needToDuplicateFile && vsItemDataType != VsImportItem.VSItemDataType.User && resultingGroup != null) 
         {
             _ = CreateImportItem(resultingGroup.getFilePath(), pathInfo.FullName, resultingGroup, vsItemDataType);
         }
@@ -697,11 +697,25 @@ public class VSImporter
             s_conversionConcurrentDictionary.TryAdd(arguments, 1);
             OnNewConversionEvent?.Invoke();
             // When the timeout fires, WaitForExitAsync ends in a cancelled task, so this await
-            // throws. The entry is then never removed and OnEndConversionEvent never fires; the
-            // using block still disposes the process object.
-            await Task.WhenAll(taskList);
-            s_conversionConcurrentDictionary.TryRemove(arguments, out _);
-            OnEndConversionEvent?.Invoke();
+            // throws. The process is then stopped, the entry is removed and OnEndConversionEvent
+            // fires before the exception propagates.
+            try
+            {
+                await Task.WhenAll(taskList);
+            }
+            catch (OperationCanceledException)
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+                throw;
+            }
+            finally
+            {
+                s_conversionConcurrentDictionary.TryRemove(arguments, out _);
+                OnEndConversionEvent?.Invoke();
+            }
             // Reached only after the Exited event, so the exit code is available here. The
             // conversion callers ignore it and judge success by whether the output file exists.
             return process.ExitCode;
