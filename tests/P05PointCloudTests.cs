@@ -264,6 +264,29 @@ namespace Tests
         }
 
         [Fact]
+        public void LegacyIndexFileOfMethodFlagZeroSplitsEveryNodeAlikeAndRebuildsAParentItDoesNotList()
+        {
+            string folder = Folder();
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "_index.oct"), new[]
+            {
+                "0 0 0", "4 4 4", "2", "6", "128", "-", "-", "0", "1", "0", ".pc",
+                "0 0 48", "03 48 32", "041 80 16",
+            });
+
+            VSOctreeNode root = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(folder)).GetRoot();
+
+            Assert.Equal(6, root.getNbEigenAndDescendantPoints());
+            RvBox box = VSOctree.getBoundingBoxOctree_Old(3, root.GetBoundingBox());
+            Assert.Equal((box.min(), box.max()), (root.GetChild(3).GetBoundingBox().min(), root.GetChild(3).GetBoundingBox().max()));
+            // "04" has no line of its own: it is rebuilt to hold "041".
+            box = VSOctree.getBoundingBoxOctree_Old(1, VSOctree.getBoundingBoxOctree_Old(4, root.GetBoundingBox()));
+            VSOctreeNode leaf = root.GetChild(4).GetChild(1);
+            Assert.Equal(1, leaf.GetNbEigenPoints());
+            Assert.Equal((box.min(), box.max()), (leaf.GetBoundingBox().min(), leaf.GetBoundingBox().max()));
+        }
+
+        [Fact]
         public void TruncatedOrMissingOctreeIsReported()
         {
             Assert.ThrowsAny<Exception>(() => VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(P05Octree.Write(Folder(), truncateBy: 40))));

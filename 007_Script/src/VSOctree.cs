@@ -135,7 +135,7 @@ public class VSOctree
         for (int i = 0; i <= maxDepth; i++)
         {
             RvPointRecordMeta meta = new RvPointRecordMeta(i, rangedMeta);
-            if (typeof(C) == typeof(Legacy_RvSpatialIndexingPointGroupFormat))
+            if (typeof(C) == typeof(RvSpatialIndexingPointFormats.LEGACY))
             {
                 formats[i] = new RvSpatialIndexingPointFormats.LEGACY();
             }
@@ -759,6 +759,7 @@ public class VSOctree
                             node.setEndDepthOfTopConcat(m_endDepthOfTopConcat);
                             node.setConcatanationStep(m_concatanationStep);
                             setConcatenationMethodType(m_concatenationMethodType);
+                            getBoundingBoxOctree = getBoundingBoxOctree_Old;
                             node.setFileFormat(m_fileFormat);
 
                             // Add throws on a repeated node path, which the IOException handler
@@ -798,10 +799,9 @@ public class VSOctree
             }
             else
             {
-                // Indexing the dictionary throws KeyNotFoundException when the parent id is
-                // absent, so the null branch below is reached only for a key stored with a null
-                // node.
-                VSOctreeNode parentNode = dicoTempSempiternel[value.getParentId()];
+                // A parent id with no entry of its own leaves parentNode null, and the branch
+                // below rebuilds that parent.
+                dicoTempSempiternel.TryGetValue(value.getParentId(), out VSOctreeNode parentNode);
                 if (parentNode == null)
                 {
                     char[] parentChar = value.getParentId().ToCharArray();
