@@ -42,7 +42,7 @@ public class VS_Raycast : MonoBehaviour
         // object's local right axis.
         if (m_rayDirection == Vector3.zero)
         {
-            m_rayDirection = transform.right;
+            m_rayDirection = Vector3.right;
         }
     }
 
