@@ -102,6 +102,7 @@ public class VoiceManager : MonoBehaviour
         if (currentRecorder)
         {
             DestroyRecorder();
+            currentRecorder = null;
         }
 
         Recorder foundRecorder = player.GetComponent<Recorder>();
