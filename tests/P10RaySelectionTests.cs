@@ -117,6 +117,33 @@ namespace Tests
         }
 
         [Fact]
+        public void APressOnAFieldWhoseKeyboardIsSpawnedFromAPrefabOpensOneForIt()
+        {
+            VrScene();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var keyboard = P03EquipmentTests.Make<KeyboardController>("Keyboard", null, prefabs.transform);
+            // A text field at 1 m before the right hand's ray, with no keyboard until one is spawned for it.
+            var field = P03EquipmentTests.Make<VrInputfield>("Name field", f =>
+            {
+                f.gameObject.layer = LayerMask.NameToLayer("UI");
+                f.gameObject.tag = "VR_IHM";
+                f.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+                f.m_tmpInputField = f.gameObject.AddComponent<TMPro.TMP_InputField>();
+                f.m_tmpInputField.textComponent = f.gameObject.AddComponent<TMPro.TextMeshPro>();
+                P03EquipmentTests.Set(f, "m_isUsingTmpInputField", true);
+                P03EquipmentTests.Set(f, "keyboardPrefab", keyboard.gameObject);
+            });
+            field.transform.position = new Vector3(1f, 1f, 0f);
+            VSPlayer.Instance.rightHand.transform.position = new Vector3(0f, 1f, 0f);
+            EngineLoop.RunFrame();
+
+            Press();
+            Assert.True(field.IsSelected);
+            Assert.True(field.m_keyboard.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void OnDesktopTheMouseReleasedOverADropdownOpensItThroughTheDesktopRay()
         {
             VrScene();

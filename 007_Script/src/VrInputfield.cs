@@ -138,9 +138,12 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 		}
 		// With click activation off, a click still moves the caret while the keyboard is already
 		// showing.
-		if (m_activateKeyboardOnClick || m_keyboard.gameObject.activeInHierarchy)
+		if (m_activateKeyboardOnClick || ((bool)m_keyboard && m_keyboard.gameObject.activeInHierarchy))
 		{
-			m_keyboard.SetInputText(m_tmpInputField);
+			if ((bool)m_keyboard)
+			{
+				m_keyboard.SetInputText(m_tmpInputField);
+			}
 			SelectCaretLocation(raycastStruct.e.hitPoint);
 			InteractWithKeyboard();
 		}
@@ -200,7 +203,10 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 			// The anchor and the caret are set to the same index so no text is left selected.
 			m_tmpInputField.selectionStringAnchorPosition = num;
 			m_tmpInputField.caretPosition = num;
-			m_keyboard.ResetSavedVerticalPosition();
+			if ((bool)m_keyboard)
+			{
+				m_keyboard.ResetSavedVerticalPosition();
+			}
 		}
 		else
 		{
@@ -287,9 +293,14 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 			}
 			return;
 		}
-		// This path reads the TMP field even when the basic InputField is in use.
-		m_tmpInputField.onSelect.RemoveAllListeners();
-		m_tmpInputField.onEndEdit.RemoveAllListeners();
+		// The TMP field's listeners are reset to the ones added in Awake.
+		if (m_isUsingTmpInputField)
+		{
+			m_tmpInputField.onSelect.RemoveAllListeners();
+			m_tmpInputField.onEndEdit.RemoveAllListeners();
+			m_tmpInputField.onEndEdit.AddListener(ActivateInputWhenDesktop);
+			m_tmpInputField.onSelect.AddListener(OnShowAndAssignKeyboard);
+		}
 		UnityEngine.Object.Destroy(m_keyboard.gameObject);
 		m_keyboard = null;
 	}
