@@ -735,7 +735,7 @@ namespace Script.Serialization.Objects
                 PhotonView.FindObservables();
             }
 
-            if (PhotonView.ViewID == 0) yield return new WaitForSeconds(2);
+            if (PhotonView && PhotonView.ViewID == 0) yield return new WaitForSeconds(2);
             OnReadyToTransmit?.Invoke();
         }
 
