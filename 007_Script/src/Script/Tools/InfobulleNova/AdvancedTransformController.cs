@@ -417,15 +417,15 @@ namespace Script.Tools.InfobulleNova
         }
 
         /// <summary>
-        /// Non-numeric or empty fields make float.Parse throw. The same axis change is applied
+        /// Non-numeric or empty fields are read as 0. The same axis change is applied
         /// again to return the typed values to Unity order.
         /// </summary>
         public void ApplyRotationToObject()
         {
             m_currentRotText = new Vector3(
-                float.Parse(m_advancedXRotInputField.text, CultureInfo.InvariantCulture.NumberFormat),
-                float.Parse(m_advancedYRotInputField.text, CultureInfo.InvariantCulture.NumberFormat),
-                float.Parse(m_advancedZRotInputField.text, CultureInfo.InvariantCulture.NumberFormat));
+                GetInputValue(m_advancedXRotInputField.text),
+                GetInputValue(m_advancedYRotInputField.text),
+                GetInputValue(m_advancedZRotInputField.text));
             Vector3 rot = GlobalManager.Instance.ConfigManager.ChangeToXZYCoordinateSystem(m_currentRotText);
             m_chapeauTransform.eulerAngles = rot;
             
