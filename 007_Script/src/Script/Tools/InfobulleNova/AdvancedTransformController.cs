@@ -181,9 +181,9 @@ namespace Script.Tools.InfobulleNova
             }
 
             m_currentPosText = new Vector3(
-                float.Parse(m_advancedXPosInputField.text, CultureInfo.InvariantCulture.NumberFormat),
-                float.Parse(m_advancedYPosInputField.text, CultureInfo.InvariantCulture.NumberFormat),
-                float.Parse(m_advancedZPosInputField.text, CultureInfo.InvariantCulture.NumberFormat));
+                GetInputValue(m_advancedXPosInputField.text),
+                GetInputValue(m_advancedYPosInputField.text),
+                GetInputValue(m_advancedZPosInputField.text));
 
             base.ApplyPositionToObject();
         }
