@@ -896,16 +896,15 @@ namespace Script.CONFIGURATION
         }
 
         /// <summary>
-        /// Empty fields become "0" before parsing. Text that is not numeric still makes float.Parse
-        /// throw.
+        /// Empty fields, or text that is not numeric (a lone sign), become "0" before parsing.
         /// </summary>
         public void ApplyPositionUtilisateur()
         {
-            if (RvUtil.IsEmpty(m_xPosInputField.text))
+            if (!float.TryParse(m_xPosInputField.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out _))
                 m_xPosInputField.text = "0";
-            if (RvUtil.IsEmpty(m_yPosInputField.text))
+            if (!float.TryParse(m_yPosInputField.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out _))
                 m_yPosInputField.text = "0";
-            if (RvUtil.IsEmpty(m_zPosInputField.text))
+            if (!float.TryParse(m_zPosInputField.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out _))
                 m_zPosInputField.text = "0";
             Vector3 vector = new Vector3(float.Parse(m_xPosInputField.text, CultureInfo.InvariantCulture.NumberFormat),
                 float.Parse(m_yPosInputField.text, CultureInfo.InvariantCulture.NumberFormat),
