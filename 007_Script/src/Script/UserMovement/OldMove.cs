@@ -82,11 +82,12 @@ namespace Script.UserMovement
             }
 
             m_userPosition = player.transform.position;
-            // Both speeds scale by frame time so movement is per second rather than per frame. For
+            // The horizontal speed scales by frame time so movement is per second rather than per
+            // frame; vertical movement gets its frame time from mSpeed when translating. For
             // example, 7 * 0.011 s / 10 gives about 0.0077 per frame horizontally, while vertical
             // speed is multiplied by 10 instead.
             m_speed = exportedSpeed * Time.deltaTime / 10.0f;
-            m_verticalSpeed = exportedVerticalSpeed * Time.deltaTime * 10.0f;
+            m_verticalSpeed = exportedVerticalSpeed * 10.0f;
 
             // Get direction chosen by controller
             var direction = InputManager.ChooseMoveDirection.GetAxis(handType);
