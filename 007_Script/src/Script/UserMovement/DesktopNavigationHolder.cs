@@ -104,6 +104,7 @@ namespace Script.UserMovement
             GlobalManager.Instance.ConfigManager.OnUserConfigurationUpdated -= UpdateUserConfiguration;
             VSPlayer.OnAfterSwitchingToDesktop -= OnSwitchToDesktop;
             VSPlayer.OnAfterSwitchingToVr -= OnSwitchToVr;
+            m_movementsManager?.RemoveHolder(this);
         }
 
         private void UpdateUserConfiguration(ConfigurationManager configurationManager) {
