@@ -56,7 +56,7 @@ public class VrDropDown : TMP_Dropdown, Script.Interfaces.ICameraRaycastable
         {
             m_grabStarted = startingClick != GrabTypes.None; 
         }
-        if (!m_grabEnded)
+        if (m_grabStarted && !m_grabEnded)
         {
             m_grabEnded = endingClick != GrabTypes.None; 
         }
