@@ -71,21 +71,24 @@ namespace Tests
             EngineLoop.RunFrames(2);
         }
 
+        /// <summary>A TMP text field of a world panel (its UI layer and tag, its collider), with its keyboard set by <paramref name="keyboard"/>.</summary>
+        private static VrInputfield TmpField(Action<VrInputfield> keyboard) => P03EquipmentTests.Make<VrInputfield>("Name field", f =>
+        {
+            f.gameObject.layer = LayerMask.NameToLayer("UI");
+            f.gameObject.tag = "VR_IHM";
+            f.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            f.m_tmpInputField = f.gameObject.AddComponent<TMPro.TMP_InputField>();
+            f.m_tmpInputField.textComponent = f.gameObject.AddComponent<TMPro.TextMeshPro>();
+            P03EquipmentTests.Set(f, "m_isUsingTmpInputField", true);
+            keyboard(f);
+        });
+
         [Fact]
         public void APressOnTheKeyboardKeepsTheFieldTheRaySelectedAndAPressBesideItUnselectsIt()
         {
             VrScene();
             // A text field at 1 m, and below it the keyboard bound to it: its key's collider hangs on the keyboard's body.
-            var field = P03EquipmentTests.Make<VrInputfield>("Name field", f =>
-            {
-                f.gameObject.layer = LayerMask.NameToLayer("UI");
-                f.gameObject.tag = "VR_IHM";
-                f.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
-                f.m_tmpInputField = f.gameObject.AddComponent<TMPro.TMP_InputField>();
-                f.m_tmpInputField.textComponent = f.gameObject.AddComponent<TMPro.TextMeshPro>();
-                P03EquipmentTests.Set(f, "m_isUsingTmpInputField", true);
-                f.m_keyboard = P03EquipmentTests.Make<KeyboardController>("Keyboard", k => k.gameObject.AddComponent<Rigidbody>());
-            });
+            var field = TmpField(f => f.m_keyboard = P03EquipmentTests.Make<KeyboardController>("Keyboard", k => k.gameObject.AddComponent<Rigidbody>()));
             field.transform.position = new Vector3(1f, 1f, 0f);
             var key = new GameObject("Key A") { layer = LayerMask.NameToLayer("UI"), tag = "VR_IHM" };
             key.transform.SetParent(field.m_keyboard.transform, false);
@@ -124,16 +127,7 @@ namespace Tests
             prefabs.SetActive(false);
             var keyboard = P03EquipmentTests.Make<KeyboardController>("Keyboard", null, prefabs.transform);
             // A text field at 1 m before the right hand's ray, with no keyboard until one is spawned for it.
-            var field = P03EquipmentTests.Make<VrInputfield>("Name field", f =>
-            {
-                f.gameObject.layer = LayerMask.NameToLayer("UI");
-                f.gameObject.tag = "VR_IHM";
-                f.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
-                f.m_tmpInputField = f.gameObject.AddComponent<TMPro.TMP_InputField>();
-                f.m_tmpInputField.textComponent = f.gameObject.AddComponent<TMPro.TextMeshPro>();
-                P03EquipmentTests.Set(f, "m_isUsingTmpInputField", true);
-                P03EquipmentTests.Set(f, "keyboardPrefab", keyboard.gameObject);
-            });
+            var field = TmpField(f => P03EquipmentTests.Set(f, "keyboardPrefab", keyboard.gameObject));
             field.transform.position = new Vector3(1f, 1f, 0f);
             VSPlayer.Instance.rightHand.transform.position = new Vector3(0f, 1f, 0f);
             EngineLoop.RunFrame();
