@@ -62,6 +62,7 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
     void Update()
     {
         //Si l'objet n'est pas attaché et pas à sa position originale
+        // Held objects skip this block, so the resize re-centring below still runs while held.
         if(m_originalParent && !attached)
         {   
             // To move the tool bar by holding it by the handle. 
@@ -70,10 +71,8 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
 		    float distancePosition = Vector3.Distance(transform.position, globalPlaceToMoveBack);
 		    
             //For VR: This script is used for the toolbar (independant object) containing all the buttons in VR when sitting/not moving and pals that client VR have.
-            if (attached || !(distancePosition > 0f))
+            if (!(distancePosition > 0f))
             {
-                // Held objects skip this block, so the resize re-centring below still runs while
-                // held.
                 return;
             }
             
