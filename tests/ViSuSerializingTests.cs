@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Java-compatible binary I/O and the API messages (003_ViSuSerializing).</summary>
+    /// <summary>Java-compatible binary I/O and the API messages.</summary>
     public class ViSuSerializingTests
     {
         static byte[] Bytes(Func<RvBinaryWriterToJava, long> write, int expected)
