@@ -107,7 +107,7 @@ namespace Script._3DModelDisplay.VsImportItem
 
             public static short GetDefaultSize()
             {
-                return (short)613;
+                return 613;
             }
 
             public VsItemState(Boolean isDefault)
@@ -157,7 +157,7 @@ namespace Script._3DModelDisplay.VsImportItem
                 else
                 {
                     Visibility = (byte)(model3DInfo.Renderer.enabled ? 1 : 0);
-                    Collision = (byte)(0);
+                    Collision = 0;
                 }
 
                 Color = model3DInfo.GetCurrentColor();
