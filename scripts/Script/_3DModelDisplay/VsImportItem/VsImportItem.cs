@@ -923,8 +923,7 @@ namespace Script._3DModelDisplay.VsImportItem
         {
             if(resourcesFile == null)
             {
-                VsResourcesFile resN = GlobalManager.Instance.SessionManager.GetResPackFile().GetDefaultRes();
-                m_resourcesFile = resN;
+                m_resourcesFile = GlobalManager.Instance.SessionManager.GetResPackFile().GetDefaultRes();
 
             }
             else
@@ -1300,8 +1299,7 @@ namespace Script._3DModelDisplay.VsImportItem
 
                                 // Items in 1.x files are replaced by a snapshot of their current
                                 // state, so values stored only in the old file are dropped.
-                                var snap = model3DInfo.GetSnapshotState();
-                                tmpDic[keyValuePair.Key] = snap;
+                                tmpDic[keyValuePair.Key] = model3DInfo.GetSnapshotState();
                             }
                         }
                     }
@@ -2124,9 +2122,7 @@ namespace Script._3DModelDisplay.VsImportItem
 
             holderListForId = tmpDicForIFDs.Values.ToList();
 
-            SavedState savedState = new SavedState(group, nameOfSavedState, holderListForId);
-
-            return savedState;
+            return new SavedState(group, nameOfSavedState, holderListForId);
         }
 
         protected void InternalSaveStateForId(SavedState savedState)
