@@ -10,8 +10,7 @@ namespace Script.Tools.InfobulleNova
             var pointA = cameraDesktopTransform.position;
             // Only the depth along the camera's forward axis counts, so the sideways offset is
             // ignored. This is the depth used for screen-to-world unprojection.
-            var distance = Vector3.Project(objectTransform.position - pointA, cameraDesktopTransform.forward).magnitude;
-            return distance;
+            return Vector3.Project(objectTransform.position - pointA, cameraDesktopTransform.forward).magnitude;
         }
         
         
