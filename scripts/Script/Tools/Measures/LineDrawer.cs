@@ -287,8 +287,7 @@ namespace Script.Tools.Measures
 
         private VSLine CreateVSLine()
         {
-            VSLine newLine = new VSLine(null, gameObject);
-            return newLine;
+            return new VSLine(null, gameObject);
         }
 
         public void Awake()
@@ -475,8 +474,7 @@ namespace Script.Tools.Measures
 
             if (!m_ghostMeasure)
             {
-                var ghostMeasure = CreateMeasureDisplay(lastPointUsedPoint, ghostPointUsedPosition, m_line.Representation.transform, "GhostMeasureText");
-                m_ghostMeasure = ghostMeasure;
+                m_ghostMeasure = CreateMeasureDisplay(lastPointUsedPoint, ghostPointUsedPosition, m_line.Representation.transform, "GhostMeasureText");
             }
             else
             {
