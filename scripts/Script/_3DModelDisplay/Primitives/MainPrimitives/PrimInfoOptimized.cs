@@ -267,8 +267,7 @@ pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, pxmypz, mxmypzz, mxmymz, mxmypzz, mxpyq
                 normalsInUnitySystem = new Vector3[normalsLength];
                 for (int i = 0; i < normalsLength; i++)
                 {
-                    Vector3 normal = RvIoBinaryRV3D.readCoordinatesBinary(dis, "v1.3").ToUnity().normalized;
-                    normalsInUnitySystem[i] = normal;
+                    normalsInUnitySystem[i] = RvIoBinaryRV3D.readCoordinatesBinary(dis, "v1.3").ToUnity().normalized;
                 }
             }
             
@@ -417,7 +416,7 @@ pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, pxmypz, mxmypzz, mxmymz, mxmypzz, mxpyq
             for (int index = 0; index < verticesLength; index++)
                 tabVerticesLocalInitial[index] -= center;
             
-            var ns = new PrimInfoOptimized(meshInfos, tabVerticesLocalInitial)
+            return new PrimInfoOptimized(meshInfos, tabVerticesLocalInitial)
             {
                 InnerBounds = bound,
                 IsValid = true,
@@ -431,8 +430,6 @@ pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, pxmypz, mxmypzz, mxmymz, mxmypzz, mxpyq
                 NormalsInUnitySystem = normalsInUnitySystem,
                 Uvs = uvs
             };
-
-            return ns;
         }
     }
 
