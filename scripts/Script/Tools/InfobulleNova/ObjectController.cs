@@ -768,8 +768,7 @@ namespace Script.Tools.InfobulleNova
                 // The object's depth along the camera's forward direction is stored once.
                 // FollowHand reuses it, so mouse motion maps to that fixed depth.
                 Vector3 projection = Vector3.Project(transform.position - camTransform.position, camTransform.forward);
-                float distanceInZ = projection.magnitude;
-                m_initialDesktopZ = distanceInZ;
+                m_initialDesktopZ = projection.magnitude;
                 
                 Vector3 mousePos = InputManager.Instance.MousePosition;
                 mousePos.z = m_initialDesktopZ;
