@@ -426,8 +426,7 @@ namespace Script.Tools.InfobulleNova
                 GetInputValue(m_advancedXRotInputField.text),
                 GetInputValue(m_advancedYRotInputField.text),
                 GetInputValue(m_advancedZRotInputField.text));
-            Vector3 rot = GlobalManager.Instance.ConfigManager.ChangeToXZYCoordinateSystem(m_currentRotText);
-            m_chapeauTransform.eulerAngles = rot;
+            m_chapeauTransform.eulerAngles = GlobalManager.Instance.ConfigManager.ChangeToXZYCoordinateSystem(m_currentRotText);
             
             m_chapeauController.SetGizmoTransform(m_chapeauTransform.rotation);
             m_tooltip3D.SaveCurrentState(Tooltip3D.SpecificOperation.Rotation);
