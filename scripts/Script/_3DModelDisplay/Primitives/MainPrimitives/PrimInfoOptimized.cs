@@ -181,18 +181,18 @@ namespace Script._3DModelDisplay.Primitives.MainPrimitives
             float extentsx = extents.x;
             float extentsy = extents.y;
             float extentsz = extents.z;
-            Vector3 pxpyqz = new Vector3(extentsx, extentsy, extentsz);
-            Vector3 mxpyqz = new Vector3(-extentsx, extentsy, extentsz);
+            Vector3 pxpypz = new Vector3(extentsx, extentsy, extentsz);
+            Vector3 mxpypz = new Vector3(-extentsx, extentsy, extentsz);
             Vector3 pxmypz = new Vector3(extentsx, -extentsy, extentsz);
             Vector3 pxpymz = new Vector3(extentsx, extentsy, -extentsz);
             Vector3 pxmymz = new Vector3(extentsx, -extentsy, -extentsz);
-            Vector3 mxpymzz = new Vector3(-extentsx, extentsy, -extentsz);
-            Vector3 mxmypzz = new Vector3(-extentsx, -extentsy, extentsz);
+            Vector3 mxpymz = new Vector3(-extentsx, extentsy, -extentsz);
+            Vector3 mxmypz = new Vector3(-extentsx, -extentsy, extentsz);
             Vector3 mxmymz = new Vector3(-extentsx, -extentsy, -extentsz);
             Vector3[] invalidVertices = {
-            pxmypz, mxmypzz, pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, mxmymz,
+            pxmypz, mxmypz, pxpypz, mxpypz, pxpymz, mxpymz, pxmymz, mxmymz,
 
-pxpyqz, mxpyqz, pxpymz, mxpymzz, pxmymz, pxmypz, mxmypzz, mxmymz, mxmypzz, mxpyqz, mxpymzz, mxmymz, pxmymz, pxpymz, pxpyqz, pxmypz,
+pxpypz, mxpypz, pxpymz, mxpymz, pxmymz, pxmypz, mxmypz, mxmymz, mxmypz, mxpypz, mxpymz, mxmymz, pxmymz, pxpymz, pxpypz, pxmypz,
         };
             int[] invalidTriangles = {0, 2, 3, 0, 3, 1, 8, 4, 5, 8, 5, 9, 10, 6, 7, 10, 7, 11, 12, 13, 14, 12, 14, 15, 16, 17, 18, 16, 18, 19, 20, 21, 22, 20, 22, 23
 
