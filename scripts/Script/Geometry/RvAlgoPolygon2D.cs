@@ -272,7 +272,7 @@ namespace Script.Geometry
             if (!bCompress)
             {
                 // The count is stored as a float in slot 0 of the same array.
-                return (int)(float)((float[])innerFields)[0];
+                return (int)((float[])innerFields)[0];
             }
 
             return (int)(float)readFloat((byte[])innerFields, 0);
