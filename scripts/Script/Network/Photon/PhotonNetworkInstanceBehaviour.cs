@@ -709,11 +709,11 @@ namespace Script.Network.Photon
                 var customRoomProperties = PhotonNetwork.CurrentRoom.CustomProperties;
                 if (customRoomProperties.ContainsKey(diffusedKey))
                 {
-                    customRoomProperties[diffusedKey]= convertedColorsUsed.ToArray() as Color[];
+                    customRoomProperties[diffusedKey]= convertedColorsUsed.ToArray();
                 }
                 else
                 {
-                    customRoomProperties.Add(diffusedKey, convertedColorsUsed.ToArray() as Color[]);
+                    customRoomProperties.Add(diffusedKey, convertedColorsUsed.ToArray());
                 }
                 PhotonNetwork.CurrentRoom.SetCustomProperties(customRoomProperties);
             }
