@@ -308,43 +308,43 @@ namespace Script.Network.Photon
         private void InitializeSerializableData()
         {
             Debug.Log(
-                PhotonPeer.RegisterType(typeof(VSPlayer.PlayerUpdateStateMessage), (byte)255, VSPlayer.PlayerUpdateStateMessage.Serialize, VSPlayer.PlayerUpdateStateMessage.Deserialize)
+                PhotonPeer.RegisterType(typeof(VSPlayer.PlayerUpdateStateMessage), 255, VSPlayer.PlayerUpdateStateMessage.Serialize, VSPlayer.PlayerUpdateStateMessage.Deserialize)
                     ? "Registration : PlayerUpdateState : success!"
                     : "Registration : PlayerUpdateState : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(VSPlayer.PlayerDescriptionStateMessage), (byte)254, VSPlayer.PlayerDescriptionStateMessage.Serialize, VSPlayer.PlayerDescriptionStateMessage.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(VSPlayer.PlayerDescriptionStateMessage), 254, VSPlayer.PlayerDescriptionStateMessage.Serialize, VSPlayer.PlayerDescriptionStateMessage.Deserialize)
                 ? "Registration : PlayerDescription : success!"
                 : "Registration : PlayerDescription : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(WhiteboardStroke), (byte)252, WhiteboardStroke.Serialize, WhiteboardStroke.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(WhiteboardStroke), 252, WhiteboardStroke.Serialize, WhiteboardStroke.Deserialize)
                 ? "Registration : WhiteboardStroke : success!" 
                 : "Registration : WhiteboardStroke : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectEventStateMessage), (byte)251, SerializableObjectBehaviour.SerializableObjectEventStateMessage.Serialize, SerializableObjectBehaviour.SerializableObjectEventStateMessage.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectEventStateMessage), 251, SerializableObjectBehaviour.SerializableObjectEventStateMessage.Serialize, SerializableObjectBehaviour.SerializableObjectEventStateMessage.Deserialize)
                 ? "Registration : ObjectUpdateState : success!"
                 : "Registration : ObjectUpdateState : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(DataConsistencyStruct), (byte)250, DataConsistencyStruct.Serialize, DataConsistencyStruct.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(DataConsistencyStruct), 250, DataConsistencyStruct.Serialize, DataConsistencyStruct.Deserialize)
                 ? "Registration : DataConsistencyStruct : success!" 
                 : "Registration : DataConsistencyStruct : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(List<DataConsistencyStruct>), (byte)249, DataConsistencyStruct.SerializeList, DataConsistencyStruct.DeserializeList)
+            Debug.Log(PhotonPeer.RegisterType(typeof(List<DataConsistencyStruct>), 249, DataConsistencyStruct.SerializeList, DataConsistencyStruct.DeserializeList)
                 ? "Registration : List<DataConsistencyStruct> : success!" 
                 : "Registration : List<DataConsistencyStruct> : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(Color), (byte)248, NetworkUtils.SerializeColorRGB, NetworkUtils.DeserializeColorRGB)
+            Debug.Log(PhotonPeer.RegisterType(typeof(Color), 248, NetworkUtils.SerializeColorRGB, NetworkUtils.DeserializeColorRGB)
                 ? "Registration : Color : success!" 
                 : "Registration : Color : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(PhotonNetworkHand.SerializableRaycast), (byte)247, PhotonNetworkHand.SerializableRaycast.Serialize, PhotonNetworkHand.SerializableRaycast.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(PhotonNetworkHand.SerializableRaycast), 247, PhotonNetworkHand.SerializableRaycast.Serialize, PhotonNetworkHand.SerializableRaycast.Deserialize)
                 ? "Registration : Raycast : success!" 
                 : "Registration : Raycast : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectUpdateStateMessage), (byte)246, SerializableObjectBehaviour.SerializableObjectUpdateStateMessage.Serialize, SerializableObjectBehaviour.SerializableObjectUpdateStateMessage.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectUpdateStateMessage), 246, SerializableObjectBehaviour.SerializableObjectUpdateStateMessage.Serialize, SerializableObjectBehaviour.SerializableObjectUpdateStateMessage.Deserialize)
                 ? "Registration : ObjectUpdateState : success!"
                 : "Registration : ObjectUpdateState : failed!");
 
-            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectPartialMessage), (byte)245, SerializableObjectBehaviour.SerializableObjectPartialMessage.Serialize, SerializableObjectBehaviour.SerializableObjectPartialMessage.Deserialize)
+            Debug.Log(PhotonPeer.RegisterType(typeof(SerializableObjectBehaviour.SerializableObjectPartialMessage), 245, SerializableObjectBehaviour.SerializableObjectPartialMessage.Serialize, SerializableObjectBehaviour.SerializableObjectPartialMessage.Deserialize)
                 ? "Registration : ObjectPartialMessage : success!"
                 : "Registration : ObjectPartialMessage : failed!");
 
