@@ -35,7 +35,7 @@ namespace Script.Network.Photon
         /// 10 seconds, in milliseconds. If no socket data arrives for this long, the connection
         /// counts as lost.
         /// </summary>
-        private const int NO_RESPONSE_TIME_OUT = (int) 10 * 1000;
+        private const int NO_RESPONSE_TIME_OUT = 10 * 1000;
 
         public bool CanConnect { get; private set; } = true;
 
