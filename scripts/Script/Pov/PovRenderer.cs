@@ -40,7 +40,7 @@ namespace Script.Pov
             }
 
             var mat = properties.properties;
-            mat.SetTexture(LowResTextureIndices, (Texture)lowResIndices);
+            mat.SetTexture(LowResTextureIndices, lowResIndices);
             mat.SetInt(LowResHorizontalSubs, lowResRows);
 
             // High-res drawing needs both the setting and an index texture; the bool-and with the
@@ -48,7 +48,7 @@ namespace Script.Pov
             drawHr &= highResIndices;
             if (highResIndices)
             {
-                mat.SetTexture(HighResTextureIndices, (Texture)highResIndices);
+                mat.SetTexture(HighResTextureIndices, highResIndices);
             }
 
             mat.SetInt(HighResHorizontalSubs, highResRows);
