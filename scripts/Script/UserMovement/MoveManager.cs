@@ -369,11 +369,11 @@ namespace Script.UserMovement
                 // Snap turn is enabled for a hand only when that hand's mode leaves the stick
                 // free, meaning Vertical or None. The SnapTurn object stays active while either
                 // hand can use it.
-                if (holder.Hand == (VSPlayer.Instance.leftHand as Hand))
+                if (holder.Hand == VSPlayer.Instance.leftHand)
                 {
                     m_snapTurnManager.canUseLeftHand = holder.SelectedNavMode == VerticalNavigation || holder.SelectedNavMode == MovementMode.None;
                 }
-                if (holder.Hand == (VSPlayer.Instance.rightHand as Hand))
+                if (holder.Hand == VSPlayer.Instance.rightHand)
                 {
                     m_snapTurnManager.canUseRightHand = holder.SelectedNavMode == VerticalNavigation || holder.SelectedNavMode == MovementMode.None;
                 }
