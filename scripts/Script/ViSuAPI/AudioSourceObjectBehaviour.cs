@@ -205,7 +205,7 @@ namespace Script.ViSuAPI
         {
             // A null Item is allowed, because the null-conditional access skips the trash-type
             // change in that case.
-            RvAudioSourceItem saveItem = (RvAudioSourceItem)Item;
+            RvAudioSourceItem saveItem = Item;
             if (saveItem?.FormationData != null)
             {
                 m_defaultSelectionnable.m_trashType = DefaultSelectionnable.TrashableType.Default;
