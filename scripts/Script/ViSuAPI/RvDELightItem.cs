@@ -145,10 +145,10 @@ namespace Script.ViSuAPI
             {
                 m_position = ((System.Numerics.Vector3)dis.Read(typeof(System.Numerics.Vector3))).ToUnity();
                 m_rotation = ((System.Numerics.Vector3)dis.Read(typeof(System.Numerics.Vector3))).ToUnity();
-                m_description = (string)dis.ReadString();
-                m_apiOriginalId = (long)dis.ReadInt64();
-                m_appState = (byte)dis.ReadByte();
-                m_uuid = (string)dis.ReadString();
+                m_description = dis.ReadString();
+                m_apiOriginalId = dis.ReadInt64();
+                m_appState = dis.ReadByte();
+                m_uuid = dis.ReadString();
                 m_itemDataType = (Script._3DModelDisplay.VsImportItem.VsImportItem.VSItemDataType)dis.ReadByte();
                 m_isMiniatureIcon = dis.ReadBoolean();
                 m_lightColor = dis.ReadColor().ToUnity();
