@@ -513,8 +513,7 @@ namespace Script.CONFIGURATION
 
             // Selects the quality option that matches the stored coefficient. A value that is not
             // one of the five enum values leaves the dropdown on option 0 (Max).
-            int frustumCoefficient = GlobalManager.Instance.ConfigManager.FrustumCoefficient;
-            switch (frustumCoefficient)
+            switch (GlobalManager.Instance.ConfigManager.FrustumCoefficient)
             {
                 case (int)QualityIndexValuesFrustumValues.Max :
                     m_qualityIndexDropDown.value = (int)QualityIndexValuesOrder.Max;
@@ -1081,14 +1080,12 @@ namespace Script.CONFIGURATION
 
         public void ApplyPasDepH() //slider
         {
-            float movementSpeed = m_speedSlider.value;
-            GlobalManager.Instance.ConfigManager.ExportedSpeed = movementSpeed;
+            GlobalManager.Instance.ConfigManager.ExportedSpeed = m_speedSlider.value;
         }
 
         public void ApplyPasDepV() //slider
         {
-            float movementSpeed = m_speedSliderVertical.value;
-            GlobalManager.Instance.ConfigManager.ExportedSpeedVertical = movementSpeed;
+            GlobalManager.Instance.ConfigManager.ExportedSpeedVertical = m_speedSliderVertical.value;
         }
 
         public void ApplyStepHeight()
@@ -1692,8 +1689,7 @@ namespace Script.CONFIGURATION
                 return;
             }
             
-            var currentVisibilityIndex = (int)m_userManager.CurrentVisibility;
-            m_worldDisplayDropdown.value = currentVisibilityIndex;
+            m_worldDisplayDropdown.value = (int)m_userManager.CurrentVisibility;
         }
         
 
@@ -1751,8 +1747,7 @@ namespace Script.CONFIGURATION
                 return;
             }
 
-            var currentInteractionModeIndex = (int)m_userManager.CurrentInteractionMode;
-            m_interactionDropdown.value = currentInteractionModeIndex;
+            m_interactionDropdown.value = (int)m_userManager.CurrentInteractionMode;
         }
         
         public void OnInteractionModeValueChanged()
@@ -1776,8 +1771,7 @@ namespace Script.CONFIGURATION
             }
 
             // Only indices 0 to 2 are applied; any other index leaves the mode unchanged.
-            var selectedValue = m_interactionDropdown.value;
-            switch (selectedValue)
+            switch (m_interactionDropdown.value)
             {
                 case 0:
                     m_userManager.CurrentInteractionMode = UserManager.InteractionMode.Normal;
