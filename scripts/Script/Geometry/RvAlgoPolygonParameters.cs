@@ -100,8 +100,7 @@ namespace Script.Geometry
         /// <returns></returns>
         public static double[] getPointParser(Vector3 point)
         {
-            double[] pointValues = new double[] { point.x, point.y, point.z };
-            return pointValues;
+            return new double[] { point.x, point.y, point.z };
         }
         
         
