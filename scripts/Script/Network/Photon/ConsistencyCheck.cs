@@ -157,9 +157,7 @@ namespace Script.Network.Photon
                 }
             }
 
-            var result_array_list =
-                CheckConsistencyDatas(result_from_master, data_consistency_list_);
-            foreach (var consistency in result_array_list)
+            foreach (var consistency in CheckConsistencyDatas(result_from_master, data_consistency_list_))
             {
                 if (!m_DataConsistencyResultList.ContainsKey(consistency.dataType))
                 {
