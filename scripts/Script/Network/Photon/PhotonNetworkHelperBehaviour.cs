@@ -712,8 +712,7 @@ namespace Script.Network.Photon
     /// <param name="replyTo"></param>
     private void ReplyToNetworkId(byte objectType, object[] data, Player replyTo)
     {
-      TypeOfSerializedObject TypeConverted = (TypeOfSerializedObject) objectType ;
-      switch (TypeConverted)
+      switch ((TypeOfSerializedObject) objectType)
       {
         case TypeOfSerializedObject.Default:
           Debug.LogError($"[PhotonNetworkHelper] {nameof(ReplyToNetworkId)} : Operation not implemented for type 'Default'");
