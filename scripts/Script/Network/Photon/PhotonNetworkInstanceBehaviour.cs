@@ -888,8 +888,7 @@ namespace Script.Network.Photon
 
         private void CleanAllToolsInDictionary()
         {
-            var keys = m_toolsDictionary.Keys;
-            foreach (var key in keys)
+            foreach (var key in m_toolsDictionary.Keys)
             {
                 foreach (var toolGO in m_toolsDictionary[key])
                 {
@@ -901,8 +900,7 @@ namespace Script.Network.Photon
 
         private void CleanAllSerializableInDictionary()
         {
-            var keys = m_otherThanToolsSerializedDictionary.Keys;
-            foreach (var key in keys)
+            foreach (var key in m_otherThanToolsSerializedDictionary.Keys)
             {
                 foreach (var item in m_otherThanToolsSerializedDictionary[key])
                 {
@@ -915,8 +913,7 @@ namespace Script.Network.Photon
         private void CleanAllModelsInDictionary()
         {
             List<Model3dSerializableObjectBehaviour> locked = new List<Model3dSerializableObjectBehaviour>();
-            var keys = m_model3DSerializableDictionary.Keys;
-            foreach (var key in keys)
+            foreach (var key in m_model3DSerializableDictionary.Keys)
             {
                 locked.AddRange(m_model3DSerializableDictionary[key]);
             }
