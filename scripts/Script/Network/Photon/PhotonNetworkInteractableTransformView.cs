@@ -385,8 +385,7 @@ namespace Script.Network.Photon
             Transform t = transform;
             // The target is converted to the current parent's space, so this must run after
             // AttachToPlayerHand has set the avatar hand as parent.
-            Vector3 position = t.parent.InverseTransformPoint(targetWorldPosition);
-            t.localPosition = position;
+            t.localPosition = t.parent.InverseTransformPoint(targetWorldPosition);
         }
         
         public void SetPhotonView(PhotonView linkedPhotonView)
