@@ -293,15 +293,12 @@ namespace Script.PointCloudDisplay
 
         public void CopyCameraParams([NotNull] Camera cam)
         {
-            var fov = cam.fieldOfView;
-            fovDegrees = fov;
+            fovDegrees = cam.fieldOfView;
 
-            var aspect = cam.aspect;
-            this.aspect = aspect;
+            this.aspect = cam.aspect;
 
 
-            var width = cam.pixelWidth;
-            screenWidth = width;
+            screenWidth = cam.pixelWidth;
         }
 
 
