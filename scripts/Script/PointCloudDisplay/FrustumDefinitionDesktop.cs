@@ -66,9 +66,7 @@ namespace Script.PointCloudDisplay
         /// </summary>
         private static Matrix4x4 GetLightProjectionMatrix(Light light)
         {
-            Matrix4x4 projMatrix = Matrix4x4.Perspective(light.spotAngle, 1f, light.shadowNearPlane, light.range);
-
-            return projMatrix;
+            return Matrix4x4.Perspective(light.spotAngle, 1f, light.shadowNearPlane, light.range);
         }
 
         /// <summary>
