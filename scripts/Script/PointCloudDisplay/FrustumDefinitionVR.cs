@@ -20,9 +20,7 @@ namespace Script.PointCloudDisplay
 
             // Stereo view matrices map world space to eye space; their inverses give each eye's
             // pose for FrustumDefinitionDesktop.
-            var leftView = camera.GetStereoViewMatrix(Camera.StereoscopicEye.Left);
-
-            Matrix4x4 correctedView = leftView;
+            Matrix4x4 correctedView = camera.GetStereoViewMatrix(Camera.StereoscopicEye.Left);
             Matrix4x4 correctedProjection = camera.GetStereoProjectionMatrix(Camera.StereoscopicEye.Left);
             // Eye frusta are built with a backup of 0; WithBackup is the way to set one.
             left = new FrustumDefinitionDesktop( 
@@ -34,8 +32,7 @@ namespace Script.PointCloudDisplay
             fovDegrees,
             true
             );
-            var rightView = camera.GetStereoViewMatrix(Camera.StereoscopicEye.Right);
-            var rightCorrectedView = rightView;
+            var rightCorrectedView = camera.GetStereoViewMatrix(Camera.StereoscopicEye.Right);
             Matrix4x4 rightCorrectedProjection = camera.GetStereoProjectionMatrix(Camera.StereoscopicEye.Right);
             right =          new FrustumDefinitionDesktop( 
                     pixelWidth,
