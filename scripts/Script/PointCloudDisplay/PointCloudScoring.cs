@@ -250,8 +250,7 @@ namespace Script.PointCloudDisplay
       if (bh == null)
         return false;
 
-      var isSubRoot = IsSubRoot(actualNode);
-      bh.IsSubRoot = isSubRoot;
+      bh.IsSubRoot = IsSubRoot(actualNode);
       m_manager.ShowNode(bh, node, this, parent);
 
       return true;
@@ -572,8 +571,7 @@ namespace Script.PointCloudDisplay
 
       // This is a weighted mean of the four terms. For example, dp 0.5, db 0.8, fb 1 and sp 0 with
       // all weights equal to 1 give 0.575. If all the weights are zero, this divides by zero.
-      var sum = (dp * w2 + db * w0 + fb * w1 + sp * w3) / (w0 + w2 + w1 + w3);
-      return sum;
+      return (dp * w2 + db * w0 + fb * w1 + sp * w3) / (w0 + w2 + w1 + w3);
     }
 
     /// <summary>
