@@ -71,8 +71,7 @@ namespace Script.PointCloudDisplay
         private Vector3 ProjectPointOnCylinderAxis(Vector3 point)
         {
             var lineScalar = Vector3.Dot(point - m_base, m_direction);
-            var projectedPoint = m_base + Mathf.Clamp(lineScalar, 0f, m_height) * m_direction;
-            return projectedPoint;
+            return m_base + Mathf.Clamp(lineScalar, 0f, m_height) * m_direction;
         }
 
         /// <summary>
