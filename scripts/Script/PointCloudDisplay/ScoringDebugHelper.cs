@@ -259,8 +259,7 @@ namespace Script.PointCloudDisplay
                     // Rescales a score so the cutoff maps to 0 and a score of 1 maps to 1, which
                     // drives the red-to-green tint. Lerp clamps values outside that range.
                     var mapped = (score.score - threshold) / (1 - threshold);
-                    var c = score.isToDisplay ? Color.Lerp(Color.red, Color.green, mapped) : Color.gray;
-                    style.normal.textColor = c;
+                    style.normal.textColor = score.isToDisplay ? Color.Lerp(Color.red, Color.green, mapped) : Color.gray;
                     style.fontStyle = score.isToDisplay ? FontStyle.Bold : FontStyle.Normal;
                     GUILayout.Box(str, style);
                 }
