@@ -122,8 +122,7 @@ namespace Script.Pov.IO.MslImport
             /// </summary>
             public override long GetValue() {
                 var dateTime = new DateTime(((long)GetValueDirect()));
-                var val = dateTime.Ticks;
-                return val;
+                return dateTime.Ticks;
             }
 
             public override string ToString() 
