@@ -160,8 +160,7 @@ namespace Script.Pov.IO
             Origin = XML.Value(root, "origin", Vector3.zero, " "); 
             // Swaps the file's Y and Z so the origin matches Unity's Y-up axes; for example a file
             // origin of (10, 20, 3) becomes (10, 3, 20).
-            Vector3 origin = new Vector3(Origin.x, Origin.z, Origin.y);
-            Origin = origin;
+            Origin = new Vector3(Origin.x, Origin.z, Origin.y);
             
             // Récupération du chemin d'accès au dossier "STRUCTURE" contenant les 
             // dossiers des niveaux et les aperçu des étages
