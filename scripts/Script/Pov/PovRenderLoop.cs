@@ -796,10 +796,8 @@ namespace Script.Pov
                 return false;
             }
 
-            Texture2D newT = new Texture2D(cols, rows, TextureFormat.R8, false, true)
+            texture = new Texture2D(cols, rows, TextureFormat.R8, false, true)
                 {filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp};
-
-            texture = newT;
             return true;
         }
 
