@@ -459,9 +459,8 @@ namespace Script.Pov
             var cameraPosition = m_headPosition;
             // Distances are compared squared to avoid a square root; the default 10 gives 100.
             var sqrDist_maxDistance = DisplayingDistance * DisplayingDistance;
-            var all = this.AllPointsOfInterest;
 
-            foreach (var poi in all)
+            foreach (var poi in this.AllPointsOfInterest)
             {
                 var closeEnough = RvUtilGeom.SquareDistance(poi.Position, cameraPosition) <= sqrDist_maxDistance;
                 var type = poi switch
