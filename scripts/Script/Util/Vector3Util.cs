@@ -9,12 +9,11 @@ namespace Script.Util
         /// Swaps y and z, so (1, 2, 3) becomes (1, 3, 2). Applying it twice gives back the input.
         /// </summary>
         public static Vector3 ConvertUnityToWorldCoordinates(Vector3 point) {
-            var worldPoint = new Vector3 {
+            return new Vector3 {
                 x = point.x,
                 y = point.z,
                 z = point.y
             };
-            return worldPoint;
         }
 
         public static string WriteVector3(Vector3 v, string sep = ",") {
