@@ -168,8 +168,7 @@ namespace Script.VSLevelDesign
         {
             List<string> assetBundles = new List<string>();
 
-            var dirInfo = IO.Directory.GetFiles(path);
-            foreach (string file in dirInfo)
+            foreach (string file in IO.Directory.GetFiles(path))
             {
                 IO.FileInfo info = new IO.FileInfo(file);
                 foreach(string format in Util.ExtensionUtil.SupportedAssetBundlesFormats)
