@@ -95,8 +95,7 @@ namespace Script.ViSuAPI
                 isEditable = item == null || !(item.FormationData is FormationStep);
             }
 
-            bool access = isEditable;
-            m_lightName.interactable = access;
+            m_lightName.interactable = isEditable;
         }
 
         private void OnDisable()
