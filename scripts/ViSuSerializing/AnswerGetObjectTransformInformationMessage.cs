@@ -63,8 +63,7 @@ namespace ViSuSerializing
             // message built from a received header keeps that header.
             if(m_header.Size == 0)
             {
-                Header h = new Header(GetNextId(), m_type, GetMessageSize());
-                m_header = h;
+                m_header = new Header(GetNextId(), m_type, GetMessageSize());
             }
             // Field order must match Read: id, position, rotation, scale. The return value sums
             // the bytes reported by each write.
