@@ -48,8 +48,7 @@ namespace ViSuSerializing
         {
             if (m_header.Size == 0)
             {
-                Header h = new((long)GetNextId(), m_type, GetMessageSize());
-                m_header = h;
+                m_header = new(GetNextId(), m_type, GetMessageSize());
             }
             return m_header.Write(theOutput);
         }
