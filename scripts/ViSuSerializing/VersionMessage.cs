@@ -44,8 +44,7 @@ namespace ViSuSerializing
         {
             if (m_header.Size == 0) // It is likely that this message object has been constructed from parameters. Generate a header for it.
             {
-                Header h = new((long)GetNextId(), m_type, GetMessageSize());
-                m_header = h;
+                m_header = new(GetNextId(), m_type, GetMessageSize());
             }
             return
             m_header.Write(theOutput) +
