@@ -407,7 +407,7 @@ public class APITest : MonoBehaviour
                 break;
             case MessageType.CreateTextObject:
                 CreateTextObjectMessage reCreateText = (CreateTextObjectMessage)message;
-                Debug.Log("Message value :  " + reCreateText.TargetPosition.ToString() + " " + ((Message)reCreateText).Type.ToString() + " " + reCreateText.ObjectText);
+                Debug.Log("Message value :  " + reCreateText.TargetPosition.ToString() + " " + reCreateText.Type.ToString() + " " + reCreateText.ObjectText);
                 break;
             case MessageType.UpdateMetadata:
                 UpdateMetadataMessage reUpdateMetadata = (UpdateMetadataMessage)message;
@@ -432,7 +432,7 @@ public class APITest : MonoBehaviour
                 break;
             case MessageType.CreateSensor:
                 CreateSensorMessage reCreateSensor = (CreateSensorMessage)message;
-                Debug.Log("Message value : " + reCreateSensor.ObjectCreatedId.ToString() + " " + reCreateSensor.SensorName + " " + ((Message)reCreateSensor).Type.ToString());
+                Debug.Log("Message value : " + reCreateSensor.ObjectCreatedId.ToString() + " " + reCreateSensor.SensorName + " " + reCreateSensor.Type.ToString());
                 break;
             case MessageType.SensorData:
                 SensorDataMessage reSensorData = (SensorDataMessage)message;
@@ -457,9 +457,7 @@ public class APITest : MonoBehaviour
                 break;
             case MessageType.UpdateTransformWithPivotPoint:
                 UpdateTransformWithPivotPointMessage reUpdateTransformWithPivotPoint = (UpdateTransformWithPivotPointMessage)message;
-                // The casts to the base message pick the base class members, which may be hidden
-                // by members of the same name.
-                Debug.Log("Message value : " + ((UpdateTransformMessage)reUpdateTransformWithPivotPoint).ObjectToUpdateId.ToString() + " " + ((UpdateTransformMessage)reUpdateTransformWithPivotPoint).NewPosition.ToString() + " " + ((UpdateTransformMessage)reUpdateTransformWithPivotPoint).NewRotation.ToString() + " " + ((UpdateTransformMessage)reUpdateTransformWithPivotPoint).NewScale.ToString() + " " + reUpdateTransformWithPivotPoint.NewPivot.ToString());
+                Debug.Log("Message value : " + reUpdateTransformWithPivotPoint.ObjectToUpdateId.ToString() + " " + reUpdateTransformWithPivotPoint.NewPosition.ToString() + " " + reUpdateTransformWithPivotPoint.NewRotation.ToString() + " " + reUpdateTransformWithPivotPoint.NewScale.ToString() + " " + reUpdateTransformWithPivotPoint.NewPivot.ToString());
                 break;
             case MessageType.PivotPointsInitialization:
                 PivotPointsInitializationMessage rePivotPointsInitialization = (PivotPointsInitializationMessage)message;
