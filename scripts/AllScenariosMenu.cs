@@ -37,7 +37,7 @@ public class AllScenariosMenu : MonoBehaviour
     {
         // Ignores toggle changes until the 4D manager exists and is initialised, and ignores rows
         // that have no scenario.
-        if (!(VSGenericManager)m_manager4d || !m_manager4d.Initialized || !scnUI.Scenario)
+        if (!m_manager4d || !m_manager4d.Initialized || !scnUI.Scenario)
             return;
 
         if (value)
