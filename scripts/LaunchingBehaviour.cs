@@ -61,7 +61,7 @@ public class LaunchingBehaviour : MonoBehaviour
     {
         // With no initialized point cloud manager there is no progress to show, so the cameras are
         // switched on at once.
-        if ((VSGenericManager)m_globalManager.PointcloudManager
+        if (m_globalManager.PointcloudManager
             && m_globalManager.PointcloudManager.Initialized)
         {
             StartCoroutine(LaunchingCoroutine(0.5f));
