@@ -10,7 +10,7 @@ public class HeavyMslPayload : MslPayload
     {
     }
 
-    public HeavyMslPayload(HeavyMslPayload pSrc) : base((MslPayload)pSrc)
+    public HeavyMslPayload(HeavyMslPayload pSrc) : base(pSrc)
     {
     }
 
