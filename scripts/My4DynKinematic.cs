@@ -98,17 +98,17 @@ public class My4DynKinematic
         try
         {
             //My4DDynElement
-            m_id = (int)dis.ReadInt32();
+            m_id = dis.ReadInt32();
             // This 32-bit value is read only to keep the stream aligned and is not used.
             dis.ReadInt32();
             m_name = dis.ReadString();
 
             //My4DynKinematic
-            m_duration = (long)dis.ReadInt64();
+            m_duration = dis.ReadInt64();
 
             // A negative count skips the loop. A failed element read is logged; elements added
             // before it stay in the list.
-            int nbkinElts = (int)dis.ReadInt32();
+            int nbkinElts = dis.ReadInt32();
             for (int i = 0; i < nbkinElts; i++)
             {
                 My4DynKinematicElement kinematicElement = new My4DynKinematicElement(this);
