@@ -51,7 +51,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         public float GetValue()
         {
             // A range of zero (min equal to max) divides by zero here.
-            float value = ((float) m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
+            float value = (m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
             if (m_hasDecimals)
             {
                 value /= Mathf.Pow(10, m_precision);
