@@ -62,7 +62,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
         public float GetValue()
         {
             // The reverse of the scaling, removing the scaled minimum, dividing by the range and then by 10^precision.
-            float value = ((float) m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
+            float value = (m_displayer.GetValue() - (m_hasDecimals ? minValue * Mathf.Pow(10, m_precision) : minValue)) / m_rangeValue;
             if (m_hasDecimals)
             {
                 value /= Mathf.Pow(10, m_precision);
