@@ -90,7 +90,7 @@ namespace NORRINO.Scripts.EquipmentBehaviours
 
         public float GetValue()
         {
-            float value = ((float) m_displayer.GetValue() - minValue) / m_rangeValue;
+            float value = (m_displayer.GetValue() - minValue) / m_rangeValue;
             if (value < 0 || value > 1)
             {
                 Debug.LogError("smthg");
