@@ -202,7 +202,7 @@ namespace ViSuSerializing
             // The length is an unsigned 16 bit byte count, not a character count, so values up to
             // 65535 are possible.
             ushort stringLength = (ushort)ReadInt16();
-            var charList = new System.Collections.Generic.List<char>((int)stringLength);
+            var charList = new System.Collections.Generic.List<char>(stringLength);
             for (int i = 0; i < stringLength;)
             {
                 int count = 0;
