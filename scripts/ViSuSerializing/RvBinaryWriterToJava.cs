@@ -257,7 +257,7 @@ namespace ViSuSerializing
             {
                 // Every char from U+0800 up, surrogate halves included, takes three bytes, so one
                 // emoji takes six.
-                int mixed = (int)c;
+                int mixed = c;
                 firstByte = ((byte)(0xE0 | (mixed >> 0xC) & 0x0F));
                 secondByte = (byte)(0x80 | (mixed >> 0x6) & 0x3F);
                 byte thirdByte = (byte)(0x80 | (mixed & 0x3F));
