@@ -188,8 +188,7 @@ public class AnnotationImagePanelBehaviour : MonoBehaviour {
       if (lHeightSizeRound > 0.0065) {
         lHeightSizeRound = 0.0065f;
       }
-      Vector2 lHeightSizeToSet = new Vector2(0.001709402f, lHeightSizeRound);
-      lSpriteRenderer.size = lHeightSizeToSet;
+      lSpriteRenderer.size = new Vector2(0.001709402f, lHeightSizeRound);
 
       // Every miniature is recorded as coming from the application folder, whatever the sprite's
       // source.
