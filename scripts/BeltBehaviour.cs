@@ -64,7 +64,6 @@ public class BeltBehaviour : MonoBehaviour
         // The belt faces the opposite of the guessed body direction, and yaw stays upright around
         // world up.
         Vector3 target = -player.bodyDirectionGuess;
-        Quaternion rotation = Quaternion.LookRotation(target, Vector3.up);
-        this.transform.localRotation = rotation;
+        this.transform.localRotation = Quaternion.LookRotation(target, Vector3.up);
     }
 }
