@@ -162,14 +162,12 @@ public class ContextualMenuBehaviour : MonoBehaviour, IPointerDownHandler, IPoin
         }
 
         // An unlisted ProgressBarType throws inside the coroutine.
-        IProgressBarBehaviour getProgressBarBehaviour = m_type switch
+        m_currentProgressBar = m_type switch
         {
             ProgressBarType.Radial => InstantiateProgressbar(m_resources.RadialMenu, position),
             ProgressBarType.RadialForDesktop => InstantiateProgressbar(m_resources.RadialMenuForDesktop, position),
             _ => throw new ArgumentOutOfRangeException()
         };
-        
-        m_currentProgressBar = getProgressBarBehaviour;
             
         if (m_currentProgressBar != null)
         {
