@@ -38,8 +38,7 @@ public class CursorDesktopSprite : MonoBehaviour
         Renderer.sprite = handCursor;
         
         //Adjust scale of the sprite
-        Vector3 scale = new Vector3(64, 64, 1);
-        m_cursorInstance.transform.localScale = scale;
+        m_cursorInstance.transform.localScale = new Vector3(64, 64, 1);
         if (!m_uiCamera) m_uiCamera = GameObject.Find("Player ViSu Variant").GetComponent<VSPlayer>().GetOverlayCameraDesktopCanvas().GetComponent<Canvas>().worldCamera;
     }
 
