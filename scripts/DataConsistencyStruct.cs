@@ -144,12 +144,10 @@ public struct DataConsistencyStruct
         // The field order is type, state, date, size, name, mirroring Write. id is not on the wire
         // and stays 0.
         DataConsistencyStruct dataConsistency = new DataConsistencyStruct();
-        ConsistencyDataType dataType =
+        dataConsistency.dataType =
             (ConsistencyDataType)System.Enum.ToObject(typeof(ConsistencyDataType), Message.ReadByte(data, offset, out offset));
-        dataConsistency.dataType = dataType;
-        ConsistencyDataState dataState =
+        dataConsistency.dataState =
             (ConsistencyDataState)System.Enum.ToObject(typeof(ConsistencyDataType), Message.ReadByte(data, offset, out offset));
-        dataConsistency.dataState = dataState;
         dataConsistency.date = Message.ReadLong(data, offset, out offset);
         dataConsistency.size = Message.ReadLong(data, offset, out offset);
         dataConsistency.name = Message.ReadString(data, offset, out offset);
