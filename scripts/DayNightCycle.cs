@@ -112,8 +112,7 @@ public class DayNightCycle : MonoBehaviour
             if (i == currentMonth)
             {
                 // On 3 March of a non-leap year, 31 + 28 + 3 gives day 62.
-                int daysInCurrentMonth = yearLength + currentDay;
-                m_dayNumber = daysInCurrentMonth;
+                m_dayNumber = yearLength + currentDay;
             }
 
             yearLength += DateTime.DaysInMonth(currentYear, i);
