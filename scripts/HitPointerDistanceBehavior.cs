@@ -11,7 +11,6 @@ public class HitPointerDistanceBehavior : MonoBehaviour
         if (distance < 1f)
             distance = 1;
 
-        Vector3 scale = new Vector3(distance, distance, distance);
-        transform.localScale = scale;
+        transform.localScale = new Vector3(distance, distance, distance);
     }
 }
