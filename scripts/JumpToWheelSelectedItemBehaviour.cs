@@ -106,9 +106,7 @@ public class JumpToWheelSelectedItemBehaviour : MonoBehaviour
             // Clears the stored hover hand before teleporting, as if the hand had left the item.
             OnHandHoverEnd(m_hoveringHand);
 
-            Vector3 vTeleportPosition = boundingBoxParentVS.center() - currentForward * boundingBoxParentVS.size();
-
-            return vTeleportPosition;
+            return boundingBoxParentVS.center() - currentForward * boundingBoxParentVS.size();
         }
 
         // Null means the selection is not an RvDEItem, and callers then skip the teleport.
