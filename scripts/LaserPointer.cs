@@ -94,8 +94,7 @@ public class LaserPointer : DetectionMeshLineRenderer
 		// The stored offset is re-expressed in the hand's own axes: x along right, y along up, z
 		// along forward. For example, (0, 0, 0.1) puts the origin 0.1 units ahead of the hand.
 		Vector3 rotatedDispalcement = handTransform.right * m_initialLocalDisplacementToCenter.x + handTransform.forward * m_initialLocalDisplacementToCenter.z + handTransform.up * m_initialLocalDisplacementToCenter.y;
-		Vector3 origin = handTransform.position + rotatedDispalcement;
-		return origin;
+		return handTransform.position + rotatedDispalcement;
 	}
 
 	protected virtual Vector3 GetDirection()
