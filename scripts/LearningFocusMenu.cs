@@ -50,8 +50,7 @@ public class LearningFocusMenu : MonoBehaviour
 
     public GameObject CreateNewStepUI()
     {
-        GameObject toReturn = Instantiate(m_stepPrefab, m_learningFlow);
-        return toReturn;
+        return Instantiate(m_stepPrefab, m_learningFlow);
     }
 
     public void OnSelection(LearningStep step)
