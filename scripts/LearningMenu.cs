@@ -58,8 +58,7 @@ public class LearningMenu : MonoBehaviour
 
     public GameObject CreateNewLearning()
     {
-        GameObject toReturn = Instantiate(m_learningPrefab, m_contentPanel);
-        return toReturn;
+        return Instantiate(m_learningPrefab, m_contentPanel);
     }
 
     public void CreateNewLearningViaUI()
