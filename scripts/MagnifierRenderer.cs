@@ -140,9 +140,7 @@ public class MagnifierRenderer : MonoBehaviour
             tex = await VSImageReader.ReadImageToTexture2DAsync(myg.FullName, m_vignetteSize, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SRGB, stoppingToken);
         }
 
-        Material materialToReturn = new Material(Shader.Find("Unlit/Texture")) { mainTexture = tex };
-
-        return materialToReturn;
+        return new Material(Shader.Find("Unlit/Texture")) { mainTexture = tex };
     }
 
     /// <summary>
