@@ -234,8 +234,7 @@ public class ModelLODConfig : MonoBehaviour
     /// </summary>
     public void ParameterLodGroup(LodGroupUpdater lodGroupUpdater)
     {
-        Data displayData = DisplayList.OrderBy(x => Math.Abs(lodGroupUpdater.Volume - x.Volume)).First();
-        lodGroupUpdater.Category = displayData;
+        lodGroupUpdater.Category = DisplayList.OrderBy(x => Math.Abs(lodGroupUpdater.Volume - x.Volume)).First();
     }
 
     public void UpdateModel()
