@@ -82,9 +82,7 @@ public class My4DynKinematic
         Vector3 lambdaiMinus1Celt = lambdaiMinus1.MultiplyPoint(pivE);
 
         // P1 ( M ) + LambdaiMinus1 * C_elt
-        Vector3 p2 = p1 + lambdaiMinus1Celt;
-
-        return p2;
+        return p1 + lambdaiMinus1Celt;
     }
 
     /// <summary>
@@ -148,9 +146,7 @@ public class My4DynKinematic
 
         // B is applied after A: A first places the point by the rotation and translation built up
         // so far, then B applies the current element's step.
-        Matrix4x4 actionMatrix = MatrixUtil.SpawnIdentity() * B * A;
-
-        return actionMatrix;
+        return MatrixUtil.SpawnIdentity() * B * A;
     }
 
     #region attributs
