@@ -227,8 +227,7 @@ namespace ViSuSerializing
                 count = 1;
                 return (char)(c & 0x7F);
             }
-            var expectedChar = c & 0xE0;
-            switch (expectedChar)
+            switch (c & 0xE0)
             {
                 // A 110xxxxx lead byte: the 5 low bits are followed by 6 from the next byte, so
                 // 0xC3 0xA9 gives U+00E9.
