@@ -550,14 +550,14 @@ public class VSImageReader
                 fs.Read(buffer, 0, 8);
 
             int width = 0, height = 0;
-            width |= ((int)buffer[1]) << 16;
-            width |= ((int)buffer[4]) << 8;
-            width |= ((int)buffer[5]);
+            width |= buffer[1] << 16;
+            width |= buffer[4] << 8;
+            width |= buffer[5];
 
-            height |= ((int)buffer[2]) << 24;
-            height |= ((int)buffer[3]) << 16;
-            height |= ((int)buffer[6]) << 8;
-            height |= ((int)buffer[7]);
+            height |= buffer[2] << 24;
+            height |= buffer[3] << 16;
+            height |= buffer[6] << 8;
+            height |= buffer[7];
 
             // The x component receives the value built into height, and y receives width.
             size = new Vector2Int(height, width);
@@ -610,19 +610,19 @@ public class VSImageReader
             byte[] buffer = new byte[8];
             using (FileStream fs = msSourceFile.OpenRead())
             {
-                fs.Seek((long)msData.DataRange.min(), SeekOrigin.Begin);
+                fs.Seek(msData.DataRange.min(), SeekOrigin.Begin);
                 fs.Read(buffer, 0, 8);
             }
 
             int width = 0, height = 0;
-            width |= ((int)buffer[1]) << 16;
-            width |= ((int)buffer[4]) << 8;
-            width |= ((int)buffer[5]);
+            width |= buffer[1] << 16;
+            width |= buffer[4] << 8;
+            width |= buffer[5];
 
-            height |= ((int)buffer[2]) << 24;
-            height |= ((int)buffer[3]) << 16;
-            height |= ((int)buffer[6]) << 8;
-            height |= ((int)buffer[7]);
+            height |= buffer[2] << 24;
+            height |= buffer[3] << 16;
+            height |= buffer[6] << 8;
+            height |= buffer[7];
 
             size = new Vector2Int(height, width);
             return true;
@@ -632,7 +632,7 @@ public class VSImageReader
             byte[] buffer = new byte[1048];
             using (FileStream fs = msSourceFile.OpenRead())
             {
-                fs.Seek((long)msData.DataRange.min(), SeekOrigin.Begin);
+                fs.Seek(msData.DataRange.min(), SeekOrigin.Begin);
                 fs.Read(buffer, 0, 1048);
             }
 
