@@ -1186,7 +1186,7 @@ namespace Script
             int worldLayerMask = LayerMask.NameToLayer("World");
 
             Camera currentCamera = GetCurrentCamera();
-            int cullingMask = (int)currentCamera.cullingMask;
+            int cullingMask = currentCamera.cullingMask;
 
             PostProcessingBehaviour postBehaviour = currentCamera.GetComponent<PostProcessingBehaviour>();
             if (postBehaviour)
