@@ -287,7 +287,7 @@ public class VSBrowsingWheelManager : MonoBehaviour
 	public VSBrowsingWheelBehaviour createWheel(int index)
 	{
 		Vector3 vector = m_firstWheelPosition;
-		Vector3 vector2 = m_firstWheelRight * m_distBtwWheels * (float)index;
+		Vector3 vector2 = m_firstWheelRight * m_distBtwWheels * index;
 		Vector3 position = vector + vector2;
 		Quaternion rotation = Quaternion.LookRotation(m_firstWheelForward, m_firstWheelUp);
 		GameObject gameObject = null;
