@@ -286,12 +286,9 @@ public class VSBrowsingWheelManager : MonoBehaviour
 	/// </summary>
 	public VSBrowsingWheelBehaviour createWheel(int index)
 	{
-		Vector3 vector = m_firstWheelPosition;
-		Vector3 vector2 = m_firstWheelRight * m_distBtwWheels * index;
-		Vector3 position = vector + vector2;
+		Vector3 position = m_firstWheelPosition + m_firstWheelRight * m_distBtwWheels * index;
 		Quaternion rotation = Quaternion.LookRotation(m_firstWheelForward, m_firstWheelUp);
-		GameObject gameObject = null;
-		gameObject = ((index != 0 || !m_begin) ? UnityEngine.Object.Instantiate(WheelPrefab, position, rotation) : FirstWheel);
+		GameObject gameObject = ((index != 0 || !m_begin) ? UnityEngine.Object.Instantiate(WheelPrefab, position, rotation) : FirstWheel);
 		gameObject.name = "Wheel " + (index + 1);
 		VSBrowsingWheelBehaviour wheelBehaviour = gameObject.GetComponent<VSBrowsingWheelBehaviour>();
 		wheelBehaviour.m_wheelManager = this;
@@ -403,8 +400,7 @@ public class VSBrowsingWheelManager : MonoBehaviour
 			m_infoInputList[1].text = "...";
 			m_infoInputList[3].text = "...";
 			m_infoInputList[4].text = "...";
-			string filePath = rvDEItem.ParentGroup.getFilePath();
-			m_infoInputList[0].text = filePath;
+			m_infoInputList[0].text = rvDEItem.ParentGroup.getFilePath();
 			m_infoInputList[1].text = "";
 			// Entries are joined from last to first with " / ". For example, [A, B, C] gives "C /
 			// B / A".
