@@ -531,8 +531,7 @@ namespace Script
             {
                 spriteCollider.isTrigger = true;
                 Vector3 spriteSize = spriteRenderer.localBounds.size;
-                Vector3 spriteColliderSize = new Vector3(spriteSize.x, spriteSize.y, .05f);
-                spriteCollider.size = spriteColliderSize;
+                spriteCollider.size = new Vector3(spriteSize.x, spriteSize.y, .05f);
                 spriteCollider.center = new Vector3(0, 0, -.004f);
                 m_startingTextHeight = spriteCollider.size.y;
 
@@ -652,8 +651,7 @@ namespace Script
                 return;
             }
 
-            var trs = gameObject.GetComponentsInChildren<Transform>(true);
-            foreach (var childTransform in trs)
+            foreach (var childTransform in gameObject.GetComponentsInChildren<Transform>(true))
             {
                 childTransform.gameObject.layer = layerNumber;
             }
