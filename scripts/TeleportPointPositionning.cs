@@ -25,8 +25,7 @@ public class TeleportPointPositionning : MonoBehaviour
                 // -1.7.
                 float vHeight = -localPosition.y;
 
-                Vector3 vec = new Vector3(0, vHeight, 0);
-                gameObject.transform.localPosition = vec;
+                gameObject.transform.localPosition = new Vector3(0, vHeight, 0);
             }
 
         }
