@@ -120,10 +120,9 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
         if (m_hasConstantScale)
         {
             Vector3 parentScale = transform.parent.lossyScale;
-            Vector3 vector3 = new Vector3(m_lossyScale.x / parentScale.x, 
-                                          m_lossyScale.y / parentScale.y, 
-                                          m_lossyScale.z / parentScale.z);
-            transform.localScale = vector3;
+            transform.localScale = new Vector3(m_lossyScale.x / parentScale.x, 
+                                               m_lossyScale.y / parentScale.y, 
+                                               m_lossyScale.z / parentScale.z);
         }
     }
 
@@ -147,10 +146,9 @@ public class ThrowableWithFixPlaceInSpaceBehaviour : Throwable
         if (m_hasConstantScale)
         {
             Vector3 parentScale = transform.parent.lossyScale;
-            Vector3 vector3 = new Vector3(m_lossyScale.x / parentScale.x,
-                                          m_lossyScale.y / parentScale.y,
-                                          m_lossyScale.z / parentScale.z);
-            transform.localScale = vector3;
+            transform.localScale = new Vector3(m_lossyScale.x / parentScale.x,
+                                               m_lossyScale.y / parentScale.y,
+                                               m_lossyScale.z / parentScale.z);
         }
     }
 
