@@ -182,8 +182,7 @@ public class UIKeyplanBehaviour : MonoBehaviour, IMenuable, IRaycastable
         // tactile lookup and the layer mask.
         if (!meshFilter) return;
 
-        Vector2[] uvs = meshFilter.mesh.uv;
-        foreach (Vector2 uv in uvs)
+        foreach (Vector2 uv in meshFilter.mesh.uv)
         {
             m_minUV = Vector2.Min(uv, m_minUV);
             m_maxUV = Vector2.Max(uv, m_maxUV);
