@@ -777,8 +777,7 @@ public class UserManager : VSGenericManager
         VSPlayer.Instance.ReleasePosition();
         Transform playerTransform = Script.VSPlayer.Instance.transform;
         Vector3 playerOffset = Script.VSPlayer.Instance.hmdTransform.position - Player.instance.transform.position;
-        Vector3 newPlayerPos = posToBeTeleportTo - playerOffset;
-        playerTransform.position = newPlayerPos;
+        playerTransform.position = posToBeTeleportTo - playerOffset;
         m_pointCloudManager?.InitializeCamera(GlobalManager.CameraType.Player);
         AppState.SetApplicationMode(AppState.PossibleStates.POINT_CLOUD_MODE, false);
     }
@@ -793,8 +792,7 @@ public class UserManager : VSGenericManager
         Transform cameraRigTransform = Player.instance.transform;
         Vector3 offset = camTrsf.position - cameraRigTransform.position;
         
-        Vector3 playerPos = desiredPos - offset;
-        cameraRigTransform.position = playerPos;
+        cameraRigTransform.position = desiredPos - offset;
     }
  
     public static void SetUserHMDPositionToSpecificPosition(Vector3 pos)
@@ -1135,8 +1133,7 @@ public class UserManager : VSGenericManager
             paletteTransform.position = headPos + (vsPlayer.hmdTransform.forward * distanceZfromPlayer);
             
             Vector3 pos = paletteTransform.position;
-            Vector3 newPos = new Vector3(pos.x, headPos.y - offsetY, pos.z);
-            paletteTransform.position = newPos;
+            paletteTransform.position = new Vector3(pos.x, headPos.y - offsetY, pos.z);
         }
     }
 
