@@ -179,8 +179,7 @@ public class VSImageReader
             // fit in an int.
             reader.Skip(fi.DataRange.min());
             Span<byte> bytes = reader.ReadBytes((int)fi.DataRange.max() - (int)fi.DataRange.min());
-            System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(bytes.ToArray()));
-            return img;
+            return System.Drawing.Image.FromStream(new MemoryStream(bytes.ToArray()));
         }
     }
 
