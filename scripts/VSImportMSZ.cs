@@ -389,9 +389,8 @@ public class VSImportMSZ
         {
             if (addInfo.Contains("internal format"))
             {
-                string[] addInfoSplit = addInfo.Split(';');
+                foreach (string elem in addInfo.Split(';'))
 
-                foreach (string elem in addInfoSplit)
                 {
                     string[] keyvalue = elem.Trim().Split('=');
                     if (keyvalue[0].Trim().ToLower().Equals("internal format"))
