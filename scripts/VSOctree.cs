@@ -238,10 +238,8 @@ public class VSOctree
                 octreeVisitor.m_iLimitDepth = 0;
                 octreeVisitor.setMainFile(file);
                 octreeVisitor.setGroupFormat(format);
-                VSOctree octree = BuildOctreeFromNodeIndex(octreeVisitor);
+                return BuildOctreeFromNodeIndex(octreeVisitor);
 
-
-                return octree;
             }
         }
         throw new ArgumentException("can't build octree from folder: " + (folderPath)
