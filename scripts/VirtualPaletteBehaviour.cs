@@ -58,8 +58,7 @@ public class VirtualPaletteBehaviour : MonoBehaviour
         
         // Spawned at the world origin, assumed far from the player's hands.
         var palette = Instantiate(m_palettePrefab, Vector3.zero, Quaternion.identity);
-        var paletteComponent = palette.GetComponent<Palette>();
-        return paletteComponent;
+        return palette.GetComponent<Palette>();
     }
     public void ActivateCategoryFromIndex(int index)
     {
