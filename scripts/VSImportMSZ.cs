@@ -793,7 +793,7 @@ public class VSImportMSZ
 
         public long Position => stream.Position;
 
-        public float progress => ((float) Position / (float) file.Length);
+        public float progress => ((float) Position / file.Length);
     };
 
 	static List<open_msz_file> s_openFiles = new List<open_msz_file>();
