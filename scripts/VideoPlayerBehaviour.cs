@@ -116,8 +116,8 @@ public class VideoPlayerBehaviour : MonoBehaviour
             // The screen becomes a square on the base size's height when the clip is narrower than
             // the base, otherwise on its width; for example 1080x1920 against a 16:9 base uses the
             // height.
-            float clientRatio = (float)videoTexture.width / ((float)videoTexture.height * 1.0f);
-            float baseRatio = (float)m_originalRatio.x / (float)m_originalRatio.y;
+            float clientRatio = (float)videoTexture.width / (videoTexture.height * 1.0f);
+            float baseRatio = m_originalRatio.x / m_originalRatio.y;
 
             m_screen.GetComponent<RectTransform>().sizeDelta = clientRatio < baseRatio ? new Vector2(m_originalRatio.y, m_originalRatio.y) : new Vector2(m_originalRatio.x, m_originalRatio.x);
         }
