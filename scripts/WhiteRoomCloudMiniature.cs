@@ -11,7 +11,7 @@ public class WhiteRoomCloudMiniature : MonoBehaviour
 	{
 		// Without a loaded project there is no cloud or tour to place, so nothing is created.
 		if (!GlobalManager.Instance.GetLoadedProject()) return;
-		var context = GlobalManager.Instance.PointcloudManager.CreateOctreeContext((IRvRegion)null, ScoringContext.ScoringContextType.Miniature);
+		var context = GlobalManager.Instance.PointcloudManager.CreateOctreeContext(null, ScoringContext.ScoringContextType.Miniature);
 		var holder = context.Holder.Main;
 		holder.parent = transform;
 		// First() throws if the project has no floors.
