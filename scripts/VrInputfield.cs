@@ -162,11 +162,11 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 			TMP_CharacterInfo character = text.textInfo.characterInfo[i];
 			if (!visibleOnly || character.isVisible)
 			{
-				Vector3 v = transform.TransformPoint(character.bottomLeft);
-				Vector3 a = transform.TransformPoint(new Vector3(character.bottomLeft.x, character.topRight.y, 0f));
-				Vector3 a2 = transform.TransformPoint(character.topRight);
-				Vector3 v2 = transform.TransformPoint(new Vector3(character.topRight.x, character.bottomLeft.y, 0f));
-				if (PointIntersectRectangle(position, v, a, a2, v2))
+				Vector3 bottomLeft = transform.TransformPoint(character.bottomLeft);
+				Vector3 topLeft = transform.TransformPoint(new Vector3(character.bottomLeft.x, character.topRight.y, 0f));
+				Vector3 topRight = transform.TransformPoint(character.topRight);
+				Vector3 bottomRight = transform.TransformPoint(new Vector3(character.topRight.x, character.bottomLeft.y, 0f));
+				if (PointIntersectRectangle(position, bottomLeft, topLeft, topRight, bottomRight))
 				{
 					return i;
 				}
@@ -182,27 +182,27 @@ public class VrInputfield : MonoBehaviour, IRaycastable, ICameraRaycastable
 	/// </summary>
 	private static bool PointIntersectRectangle(Vector3 m, Vector3 a, Vector3 b, Vector3 c, Vector3 d)
 	{
-		Vector3 vector = b - a;
-		Vector3 vector2 = m - a;
-		Vector3 vector3 = c - b;
-		Vector3 vector4 = m - b;
-		float num = Vector3.Dot(vector, vector2);
-		float num2 = Vector3.Dot(vector3, vector4);
-		if (!(0f <= num) || !(num <= Vector3.Dot(vector, vector)) || !(0f <= num2))
+		Vector3 ab = b - a;
+		Vector3 am = m - a;
+		Vector3 bc = c - b;
+		Vector3 bm = m - b;
+		float amOnAb = Vector3.Dot(ab, am);
+		float bmOnBc = Vector3.Dot(bc, bm);
+		if (!(0f <= amOnAb) || !(amOnAb <= Vector3.Dot(ab, ab)) || !(0f <= bmOnBc))
 		{
 			return false;
 		}
-		return num2 <= Vector3.Dot(vector3, vector3);
+		return bmOnBc <= Vector3.Dot(bc, bc);
 	}
 
 	public void SelectCaretLocation(Vector3 position)
 	{
 		if (m_isUsingTmpInputField)
 		{
-			int num = FindIntersectingCharacter(m_tmpInputField.textComponent, position, visibleOnly: true);
+			int characterIndex = FindIntersectingCharacter(m_tmpInputField.textComponent, position, visibleOnly: true);
 			// The anchor and the caret are set to the same index so no text is left selected.
-			m_tmpInputField.selectionStringAnchorPosition = num;
-			m_tmpInputField.caretPosition = num;
+			m_tmpInputField.selectionStringAnchorPosition = characterIndex;
+			m_tmpInputField.caretPosition = characterIndex;
 			if ((bool)m_keyboard)
 			{
 				m_keyboard.ResetSavedVerticalPosition();
