@@ -611,22 +611,22 @@ public class VSBrowsingWheelBehaviour : MonoBehaviour
     {
         if (m_draggingHandle != null)
         {
-            var grabType = m_draggingHand;
+            var hand = m_draggingHand;
 
-            var tt1 = grabType.GetGrabEnding(GrabTypes.None);
+            var grabEnding = hand.GetGrabEnding(GrabTypes.None);
 
 
-            GrabTypes tdf = grabType.GetBestGrabbingType();
+            GrabTypes bestGrabType = hand.GetBestGrabbingType();
                  // Letting go of the grab, or grab type 5, acts as a release.
-                 if (tdf == GrabTypes.None || tdf == (GrabTypes)5)
+                 if (bestGrabType == GrabTypes.None || bestGrabType == (GrabTypes)5)
                  {
                     // v This to simulate Hover Exit
                     release(m_draggingHandle);
                  }
                  else
                  {
-                     Debug.Log("releasing from hand "+ grabType?.ToString());
-                     isDragged(m_draggingHandle, grabType);
+                     Debug.Log("releasing from hand "+ hand?.ToString());
+                     isDragged(m_draggingHandle, hand);
                      
                  }
         }
