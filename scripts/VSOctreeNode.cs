@@ -474,16 +474,16 @@ public class VSOctreeNode : VSGenericOctreeNode
 
         return (rec, i) =>
         {
-            float f2 = distances[i];
+            float clashDistance = distances[i];
             // A clash distance of 1 or more paints the point pure red. Values in between blend the
             // existing colour toward red. Zero or less leaves the colour unchanged.
-            if (f2 >= 1f)
+            if (clashDistance >= 1f)
             {
                 rec.setColorRGB(RED_INT);
             }
-            else if (f2 > 0f)
+            else if (clashDistance > 0f)
             {
-                Color c = Color.Lerp(ExtendingColor.ToUnity(RvColorHelper.IntToRgb(rec.getColor())), Color.red, f2);
+                Color c = Color.Lerp(ExtendingColor.ToUnity(RvColorHelper.IntToRgb(rec.getColor())), Color.red, clashDistance);
                 rec.setColorRGB(RvColorHelper.RgbToInt(ExtendingColor.ToSystem(c)));
             }
         };
@@ -525,8 +525,8 @@ public class VSOctreeNode : VSGenericOctreeNode
         // distance to the box's bounding sphere, clamped at zero when the point is inside it.
         double r = 0.5 * m_boundingBox.LengthX();
 
-        double rr3o4 =RvUtilGeom.SQRT3 * r;
-        return System.Math.Max(d - rr3o4, 0);
+        double boundingSphereRadius =RvUtilGeom.SQRT3 * r;
+        return System.Math.Max(d - boundingSphereRadius, 0);
     }
 
     /// <summary>
