@@ -106,10 +106,10 @@ namespace Script
         {
             // Without args, the argument matches neither "on" nor "off", so plan, pid, measure and
             // constraint commands do nothing.
-            string tmp = "";
+            string argument = "";
             if (args != null)
             {
-                tmp = args[0];
+                argument = args[0];
             }
 
             List<string> commandList = IsContrainte(voiceCommand);
@@ -123,16 +123,16 @@ namespace Script
                     m_userManager.SwitchBetweenWhiteRoomAndPointCloud();
                     break;
                 case "plan":
-                    PlanOnOff(tmp);
+                    PlanOnOff(argument);
                     break;
                 case "contrainte":
-                    SwitchConstraints(commandList[1], tmp, InputManager.IsVRMode());
+                    SwitchConstraints(commandList[1], argument, InputManager.IsVRMode());
                     break;
                 case "mesure":
-                    SwitchMesure(tmp, InputManager.IsVRMode());
+                    SwitchMesure(argument, InputManager.IsVRMode());
                     break;
                 case "pid":
-                    PidOnOff(tmp);
+                    PidOnOff(argument);
                     break;
             }
         }
