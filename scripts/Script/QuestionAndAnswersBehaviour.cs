@@ -54,8 +54,7 @@ namespace Script
             // e.g. a 1.0 gap becomes 0.9.
             if (Mathf.Abs(myPos.y - hmdPos.y) > 0.1f)
             {
-                var temp = new Vector3(myPos.x, hmdPos.y, myPos.z);
-                transform.position = Vector3.Lerp(myPos, temp, 0.1f);
+                transform.position = Vector3.Lerp(myPos, new Vector3(myPos.x, hmdPos.y, myPos.z), 0.1f);
             }
         }
 
