@@ -97,8 +97,7 @@ namespace Script.Interaction
 
         void SetPlayerToFollow()
         {
-            Transform target = VSPlayer.Instance.hmdTransform;
-            m_player = target;
+            m_player = VSPlayer.Instance.hmdTransform;
         }
 
         private void OnDestroy()
