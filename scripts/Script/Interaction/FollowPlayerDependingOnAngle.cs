@@ -56,9 +56,7 @@ namespace Script.Interaction
 
             // Places the target 0.45 units in front of the eye, level with it and facing along the
             // flattened view direction.
-            Vector3 newPos = camMiddleEye.position + (camForward * 0.45f);
-
-            m_target.position = newPos;
+            m_target.position = camMiddleEye.position + (camForward * 0.45f);
             m_target.rotation = Quaternion.LookRotation(camForward);
         }
     }
