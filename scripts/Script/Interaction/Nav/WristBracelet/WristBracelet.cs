@@ -171,8 +171,7 @@ namespace Script.Interaction.Nav.WristBracelet
 
             // With 4 tools this gives 90 degrees; with a single tool 360 % 360 gives 0, so all
             // positions coincide.
-            var angle = (360f / m_tools.Length) % 360;
-            m_angleBetweenObjects = angle;
+            m_angleBetweenObjects = (360f / m_tools.Length) % 360;
         }
 
         public void Select(GameObject selectedObject)
