@@ -43,9 +43,8 @@ namespace Script.Interaction.Physics
         /// </summary>
         private void StayAtSameLocalPosition()
         {
-            var currentPos = TransformTarget.TransformPoint(LocalPosition);
             // Only the position is held; rotation is left to physics.
-            m_rigidbody.position = currentPos;
+            m_rigidbody.position = TransformTarget.TransformPoint(LocalPosition);
         }
 
         /// <summary>
