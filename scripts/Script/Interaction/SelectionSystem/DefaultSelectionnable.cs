@@ -136,8 +136,7 @@ namespace Script.Interaction.SelectionSystem
             if (m_renderers.Count == 0 && m_meshRenderers.Count == 0)
             {
                 wasNull = true;
-                var transformsInChildren = GetComponentsInChildren<Transform>();
-                foreach (var trans in transformsInChildren)
+                foreach (var trans in GetComponentsInChildren<Transform>())
                 {
                     if (DateTime.Now.Ticks > targetTick)
                     {
