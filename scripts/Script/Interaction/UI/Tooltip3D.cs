@@ -2982,15 +2982,13 @@ namespace Script.Interaction.UI
 
         private void HandleUndoRotation(Transform originalParent, VsItemState previousState)
         {
-            Quaternion finalQuaternion = originalParent.rotation * previousState.DeltaRotation;
-            m_holderGo.transform.rotation = finalQuaternion;
+            m_holderGo.transform.rotation = originalParent.rotation * previousState.DeltaRotation;
         }
 
         private void HandleUndoTranslation(Transform originalParent, VsItemState previousState)
         {
             // The delta is local to the original parent and converted to world space.
-            Vector3 finalLocalPosition = originalParent.TransformPoint(previousState.DeltaPosition);
-            m_holderGo.transform.position = finalLocalPosition;
+            m_holderGo.transform.position = originalParent.TransformPoint(previousState.DeltaPosition);
         }
 
         public override void OnClickInitialStateButton()
