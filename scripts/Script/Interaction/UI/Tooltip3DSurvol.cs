@@ -103,10 +103,9 @@ namespace Script.Interaction.UI
                 {
                     // Desktop: follows the mouse, shifted up by a 25th of the screen width (40 px
                     // at 1000 px wide), at the overlay canvas plane distance.
-                    var pos = VSPlayer.Instance.GetDesktopOverlayCamera()
+                    gameObject.transform.position = VSPlayer.Instance.GetDesktopOverlayCamera()
                         .ScreenToWorldPoint(new Vector3(InputManager.Instance.MousePosition.x, InputManager.Instance.MousePosition.y + Screen.width / 25f,
                             VSPlayer.Instance.GetOverlayCameraDesktopCanvas().GetComponent<Canvas>().planeDistance));
-                    gameObject.transform.position = pos;
                     transform.localRotation = Quaternion.identity;
                 }
 
