@@ -184,10 +184,8 @@ namespace Script.Interaction.Whiteboard
                 // We test if we are colliding with the pencil tip
                 && collidingObject == m_pointe)
             {
-                WhiteBoardBehaviour whiteBoardBehaviour = collision.gameObject
+                _whiteBoardBehaviour = collision.gameObject
                     .GetComponentInParent<WhiteBoardBehaviour>();
-
-                _whiteBoardBehaviour = whiteBoardBehaviour;
                 currentTime = 0;
                 // The first segment starts at the contact point.
                 m_oldPosition = contact.point;
