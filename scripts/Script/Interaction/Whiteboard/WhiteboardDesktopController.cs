@@ -78,8 +78,7 @@ namespace Script.Interaction.Whiteboard
             if (vrHand)
             {
                 GameObject vrHandGameobject = vrHand.gameObject;
-                DesktopPencilBehaviour[] desktopPencilBehaviours = vrHandGameobject.GetComponents<DesktopPencilBehaviour>();
-                foreach(DesktopPencilBehaviour desktopPencilBehaviour in desktopPencilBehaviours)
+                foreach(DesktopPencilBehaviour desktopPencilBehaviour in vrHandGameobject.GetComponents<DesktopPencilBehaviour>())
                 {
                     Destroy(desktopPencilBehaviour);
                 }
