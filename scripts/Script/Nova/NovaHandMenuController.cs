@@ -114,8 +114,7 @@ namespace Script.Nova
             // almost every frame.
             if (m_previousTime == newTime)
                 return;
-            var currentTime = newTime.ToString("HH:mm:ss");
-            m_textBlock.text = currentTime;
+            m_textBlock.text = newTime.ToString("HH:mm:ss");
             m_previousTime = newTime;
         }
 
