@@ -130,7 +130,7 @@ namespace Script.Interaction.Whiteboard
                 m_currentDesktopPencilBehaviour.m_colorV2 = m_currentColor;
                 // The eraser (code 5) uses its own remembered size. For example, the eraser is
                 // restored at 32 and the pen at 4 with the defaults.
-                m_currentDesktopPencilBehaviour.scaleOfPencil = m_currentColor == 5? m_currentEraserSize:m_currentPencilSize;
+                m_currentDesktopPencilBehaviour.scaleOfPencil = m_currentColor == byteColorIndex.White? m_currentEraserSize:m_currentPencilSize;
             }
         }
 
@@ -149,35 +149,35 @@ namespace Script.Interaction.Whiteboard
         /// </summary>
         public void ChangeColorToBlack()
         {
-            ChangeColorTo(0);
+            ChangeColorTo(byteColorIndex.Black);
             m_selectedButton = m_blackButton;
             m_selectedButton.image.color = Color.green;
         }
 
         public void ChangeColorToBlue()
         {
-            ChangeColorTo(1);
+            ChangeColorTo(byteColorIndex.Blue);
             m_selectedButton = m_blueButton;
             m_selectedButton.image.color = Color.green;
         }
 
         public void ChangeColorToRed()
         {
-            ChangeColorTo(2);
+            ChangeColorTo(byteColorIndex.Red);
             m_selectedButton = m_redButton;
             m_selectedButton.image.color = Color.green;
         }
 
         public void ChangeColorToEraser()
         {
-            ChangeColorTo(5);
+            ChangeColorTo(byteColorIndex.White);
             m_selectedButton = m_whiteButton;
             m_selectedButton.image.color = Color.green;
         }
 
         public void ChangeColorToGreen()
         {
-            ChangeColorTo(4);
+            ChangeColorTo(byteColorIndex.Green);
             m_selectedButton = m_greenButton;
             m_selectedButton.image.color = Color.green;
         }
@@ -192,7 +192,7 @@ namespace Script.Interaction.Whiteboard
                 return;
             m_currentDesktopPencilBehaviour.m_colorV2 = value;
             m_currentColor = value;
-            if(value == (byte)5)
+            if(value == byteColorIndex.White)
             {
                 m_currentDesktopPencilBehaviour.scaleOfPencil = m_currentEraserSize;
                 // Setting the slider value can call ChangePencilSize through the slider's
@@ -217,7 +217,7 @@ namespace Script.Interaction.Whiteboard
         {
             if (!m_currentDesktopPencilBehaviour)
                 return;
-            if (m_currentDesktopPencilBehaviour.m_colorV2 == (byte)5)
+            if (m_currentDesktopPencilBehaviour.m_colorV2 == byteColorIndex.White)
             {
                 m_currentEraserSize = Mathf.RoundToInt(value);
             }else
