@@ -67,11 +67,11 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 		/// </summary>
 		public override void Hydrate()
 		{
-			var Actio = GameObject.Find(Group4Serialization.ActionnableName);
+			var actionnable = GameObject.Find(Group4Serialization.ActionnableName);
 			GeneralActionnable act = null;
-			if (Actio)
+			if (actionnable)
 			{
-				act = Actio.GetComponent<GeneralActionnable>();
+				act = actionnable.GetComponent<GeneralActionnable>();
 			}
 
 			switch (Group4Serialization.Type)
