@@ -258,9 +258,8 @@ namespace Script.Interaction.UI
 
             var state = m_item != null ? new VsImportItem.VsItemState(m_item) : new VsImportItem.VsItemState(this);
 
-            var transform1 = transform;
-            state.SetGlobalTransform(transform1);
-            state.SetLocalTransform(transform1);
+            state.SetGlobalTransform(transform);
+            state.SetLocalTransform(transform);
 
             if (m_currentMaterialPropertyBlock == null)
             {
