@@ -65,8 +65,7 @@ public struct DataConsistencyStruct
     /// <returns> DataConsistencyStruct object. </returns>
     public static object Deserialize(byte[] data)
     {
-        int tempOffset = 0;
-        return Read(data, 0, out tempOffset);
+        return Read(data, 0, out _);
     }
 
     /// <summary>
