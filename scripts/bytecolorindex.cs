@@ -28,15 +28,15 @@ public static class byteColorIndex
 	{
 		return colorIndex switch
 		{
-			0 => Color.black, 
-			1 => Color.blue, 
-			2 => Color.red, 
-			3 => Color.yellow, 
-			4 => Color.green, 
-			5 => WhiteBoardBehaviour.S_WHITEBOARD_STANDARD_COLOR, 
-			6 => Color.cyan, 
-			7 => Color.magenta, 
-			8 => Color.gray, 
+			Black => Color.black, 
+			Blue => Color.blue, 
+			Red => Color.red, 
+			Yellow => Color.yellow, 
+			Green => Color.green, 
+			White => WhiteBoardBehaviour.S_WHITEBOARD_STANDARD_COLOR, 
+			Cyan => Color.cyan, 
+			Magenta => Color.magenta, 
+			Gray => Color.gray, 
 			_ => LogReturnBlackColor("Unknown color index, refer to class byteColorIndex"), 
 		};
 	}
