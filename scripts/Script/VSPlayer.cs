@@ -794,7 +794,7 @@ namespace Script
         /// </summary>
         protected override void Update()
         {
-            // VSE-7216 - Keep the Spot on the same place. Even after a translation from the rig.
+            // Keep the Spot on the same place. Even after a translation from the rig.
             if (m_isFixedInSpace)
             {
                 // The fixed-position clamp runs before the SteamVR check, so it also applies on
@@ -2254,7 +2254,7 @@ namespace Script
         /// <summary>
         /// Reset the ghost position before any update, for the modification of user position at frame occurs in two steps.
         /// </summary>
-        public void StartGhostPositionAtCurrentPosition()  // GhostPosition : part of fixed rig behaviour mechanism VSE-7216 (1/2)
+        public void StartGhostPositionAtCurrentPosition()  // GhostPosition : part of fixed rig behaviour mechanism (1/2)
         => m_ghostPosition = hmdTransform.position;
         
         public void Translate(Vector3 translation, Space relativeTo)
@@ -2262,7 +2262,7 @@ namespace Script
             base.transform.Translate(translation, relativeTo);
             // The ghost position follows the rig translation so a second update in the same frame
             // starts from the translated HMD position.
-            m_ghostPosition += translation;  // GhostPosition : part of fixed rig behaviour mechanism VSE-7216 (2/2)
+            m_ghostPosition += translation;  // GhostPosition : part of fixed rig behaviour mechanism (2/2)
         }
 
         /// <summary>
