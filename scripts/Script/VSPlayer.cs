@@ -1180,10 +1180,10 @@ namespace Script
         {
             // NameToLayer returns -1 for an unknown layer name, and shifting 1 by -1 sets the top
             // bit instead of that layer.
-            int underworldLayerMask = LayerMask.NameToLayer("3D_Models_World");
-            int keyPlanLayerMask = LayerMask.NameToLayer("3D_Models_Keyplan");
-            int uiLayerMask = LayerMask.NameToLayer("UI");
-            int worldLayerMask = LayerMask.NameToLayer("World");
+            int underworldLayer = LayerMask.NameToLayer("3D_Models_World");
+            int keyPlanLayer = LayerMask.NameToLayer("3D_Models_Keyplan");
+            int uiLayer = LayerMask.NameToLayer("UI");
+            int worldLayer = LayerMask.NameToLayer("World");
 
             Camera currentCamera = GetCurrentCamera();
             int cullingMask = currentCamera.cullingMask;
@@ -1199,17 +1199,17 @@ namespace Script
             // off together with it.
             if (display)
             {
-                cullingMask &= ~(1 << underworldLayerMask);
-                cullingMask &= ~(1 << keyPlanLayerMask);
-                cullingMask &= ~(1 << uiLayerMask);
-                cullingMask &= ~(1 << worldLayerMask);
+                cullingMask &= ~(1 << underworldLayer);
+                cullingMask &= ~(1 << keyPlanLayer);
+                cullingMask &= ~(1 << uiLayer);
+                cullingMask &= ~(1 << worldLayer);
             }
             else
             {
-                cullingMask |= (1 << underworldLayerMask);
-                cullingMask |= (1 << keyPlanLayerMask);
-                cullingMask |= (1 << uiLayerMask);
-                cullingMask |= (1 << worldLayerMask);
+                cullingMask |= (1 << underworldLayer);
+                cullingMask |= (1 << keyPlanLayer);
+                cullingMask |= (1 << uiLayer);
+                cullingMask |= (1 << worldLayer);
             }
 
             currentCamera.cullingMask = cullingMask;
