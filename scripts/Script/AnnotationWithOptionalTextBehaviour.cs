@@ -489,8 +489,7 @@ namespace Script
         /// </summary>
         private void InitializeAnnotation()
         {
-            var icon = m_icon;
-            if (!TrySettingSpriteByName(m_annotationName, m_imageFolderRef, icon))
+            if (!TrySettingSpriteByName(m_annotationName, m_imageFolderRef, m_icon))
             {
                 DebugUtil.Log(LogType.Error, "[Annotation] Couldn't find " + m_annotationName +  " in " + m_imageFolderRef + "folder ");
             }
