@@ -1259,8 +1259,7 @@ namespace Script
             else
             {
                 // receiving position
-                var receiveNext = (VSPlayer.PlayerUpdateStateMessage)stream.ReceiveNext();
-                SetPlayerUpdate(receiveNext);
+                SetPlayerUpdate((VSPlayer.PlayerUpdateStateMessage)stream.ReceiveNext());
             }
         }
 
