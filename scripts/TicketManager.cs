@@ -76,8 +76,8 @@ public class TicketManager : MonoBehaviour
         foreach (var pair in m_annotations)
             if (annotation == pair.Value)
             {
-                var t = annotation.gameObject.GetComponent<TicketBehaviour>();
-                pair.Key.GetComponent<NoteItemListBehaviour>().EditAnnotationTitle(t.GetTitle());
+                var ticket = annotation.gameObject.GetComponent<TicketBehaviour>();
+                pair.Key.GetComponent<NoteItemListBehaviour>().EditAnnotationTitle(ticket.GetTitle());
                 return;
             }
     }
