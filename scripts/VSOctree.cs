@@ -396,8 +396,8 @@ public class VSOctree
 
     protected static VSOctree buildOctreeFromFlatFolders(RvOctreeVisitor octreeVisitor)
     {
-        System.Type _type = octreeVisitor.getGroupFormat().GetType();
-        if (typeof(Legacy_RvSpatialIndexingPointGroupFormat) == _type)
+        System.Type groupFormatType = octreeVisitor.getGroupFormat().GetType();
+        if (typeof(Legacy_RvSpatialIndexingPointGroupFormat) == groupFormatType)
         {
             return buildOctreeFromFlatFolders_legacy(octreeVisitor.m_topFolder, octreeVisitor.m_iLimitDepth);
         }
