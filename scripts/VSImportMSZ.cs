@@ -540,8 +540,8 @@ public class VSImportMSZ
 		int itemsCount = 0;
 
 		//process items
-		bool arrayNbItems = dis.ReadBoolean();
-		if (arrayNbItems)
+		bool hasItemsCount = dis.ReadBoolean();
+		if (hasItemsCount)
 		{
 			itemsCount = dis.ReadInt32();
 		}
