@@ -34,8 +34,7 @@ public class VSImageReader
     /// </summary>
     private static FileInfo[] ReadFolderContent(string path)
     {
-        DirectoryInfo info = new DirectoryInfo(path);
-        return info.GetFiles("*.png");
+        return new DirectoryInfo(path).GetFiles("*.png");
     }
 
     /// <summary>
