@@ -85,8 +85,7 @@ public static class XML
         // Unlike Parse, malformed text is not caught here, so an XmlException reaches the caller.
         using (XmlReader xmlReader = XmlReader.Create(new StringReader(xml), SafeReaderSettings()))
         {
-            XDocument doc = XDocument.Load(xmlReader);
-            return doc.Root;
+            return XDocument.Load(xmlReader).Root;
         }
     }
 
