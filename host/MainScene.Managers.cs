@@ -177,7 +177,7 @@ public static partial class MainScene
                 {
                     var part = new GameObject(field.Name, fieldType == typeof(RectTransform) ? new[] { fieldType } : Type.EmptyTypes);
                     part.transform.SetParent(component.transform, false);
-                    field.SetValue(component, fieldType == typeof(GameObject) ? part : (object)(part.GetComponent(fieldType) ?? part.AddComponent(fieldType)));
+                    field.SetValue(component, fieldType == typeof(GameObject) ? part : (part.GetComponent(fieldType) ?? part.AddComponent(fieldType)));
                 }
                 else if (typeof(UnityEventBase).IsAssignableFrom(fieldType) && !fieldType.IsAbstract) field.SetValue(component, Activator.CreateInstance(fieldType));
                 else if (fieldType == typeof(Material)) field.SetValue(component, new Material(Shader.Find("Standard")) { name = field.Name });

@@ -87,7 +87,7 @@ namespace Tests
         [Fact]
         public void VectorsGoAsThreeFloatsInXZYOrder()
         {
-            byte[] bytes = Bytes(w => w.Write((object)new Vector3(1, 2, 3)), 12);
+            byte[] bytes = Bytes(w => w.Write(new Vector3(1, 2, 3)), 12);
             Assert.Equal(Hex("3F800000 40400000 40000000"), bytes);
             Assert.Equal(new Vector3(1, 2, 3), RvIoBinaryRV3D.readCoordinatesBinary(new BinaryReaderFromJava(bytes), "v1.1"));
         }

@@ -89,8 +89,7 @@ namespace UnityEngine
             if (original is Material material)
             {
                 // A material: a copy of its shader and properties, as the engine makes it.
-                var copy = new Material(material) { name = original.name + "(Clone)" };
-                return copy;
+                return new Material(material) { name = original.name + "(Clone)" };
             }
             if (original is Mesh mesh) return mesh.Copy();
             if (source == null)

@@ -123,7 +123,7 @@ namespace Valve.VR.InteractionSystem
             get
             {
                 CleanUpAttachedObjectStack();
-                return attachedObjects.Count > 0 ? attachedObjects[attachedObjects.Count - 1] : (AttachedObject?)null;
+                return attachedObjects.Count > 0 ? attachedObjects[attachedObjects.Count - 1] : null;
             }
         }
 
