@@ -390,7 +390,6 @@ public class VSImportMSZ
             if (addInfo.Contains("internal format"))
             {
                 foreach (string elem in addInfo.Split(';'))
-
                 {
                     string[] keyvalue = elem.Trim().Split('=');
                     if (keyvalue[0].Trim().ToLower().Equals("internal format"))
