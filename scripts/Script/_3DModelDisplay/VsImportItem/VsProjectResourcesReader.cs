@@ -452,10 +452,10 @@ namespace Script._3DModelDisplay.VsImportItem
             {
                 // The InternalObjects subfolder is made before the .vsres file is written into
                 // input.
-                string temp = Path.Combine(input, "InternalObjects");
-                if (!Directory.Exists(temp))
+                string internalObjectsPath = Path.Combine(input, "InternalObjects");
+                if (!Directory.Exists(internalObjectsPath))
                 {
-                    Directory.CreateDirectory(temp);
+                    Directory.CreateDirectory(internalObjectsPath);
                 }
 
                 VsResourcesFile newRes = new VsResourcesFile(input,true);
@@ -506,15 +506,15 @@ namespace Script._3DModelDisplay.VsImportItem
         {
             try
             {
-                string temp = Path.Combine(input, "InternalObjects");
-                if (!Directory.Exists(temp))
+                string internalObjectsPath = Path.Combine(input, "InternalObjects");
+                if (!Directory.Exists(internalObjectsPath))
                 {
-                    Directory.CreateDirectory(temp);
+                    Directory.CreateDirectory(internalObjectsPath);
                 }
-                string temp2 = Path.Combine(input, "InternalDocuments");
-                if (!Directory.Exists(temp2))
+                string internalDocumentsPath = Path.Combine(input, "InternalDocuments");
+                if (!Directory.Exists(internalDocumentsPath))
                 {
-                    Directory.CreateDirectory(temp2);
+                    Directory.CreateDirectory(internalDocumentsPath);
                 }
 
                 VsResourcesFile newRes = new VsResourcesFile(input,true);
