@@ -53,9 +53,9 @@ namespace Script.Tools.Measures
         {
             foreach (GameObject x in m_buttonsList)
             {
-                MesureButtonMeter temp = x.GetComponent<MesureButtonMeter>();
-                if(temp)
-                   temp.Reset();
+                MesureButtonMeter meterButton = x.GetComponent<MesureButtonMeter>();
+                if(meterButton)
+                   meterButton.Reset();
             }
 
         
