@@ -4059,21 +4059,21 @@ namespace Script._3DModelDisplay.VsImportItem
             var currentSubGroups = group.GetSubGroups();
             for (int i = 1; i < refLength; i++)
             {
-                int refParsed2 = refParsed[i];
+                int innerFileId = refParsed[i];
 
                 if (!currentSubGroups.IsNullOrEmpty())
                 {
                     // A step that names no subgroup is looked up among the direct items, and the
                     // search ends there.
-                    RvDEItemGroup subGroup = currentSubGroups.Find(group => group.InnerFileId == refParsed2);
+                    RvDEItemGroup subGroup = currentSubGroups.Find(group => group.InnerFileId == innerFileId);
                     if (subGroup == null)
                     {
-                        RvDEItem item = group.GetItems().Find(item => item.InnerFileId == refParsed2);
+                        RvDEItem item = group.GetItems().Find(item => item.InnerFileId == innerFileId);
                         if (item == null)
                         {
                             Debug.LogError(
                                 $"[VsImportItem] failed reference parsed for {reference}, on mainItem at {ModelPath}. No direct child of {group.Name}" +
-                                $" with InnerFileId = {refParsed2} found.");
+                                $" with InnerFileId = {innerFileId} found.");
                             concernedItem = null;
                             return;
                         }
@@ -4093,17 +4093,17 @@ namespace Script._3DModelDisplay.VsImportItem
                     {
                         Debug.LogError(
                             $"[VsImportItem] failed reference parsed for {reference}, on mainItem at {ModelPath}. No direct child of {group.Name}" +
-                            $" with InnerFileId = {refParsed2} found. We were expecting an item but currentGroup has no children items");
+                            $" with InnerFileId = {innerFileId} found. We were expecting an item but currentGroup has no children items");
                         concernedItem = null;
                         return;
                     }
 
-                    concernedItem = currentItems.Find(item => item.InnerFileId == refParsed2);
+                    concernedItem = currentItems.Find(item => item.InnerFileId == innerFileId);
                     if (concernedItem == null)
                     {
                         Debug.LogError(
                             $"[VsImportItem] failed reference parsed for {reference}, on mainItem at {ModelPath}. No direct child of {group.Name}" +
-                            $" with InnerFileId = {refParsed2} found");
+                            $" with InnerFileId = {innerFileId} found");
                     }
 
                     return;
