@@ -2272,9 +2272,9 @@ namespace Script._3DModelDisplay.VsImportItem
                 dic.Add(savedStates[i].Item1, i);
             }
 
-            RvDEItem element2 = element as RvDEItem;
-            RvDEItemGroup element3 = element as RvDEItemGroup;
-            if ((element2 != null))
+            RvDEItem item = element as RvDEItem;
+            RvDEItemGroup group = element as RvDEItemGroup;
+            if ((item != null))
             {
                 // An item's saved state holds exactly one entry, so it is returned as it is.
                 if (savedStates.Count == 1)
@@ -2283,21 +2283,21 @@ namespace Script._3DModelDisplay.VsImportItem
                 }
 
                 DebugUtil.Log(LogType.Error,
-                    $"[SavedState][Apply] Element is item {element2.Name}. Ordered States should be of length 1 but is of length : {savedStates.Count}", null);
+                    $"[SavedState][Apply] Element is item {item.Name}. Ordered States should be of length 1 but is of length : {savedStates.Count}", null);
                 return savedStates;
             }
 
-            if ((element3 == null))
+            if ((group == null))
             {
                 Debug.LogError("[Error]");
             }
 
-            var gos = GetGroupGameObjectFor(element3);
+            var gos = GetGroupGameObjectFor(group);
             selected = gos.visible;
             if (!selected)
             {
                 DebugUtil.Log(LogType.Error,
-                    $"[SavedState][Apply] Element is group {element3.Name}. There are no visible GameObject for it!", null);
+                    $"[SavedState][Apply] Element is group {group.Name}. There are no visible GameObject for it!", null);
                 return savedStates;
             }
 
