@@ -17,7 +17,7 @@ namespace Script.Tools.Video
         [SerializeField] private VSHand m_rightVSHand;
         private Vector3 m_displayedSize;
         private bool Showing;
-        private bool Res;
+        private bool ShouldShow;
         private Ray ray;
         private RaycastHit[] hits;
         
@@ -28,7 +28,7 @@ namespace Script.Tools.Video
 
         private void Update()
         {
-            // On desktop, Res is worked out again each frame from a mouse raycast. In VR, it is
+            // On desktop, ShouldShow is worked out again each frame from a mouse raycast. In VR, it is
             // set only by hover events and the hide timer.
             if (!VSPlayer.Instance.IsVRMode())
             {
@@ -39,7 +39,7 @@ namespace Script.Tools.Video
                 ray = Camera.main.ScreenPointToRay(InputManager.Instance.MousePosition);
                 hits = Physics.RaycastAll(ray, 1000);
                 
-                Res = false;
+                ShouldShow = false;
                 for (var i = 0; i < hits.Length; i++)
                 {
                     var hit = hits[i];
@@ -47,18 +47,18 @@ namespace Script.Tools.Video
                     
                     if (currentCollider == m_colliderToPick || currentCollider.gameObject.name.Contains("PanelVideoPlayerTest"))
                     {
-                        Res = true;
+                        ShouldShow = true;
                     }
                 }
             }
 
             // Scale changes only when the state flips, not on every frame.
-            if (Res && !Showing)
+            if (ShouldShow && !Showing)
             {
                 Showing = true;
                 m_mediaController.transform.localScale = m_displayedSize;
             }
-            else if (Showing && !Res)
+            else if (Showing && !ShouldShow)
             {
                 Showing = false;
                 m_mediaController.transform.localScale = Vector3.zero;
@@ -67,7 +67,7 @@ namespace Script.Tools.Video
 
         public void ChangeStateTablet() 
         {
-            Res = false;
+            ShouldShow = false;
         }
 
         public void OnHandHoverEnd(Hand hand)
@@ -99,7 +99,7 @@ namespace Script.Tools.Video
 
         private void OnHandHoverBegin(Hand hand)
         {
-            Res = true;
+            ShouldShow = true;
             StopAllCoroutines();
         }
 
