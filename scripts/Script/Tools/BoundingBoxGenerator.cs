@@ -47,25 +47,25 @@ namespace Script.Tools
                 Bounds bounds = m.bounds;
                 // Despite its name, this holds the bounds centre, and boxes are positioned by
                 // their centre.
-                Vector3 min = bounds.center;
+                Vector3 center = bounds.center;
                 Vector3 size = bounds.extents * 2;
 
                 // Argument order is x, z, y, matching the axis order RvGenericBoxItem uses rather
                 // than Unity's Y-up order.
                 box = new RvGenericBoxItem(size.x, size.z, size.y);
                 box.Name = "boundingbox";
-                box.SetPosition(min);
+                box.SetPosition(center);
 
                 // Mirror across the X=0 plane: the width is negated and the centre X is flipped.
                 // Only the mirrored boxes are exported, while the unmirrored ones are only
                 // displayed.
                 boxMirore = new RvGenericBoxItem(-size.x, size.z, size.y);
                 boxMirore.Name = m.name;
-                boxMirore.SetPosition(new Vector3(-min.x, min.y, min.z));
+                boxMirore.SetPosition(new Vector3(-center.x, center.y, center.z));
 
                 GameObject go = Instantiate(m_objectPrefab);
                 go.name = box.Name;
-                go.transform.position = min;
+                go.transform.position = center;
                 go.transform.parent = m.transform;
                 box.DisplayImmediate(VSDisplayContext.DisplayType.DEFAULT, go);
 
