@@ -36,8 +36,8 @@ namespace Script.Tools
                     // first match wins.
                     if (subButton.GetComponent<HandMenuDisplay>().GetVisibility() == m_userManager.CurrentVisibility)
                     {
-                        var buttonButton = subButton.GetComponent<ToolbarDesktopButton>();
-                        m_toolbarDesktopButtonWithSubButtons.SetImage(buttonButton.GetSprite());
+                        var toolbarButton = subButton.GetComponent<ToolbarDesktopButton>();
+                        m_toolbarDesktopButtonWithSubButtons.SetImage(toolbarButton.GetSprite());
                         break;
                     }
                 }
