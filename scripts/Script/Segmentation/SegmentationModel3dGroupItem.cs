@@ -54,16 +54,16 @@ namespace Script.Segmentation
                 sourceObj.transform.rotation, transform);
 
             subModelItem.name = sourceObj.name + "_partial";
-            Vector3 childLocalScale = sourceObj.transform.lossyScale;
-            Vector3 parentLocalScale = transform.lossyScale;
+            Vector3 childLossyScale = sourceObj.transform.lossyScale;
+            Vector3 parentLossyScale = transform.lossyScale;
 
             // Dividing the source's world scale by this object's world scale keeps the world size
             // after parenting, e.g. source 2 under parent 4 gives local 0.5. A zero parent axis
             // gives infinity.
             subModelItem.transform.localScale = new Vector3(
-                childLocalScale.x * (1 / parentLocalScale.x), 
-                childLocalScale.y * (1 / parentLocalScale.y), 
-                childLocalScale.z * (1 / parentLocalScale.z));
+                childLossyScale.x * (1 / parentLossyScale.x), 
+                childLossyScale.y * (1 / parentLossyScale.y), 
+                childLossyScale.z * (1 / parentLossyScale.z));
             
             var subMesh = subModelItem.GetComponent<SegmentationModel3dChildItem>();
             // The envelope must be set through Initialize before this call, or the child gets
