@@ -38,9 +38,9 @@ namespace Script.Tools.Import
         /// </summary>
         private void SetEllipsis(string str)
         {
-            string tmp = str.Substring(str.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1,
+            string labelName = str.Substring(str.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1,
                 str.Length - str.LastIndexOf(System.IO.Path.DirectorySeparatorChar) - 1);
-            SetLabelName(tmp);
+            SetLabelName(labelName);
         }
 
 

@@ -97,11 +97,11 @@ namespace Script.Tools.Import
         
         private void SetEllipsis()
         {
-            string tmp = Document.FilePath;
+            string labelName = Document.FilePath;
             // Splits on a literal backslash, unlike FileName, which uses the platform separator;
             // the two can differ where the separator is not a backslash.
-            tmp = tmp.Substring(Document.FilePath.LastIndexOf('\\') + 1, Document.FilePath.Length-Document.FilePath.LastIndexOf('\\')-1);
-            SetLabelName(tmp);
+            labelName = labelName.Substring(Document.FilePath.LastIndexOf('\\') + 1, Document.FilePath.Length-Document.FilePath.LastIndexOf('\\')-1);
+            SetLabelName(labelName);
         }
 
         /// <summary>
