@@ -27,7 +27,7 @@ namespace Script.Network.RefactoNetwork
             var ascii_bytes = Encoding.ASCII.GetBytes(from);
             // Non-ASCII characters each encode to one replacement byte, so a 4-character string
             // still passes this length check but does not round-trip.
-            if (ascii_bytes.Length != 4)
+            if (ascii_bytes.Length != SIZE_OF)
                 throw new ArgumentException(from + " is NOT 4 chars in Ascii !");
 
             a = ascii_bytes[0];
