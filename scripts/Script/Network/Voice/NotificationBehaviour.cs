@@ -48,7 +48,7 @@ namespace Script.Network.Voice
             public NotificationStruct(string text)
             {
                 Text = text;
-                TimeOfDisplay = 6.0f;
+                TimeOfDisplay = DEFAULT_TIME_OF_DISPLAY;
             }
 
             public float TimeOfDisplay;
@@ -56,10 +56,6 @@ namespace Script.Network.Voice
             public String Text;
         }
         
-        /// <summary>
-        /// The struct constructor sets 6 s directly instead of using DEFAULT_TIME_OF_DISPLAY, so
-        /// both must be changed together.
-        /// </summary>
         public const float MINIMUM_TIME_OF_DISPLAY = 1.0f;
         public const float DEFAULT_TIME_OF_DISPLAY = 6.0f;
 
