@@ -933,31 +933,31 @@ namespace Script.CONFIGURATION
         {
             // The cases rely on the navigation dropdown order matching MoveManager.MovementMode;
             // an unmatched index falls back to Free.
-            MoveManager.MovementMode tmpode = MoveManager.MovementMode.Free;
+            MoveManager.MovementMode selectedMode = MoveManager.MovementMode.Free;
 
             switch (m_navModeDropDown.value)
             {
                 case (int)MoveManager.MovementMode.HorizontalNavigation:
-                    tmpode = MoveManager.MovementMode.HorizontalNavigation;
+                    selectedMode = MoveManager.MovementMode.HorizontalNavigation;
                     break;
                 case (int)MoveManager.MovementMode.VerticalNavigation:
-                    tmpode = MoveManager.MovementMode.VerticalNavigation;
+                    selectedMode = MoveManager.MovementMode.VerticalNavigation;
                     break;
                 case (int)MoveManager.MovementMode.Teleportation:
-                    tmpode = MoveManager.MovementMode.Teleportation;
+                    selectedMode = MoveManager.MovementMode.Teleportation;
                     break;
                 case (int)MoveManager.MovementMode.Free:
-                    tmpode = MoveManager.MovementMode.Free;
+                    selectedMode = MoveManager.MovementMode.Free;
                     break;
             }
 
             switch (m_navHandDropDown.value)
             {
                 case (int)HandType.LeftHand:
-                    GlobalManager.Instance.ConfigManager.NavigationMode = tmpode;
+                    GlobalManager.Instance.ConfigManager.NavigationMode = selectedMode;
                     break;
                 case (int)HandType.RightHand:
-                    GlobalManager.Instance.ConfigManager.NavigationModeRightHand = tmpode;
+                    GlobalManager.Instance.ConfigManager.NavigationModeRightHand = selectedMode;
                     break;
                 // Do not apply any navigation mode for other cases
             }
