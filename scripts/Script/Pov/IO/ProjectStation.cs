@@ -154,9 +154,9 @@ namespace Script.Pov.IO
 
 		public void TryLoadImages()
 		{
-			var filelOC = new FileInfo(NodePath);
+			var nodeFile = new FileInfo(NodePath);
 
-			if (filelOC.Directory is not {Exists: true})
+			if (nodeFile.Directory is not {Exists: true})
 			{
 				IsValid = false;
 				return;
@@ -181,7 +181,7 @@ namespace Script.Pov.IO
 			else
 			{
 				Images = null;
-				LoadOldFormatImages(filelOC.Directory);
+				LoadOldFormatImages(nodeFile.Directory);
 			}
 		}
 
