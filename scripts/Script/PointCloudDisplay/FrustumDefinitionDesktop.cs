@@ -105,7 +105,7 @@ namespace Script.PointCloudDisplay
             aspect = camAspect;
             
             //extract frustum
-            basePlanes = GeometryUtility.CalculateFrustumPlanes(projMtx * weirdMtx);
+            basePlanes = GeometryUtility.CalculateFrustumPlanes(projMtx * halfTurnAroundY);
             mainPlanes = TransformPlanes(basePlanes, originalView);
             backPlanes = TransformPlanes(basePlanes, view);
 
@@ -499,7 +499,7 @@ namespace Script.PointCloudDisplay
             }
         }
 
-        private static readonly Matrix4x4 weirdMtx =  Matrix4x4.Rotate( Quaternion.Euler(0,180f,0));
+        private static readonly Matrix4x4 halfTurnAroundY =  Matrix4x4.Rotate( Quaternion.Euler(0,180f,0));
 
         /// <summary>
         /// Planes 4 and 5 are checked only by sphere center, so a sphere straddling them with its
