@@ -303,10 +303,10 @@ namespace Script.PointCloudDisplay
 
             // The falloff end is at least fastDistance. The node diameter is added before the
             // cutoff factor is applied.
-            var max1 = Math.Max((fastDistance + radius * 2f) * cutoffThreshold, fastDistance);
+            var falloffEnd = Math.Max((fastDistance + radius * 2f) * cutoffThreshold, fastDistance);
 
-            var score1 = ScoringHelperTypes.ParameterizedDoubleFalloff(distance, min, fastDistance, max1);
-            return score1 * multiplierScore * scoring.depthMultiplier[node.depth];
+            var distanceScore = ScoringHelperTypes.ParameterizedDoubleFalloff(distance, min, fastDistance, falloffEnd);
+            return distanceScore * multiplierScore * scoring.depthMultiplier[node.depth];
         }
 
         /// <summary>
