@@ -41,9 +41,9 @@ namespace Script.ViSuAPI
             
             // Assumes at least one child. The offset is applied only to child 0, which is
             // presumably the holder of the grouped models.
-            Transform child2 = current.GetChild(0);
+            Transform firstChild = current.GetChild(0);
             Vector3 newPos = current.position - total.center;
-            child2.position += newPos;
+            firstChild.position += newPos;
             
             gameObject.SetActive(false);
         }
