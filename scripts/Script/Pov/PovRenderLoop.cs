@@ -226,7 +226,7 @@ namespace Script.Pov
 
                 // A flag is set rather than repainting here, because this runs off the main
                 // thread; Update swaps it back to 0 and repaints.
-                m_repaintEd = 1;
+                m_repaintNeeded = 1;
             }
         }
 
@@ -284,7 +284,7 @@ namespace Script.Pov
 
             CopyAvailableTextureData(endTicks, state);
 
-            if (Interlocked.CompareExchange(ref m_repaintEd, 0, 1) == 1)
+            if (Interlocked.CompareExchange(ref m_repaintNeeded, 0, 1) == 1)
             {
                 NeedsRepaint();
             }
@@ -342,7 +342,7 @@ namespace Script.Pov
 
             if (textureUploadCount > 0)
             {
-                m_repaintEd = 1;
+                m_repaintNeeded = 1;
             }
         }
 
@@ -640,7 +640,7 @@ namespace Script.Pov
         private bool m_hrInvalid;
         private bool m_lrInvalid;
 
-        private int m_repaintEd;
+        private int m_repaintNeeded;
         internal Action EditorRepaint;
         private int m_runLoop;
         private byte[] m_indicesBuffer;
