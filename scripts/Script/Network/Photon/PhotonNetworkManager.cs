@@ -95,9 +95,9 @@ namespace Script.Network.Photon
         /// Gives milliseconds since the last socket receive, measured on the same tick clock that
         /// Photon stamps its packets with.
         /// </summary>
-        private int m_lastTimeMessageReceived => SupportClass.GetTickCount() - PhotonNetwork.NetworkingClient.LoadBalancingPeer.TimestampOfLastSocketReceive;
+        private int m_timeSinceLastMessageReceived => SupportClass.GetTickCount() - PhotonNetwork.NetworkingClient.LoadBalancingPeer.TimestampOfLastSocketReceive;
 
-        private bool m_isConnectedToServer => m_lastTimeMessageReceived < NO_RESPONSE_TIME_OUT;
+        private bool m_isConnectedToServer => m_timeSinceLastMessageReceived < NO_RESPONSE_TIME_OUT;
 
         #endregion
 
