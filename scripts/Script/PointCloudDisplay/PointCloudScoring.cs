@@ -429,15 +429,15 @@ namespace Script.PointCloudDisplay
             // written back, and the score is passed up to the enclosing frame.
             while (stackPointer >= 0 && stack[stackPointer].endIndex < i)
             {
-              var val = stack[stackPointer];
+              var popped = stack[stackPointer];
 
-              nextSort.Update(val.scoreIndex, val.nodeIndex, val.score);
+              nextSort.Update(popped.scoreIndex, popped.nodeIndex, popped.score);
               stackPointer--;
               //transmit to prev
               if (stackPointer>= 0)
               {
                 var top = stack[stackPointer];
-                stack[stackPointer] = new StackNode(top, val.score);
+                stack[stackPointer] = new StackNode(top, popped.score);
               }
             }
             
