@@ -330,14 +330,14 @@ namespace Script.Geometry
                 points2DCoordsArray[2*i+1] = point_set[i].Y;
             }
 
-            var res =  RvAlgoPolygonTriangulation.triangulatePolygonWithTriangleHoles(points2DCoordsArray, null, 2);
-            if (res.IsNullOrEmpty())
+            var triangleIndices =  RvAlgoPolygonTriangulation.triangulatePolygonWithTriangleHoles(points2DCoordsArray, null, 2);
+            if (triangleIndices.IsNullOrEmpty())
                 return null;
 
             List<int> indices = new List<int>();
-            for (int i = 0; i < res.Count; i++)
+            for (int i = 0; i < triangleIndices.Count; i++)
             {
-                var currentIndex = res[i];
+                var currentIndex = triangleIndices[i];
                 // The triangulator returns local indices, which are mapped back to source vertices
                 // here.
                 indices.Add(indexList[currentIndex]);
