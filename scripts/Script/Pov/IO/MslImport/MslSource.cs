@@ -103,9 +103,9 @@ namespace Script.Pov.IO.MslImport
         /// </summary>
         private RvUtil.LongRange RetrieveRange(BinaryReaderFromJava java, long start)
         {
-            var result = RetrieveLength(java, start);
+            var length = RetrieveLength(java, start);
 
-            return new RvUtil.LongRange(start + 4, start + 4 + result);
+            return new RvUtil.LongRange(start + 4, start + 4 + length);
         }
 
 
