@@ -122,8 +122,8 @@ namespace Script.PointCloudDisplay
 
         private int AdvanceHead()
         {
-            var res = Interlocked.Increment(ref m_headIndex) - 1;
-            return scores[res].nodeIndex;
+            var index = Interlocked.Increment(ref m_headIndex) - 1;
+            return scores[index].nodeIndex;
         }
 
         /// <summary>
