@@ -234,7 +234,7 @@ public class VRButton : Button, Script.Interfaces.ICameraRaycastable
 
         // An existing collider of any kind is kept. Only a missing one is replaced by a
         // BoxCollider sized to the rect, 30 units deep, so rays can hit it.
-        var box = GetComponent<Collider>();
+        var existingCollider = GetComponent<Collider>();
         if (m_adaptToPlayerCurrentType)
         {
             // The subscription depends on m_adaptToPlayerCurrentType. OnDestroy must unsubscribe
@@ -244,7 +244,7 @@ public class VRButton : Button, Script.Interfaces.ICameraRaycastable
         }
         
         
-        if (box != null)
+        if (existingCollider != null)
         {
             return;
         }
