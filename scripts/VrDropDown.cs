@@ -257,10 +257,10 @@ public class VrDropDown : TMP_Dropdown, Script.Interfaces.ICameraRaycastable
     {
         // The override is cleared for this one call so hand grabs from the camera raycaster can
         // open the list even in desktop mode. The previous value is then restored.
-        var s = ForceDesktopOverride;
+        var previousOverride = ForceDesktopOverride;
         ForceDesktopOverride = false;
         HandHoverUpdate(rayStr.hand);
-        ForceDesktopOverride = s;
+        ForceDesktopOverride = previousOverride;
     }
     public void OnCameraRaycasterHandHoverEnd(HandRaycastForUI.RaycastStruct rayStr)
     {
