@@ -126,7 +126,7 @@ namespace Script.Dosimetry.Radiations
             var renderer = (Renderer) base.gameObject.GetComponent<MeshRenderer>();
             renderer.enabled = true;
             this.m_outline.enabled = true;
-            renderer.SetPropertyBlock((MaterialPropertyBlock) null);
+            renderer.SetPropertyBlock(null);
         }
 
         public void Hide2D()
