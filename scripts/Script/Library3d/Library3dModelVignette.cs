@@ -249,7 +249,7 @@ namespace Script.Library3d
                 m_refBounds = m_importItem.GetAssetBundleBounds();
                 if (m_myMenuImplementationLibrary3DMenu!=null)
                 {
-                    ((Script.AbstractClasses.MenuVignettable)m_myMenuImplementationLibrary3DMenu).TeleportTo3dModel(m_refBounds, (GameObject)null, m_importItem.Name, Script.General.AppState.PossibleStates.POINT_CLOUD_MODE);
+                    m_myMenuImplementationLibrary3DMenu.TeleportTo3dModel(m_refBounds, (GameObject)null, m_importItem.Name, Script.General.AppState.PossibleStates.POINT_CLOUD_MODE);
                 }
                 return;
             }
