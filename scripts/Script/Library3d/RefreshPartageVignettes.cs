@@ -166,7 +166,7 @@ namespace Script.Library3d
             // checked.
             for (var i = documentVignetteList.Count - 1; i >= 0; i--)
             {
-                var vignette = (AnnotationImportedDocumentVignette)documentVignetteList[i];
+                var vignette = documentVignetteList[i];
                 if ((vignette.TargetObject as AnnotationImportedDocument)?.Item?.GetResFile() != resFile)
                     continue;
                 var document = vignette.TargetObject as AnnotationImportedDocument;
