@@ -332,7 +332,7 @@ namespace Script.Serialization.Objects
             WaitForEndOfFrame waitForEndOfFrame = new WaitForEndOfFrame();
             var lockedHighlight = GlobalManager.Instance.GetResources().LockedHighlightMaterial;
 
-            long endTime = processDebutTime + (long)deltaTimeInTicks;
+            long endTime = processDebutTime + deltaTimeInTicks;
 
             for (int i = 0; i < totalObjects; i++)
             {
@@ -390,7 +390,7 @@ namespace Script.Serialization.Objects
                 if (System.DateTime.Now.Ticks > endTime)
                 {
                     yield return waitForEndOfFrame;
-                    endTime = System.DateTime.Now.Ticks + (long)deltaTimeInTicks;
+                    endTime = System.DateTime.Now.Ticks + deltaTimeInTicks;
                 }
             }
         }
