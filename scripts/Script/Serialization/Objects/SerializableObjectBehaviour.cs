@@ -974,7 +974,7 @@ namespace Script.Serialization.Objects
             }
 
             object correctedValue =
-                (object) convertFunction.Invoke(field.Instance, new[] { value });
+                convertFunction.Invoke(field.Instance, new[] { value });
             field.Field.SetValue(field.Instance, correctedValue);
         }
 
