@@ -738,9 +738,7 @@ namespace Script.Avatars
                 Debug.LogWarning($"[AvatarUI] Via browser :: selected more than one item. Is not possible at the moment.");
             }
 
-            string currentPath = files[0];
-
-            m_importFromLocalInputField.text = currentPath;
+            m_importFromLocalInputField.text = files[0];
 
             ResetImportPanelToStandardUse();
         }
