@@ -212,8 +212,7 @@ namespace Script.Avatars
                     // gives "abc".
                     avatarUri.Guid = splittedFileName[0];
                     var localPath = dirPath + "/" + avatarUri.Guid;
-                    var metaDataPath = dirPath + MetaDataPath;
-                    avatarUri.LocalMetadataPath = metaDataPath;
+                    avatarUri.LocalMetadataPath = dirPath + MetaDataPath;
                     avatarUri.LocalModelPath = localPath + ".glb";
                     avatarUri.ModelUrl = "https://api.readyplayer.me/v1/avatars/" + modelFileInfo.Name;
 
@@ -358,8 +357,7 @@ namespace Script.Avatars
             // folders deeper each time.
             var dirPath = GetCorrectPathBasedOnGenderAndBodyType(metadata, m_savingName);
             var localPath = dirPath + "/" + avatarUri.Guid;
-            var metaDataPath = dirPath + MetaDataPath;
-            avatarUri.LocalMetadataPath = metaDataPath;
+            avatarUri.LocalMetadataPath = dirPath + MetaDataPath;
             avatarUri.LocalModelPath = localPath + ".glb";
 
             metadataDownloader.SaveToFile(metadata, avatarUri.LocalMetadataPath, dirPath, SaveInProjectFolder);
@@ -433,15 +431,13 @@ namespace Script.Avatars
 
         private AvatarMetadata CreateMetaDataBasedOnModel(GameObject avatar)
         {
-            AvatarMetadata newMetaData = new AvatarMetadata
+            return new AvatarMetadata
             {
                 BodyType = (AvatarManager.IsAvatarFullBody(avatar)) ?
                     BodyType.FullBody : BodyType.HalfBody,
                 OutfitGender = (AvatarManager.GetGenderByEvaluatingTheAvatar(avatar)),
                 LastModified = DateTime.Now
             };
-
-            return newMetaData;
         }
 
         /// <summary>
