@@ -55,8 +55,7 @@ namespace Script.Dosimetry.UI.AdvancedDosimeter.Panels
             if (int.TryParse(m_durationInputField.text, out int duration))
             {
                 // here result is in µSv
-                SimulatedStep temp = new SimulatedStep(duration, 1, m_dmm.ToolManager.CurrentDosimeterBehaviour.DoseRateValue);
-                m_tempSimulatedStep = temp;
+                m_tempSimulatedStep = new SimulatedStep(duration, 1, m_dmm.ToolManager.CurrentDosimeterBehaviour.DoseRateValue);
                 m_accumulatedDose.text = m_tempSimulatedStep.CumulatedDose.ToString(CultureInfo.InvariantCulture) + " µSv";
             }
 
