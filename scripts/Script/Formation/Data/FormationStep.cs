@@ -460,8 +460,7 @@ namespace Script.Formation.Data
             }
 
             SetName(newName);
-            DirectoryInfo dir = new DirectoryInfo(dirPath);
-            DirPath = dir;
+            DirPath = new DirectoryInfo(dirPath);
             m_instances = new FileInfo(Path.Combine(DirPath.FullName, "resources_instances.msz"));
             ParentFormationUnit.ExportAsMsz();
             foreach (EpisodeVignette vignette in GlobalManager.Instance.VignetteGestionManager.GetListEpisodeVignettesByFormation(ParentFormationUnit))
