@@ -256,8 +256,7 @@ namespace Script.Formation.Data
             SetName(newName);
             InternalResourceFile.SetActiveFileInfo();
             
-            DirectoryInfo newFormationDirectory = new DirectoryInfo(newFormationPath);
-            DirPath = newFormationDirectory;
+            DirPath = new DirectoryInfo(newFormationPath);
             InternalObjects = new DirectoryInfo(Path.Combine(DirPath.FullName, "InternalObjects"));
             m_instances = new FileInfo(Path.Combine(DirPath.FullName, "resources_instances.msz"));
 
