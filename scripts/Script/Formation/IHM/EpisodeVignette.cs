@@ -56,8 +56,7 @@ namespace Script.Formation.IHM
             {
                 return;
             }
-            FormationMenu.FormationMode formationMode = m_myMenuImplementationFormationMenu.GetFormationMode();
-            switch (formationMode)
+            switch (m_myMenuImplementationFormationMenu.GetFormationMode())
             {
                 case FormationMenu.FormationMode.Edit:
                     foreach (GameObject toHide in m_listGOsToHideFormationPlayingMode)
