@@ -91,10 +91,7 @@ namespace Script.Formation.IHM
         {
             if (m_myMenuImplementationFormationMenu == null) return;
 
-            FormationMenu.FormationMode currentFormationEditMode =
-                m_myMenuImplementationFormationMenu.GetFormationMode();
-
-            switch (currentFormationEditMode)
+            switch (m_myMenuImplementationFormationMenu.GetFormationMode())
             {
                 case FormationMenu.FormationMode.Edit:
                     foreach (GameObject go in m_listGOsToHideFormationPlayingMode)
