@@ -286,8 +286,7 @@ namespace Script.Learning.Data
 
         private void VrLearningVersionSerialization(bool editionMode, BinaryFormatter bf, FileStream stream)
         {
-            string versionStr = m_vrLearningVersion.ToString();
-            switch (versionStr)
+            switch (m_vrLearningVersion.ToString())
             {
                 // these versions all serialize the same way.
 
@@ -429,8 +428,7 @@ namespace Script.Learning.Data
 
         private void ProcessDeserializationOfLearningVersion(FileStream stream, BinaryFormatter bf)
         {
-            string versionStr = m_vrLearningVersion.ToString();
-            switch (versionStr)
+            switch (m_vrLearningVersion.ToString())
             {
                 // These version deserialize the same way.
                 case "1.0.0":
@@ -637,8 +635,7 @@ namespace Script.Learning.Data
                 return;
             }
 
-            DirectoryInfo[] avatarDirs = avatarsFolder.GetDirectories();
-            foreach (DirectoryInfo avatarDir in avatarDirs)
+            foreach (DirectoryInfo avatarDir in avatarsFolder.GetDirectories())
             {
                 string url = AvatarManager.GetExtrasData(avatarDir);
                 if (url.IsNullOrEmpty() == false)
@@ -658,8 +655,7 @@ namespace Script.Learning.Data
                 return;
             }
 
-            DirectoryInfo[] avatarDirs = avatarsFolder.GetDirectories();
-            foreach (DirectoryInfo dir in avatarDirs)
+            foreach (DirectoryInfo dir in avatarsFolder.GetDirectories())
             {
                 dir.Delete(true);
             }
@@ -755,8 +751,7 @@ namespace Script.Learning.Data
                 return;
             }
 
-            FileInfo[] imagesPath = imagesFolder.GetFiles();
-            foreach (FileInfo file in imagesPath)
+            foreach (FileInfo file in imagesFolder.GetFiles())
             {
                 File.Delete(file.FullName);
             }
