@@ -407,9 +407,7 @@ namespace Script.Library3d
         /// </summary>
         public void Import3DModelToGestion()
         {
-            var inputs = m_diskPathInputField.text.Split(";", StringSplitOptions.None);
-
-            foreach (var input in inputs)
+            foreach (var input in m_diskPathInputField.text.Split(";", StringSplitOptions.None))
             {
                 if (!File.Exists(input))
                 {
