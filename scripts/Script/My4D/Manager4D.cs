@@ -82,10 +82,9 @@ namespace Script.My4D
             }
 
             DirectoryInfo info = new DirectoryInfo(animatedFile);
-            FileInfo[] fileInfo = info.GetFiles();
 
             // Go through all files composing 4D scenarios.
-            foreach (FileInfo curFileInfo in fileInfo)
+            foreach (FileInfo curFileInfo in info.GetFiles())
             {
                 // Only files that pass Is4DScenario become scenarios; other files in the folder
                 // are skipped.
