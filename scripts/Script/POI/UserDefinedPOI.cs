@@ -45,8 +45,7 @@ namespace Script.POI
             // finds it not loaded. The key-plan one has no such check, and other types return
             // null.
             GameObject toReturn = null;
-            var type = theRepresentation.displayType;
-            switch (type)
+            switch (theRepresentation.displayType)
             {
                 case VSDisplayContext.DisplayType.POI_WORLD:
                     toReturn = base.CreateGameObjectFor(theRepresentation);
