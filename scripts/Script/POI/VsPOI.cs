@@ -119,8 +119,7 @@ namespace Script.POI
             // position, so the POI stays where it is.
             toSet.transform.position = Position;
             toSet.gameObject.name = Name;
-            var type = theRepresentation.displayType;
-            switch (type)
+            switch (theRepresentation.displayType)
             {
                 // point in world
                 case VSDisplayContext.DisplayType.POI_WORLD:
