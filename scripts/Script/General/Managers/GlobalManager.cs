@@ -1159,7 +1159,7 @@ namespace Script.General.Managers // Script.General.Managers
     /// <returns>The path corresponding to the type given, if it exists.</returns>
     /// <remarks>This function replaces the usage of <see cref="GetProjectInfos"/>, but only gets the first item. Use <see cref="GetProjectInfos"/> if you expect more than 1 results for the given type.</remarks>
     public ProjectReader.ProjectFileInfo? GetProjectInfo(ProjectReader.ProjectFileNames type) =>
-        LoadedProjectPaths.TryGetValue(type, out var items) ? items.FirstOrDefault() : (ProjectReader.ProjectFileInfo?)null ;
+        LoadedProjectPaths.TryGetValue(type, out var items) ? items.FirstOrDefault() : null ;
 
     public List<string> GetProjectPathName(List<ProjectReader.ProjectFileInfo> listProjectFileInfo)
     {
