@@ -38,7 +38,7 @@ namespace Script.IHM.Desktop
                 // Lerp factor is coefficient times frame time; with coefficient 5 at 60 fps each
                 // frame closes about 8 percent of the gap.
                 float smoothTime = m_coefficient * Time.deltaTime;
-                var currentSize = (Vector2)m_rectTransform.rect.size;
+                var currentSize = m_rectTransform.rect.size;
                 var targetSize = Vector2.Lerp(currentSize, m_targetSize, smoothTime);
                 var actualSize = new Vector2(Mathf.Max(targetSize.x, m_minSize.x), Mathf.Max(targetSize.y, m_minSize.y));
                 m_rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, actualSize.x);
