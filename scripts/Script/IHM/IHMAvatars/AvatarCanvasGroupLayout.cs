@@ -68,10 +68,10 @@ namespace Script.IHM.IHMAvatars
             // otherwise one less, but never below 1.
             int nbRowsInEven = (nbRows == nbColumns) ? nbColumns : Mathf.Max(nbColumns - 1, 1);
             int row = 1, column = 1;
-            float maxWidth = (m_rectTransform.sizeDelta.x - (nbColumns + 1) * m_margin) / (float) nbColumns;
+            float maxWidth = (m_rectTransform.sizeDelta.x - (nbColumns + 1) * m_margin) / nbColumns;
             // Height is divided by the column count too, so cells stay square and sized for a
             // square grid.
-            float maxHeight = (m_rectTransform.sizeDelta.y - (nbColumns + 1) * m_margin) / (float) nbColumns;
+            float maxHeight = (m_rectTransform.sizeDelta.y - (nbColumns + 1) * m_margin) / nbColumns;
             float minSizeChildren = Mathf.Min(maxWidth, maxHeight);
             Vector2 newSizeDelta = new Vector2(minSizeChildren, minSizeChildren);
             //Update Layout
