@@ -437,7 +437,7 @@ namespace Script.IHM
                 {
                     // The first x is (1 - n) * w / 2. Example: with n = 4 and w = 75, the first x
                     // is -112.5, and each later button moves 75 to the right.
-                    positionOfButton = ((float)(i - numberOfMenus) * decalageVectorOfButtons) / 2;
+                    positionOfButton = ((i - numberOfMenus) * decalageVectorOfButtons) / 2;
                 }
                 else
                 {
@@ -464,7 +464,7 @@ namespace Script.IHM
             // and is centred.
             if (i == 1)
             {
-                positionOfButton = (float)(i - numberOfMenus) * decalageVectorOfButtons / 2;
+                positionOfButton = (i - numberOfMenus) * decalageVectorOfButtons / 2;
             }
             else
             {
