@@ -243,7 +243,7 @@ namespace Script.IHM.Premises
                         GlobalManager.Instance.Manager3D.ShowModelOnKeyPlan(model3DInfo.gameObject);
                     }
 
-                    if (model3DInfo.gameObject.CompareTag("4DObj") && (Script.Pov.IO.ProjectNode)GlobalManager.Instance.RoomManager.m_anchorPlan.CurrentFloor == (Script.Pov.IO.ProjectNode)ProjectFloor)
+                    if (model3DInfo.gameObject.CompareTag("4DObj") && GlobalManager.Instance.RoomManager.m_anchorPlan.CurrentFloor == ProjectFloor)
                     {
                         
                         GlobalManager.Instance.Manager3D.ShowModelOnKeyPlan(model3DInfo.gameObject);
@@ -264,7 +264,7 @@ namespace Script.IHM.Premises
 
                 AddPlayerRepresentationToFloor(otherPlayerInteraction);
                 otherPlayerInteraction.SetOtherCurrentFloor(this);
-                var isEachOtherOnTheSameFloor = otherPlayerInteraction.GetOtherCurrentFloor().ProjectFloor == (ProjectNode)m_roomManager.m_anchorPlan.CurrentFloor;
+                var isEachOtherOnTheSameFloor = otherPlayerInteraction.GetOtherCurrentFloor().ProjectFloor == m_roomManager.m_anchorPlan.CurrentFloor;
                 if (isEachOtherOnTheSameFloor)
                 {
                     otherPlayerInteraction.SetOtherKeyPlanAlphaToNormal();
@@ -317,7 +317,7 @@ namespace Script.IHM.Premises
             m_3DModelList.Remove(mModel3DInfo.ItemAsRvDeItem);
             
 
-            if (mModel3DInfo.gameObject.CompareTag("4DObj") && (Script.Pov.IO.ProjectNode)GlobalManager.Instance.RoomManager.m_anchorPlan.CurrentFloor == (Script.Pov.IO.ProjectNode)ProjectFloor)
+            if (mModel3DInfo.gameObject.CompareTag("4DObj") && GlobalManager.Instance.RoomManager.m_anchorPlan.CurrentFloor == ProjectFloor)
             {
                 GlobalManager.Instance.Manager3D.HideModelOnKeyPlan(mModel3DInfo.gameObject);
             }
