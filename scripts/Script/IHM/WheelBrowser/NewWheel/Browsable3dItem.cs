@@ -127,14 +127,14 @@ namespace Script.IHM.WheelBrowser.NewWheel
             BrowsableInformation = "<u>Chemin sur disque :</u> \n" + item.ParentGroup.getFilePath() +
                 "\n\n<u>Chemin local :</u> \n" + BrowsablePath +
                 "\n\n<u>Nom :</u> \n" + item.Name +
-                "\n\n<u>Coordonnées :</u> \n" + (item.BB == null ? "" : (object)item.BB.center());
+                "\n\n<u>Coordonnées :</u> \n" + (item.BB == null ? "" : item.BB.center());
         }
 
         private void CreateInfoBasedOnItem(VsBaseItem item)
         {
             BrowsableInformation = "<u>Chemin local :</u> \n" + BrowsablePath +
                 "\n\n<u>Nom :</u> \n" + item.Name +
-                "\n\n<u>Coordonnées :</u> \n" + (item.BB == null ? "" : (object)item.BB.center());
+                "\n\n<u>Coordonnées :</u> \n" + (item.BB == null ? "" : item.BB.center());
         }
 
         public void DisplayMiniature(SearchWheelManager manager, Transform holder)
