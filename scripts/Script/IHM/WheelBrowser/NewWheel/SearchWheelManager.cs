@@ -535,7 +535,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
                 m_currentFolder == null ? m_firstLevelList : m_currentFolder.BrowsableChildren;
 
             var newMainIndex = m_currentPlainFolder.IndexOf(openedElement);
-            m_searchWheelBehaviour.SetWheelListsAtSpecificIndex(m_currentFolder, m_currentPlainFolder, false, (int) newMainIndex);
+            m_searchWheelBehaviour.SetWheelListsAtSpecificIndex(m_currentFolder, m_currentPlainFolder, false, newMainIndex);
             CurrentDisplayedMiniature = null;
 
         }
