@@ -216,9 +216,9 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
         public ProjectFloor GetFirstFloor()
         {
-            // A cached floor is reused; the cast routes the check through the ProjectNode
+            // A cached floor is reused; the check goes through the ProjectNode
             // truthiness test.
-            if ((ProjectNode)FirstProjectFloor)
+            if (FirstProjectFloor)
                 return FirstProjectFloor;
             
             if (m_rvDeItemGroup == null)
