@@ -447,8 +447,7 @@ namespace Script.General.Managers
                         continue;
                     }
 
-                    var files = folder.GetFiles();
-                    foreach (var file in files)
+                    foreach (var file in folder.GetFiles())
                     {
                         if (!file.IsJPG() && !file.IsPNG()) continue;
 
@@ -1025,8 +1024,7 @@ namespace Script.General.Managers
         /// </summary>
         public static void DisableReflectionProbesForAvatar(GameObject avatar)
         {
-            var skinnedMeshRenderers = avatar.GetComponentsInChildren<SkinnedMeshRenderer>();
-            foreach (var skinnedMeshRenderer in skinnedMeshRenderers)
+            foreach (var skinnedMeshRenderer in avatar.GetComponentsInChildren<SkinnedMeshRenderer>())
             {
                 var meshRenderer = (Renderer) skinnedMeshRenderer;
                 meshRenderer.reflectionProbeUsage = ReflectionProbeUsage.BlendProbesAndSkybox;
@@ -1135,8 +1133,7 @@ namespace Script.General.Managers
             // Head Aim Constraint
             var aimConstraint = aimGO.AddComponent<MultiAimConstraint>();
             aimConstraint.Reset();
-            var headAimConstrainedObject = animator.GetBoneTransform(HumanBodyBones.Head);
-            aimConstraint.data.constrainedObject = headAimConstrainedObject;
+            aimConstraint.data.constrainedObject = animator.GetBoneTransform(HumanBodyBones.Head);
             aimConstraint.data.aimAxis = MultiAimConstraintData.Axis.Z;
             aimConstraint.data.upAxis = MultiAimConstraintData.Axis.Y;
             aimConstraint.data.worldUpType = MultiAimConstraintData.WorldUpType.SceneUp;
@@ -1628,8 +1625,7 @@ namespace Script.General.Managers
 
 
 
-            var averageDist = (absoluteDistance + projectedDist) * 0.5f;
-            return averageDist;
+            return (absoluteDistance + projectedDist) * 0.5f;
         }
 
         private static float GetDistBetweenToesToHips(Transform pelvis, Transform leftToes)
@@ -1660,16 +1656,14 @@ namespace Script.General.Managers
             Color debugColor)
         {
             var fromBone = startingBone.position;
-            var absoluteDist = (endingBone.position - fromBone).magnitude;
-            return absoluteDist;
+            return (endingBone.position - fromBone).magnitude;
         }
 
         private static float GetProjectedDistBetweenTwoBones(Transform startingBone, Transform endingBone,
             Vector3 normalOfProjection, Color debugColor)
         {
             var fromBone = startingBone.position;
-            var projectToNormal = Vector3.Project(endingBone.position - fromBone, normalOfProjection).magnitude;
-            return projectToNormal;
+            return Vector3.Project(endingBone.position - fromBone, normalOfProjection).magnitude;
         }
 
         #endregion
@@ -1723,8 +1717,7 @@ namespace Script.General.Managers
         /// </summary>
         public static bool IsAvatarFullBody(GameObject avatar)
         {
-            var isFullBody = avatar.transform.FindDeepChild(FullBodyRef);
-            return isFullBody;
+            return avatar.transform.FindDeepChild(FullBodyRef);
         }
 
         /// <summary>
