@@ -141,9 +141,8 @@ namespace Script.General.Managers
             // Reads only the top level of the import folder. The lists are appended to and never
             // cleared here.
             DirectoryInfo info = new DirectoryInfo(GlobalManager.Instance.SessionManager.GetImportedDocumentsFolder());
-            FileInfo[] fileInfo = info.GetFiles();
             
-            foreach (FileInfo file in fileInfo)
+            foreach (FileInfo file in info.GetFiles())
             {
                 // Extensions are compared in lower case, so ".PNG" counts as an image. Files with
                 // other extensions are left out of every list.
@@ -181,9 +180,7 @@ namespace Script.General.Managers
 
             foreach (DirectoryInfo directoryInfo in listDirectory)
             {
-                FileInfo[] fileInfo = directoryInfo.GetFiles();
-
-                foreach (FileInfo file in fileInfo)
+                foreach (FileInfo file in directoryInfo.GetFiles())
                 {
                     if (file.IsJPG() || file.IsPNG())
                     {
