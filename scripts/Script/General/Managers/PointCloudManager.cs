@@ -709,8 +709,7 @@ namespace Script.General.Managers
         {
             if (newParams != null)
             {
-                var value = newParams.Value;
-                m_nextParams = value;
+                m_nextParams = newParams.Value;
             }
 
             ApplyParams();
