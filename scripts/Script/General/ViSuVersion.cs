@@ -85,8 +85,7 @@ namespace Script.General
 
 			// The date is parsed with the current culture, the same culture VersionSerializer uses
 			// to write it.
-			DateTime myDate = DateTime.Parse(date);
-			retVersion.Date      = myDate;
+			retVersion.Date      = DateTime.Parse(date);
 			retVersion.PatchNote = patchNote;
 			return retVersion;
 		}
