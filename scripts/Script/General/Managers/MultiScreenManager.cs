@@ -398,8 +398,7 @@ namespace Script.General.Managers
 
             var tmp1IdCurrentDisplay = resizablePanel.GetIdCurrentDisplay();
             // ReSharper disable once Unity.NoNullPropagation
-            Camera tmp2GetCameraOfDisplay = GlobalManager.Instance.MultiScreenManager.m_dictExtraDisplayCanvasContainer[tmp1IdCurrentDisplay].GetCameraOfDisplay();
-            return tmp2GetCameraOfDisplay;
+            return GlobalManager.Instance.MultiScreenManager.m_dictExtraDisplayCanvasContainer[tmp1IdCurrentDisplay].GetCameraOfDisplay();
         }
 
         public static (int width, int height) GetCurrentDisplayWidthHeight(int idCurrentDisplay)
