@@ -88,8 +88,7 @@ namespace Script.IHM.Desktop
                 float smoothTime = m_coefficient * Time.deltaTime;
                 var targetedScale = Mathf.Lerp(m_rectTransform.localScale.x, m_targetedScale, smoothTime);
                 m_rectTransform.localScale = tempScale * targetedScale;
-                var targetPos = Vector2.Lerp(m_rectTransform.anchoredPosition, m_targetedAnchoredPos, smoothTime);
-                m_rectTransform.anchoredPosition = targetPos;
+                m_rectTransform.anchoredPosition = Vector2.Lerp(m_rectTransform.anchoredPosition, m_targetedAnchoredPos, smoothTime);
                 // The bars get the inverse scale so they keep a constant on-screen thickness while
                 // the panel scales.
                 tempScale.x = 1f / targetedScale;
