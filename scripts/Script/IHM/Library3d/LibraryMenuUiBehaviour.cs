@@ -206,8 +206,7 @@ namespace Script.IHM.Library3d {
             var uiPanelScale = miniatureHolder.parent.lossyScale;
             // Inverse of the parent's world scale, so the holder ends up with world scale 1 in
             // each axis, e.g. a panel scale of 0.001 gives 1000.
-            var vec3ResetScale = new Vector3(1 / uiPanelScale.x, 1 / uiPanelScale.y, 1 / uiPanelScale.z);
-            miniatureHolder.localScale = vec3ResetScale;
+            miniatureHolder.localScale = new Vector3(1 / uiPanelScale.x, 1 / uiPanelScale.y, 1 / uiPanelScale.z);
             //Set the position in front of the user
             miniatureHolder.position = userLocation.position + 0.4f * userLocation.forward;
         }
