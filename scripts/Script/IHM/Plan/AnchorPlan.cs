@@ -271,12 +271,10 @@ namespace Script.IHM.Plan
             // Dividing by Deg2Rad turns radians into degrees, which is what RotateAround expects.
             float angle = (th2 - th1) / Mathf.Deg2Rad;
 
-            var target = new Vector4
+            return new Vector4
             {
                 x = x1 - (x1p * scale), y = y1 - ((height - y1p) * scale), z = scale, w = angle
             };
-
-            return target;
         }
 
         private bool CheckBoundaries(IList array, int index)
