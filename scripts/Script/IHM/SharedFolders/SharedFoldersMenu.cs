@@ -159,8 +159,7 @@ namespace Script.IHM.SharedFolders
             }
 
             // Only the first selected folder is used. Any further ones are ignored.
-            string toImport = files[0];
-            m_input = toImport;
+            m_input = files[0];
             ResetImportPanelToStandardUse();
         }
         
