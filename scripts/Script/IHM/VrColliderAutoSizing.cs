@@ -79,8 +79,7 @@ namespace Script.IHM
             yield return new WaitForEndOfFrame();
 
             Vector2 rectSize = m_rectTransform.rect.size;
-            Vector3 sizeVector = new Vector3(rectSize.x - m_offsetX, rectSize.y - m_offsetY, m_colliderDepths);
-            m_collider.size = sizeVector;
+            m_collider.size = new Vector3(rectSize.x - m_offsetX, rectSize.y - m_offsetY, m_colliderDepths);
             
             SetColliderCenter();
 
@@ -107,8 +106,7 @@ namespace Script.IHM
                 Vector2 sizeDelta = m_rectTransform.sizeDelta;
                 // For a top-left anchored rect, moves the center half a size right and half a size
                 // down. A 200x100 sizeDelta gives a center of (100, -50, 0).
-                Vector3 newCenter = new Vector3(sizeDelta.x / 2, -sizeDelta.y / 2, 0);
-                m_collider.center = newCenter;
+                m_collider.center = new Vector3(sizeDelta.x / 2, -sizeDelta.y / 2, 0);
             }
         }
     }
