@@ -112,8 +112,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             // divisor sets the direction.
             float angleStepPerSecond = actionNeededForInterval / timeForFullRevolution;
             float currentTime = 0;
-            float currentAngle = m_vsCircularDrive.GetAngle();
-            float targetedAngle = currentAngle;
+            float targetedAngle = m_vsCircularDrive.GetAngle();
             // The angle is set before waiting, so the first frame keeps the current angle and the
             // last increment is never applied.
             while (currentTime < m_maxTimeUpAndDownAnim)
