@@ -424,8 +424,7 @@ namespace Script.IHM
             if (temp != null)
             {
                 var serializableQuaternion = new SerializableQuaternion(temp.ToString());
-                var annotationLockedRotation = serializableQuaternion.ToQuaternion();
-                transform.rotation = annotationLockedRotation;
+                transform.rotation = serializableQuaternion.ToQuaternion();
             }
             InitializeAnnotation();
         }
