@@ -420,10 +420,10 @@ namespace Script.IHM
             SetPriority(m_priority.text);
             
             // "lockedRotation" is optional, and the rotation is restored only when it is present.
-            var temp = metadata.getMetadata("lockedRotation");
-            if (temp != null)
+            var lockedRotation = metadata.getMetadata("lockedRotation");
+            if (lockedRotation != null)
             {
-                var serializableQuaternion = new SerializableQuaternion(temp.ToString());
+                var serializableQuaternion = new SerializableQuaternion(lockedRotation.ToString());
                 transform.rotation = serializableQuaternion.ToQuaternion();
             }
             InitializeAnnotation();
