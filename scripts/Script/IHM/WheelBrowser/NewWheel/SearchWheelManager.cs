@@ -1515,9 +1515,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
             // Teleportation uses the item shown in the wheel, not m_highlightedBrowsableItem, so
             // it works before the highlight delay has elapsed.
-            var currentHighlightedModel3d = m_searchWheelBehaviour.CurrentShownItem;
-
-            switch (currentHighlightedModel3d)
+            switch (m_searchWheelBehaviour.CurrentShownItem)
             {
                 case BrowsableGroupHolder:
                     break;
