@@ -45,8 +45,7 @@ namespace Script.Tools
             foreach (MeshRenderer m in m_objectList.GetComponentsInChildren<MeshRenderer>())
             {         
                 Bounds bounds = m.bounds;
-                // Despite its name, this holds the bounds centre, and boxes are positioned by
-                // their centre.
+                // Boxes are positioned by their centre.
                 Vector3 center = bounds.center;
                 Vector3 size = bounds.extents * 2;
 
