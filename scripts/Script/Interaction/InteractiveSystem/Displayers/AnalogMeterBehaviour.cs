@@ -62,11 +62,11 @@ namespace Script.Interaction.InteractiveSystem.Displayers
         {
             first.text = minValue.ToString(CultureInfo.InvariantCulture);
             fifth.text = maxValue.ToString(CultureInfo.InvariantCulture);
-            float tmp = (maxValue - minValue) / 2;
-            third.text = (minValue + tmp).ToString(CultureInfo.InvariantCulture);
-            float fuckYou = tmp/2;
-            second.text = (minValue + tmp - fuckYou).ToString(CultureInfo.InvariantCulture);
-            fourth.text = (minValue + tmp + fuckYou).ToString(CultureInfo.InvariantCulture);
+            float halfRange = (maxValue - minValue) / 2;
+            third.text = (minValue + halfRange).ToString(CultureInfo.InvariantCulture);
+            float quarterRange = halfRange/2;
+            second.text = (minValue + halfRange - quarterRange).ToString(CultureInfo.InvariantCulture);
+            fourth.text = (minValue + halfRange + quarterRange).ToString(CultureInfo.InvariantCulture);
 
             this.minValue = minValue;
             this.maxValue = maxValue;
