@@ -197,13 +197,13 @@ namespace Script.Interaction.InteractiveSystem.Displayers
             
             // Splits the value into digits from the highest power down. Example: 4207 gives 0, 4,
             // 2, 0, 7. Whole numbers up to 99999 are exact in float.
-            float temp = randomizedValue;
+            float remainder = randomizedValue;
 
             for (int i = 4; i >= 0; i--)
             {
-                int cipher = (int) Mathf.Floor(temp / (Mathf.Pow(10, i)));
+                int cipher = (int) Mathf.Floor(remainder / (Mathf.Pow(10, i)));
                 m_digitalNumberBehaviours[4-i].SetNumber(cipher);
-                temp -= cipher * (Mathf.Pow(10, i));
+                remainder -= cipher * (Mathf.Pow(10, i));
 
 
             }
