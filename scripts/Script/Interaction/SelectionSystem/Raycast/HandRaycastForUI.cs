@@ -126,15 +126,15 @@ namespace Script.Interaction.SelectionSystem.Raycast
         {
             base.OnPointerIn(e);
 
-            Transform tmp_target = e.target;
+            Transform target = e.target;
 
             // Leaving a previous target for a new one sends exit before the new enter.
-            if (m_currentTarget && tmp_target != m_currentTarget)
+            if (m_currentTarget && target != m_currentTarget)
             {
                 m_currentTarget.SendMessage(m_onExitMethodName, SendMessageOptions.DontRequireReceiver);
             }
 
-            if (tmp_target.CompareTag("VR_IHM"))
+            if (target.CompareTag("VR_IHM"))
             {
                 // On active le trail ui
                 RaycastStruct raycast = new RaycastStruct
@@ -151,11 +151,11 @@ namespace Script.Interaction.SelectionSystem.Raycast
                     holder.ChangeLayerTo(LayerMask.NameToLayer("Default"));
                 }
 
-                tmp_target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
 
-                m_currentTarget = tmp_target;
+                m_currentTarget = target;
             }
-            else if (tmp_target.CompareTag("VR_HUD"))
+            else if (target.CompareTag("VR_HUD"))
             {
                 // On active le trail ui
                 RaycastStruct raycast = new RaycastStruct
@@ -170,11 +170,11 @@ namespace Script.Interaction.SelectionSystem.Raycast
                     holder.ChangeLayerTo(LayerMask.NameToLayer("HUDOverlay"));
                 }
 
-                tmp_target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
 
-                m_currentTarget = tmp_target;
+                m_currentTarget = target;
             }
-            else if (tmp_target.CompareTag("Model"))
+            else if (target.CompareTag("Model"))
             {
                 // On active le trail ui
                 RaycastStruct raycast = new RaycastStruct { hand = m_hand, e = e };
@@ -184,9 +184,9 @@ namespace Script.Interaction.SelectionSystem.Raycast
                     holder.SetActive(true);
                 }
 
-                tmp_target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage(m_onEnterMethodName, raycast, SendMessageOptions.DontRequireReceiver);
 
-                m_currentTarget = tmp_target;
+                m_currentTarget = target;
             }
 
             // Envoyer le rpc si besoin
@@ -200,11 +200,11 @@ namespace Script.Interaction.SelectionSystem.Raycast
         {
             base.OnPointerPress(e);
 
-            Transform tmp_target = e.target;
+            Transform target = e.target;
 
             // e.target may be null here, unlike in the other handlers, because a mouse release
             // with no hit still calls this.
-            if (tmp_target && (tmp_target.CompareTag("VR_IHM") || tmp_target.CompareTag("VR_HUD") || tmp_target.CompareTag("Model")))
+            if (target && (target.CompareTag("VR_IHM") || target.CompareTag("VR_HUD") || target.CompareTag("Model")))
             {
                 RaycastStruct raycast = new RaycastStruct
                 {
@@ -212,18 +212,18 @@ namespace Script.Interaction.SelectionSystem.Raycast
                     e = e
                 };
 
-                GameObject tmp_target_gameobject = tmp_target.gameObject;
+                GameObject targetGameObject = target.gameObject;
 
                 bool sendCancelToKeyboard = false;
 
-                if ((s_currentSelection != tmp_target_gameobject))
+                if ((s_currentSelection != targetGameObject))
                 {
                     // Pressing a keyboard keeps the current selection, so typing does not unselect
                     // the field being typed into.
                     if (IsSomethingSelected())
                     {
                         // On verif si l'element actuel est un clavier
-                        Collider targetCollider = tmp_target_gameobject.GetComponent<Collider>();
+                        Collider targetCollider = targetGameObject.GetComponent<Collider>();
                         if (targetCollider
                             && targetCollider.attachedRigidbody
                             && targetCollider.attachedRigidbody.GetComponent<KeyboardController>()
@@ -242,12 +242,12 @@ namespace Script.Interaction.SelectionSystem.Raycast
 
                 if (!sendCancelToKeyboard)
                 {
-                    s_currentSelection = tmp_target_gameobject;
+                    s_currentSelection = targetGameObject;
                 }
 
-                tmp_target.SendMessage(m_onPressMethodName, raycast, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage(m_onPressMethodName, raycast, SendMessageOptions.DontRequireReceiver);
 
-                m_currentTarget = tmp_target;
+                m_currentTarget = target;
             }
             else
             {
@@ -294,10 +294,10 @@ namespace Script.Interaction.SelectionSystem.Raycast
         {
             base.OnPointerOut(e);
 
-            Transform tmp_target = e.target;
+            Transform target = e.target;
 
             // Model targets get no exit here and their ray holder stays active.
-            if (tmp_target.CompareTag("VR_IHM") || tmp_target.CompareTag("VR_HUD"))
+            if (target.CompareTag("VR_IHM") || target.CompareTag("VR_HUD"))
             {
                 RaycastStruct raycast = new RaycastStruct
                 {
@@ -310,7 +310,7 @@ namespace Script.Interaction.SelectionSystem.Raycast
                     holder.SetActive(false);
                 }
 
-                tmp_target.SendMessage(m_onExitMethodName, raycast, SendMessageOptions.DontRequireReceiver);
+                target.SendMessage(m_onExitMethodName, raycast, SendMessageOptions.DontRequireReceiver);
 
                 m_currentTarget = null;
             }
