@@ -173,9 +173,9 @@ namespace Script.Interaction
 
             if (m_handInUse)
             {
-                VSHand tempHand = (VSHand)m_handInUse;
-                if (tempHand)
-                    tempHand.AllowRaycastForUi = true;
+                VSHand vsHand = (VSHand)m_handInUse;
+                if (vsHand)
+                    vsHand.AllowRaycastForUi = true;
                 m_handInUse = null;
             }
 
@@ -250,9 +250,9 @@ namespace Script.Interaction
 
             if (m_handInUse)
             {
-                VSHand tempHand = (VSHand)m_handInUse;
-                if (tempHand)
-                    tempHand.AllowRaycastForUi = true;
+                VSHand vsHand = (VSHand)m_handInUse;
+                if (vsHand)
+                    vsHand.AllowRaycastForUi = true;
                 m_handInUse = null;
             }
 
@@ -269,9 +269,9 @@ namespace Script.Interaction
         /// </summary>
         protected virtual void ExecuteMovement(Vector3 newLocalPos)
         {
-            VSHand tempHand = (VSHand)m_handInUse;
-            if (tempHand)
-                tempHand.AllowRaycastForUi = false;
+            VSHand vsHand = (VSHand)m_handInUse;
+            if (vsHand)
+                vsHand.AllowRaycastForUi = false;
             // Each call moves by the change since the previous point; only x and y are used, since
             // the screen plane is local x/y.
             Vector3 move = newLocalPos - m_lastLocalPosition;
