@@ -31,19 +31,19 @@ namespace Script.Premises
             
             if (VSPlayer.Instance.GetKeyPlanHint().gameObject == other.gameObject || m_roomManager.m_virtualCam == other.gameObject) 
             {
-                var tmpUnity = Script.General.Managers.GlobalManager.Instance.RoomManager;
-                tmpUnity.SetCurrentRealRoom(this);
+                var roomManager = Script.General.Managers.GlobalManager.Instance.RoomManager;
+                roomManager.SetCurrentRealRoom(this);
                 // If the room set above has no name, falls back to the first POI room that has a
                 // project floor and stops at the first named one. The cast requires that room to
                 // be a RealPremiseBehaviour.
-                if (tmpUnity.CurrentReelRoom == null || tmpUnity.CurrentReelRoom.name == "")
+                if (roomManager.CurrentReelRoom == null || roomManager.CurrentReelRoom.name == "")
                 {
                     foreach (VsPOI i in m_POIList)
                     {
                         if (i.Room != null && i.Room.GetBestProjectFloor() != null)
                         {
 							Script.General.Managers.GlobalManager.Instance.RoomManager.SetCurrentRealRoom( (RealPremiseBehaviour)i.Room );
-                            if (tmpUnity.CurrentReelRoom != null && tmpUnity.CurrentReelRoom.name != "")
+                            if (roomManager.CurrentReelRoom != null && roomManager.CurrentReelRoom.name != "")
                             {
                                 return;
                             }
@@ -60,13 +60,13 @@ namespace Script.Premises
         /// </summary>
         public void AddFloor(Script.IHM.Premises.RealFloorBehaviour floor)
         {
-            var st = floor.ProjectFloor;
-            if (ProjectFloors.Contains(st))
+            var projectFloor = floor.ProjectFloor;
+            if (ProjectFloors.Contains(projectFloor))
             {
                 return;
             }
 
-            ProjectFloors.Add(st);
+            ProjectFloors.Add(projectFloor);
             group.SetParent(floor.Group);
             m_realFloors.Add(floor.gameObject);
         }
