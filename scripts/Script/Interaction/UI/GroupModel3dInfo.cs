@@ -801,7 +801,7 @@ namespace Script.Interaction.UI
             Color co = vsItemState.Color;
             // Transparent is stored as alpha 0.5 and opaque as 1. Children update their own state
             // first, through the propagation variant.
-            co.a = 0.5f;
+            co.a = TRANSPARENT_ALPHA;
             vsItemState.Color = co;
             ChangeCurrentState(vsItemState, saveChanges);
         }
@@ -820,7 +820,7 @@ namespace Script.Interaction.UI
 
             VsItemState vsItemState = GetCurrentStateWithTransformUpdate();
             Color co = vsItemState.Color;
-            co.a = 0.5f;
+            co.a = TRANSPARENT_ALPHA;
             vsItemState.Color = co;
             ChangeCurrentStateWithoutApplying(vsItemState);
         }
@@ -839,7 +839,7 @@ namespace Script.Interaction.UI
 
             VsItemState vsItemState = GetCurrentStateWithTransformUpdate();
             Color co = vsItemState.Color;
-            co.a = 1f;
+            co.a = OPAQUE_ALPHA;
             vsItemState.Color = co;
             ChangeCurrentState(vsItemState, saveChanges);
         }
@@ -858,7 +858,7 @@ namespace Script.Interaction.UI
 
             VsItemState vsItemState = GetCurrentStateWithTransformUpdate();
             Color co = vsItemState.Color;
-            co.a = 1f;
+            co.a = OPAQUE_ALPHA;
             vsItemState.Color = co;
             ChangeCurrentStateWithoutApplying(vsItemState, true);
         }
