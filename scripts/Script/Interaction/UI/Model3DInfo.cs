@@ -1384,7 +1384,7 @@ namespace Script.Interaction.UI
             {
                 var opaqueMaterial = Renderer.material;
                 var opaqueColor = opaqueMaterial.color;
-                opaqueColor.a = 1f;
+                opaqueColor.a = OPAQUE_ALPHA;
                 opaqueMaterial.color = opaqueColor;
                 return opaqueMaterial;
             }
@@ -1393,7 +1393,7 @@ namespace Script.Interaction.UI
             // alpha 1 as well.
             var itemMaterial = ItemAsRvDeItem.GetOpaqueMaterialBasedOnItemVisibility(Representation.IsVisible, ImportItem.IsSegmented);
             var realOpaqueColor = itemMaterial.color;
-            realOpaqueColor.a = 1f;
+            realOpaqueColor.a = OPAQUE_ALPHA;
             itemMaterial.color = realOpaqueColor;
             UpdatePropertyBlock(itemMaterial);
             return itemMaterial;
@@ -1415,14 +1415,14 @@ namespace Script.Interaction.UI
                 var opaqueColor = transparentMaterial.color;
                 // Fixed alpha of 0.5 for transparency. Item-based elements get the same value on
                 // their item material.
-                opaqueColor.a = 0.5f;
+                opaqueColor.a = TRANSPARENT_ALPHA;
                 transparentMaterial.color = opaqueColor;
                 return transparentMaterial;
             }
 
             var itemMaterial = ItemAsRvDeItem.GetTransparentMaterialBasedOnItemVisibility(Representation.IsVisible, ImportItem.IsSegmented);
             var transparentColor = itemMaterial.color;
-            transparentColor.a = 0.5f;
+            transparentColor.a = TRANSPARENT_ALPHA;
             itemMaterial.color = transparentColor;
             UpdatePropertyBlock(itemMaterial);
             return itemMaterial;
