@@ -1412,11 +1412,11 @@ namespace Script.Interaction.UI
             if (m_item == null)
             {
                 var transparentMaterial = Renderer.material;
-                var opaqueColor = transparentMaterial.color;
+                var materialColor = transparentMaterial.color;
                 // Fixed alpha of 0.5 for transparency. Item-based elements get the same value on
                 // their item material.
-                opaqueColor.a = TRANSPARENT_ALPHA;
-                transparentMaterial.color = opaqueColor;
+                materialColor.a = TRANSPARENT_ALPHA;
+                transparentMaterial.color = materialColor;
                 return transparentMaterial;
             }
 
