@@ -79,8 +79,7 @@ namespace Script.Creation
             Bounds bound = new Bounds(closestStroke.m_mainCollider.bounds.center, closestStroke.m_mainCollider.bounds.extents);
             for (int i = 1; i < m_strokeItem.StrokesInstance.Count; i++)
             {
-                Bounds other = m_strokeItem.StrokesInstance[i].m_mainCollider.bounds;
-                bound.Encapsulate(other); 
+                bound.Encapsulate(m_strokeItem.StrokesInstance[i].m_mainCollider.bounds); 
             }
 
             Vector3 posToGoTo = Model3DManager.CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(bound, bound.center, 1.5f);
