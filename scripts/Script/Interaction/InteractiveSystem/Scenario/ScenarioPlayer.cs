@@ -336,8 +336,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 
         private static Scenario LoadScenario(string path)
         {
-            string data = File.ReadAllText(path);
-            return JsonUtility.FromJson<Scenario>(data);
+            return JsonUtility.FromJson<Scenario>(File.ReadAllText(path));
         }
         
         public static void SaveScenarios(IList<Scenario> scenarios, string path)
