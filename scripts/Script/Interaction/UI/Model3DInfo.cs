@@ -910,8 +910,7 @@ namespace Script.Interaction.UI
             // here.
             if (m_formationModelsHighlightMaterial == null)
             {
-                GlobalResources globalResources = GlobalManager.Instance.GetResources();
-                m_formationModelsHighlightMaterial = globalResources.FormationHighlightMaterial;
+                m_formationModelsHighlightMaterial = GlobalManager.Instance.GetResources().FormationHighlightMaterial;
             }
 
             List<Material> sharedMaterialList = new List<Material>();
