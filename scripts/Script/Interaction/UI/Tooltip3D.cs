@@ -1957,8 +1957,7 @@ namespace Script.Interaction.UI
 
             if (PhotonNetworkManager.Instance.PhotonNetworkInstance)
             {
-                var instance = PhotonNetworkManager.Instance.PhotonNetworkInstance;
-                instance.OnLocalPlayerLeftRoom += CleanGameObjectOnLeftRoom;
+                PhotonNetworkManager.Instance.PhotonNetworkInstance.OnLocalPlayerLeftRoom += CleanGameObjectOnLeftRoom;
             }
 
             // If control is refused, the callback shows the in-use notice and leaves edit mode.
