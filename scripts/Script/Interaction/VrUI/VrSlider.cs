@@ -66,8 +66,7 @@ namespace Script.Interaction.VrUI
             {
                 // A grab ending of the desired type stops the click-drag before the target is
                 // moved.
-                var gT = handRaycast.hand.GetGrabEnding(m_desiredGrabType);
-                if (gT == m_desiredGrabType)
+                if (handRaycast.hand.GetGrabEnding(m_desiredGrabType) == m_desiredGrabType)
                 {
                     m_isClicked = false;
                     return;
