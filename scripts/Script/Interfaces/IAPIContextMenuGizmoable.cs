@@ -45,8 +45,7 @@ namespace Script.Interfaces
 
         private void ShowGizmo()
         {
-            var myself = new System.Collections.Generic.List<GameObject>() { MyselfAsGO };
-            ApiObjectController.InitializeObjects(myself);
+            ApiObjectController.InitializeObjects(new System.Collections.Generic.List<GameObject>() { MyselfAsGO });
             ApiObjectController.InitializeGizmo();
         }
 
