@@ -51,8 +51,7 @@ namespace Script.Interfaces
          */
         private void ShowGizmo()
         {
-            var list = new List<GameObject> { MyselfAsGO };
-            ObjectController.InitializeObjects(list);
+            ObjectController.InitializeObjects(new List<GameObject> { MyselfAsGO });
             ObjectController.InitializeGizmo();
         }
 
