@@ -62,8 +62,7 @@ namespace Script.Props
         {
             // The int overload's maximum is exclusive, so any index from 0 to Count-1 can be
             // chosen; an empty list throws here.
-            var rand = Random.Range(0, m_clips.Count);
-            return m_clips[rand];
+            return m_clips[Random.Range(0, m_clips.Count)];
         }
     }
 };
