@@ -224,10 +224,10 @@ public class RvGenericCylinderItem : RvDEItem {
     public override void calculateInnerFields() {
         // Zero sizes become geometryEpsilon so bounds and scale never collapse to a flat shape.
         if (m_diameter == 0) {
-            m_diameter = (float)RvUtilGeom.geometryEpsilon;
+            m_diameter = RvUtilGeom.geometryEpsilon;
         }
         if (m_height == 0) {
-            m_height = (float)RvUtilGeom.geometryEpsilon;
+            m_height = RvUtilGeom.geometryEpsilon;
         }
         try {
             setTransformationMatrix_DUM(m_transformationMatrix);//calls also updateBoundingBoxes
