@@ -54,7 +54,7 @@ public class RvLineEigenVertexManager
         for (int i = 0; i < count; i++)
         {
             Vector3 real = new Vector3(dis.ReadSingle(), dis.ReadSingle(), dis.ReadSingle());
-            Vector3? constrained = dis.ReadBoolean() ? new Vector3(dis.ReadSingle(), dis.ReadSingle(), dis.ReadSingle()) : (Vector3?)null;
+            Vector3? constrained = dis.ReadBoolean() ? new Vector3(dis.ReadSingle(), dis.ReadSingle(), dis.ReadSingle()) : null;
             vertices.Add((real, constrained));
         }
         if (bSkip) return;
