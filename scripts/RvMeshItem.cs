@@ -92,7 +92,7 @@ public class RvMeshItem : RvDEItem {
 
 			//bb calculation: multiplied by transformationmatrix scale, translation from the new centered object
 			var size = prim.InnerBounds.size * this.m_transformationScale;
-			var pos = (Vector3)prim.MtxFromCenteredToWorldInUnitySystem().GetPosition();
+			var pos = prim.MtxFromCenteredToWorldInUnitySystem().GetPosition();
 
 
 			var bounds = new Bounds(pos, size);
