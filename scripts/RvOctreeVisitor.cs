@@ -202,7 +202,7 @@ public class RvOctreeVisitor
 
     private void setOptimizedRangeStationID(RvPointRecordMeta rangedMeta)
     {
-        int sizeInBytes = RvUtil.howManyBytesToFitInt(((int)m_params.m_iMaxStationID)); //< if only 1 station exists, byteSize=1 byte only
+        int sizeInBytes = RvUtil.howManyBytesToFitInt(m_params.m_iMaxStationID); //< if only 1 station exists, byteSize=1 byte only
         // The FULL range makes one station-ID width apply at every depth.
         rangedMeta.addAttribute(new RvRangedPointRecordAttribute(RvRangedPointRecordAttribute.AttributeType.SOURCE_ID, sizeInBytes, RvRangedPointRecordAttribute.AttributeStyle.UNSIGNED,
                         RvUtil.IntRange.FULL, "StationID"));
@@ -344,7 +344,7 @@ public class RvOctreeVisitor
                 // One depth can lower several times.
                 iFullResolution = 1 << iBitsMaxCoordinate; //< convenient since any power of 2 can be halved N-times 
                 //< and still get a new, power of 2 fidelity
-                iNumBytes = (int)System.Math.Ceiling(((float)iBitsMaxCoordinate) * 3f / 8f);
+                iNumBytes = (int)System.Math.Ceiling(iBitsMaxCoordinate * 3f / 8f);
 
                 //< we are crunching down, so start generating LOD entries in the meta's ranges. First need to determine anything already there
                 iBitsMaxCoordinate = (int)((iNumBytes - 1) * 8.0f / 3.0f); //< one byte less for the 3d coordinates
@@ -381,7 +381,7 @@ public class RvOctreeVisitor
         } //< Optimization of coord bit ranges done
 
         // Emits the final run with the width reached at the last depth.
-        iNumBytes = (int)System.Math.Ceiling(((float)iBitsMaxCoordinate) * 3f / 8f);
+        iNumBytes = (int)System.Math.Ceiling(iBitsMaxCoordinate * 3f / 8f);
         rangedMeta.addAttribute(new RvRangedPointRecordAttribute(RvRangedPointRecordAttribute.AttributeType.COORDS, iNumBytes,
             RvRangedPointRecordAttribute.AttributeStyle.XYZ_CENTERED_MOTOR_FLEX, new RvUtil.IntRange(totalCoordOverLaps), coordString));
 
