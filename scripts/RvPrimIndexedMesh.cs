@@ -360,7 +360,7 @@ public class RvPrimIndexedMesh : RvPrimitive
 								}
 								// A -1 texture index yields UV (0, 0), which keeps the UV list the
 								// same length as the vertex list for that face.
-								TextureCoordinates.Add((Vector2)uv0);
+								TextureCoordinates.Add(uv0);
 							}
 
 						}
