@@ -211,8 +211,8 @@ public class RvRangedPointRecordAttribute
     /// </summary>
     private void read(BinaryReaderFromJava dis)
     {
-        this.m_type = RvRangedPointRecordAttribute.findAttributeType((int)dis.ReadInt16());
-        this.m_style = RvRangedPointRecordAttribute.findAttributeStyle((int)dis.ReadInt16());
+        this.m_type = RvRangedPointRecordAttribute.findAttributeType(dis.ReadInt16());
+        this.m_style = RvRangedPointRecordAttribute.findAttributeStyle(dis.ReadInt16());
         this.m_iByteSize = dis.ReadInt32();
         this.m_iRange = new RvUtil.IntRange(dis.ReadInt32(), dis.ReadInt32());
         this.m_iFlagID = dis.ReadSByte();
@@ -238,9 +238,9 @@ public class RvRangedPointRecordAttribute
         {
             return;
         }
-        for (int i = 0; i < (int)num; i++)
+        for (int i = 0; i < num; i++)
         {
-            int key = (int)dis.ReadInt16();
+            int key = dis.ReadInt16();
             this.m_sLabels.Add(key, dis.ReadUTF_16());
         }
     }
@@ -253,11 +253,11 @@ public class RvRangedPointRecordAttribute
         switch (byteSize)
         {
             case 1:
-                return (long)buffIn.ReadSByte();
+                return buffIn.ReadSByte();
             case 2:
-                return (long)buffIn.ReadInt16();
+                return buffIn.ReadInt16();
             case 4:
-                return (long)buffIn.ReadInt32();
+                return buffIn.ReadInt32();
             case 8:
                 return buffIn.ReadInt64();
             default:
@@ -285,11 +285,11 @@ public class RvRangedPointRecordAttribute
         switch (byteSize)
         {
             case 1:
-                return () => (long)buffIn.ReadSByte();
+                return () => buffIn.ReadSByte();
             case 2:
-                return () => (long)buffIn.ReadInt16();
+                return () => buffIn.ReadInt16();
             case 4:
-                return () => (long)buffIn.ReadInt32();
+                return () => buffIn.ReadInt32();
             case 8:
                 return buffIn.ReadInt64;
             default:
