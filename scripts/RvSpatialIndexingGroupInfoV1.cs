@@ -237,7 +237,7 @@ public class RvSpatialIndexingGroupInfoV1 //Reading file headers etc
     public static void skipBytes(BinaryReaderFromJava buffIn, int iLength) { 
         try
         {
-            buffIn.Skip((long)iLength);
+            buffIn.Skip(iLength);
         }
         
         catch (Exception) {
