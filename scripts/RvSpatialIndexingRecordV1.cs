@@ -158,7 +158,7 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
             case RvRangedPointRecordAttribute.AttributeType.COLOR_RGB:
                 // The three bytes are read in argument order, so the file order is R, G, B; alpha
                 // is set to full intensity.
-                rec.setColor(255, (int)buffIn.ReadByte(), (int)buffIn.ReadByte(), (int)buffIn.ReadByte());
+                rec.setColor(255, buffIn.ReadByte(), buffIn.ReadByte(), buffIn.ReadByte());
                 break;
             
             case RvRangedPointRecordAttribute.AttributeType.COLOR_INTENSITY:
@@ -190,7 +190,7 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
                 break;
 
             case RvRangedPointRecordAttribute.AttributeType.FLAG:
-                rec.setFlag((long)att.readIntType(buffIn), att.getFlagID());
+                rec.setFlag(att.readIntType(buffIn), att.getFlagID());
                 break;
 
             // legacy id
@@ -240,7 +240,7 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
             case RvRangedPointRecordAttribute.AttributeType.COLOR_RGB:
                 return rec =>
                 {
-                    rec.setColor(255, (int)reader.ReadByte(), (int)reader.ReadByte(), (int)reader.ReadByte());
+                    rec.setColor(255, reader.ReadByte(), reader.ReadByte(), reader.ReadByte());
                     return true;
                 };
             
@@ -477,7 +477,7 @@ public partial class RvSpatialIndexingRecordV1 : SimpleMutableSpatialIndexingRec
 
         return () =>
         {
-            long bits = RvUtil.fromByteArrayToLong(reader.ReadBytes((int)depth), depth);
+            long bits = RvUtil.fromByteArrayToLong(reader.ReadBytes(depth), depth);
             var mask = range - 1;
             // The loop runs from z down to x, taking the lowest bits each time, e.g. with 8 bits,
             // bucket 255 becomes (255.5/256) - 0.5 ≈ 0.498.
