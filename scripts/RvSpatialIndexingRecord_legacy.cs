@@ -153,39 +153,39 @@ public class RvSpatialIndexingRecord_legacy : SimpleMutableSpatialIndexingRecord
         byte[] buffer = new byte[4];
         for (int i = 0; i < 4; i++)
         {
-            buffer[i] = (byte)(recordInBytes[startByte + i]);
+            buffer[i] = recordInBytes[startByte + i];
 
         }
-        float m_fECoord = (((float)fromByteArray(buffer)) / 1000.0f);
+        float m_fECoord = (fromByteArray(buffer) / 1000.0f);
         for (int i = 0; i < 4; i++)
         {
-            buffer[i] = (byte)(recordInBytes[startByte + 4 + i]);
+            buffer[i] = recordInBytes[startByte + 4 + i];
 
         }
-        float n_fSCoord = (((float)(fromByteArray(buffer))) / 1000.0f);
+        float n_fSCoord = (fromByteArray(buffer) / 1000.0f);
         for (int i = 0; i < 4; i++)
         {
-            buffer[i] = (byte)(recordInBytes[startByte + 8 + i]);
+            buffer[i] = recordInBytes[startByte + 8 + i];
 
         }
-        float v_fZCoord = (((float)(fromByteArray(buffer))) / 1000.0f);
+        float v_fZCoord = (fromByteArray(buffer) / 1000.0f);
 
 
 
         for (int i = 0; i < 4; i++)
         {
-            buffer[i] = (byte)(recordInBytes[startByte + 12 + i]);
+            buffer[i] = recordInBytes[startByte + 12 + i];
 
         }
 
         int m_iColor = fromByteArray(buffer);
         // Only the low 24 RGB bits are kept, so the intensity channel is zero.
-        m_iColor &= (int)(0xFFFFFF);
+        m_iColor &= 0xFFFFFF;
 
 
         for (int i = 0; i < 4; i++)
         {
-            buffer[i] = (byte)(recordInBytes[startByte + 16 + i]);
+            buffer[i] = recordInBytes[startByte + 16 + i];
 
         }
 
