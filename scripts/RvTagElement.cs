@@ -100,7 +100,7 @@ public class RvTagElement
             foreach (Vector2 image2D in m_imageSphericalInnerCoords)
             {
                 Vector3 current3D = RvMatrixTransformation.sphericalCoordinatesToCartesianCordinatesOnUnitSphere(new Vector2(image2D.x, image2D.y));
-                Vector3 current3Dconv = new Vector3((float)-current3D.x, (float)current3D.z, (float)current3D.y);
+                Vector3 current3Dconv = new Vector3(-current3D.x, current3D.z, current3D.y);
                 m_PunitGlobal.Add(current3Dconv);
             }
         }
