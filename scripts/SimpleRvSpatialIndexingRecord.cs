@@ -168,12 +168,12 @@ public abstract class SimpleRvSpatialIndexingRecord : IRvSpatialIndexingRecord
 	/// </summary>
 	public UnityEngine.Vector4 getPtLum()
 	{
-		return new UnityEngine.Vector4(getX(), getY(), getZ(), (float)getColor());
+		return new UnityEngine.Vector4(getX(), getY(), getZ(), getColor());
 	}
 
 	public UnityEngine.Vector4 getPtLumD()
 	{
-		return new UnityEngine.Vector4(getX(), getY(), getZ(), (float)getColor());
+		return new UnityEngine.Vector4(getX(), getY(), getZ(), getColor());
 	}
 
 	/// <summary>
