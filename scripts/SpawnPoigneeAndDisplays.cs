@@ -37,7 +37,7 @@ public class SpawnPoigneeAndDisplays : MonoBehaviour
     private void InitializeWheel()
     {
         // Example: 360 / 16 = 22.5 degrees between handles. The casts keep the fraction.
-        float angleIncrement_poignee = (float)m_angleOfPoignees / (float)m_nombreDePoignees;
+        float angleIncrement_poignee = (float)m_angleOfPoignees / m_nombreDePoignees;
 
         float angle = 0;
         GameObject prevGameObject = null;
@@ -78,7 +78,7 @@ public class SpawnPoigneeAndDisplays : MonoBehaviour
     public void InitializeDisplays(int length)
     {
         // Example: 360 / 8 = 45 degrees between displays. A length of 0 spawns none.
-        float angleIncrement_display = (float)m_angleOfDisplay / (float)length;
+        float angleIncrement_display = (float)m_angleOfDisplay / length;
 
         // Earlier displays are destroyed first, so this can be called again with a new count.
         if (displays.Count > 0)
