@@ -136,8 +136,7 @@ public class OrthoPlanBehaviour : MonoBehaviour
         {
             // The floor's centre altitude replaces the sprite's Y, since the sprite gives only an
             // approximate height.
-            float displayedPlanY = planMetadata.Floor.GetCenterAltitude();
-            displayedPlanPosition.y = displayedPlanY;
+            displayedPlanPosition.y = planMetadata.Floor.GetCenterAltitude();
         }
 
         GlobalManager.Instance.UserManager.SetInitialPlayerPositionInPlan(displayedPlanPosition);
@@ -148,8 +147,7 @@ public class OrthoPlanBehaviour : MonoBehaviour
     {
         // The height comes from the virtual camera, not from the plan, so the view stays above the
         // player.
-        Vector3 position = new Vector3(target.x, m_virtualCamera.transform.position.y + KeyPlanCameraBehaviour.AddedHeightToPlayerPositionForCameraPosition, target.z);
-        return position;
+        return new Vector3(target.x, m_virtualCamera.transform.position.y + KeyPlanCameraBehaviour.AddedHeightToPlayerPositionForCameraPosition, target.z);
     }
 
     /// <summary>
