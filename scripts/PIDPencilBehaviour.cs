@@ -133,8 +133,7 @@ public class PIDPencilBehaviour : PencilBehaviour
 		{
 			return;
 		}
-		Collider[] collidersToSetToTriggerOrNot = m_collidersToSetToTriggerOrNot;
-		foreach (Collider collider in collidersToSetToTriggerOrNot)
+		foreach (Collider collider in m_collidersToSetToTriggerOrNot)
 		{
 			collider.isTrigger = isTrigger;
 		}
