@@ -213,8 +213,7 @@ public class PanoramicPOV : VsPOI
 
     public override void  FillGameObjectFor(VSDisplayContext theRepresentation, GameObject gameObject)
     {
-        VSDisplayContext.DisplayType displayType = theRepresentation.displayType;
-        switch (displayType)
+        switch (theRepresentation.displayType)
         {
             case VSDisplayContext.DisplayType.POV_WO_TEXTURE:
             case VSDisplayContext.DisplayType.POV_W_TEXTURE:
