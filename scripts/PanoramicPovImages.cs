@@ -209,8 +209,7 @@ public class PanoramicPovImages
     private static MsData FindMsDataImg(FileInfo msSourceFile, string searchString, Dictionary<string, MsData> allFiles)
     {
         if (!msSourceFile.Exists || allFiles == null) return null;
-        var       allKeys = allFiles.Keys.ToList();
-        foreach (var key  in allKeys)
+        foreach (var key  in allFiles.Keys.ToList())
         {
             // The first key that contains the substring wins, in dictionary order, so a substring
             // like "_Z." can also match keys meant for other patterns.
