@@ -813,10 +813,8 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
     {
         List<(string, string)> standardAttributes = new List<(string, string)>();
 
-        List<(string, string)> xmlAttributes = StandardMetadata();
-
         // Copies into a new list so callers cannot change the group's stored attributes.
-        foreach (var VARIABLE in xmlAttributes)
+        foreach (var VARIABLE in StandardMetadata())
         {
             standardAttributes.Add((VARIABLE.Item1, VARIABLE.Item2));
         }
@@ -837,9 +835,7 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
     {
         List<(string, string)> advancedAttributes = new List<(string, string)>();
 
-        List<(string, string)> xmlAttributes = AdvancedMetadata();
-
-        foreach (var VARIABLE in xmlAttributes)
+        foreach (var VARIABLE in AdvancedMetadata())
         {
             advancedAttributes.Add((VARIABLE.Item1, VARIABLE.Item2));
         }
