@@ -333,8 +333,7 @@ public class RvGenericCylinderItem : RvDEItem {
         gameobj.transform.rotation = Quaternion.LookRotation(m_transformationMatrix.GetColumn(2),
             m_transformationMatrix.GetColumn(1));
 
-        var innerScale = InnerScale;
-        gameobj.transform.localScale = innerScale;
+        gameobj.transform.localScale = InnerScale;
 
         var skipFirst = m_fileTags != null && m_fileTags.Contains(ProjectFileTags.BehaviorHoveredOnly);
         if (skipFirst && meshRenderer != null) {
