@@ -46,14 +46,13 @@ public class RvMetadataSet
     /// </summary>
     public List<(string, string)> ParseAttributes(string metadata)
     {
-        var attributes = metadata.Split("\n")
+        return metadata.Split("\n")
             .Select(s => s.Split("|="))
             .Where(value => !value[0].IsNullOrEmpty())
             .Select(test => test.Length == 2
                 ? (test[0], test[1])
                 : (test[0], ""))
             .ToList();
-        return attributes;
     }
 
     public void removeMetadata(string key)
@@ -97,8 +96,7 @@ public class RvMetadataSet
         if (metadataManager == null)
             metadataManager = new Dictionary<string, object>();
 
-        string[] vals = str.Split('\n');
-        foreach (string elem in vals)
+        foreach (string elem in str.Split('\n'))
         {
             string item = elem.Trim();
             if (item.Contains("::"))
