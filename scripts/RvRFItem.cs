@@ -147,11 +147,9 @@ public class RvRFItem : RvDEItem {
 
         // GetComponents on the object itself returns only its own transform, so only the root
         // renderer gets the material.
-        var meshRenderers = gameobj.GetComponents<Transform>();
-        foreach (var meshRenderer in meshRenderers) {
+        foreach (var meshRenderer in gameobj.GetComponents<Transform>()) {
             var devMesh = meshRenderer.GetComponent<MeshRenderer>();
-            var customMat = GetMaterial();
-            devMesh.sharedMaterial = customMat;
+            devMesh.sharedMaterial = GetMaterial();
         }
 
     }
