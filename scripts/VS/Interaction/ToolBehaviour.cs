@@ -313,9 +313,7 @@ namespace VS.Interaction
             {
                 if (hand.GetGrabEnding(GrabTypes.Pinch) == GrabTypes.Pinch)
                 {
-                    ITool[] childTools = GetComponents<ITool>();
-
-                    foreach (ITool child in childTools)
+                    foreach (ITool child in GetComponents<ITool>())
                     {
                         child.OnActivate(hand as VSHand);
                     }
