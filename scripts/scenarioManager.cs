@@ -43,8 +43,7 @@ public class scenarioManager : MonoBehaviour
 		{
 			// For example, move 30, timeOut 5000 and 2500 ms elapsed give an offset of 15.
 			float num = (float)(move * timeSpan.TotalMilliseconds) / timeOut;
-			Vector3 position = new Vector3(initPos.x + num, initPos.y, initPos.z);
-			base.gameObject.transform.position = position;
+			base.gameObject.transform.position = new Vector3(initPos.x + num, initPos.y, initPos.z);
 		}
 	}
 }
