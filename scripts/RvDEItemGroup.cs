@@ -814,9 +814,9 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
         List<(string, string)> standardAttributes = new List<(string, string)>();
 
         // Copies into a new list so callers cannot change the group's stored attributes.
-        foreach (var VARIABLE in StandardMetadata())
+        foreach (var attribute in StandardMetadata())
         {
-            standardAttributes.Add((VARIABLE.Item1, VARIABLE.Item2));
+            standardAttributes.Add((attribute.Item1, attribute.Item2));
         }
 
         return standardAttributes;
@@ -835,9 +835,9 @@ public partial class RvDEItemGroup : VSDisplayable, IVSBrowsingGroup, IVSBrowsin
     {
         List<(string, string)> advancedAttributes = new List<(string, string)>();
 
-        foreach (var VARIABLE in AdvancedMetadata())
+        foreach (var attribute in AdvancedMetadata())
         {
-            advancedAttributes.Add((VARIABLE.Item1, VARIABLE.Item2));
+            advancedAttributes.Add((attribute.Item1, attribute.Item2));
         }
 
         return advancedAttributes;
