@@ -42,8 +42,8 @@ public class scenarioManager : MonoBehaviour
 		if (!(timeSpan.TotalMilliseconds > timeOut))
 		{
 			// For example, move 30, timeOut 5000 and 2500 ms elapsed give an offset of 15.
-			float num = (float)(move * timeSpan.TotalMilliseconds) / timeOut;
-			base.gameObject.transform.position = new Vector3(initPos.x + num, initPos.y, initPos.z);
+			float offset = (float)(move * timeSpan.TotalMilliseconds) / timeOut;
+			base.gameObject.transform.position = new Vector3(initPos.x + offset, initPos.y, initPos.z);
 		}
 	}
 }
