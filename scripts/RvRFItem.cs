@@ -147,8 +147,8 @@ public class RvRFItem : RvDEItem {
 
         // GetComponents on the object itself returns only its own transform, so only the root
         // renderer gets the material.
-        foreach (var meshRenderer in gameobj.GetComponents<Transform>()) {
-            var devMesh = meshRenderer.GetComponent<MeshRenderer>();
+        foreach (var ownTransform in gameobj.GetComponents<Transform>()) {
+            var devMesh = ownTransform.GetComponent<MeshRenderer>();
             devMesh.sharedMaterial = GetMaterial();
         }
 
