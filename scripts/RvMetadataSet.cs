@@ -48,10 +48,10 @@ public class RvMetadataSet
     {
         return metadata.Split("\n")
             .Select(s => s.Split("|="))
-            .Where(value => !value[0].IsNullOrEmpty())
-            .Select(test => test.Length == 2
-                ? (test[0], test[1])
-                : (test[0], ""))
+            .Where(parts => !parts[0].IsNullOrEmpty())
+            .Select(parts => parts.Length == 2
+                ? (parts[0], parts[1])
+                : (parts[0], ""))
             .ToList();
     }
 
