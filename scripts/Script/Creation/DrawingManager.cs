@@ -42,9 +42,7 @@ namespace Script.Creation
             // Does nothing when no stroke is registered.
             if (m_allStroke.Count > 0)
             {
-                var allStroke = m_allStroke;
-                var i = allStroke.Count - 1;
-                var stroke = allStroke[i];
+                var stroke = m_allStroke[m_allStroke.Count - 1];
                 // Taken out of its drawing and the session like an erased stroke, line included.
                 RemoveStrokeFromSession(stroke);
                 Object.Destroy(stroke.gameObject);
