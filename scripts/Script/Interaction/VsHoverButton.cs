@@ -60,8 +60,7 @@ namespace Script.Interaction
         
         private void OnRaycastHoverUpdate(HandRaycastForUI.RaycastStruct rayStr)
         {
-            var hand = rayStr.hand;
-            HandleHandClick(hand);
+            HandleHandClick(rayStr.hand);
         }
 
         private void OnRaycastHoverEnd()
