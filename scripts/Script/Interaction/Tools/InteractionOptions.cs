@@ -16,7 +16,7 @@ public class InteractionOptions : MonoBehaviour
     [SerializeField] private InputManager m_inputManager;
     [SerializeField] private CircleSelector m_circleSelector;
 
-    private MeasureCreationBehaviour _mMeasureCreationBehaviour;
+    private MeasureCreationBehaviour m_measureCreationBehaviour;
 
     private Hand m_hand;
 
@@ -45,11 +45,11 @@ public class InteractionOptions : MonoBehaviour
 
         if (transform.parent != null)
         {
-            _mMeasureCreationBehaviour = transform.GetComponentInParent<MeasureCreationBehaviour>();
+            m_measureCreationBehaviour = transform.GetComponentInParent<MeasureCreationBehaviour>();
         }
 
 
-        if (!_mMeasureCreationBehaviour)
+        if (!m_measureCreationBehaviour)
         {
             Debug.LogError("No MeasureCreationBehaviour was found in the parents of this object : " + gameObject.name);
         }
@@ -110,7 +110,7 @@ public class InteractionOptions : MonoBehaviour
 
     public void SetAction(MesureButton source, MeasureCreationBehaviour.AXIS axis)
     {
-        _mMeasureCreationBehaviour.SetConstraints(source.m_activationState, axis);
+        m_measureCreationBehaviour.SetConstraints(source.m_activationState, axis);
     }
 
     public void ResetButton()
@@ -173,18 +173,18 @@ public class InteractionOptions : MonoBehaviour
 
     public void Cancel()
     {
-        _mMeasureCreationBehaviour.FinishMeasurement(false);
+        m_measureCreationBehaviour.FinishMeasurement(false);
     }
 
     public void Delete(MesureButton source, MeasureCreationBehaviour.AXIS axis)
     {
         if (source.m_activationState)
         {
-            _mMeasureCreationBehaviour.SetInteractionMode(MeasureCreationBehaviour.InteractionMode.Delation);
+            m_measureCreationBehaviour.SetInteractionMode(MeasureCreationBehaviour.InteractionMode.Delation);
         }
         else
         {
-            _mMeasureCreationBehaviour.SetInteractionMode(MeasureCreationBehaviour.InteractionMode.Standard);
+            m_measureCreationBehaviour.SetInteractionMode(MeasureCreationBehaviour.InteractionMode.Standard);
         }
     }
 
