@@ -155,11 +155,11 @@ namespace Script.Fx
                 List<GameObject> randomized = m_children.OrderBy(_ => rand.Next()).ToList();
                 
                 
-                // Despite the name, about one sixth of current flames (rounded down) grow each
-                // ring; with fewer than 6 none grow.
-                float halfCount = Mathf.Floor(randomized.Count / 6f);
-                print("# " + halfCount + "/" + m_children.Count);
-                for (int i = 0; i < halfCount; i++)
+                // About one sixth of current flames (rounded down) grow each ring; with fewer
+                // than 6 none grow.
+                float growCount = Mathf.Floor(randomized.Count / 6f);
+                print("# " + growCount + "/" + m_children.Count);
+                for (int i = 0; i < growCount; i++)
                 {
                     GameObject go = randomized[i];
                     GrowFire(go);
