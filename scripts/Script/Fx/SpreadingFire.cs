@@ -178,19 +178,19 @@ namespace Script.Fx
                     {
                         // Buffer of 10; hits beyond that are ignored, and unused slots stay null
                         // and are filtered out below.
-                        Collider[] tinyFlames = new Collider[10];
+                        Collider[] obstacles = new Collider[10];
                         int mask = m_layerOverlapMask;
                         // Box is raised half a unit so it sits above the floor the points lie on.
-                        Physics.OverlapBoxNonAlloc(spreadingPoint + Vector3.up * .5f, m_collider.transform.lossyScale * .5f, tinyFlames, transform.rotation, mask, QueryTriggerInteraction.Collide);
-                        if (tinyFlames.Length > 0)
+                        Physics.OverlapBoxNonAlloc(spreadingPoint + Vector3.up * .5f, m_collider.transform.lossyScale * .5f, obstacles, transform.rotation, mask, QueryTriggerInteraction.Collide);
+                        if (obstacles.Length > 0)
                         {
                             // The fire's own collider is excluded so it cannot block its own
                             // spread.
-                            tinyFlames = tinyFlames.Where(x => x && x!= null && x != m_collider).ToArray();
+                            obstacles = obstacles.Where(x => x && x!= null && x != m_collider).ToArray();
                         }
 
                         // A point only ignites when nothing on the obstacle layers overlaps it.
-                        spread = (tinyFlames.Length == 0);
+                        spread = (obstacles.Length == 0);
                     }
 
                     if (spread)
