@@ -222,21 +222,21 @@ namespace Script.Fx
             // still hold it.
             m_children.Remove(go);
             
-            GameObject go2 = null;
+            GameObject grownFlame = null;
             // Growth is keyed on the object name, so instantiated flames must keep the prefab
             // name; a large flame is replaced by another large one.
             if (name == m_mediumFlames.name || name == m_largeFlames.name)
             {
-                go2 = Instantiate(m_largeFlames, pos, rot, transform);
-                go2.name = m_largeFlames.name;
+                grownFlame = Instantiate(m_largeFlames, pos, rot, transform);
+                grownFlame.name = m_largeFlames.name;
             }
             else
             {
-                go2 = Instantiate(m_mediumFlames, pos, rot, transform);
-                go2.name = m_mediumFlames.name;
+                grownFlame = Instantiate(m_mediumFlames, pos, rot, transform);
+                grownFlame.name = m_mediumFlames.name;
             }
             
-            m_children.Add(go2);
+            m_children.Add(grownFlame);
         }
     }
 }
