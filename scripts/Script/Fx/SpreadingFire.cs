@@ -179,9 +179,8 @@ namespace Script.Fx
                         // Buffer of 10; hits beyond that are ignored, and unused slots stay null
                         // and are filtered out below.
                         Collider[] obstacles = new Collider[10];
-                        int mask = m_layerOverlapMask;
                         // Box is raised half a unit so it sits above the floor the points lie on.
-                        Physics.OverlapBoxNonAlloc(spreadingPoint + Vector3.up * .5f, m_collider.transform.lossyScale * .5f, obstacles, transform.rotation, mask, QueryTriggerInteraction.Collide);
+                        Physics.OverlapBoxNonAlloc(spreadingPoint + Vector3.up * .5f, m_collider.transform.lossyScale * .5f, obstacles, transform.rotation, m_layerOverlapMask, QueryTriggerInteraction.Collide);
                         if (obstacles.Length > 0)
                         {
                             // The fire's own collider is excluded so it cannot block its own
@@ -196,8 +195,7 @@ namespace Script.Fx
                     if (spread)
                     {
                         //create point that won't spread
-                        Quaternion rot = Quaternion.identity;
-                        GameObject go = Instantiate(m_tinyFlames, spreadingPoint, rot, transform);
+                        GameObject go = Instantiate(m_tinyFlames, spreadingPoint, Quaternion.identity, transform);
                         go.name = "point" + m_spreadedPoints;
                         go.layer = gameObject.layer;
                         m_spreadedPoints++;
