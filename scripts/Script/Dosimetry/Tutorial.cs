@@ -49,7 +49,7 @@ namespace Script.Dosimetry
             "Scenario_Atelier_Dosimétrie"
         };
 
-        private GlobalManager m_globalParametersInDebugmode;
+        private GlobalManager m_globalManager;
 
         [SerializeField] private Image m_teleportationButtonInstructionImage;
         [SerializeField] private Sprite m_teleportationButtonInstructionSpriteQuest2;
@@ -105,7 +105,7 @@ namespace Script.Dosimetry
         {
             // Set here, not in Start, so Update must not run before StartTutorial or it will use
             // this field while it is null.
-            m_globalParametersInDebugmode = GlobalManager.Instance;
+            m_globalManager = GlobalManager.Instance;
             InitLearningAndScenarioSelectors();
             enabled = true;
             SelectControllerDisplay(m_playerVrControllerType);
@@ -144,7 +144,7 @@ namespace Script.Dosimetry
         {
             if (m_isPlayingScenario)
             {
-                if (m_globalParametersInDebugmode.InteractivityManager.ScenarioPlayer.IsFinished)
+                if (m_globalManager.InteractivityManager.ScenarioPlayer.IsFinished)
                 {
                     m_tutorialContentIndex++;
                     m_isPlayingScenario = false;
@@ -177,16 +177,16 @@ namespace Script.Dosimetry
                 case "Init":
                     break;
                 case "Learning_Teleportation":
-                    m_globalParametersInDebugmode.StartCoroutine(StartPlayingVrLearning());
+                    m_globalManager.StartCoroutine(StartPlayingVrLearning());
                     break;
                 case "Scenario_Teleportation":
                     PlayScenario("Scenario Teleportation");
                     break;
                 case "Learning_Deplacement":
-                    m_globalParametersInDebugmode.StartCoroutine(StartPlayingVrLearning());
+                    m_globalManager.StartCoroutine(StartPlayingVrLearning());
                     break;
                 case "Learning_Dosimetrie":
-                    m_globalParametersInDebugmode.StartCoroutine(StartPlayingVrLearning());
+                    m_globalManager.StartCoroutine(StartPlayingVrLearning());
                     break;
                 case "Scenario_Atelier_Dosimétrie":
                     PlayScenario("Scenario Atelier Dosimétrie");
@@ -206,11 +206,11 @@ namespace Script.Dosimetry
         {
             m_isPlayingScenario = true;
 
-            foreach (var scenario in m_globalParametersInDebugmode.InteractivityManager.AllScenarios)
+            foreach (var scenario in m_globalManager.InteractivityManager.AllScenarios)
             {
                 if (scenario.Name == scenarioTpName)
                 {
-                    m_globalParametersInDebugmode.InteractivityManager.PlayScenario(scenario);
+                    m_globalManager.InteractivityManager.PlayScenario(scenario);
                     break;
                 }
             }
@@ -237,7 +237,7 @@ namespace Script.Dosimetry
         {
             m_vrLearningTablet = Instantiate(m_vrLearningTabletPrefab, Player.instance.transform);
             m_vrLearningTablet.ChangeLayerTo(HIDDEN_LAYER, false);
-            m_globalParametersInDebugmode.StartCoroutine(SelectLearningAndStepViaTablet());
+            m_globalManager.StartCoroutine(SelectLearningAndStepViaTablet());
         }
 
         private IEnumerator SelectLearningAndStepViaTablet()
@@ -352,7 +352,7 @@ namespace Script.Dosimetry
         public void EndOfTutorial()
         {
             m_mediaPlayerBehaviour?.StopPlaying();
-            m_globalParametersInDebugmode.InteractivityManager.ClearScenario();
+            m_globalManager.InteractivityManager.ClearScenario();
             if (m_vrLearningTablet)
                 Destroy(m_vrLearningTablet);
             TeleportPlayerToWhiteRoom();
