@@ -104,11 +104,11 @@ namespace Script.Formation.Data
                 AddInternalDocumentsFolderOnReloading();
             }
 
-            int m_stepsCount = dis.ReadInt32();
+            int stepsCount = dis.ReadInt32();
             // The list capacity comes straight from the file, so a negative count would throw
             // here.
-            m_formationStep = new List<FormationStep>(m_stepsCount);
-            for (int i = 0; i < m_stepsCount; i++)
+            m_formationStep = new List<FormationStep>(stepsCount);
+            for (int i = 0; i < stepsCount; i++)
             {
                 string name = dis.ReadString();
                 string description = dis.ReadString();
