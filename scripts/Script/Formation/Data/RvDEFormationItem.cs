@@ -21,7 +21,7 @@ namespace Script.Formation.Data
         protected const string TYPE_IDENTIFIER = "FormationItem";
 
         private  FormationUnit               m_formationUnit;
-        private List<FormationStep>          m_formationStep = new();
+        private List<FormationStep>          m_formationSteps = new();
 
         public RvDEFormationItem(FormationUnit source) 
         {
@@ -107,7 +107,7 @@ namespace Script.Formation.Data
             int stepsCount = dis.ReadInt32();
             // The list capacity comes straight from the file, so a negative count would throw
             // here.
-            m_formationStep = new List<FormationStep>(stepsCount);
+            m_formationSteps = new List<FormationStep>(stepsCount);
             for (int i = 0; i < stepsCount; i++)
             {
                 string name = dis.ReadString();
@@ -120,11 +120,11 @@ namespace Script.Formation.Data
                 FormationStep step = new FormationStep(m_formationUnit, name);
                 step.SetTextFormationStep(name, description, deroule, pointPosition, (byte)appState);
                 
-                m_formationStep.Add(step);
+                m_formationSteps.Add(step);
             }
             // Steps are attached only after all have been read, replacing the unit's step list in
             // one call.
-            m_formationUnit.SetFormationSteps(m_formationStep);
+            m_formationUnit.SetFormationSteps(m_formationSteps);
         }
 
         //From V1.1, we force all Formation items to have an InternalDocuments folder
