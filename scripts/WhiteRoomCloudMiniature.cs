@@ -1,5 +1,4 @@
 using Script.General.Managers;
-using Script.PointCloudDisplay;
 using Script.PointCloudDisplay.Context;
 using Script.Pov.IO;
 using System.Linq;
