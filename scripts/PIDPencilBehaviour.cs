@@ -31,13 +31,13 @@ public class PIDPencilBehaviour : PencilBehaviour
 		if (!(collidingObject != m_pointe))
 		{
 			WhiteBoardBehaviour component = collision.collider.GetComponent<WhiteBoardBehaviour>();
-			if (!(bool)component)
+			if (!component)
 			{
 				return;
 			}
 			_whiteBoardBehaviour = component;
 			currentTime = 0f;
-			if ((bool)_whiteBoardBehaviour)
+			if (_whiteBoardBehaviour)
 			{
 				ChangeAttributes();
 			}
@@ -100,7 +100,7 @@ public class PIDPencilBehaviour : PencilBehaviour
 
 	public override void OnCollisionExit(Collision collision)
 	{
-		if ((bool)_whiteBoardBehaviour)
+		if (_whiteBoardBehaviour)
 		{
 			// Queued stroke data is flushed when contact ends, and the stroke chain is reset.
 			_whiteBoardBehaviour.SendTheRestOfTheMessages();
