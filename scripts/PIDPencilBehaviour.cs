@@ -72,14 +72,14 @@ public class PIDPencilBehaviour : PencilBehaviour
 			WhiteBoardBehaviour component = collision.collider.GetComponent<WhiteBoardBehaviour>();
 			if (component != null && component == _whiteBoardBehaviour)
 			{
-				float num = 0.05f;
+				float rayBackOffset = 0.05f;
 				Collider otherCollider = contact.otherCollider;
 				Vector3 up = otherCollider.transform.forward;
 				// The ray starts 0.05 behind the contact point along the board's forward direction
 				// and reaches 1.05, so it still hits the mesh when the tip sinks into the board;
 				// the hit gives a texture UV, which only MeshColliders provide.
-				Ray ray = new Ray(contact.point - up * num, up);
-				if (otherCollider.Raycast(ray, out var hitInfo, num + 1f))
+				Ray ray = new Ray(contact.point - up * rayBackOffset, up);
+				if (otherCollider.Raycast(ray, out var hitInfo, rayBackOffset + 1f))
 				{
 					Vector2 vector = new Vector2(hitInfo.textureCoord.x, hitInfo.textureCoord.y);
 					if (m_oldUvPosition != -Vector2.one)
