@@ -81,17 +81,17 @@ public class PIDPencilBehaviour : PencilBehaviour
 				Ray ray = new Ray(contact.point - up * rayBackOffset, up);
 				if (otherCollider.Raycast(ray, out var hitInfo, rayBackOffset + 1f))
 				{
-					Vector2 vector = new Vector2(hitInfo.textureCoord.x, hitInfo.textureCoord.y);
+					Vector2 uvPosition = new Vector2(hitInfo.textureCoord.x, hitInfo.textureCoord.y);
 					if (m_oldUvPosition != -Vector2.one)
 					{
-						_whiteBoardBehaviour.ChangeTextureColor(m_oldUvPosition, vector, m_colorV2, scaleOfPencil);
+						_whiteBoardBehaviour.ChangeTextureColor(m_oldUvPosition, uvPosition, m_colorV2, scaleOfPencil);
 						if (scaleOfPencil <= 0)
 						{
 							scaleOfPencil = 1;
 						}
 						attachedToHand.TriggerHapticPulse(vibrationDuration, vibrationFrequency, vibrationAmplitude);
 					}
-					m_oldUvPosition = vector;
+					m_oldUvPosition = uvPosition;
 				}
 			}
 		}
