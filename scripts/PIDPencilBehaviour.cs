@@ -74,11 +74,11 @@ public class PIDPencilBehaviour : PencilBehaviour
 			{
 				float rayBackOffset = 0.05f;
 				Collider otherCollider = contact.otherCollider;
-				Vector3 up = otherCollider.transform.forward;
+				Vector3 boardForward = otherCollider.transform.forward;
 				// The ray starts 0.05 behind the contact point along the board's forward direction
 				// and reaches 1.05, so it still hits the mesh when the tip sinks into the board;
 				// the hit gives a texture UV, which only MeshColliders provide.
-				Ray ray = new Ray(contact.point - up * rayBackOffset, up);
+				Ray ray = new Ray(contact.point - boardForward * rayBackOffset, boardForward);
 				if (otherCollider.Raycast(ray, out var hitInfo, rayBackOffset + 1f))
 				{
 					Vector2 uvPosition = new Vector2(hitInfo.textureCoord.x, hitInfo.textureCoord.y);
