@@ -52,13 +52,13 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 
         private ScenarioGroups MenuElementAddSuccessFunction()
         {
-            Rect s_ButtonActivatorRect = new Rect(Event.current.mousePosition.x, Event.current.mousePosition.y, 0, 0);
+            Rect buttonActivatorRect = new Rect(Event.current.mousePosition.x, Event.current.mousePosition.y, 0, 0);
             return null;
         }
         
         private ScenarioGroups MenuElementAddFailFunction()
         {
-            Rect s_ButtonActivatorRect = new Rect(Event.current.mousePosition.x, Event.current.mousePosition.y, 0, 0);
+            Rect buttonActivatorRect = new Rect(Event.current.mousePosition.x, Event.current.mousePosition.y, 0, 0);
             return null;
         }
 
