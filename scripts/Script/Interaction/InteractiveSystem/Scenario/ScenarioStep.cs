@@ -74,20 +74,17 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 
         public void AddActionnableSuccess()
         {
-            ActionnableGroups newState = new ActionnableGroups();
-            Success.Add(newState);
+            Success.Add(new ActionnableGroups());
         }
         
         public void AddActionnableFail()
         {
-            ActionnableGroups newState = new ActionnableGroups();
-            Fail.Add(newState);
+            Fail.Add(new ActionnableGroups());
         }
 
         public void AddQuestionSuccess()
         {
-            QuestionGroups newState = new QuestionGroups();
-            Success.Add(newState);
+            Success.Add(new QuestionGroups());
         }
 
         public void Hydrate()
