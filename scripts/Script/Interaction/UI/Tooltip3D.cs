@@ -3512,15 +3512,13 @@ namespace Script.Interaction.UI
 
             Vector3 center = m_currentBounds.center;
 
-            ModelInfo tempModelInfo = m_modelInfo;
-                    
-            if (tempModelInfo is Model3DInfo model3DInfo)
+            if (m_modelInfo is Model3DInfo model3DInfo)
             {
                 GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(correctOrigin, center, m_linkedObject, model3DInfo.Item.Name, model3DInfo.ImportItem.AppState);
                 return;
             }
             
-            if (tempModelInfo is GroupModel3dInfo)
+            if (m_modelInfo is GroupModel3dInfo)
             {
                 return;
             }
