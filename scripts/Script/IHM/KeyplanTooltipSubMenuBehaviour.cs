@@ -108,22 +108,22 @@ namespace Script.IHM
         {
             //doit etre pris depuis le prefab plutot que depuis la scene pour cause de probleme de premier plan
             GameObject go = Instantiate(m_informationListItem,content);
-            TooltipListItem toolt = go.GetComponent<TooltipListItem>();
+            TooltipListItem headerItem = go.GetComponent<TooltipListItem>();
             ListItems.Add(go);
             
-            toolt.HasMoreInformation();
-            toolt.SetText(title);
+            headerItem.HasMoreInformation();
+            headerItem.SetText(title);
             foreach (var item in information)
             {
                 GameObject goChild = Instantiate(m_informationListItem,content);
-                toolt.AddItemToChildren(goChild);
+                headerItem.AddItemToChildren(goChild);
                 goChild.GetComponent<TooltipListItem>().SetText(item.Item1,item.Item2);
                 // Children start hidden, and the header's list handles showing them.
                 goChild.SetActive(false);
                 ListItems.Add(goChild);
             }
 
-            toolt.ExpandList();
+            headerItem.ExpandList();
         }
         // Permet de déplier et replier l'animator avec invisible fade in / out animation
       public void SwitchFleetingState()
