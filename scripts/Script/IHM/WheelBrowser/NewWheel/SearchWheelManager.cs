@@ -365,14 +365,14 @@ namespace Script.IHM.WheelBrowser.NewWheel
             Highlight();
             switch (m_highlightedBrowsableItem)
             {
-                case Browsable3dItem highlightedBrowsable3dI:
-                    OnModelDisplayed(highlightedBrowsable3dI);
+                case Browsable3dItem highlightedBrowsable3dItem:
+                    OnModelDisplayed(highlightedBrowsable3dItem);
                     break;
                 case BrowsableFile highlightedBrowsableFile:
                 case BrowsableFolder highlightedBrowsableFolder:
                     break;
-                case BrowsableGroup3dItem bgi:
-                    OnModelDisplayed(bgi);
+                case BrowsableGroup3dItem highlightedBrowsableGroup3dItem:
+                    OnModelDisplayed(highlightedBrowsableGroup3dItem);
                     break;
             }
         }
