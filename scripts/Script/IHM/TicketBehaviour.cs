@@ -757,8 +757,7 @@ namespace Script.IHM
         {
             var bytes = Encoding.UTF8.GetBytes(input);
             StringBuilder str = new StringBuilder(Prefix);
-            string tmpinput = Convert.ToBase64String(bytes);
-            str.Append(tmpinput);
+            str.Append(Convert.ToBase64String(bytes));
             return str.ToString();
         }
 
@@ -788,9 +787,8 @@ namespace Script.IHM
                 return input;
             }
 
-            string tmp = input.Substring(Prefix.Length);
             // Throws FormatException if the text after the prefix is not valid Base64.
-            byte[] newString = Convert.FromBase64String(tmp);
+            byte[] newString = Convert.FromBase64String(input.Substring(Prefix.Length));
             return Encoding.UTF8.GetString(newString);
         }
 
