@@ -788,8 +788,8 @@ namespace Script.IHM
             }
 
             // Throws FormatException if the text after the prefix is not valid Base64.
-            byte[] newString = Convert.FromBase64String(input.Substring(Prefix.Length));
-            return Encoding.UTF8.GetString(newString);
+            byte[] bytes = Convert.FromBase64String(input.Substring(Prefix.Length));
+            return Encoding.UTF8.GetString(bytes);
         }
 
         public virtual void RemoveFromSessionManager(bool saveSession = true)
