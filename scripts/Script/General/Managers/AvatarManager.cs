@@ -764,7 +764,7 @@ namespace Script.General.Managers
             }
 
             var length = m_listOfTracedAvatars.Count;
-            if (length > 5)
+            if (length > MAX_CUSTOM_MODELS_SAVED_ALLOWED)
             {
                 Debug.LogError(
                     $"[{nameof(AvatarTraceability)}] Error while cleaning avatar traceability files. The known avatars are too many even though we've cleaned them up.");
