@@ -514,15 +514,15 @@ namespace Script.General.Managers
         {
             Debug.LogWarning($"[AvatarLoaderRuntime] No extras file at {extrasPath}. Forcing the creation of the Extra.json");
                 
-            var v = CheckForOldExtraFormat(folder.FullName);
-            if (string.IsNullOrEmpty(v))
+            var avatarUrl = CheckForOldExtraFormat(folder.FullName);
+            if (string.IsNullOrEmpty(avatarUrl))
             {
                 var glb = folder.GetFiles().First(x => x.Extension == ".glb");
                 //now check the name of the glb wich containt the url of the avatar
-                v = RPM_API_URL_COMPLEMENT + glb.Name;
+                avatarUrl = RPM_API_URL_COMPLEMENT + glb.Name;
             }
 
-            var json = JsonUtility.ToJson(new AvatarIdentifier {AvatarUrl = v});
+            var json = JsonUtility.ToJson(new AvatarIdentifier {AvatarUrl = avatarUrl});
 
             // A failed write is only logged; the key is still returned, so scanning goes on and
             // the file is attempted again on the next scan.
@@ -535,7 +535,7 @@ namespace Script.General.Managers
                 Debug.LogError(e.Message);
             }
 
-            return v;
+            return avatarUrl;
         }
 
 
