@@ -936,11 +936,11 @@ namespace Script.General.Managers
 			{
 				// Every value is kept as a separate library, trimmed at both ends. Entries are
 				// appended to the existing list, not replacing it.
-				foreach(var models in modelLibraryValues)
+				foreach(var modelLibraryValue in modelLibraryValues)
 				{
-					string m = models.TrimStart();
-					m = m.TrimEnd();
-					this.m_modelsLibrariesPath.Add(m);
+					string libraryPath = modelLibraryValue.TrimStart();
+					libraryPath = libraryPath.TrimEnd();
+					this.m_modelsLibrariesPath.Add(libraryPath);
 				}
 			}
 		}
