@@ -124,7 +124,7 @@ namespace Script.IHM
         /// <summary>
         /// UnityAction, isControlledByConfirmationMenu /confirm
         /// </summary>
-        public void AddButtonToList(ConfirmBehaviour e, UnityAction actionOnClick = null, string buttonText = "", bool isInteractable = true, bool isRaycastable = true)
+        public void AddButtonToList(ConfirmBehaviour confirmBehaviour, UnityAction actionOnClick = null, string buttonText = "", bool isInteractable = true, bool isRaycastable = true)
         {
             if (m_buttonsList.Count >= m_maxColumnsOfButtons * m_maxRawsOfButtons)
             {
@@ -134,11 +134,11 @@ namespace Script.IHM
 
             var buttonRect = Instantiate(m_buttonPrefab, m_buttonPanelRectTransform.transform).GetComponent<Button>();
             buttonRect.gameObject.name = buttonText + m_buttonsList.Count;
-            buttonRect.onClick.AddListener(e == ConfirmBehaviour.Confirm
+            buttonRect.onClick.AddListener(confirmBehaviour == ConfirmBehaviour.Confirm
                 ? (() => SetConfirmationButtonAction(actionOnClick))
                 : actionOnClick);
 
-            if (e == ConfirmBehaviour.Destroy) // can now destroy itself
+            if (confirmBehaviour == ConfirmBehaviour.Destroy) // can now destroy itself
             {
                 // Added after the main action, so the action runs before the menu destroys itself.
                 buttonRect.onClick.AddListener(Destroy);
