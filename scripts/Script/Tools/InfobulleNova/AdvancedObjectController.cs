@@ -209,7 +209,7 @@ namespace Script.Tools.InfobulleNova
 			if (m_followXAxisRescale || m_followYAxisRescale || m_followXAxisBisRescale || m_followYAxisBisRescale)
 			{
 				// Scale is capped at 250 per axis.
-				float scaleX = Math.Min(localScale.x * scaleDelta, 250f);
+				float scaleX = Math.Min(localScale.x * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.transform.localScale = new Vector3(scaleX, scaleX, localScale.z);
 			}
 			else if (m_followZAxisRescale || m_followZAxisBisRescale)
@@ -228,7 +228,7 @@ namespace Script.Tools.InfobulleNova
 				// size change toward the dragged end, keeping the other face still. E.g. start
 				// width 2, new width 4, main handle: centre moves -1 + 2 = +1 along right.
 				int multiplyScale = ((!m_followXAxisRescale) ? (-1) : 1);
-				float scaleX = Math.Min(size.x * scaleDelta, 250f);
+				float scaleX = Math.Min(size.x * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.localScale = new Vector3(scaleX, size.y, size.z);
 				// The offset uses lossyScale read before this frame's scale change, so the centre
 				// trails the size by one update.
@@ -237,14 +237,14 @@ namespace Script.Tools.InfobulleNova
 			else if (m_followYAxisRescale || m_followYAxisBisRescale)
 			{
 				int multiplyScale2 = ((!m_followYAxisRescale) ? (-1) : 1);
-				float scaleY = Math.Min(size.y * scaleDelta, 250f);
+				float scaleY = Math.Min(size.y * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.localScale = new Vector3(size.x, scaleY, size.z);
 				base.transform.localPosition = m_startPosition + base.transform.up * (-multiplyScale2 * (m_startScale.y * 0.5f)) + base.transform.up * (multiplyScale2 * (lossyScale.y * 0.5f));
 			}
 			else if (m_followZAxisRescale || m_followZAxisBisRescale)
 			{
 				int multiplyScale3 = ((!m_followZAxisRescale) ? (-1) : 1);
-				float scaleZ = Math.Min(size.z * scaleDelta, 250f);
+				float scaleZ = Math.Min(size.z * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.localScale = new Vector3(size.x, size.y, scaleZ);
 				base.transform.localPosition = m_startPosition + base.transform.forward * (-multiplyScale3 * (m_startScale.z * 0.5f)) + base.transform.forward * (multiplyScale3 * (lossyScale.z * 0.5f));
 			}
