@@ -1276,12 +1276,12 @@ namespace Script.Tools.InfobulleNova
             Vector3 objectScale = ObjectToScale.transform.localScale;
             
             if (m_followXAxisRescale || m_followYAxisRescale) {
-                float tmp = Math.Min(objectScale.x*scaleDelta, MAX_SCALE_VALUE);
-                ObjectToScale.transform.localScale = new Vector3(tmp, tmp, objectScale.z);
+                float scaleX = Math.Min(objectScale.x*scaleDelta, MAX_SCALE_VALUE);
+                ObjectToScale.transform.localScale = new Vector3(scaleX, scaleX, objectScale.z);
             }
             else if (m_followZAxisRescale) {
-                float tmp = Math.Min(objectScale.z*scaleDelta, MAX_SCALE_VALUE);
-                ObjectToScale.transform.localScale = new Vector3(objectScale.x, objectScale.y, tmp);
+                float scaleZ = Math.Min(objectScale.z*scaleDelta, MAX_SCALE_VALUE);
+                ObjectToScale.transform.localScale = new Vector3(objectScale.x, objectScale.y, scaleZ);
             }
         }
 
@@ -1289,16 +1289,16 @@ namespace Script.Tools.InfobulleNova
             Vector3 objectScale = ObjectToScale.transform.localScale;
             
             if (m_followXAxisRescale) {
-                float tmp = Math.Min(objectScale.x*scaleDelta, MAX_SCALE_VALUE);
-                ObjectToScale.transform.localScale = new Vector3(tmp, objectScale.y, objectScale.z);
+                float scaleX = Math.Min(objectScale.x*scaleDelta, MAX_SCALE_VALUE);
+                ObjectToScale.transform.localScale = new Vector3(scaleX, objectScale.y, objectScale.z);
             }
             else if (m_followYAxisRescale) {
-                float tmp = Math.Min(objectScale.y*scaleDelta, MAX_SCALE_VALUE);
-                ObjectToScale.transform.localScale = new Vector3(objectScale.x, tmp, objectScale.z);
+                float scaleY = Math.Min(objectScale.y*scaleDelta, MAX_SCALE_VALUE);
+                ObjectToScale.transform.localScale = new Vector3(objectScale.x, scaleY, objectScale.z);
             }
             else if (m_followZAxisRescale) {
-                float tmp = Math.Min(objectScale.z*scaleDelta, MAX_SCALE_VALUE);
-                ObjectToScale.transform.localScale = new Vector3(objectScale.x, objectScale.y, tmp);
+                float scaleZ = Math.Min(objectScale.z*scaleDelta, MAX_SCALE_VALUE);
+                ObjectToScale.transform.localScale = new Vector3(objectScale.x, objectScale.y, scaleZ);
             }
         }
 
