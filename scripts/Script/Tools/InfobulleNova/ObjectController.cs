@@ -1248,8 +1248,7 @@ namespace Script.Tools.InfobulleNova
                 if (m_forceUniformScale == ScaleType.Uniform || m_uniformScale) {
                     // Only the per-frame factor is capped at MAX_SCALE_VALUE here, not the
                     // resulting scale, so repeated frames can still push the scale past it.
-                    float tmp = Math.Min(scaleDelta, MAX_SCALE_VALUE);
-                    ObjectToScale.transform.localScale *= tmp;
+                    ObjectToScale.transform.localScale *= Math.Min(scaleDelta, MAX_SCALE_VALUE);
                 }
                 else if (m_forceUniformScale == ScaleType.Free) {
                     UpdateFreeScale(scaleDelta);
