@@ -236,17 +236,17 @@ namespace Script.Tools.InfobulleNova
 			}
 			else if (m_followYAxisRescale || m_followYAxisBisRescale)
 			{
-				int multiplyScale2 = ((!m_followYAxisRescale) ? (-1) : 1);
+				int multiplyScale = ((!m_followYAxisRescale) ? (-1) : 1);
 				float scaleY = Math.Min(size.y * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.localScale = new Vector3(size.x, scaleY, size.z);
-				base.transform.localPosition = m_startPosition + base.transform.up * (-multiplyScale2 * (m_startScale.y * 0.5f)) + base.transform.up * (multiplyScale2 * (lossyScale.y * 0.5f));
+				base.transform.localPosition = m_startPosition + base.transform.up * (-multiplyScale * (m_startScale.y * 0.5f)) + base.transform.up * (multiplyScale * (lossyScale.y * 0.5f));
 			}
 			else if (m_followZAxisRescale || m_followZAxisBisRescale)
 			{
-				int multiplyScale3 = ((!m_followZAxisRescale) ? (-1) : 1);
+				int multiplyScale = ((!m_followZAxisRescale) ? (-1) : 1);
 				float scaleZ = Math.Min(size.z * scaleDelta, MAX_SCALE_VALUE);
 				ObjectToScale.localScale = new Vector3(size.x, size.y, scaleZ);
-				base.transform.localPosition = m_startPosition + base.transform.forward * (-multiplyScale3 * (m_startScale.z * 0.5f)) + base.transform.forward * (multiplyScale3 * (lossyScale.z * 0.5f));
+				base.transform.localPosition = m_startPosition + base.transform.forward * (-multiplyScale * (m_startScale.z * 0.5f)) + base.transform.forward * (multiplyScale * (lossyScale.z * 0.5f));
 			}
 		}
 	}
