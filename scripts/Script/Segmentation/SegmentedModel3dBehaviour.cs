@@ -82,10 +82,10 @@ namespace Script.Segmentation
             
             var material = GetMaterial();
 
-            var currentVV = m_userManager.CurrentVisibility;
+            var currentVisibility = m_userManager.CurrentVisibility;
             var visible = GetComponent<Interaction.UI.Model3DInfo>().Representation.IsVisible;
             
-            if(currentVV == UserManager.Visibility.HiddenOnly)
+            if(currentVisibility == UserManager.Visibility.HiddenOnly)
             {
                 if (visible == false)
                 {
@@ -97,7 +97,7 @@ namespace Script.Segmentation
                     material.SetFloat(intensityId, 0f);
                 }
             }
-            else if (currentVV == UserManager.Visibility.Both)
+            else if (currentVisibility == UserManager.Visibility.Both)
             {
                 var color = visible ? new Color(0,0.5f,0,1) : new Color(0.5f,0,0,1);
                 material.SetColor(colorId, color);
