@@ -136,17 +136,17 @@ namespace Script.Segmentation
             m_relativeTransformItemToSeg.Add(segmentationItem, Matrix4x4.TRS(matrixPosition, matrixRotation, matrixScale));
             var           model3dInfo      = GetComponent<Interaction.UI.Model3DInfo>();
             var           visible          = model3dInfo.Representation.IsVisible;
-            UnityEngine.Material mat = model3dInfo.IsTransparent() ? 
+            UnityEngine.Material visibleMaterial = model3dInfo.IsTransparent() ? 
                                            m_transparentSegmentedVisibleModelMat :
                                                                      m_opaqueSegmentedVisibleModelMat;
             
-            UnityEngine.Material m = model3dInfo.IsTransparent() ? 
+            UnityEngine.Material hiddenMaterial = model3dInfo.IsTransparent() ? 
                                      m_transparentSegmentedHiddenModelMat :
                                                                m_opaqueSegmentedHiddenModelMat;
 
 
 
-            model3dInfo.ChangeMaterialToSegmentedMaterial(visible ? mat : m);
+            model3dInfo.ChangeMaterialToSegmentedMaterial(visible ? visibleMaterial : hiddenMaterial);
 
             // The suffix is added only once, so repeated cuts do not stack it onto the name.
             if (name.EndsWith(SEGMENTED_PREFIX) == false)
