@@ -619,12 +619,12 @@ namespace Script.Tools.Import
         private string TryCopyFileInDestination(string destinationFolder, string filePath)
         {
             var filename = Path.GetFileName(filePath);
-            var tempFile = Path.Combine(destinationFolder, filename);
+            var copyPath = Path.Combine(destinationFolder, filename);
 
             // An existing file of the same name in the session folder is never overwritten; the
             // user is notified and an empty path is returned, which matches no extension case and
             // so creates no document.
-            if (File.Exists(tempFile))
+            if (File.Exists(copyPath))
             {
                 NotificationManager.Get().CreateTemporaryNotification(
                     LocalizationUtil.GetLocalizedString("ImportMenu", "FileAlreadyExists"), 6f);
@@ -633,9 +633,9 @@ namespace Script.Tools.Import
 
             // File.Copy throws if the source is missing or unreadable, which stops the rest of the
             // batch.
-            File.Copy(filePath, tempFile);
+            File.Copy(filePath, copyPath);
 
-            return tempFile;
+            return copyPath;
         }
 
         public void ToggleAllFiles()
