@@ -574,8 +574,7 @@ namespace Script.Tools.Import
             {
                 // Each file is copied into the session folder first, and the copy, not the source,
                 // becomes the document path.
-                var tempFile = DuplicateFile(file);
-                ImportDocument(tempFile);
+                ImportDocument(DuplicateFile(file));
             }
 
             // The field is cleared and the import list event is raised once for the whole batch,
