@@ -170,7 +170,7 @@ public class RvGenericCylinderItem : RvDEItem {
         var C1C2 = RvUtilGeom.VecteurUnitaire(C1Abs, C2Abs);
 
         // Index 1 puts the C1-to-C2 axis on the local y axis of the resulting system.
-        var cart = getCalculatedCartesian(centerAbs, C1C2, 1);
+        var cart = getCalculatedCartesian(centerAbs, C1C2, RvUtilGeom.indexAxisY);
         setTransformationMatrix_DUM(cart.getTransformationMatrix());
     }
     /**
@@ -189,12 +189,12 @@ public class RvGenericCylinderItem : RvDEItem {
         Vector3 axisOne, axisTwo;
         // Only axisOne and axisTwo feed the new system; the third axis of each case is not used.
         switch (indexAxisInCalculatedMatrix) {
-            case 0:
+            case RvUtilGeom.indexAxisX:
                 axisOne = cart.axisZ();
                 axisTwo = cart.axisX();
                 var axisThree = cart.axisY();
                 break;
-            case 1:
+            case RvUtilGeom.indexAxisY:
                 axisOne = cart.axisY();
                 axisTwo = cart.axisZ();
                 var axisThree1 = cart.axisX();
