@@ -964,11 +964,11 @@ namespace Script._3DModelDisplay.VsImportItem
             m_version = CURRENT_VERSION;
             if(resourcesFile == null)
             {
-                VsResourcesFile resN = GlobalManager.Instance.SessionManager.GetResPackFile().GetDefaultRes();
+                VsResourcesFile defaultResourcesFile = GlobalManager.Instance.SessionManager.GetResPackFile().GetDefaultRes();
                 // The resources file is told about the new item before it is added to the session.
-                resN.OnNewImportItemRead(this, overrideCreation: false, reset: false);
+                defaultResourcesFile.OnNewImportItemRead(this, overrideCreation: false, reset: false);
 
-                m_resourcesFile = resN;
+                m_resourcesFile = defaultResourcesFile;
             }
             else
             {
