@@ -1984,18 +1984,18 @@ namespace Script._3DModelDisplay.VsImportItem
 
         private void FinalizePreparationOfLevelDesign()
         {
-            BoxCollider col = m_mainHolderVisible.AddComponent<BoxCollider>();
-            col.isTrigger = true;
-            col.size = m_initialItemBounds.size;
+            BoxCollider visibleCollider = m_mainHolderVisible.AddComponent<BoxCollider>();
+            visibleCollider.isTrigger = true;
+            visibleCollider.size = m_initialItemBounds.size;
             // The collider centre is local to the holder, so the holder position is taken away
             // from the world bounds centre.
-            col.center = m_initialItemBounds.center - m_mainHolderVisible.transform.position;
+            visibleCollider.center = m_initialItemBounds.center - m_mainHolderVisible.transform.position;
             m_mainHolderVisible.AddComponent<LocationArea>().Id = PlayerLocationArea.LevelDesign;
 
-            BoxCollider col2 = m_mainHolderHidden.AddComponent<BoxCollider>();
-            col2.isTrigger = true;
-            col2.size = m_initialItemBounds.size;
-            col2.center = m_initialItemBounds.center - m_mainHolderHidden.transform.position;
+            BoxCollider hiddenCollider = m_mainHolderHidden.AddComponent<BoxCollider>();
+            hiddenCollider.isTrigger = true;
+            hiddenCollider.size = m_initialItemBounds.size;
+            hiddenCollider.center = m_initialItemBounds.center - m_mainHolderHidden.transform.position;
             m_mainHolderHidden.AddComponent<LocationArea>().Id = PlayerLocationArea.LevelDesign;
         }
 
