@@ -282,28 +282,28 @@ public class RvLoaderOBJ
 
             foreach (string str in pointInfoToRead)
             {
-                string[] tempstr = str.Split('/');
-                if (!tempstr[0].Equals(""))
+                string[] indexParts = str.Split('/');
+                if (!indexParts[0].Equals(""))
                 {
-                    int index = int.Parse(tempstr[0]);
+                    int index = int.Parse(indexParts[0]);
                     if (index < 0)
                         index += m_vertices.Count + 1;
                     vertexIndices.Add(index);
                 }
 
-                if ((tempstr.Length >= 2) && (!tempstr[1].Equals("")))
+                if ((indexParts.Length >= 2) && (!indexParts[1].Equals("")))
                 {
-                    int index = int.Parse(tempstr[1]);
+                    int index = int.Parse(indexParts[1]);
                     if (index < 0)
                         index += m_textureCoodinates.Count + 1;
                     texCoordIndices.Add(index);
                 }
 
-                if (tempstr.Length == 3)
+                if (indexParts.Length == 3)
                 {
-                    if (!tempstr[2].Equals(""))
+                    if (!indexParts[2].Equals(""))
                     {
-                        int index = int.Parse(tempstr[2]);
+                        int index = int.Parse(indexParts[2]);
                         if (index < 0)
                             index += m_normals.Count + 1;
                         normalIndices.Add(index);
