@@ -68,7 +68,6 @@ public class RvDisplay3DManager
                 // including an empty one.
                 if (ss is { Length: > 0 })
                 {
-                    string[] ss2;
                     string[] _s2;
                     string key;
                     string value;
@@ -78,8 +77,7 @@ public class RvDisplay3DManager
                         case "txa":
                             break;
                         case "name":
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 // Only pairs with exactly one '=' are used. A value that contains
@@ -111,8 +109,7 @@ public class RvDisplay3DManager
                             material.DisableKeyword("_ALPHATEST_ON");
                             material.DisableKeyword("_ALPHABLEND_ON");
                             material.EnableKeyword("_ALPHAPREMULTIPLY_ON");
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -155,8 +152,7 @@ public class RvDisplay3DManager
                                 material = new Material(resources.DefaultShader);
                                 bMaterialNull = false;
                             }
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -221,8 +217,7 @@ public class RvDisplay3DManager
                                 bMaterialNull = false;
                             }
 
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -351,7 +346,6 @@ public class RvDisplay3DManager
                 var ss = content.Split(';');
                 if (ss is { Length: > 0 })
                 {
-                    string[] ss2;
                     string[] _s2;
                     string key;
                     string value;
@@ -360,8 +354,7 @@ public class RvDisplay3DManager
                         case "txa":
                             break;
                         case "name":
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -386,8 +379,7 @@ public class RvDisplay3DManager
                             material.DisableKeyword("_ALPHATEST_ON");
                             material.DisableKeyword("_ALPHABLEND_ON");
                             material.EnableKeyword("_ALPHAPREMULTIPLY_ON");
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -419,8 +411,7 @@ public class RvDisplay3DManager
                             {
                                 material = new Material(resources.DefaultShader);
                             }
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
@@ -473,8 +464,7 @@ public class RvDisplay3DManager
                                 material = new Material(resources.DefaultShader);
                             }
 
-                            ss2 = ss;
-                            foreach (var s2 in ss2)
+                            foreach (var s2 in ss)
                             {
                                 _s2 = s2.Split('=');
                                 if (_s2 is { Length: 2 })
