@@ -142,12 +142,11 @@ namespace Script.Tools.InfobulleNova
 
             RectTransform scrollContent = m_scrollRect.content;
             float height = 0;
-            // Holds the item count despite its name.
-            float inverseNumberItems = itemStates.Count;
+            float itemCount = itemStates.Count;
 
             bool firstItemState = true;
             float size = 0;
-            for (int i = 0; i < inverseNumberItems; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 GameObject itemStateGo = null;
                 itemStateGo = Instantiate(m_itemStatePrefab, scrollContent, false);
@@ -159,7 +158,7 @@ namespace Script.Tools.InfobulleNova
                     height = itemStateRectTransform.rect.height;
                     // The content is one row taller than the rows plus their gaps. With 3 rows of
                     // height 40 and step 10: 3 * 50 + 40 = 190.
-                    size = inverseNumberItems * (height + m_stepBetweenItemInstances) + height;
+                    size = itemCount * (height + m_stepBetweenItemInstances) + height;
                     firstItemState = false;
                 }
                 // Positions count down from the centre of the content. With the numbers above, row
