@@ -93,16 +93,15 @@ namespace Script.Tools.InfobulleNova
             {
                 return;
             }
-            // In spite of its name, this is true only when the translation step is zero.
             // Free-plane and free-sphere handles appear only without snapping, so the plane and
             // sphere ghosts are toggled along with them.
-            var isEditingWithSnapping =  m_mode == Mode.Translation && m_userManager.m_translationStep == 0;
-            m_xyPlane.gameObject.SetActive(isEditingWithSnapping);
-            m_xzPlane.gameObject.SetActive(isEditingWithSnapping);
-            m_yzPlane.gameObject.SetActive(isEditingWithSnapping);
-            m_xyPlaneGhost.SetActive(isEditingWithSnapping);
-            m_xzPlaneGhost.SetActive(isEditingWithSnapping);
-            m_yzPlaneGhost.SetActive(isEditingWithSnapping);
+            var isEditingWithoutSnapping =  m_mode == Mode.Translation && m_userManager.m_translationStep == 0;
+            m_xyPlane.gameObject.SetActive(isEditingWithoutSnapping);
+            m_xzPlane.gameObject.SetActive(isEditingWithoutSnapping);
+            m_yzPlane.gameObject.SetActive(isEditingWithoutSnapping);
+            m_xyPlaneGhost.SetActive(isEditingWithoutSnapping);
+            m_xzPlaneGhost.SetActive(isEditingWithoutSnapping);
+            m_yzPlaneGhost.SetActive(isEditingWithoutSnapping);
             m_sphere.gameObject.SetActive(m_mode == Mode.Rotation && m_userManager.m_rotationStep == 0);
             m_sphereGhost.SetActive(m_mode == Mode.Rotation && m_userManager.m_rotationStep == 0);
         }
