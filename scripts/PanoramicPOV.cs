@@ -259,8 +259,6 @@ public class PanoramicPOV : VsPOI
                 return InstanciateSphere(displayType == VSDisplayContext.DisplayType.POV_W_TEXTURE);
 
             case VSDisplayContext.DisplayType.POV_KEYPLAN:
-                var mainGameObject = GlobalManager.Instance.PanoOnKeyPlanMainGo;
-
                 return InstanciatePOVForKeyplan();
             case VSDisplayContext.DisplayType.SKYBOX:
                 // The skybox uses the single shared holder object, not a new instance.
@@ -342,8 +340,7 @@ public class PanoramicPOV : VsPOI
 
     private Texture2D GetOrLoadThumbTexture()
     {
-        var tempTexture = m_thumbTexture;
-        if (tempTexture) return tempTexture;
+        if (m_thumbTexture) return m_thumbTexture;
 
         var thumbnail = ProjectStation.Thumbnail;
         if (thumbnail == null) return null;
