@@ -178,9 +178,9 @@ public class PanoramicPOV : VsPOI
             case VSDisplayContext.DisplayType.POV_W_TEXTURE:
                 // The thumbnail reference is cleared before it goes back to the pool, so this
                 // object no longer holds a pooled texture.
-                var button = m_thumbTexture;
+                var thumbTexture = m_thumbTexture;
                 m_thumbTexture = null;
-                m_tourManager.PushOnTexture2DPool(button);
+                m_tourManager.PushOnTexture2DPool(thumbTexture);
                 goto case VSDisplayContext.DisplayType.DEFAULT;
             case VSDisplayContext.DisplayType.SKYBOX:
                 // Non-MS panoramas free their cube faces here; MS panoramas are released through
