@@ -260,10 +260,8 @@ public class PanoramicPovImages
         {
             if (img == null) return null;
             
-            var imgWidth = img.Width;
-            var imgHeight = img.Height;
             //resize the image in case of uncompatible sizes
-            var squaredSize = VetSize(imgWidth, imgHeight);
+            var squaredSize = VetSize(img.Width, img.Height);
 
             return new Bitmap(img, squaredSize.x, squaredSize.y);
         }
@@ -277,10 +275,8 @@ public class PanoramicPovImages
         {
             if (img == null) return null;
             
-            var imgWidth = img.Width;
-            var imgHeight = img.Height;
             //resize the image in case of uncompatible sizes
-            var squaredSize = VetSize(imgWidth, imgHeight);
+            var squaredSize = VetSize(img.Width, img.Height);
 
             return new Bitmap(img, squaredSize.x, squaredSize.y);
         }
