@@ -518,14 +518,14 @@ namespace Script.IHM.WheelBrowser.NewWheel
         }
 
         /// <summary>
-        /// Removes the first group in temp from the tree; temp must hold at least one element, or
-        /// indexing fails.
+        /// Removes the first group in groupsToRemove from the tree; the list must hold at least one
+        /// element, or indexing fails.
         /// </summary>
-        public void TryToRemove(List<RvDEItemGroup> temp)
+        public void TryToRemove(List<RvDEItemGroup> groupsToRemove)
         {
             if (BrowsableChildren.IsNullOrEmpty() && TryToCreateChildrenAndGet().IsNullOrEmpty()) return;
             
-            RvDEItemGroup firstElement = temp[0];;
+            RvDEItemGroup firstElement = groupsToRemove[0];;
             IBrowsableItem objectToRemove = null;
             
             foreach (IBrowsableItem child in BrowsableChildren)
@@ -544,7 +544,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
                 }
                 // Descends only into siblings checked before a match, since the loop stops at the
                 // first hit.
-                group.TryToRemove(temp);
+                group.TryToRemove(groupsToRemove);
             }
 
             if (objectToRemove != null)

@@ -44,7 +44,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             return tree;
         }
         
-        public void TryToRemove(List<RvDEItemGroup> temp)
+        public void TryToRemove(List<RvDEItemGroup> groupsToRemove)
         {
         }
     }

@@ -1767,9 +1767,9 @@ namespace Script.IHM.WheelBrowser.NewWheel
         /// Only the top-level 3D groups are asked to remove the given groups. A list with more than
         /// one group is logged but still processed.
         /// </summary>
-        public void Remove(List<RvDEItemGroup> temp)
+        public void Remove(List<RvDEItemGroup> groupsToRemove)
         {
-            if (temp.Count > 1)
+            if (groupsToRemove.Count > 1)
             {
                 Debug.LogError(" [Remove()] Should not be greater than 1");
             }
@@ -1778,7 +1778,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             {
                 if (item is BrowsableGroup3dItem browsableGroup3dItem)
                 {
-                    browsableGroup3dItem.TryToRemove(temp);
+                    browsableGroup3dItem.TryToRemove(groupsToRemove);
                 }
             }
         }
