@@ -42,10 +42,10 @@ namespace Script.IHM
             // the camera at 2.5.
             float newValue = (float)Math.Round(value, 1);
             m_zoomText.text = $"{newValue} m";
-            var m_camTransform = m_camera.transform;
+            var camTransform = m_camera.transform;
             // The camera sits on a line back along its own forward axis from the parent pivot, so
             // it keeps looking at the pivot at any distance.
-            m_camTransform.position = m_camTransform.parent.position + m_camTransform.forward * -newValue;
+            camTransform.position = camTransform.parent.position + camTransform.forward * -newValue;
         }
         
         public void UpdateFovOnChange(float value)
