@@ -21,18 +21,18 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
         public void EncapsulateRealBounds(Bounds bounds)
         {
-            Bounds bounds1 = new Bounds(bounds.center, bounds.size);
+            Bounds boundsCopy = new Bounds(bounds.center, bounds.size);
             
             // The first input replaces the default bounds so the zero-size box at the origin is
             // never merged in.
             if (m_isRealEmpty)
             {
-                m_worldBounds = bounds1;
+                m_worldBounds = boundsCopy;
                 m_isRealEmpty = false;
             }
             else
             {
-                m_worldBounds.Encapsulate(bounds1);
+                m_worldBounds.Encapsulate(boundsCopy);
                 // Set only on a second merge into either union, so one input alone leaves it
                 // false.
                 if (!m_isInitialized)
@@ -42,16 +42,16 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
         public void EncapsulateFakeBounds(Bounds bounds)
         {
-            Bounds bounds1 = new Bounds(bounds.center, bounds.size);
+            Bounds boundsCopy = new Bounds(bounds.center, bounds.size);
             
             if (m_isFakeEmpty)
             {
-                m_fakeBounds = bounds1;
+                m_fakeBounds = boundsCopy;
                 m_isFakeEmpty = false;
             }
             else
             {
-                m_fakeBounds.Encapsulate(bounds1);
+                m_fakeBounds.Encapsulate(boundsCopy);
                 if (!m_isInitialized)
                     m_isInitialized = true;
             }
