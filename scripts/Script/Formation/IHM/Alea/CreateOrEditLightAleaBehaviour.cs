@@ -179,9 +179,9 @@ namespace Script.Formation.IHM.Alea
             
             // The two sentinel ids map to the fixed entries: -543 is index 1 ("Global") and -544
             // is index 2 (tablet). Any change must also update GetCorrectLightIdBasedOnName.
-            if (m_tempAleaLightItem.LightId == -543L)
+            if (m_tempAleaLightItem.LightId == RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID)
                 lightOriginalIndex = 1;
-            else if (m_tempAleaLightItem.LightId == -544L)
+            else if (m_tempAleaLightItem.LightId == RvAleaLightItem.ALEA_ON_USER_LIGHT_ID)
                 lightOriginalIndex = 2;
             
             // The status options are rebuilt to fit the chosen light before the selection is set.
@@ -217,10 +217,10 @@ namespace Script.Formation.IHM.Alea
                 return long.MinValue;
             
             if (m_selectedLight.value == 1)
-                return -543L;
+                return RvAleaLightItem.ALEA_ON_GLOBAL_LIGHT_ID;
             
             if (m_selectedLight.value == 2)
-                return -544L;
+                return RvAleaLightItem.ALEA_ON_USER_LIGHT_ID;
             
             // Index minus 3 undoes the fixed-entry offset from FillLightDropdownOptions.
             var lightValue = GlobalManager.Instance.APIManager.GetAllAPILights()[m_selectedLight.value - 3];
