@@ -28,7 +28,7 @@ namespace Script.Learning.GH
         {
             if (msg.Count <= 0) return;
 
-            int type = 1;
+            int type = (int)LearningMessageType.ClientState;
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(fs, type);
             bf.Serialize(fs, msg);
@@ -38,7 +38,7 @@ namespace Script.Learning.GH
         {
             if (msg.Count <= 0) return;
 
-            int type = 6;
+            int type = (int)LearningMessageType.ClientDescription;
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(fs, type);
             bf.Serialize(fs, msg);
@@ -48,7 +48,7 @@ namespace Script.Learning.GH
         {
             if (msg.Count <= 0) return;
 
-            int type = 5;
+            int type = (int)LearningMessageType.Initializer;
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(fs, type);
             bf.Serialize(fs, msg);
@@ -58,7 +58,7 @@ namespace Script.Learning.GH
         {
             if (msg.Count <= 0) return;
 
-            int type = 3;
+            int type = (int)LearningMessageType.ObjectState;
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(fs, type);
             bf.Serialize(fs, msg);
@@ -68,7 +68,7 @@ namespace Script.Learning.GH
         {
             if (msg.Count <= 0) return;
 
-            int type = 4;
+            int type = (int)LearningMessageType.ObjectEvent;
             BinaryFormatter bf = new BinaryFormatter();
             bf.Serialize(fs, type);
             bf.Serialize(fs, msg);
@@ -82,25 +82,25 @@ namespace Script.Learning.GH
             {
                 int type = (int)bf.Deserialize(fs);
 
-                switch (type)
+                switch ((LearningMessageType)type)
                 {
-                    case 1:
+                    case LearningMessageType.ClientState:
                         List<LearningPlayerStateUpdateMessage> learningPlayerStateUpdateMessage = (List<LearningPlayerStateUpdateMessage>)bf.Deserialize(fs);
                         returnList.AddRange(learningPlayerStateUpdateMessage);
                         break;
-                    case 3:
+                    case LearningMessageType.ObjectState:
                         List<SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage> learningSerializableObjectUpdateStateMessage = (List<SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage>)bf.Deserialize(fs);
                         returnList.AddRange(learningSerializableObjectUpdateStateMessage);
                         break;
-                    case 4:
+                    case LearningMessageType.ObjectEvent:
                         List<SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage> learningSerializableObjectEventStateMessage = (List<SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage>)bf.Deserialize(fs);
                         returnList.AddRange(learningSerializableObjectEventStateMessage);
                         break;
-                    case 5:
+                    case LearningMessageType.Initializer:
                         List<LearningInitializationMessage> learningInitializerMessage = (List<LearningInitializationMessage>)bf.Deserialize(fs);
                         returnList.AddRange(learningInitializerMessage);
                         break;
-                    case 6:
+                    case LearningMessageType.ClientDescription:
                         List<LearningPlayerDescriptionStateMessage> learningPlayerDescriptionStateMessage = (List<LearningPlayerDescriptionStateMessage>)bf.Deserialize(fs);
                         returnList.AddRange(learningPlayerDescriptionStateMessage);
                         break;
