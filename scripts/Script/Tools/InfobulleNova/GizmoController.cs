@@ -190,14 +190,14 @@ namespace Script.Tools.InfobulleNova
         /// </summary>
         public override void AttachToHand(Hand mAttachedHand, GizmoPart gizmoPart, bool isGizmoMiniature = false)
         {
-            GizmoPart.AxisType section = gizmoPart.GetAxisType();
+            GizmoPart.AxisType axisType = gizmoPart.GetAxisType();
 
             TryActivateDesactivateGizmoMinituare(isGizmoMiniature);
             m_objectController.AttachToHand(mAttachedHand, gizmoPart);
 
             // Each case hides the sibling handles of the same mode and keeps only the grabbed
             // part. DetachFromHand brings them back through InitializeMode.
-            switch (section)
+            switch (axisType)
             {
                 case GizmoPart.AxisType.XTranslation:
                     m_yAxe.gameObject.SetActive(false);
