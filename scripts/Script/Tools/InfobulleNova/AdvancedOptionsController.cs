@@ -151,13 +151,13 @@ namespace Script.Tools.InfobulleNova
         /// A segmentation run clears every toggle and leaves gizmo mode, so no transform tool stays
         /// active while the item is being cut.
         /// </summary>
-        private void OnSegmentationStart(SegmentationItemBehaviour arg0)
+        private void OnSegmentationStart(SegmentationItemBehaviour segmentationItem)
         {
             ResetStateButtons();
             m_chapeauController.QuitGizmoMode();
         }
 
-        private void OnSegmentationComplete(SegmentationItemBehaviour arg0)
+        private void OnSegmentationComplete(SegmentationItemBehaviour segmentationItem)
         {
             if (m_segmentationItem)
             {
