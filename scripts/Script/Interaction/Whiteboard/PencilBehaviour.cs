@@ -323,7 +323,7 @@ namespace Script.Interaction.Whiteboard
             else
             {
                 Vector3 meshPositionInHand = m_usedHand.transform.position;
-                float dist2 = normalOfWhiteboard.magnitude;
+                float tipDistanceToBoard = normalOfWhiteboard.magnitude;
                 if (Vector3.Distance(meshPositionInHand, projectInWorldPos) > m_releasedDistance)
                 {
                     // The hand itself is behind the board plane, so the pencil stays fixed and
@@ -340,7 +340,7 @@ namespace Script.Interaction.Whiteboard
                         return false;
                     }
                 }
-                else if (dist2 > m_fixedDistance)
+                else if (tipDistanceToBoard > m_fixedDistance)
                 {
                     RepositionPencilOnPlane(pencilTipInGlobalPosition,
                         whiteboardPlaneGlobalNormal, projectInWorldPos);
