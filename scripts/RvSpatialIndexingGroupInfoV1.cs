@@ -176,9 +176,9 @@ public class RvSpatialIndexingGroupInfoV1 //Reading file headers etc
             RvSpatialIndexingPointGroupFormat.RvBlockType.BlockType foundType=RvSpatialIndexingPointGroupFormat.RvBlockType.BlockType.UNDEFINED;
 
             while ((octreeVisitor.m_input != null) && (octreeVisitor.m_iFilePosition < octreeVisitor.m_iSizeOfFile)) {
-                short a;
+                short iBlockTypeId;
                 try {
-                    a = buff.ReadInt16();
+                    iBlockTypeId = buff.ReadInt16();
                 }
               
                 catch (Exception e) {
@@ -186,7 +186,7 @@ public class RvSpatialIndexingGroupInfoV1 //Reading file headers etc
                     return RvSpatialIndexingPointGroupFormat.RvBlockType.BlockType.UNDEFINED;
                 }
 
-                foundType = RvSpatialIndexingPointGroupFormat.RvBlockType.find(a);
+                foundType = RvSpatialIndexingPointGroupFormat.RvBlockType.find(iBlockTypeId);
                 octreeVisitor.m_iCurBlockSize = RvSpatialIndexingPointGroupFormat.RvBlockType.readSize(buff);
                 // 6 bytes is the block header: a 2-byte type plus a 4-byte size.
                 octreeVisitor.m_iFilePosition += 6;
