@@ -186,9 +186,7 @@ namespace Script.Formation.Data
             IsPlaying = true;
             // Must run before play changes any model. StopPlay restores from these states.
             KeepInMemoryDefaultModelsStates();
-            var pos = m_pointDeDepartPosition;
-            var rot = m_pointDeDepartPosition;
-            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(pos, rot, (GameObject)null, "", GetPointDeDepartAppState());
+            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(m_pointDeDepartPosition, m_pointDeDepartPosition, (GameObject)null, "", GetPointDeDepartAppState());
         }
 
         /// <summary>
