@@ -89,9 +89,9 @@ public class PencilBoxBehaviour : MonoBehaviour
 		// without grabbing just closes the lid.
 		if (hand.IsGrabbingWithType(GrabTypes.Grip) && !hand.currentAttachedObject)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(m_pencilPrefab);
-			m_instanciedPencils.Add(gameObject);
-			PencilBehaviour component = gameObject.GetComponent<PencilBehaviour>();
+			GameObject pencil = UnityEngine.Object.Instantiate(m_pencilPrefab);
+			m_instanciedPencils.Add(pencil);
+			PencilBehaviour component = pencil.GetComponent<PencilBehaviour>();
 			if (m_instanciedPencils.Count > m_maxNumberOfInstanciedPencils)
 			{
 				DeleteFromList();
@@ -101,10 +101,10 @@ public class PencilBoxBehaviour : MonoBehaviour
 			component.m_DestructionTime = m_timeBeforeSelfDestruct;
 			component.SetPencilBoxBehaviour(this);
 			component.SetColor(m_color);
-			gameObject.transform.position = base.transform.position;
-			Hand.AttachmentFlags attachmentFlags = gameObject.GetComponent<Throwable>().attachmentFlags;
-			hand.AttachObject(gameObject, GrabTypes.Grip, attachmentFlags);
-			gameObject.GetComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>().attachedToHand = hand;
+			pencil.transform.position = base.transform.position;
+			Hand.AttachmentFlags attachmentFlags = pencil.GetComponent<Throwable>().attachmentFlags;
+			hand.AttachObject(pencil, GrabTypes.Grip, attachmentFlags);
+			pencil.GetComponent<Script.Interaction.SelectionSystem.DefaultSelectionnable>().attachedToHand = hand;
 		}
 		m_pencilBoxLidBehaviour.CloseLid();
 		m_pencilsMainGo.SetActive(value: false);
