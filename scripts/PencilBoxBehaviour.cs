@@ -91,16 +91,16 @@ public class PencilBoxBehaviour : MonoBehaviour
 		{
 			GameObject pencil = UnityEngine.Object.Instantiate(m_pencilPrefab);
 			m_instanciedPencils.Add(pencil);
-			PencilBehaviour component = pencil.GetComponent<PencilBehaviour>();
+			PencilBehaviour pencilBehaviour = pencil.GetComponent<PencilBehaviour>();
 			if (m_instanciedPencils.Count > m_maxNumberOfInstanciedPencils)
 			{
 				DeleteFromList();
 			}
 			// These settings are applied after any eviction, and the new marker is last in the
 			// list, so it is never the one evicted.
-			component.m_DestructionTime = m_timeBeforeSelfDestruct;
-			component.SetPencilBoxBehaviour(this);
-			component.SetColor(m_color);
+			pencilBehaviour.m_DestructionTime = m_timeBeforeSelfDestruct;
+			pencilBehaviour.SetPencilBoxBehaviour(this);
+			pencilBehaviour.SetColor(m_color);
 			pencil.transform.position = base.transform.position;
 			Hand.AttachmentFlags attachmentFlags = pencil.GetComponent<Throwable>().attachmentFlags;
 			hand.AttachObject(pencil, GrabTypes.Grip, attachmentFlags);
