@@ -103,15 +103,15 @@ public class RemoteControlObjectManager : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = parent.gameObject;
+		GameObject controlledObject = parent.gameObject;
 		// The object named "5430194" carries the behaviour itself. Its material is saved so it can
 		// be put back when another object is selected.
 		if (objSelected.name.Equals("5430194"))
 		{
 			pont = objSelected.GetComponent<MeshRenderer>().material;
-			gameObject = objSelected;
+			controlledObject = objSelected;
 		}
-		if (gameObject.GetComponent<VSRemoteControlObjBehaviour>() == null)
+		if (controlledObject.GetComponent<VSRemoteControlObjBehaviour>() == null)
 		{
 			return;
 		}
@@ -125,7 +125,7 @@ public class RemoteControlObjectManager : MonoBehaviour
 			}
 			m_currentRemoteControlObject.GetComponent<VSRemoteControlObjBehaviour>().setRemoteControlAction(VSRemoteControlObjBehaviour.RemoteControlAction.NOT_REMOTE);
 		}
-		m_currentRemoteControlObject = gameObject;			
+		m_currentRemoteControlObject = controlledObject;			
 		if (m_currentRemoteControlObject != null)
 		{
 			if (m_currentRemoteControlObject.name.Equals("5430194"))
