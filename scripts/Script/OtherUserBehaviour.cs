@@ -751,7 +751,7 @@ namespace Script
             m_readyPlayerMeAvatarInstance = avatar;
             m_isVr = isVr;
 
-            AvatarManager.DisableReflectionProbesForAvatar(avatar);
+            AvatarManager.SetProbeUsageForAvatar(avatar);
 
             SetAvatar(isFullBody, avatarTr);
 

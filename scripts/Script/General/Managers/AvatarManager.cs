@@ -932,7 +932,7 @@ namespace Script.General.Managers
             }
 
             OnAvatarChosen?.Invoke(LastAvatarLoaderInstance.LastAvatarPath);
-            DisableReflectionProbesForAvatar(avatar);
+            SetProbeUsageForAvatar(avatar);
             avatar.AddComponent<EyeAnimationHandler>();
             LinkAvatarToPlayer(avatar, metaData);
         }
@@ -1019,10 +1019,10 @@ namespace Script.General.Managers
         }
 
         /// <summary>
-        /// Despite the name, this turns light probes off and sets reflection probes to blend with
-        /// the skybox on every skinned mesh.
+        /// Turns light probes off and sets reflection probes to blend with the skybox on every
+        /// skinned mesh.
         /// </summary>
-        public static void DisableReflectionProbesForAvatar(GameObject avatar)
+        public static void SetProbeUsageForAvatar(GameObject avatar)
         {
             foreach (var skinnedMeshRenderer in avatar.GetComponentsInChildren<SkinnedMeshRenderer>())
             {
