@@ -273,12 +273,12 @@ namespace Script.IHM.Desktop
         private void CaptureInitialState()
         {
             m_rectTransform = GetComponent<RectTransform>();
-            // Despite the variable name, this reads anchoredPosition; rescaling multiplies this
-            // initial position by the scale.
-            Vector2 size = m_rectTransform.anchoredPosition;
-            m_initialHeight = size.y;
-            m_initialWidth = size.x;
-            m_initialPosition = size;
+            // The initial width and height are the anchored position's x and y; rescaling
+            // multiplies this initial position by the scale.
+            Vector2 anchoredPosition = m_rectTransform.anchoredPosition;
+            m_initialHeight = anchoredPosition.y;
+            m_initialWidth = anchoredPosition.x;
+            m_initialPosition = anchoredPosition;
             m_initialScale = m_rectTransform.localScale;
         }
 
