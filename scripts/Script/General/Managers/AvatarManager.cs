@@ -38,7 +38,7 @@ namespace Script.General.Managers
         public static readonly int VRIK_MOVING = Animator.StringToHash("VRIK_IsMoving");
         private static readonly int InteractionsSubState = Animator.StringToHash("Base.Interactions");
         private static readonly int SitPositionsSubState = Animator.StringToHash("Base.SitPositions");
-        private static readonly int Index1 = Animator.StringToHash("Index");
+        private static readonly int IndexParameter = Animator.StringToHash("Index");
         private static readonly Vector2 VRIK_STAND_OFFSET = new(0, -0.08f);
         public static readonly float AVATAR_REPOSITION_FROM_CAM_COEF = 0.05f;
 
@@ -1401,7 +1401,7 @@ namespace Script.General.Managers
                 var indexCount = MAX_INDEX_INTERACTION + 1;
                 var randIndex = currentIndex;
                 randIndex %= indexCount;
-                animator.SetInteger(Index1, randIndex);
+                animator.SetInteger(IndexParameter, randIndex);
 
                 yield return new WaitForSeconds(1);
 
