@@ -71,7 +71,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
         private bool m_isAnimatorInitialized = false;
 
         private static readonly int Select = Animator.StringToHash("Select");
-        private static readonly int Back1 = Animator.StringToHash("Back");
+        private static readonly int BackTrigger = Animator.StringToHash("Back");
         private static readonly int Rotation = Animator.StringToHash("Rotation");
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             }
             // Firing both triggers and restoring the rotation resynchronises the animator after
             // re-enabling, since triggers and parameters are not kept while disabled.
-            m_animator.SetTrigger(Back1);
+            m_animator.SetTrigger(BackTrigger);
             m_animator.SetTrigger(Select);
             m_animator.SetFloat(Rotation, m_rotationValue);
         }
@@ -150,7 +150,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
         public void Initialize(IBrowsableItem parent, List<IBrowsableItem> children, bool isForward, int index = 0)
         {
             InitializationOfReferences();
-            m_animator.SetTrigger(Back1);
+            m_animator.SetTrigger(BackTrigger);
             m_animator.SetTrigger(Select);
             m_browsableCurrentElements = children;
             m_browsableParentElement = parent;
@@ -573,7 +573,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
             // Forward uses the Select state, backwards the Back state; the matching state
             // behaviour is found by its short name hash.
-            int triggerHashName = isForward ? Select : Back1;
+            int triggerHashName = isForward ? Select : BackTrigger;
             
             //ajout d'un stateBehaviour pour qu'elle fasse l'action quand elle sort de l'animation
             ExecuteActionsOnStateMachine[] behaviours = m_animator.GetBehaviours<ExecuteActionsOnStateMachine>();
