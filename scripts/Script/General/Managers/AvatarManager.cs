@@ -562,12 +562,12 @@ namespace Script.General.Managers
                     {
                         // The whole file is read in one buffer, sized by its length cast to int;
                         // reads repeat until the buffer is full.
-                        int int32 = (int) fs.Length;
-                        byte[] array = new byte[int32];
-                        StreamUtil.ReadFully(fs, array, int32);
+                        int length = (int) fs.Length;
+                        byte[] buffer = new byte[length];
+                        StreamUtil.ReadFully(fs, buffer, length);
 
                         int t = 0;
-                        url = Message.ReadString(array, 0, out t);
+                        url = Message.ReadString(buffer, 0, out t);
                     }
                     else Debug.LogError("[DEBUG AVATARS] VsAvatarLoader :: stream can't read");
 
