@@ -771,12 +771,12 @@ namespace Script.General.Managers
                         // copy its Index and read its RefSharedFolders. Only the folder vignette
                         // is returned to the caller; the other two are reachable through the
                         // getters.
-                        var vignette1 = CreatePoolVignetteSharedFolders((SharedFoldersMenu) menu, (ISharedFolders) itemVignettable);
+                        var sharedFoldersVignette = CreatePoolVignetteSharedFolders((SharedFoldersMenu) menu, (ISharedFolders) itemVignettable);
 
-                        CreatePoolVignetteLibrary3dPartage(vignette1);
-                        CreatePoolVignetteFormationPartage(vignette1);
+                        CreatePoolVignetteLibrary3dPartage(sharedFoldersVignette);
+                        CreatePoolVignetteFormationPartage(sharedFoldersVignette);
                         
-                        vignette = vignette1;
+                        vignette = sharedFoldersVignette;
                     } break;
                 case TypeVignette.ImportDocument:
                     {
