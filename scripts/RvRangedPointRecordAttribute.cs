@@ -232,13 +232,13 @@ public class RvRangedPointRecordAttribute
     private void readLabels(BinaryReaderFromJava dis)
     {
         this.m_sLabels = null;
-        short num = dis.ReadInt16();
+        short labelCount = dis.ReadInt16();
         this.m_sLabels = new Dictionary<int, string>();
-        if (num <= 0)
+        if (labelCount <= 0)
         {
             return;
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < labelCount; i++)
         {
             int key = dis.ReadInt16();
             this.m_sLabels.Add(key, dis.ReadUTF_16());
