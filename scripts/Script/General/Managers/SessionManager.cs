@@ -1761,7 +1761,7 @@ namespace Script.General.Managers
         {
             // A null resource file falls back to the default model table path. Library3d items are
             // allowed to have none, so they are not logged.
-            string m_TemplatePath = m_resPack.GetDefaultRes().GetModelDbPath();
+            string templatePath = m_resPack.GetDefaultRes().GetModelDbPath();
             
             VsResourcesFile resFile = item.GetResFile();
             bool resFileIsNull = resFile == null;
@@ -1771,7 +1771,7 @@ namespace Script.General.Managers
             }
             
             var currentModelTablePath = resFileIsNull
-                ? m_TemplatePath
+                ? templatePath
                 : resFile.GetModelDbPath();
 
             // Read-only resource files are skipped without any message.
@@ -1785,7 +1785,7 @@ namespace Script.General.Managers
             
             // The default table is rebuilt from the in-memory lists of this session; any other
             // table is rebuilt from its own resource file.
-            if (m_TemplatePath.Equals(currentModelTablePath))
+            if (templatePath.Equals(currentModelTablePath))
             {
                 TempSaveCurrentDeModelDataBase(file);
             }
@@ -2029,7 +2029,7 @@ namespace Script.General.Managers
         //Saving any changes to the current Model Data Base
         private void SaveCurrentModelDataBase(IModelDataBaseSaveable item)
         {
-            string m_TemplatePath = m_resPack.GetDefaultRes().GetModelDbPath();
+            string templatePath = m_resPack.GetDefaultRes().GetModelDbPath();
             
             VsResourcesFile resFile = item.GetResFile();
             bool resFileIsNull = resFile == null;
@@ -2041,7 +2041,7 @@ namespace Script.General.Managers
             }
             
             var currentModelTablePath = resFileIsNull
-                ? m_TemplatePath
+                ? templatePath
                 : resFile.GetModelDbPath();
             
             if (!resFileIsNull && !resFile.IsWriteable())
@@ -2051,7 +2051,7 @@ namespace Script.General.Managers
             
             FileInfo file = new FileInfo(currentModelTablePath);//file for storing instances
             
-            if (m_TemplatePath.Equals(currentModelTablePath))
+            if (templatePath.Equals(currentModelTablePath))
             {
                 TempSaveCurrentDeModelDataBase(file);
             }
