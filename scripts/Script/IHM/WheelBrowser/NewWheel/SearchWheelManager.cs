@@ -1629,7 +1629,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
 
             var finalPos = Model3DManager.CalculateBestPositionToTeleportToBasedOnTheExtentsOfTheCollider(realBounds, realGlobalCenter);
 
-            var m_pointToLookAt = realGlobalCenter;
+            var pointToLookAt = realGlobalCenter;
             var goalGroup = group3dItem.GroupItem;
 
             if (!VSPlayer.Instance.IsVRMode() && m_desktopAnchorage)
@@ -1639,7 +1639,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             }
 
 
-            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(finalPos, m_pointToLookAt, 
+            GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(finalPos, pointToLookAt, 
                 group3dItem.VsImportItem.GetGameObjectsForGroup(goalGroup), group3dItem.BrowsableName,
                 group3dItem.VsImportItem.AppState);
         }
