@@ -63,8 +63,7 @@ namespace Script.IHM.WheelBrowser.NewWheel
             {
                 if (m_isRvDe)
                 {
-                    RvDEItem _rvDe = (RvDEItem)m_item;
-                    CreateInfoBasedOnItem(_rvDe);
+                    CreateInfoBasedOnItem((RvDEItem)m_item);
                     return;
                 }
                 CreateInfoBasedOnItem(m_item);
