@@ -210,14 +210,14 @@ namespace Script.General.Managers
                 m_dictOriginalParents[uiElementTr] = uiElementTr.parent;
             }
 
-            bool tmp1IsPowerwall = InputManager.IsPowerWallModeStartedOnce();
+            bool isPowerwall = InputManager.IsPowerWallModeStartedOnce();
             // In powerwall mode, the id given by the caller is shifted down by one. Display id 1
             // therefore maps to the main display. The container lookup still uses the unshifted
             // displayId.
-            int tmp2AdjustedDisplayId = tmp1IsPowerwall ? displayId - 1 : displayId;
+            int adjustedDisplayId = isPowerwall ? displayId - 1 : displayId;
 
             // default display its the main display, no need to activate it or anything
-            if (tmp2AdjustedDisplayId == 0)
+            if (adjustedDisplayId == 0)
             {
                 uiElementTr.SetParent(m_dictOriginalParents[uiElementTr], false);
                 return;
@@ -266,19 +266,19 @@ namespace Script.General.Managers
             }
 
             // INSTANTIATE EXTRA_DISPLAY_CANVAS_CONTAINER & Position to show
-            GameObject tmp1ExtraDisplayGO = GameObject.Instantiate(m_extraDisplayCanvasContainerPrefab, m_multiScreenGORoot.transform);
-            tmp1ExtraDisplayGO.name = "ExtraDisplayCanvasContainer_" + displayIdToActivate;
+            GameObject extraDisplayGO = GameObject.Instantiate(m_extraDisplayCanvasContainerPrefab, m_multiScreenGORoot.transform);
+            extraDisplayGO.name = "ExtraDisplayCanvasContainer_" + displayIdToActivate;
             // Each container is shifted along X by (id - 1) times the widest display width. This
             // keeps the cameras' content apart. Example: displays 1920 and 2560 wide, id 3 gives x
             // = 2 * 2560 = 5120. Id 1 stays at the root origin.
-            tmp1ExtraDisplayGO.transform.localPosition += GetLocalPositionOnCamerasGrid(displayIdToActivate);
+            extraDisplayGO.transform.localPosition += GetLocalPositionOnCamerasGrid(displayIdToActivate);
 
-            ExtraDisplayCanvasContainer tmp2ExtraDisplayScript = tmp1ExtraDisplayGO.GetComponent<ExtraDisplayCanvasContainer>();
-            tmp2ExtraDisplayScript.InitializeBackgroundCamera(displayIdToActivate);
-            tmp2ExtraDisplayScript.InitializeDefaultCanvas(displayIdToActivate);
-            tmp2ExtraDisplayScript.SetDetectorMouseHoverCanvasDisplayId(displayIdToActivate);
+            ExtraDisplayCanvasContainer extraDisplayScript = extraDisplayGO.GetComponent<ExtraDisplayCanvasContainer>();
+            extraDisplayScript.InitializeBackgroundCamera(displayIdToActivate);
+            extraDisplayScript.InitializeDefaultCanvas(displayIdToActivate);
+            extraDisplayScript.SetDetectorMouseHoverCanvasDisplayId(displayIdToActivate);
 
-            m_dictExtraDisplayCanvasContainer[displayIdToActivate] = tmp2ExtraDisplayScript;
+            m_dictExtraDisplayCanvasContainer[displayIdToActivate] = extraDisplayScript;
 
             // IF ITS START FIRST TIME INITIALIZE THE FULLSCREEN
             if (m_doItOnce == true)
@@ -396,9 +396,9 @@ namespace Script.General.Managers
                 return defaultCamera;
             }
 
-            var tmp1IdCurrentDisplay = resizablePanel.GetIdCurrentDisplay();
+            var idCurrentDisplay = resizablePanel.GetIdCurrentDisplay();
             // ReSharper disable once Unity.NoNullPropagation
-            return GlobalManager.Instance.MultiScreenManager.m_dictExtraDisplayCanvasContainer[tmp1IdCurrentDisplay].GetCameraOfDisplay();
+            return GlobalManager.Instance.MultiScreenManager.m_dictExtraDisplayCanvasContainer[idCurrentDisplay].GetCameraOfDisplay();
         }
 
         public static (int width, int height) GetCurrentDisplayWidthHeight(int idCurrentDisplay)
