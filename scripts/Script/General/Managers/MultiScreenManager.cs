@@ -168,8 +168,7 @@ namespace Script.General.Managers
                 {
                     // SOME MONITORS HAVE BEEN REMOVED
                     ActionUnpluggedAtLeastOneConnectedMonitor?.Invoke();
-                    string tmp1String = LocalizationUtil.GetLocalizedString("MultiScreen", "UnpluggedMonitor");
-                    NotificationManager.Get().CreateTemporaryNotification(tmp1String, 20);
+                    NotificationManager.Get().CreateTemporaryNotification(LocalizationUtil.GetLocalizedString("MultiScreen", "UnpluggedMonitor"), 20);
                 }
 
                 if (m_multiScreenModeIsOn && finalNumberOfMonitors > m_numberActivatedDisplays)
@@ -296,12 +295,10 @@ namespace Script.General.Managers
                 // IF WE ARE IN WINDOWS 10 WE NEED TO WARN THE USER ABOUT HIS TASKBAR SETTINGS
                 if (DetectWindowsVersionByEnvironment() == 10)
                 {
-                    string tmp2String = LocalizationUtil.GetLocalizedString("MultiScreen", "WarningWindows10");
-                    NotificationManager.Get().CreateTemporaryNotification(tmp2String, 15);
+                    NotificationManager.Get().CreateTemporaryNotification(LocalizationUtil.GetLocalizedString("MultiScreen", "WarningWindows10"), 15);
                 }
 
-                string tmp1String = LocalizationUtil.GetLocalizedString("MultiScreen", "OnFirstStartTipKeyWindows");
-                NotificationManager.Get().CreateTemporaryNotification(tmp1String, 6);
+                NotificationManager.Get().CreateTemporaryNotification(LocalizationUtil.GetLocalizedString("MultiScreen", "OnFirstStartTipKeyWindows"), 6);
             }
         }
 
