@@ -1777,10 +1777,10 @@ namespace Script.General.Managers
 
             SaveTraceabilityFile();
 
-            var temp = new DirectoryInfo(Application.streamingAssetsPath + UNSAVED_AVATARS_FOLDER_COMPLEMENT);
-            if (temp.Exists)
+            var unsavedAvatarsFolder = new DirectoryInfo(Application.streamingAssetsPath + UNSAVED_AVATARS_FOLDER_COMPLEMENT);
+            if (unsavedAvatarsFolder.Exists)
             {
-                temp.Delete(true);
+                unsavedAvatarsFolder.Delete(true);
             }
 
             VSPlayer.OnAfterStart -= InitializeAvatarAfterStart;
