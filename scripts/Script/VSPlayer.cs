@@ -930,7 +930,7 @@ namespace Script
             // SteamVR is enabled before initialization so that Start can wait for its
             // initialization.
             SteamVR.enabled = true;
-            Initialize(); // VSE-5115 ADHOC CALIB
+            Initialize();
         }
         #endregion
 
