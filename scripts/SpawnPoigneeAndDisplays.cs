@@ -36,7 +36,7 @@ public class SpawnPoigneeAndDisplays : MonoBehaviour
 
     private void InitializeWheel()
     {
-        // Example: 360 / 16 = 22.5 degrees between handles. The casts keep the fraction.
+        // Example: 360 / 16 = 22.5 degrees between handles. The cast keeps the fraction.
         float angleIncrement_poignee = (float)m_angleOfPoignees / m_nombreDePoignees;
 
         float angle = 0;
