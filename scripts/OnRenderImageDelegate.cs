@@ -12,7 +12,7 @@ public class OnRenderImageDelegate : MonoBehaviour
 	public event RenderImageDelegate RenderImageEvent;
 
 	/// <summary>
-	/// When nothing is subscribed, dest is never written by this method.
+	/// When nothing is subscribed, src is copied to dest unchanged.
 	/// </summary>
 	public void OnRenderImage(RenderTexture src, RenderTexture dest)
 	{
@@ -20,6 +20,10 @@ public class OnRenderImageDelegate : MonoBehaviour
 		{
 			// Listeners receive the camera so one handler can serve several cameras.
 			RenderImageEvent( src, dest, GetComponent<Camera>());
+		}
+		else
+		{
+			Graphics.Blit(src, dest);
 		}
 	}
 }
