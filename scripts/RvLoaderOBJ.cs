@@ -460,6 +460,8 @@ public class RvLoaderOBJ
     protected Dictionary<string, VSMeshBuildingDict> m_meshBuildingDictMap = new Dictionary<string, VSMeshBuildingDict>();
     List<Vector3> m_verticesInCurrentGroup = new List<Vector3>();
     List<Vector3> m_normalsInCurrentGroup = new List<Vector3>();
+    // Faces of each group already flushed, so a group named again flushes only its new faces.
+    Dictionary<RvIndexedGroup, int> m_flushedFaceCounts = new Dictionary<RvIndexedGroup, int>();
     public void newGroupProcessing()
     {
         getVerticeAndNormalOfCurrentGroup();
@@ -478,12 +480,13 @@ public class RvLoaderOBJ
     }
 
     /// <summary>
-    /// Resolves the 1-based face indices into actual positions and normals, one entry per face
-    /// corner.
+    /// Resolves the 1-based face indices of the faces added since the group's last flush into
+    /// actual positions and normals, one entry per face corner.
     /// </summary>
     public void getVerticeAndNormalOfCurrentGroup()
     {
-        foreach (RvIndexedFace face in m_currentGroup.faces)
+        m_flushedFaceCounts.TryGetValue(m_currentGroup, out int flushed);
+        foreach (RvIndexedFace face in m_currentGroup.faces.GetRange(flushed, m_currentGroup.faces.Count - flushed))
         {
             foreach (int index in face.vertexIndices)
             {
@@ -497,6 +500,7 @@ public class RvLoaderOBJ
                 m_normalsInCurrentGroup.Add(currentNormal);
             }
         }
+        m_flushedFaceCounts[m_currentGroup] = m_currentGroup.faces.Count;
     }
 
     // parseLineGroup

@@ -57,5 +57,17 @@ namespace Tests
             finally { Console.SetOut(console); }
             Assert.DoesNotContain("Model3DInfo.SwitchCollider", log.ToString());
         }
+
+        [Fact]
+        public void AGroupNamedAgainAddsItsFacesToTheMeshOnlyOnce()
+        {
+            CreateGlobalManager();
+            string obj = Path.Combine(m_folder, "part.obj");
+            File.WriteAllText(obj, "v 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nf 1 2 3\ng part\n");
+
+            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+
+            Assert.Equal(3, loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>().mesh.vertexCount);
+        }
     }
 }
