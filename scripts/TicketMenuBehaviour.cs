@@ -337,9 +337,6 @@ public class TicketMenuBehaviour : MonoBehaviour
     public void ExportToCsv()
     {
         string str = ToCsv();
-        // Replaces every dot in the whole file, including titles and content, not only decimal
-        // points.
-        str = str.Replace('.', ',');
         // Make sure the exports folder exists
         string dir = Path.Combine(m_sessionManager.GetFolderPath("Exports"));
         if (!Directory.Exists(dir))

@@ -209,7 +209,7 @@ namespace Tests
             File.Delete(csv);
             Assert.Equal("Id;Title;Commentary;Category;Priority", lines[0].TrimEnd(';'));
             Assert.StartsWith("1;Leak;\"Valve V12 leaks;", lines[1]);
-            Assert.Equal("see the photo,\";Ticket;High", lines[2].TrimEnd(';'));
+            Assert.Equal("see the photo.\";Ticket;High", lines[2].TrimEnd(';'));
             Assert.Equal("2;Note 0;\"ok\";Note;Aucune", lines[3].TrimEnd(';'));
 
             program.SessionManager.RemoveAnnotation(note);
