@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Script.General;
@@ -379,7 +380,7 @@ namespace Script.Learning.Data
 
                 fileStream.Position = 0;
 
-                BinaryFormatter formatterD = new BinaryFormatter();
+                BinaryFormatter formatterD = new BinaryFormatter { Binder = new ExtrasBinder() };
 
                 // *** Deserialize with handling of inconsisting versions of Lbjects *** //
 
@@ -827,6 +828,31 @@ namespace Script.Learning.Data
         public void Delete()
         {
             DirPath.Delete(true);
+        }
+
+        /// <summary>
+        ///     Binds only the types SerializeExtras writes (and those they hold), so an extras file from a shared or
+        ///     downloaded pack cannot have the formatter build any other object.
+        /// </summary>
+        private sealed class ExtrasBinder : SerializationBinder
+        {
+            private static readonly Type[] s_extrasTypes =
+            {
+                typeof(ViSuVersion), typeof(LearningInitializationMessage), typeof(List<int>), typeof(LearningTransformStructure),
+                typeof(Serialization.StandardSerialization.SerializableVector3),
+                typeof(Serialization.StandardSerialization.SerializableQuaternion), typeof(PossibleStates)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (Array.IndexOf(s_extrasTypes, type) < 0)
+                {
+                    throw new SerializationException("[VrL] Type not written to an extras file: " + typeName);
+                }
+
+                return type;
+            }
         }
 
         [Serializable]
