@@ -70,6 +70,7 @@ public class LaserPointer : DetectionMeshLineRenderer
 		lr = GetComponent<LineRenderer>();
 		m_pickMask = new(PickingMask.PickingMode.All);
 		m_standardLayer = gameObject.layer;
+		s_overlayTooltipLayer = LayerMask.NameToLayer("HUDOverlay");
 		// Whatever offset line point 0 has in the prefab becomes the laser's offset from the hand,
 		// read once at start.
 		m_initialLocalDisplacementToCenter = lr.GetPosition(0);

@@ -6,6 +6,7 @@ using Script.General.Managers;
 using Script.Interaction.SelectionSystem;
 using Script.Interaction.SelectionSystem.Raycast;
 using Script.Licensing.Cryptlex;
+using Script.Tools.InfobulleNova;
 using Script.UserMovement;
 using UnityEngine;
 using Valve.VR;
@@ -198,6 +199,27 @@ namespace Tests
             EngineLoop.RunFrames(2);
             Assert.False(valve.IsNetworkedAttached());
             PhotonNetwork.Disconnect();
+        }
+
+        [Fact]
+        public void InVrALaserHoveringAPanelOnTheOverlayLayerMovesWithItsHitSphereToThatLayer()
+        {
+            VrScene();
+            int overlay = LayerMask.NameToLayer("HUDOverlay");
+            // A tool's laser, its ray along the tool's forward axis onto an overlay panel 1 m ahead.
+            GameObject tool = new GameObject("Laser tool"), hitSphere = new GameObject("Hit sphere");
+            var laser = EquipmentTests.Make<LaserPointer>("Laser", l =>
+            {
+                EquipmentTests.Set(l, "m_infoBubbleDisplayer", UnityEngine.Object.FindObjectOfType<InfoBubbleDisplayer>());
+                EquipmentTests.Set(l, "m_hitSpherePointer", hitSphere);
+                EquipmentTests.Set(l, "m_hoveringTooltipLayerMask", (LayerMask)(1 << overlay));
+            }, tool.transform);
+            var panel = new GameObject("Overlay panel") { layer = overlay, tag = "VR_HUD" };
+            panel.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0.1f);
+            panel.transform.position = new Vector3(0f, 0f, 1f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(overlay, laser.gameObject.layer);
+            Assert.Equal(overlay, hitSphere.layer);
         }
     }
 }
