@@ -90,6 +90,26 @@ namespace Tests
         }
 
         [Fact]
+        public void OnceTheLeftHandLetsGoItsObjectTheDetectionStartsAgainFromTheHand()
+        {
+            EquipmentTests.Set(m_player, "m_currentCameraMode", 0);
+            m_hand.transform.position = new Vector3(0f, 1f, 0.5f);
+            Model3DInfo byHand = Model(new Vector3(0f, 1f, 0.8f)), byObject = Model(new Vector3(5f, 1f, 0.3f));
+            var held = new GameObject("Held box").AddComponent<MeshRenderer>();
+            held.transform.position = new Vector3(5f, 1f, 0f);
+            held.localBounds = new Bounds(Vector3.zero, Vector3.one * 0.2f);
+            Detection();
+            m_player.PlayerDetection.StartAttachedObjectInHandDetection(held.gameObject, m_hand);
+            RunUntil(() => OnMesh(byObject));
+            Assert.True(OnMesh(byObject));
+
+            m_player.PlayerDetection.StopAttachedObjectInHandDetection(m_hand);
+            RunUntil(() => OnMesh(byHand));
+            Assert.True(OnMesh(byHand));
+            Assert.False(OnMesh(byObject));
+        }
+
+        [Fact]
         public void OnDesktopTheModelsAlongThePointerFromTheCameraAreDetected()
         {
             AvatarTests.PlayerRig(m_player, vr: false);

@@ -272,9 +272,6 @@ namespace Script.Detection
 
         public void StopAttachedObjectInHandDetection(VSHand hand)
         {
-            // Restarts the mesh loop before the renderer is cleared, so the pass running against
-            // the held object's bounds is stopped and its sphere is cleared.
-            HandleSwitch();
             if (hand.handType == Valve.VR.SteamVR_Input_Sources.LeftHand)
             {
                 m_leftHandAttachedObjectRenderer = null;
@@ -283,6 +280,10 @@ namespace Script.Detection
             {
                 m_rightHandAttachedObjectRenderer = null;
             }
+            // Restarts the mesh loop once the renderer is cleared, so the pass running against
+            // the held object's bounds is stopped, its sphere is cleared, and the new loop starts
+            // from the hand.
+            HandleSwitch();
         }
 
         private IEnumerator DetectUIObjects()
