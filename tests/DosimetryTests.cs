@@ -95,5 +95,13 @@ namespace Tests
             Assert.All(rooms, r => Assert.False(r.enabled));
             Assert.False(caption.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void TheDoseGridsNeighbourCellsOfAPositionHaveTheirOwnIndexesInAFourByFourByFourGrid()
+        {
+            // x steps by 1, y by 4, z by 16: (1.5, 2.5, 1.5) lies between cell 1 + 8 + 16 and cell 2 + 12 + 32.
+            var cii = Script.Dosimetry.Radiations.DoseGrid3d.ComputeCiiIndexes(new Vector3(1.5f, 2.5f, 1.5f), 4, 4);
+            Assert.Equal((25, 26, 29, 41, 46), (cii.C000, cii.C100, cii.C010, cii.C001, cii.C111));
+        }
     }
 }

@@ -5,11 +5,12 @@ namespace Script.Dosimetry.Radiations
 {
     /// <summary>
     /// Computes the eight neighbouring cell indexes around a dosimeter position, named by x, y, z
-    /// offset.
+    /// offset. gridSizeX and gridSizeY count the grid's cells along x and y; x varies fastest in the
+    /// linear index, then y, then z.
     /// </summary>
     public class DoseGrid3d
     {
-        public static CiiIndexes ComputeCiiIndexes(Vector3 dosimeterLocalPos)
+        public static CiiIndexes ComputeCiiIndexes(Vector3 dosimeterLocalPos, int gridSizeX, int gridSizeY)
         {
             // get neighborhood positions
             int xFloor = (int)Math.Floor(dosimeterLocalPos.x);
@@ -21,17 +22,17 @@ namespace Script.Dosimetry.Radiations
             // lexicographic order
             var cp = new CiiIndexes
             {
-                C000 = xFloor + yFloor + zFloor
+                C000 = xFloor + yFloor * gridSizeX + zFloor * gridSizeX * gridSizeY
             };
             cp.C100 = cp.C000 + 1;
 
-            cp.C010 = xFloor + yCeil + zFloor;
+            cp.C010 = xFloor + yCeil * gridSizeX + zFloor * gridSizeX * gridSizeY;
             cp.C110 = cp.C010 + 1;
 
-            cp.C001 = xFloor + yFloor + zCeil;
+            cp.C001 = xFloor + yFloor * gridSizeX + zCeil * gridSizeX * gridSizeY;
             cp.C101 = cp.C001 + 1;
 
-            cp.C011 = xFloor + yCeil + zCeil;
+            cp.C011 = xFloor + yCeil * gridSizeX + zCeil * gridSizeX * gridSizeY;
             cp.C111 = cp.C011 + 1;
 
             return cp;
