@@ -168,6 +168,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ATurnWhileANewSearchReplacesTheFoundModelsIsIgnored()
+        {
+            m_program = ModelExchangeTests.StartWithTablet();
+            m_program.Library3dManager.AddToGestionImportedModels(ModelExchangeTests.BoxModel(m_folder, "chair"), "Chair", TypeImportTo.Scene, null);
+            ModelExchangeTests.Frames(m_program, () => m_program.Library3dManager.AllImportedFilesInSession.All(i => i.IsModelCreated()));
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
+            manager.ItemSearchingByKeyboard("BOX");
+            EngineLoop.RunFrames(4);
+            Assert.Equal("chair box", wheel.CurrentShownItem.BrowsableName); // its group now heads the wheel
+
+            // A letter more: the found list is emptied, the new one comes once the wheel has turned; a step of the torus meanwhile.
+            manager.ItemSearchingByKeyboard("BOXES");
+            wheel.SetValue(0f, 1);
+            EngineLoop.RunFrames(4);
+            Assert.Empty(Labels(wheel).Where(label => label != ""));
+        }
+
+        [Fact]
         public void ASearchedProjectModelNotYetShownOnTheWheelIsReachedBesideItWhereTheProjectsOriginPutsIt()
         {
             // The project's models (a box 1 wide, 3 high and 2 deep, centred on its file's origin) and its origin.

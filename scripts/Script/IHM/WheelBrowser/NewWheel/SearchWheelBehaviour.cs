@@ -75,10 +75,10 @@ namespace Script.IHM.WheelBrowser.NewWheel
         private static readonly int Rotation = Animator.StringToHash("Rotation");
 
         /// <summary>
-        /// True when neither a parent nor any children are set, in which case rotation input is
+        /// True when no children are set, even under a parent, in which case rotation input is
         /// ignored.
         /// </summary>
-        private bool IsEmpty => m_browsableParentElement == null && m_browsableCurrentElements.IsNullOrEmpty();
+        private bool IsEmpty => m_browsableCurrentElements.IsNullOrEmpty();
 
         public IBrowsableItem CurrentShownItem => m_currentShownItem;
 
