@@ -112,21 +112,19 @@ public abstract class SimpleRvSpatialIndexingRecord : IRvSpatialIndexingRecord
         }
 
         /// <summary>
-        /// Works on a copy and leaves this record untouched. It calls the motor-to-real conversion
-        /// in RvUtil even though the method is named realToMotor, and motorToReal below does the
-        /// reverse.
+        /// Works on a copy and leaves this record untouched; motorToReal below does the reverse.
         /// </summary>
         public override IRvSpatialIndexingRecord realToMotor(float originX, float originY, float originZ)
         {
             Default ret = new Default(this);
-            ret.m_ptCoords = RvUtil.motorCoordinates2RealCoordinates(ret.m_ptCoords, originX, originY, originZ);
+            ret.m_ptCoords = RvUtil.realCoordinates2MotorCoordinates(ret.m_ptCoords, originX, originY, originZ);
             return ret;
         }
 
         public override IRvSpatialIndexingRecord motorToReal(float originX, float originY, float originZ)
         {
             Default ret = new Default(this);
-            ret.m_ptCoords = RvUtil.realCoordinates2MotorCoordinates(ret.m_ptCoords, originX, originY, originZ);
+            ret.m_ptCoords = RvUtil.motorCoordinates2RealCoordinates(ret.m_ptCoords, originX, originY, originZ);
             return ret;
         }
 	}
