@@ -43,10 +43,10 @@ public class CustomCrochetage : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        // Set for every object that enters, not only exchangers, so any later entry replaces the
-        // reference used for release.
-        hangedObject = other.gameObject;
-        if (hangedObject.name.Equals("Echangeur")) {
+        // Only an exchanger is kept for release, so another collider entering later leaves the
+        // hooked exchanger's reference alone.
+        if (other.gameObject.name.Equals("Echangeur")) {
+            hangedObject = other.gameObject;
             if (hangedObject != null)
             {
                 // Throws if the exchanger has no VSRemoteControlObjBehaviour, and in that case it

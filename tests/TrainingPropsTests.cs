@@ -69,6 +69,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TheHookLetsGoOfItsExchangerEvenAfterAnotherColliderEnteredIt()
+        {
+            EngineLoop.Reset();
+            new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            var hook = new GameObject("Hook").AddComponent<CustomCrochetage>();
+            var exchanger = new GameObject("Echangeur").AddComponent<BoxCollider>();
+            exchanger.gameObject.AddComponent<VSRemoteControlObjBehaviour>();
+            new GameObject("Body").AddComponent<MeshRenderer>().transform.SetParent(exchanger.transform);
+            EngineLoop.RunFrame();
+
+            hook.SendMessage("OnTriggerEnter", exchanger);
+            Assert.Same(hook.transform, exchanger.transform.parent);
+            hook.SendMessage("OnTriggerEnter", new GameObject("Glove").AddComponent<BoxCollider>());
+            hook.canHang = false;
+            EngineLoop.RunFrame();
+            Assert.Null(exchanger.transform.parent);
+        }
+
+        [Fact]
         public void ThePushingButtonLightsUnderTheHandAndADesktopClickPushesIt()
         {
             VSPlayer player = AvatarTests.StandingPlayer(vr: false);
