@@ -282,5 +282,34 @@ namespace Tests
                 UnityEngine.Object.DestroyImmediate(global.gameObject);
             }
         }
+
+        [Fact]
+        public void AScenarioStepWhoseObjectToIdentifyIsNotInTheSceneStartsAndWaits()
+        {
+            EngineLoop.Reset();
+            WriteLinks("Zone chaudiere", @"{""IGSlist"":[]}");
+            var scenarios = Path.Combine(Application.streamingAssetsPath, "NORRINO", "NORRINOScenarios");
+            Directory.CreateDirectory(scenarios);
+            File.WriteAllText(Path.Combine(scenarios, "Startup.vssc"), StartupScenario);
+            var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
+            Switch("Pump"); // no gauge in this zone
+            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
+            var manager = global.InteractivityManager;
+            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+            notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                manager.Initialize();
+                manager.PlayScenario(manager.AllScenarios[0]);
+                inlet.SetState(0.6f);
+                manager.Update();
+                Assert.False(manager.ScenarioPlayer.IsFinished);
+            }
+            finally
+            {
+                notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
+        }
     }
 }

@@ -94,8 +94,8 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 		}
 
 		/// <summary>
-		/// Throws for any group that is not one of the three object group types. Identify groups
-		/// dereference the target without a null check, so their target must exist here.
+		/// Throws for any group that is not one of the three object group types. A group whose
+		/// target was not found at Hydrate is left as it is.
 		/// </summary>
 		public override void OnSuccessInitialization()
 		{
@@ -117,7 +117,10 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 					}
 					break;
 				case StepGroupIdentify act:
-					act.Actionnable.IsIdentifiable = true;
+					if (act.Actionnable)
+					{
+						act.Actionnable.IsIdentifiable = true;
+					}
 					break;
 			}
 		}
@@ -132,7 +135,10 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 				default:
 					break;
 				case StepGroupIdentify act:
-					act.Actionnable.IsIdentifiable = true;
+					if (act.Actionnable)
+					{
+						act.Actionnable.IsIdentifiable = true;
+					}
 					break;
 			}
 		}
