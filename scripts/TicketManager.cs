@@ -201,8 +201,6 @@ public class TicketManager : MonoBehaviour
     public void ExportToCsv()
     {
         var data = ToCsv();
-        // Every dot in the text becomes a comma, header and free text included.
-        data = data.Replace('.', ',');
 
         // Combine with one argument returns the path unchanged.
         var folderPath = Path.Combine(m_sessionManager.GetFolderPath("Exports"));
