@@ -41,10 +41,9 @@ public class RvPortionSphereItem : RvDENotImplementedItem
             }
             else
             {
-                // Skip passes bSkip on to the matrix reader, then reads two floats and a bool, one
-                // float more than a full read consumes.
+                // Skip passes bSkip on to the matrix reader, then reads the float and the bool that
+                // a full read consumes.
                 RvMatrixTransformation.readBinary(dis, versionId, format, bSkip);
-                dis.ReadSingle();
                 dis.ReadSingle();
                 dis.ReadBoolean();
             }
