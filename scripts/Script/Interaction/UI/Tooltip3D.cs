@@ -3529,11 +3529,13 @@ namespace Script.Interaction.UI
         public void ChangeGravityMode()
         {
             // Gravity is toggled only when neither the tooltip nor the model is held by someone
-            // else. Otherwise the button is set back to the real value.
+            // else. Otherwise the button is set back to the real value. A model without an import
+            // item has no gravity to toggle.
             if ((m_serializableObjectBehaviour == null || m_serializableObjectBehaviour.IsControlledByUser) &&
                 (ImportItem == null || ImportItem.IsControlledByUser))
             {
-                ImportItem.UseGravity = !ImportItem.UseGravity;
+                if (ImportItem != null)
+                    ImportItem.UseGravity = !ImportItem.UseGravity;
                 return;
             }
             
