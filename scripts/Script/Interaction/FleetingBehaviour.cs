@@ -22,7 +22,7 @@ namespace Script.Interaction
 
         /// <summary>
         /// Set by SetState(false) so that a later InitializeCoroutine does nothing until
-        /// EndCoroutine clears the flag.
+        /// SetState(true) or EndCoroutine clears the flag.
         /// </summary>
         private bool m_isChangingStateToNotDestroy = false;
 
@@ -83,12 +83,13 @@ namespace Script.Interaction
         {
             if (startCoroutine)
             {
+                m_isChangingStateToNotDestroy = false;
                 InitializeCoroutine();
                 return;
             }
 
-            m_isChangingStateToNotDestroy = true;
             EndCoroutine();
+            m_isChangingStateToNotDestroy = true;
         }
 
         public void Disable()
