@@ -61,9 +61,6 @@ public class RvPointItem : RvDENotImplementedItem
                 }
                 else
                 {
-                    // In the other format, skipping consumes a string before the coordinates,
-                    // while a full read does not.
-                    dis.ReadString();
                     RvIoBinaryRV3D.skipCoordinatesBinary(dis, versionId);
                 }
 
