@@ -502,6 +502,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AFireHazardTeleportsTheUserInTheViewModeItWasPlacedIn()
+        {
+            OpenNewFormation();
+            var fire = new RvAleaFireItem("Fire", "", new Vector3(3f, 0f, 4f)); // placed in the white room, where the user starts
+            fire.TeleportToStart();
+            Assert.Equal(AppState.PossibleStates.WHITE_ROOM, AppState.GetApplicationMode());
+        }
+
+        [Fact]
         public void ASignalHazardTakesTheApiSignalsChosenInItsListsAndShowsThemAgainWhenEdited()
         {
             OpenNewFormation();

@@ -476,7 +476,7 @@ namespace Script.Formation.Data.Aleas
             GlobalManager.Instance.UserManager.TeleportPlayerAndFacePosition(
                 StartPoint + 0.5f * Vector3.up - VSPlayer.Instance.hmdTransform.forward
               , StartPoint
-              , AleaAppState == PossibleStates.WHITE_ROOM ? PossibleStates.POINT_CLOUD_MODE : PossibleStates.WHITE_ROOM);
+              , AleaAppState);
         }
     }
 
