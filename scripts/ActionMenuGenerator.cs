@@ -115,16 +115,13 @@ public class ActionMenuGenerator : MonoBehaviour, IContextualMenu
         {
             if (action.actionEvent.GetPersistentEventCount() > 1)
             {
-                // Listeners are added to the shared event each time a menu is built, so repeated
-                // openings add them again.
-                action.actionEvent.AddListener(selectionSubMenuBehaviour.Destroy);
-                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.Confirm, action.actionEvent.Invoke, action.actionName);
+                // This menu's closing goes with its own button, not on the shared event, so later
+                // openings do not run it again.
+                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.Confirm, () => { action.actionEvent.Invoke(); selectionSubMenuBehaviour.Destroy(); }, action.actionName);
             }
             else
             {
-                action.actionEvent.AddListener(selectionSubMenuBehaviour.Destroy);
-                action.actionEvent.AddListener(UnselectCollider);
-                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.Nothing, action.actionEvent.Invoke, action.actionName);
+                selectionSubMenuBehaviour.AddButtonToList(SelectionSubMenuBehaviour.ConfirmBehaviour.Nothing, () => { action.actionEvent.Invoke(); selectionSubMenuBehaviour.Destroy(); UnselectCollider(); }, action.actionName);
             }
         }
     }

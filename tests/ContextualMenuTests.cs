@@ -203,6 +203,11 @@ namespace Tests
             Assert.Equal(2, deleted);
             EngineLoop.RunFrame();
             Assert.True(menu == null);
+
+            // A menu opened once more unselects once, as the first one did.
+            int unselectedBefore = unselected;
+            line.GetContextualMenu().transform.Find("buttons").GetComponentsInChildren<Button>()[0].onClick.Invoke();
+            Assert.Equal((2, unselectedBefore + 1), (hidden, unselected));
         }
 
         [Fact]
