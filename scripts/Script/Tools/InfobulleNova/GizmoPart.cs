@@ -92,10 +92,10 @@ namespace Script.Tools.InfobulleNova
             // Releasing the same grab type that started the attach ends the drag.
             if (m_attachedHand.GetGrabEnding(m_attachGrabType) == m_attachGrabType)
             {
-                // The hand is cleared before the message is sent, so DetachFromHand always
-                // receives null rather than the hand that let go.
-                m_attachedHand = null;
+                // The hand is cleared after the message is sent, so DetachFromHand receives the
+                // hand that let go.
                 SendDetachMsgToGizmoController();
+                m_attachedHand = null;
             }
         }
 
