@@ -76,8 +76,8 @@ public class AnnotationImagePanelBehaviour : MonoBehaviour {
   /// </summary>
   public void SwitchImages() {
     Sprite[] sprites = m_annotationChooser.GetImages();
-    // Only one instantiation run may exist; the field is never reset when a run finishes, so later
-    // calls only log until ForceRefreshImages clears it.
+    // Only one instantiation run may exist at a time; the field is cleared when a run finishes, so
+    // a later call starts a new one.
     if (m_instantiationCoroutine == null) {
       m_instantiationCoroutine = ImagesInstantiationCoroutine(sprites);
       GlobalManager.StartChildCoroutine(m_instantiationCoroutine);
@@ -121,6 +121,7 @@ public class AnnotationImagePanelBehaviour : MonoBehaviour {
     // Relies on spriteRenderers having one entry per sprite, in the same order, since the second
     // pass indexes both by i.
     yield return SetSpriteAndResize(spriteRenderers, sprites, endOfFrameWait);
+    m_instantiationCoroutine = null;
   }
 
   private IEnumerator SetSpriteAndResize(System.Collections.Generic.List<SpriteRenderer> spriteRenderers, Sprite[] sprites, WaitForEndOfFrame waitForEndOfFrame) {

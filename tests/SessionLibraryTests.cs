@@ -276,6 +276,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TheNewImageButtonShowsAnImageLoadedSinceThePanelsFirstLoad()
+        {
+            string folder = LearningTests.AnnotationImagesFolder(out m_madeFolder);
+            GlobalManager program = StartWithoutProject();
+            ScenarioTests.RunFramesUntil(() => program.SessionManager.InitProcess.IsCompleted);
+            var panel = ToolBoxTests.OpenTool<AnnotationImagePanelBehaviour>("Annotations");
+            EngineLoop.RunFrames(3); // its first load, at Start
+
+            string valve = Path.Combine(folder, "valve.png");
+            File.WriteAllBytes(valve, new Texture2D(4, 2).EncodeToPNG());
+            m_libraryFiles.Add(valve);
+            var load = AnnotationImages.LoadAnnotationsApplicationImages();
+            ScenarioTests.RunFramesUntil(() => load.IsCompleted);
+            panel.SwitchImages();
+            PickIcon(panel, "valve.png");
+        }
+
+        [Fact]
         public void AnEditIsSavedInTodaysSessionAndIsBackAtTheNextStart()
         {
             string project = Path.Combine(m_folder, "plant " + Guid.NewGuid().ToString("N").Substring(0, 8));
