@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Diagnostics;
 using Sirenix.Utilities;
@@ -446,7 +448,7 @@ namespace Script.Learning.GH
 
         public void Deserialize()
         {
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new RecordedActionsBinder() };
 
             Stream.Position = 0;
             try
@@ -525,7 +527,7 @@ namespace Script.Learning.GH
             IsLoading = true;
             m_isPaused = false;
 
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new RecordedActionsBinder() };
             long streamPosition = Stream.Position = m_streamPosition;
             DeserializeSomeMessages(bf, streamPosition, 10);
 
@@ -645,6 +647,39 @@ namespace Script.Learning.GH
             else if (message is LearningInitializationMessage learningInitializerMessage)
             {
                 this.Initializer = learningInitializerMessage;
+            }
+        }
+
+        /// <summary>
+        ///     Binds only the types the Serialize methods of LearningMessage write (and those they hold), so a step's
+        ///     recorded actions from a shared or downloaded pack cannot have the formatter build any other object.
+        /// </summary>
+        private sealed class RecordedActionsBinder : SerializationBinder
+        {
+            private static readonly Type[] s_messageTypes =
+            {
+                typeof(int), typeof(List<LearningPlayerStateUpdateMessage>), typeof(LearningPlayerStateUpdateMessage), typeof(VSPlayer.PlayerUpdateStateMessage),
+                typeof(List<LearningPlayerDescriptionStateMessage>), typeof(LearningPlayerDescriptionStateMessage), typeof(VSPlayer.PlayerDescriptionStateMessage),
+                typeof(List<LearningInitializationMessage>), typeof(LearningInitializationMessage), typeof(List<int>),
+                typeof(List<SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage),
+                typeof(SerializableObjectBehaviour.SerializableObjectUpdateStateMessage),
+                typeof(List<SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage),
+                typeof(SerializableObjectBehaviour.SerializableObjectEventStateMessage),
+                typeof(List<SerializableObjectBehaviour.SerializableCustomField>), typeof(SerializableObjectBehaviour.SerializableCustomField), typeof(PropertyInfo),
+                // A field's PropertyInfo is written as this holder by a runtime that serializes reflection objects; null where there is none
+                Type.GetType("System.Reflection.MemberInfoSerializationHolder"),
+                typeof(SerializableTransform), typeof(SerializableVector3), typeof(SerializableQuaternion), typeof(SerializableColor)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || Array.IndexOf(s_messageTypes, type) < 0)
+                {
+                    throw new SerializationException("[VrL] Type not written to a step's recorded actions: " + typeName);
+                }
+
+                return type;
             }
         }
     }
