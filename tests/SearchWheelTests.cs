@@ -38,12 +38,15 @@ namespace Tests
             PremisesRoomTests.Stop(m_premisesProgram);
         }
 
-        /// <summary>The main scene's search wheel, opened as its menu opens it: its manager, and the wheel it drives.</summary>
+        /// <summary>The main scene's search wheel, opened as its menu opens it and filled: its manager, and the wheel it drives.</summary>
         internal static SearchWheelManager OpenWheel(out SearchWheelBehaviour wheel)
         {
             SearchWheelManager manager = SearchWheelManager.Instance;
             manager.gameObject.SetActive(true);
             wheel = manager.GetComponentInChildren<SearchWheelBehaviour>();
+            EngineLoop.RunFrames(4);
+            Assert.True(manager.InitializeWheel().Result);
+            EngineLoop.RunFrames(6);
             return manager;
         }
 
@@ -67,9 +70,6 @@ namespace Tests
             }
 
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             Assert.Equal(new[] { SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT, SearchWheelManager.MAIN_IMPORTED_WHEEL_PARENT }, Labels(wheel));
             // A top-level holder is no place to go: the user stays where they are.
             Vector3 before = VSPlayer.Instance.transform.position;
@@ -112,9 +112,6 @@ namespace Tests
         {
             m_program = ModelExchangeTests.StartWithTablet();
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             Assert.Equal(SearchWheelManager.MAIN_PROJECT_WHEEL_PARENT, wheel.CurrentShownItem.BrowsableName);
 
             // A click on the panel after the centre's (as its button calls) turns the wheel's torus by one panel, over 2 s.
@@ -136,9 +133,6 @@ namespace Tests
                 m_program.Library3dManager.AddToGestionImportedModels(ModelExchangeTests.BoxModel(m_folder, name), name, TypeImportTo.Scene, null);
             ModelExchangeTests.Frames(m_program, () => m_program.Library3dManager.AllImportedFilesInSession.All(i => i.IsModelCreated()));
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             void ShownAlone(string name)
             {
                 Assert.Equal(name, wheel.CurrentShownItem.BrowsableName);
@@ -174,9 +168,6 @@ namespace Tests
             m_program.Library3dManager.AddToGestionImportedModels(ModelExchangeTests.BoxModel(m_folder, "chair"), "Chair", TypeImportTo.Scene, null);
             ModelExchangeTests.Frames(m_program, () => m_program.Library3dManager.AllImportedFilesInSession.All(i => i.IsModelCreated()));
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             manager.ItemSearchingByKeyboard("BOX");
             EngineLoop.RunFrames(4);
             Assert.Equal("chair box", wheel.CurrentShownItem.BrowsableName); // its group now heads the wheel
@@ -213,9 +204,6 @@ namespace Tests
             // Found by a search, the box is reached before the wheel has shown it: the user stands on its bottom's
             // level, in front of it, half again its larger horizontal half size away.
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             manager.ItemSearchingByKeyboard("PUMP BOX");
             EngineLoop.RunFrames(4);
             Assert.Equal("pump box", wheel.CurrentShownItem.BrowsableName);
@@ -237,9 +225,6 @@ namespace Tests
             // Once the program is initialised, the floors take their rooms and head the tree.
             m_premisesProgram.EventAppInitialized.Invoke();
             SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(manager.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
 
             manager.SwitchToAnotherBrowsingTree(SearchWheelManager.WheelTreeType.FLOOR_ROOM_TREE);
             EngineLoop.RunFrames(4);

@@ -391,9 +391,6 @@ namespace Tests
 
             // The wheel's search, with the damaged model among the project's, finds the others.
             Script.IHM.WheelBrowser.NewWheel.SearchWheelManager search = SearchWheelTests.OpenWheel(out var wheel);
-            EngineLoop.RunFrames(4);
-            Assert.True(search.InitializeWheel().Result);
-            EngineLoop.RunFrames(6);
             search.ItemSearchingByKeyboard("BOX");
             EngineLoop.RunFrames(4);
             Assert.Equal(new[] { "pump box", "tank box" }, SearchWheelTests.Labels(wheel).OrderBy(n => n));
