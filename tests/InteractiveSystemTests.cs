@@ -227,14 +227,22 @@ namespace Tests
                 {""m_type"":2,""Group4Serialization"":{""Type"":2,""ActionnableName"":""Gauge"",""thresholdType"":0,""State"":1.0}}],
                 ""ActionnableFail"":[],""QuestionSuccess"":[]}}]}";
 
-        [Fact]
-        public void TheInteractivityManagerPlaysAScenarioStepUntilItsActionnablesReachTheirThresholds()
+        private static readonly FieldInfo s_notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
+
+        /// <summary>The boiler zone, without links, and its one scenario, Startup, where the interactivity manager reads them.</summary>
+        private static void WriteStartupScenario()
         {
-            EngineLoop.Reset();
             WriteLinks("Zone chaudiere", @"{""IGSlist"":[]}");
             var scenarios = Path.Combine(Application.streamingAssetsPath, "NORRINO", "NORRINOScenarios");
             Directory.CreateDirectory(scenarios);
             File.WriteAllText(Path.Combine(scenarios, "Startup.vssc"), StartupScenario);
+        }
+
+        [Fact]
+        public void TheInteractivityManagerPlaysAScenarioStepUntilItsActionnablesReachTheirThresholds()
+        {
+            EngineLoop.Reset();
+            WriteStartupScenario();
             var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
             var pump = Switch("Pump");
             var gauge = Make<FlowMeterActionnable>("Gauge", g =>
@@ -245,8 +253,7 @@ namespace Tests
             var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
             var manager = global.InteractivityManager;
             // The overlay prefabs and canvases of the notifications are scene assets, not here: the queue alone stands.
-            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
-            notifications.SetValue(null, new NotificationManager(false, null));
+            s_notifications.SetValue(null, new NotificationManager(false, null));
             try
             {
                 manager.Initialize();
@@ -278,7 +285,7 @@ namespace Tests
             }
             finally
             {
-                notifications.SetValue(null, null);
+                s_notifications.SetValue(null, null);
                 UnityEngine.Object.DestroyImmediate(global.gameObject);
             }
         }
@@ -287,16 +294,12 @@ namespace Tests
         public void AScenarioStepWhoseObjectToIdentifyIsNotInTheSceneStartsAndWaits()
         {
             EngineLoop.Reset();
-            WriteLinks("Zone chaudiere", @"{""IGSlist"":[]}");
-            var scenarios = Path.Combine(Application.streamingAssetsPath, "NORRINO", "NORRINOScenarios");
-            Directory.CreateDirectory(scenarios);
-            File.WriteAllText(Path.Combine(scenarios, "Startup.vssc"), StartupScenario);
+            WriteStartupScenario();
             var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
             Switch("Pump"); // no gauge in this zone
             var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
             var manager = global.InteractivityManager;
-            var notifications = typeof(NotificationManager).GetField("_notificationManager", BindingFlags.Static | BindingFlags.NonPublic);
-            notifications.SetValue(null, new NotificationManager(false, null));
+            s_notifications.SetValue(null, new NotificationManager(false, null));
             try
             {
                 manager.Initialize();
@@ -307,7 +310,7 @@ namespace Tests
             }
             finally
             {
-                notifications.SetValue(null, null);
+                s_notifications.SetValue(null, null);
                 UnityEngine.Object.DestroyImmediate(global.gameObject);
             }
         }
