@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Script.General;
@@ -380,7 +379,7 @@ namespace Script.Learning.Data
 
                 fileStream.Position = 0;
 
-                BinaryFormatter formatterD = new BinaryFormatter { Binder = new ExtrasBinder() };
+                BinaryFormatter formatterD = new BinaryFormatter { Binder = new LearningSerializationHandler.WrittenTypesBinder("an extras file", s_extrasTypes) };
 
                 // *** Deserialize with handling of inconsisting versions of Lbjects *** //
 
@@ -831,29 +830,14 @@ namespace Script.Learning.Data
         }
 
         /// <summary>
-        ///     Binds only the types SerializeExtras writes (and those they hold), so an extras file from a shared or
-        ///     downloaded pack cannot have the formatter build any other object.
+        ///     The types SerializeExtras writes (and those they hold), the only ones an extras file is read with.
         /// </summary>
-        private sealed class ExtrasBinder : SerializationBinder
+        private static readonly Type[] s_extrasTypes =
         {
-            private static readonly Type[] s_extrasTypes =
-            {
-                typeof(ViSuVersion), typeof(LearningInitializationMessage), typeof(List<int>), typeof(LearningTransformStructure),
-                typeof(Serialization.StandardSerialization.SerializableVector3),
-                typeof(Serialization.StandardSerialization.SerializableQuaternion), typeof(PossibleStates)
-            };
-
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = Type.GetType(typeName + ", " + assemblyName);
-                if (Array.IndexOf(s_extrasTypes, type) < 0)
-                {
-                    throw new SerializationException("[VrL] Type not written to an extras file: " + typeName);
-                }
-
-                return type;
-            }
-        }
+            typeof(ViSuVersion), typeof(LearningInitializationMessage), typeof(List<int>), typeof(LearningTransformStructure),
+            typeof(Serialization.StandardSerialization.SerializableVector3),
+            typeof(Serialization.StandardSerialization.SerializableQuaternion), typeof(PossibleStates)
+        };
 
         [Serializable]
         public struct LearningData

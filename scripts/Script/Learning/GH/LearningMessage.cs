@@ -448,7 +448,7 @@ namespace Script.Learning.GH
 
         public void Deserialize()
         {
-            BinaryFormatter bf = new BinaryFormatter { Binder = new RecordedActionsBinder() };
+            BinaryFormatter bf = new BinaryFormatter { Binder = new WrittenTypesBinder("a step's recorded actions", s_recordedActionsTypes) };
 
             Stream.Position = 0;
             try
@@ -527,7 +527,7 @@ namespace Script.Learning.GH
             IsLoading = true;
             m_isPaused = false;
 
-            BinaryFormatter bf = new BinaryFormatter { Binder = new RecordedActionsBinder() };
+            BinaryFormatter bf = new BinaryFormatter { Binder = new WrittenTypesBinder("a step's recorded actions", s_recordedActionsTypes) };
             long streamPosition = Stream.Position = m_streamPosition;
             DeserializeSomeMessages(bf, streamPosition, 10);
 
@@ -651,32 +651,45 @@ namespace Script.Learning.GH
         }
 
         /// <summary>
-        ///     Binds only the types the Serialize methods of LearningMessage write (and those they hold), so a step's
-        ///     recorded actions from a shared or downloaded pack cannot have the formatter build any other object.
+        ///     The types the Serialize methods of LearningMessage write (and those they hold), the only ones a step's
+        ///     recorded actions are read with.
         /// </summary>
-        private sealed class RecordedActionsBinder : SerializationBinder
+        private static readonly Type[] s_recordedActionsTypes =
         {
-            private static readonly Type[] s_messageTypes =
+            typeof(int), typeof(List<LearningPlayerStateUpdateMessage>), typeof(LearningPlayerStateUpdateMessage), typeof(VSPlayer.PlayerUpdateStateMessage),
+            typeof(List<LearningPlayerDescriptionStateMessage>), typeof(LearningPlayerDescriptionStateMessage), typeof(VSPlayer.PlayerDescriptionStateMessage),
+            typeof(List<LearningInitializationMessage>), typeof(LearningInitializationMessage), typeof(List<int>),
+            typeof(List<SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage),
+            typeof(SerializableObjectBehaviour.SerializableObjectUpdateStateMessage),
+            typeof(List<SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage),
+            typeof(SerializableObjectBehaviour.SerializableObjectEventStateMessage),
+            typeof(List<SerializableObjectBehaviour.SerializableCustomField>), typeof(SerializableObjectBehaviour.SerializableCustomField), typeof(PropertyInfo),
+            // A field's PropertyInfo is written as this holder by a runtime that serializes reflection objects; null where there is none
+            Type.GetType("System.Reflection.MemberInfoSerializationHolder"),
+            typeof(SerializableTransform), typeof(SerializableVector3), typeof(SerializableQuaternion), typeof(SerializableColor)
+        };
+
+        /// <summary>
+        ///     Binds only the types a step's file is written with, so a file from a shared or downloaded pack cannot
+        ///     have the formatter build any other object.
+        /// </summary>
+        internal sealed class WrittenTypesBinder : SerializationBinder
+        {
+            private readonly string m_fileName;
+            private readonly Type[] m_writtenTypes;
+
+            public WrittenTypesBinder(string fileName, Type[] writtenTypes)
             {
-                typeof(int), typeof(List<LearningPlayerStateUpdateMessage>), typeof(LearningPlayerStateUpdateMessage), typeof(VSPlayer.PlayerUpdateStateMessage),
-                typeof(List<LearningPlayerDescriptionStateMessage>), typeof(LearningPlayerDescriptionStateMessage), typeof(VSPlayer.PlayerDescriptionStateMessage),
-                typeof(List<LearningInitializationMessage>), typeof(LearningInitializationMessage), typeof(List<int>),
-                typeof(List<SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectUpdateStateMessage),
-                typeof(SerializableObjectBehaviour.SerializableObjectUpdateStateMessage),
-                typeof(List<SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage>), typeof(SerializableObjectBehaviour.LearningSerializableObjectEventStateMessage),
-                typeof(SerializableObjectBehaviour.SerializableObjectEventStateMessage),
-                typeof(List<SerializableObjectBehaviour.SerializableCustomField>), typeof(SerializableObjectBehaviour.SerializableCustomField), typeof(PropertyInfo),
-                // A field's PropertyInfo is written as this holder by a runtime that serializes reflection objects; null where there is none
-                Type.GetType("System.Reflection.MemberInfoSerializationHolder"),
-                typeof(SerializableTransform), typeof(SerializableVector3), typeof(SerializableQuaternion), typeof(SerializableColor)
-            };
+                m_fileName = fileName;
+                m_writtenTypes = writtenTypes;
+            }
 
             public override Type BindToType(string assemblyName, string typeName)
             {
                 Type type = Type.GetType(typeName + ", " + assemblyName);
-                if (type == null || Array.IndexOf(s_messageTypes, type) < 0)
+                if (type == null || Array.IndexOf(m_writtenTypes, type) < 0)
                 {
-                    throw new SerializationException("[VrL] Type not written to a step's recorded actions: " + typeName);
+                    throw new SerializationException("[VrL] Type not written to " + m_fileName + ": " + typeName);
                 }
 
                 return type;
