@@ -180,6 +180,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ASelectPressOnASearchThatFoundNothingDoesNothing()
+        {
+            m_program = ModelExchangeTests.StartWithTablet();
+            SearchWheelManager manager = OpenWheel(out SearchWheelBehaviour wheel);
+            manager.ItemSearchingByKeyboard("NOTHING");
+            EngineLoop.RunFrames(4);
+
+            wheel.SelectPanel();
+            EngineLoop.RunFrames(4);
+            Assert.Empty(Labels(wheel).Where(label => label != ""));
+        }
+
+        [Fact]
         public void ASearchedProjectModelNotYetShownOnTheWheelIsReachedBesideItWhereTheProjectsOriginPutsIt()
         {
             // The project's models (a box 1 wide, 3 high and 2 deep, centred on its file's origin) and its origin.

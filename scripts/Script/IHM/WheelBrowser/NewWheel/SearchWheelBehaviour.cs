@@ -75,8 +75,8 @@ namespace Script.IHM.WheelBrowser.NewWheel
         private static readonly int Rotation = Animator.StringToHash("Rotation");
 
         /// <summary>
-        /// True when no children are set, even under a parent, in which case rotation input is
-        /// ignored.
+        /// True when no children are set, even under a parent, in which case rotation input and
+        /// a select press are ignored.
         /// </summary>
         private bool IsEmpty => m_browsableCurrentElements.IsNullOrEmpty();
 
@@ -519,6 +519,11 @@ namespace Script.IHM.WheelBrowser.NewWheel
         /// </summary>
         public void SelectPanel()
         {
+            if (IsEmpty)
+            {
+                return;
+            }
+
             //if none of the panels are focused select the first one
             if (m_currentListIndex < 0)
             {
