@@ -364,9 +364,9 @@ public class VSOctreeNode : VSGenericOctreeNode
 
     public bool IsLeaf()
     {
-        // The children array is always allocated with NB_CHILDREN entries, so its length never
-        // reflects how many children are actually present.
-        return m_children.Length == 0;
+        // The children array is always allocated with NB_CHILDREN entries, so a leaf is a node
+        // whose entries are all empty.
+        return !GetNonNullChildren().Any();
     }
 
     /// <summary>

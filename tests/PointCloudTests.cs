@@ -235,6 +235,8 @@ namespace Tests
             Assert.Equal(18, child.getDataIndex() - root.getDataIndex());
             Assert.Equal(new Vector3(-2, 0, 0), child.GetBoundingBox().min());
             Assert.Equal(new Vector3(0, 2, 2), child.GetBoundingBox().max());
+            Assert.False(root.IsLeaf());
+            Assert.True(child.IsLeaf());
 
             // Raised by 2 in the file, both corners of the box are in the engine's axes (-x, z, y).
             root = VSOctree.buildOctreeFromFolder(new RvOctreeVisitor(OctreeFolder.Write(Folder(), up: 2))).GetRoot();
