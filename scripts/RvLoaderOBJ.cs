@@ -328,8 +328,8 @@ public class RvLoaderOBJ
                 List<int> normFlipped = new List<int>();
                 for (int i = normalIndices.Count - 1; i >= 0; i--)
                     normFlipped.Add(normalIndices[i]);
-                // The face keeps the material active at parse time, even though grouping uses the
-                // material current at flush time.
+                // The face keeps the material active at parse time, as its group's mesh does: a
+                // "usemtl" line flushes the faces drawn before it.
                 m_currentGroup.addFace(new RvIndexedFace(verticesFlipped, texCoordIndices, normFlipped,
                     m_currentMaterial));
                 return true;
@@ -372,8 +372,8 @@ public class RvLoaderOBJ
         VSMeshBuildingDict meshBuildingDict = null;
 
 
-        // The key is the material in effect when the group is flushed, so all faces in the group
-        // go to that one mesh.
+        // The key is the material in effect when the group is flushed; a "usemtl" line flushes
+        // first, so every face flushed here was drawn with that material.
         if (m_meshBuildingDictMap.ContainsKey(m_currentMaterial))
             meshBuildingDict = m_meshBuildingDictMap[m_currentMaterial];
         else
@@ -573,6 +573,8 @@ public class RvLoaderOBJ
         {
             if (pointInfoToRead.Count == 1)
             {
+                // The faces drawn so far keep the material they were drawn with.
+                newGroupProcessing();
                 m_currentMaterial = pointInfoToRead[0];
             }
             else

@@ -69,5 +69,20 @@ namespace Tests
 
             Assert.Equal(3, loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>().mesh.vertexCount);
         }
+
+        [Fact]
+        public void AGroupWhoseFacesChangeMaterialPutsEachFaceInItsOwnMaterialsMesh()
+        {
+            CreateGlobalManager();
+            File.WriteAllText(Path.Combine(m_folder, "part.mtl"), "newmtl red\nnewmtl blue\n");
+            string obj = Path.Combine(m_folder, "part.obj");
+            File.WriteAllText(obj, "mtllib part.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nusemtl red\nf 1 2 3\nusemtl blue\nf 1 2 3\nf 1 3 2\n");
+
+            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+
+            MeshFilter[] parts = loader.getGameObjectRoot().GetComponentsInChildren<MeshFilter>();
+            Assert.Equal(new[] { ("red", 3), ("blue", 6) },
+                parts.Select(part => (part.GetComponent<MeshRenderer>().sharedMaterial.name, part.mesh.vertexCount)));
+        }
     }
 }
