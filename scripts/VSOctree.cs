@@ -1156,7 +1156,7 @@ public class VSOctree
 
 
     #region RAF
-    public static Stream GetRAF(FileInfo path, int pos, int length)
+    public static Stream GetRAF(FileInfo path, long pos, int length)
     {
 
         lock (m_fileRAFMap)

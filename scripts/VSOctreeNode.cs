@@ -510,8 +510,7 @@ public class VSOctreeNode : VSGenericOctreeNode
         }
 
 
-        // The data index is cast to int, so offsets beyond int range are truncated.
-        return VSOctree.GetRAF(file, (int)m_dataIndex, GetDataByteLength());
+        return VSOctree.GetRAF(file, m_dataIndex, GetDataByteLength());
     }
 
     public double roundDistanceFrom_raw(double x, double y, double z)
