@@ -202,23 +202,21 @@ public class UserManager : VSGenericManager
 
         VSPlayer.OnAfterStart += OnAfterPlayerStart;
         
-        // The player is sent to the white room before the anchor lookup below, so this first
-        // teleport uses the default saved position of (-1000, -1000, -1000) and not the anchor
-        // position.
-        TeleportPlayerToWhiteRoom();
         if (!PlayerAnchorPointInWhiteRoom)
         {
             PlayerAnchorPointInWhiteRoom = FindObjectOfType<PlayerAnchorBehaviour>(true);
         }
         if (PlayerAnchorPointInWhiteRoom)
         {
-            // Later white-room teleports without an explicit target go to this anchor position.
+            // This first white-room teleport, and later ones without an explicit target, go to
+            // this anchor position.
             m_savedPlayerPositionInWhiteRoom = PlayerAnchorPointInWhiteRoom.transform.position;
         }
         else
         {
             DebugUtil.Log(LogType.Error, "[UserManager] No PlayerAnchorBehaviour found in scene. This will mess up the teleportation between White-room and project");
         }
+        TeleportPlayerToWhiteRoom();
 
         try
         {
