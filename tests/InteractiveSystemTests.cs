@@ -314,5 +314,28 @@ namespace Tests
                 UnityEngine.Object.DestroyImmediate(global.gameObject);
             }
         }
+
+        [Fact]
+        public void AScenarioStepWhoseValveIsNotInTheSceneStartsAndWaits()
+        {
+            EngineLoop.Reset();
+            WriteStartupScenario();
+            Switch("Pump"); // no inlet valve in this zone
+            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
+            var manager = global.InteractivityManager;
+            s_notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                manager.Initialize();
+                manager.PlayScenario(manager.AllScenarios[0]);
+                manager.Update();
+                Assert.False(manager.ScenarioPlayer.IsFinished);
+            }
+            finally
+            {
+                s_notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
+        }
     }
 }

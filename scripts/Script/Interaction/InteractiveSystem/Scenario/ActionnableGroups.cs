@@ -230,7 +230,8 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 
 		/// <summary>
 		/// A bool target on a float or 2D object compares against 1 or 0, so with Equal a float
-		/// object must read exactly 1 or 0. Any other object type throws.
+		/// object must read exactly 1 or 0. Any other object type throws; a missing target never
+		/// counts as met.
 		/// </summary>
 		public override bool IsTriggered()
 		{
@@ -241,7 +242,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 					TypeOfComparison),
 				Actionnable<(float x, float y)> d => GeneralTrigger.IsTriggered(d.ReadState(), (TargetState ? 1 : 0),
 					TypeOfComparison),
-				_ => throw new System.ArgumentOutOfRangeException("Actionnable")
+				_ => Actionnable ? throw new System.ArgumentOutOfRangeException("Actionnable") : false
 			};
 		}
 	}
@@ -274,7 +275,7 @@ namespace Script.Interaction.InteractiveSystem.Scenario
 				Actionnable<float> v => GeneralTrigger.IsTriggered(v.ReadState(), TargetState, TypeOfComparison),
 				Actionnable<(float v1, float v2)> d => GeneralTrigger.IsTriggered(d.ReadState(), TargetState,
 					TypeOfComparison),
-				_ => throw new System.ArgumentOutOfRangeException("Actionnable")
+				_ => Actionnable ? throw new System.ArgumentOutOfRangeException("Actionnable") : false
 			};
 		}
 	}
