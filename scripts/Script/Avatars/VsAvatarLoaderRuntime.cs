@@ -270,9 +270,9 @@ namespace Script.Avatars
             var root = Application.streamingAssetsPath;
             var tempDir = root + "/Temp";
 
-            // All three body-type folders point at Temp, so the download lands in
-            // streamingAssets/Temp/DistantUsersAvatar and DontKeepFile deletes it after
-            // completion.
+            // All three body-type folders point at Temp, so the download lands in a folder of its
+            // own, streamingAssets/Temp/DistantUsersAvatar<unique id>, and DontKeepFile deletes it
+            // after completion without touching another load's files.
             VsAvatarLoaderRuntime loaderRuntime = new VsAvatarLoaderRuntime(root, tempDir, tempDir, 
                 tempDir);
             loaderRuntime.SaveInProjectFolder = false;
@@ -285,7 +285,7 @@ namespace Script.Avatars
                 loaderRuntime.DontKeepFile();
             };
 
-            loaderRuntime.m_savingName = "DistantUsersAvatar";
+            loaderRuntime.m_savingName = "DistantUsersAvatar" + Guid.NewGuid().ToString("N");
             loaderRuntime.LoadAvatar(url);
         }
 
