@@ -429,17 +429,14 @@ public class VSImageReader
         // When no material is passed, the shared "6Sided" resource is modified directly, so every
         // user of that asset sees the new faces.
         if (mat == null) mat = (Material)Resources.Load("6Sided");
-        else
-        {
-            // The previous face textures are destroyed before replacement so their memory is
-            // released. A caller must not keep using them afterwards.
-            UnityEngine.Object.Destroy(mat.GetTexture("_LeftTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_DownTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_BackTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_RightTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_UpTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_FrontTex"));
-        }
+        // The previous face textures are destroyed before replacement so their memory is
+        // released. A caller must not keep using them afterwards.
+        UnityEngine.Object.Destroy(mat.GetTexture("_LeftTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_DownTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_BackTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_RightTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_UpTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_FrontTex"));
 
         // These property names must match the "6Sided" shader. Unlike the file-based overload,
         // _Rotation is left unchanged here.
@@ -480,15 +477,13 @@ public class VSImageReader
         // Setting up material with cubemap
         if (!mat) {
             mat = (Material)Resources.Load("6Sided");
-        } else
-        {
-            UnityEngine.Object.Destroy(mat.GetTexture("_LeftTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_DownTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_BackTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_RightTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_UpTex"));
-            UnityEngine.Object.Destroy(mat.GetTexture("_FrontTex"));
         }
+        UnityEngine.Object.Destroy(mat.GetTexture("_LeftTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_DownTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_BackTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_RightTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_UpTex"));
+        UnityEngine.Object.Destroy(mat.GetTexture("_FrontTex"));
 
         mat.SetTexture("_LeftTex", leftTex);
         mat.SetTexture("_DownTex", downTex);

@@ -141,5 +141,38 @@ namespace Tests
             Assert.Equal(2, changes);
             Assert.Equal(1f, fade.value);
         }
+
+        [Fact]
+        public void EnteringAStationAgainReleasesTheFacesItsLastEntryPutOnThePanoramasSky()
+        {
+            TourManager tour = StartTour();
+            ScenarioTests.RunFramesUntil(() => GameObject.Find("ST01") != null);
+            var orb = GameObject.Find("ST01").GetComponent<EatablePovBehaviour>();
+            var hand = (VSHand)Script.VSPlayer.Instance.rightHand;
+            hand.enabled = false;
+            Texture front = null;
+            // Each pinch enters the station; a step of 0.975 past it leaves it for the point cloud, which clears the sky.
+            Texture EnterAndLeave()
+            {
+                hand.grabPinchAction.SetStatePowerwall(Valve.VR.SteamVR_Input_Sources.RightHand, false);
+                EngineLoop.RunFrame();
+                hand.grabPinchAction.SetStatePowerwall(Valve.VR.SteamVR_Input_Sources.RightHand, true);
+                EngineLoop.RunFrame();
+                orb.SendMessage("HandHoverUpdate", hand);
+                ScenarioTests.RunFramesUntil(() => RenderSettings.skybox && RenderSettings.skybox.GetTexture("_FrontTex") != front);
+                front = RenderSettings.skybox.GetTexture("_FrontTex");
+                Script.VSPlayer.Instance.Translate(new Vector3(0.975f, 0, 0), Space.World);
+                tour.Update();
+                Assert.Equal(AppState.PossibleStates.POINT_CLOUD_MODE, AppState.GetApplicationMode());
+                return front;
+            }
+
+            EnterAndLeave();
+            Texture second = EnterAndLeave(); // on the shared panorama sky, as no sky is set any more
+            EnterAndLeave();
+            EngineLoop.RunFrame();
+            Assert.True(second == null);
+            Assert.True(front != null);
+        }
     }
 }
