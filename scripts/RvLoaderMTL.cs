@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Script.General.Managers;
 using UnityEngine;
 
@@ -14,9 +15,9 @@ public class RvLoaderMTL
     public static Material parseMaterialLine(string lineToRead, Dictionary<string, MeshRenderer> appearances,
         Material currentMaterial, Dictionary<string, Material> materials)
     {
-        // Splitting on single spaces means a doubled space or a tab leaves an empty token, so
-        // values shift or the tag does not match and the line is ignored.
-        List<string> infoToRead = new List<string>(lineToRead.Split(' '));
+        // Split on runs of spaces or tabs, so an indented line or a doubled space leaves no empty
+        // token.
+        List<string> infoToRead = new List<string>(Regex.Split(lineToRead.Trim(), @"\s+"));
         string tag = infoToRead[0];
 
         infoToRead.RemoveAt(0);

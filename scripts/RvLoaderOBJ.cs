@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Rendering;
 using VS.Util;
@@ -623,7 +624,7 @@ public class RvLoaderOBJ
 
     public int parseObjectLine(string lineToRead)
     {
-        List<string> infoToRead = new List<string>(lineToRead.Split(' '));
+        List<string> infoToRead = new List<string>(Regex.Split(lineToRead.Trim(), @"\s+"));
         string tag = infoToRead[0];
 
         infoToRead.RemoveAt(0);

@@ -71,6 +71,22 @@ namespace Tests
         }
 
         [Fact]
+        public void LinesWithTabsDoubledOrTrailingSpacesAreReadAsTheirValues()
+        {
+            CreateGlobalManager();
+            File.WriteAllText(Path.Combine(m_folder, "part.mtl"), "newmtl red\n\tKd  1 0 0\n");
+            string obj = Path.Combine(m_folder, "part.obj");
+            File.WriteAllText(obj, "mtllib part.mtl\nv  0 0 0\nv\t2 0 0\nv 2 0 1\ng part \nusemtl red \nf 1 2 3\n");
+
+            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+
+            MeshFilter part = loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>();
+            Assert.Equal(new Color(1, 0, 0), part.GetComponent<MeshRenderer>().sharedMaterial.GetColor("_EmissionColor"));
+            Assert.Equal(new[] { new Vector3(-2, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 0) }, part.mesh.vertices.Select(part.transform.TransformPoint));
+            Assert.Single(loader.getGroups()["part"].faces);
+        }
+
+        [Fact]
         public void AGroupWhoseFacesChangeMaterialPutsEachFaceInItsOwnMaterialsMesh()
         {
             CreateGlobalManager();
