@@ -443,7 +443,8 @@ public class UserManager : VSGenericManager
     private static List< SelectionInfo > InteractedObjects { get; set; } = new List<SelectionInfo>();
     /// <summary>
     /// Selections are matched by SelectionInfo equality. A new one is appended; an existing one is
-    /// overwritten in place, and the call returns false when its state is unchanged.
+    /// overwritten in place, and the call returns false when its state is unchanged or when the
+    /// selectionnable refuses a change to any state but Idling (the old entry is kept).
     /// </summary>
     private bool InteractWithObject(SelectionInfo selection)
     {
@@ -469,8 +470,8 @@ public class UserManager : VSGenericManager
             }
             
             // When the selectionnable accepts the transition, the entry stays in the list (even
-            // for Idling) and becomes the last selection. A refused transition falls through to
-            // the Idling removal below.
+            // for Idling) and becomes the last selection. A refused transition to Idling falls
+            // through to the removal below; any other keeps the old entry.
             if (selection.selectionnable.ChangeState(selection.source, oldSelection.state, state))
             {
                 InteractedObjects[index].state = state;
@@ -478,6 +479,11 @@ public class UserManager : VSGenericManager
                 m_lastSelectionObject = selection;
                 
                 return true;
+            }
+            if (state != SelectionInfo.State.Idling)
+            {
+                InteractedObjects[index] = oldSelection;
+                return false;
             }
         }
         // An Idling entry is removed here, whether it was just added or replaced a refused

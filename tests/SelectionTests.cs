@@ -58,5 +58,16 @@ namespace Tests
             // Going idle is always allowed.
             Assert.True(selectionnable.ChangeState(source, SelectionInfo.State.Attached, SelectionInfo.State.Idling));
         }
+
+        [Fact]
+        public void AStateChangeTheObjectRefusesLeavesItsRecordAsItWas()
+        {
+            var (users, selectionnable) = Scene();
+            var source = SteamVR_Input_Sources.RightHand;
+            Assert.True(users.InteractWithObject(selectionnable, source, SelectionInfo.State.Attached));
+            // The hand holding it points from afar: a held object refuses Force.
+            Assert.False(users.InteractWithObject(selectionnable, source, SelectionInfo.State.Force));
+            Assert.Equal(SelectionInfo.State.Attached, users.GetSelectionInfo(selectionnable.gameObject).state);
+        }
     }
 }
