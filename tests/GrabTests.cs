@@ -1,6 +1,8 @@
 using System.Reflection;
 using Script;
 using Script.General.Managers;
+using Script.Interaction.PhysicsScripts;
+using Script.Interaction.UI;
 using Script.Segmentation;
 using UnityEngine;
 using Valve.VR;
@@ -125,6 +127,27 @@ namespace Tests
             Grip(left, false);
             Grip(right, false);
             Assert.False(readout.activeSelf);
+        }
+
+        [Fact]
+        public void AModelTouchingAnotherStaysHighlightedWhileTheTouchLastsWithItsMarkersOff()
+        {
+            AvatarTests.StandingPlayer();
+            Material highlight = GlobalManager.Instance.GetResources().HoverCollisionMaterial = new Material(Shader.Find("Standard")); // the resources asset's
+            Model3DInfo model = InfoBubbleTests.Model("pump", Vector3.zero);
+            var visualisation = model.gameObject.AddComponent<ModelCollisionVisualisation>();
+            visualisation.m_showSphere = false;
+            EngineLoop.RunFrame();
+            Collider wall = InfoBubbleTests.Model("wall", Vector3.right).GetComponent<Collider>();
+
+            // The engine reports the touch each frame for 2 s: the contact is kept through the sweeps of stale ones.
+            for (int frame = 0; frame < 20; frame++)
+            {
+                visualisation.SendMessage("OnTriggerStay", wall);
+                System.Threading.Thread.Sleep(100);
+                EngineLoop.RunFrame(0.1f);
+                Assert.Same(highlight, model.GetComponent<Renderer>().sharedMaterial);
+            }
         }
     }
 }

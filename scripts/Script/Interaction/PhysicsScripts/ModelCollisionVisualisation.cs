@@ -270,14 +270,13 @@ namespace Script.Interaction.PhysicsScripts
 
             if (m_collisionDictionary.TryGetValue(otherCollider.transform, out (Transform transform, float lastTimeUpdate, bool isPlayer) pair))
             {
-                // With markers off the refresh time is not updated, so the entry goes stale and is
-                // swept after about half a second even during contact.
+                // The refresh time is updated with markers off too, so a lasting contact is not swept.
                 if (m_showSphere)
                 {
                     pair.transform.position = collisionPoint;
-                    pair.lastTimeUpdate = Time.realtimeSinceStartup;
-                    m_collisionDictionary[otherCollider.transform] = pair;
                 }
+                pair.lastTimeUpdate = Time.realtimeSinceStartup;
+                m_collisionDictionary[otherCollider.transform] = pair;
             }
             else
             {
