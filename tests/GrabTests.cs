@@ -149,5 +149,22 @@ namespace Tests
                 Assert.Same(highlight, model.GetComponent<Renderer>().sharedMaterial);
             }
         }
+
+        [Fact]
+        public void AModelLetGoByTheDesktopHandIsHighlightedAgainWhenThePlayerTouchesIt()
+        {
+            AvatarTests.StandingPlayer(vr: false);
+            Material highlight = GlobalManager.Instance.GetResources().HoverCollisionMaterial = new Material(Shader.Find("Standard")); // the resources asset's
+            Model3DInfo model = InfoBubbleTests.Model("pump", Vector3.zero);
+            model.gameObject.AddComponent<ModelCollisionVisualisation>().m_showSphere = false;
+            EngineLoop.RunFrame();
+            Hand desktopHand = VSPlayer.Instance.rig2DFallback.GetComponentInChildren<Hand>(true);
+            desktopHand.AttachObject(model.gameObject, GrabTypes.Grip);
+            desktopHand.DetachObject(model.gameObject);
+
+            // Let go, the model no longer ignores the player's own colliders.
+            model.SendMessage("OnTriggerStay", VSPlayer.Instance.headCollider);
+            Assert.Same(highlight, model.GetComponent<Renderer>().sharedMaterial);
+        }
     }
 }

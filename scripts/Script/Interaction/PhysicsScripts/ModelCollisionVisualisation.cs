@@ -120,8 +120,8 @@ namespace Script.Interaction.PhysicsScripts
         private void OnDetachedFromHand(Hand hand)
         {
             // When the other hand still holds the model, ownership moves to it and the model stays
-            // attached.
-            if (hand.otherHand && !hand.otherHand.ObjectIsAttached(gameObject))
+            // attached; a hand with no other hand (the desktop one) lets it go.
+            if (!hand.otherHand || !hand.otherHand.ObjectIsAttached(gameObject))
             {
                 m_attachedHand = null;
                 m_isAttachedToHand = false;
