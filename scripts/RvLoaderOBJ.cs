@@ -401,8 +401,8 @@ public class RvLoaderOBJ
         
         int nbVertice = meshBuildingDict.verticesList.Count;
         
-        // Each vertex is its own index, so the count must be a multiple of three; faces with more
-        // than three corners are not split into triangles.
+        // Each vertex is its own index, so the count is a multiple of three: faces with more than
+        // three corners are split into triangles as their group is flushed.
         int[] auxList = new int[nbVertice];
         Array.ConstrainedCopy(m_indices, 0, auxList, 0, nbVertice);
         // Starts at the table length, so it only has effect when there are more vertices than the
@@ -487,6 +487,8 @@ public class RvLoaderOBJ
     public void getVerticeAndNormalOfCurrentGroup()
     {
         m_flushedFaceCounts.TryGetValue(m_currentGroup, out int flushed);
+        // Faces flushed before are triangles already, so only the new ones are split.
+        m_currentGroup.triangulate();
         foreach (RvIndexedFace face in m_currentGroup.faces.GetRange(flushed, m_currentGroup.faces.Count - flushed))
         {
             foreach (int index in face.vertexIndices)
@@ -495,7 +497,7 @@ public class RvLoaderOBJ
                 Vector3 currentVertex = m_vertices[index - 1];
                 m_verticesInCurrentGroup.Add(currentVertex);
             }
-            foreach (int index in face.normalIndices)
+            foreach (int index in face.normalIndices ?? new List<int>())
             {
                 Vector3 currentNormal = m_normals[index - 1];
                 m_normalsInCurrentGroup.Add(currentNormal);

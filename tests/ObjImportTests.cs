@@ -100,5 +100,19 @@ namespace Tests
             Assert.Equal(new[] { ("red", 3), ("blue", 6) },
                 parts.Select(part => (part.GetComponent<MeshRenderer>().sharedMaterial.name, part.mesh.vertexCount)));
         }
+
+        [Fact]
+        public void AFourCorneredFaceIsMeshedAsTwoTriangles()
+        {
+            CreateGlobalManager();
+            string obj = Path.Combine(m_folder, "part.obj");
+            File.WriteAllText(obj, "v 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\ng part\nf 1 2 3 4\n");
+
+            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+
+            MeshFilter part = loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>();
+            Assert.Equal(new[] { new Vector3(0, 0, 1), new Vector3(-2, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 0) },
+                part.mesh.vertices.Select(part.transform.TransformPoint));
+        }
     }
 }
