@@ -238,6 +238,26 @@ namespace Tests
             File.WriteAllText(Path.Combine(scenarios, "Startup.vssc"), StartupScenario);
         }
 
+        /// <summary>
+        /// Runs <paramref name="play"/> with the interactivity manager of a new global manager, initialized on the zone laid
+        /// out. The overlay prefabs and canvases of the notifications are scene assets, not here: the queue alone stands.
+        /// </summary>
+        private static void WithInteractivityManager(Action<InteractivityManager> play)
+        {
+            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
+            s_notifications.SetValue(null, new NotificationManager(false, null));
+            try
+            {
+                global.InteractivityManager.Initialize();
+                play(global.InteractivityManager);
+            }
+            finally
+            {
+                s_notifications.SetValue(null, null);
+                UnityEngine.Object.DestroyImmediate(global.gameObject);
+            }
+        }
+
         [Fact]
         public void TheInteractivityManagerPlaysAScenarioStepUntilItsActionnablesReachTheirThresholds()
         {
@@ -250,13 +270,8 @@ namespace Tests
                 Set(g, "m_behaviour", Make<FlowMeterBehaviour>("Gauge meter", m => { Set(m, "m_displayer", DigitalMeter(0)); m.realMaxValue = 10; }));
                 Set(g, "Identifiable", g.gameObject.AddComponent<Script.Interaction.Tools.IdentifiableBehaviour>());
             });
-            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
-            var manager = global.InteractivityManager;
-            // The overlay prefabs and canvases of the notifications are scene assets, not here: the queue alone stands.
-            s_notifications.SetValue(null, new NotificationManager(false, null));
-            try
+            WithInteractivityManager(manager =>
             {
-                manager.Initialize();
                 EngineLoop.RunFrame();
                 var ended = false;
                 var onEnd = new UnityEngine.Events.UnityEvent();
@@ -282,12 +297,7 @@ namespace Tests
                 manager.Update();
                 Assert.Null(manager.ScenarioPlayer);
                 Assert.Null(manager.currentScenario);
-            }
-            finally
-            {
-                s_notifications.SetValue(null, null);
-                UnityEngine.Object.DestroyImmediate(global.gameObject);
-            }
+            });
         }
 
         [Fact]
@@ -297,22 +307,13 @@ namespace Tests
             WriteStartupScenario();
             var inlet = Valve<KnifeGateValveActionnable>("Inlet valve");
             Switch("Pump"); // no gauge in this zone
-            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
-            var manager = global.InteractivityManager;
-            s_notifications.SetValue(null, new NotificationManager(false, null));
-            try
+            WithInteractivityManager(manager =>
             {
-                manager.Initialize();
                 manager.PlayScenario(manager.AllScenarios[0]);
                 inlet.SetState(0.6f);
                 manager.Update();
                 Assert.False(manager.ScenarioPlayer.IsFinished);
-            }
-            finally
-            {
-                s_notifications.SetValue(null, null);
-                UnityEngine.Object.DestroyImmediate(global.gameObject);
-            }
+            });
         }
 
         [Fact]
@@ -321,21 +322,12 @@ namespace Tests
             EngineLoop.Reset();
             WriteStartupScenario();
             Switch("Pump"); // no inlet valve in this zone
-            var global = new GameObject("GlobalManager").AddComponent<Script.General.Managers.GlobalManager>();
-            var manager = global.InteractivityManager;
-            s_notifications.SetValue(null, new NotificationManager(false, null));
-            try
+            WithInteractivityManager(manager =>
             {
-                manager.Initialize();
                 manager.PlayScenario(manager.AllScenarios[0]);
                 manager.Update();
                 Assert.False(manager.ScenarioPlayer.IsFinished);
-            }
-            finally
-            {
-                s_notifications.SetValue(null, null);
-                UnityEngine.Object.DestroyImmediate(global.gameObject);
-            }
+            });
         }
     }
 }
