@@ -30,16 +30,21 @@ namespace Tests
             m_globalManager = MainScene.Build().gameObject;
         }
 
+        /// <summary>The main scene's global manager made, an OBJ file (and its material library, when given) written and loaded by material.</summary>
+        private RvLoaderOBJ Load(string obj, string mtl = null)
+        {
+            CreateGlobalManager();
+            if (mtl != null) File.WriteAllText(Path.Combine(m_folder, "part.mtl"), mtl);
+            string path = Path.Combine(m_folder, "part.obj");
+            File.WriteAllText(path, obj);
+            return new RvLoaderOBJ(path, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+        }
+
         [Fact]
         public void AnObjIsReadWithItsMaterialLibraryIntoGroupsFacesAndAPartPerMaterialEachAtItsPlace()
         {
-            CreateGlobalManager();
-            File.WriteAllText(Path.Combine(m_folder, "panel.mtl"), "newmtl red\nKd 1 0 0\nnewmtl blue\nKd 0 0 1\n");
-            string obj = Path.Combine(m_folder, "panel.obj");
-            File.WriteAllText(obj, "mtllib panel.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\nv 10 0 0\nv 10 2 0\nv 10 2 4\n" +
-                                   "g panel\nusemtl red\nf 1 2 3\nf 1 3 4\ng post\nusemtl blue\nf 5 6 7\n");
-
-            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+            var loader = Load("mtllib part.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\nv 10 0 0\nv 10 2 0\nv 10 2 4\n" +
+                              "g panel\nusemtl red\nf 1 2 3\nf 1 3 4\ng post\nusemtl blue\nf 5 6 7\n", "newmtl red\nKd 1 0 0\nnewmtl blue\nKd 0 0 1\n");
 
             Assert.Equal(2, loader.getGroups()["panel"].faces.Count);
             Assert.All(loader.getGroups()["panel"].faces, face => Assert.Equal("red", face.material));
@@ -61,11 +66,7 @@ namespace Tests
         [Fact]
         public void AGroupNamedAgainAddsItsFacesToTheMeshOnlyOnce()
         {
-            CreateGlobalManager();
-            string obj = Path.Combine(m_folder, "part.obj");
-            File.WriteAllText(obj, "v 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nf 1 2 3\ng part\n");
-
-            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+            var loader = Load("v 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nf 1 2 3\ng part\n");
 
             Assert.Equal(3, loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>().mesh.vertexCount);
         }
@@ -73,12 +74,7 @@ namespace Tests
         [Fact]
         public void LinesWithTabsDoubledOrTrailingSpacesAreReadAsTheirValues()
         {
-            CreateGlobalManager();
-            File.WriteAllText(Path.Combine(m_folder, "part.mtl"), "newmtl red\n\tKd  1 0 0\n");
-            string obj = Path.Combine(m_folder, "part.obj");
-            File.WriteAllText(obj, "mtllib part.mtl\nv  0 0 0\nv\t2 0 0\nv 2 0 1\ng part \nusemtl red \nf 1 2 3\n");
-
-            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+            var loader = Load("mtllib part.mtl\nv  0 0 0\nv\t2 0 0\nv 2 0 1\ng part \nusemtl red \nf 1 2 3\n", "newmtl red\n\tKd  1 0 0\n");
 
             MeshFilter part = loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>();
             Assert.Equal(new Color(1, 0, 0), part.GetComponent<MeshRenderer>().sharedMaterial.GetColor("_EmissionColor"));
@@ -89,12 +85,7 @@ namespace Tests
         [Fact]
         public void AGroupWhoseFacesChangeMaterialPutsEachFaceInItsOwnMaterialsMesh()
         {
-            CreateGlobalManager();
-            File.WriteAllText(Path.Combine(m_folder, "part.mtl"), "newmtl red\nnewmtl blue\n");
-            string obj = Path.Combine(m_folder, "part.obj");
-            File.WriteAllText(obj, "mtllib part.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nusemtl red\nf 1 2 3\nusemtl blue\nf 1 2 3\nf 1 3 2\n");
-
-            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+            var loader = Load("mtllib part.mtl\nv 0 0 0\nv 2 0 0\nv 2 0 1\ng part\nusemtl red\nf 1 2 3\nusemtl blue\nf 1 2 3\nf 1 3 2\n", "newmtl red\nnewmtl blue\n");
 
             MeshFilter[] parts = loader.getGameObjectRoot().GetComponentsInChildren<MeshFilter>();
             Assert.Equal(new[] { ("red", 3), ("blue", 6) },
@@ -104,11 +95,7 @@ namespace Tests
         [Fact]
         public void AFourCorneredFaceIsMeshedAsTwoTriangles()
         {
-            CreateGlobalManager();
-            string obj = Path.Combine(m_folder, "part.obj");
-            File.WriteAllText(obj, "v 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\ng part\nf 1 2 3 4\n");
-
-            var loader = new RvLoaderOBJ(obj, RvLoaderOBJ.ObjStructrureType.BY_MATERIAL);
+            var loader = Load("v 0 0 0\nv 2 0 0\nv 2 0 1\nv 0 0 1\ng part\nf 1 2 3 4\n");
 
             MeshFilter part = loader.getGameObjectRoot().GetComponentInChildren<MeshFilter>();
             Assert.Equal(new[] { new Vector3(0, 0, 1), new Vector3(-2, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 1), new Vector3(-2, 0, 0), new Vector3(0, 0, 0) },
