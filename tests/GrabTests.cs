@@ -129,21 +129,30 @@ namespace Tests
             Assert.False(readout.activeSelf);
         }
 
+        /// <summary>
+        /// The main scene, its player in VR or on desktop, and a model that shows its collisions without markers, with the
+        /// highlight material of the resources asset.
+        /// </summary>
+        private static (Model3DInfo model, Material highlight) ModelShowingCollisions(bool vr)
+        {
+            AvatarTests.StandingPlayer(vr);
+            Material highlight = GlobalManager.Instance.GetResources().HoverCollisionMaterial = new Material(Shader.Find("Standard"));
+            Model3DInfo model = InfoBubbleTests.Model("pump", Vector3.zero);
+            model.gameObject.AddComponent<ModelCollisionVisualisation>().m_showSphere = false;
+            EngineLoop.RunFrame();
+            return (model, highlight);
+        }
+
         [Fact]
         public void AModelTouchingAnotherStaysHighlightedWhileTheTouchLastsWithItsMarkersOff()
         {
-            AvatarTests.StandingPlayer();
-            Material highlight = GlobalManager.Instance.GetResources().HoverCollisionMaterial = new Material(Shader.Find("Standard")); // the resources asset's
-            Model3DInfo model = InfoBubbleTests.Model("pump", Vector3.zero);
-            var visualisation = model.gameObject.AddComponent<ModelCollisionVisualisation>();
-            visualisation.m_showSphere = false;
-            EngineLoop.RunFrame();
+            var (model, highlight) = ModelShowingCollisions(vr: true);
             Collider wall = InfoBubbleTests.Model("wall", Vector3.right).GetComponent<Collider>();
 
             // The engine reports the touch each frame for 2 s: the contact is kept through the sweeps of stale ones.
             for (int frame = 0; frame < 20; frame++)
             {
-                visualisation.SendMessage("OnTriggerStay", wall);
+                model.SendMessage("OnTriggerStay", wall);
                 System.Threading.Thread.Sleep(100);
                 EngineLoop.RunFrame(0.1f);
                 Assert.Same(highlight, model.GetComponent<Renderer>().sharedMaterial);
@@ -153,11 +162,7 @@ namespace Tests
         [Fact]
         public void AModelLetGoByTheDesktopHandIsHighlightedAgainWhenThePlayerTouchesIt()
         {
-            AvatarTests.StandingPlayer(vr: false);
-            Material highlight = GlobalManager.Instance.GetResources().HoverCollisionMaterial = new Material(Shader.Find("Standard")); // the resources asset's
-            Model3DInfo model = InfoBubbleTests.Model("pump", Vector3.zero);
-            model.gameObject.AddComponent<ModelCollisionVisualisation>().m_showSphere = false;
-            EngineLoop.RunFrame();
+            var (model, highlight) = ModelShowingCollisions(vr: false);
             Hand desktopHand = VSPlayer.Instance.rig2DFallback.GetComponentInChildren<Hand>(true);
             desktopHand.AttachObject(model.gameObject, GrabTypes.Grip);
             desktopHand.DetachObject(model.gameObject);
